@@ -1,0 +1,10 @@
+namespace EvriLix.VaultManager.Enums;
+
+public enum ItemShareStatus
+{
+    /// <summary>
+    /// Share state, from sent to accepted.
+    /// </summary>
+    Pending,
+    Accepted,
+}

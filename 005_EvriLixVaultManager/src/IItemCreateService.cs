@@ -1,0 +1,13 @@
+using System;
+using EvriLix.Shared.Data;
+
+namespace EvriLix.VaultManager;
+
+/// <summary>
+/// Builds a create request for a new item from its content and the two key pairs. A null folderId
+/// is allowed.
+/// </summary>
+internal interface IItemCreateService
+{
+    ItemCreateRequest CreateVaultItem(Guid itemId, object content, ItemType itemType, Guid? folderId, SecureKeyPair itemKeyPair, SecureKeyPair secretKeyPair);
+}

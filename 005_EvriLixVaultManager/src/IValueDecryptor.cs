@@ -1,0 +1,13 @@
+using System.Threading.Tasks;
+using EvriLix.Shared.Data;
+
+namespace EvriLix.VaultManager;
+
+/// <summary>
+/// Decrypts locker properties and file trees with the current user's keys.
+/// </summary>
+internal interface IValueDecryptor
+{
+    Task<DecryptedLockerDefinition> GetFolderValue(VaultItem item);
+    Task<DecryptedLockerFileTree> GetFileList(VaultItem item);
+}

@@ -1,0 +1,10 @@
+namespace EvriLix.FileSystem.Shared.Operations
+{
+    /// <summary>
+    /// Passed to IFileSystemManager.Move to choose copy with safe delete or a plain move.
+    /// </summary>
+    public enum MoveOperationType
+    {
+        CopyAndSafeDelete, MoveWithoutSafeDelete
+    }
+}

@@ -1,0 +1,12 @@
+using EvriLix.JobsModule.Models.Jobs;
+using EvriLix.Shared.Data.Models.CloudFilter;
+
+namespace EvriLix.JobsModule.Contracts;
+
+internal interface IDownloadRequestHandler
+{
+    /// <summary>
+    /// Builds one download job from one request.
+    /// </summary>
+    DownloadJob CreateJob(FileDownloadOperationRequest request);
+}

@@ -1,0 +1,11 @@
+using EvriLix.Shared.Data.Enums.FileSystem;
+
+namespace EvriLix.JobsModule.Contracts;
+
+internal interface IFileOperationRequestHandlerFactory
+{
+    /// <summary>
+    /// Picks the handler that fits the kind of request.
+    /// </summary>
+    IFileOperationRequestHandler ResolveRequestHandler(FileOperationRequest request);
+}

@@ -1,0 +1,12 @@
+using EvriLix.Shared.Data.Enums.FileSystem;
+using R3;
+
+namespace EvriLix.JobsModule.Contracts;
+
+/// <summary>
+/// Emits file operation requests in arrays, one array per emission.
+/// </summary>
+internal interface IRequestAmendmentService
+{
+    Observable<FileOperationRequest[]> FileOperationRequestsObservable { get; }
+}

@@ -1,0 +1,14 @@
+using EvriLix.Shared;
+using EvriLix.Shared.Data;
+
+#nullable enable
+
+namespace EvriLix.JobsModule;
+
+internal interface IFileEncryptor
+{
+	/// <summary>
+	/// Yields encrypted chunks, each paired with its job, as the stream is read.
+	/// </summary>
+	IAsyncEnumerable<(FileChunk, UploadJob)> EncryptFile(UploadJob uploadJob, Stream stream, CancellationToken cancellationToken);
+}

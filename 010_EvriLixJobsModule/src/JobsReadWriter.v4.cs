@@ -1,0 +1,10 @@
+using EvriLix.Shared.Contracts;
+
+namespace EvriLix.JobsModule;
+
+/// <summary>
+/// Holds jobs with v4 technology. Responsible for storing jobs, providing jobs to views, and managing job states.
+/// </summary>
+internal class JobsReadWriterV4 : JobsReadWriter<JobV4>, IJobsWriterV4
+{
+}

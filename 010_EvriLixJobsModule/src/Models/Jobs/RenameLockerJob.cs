@@ -1,0 +1,11 @@
+using EvriLix.Shared.Data.Enums.Jobs;
+
+namespace EvriLix.JobsModule.Models.Jobs;
+
+/// <summary>
+/// Job that renames a locker; it adds no fields to the base job.
+/// </summary>
+public class RenameLockerJob : Job
+{
+    public override JobType Type => JobType.RenameLocker;
+}

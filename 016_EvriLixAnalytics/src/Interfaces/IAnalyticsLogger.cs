@@ -1,0 +1,14 @@
+using EvriLix.Analytics.Enums;
+using EvriLix.Core.Analytics.Moose.LibMoose;
+
+namespace EvriLix.Analytics.Interfaces
+{
+    /// <summary>
+    /// Sends an error, identified by a numeric code and a message at a given log level, to the
+    /// analytics library.
+    /// </summary>
+    public interface IAnalyticsLogger
+    {
+        AnalyticsAppResult LogErrorToAnalyticsByCode(DalnerioLogLevel logLevel, int errorCode, string message);
+    }
+}

@@ -1,0 +1,174 @@
+using Autofac;
+using Melranex.Communication.Ipc.Annotations;
+using Melranex.Communication.Ipc.AutoFac;
+using Melranex.Communication.Ipc.Models;
+using EvriLix.Core.Analytics;
+using EvriLix.Core.Analytics.Enums;
+using EvriLix.Core.Topics.AccountSettings;
+using System.Threading.Tasks;
+
+#pragma warning disable CS1591
+
+namespace EvriLix.Analytics.Services.Topics.AccountSettings
+{
+	/// <summary>
+	/// All settings events use the Client category. The action names the setting, and the label
+	/// says whether it was turned on or off.
+	/// </summary>
+	public class AccountSettingsEventsService :
+		IGrpcService<IAccountSettingsEventsService>,
+		IGrpcServiceBuilder,
+		IAccountSettingsEventsService
+	{
+		// Auto lock
+		public Task AutoLockEnabled(ulong timeout)
+		{
+			AnalyticsTriggers.FireEvent(
+				AnalyticsCategory.Client,
+				AnalyticsAction.ClientSettings,
+				AnalyticsLabel.Enabled,
+				timeout);
+
+			return Task.CompletedTask;
+		}
+
+		public Task AutoLockDisabled()
+		{
+			// Disabling sends 0 as the value, so a zero timeout on an enabled event cannot be told
+			// apart by value alone; the label has to be read.
+			AnalyticsTriggers.FireEvent(
+				AnalyticsCategory.Client,
+				AnalyticsAction.ClientSettings,
+				AnalyticsLabel.Disabled,
+				0UL);
+
+			return Task.CompletedTask;
+		}
+
+		// Analytics
+		public Task AnonymousDataEnabled()
+		{
+			AnalyticsTriggers.FireEvent(
+				AnalyticsCategory.Client,
+				AnalyticsAction.ClientAnonymousData,
+				AnalyticsLabel.Enabled);
+
+			return Task.CompletedTask;
+		}
+
+		public Task AnonymousDataDisabled()
+		{
+			AnalyticsTriggers.FireEvent(
+				AnalyticsCategory.Client,
+				AnalyticsAction.ClientAnonymousData,
+				AnalyticsLabel.Disabled);
+
+			return Task.CompletedTask;
+		}
+
+		// Biometrics
+		public Task UseBiometricsEnabled()
+		{
+			AnalyticsTriggers.FireEvent(
+				AnalyticsCategory.Client,
+				AnalyticsAction.ClientUserBiometrics,
+				AnalyticsLabel.Enabled);
+
+			return Task.CompletedTask;
+		}
+
+		public Task UseBiometricsDisabled()
+		{
+			AnalyticsTriggers.FireEvent(
+				AnalyticsCategory.Client,
+				AnalyticsAction.ClientUserBiometrics,
+				AnalyticsLabel.Disabled);
+
+			return Task.CompletedTask;
+		}
+
+		// Auto start client.
+		public Task AutoStartClientEnabled()
+		{
+			AnalyticsTriggers.FireEvent(
+				AnalyticsCategory.Client,
+				AnalyticsAction.ClientAutoStart,
+				AnalyticsLabel.Enabled);
+
+			return Task.CompletedTask;
+		}
+
+		public Task AutoStartClientDisabled()
+		{
+			AnalyticsTriggers.FireEvent(
+				AnalyticsCategory.Client,
+				AnalyticsAction.ClientAutoStart,
+				AnalyticsLabel.Disabled);
+
+			return Task.CompletedTask;
+		}
+
+		// Auto start evrilix client mini.
+		public Task LaunchAppMinimizedEnabled()
+		{
+			AnalyticsTriggers.FireEvent(
+				AnalyticsCategory.Client,
+				AnalyticsAction.ClientLaunchAppMinimized,
+				AnalyticsLabel.Enabled);
+
+			return Task.CompletedTask;
+		}
+
+		public Task LaunchAppMinimizedDisabled()
+		{
+			AnalyticsTriggers.FireEvent(
+				AnalyticsCategory.Client,
+				AnalyticsAction.ClientLaunchAppMinimized,
+				AnalyticsLabel.Disabled);
+
+			return Task.CompletedTask;
+		}
+
+		// Local.
+		public Task DownloadOnDoubleClickEnabled()
+		{
+			AnalyticsTriggers.FireEvent(
+				AnalyticsCategory.Client,
+				AnalyticsAction.ClientDownloadLocalFile,
+				AnalyticsLabel.Enabled);
+
+			return Task.CompletedTask;
+		}
+
+		public Task DownloadOnDoubleClickDisabled()
+		{
+			AnalyticsTriggers.FireEvent(
+				AnalyticsCategory.Client,
+				AnalyticsAction.ClientDownloadLocalFile,
+				AnalyticsLabel.Disabled);
+
+			return Task.CompletedTask;
+		}
+
+		// MFA.
+		public Task UseMfaEnabled()
+		{
+			AnalyticsTriggers.FireEvent(
+				AnalyticsCategory.Client,
+				AnalyticsAction.ClientUserMfa,
+				AnalyticsLabel.Enabled);
+
+			return Task.CompletedTask;
+		}
+
+		public Task UseMfaDisabled()
+		{
+			AnalyticsTriggers.FireEvent(
+				AnalyticsCategory.Client,
+				AnalyticsAction.ClientUserMfa,
+				AnalyticsLabel.Disabled);
+
+			return Task.CompletedTask;
+		}
+	}
+}

@@ -1,0 +1,122 @@
+using Melranex.Communication.Ipc.Annotations;
+using EvriLix.Core.Analytics;
+using EvriLix.Core.Analytics.Enums;
+using EvriLix.Core.Topics.UserOnboarding;
+using System.Threading.Tasks;
+
+namespace EvriLix.Analytics.Services.Topics.UserOnboarding
+{
+    /// <summary>
+    /// Onboarding screen events, all under the Signup category with no tracker events.
+    /// </summary>
+    [GRpcService]
+    public class UserOnboardingEventsService : IUserOnboardingEventsService
+    {
+        public Task SkipOnboardingScreenAction(string popupName)
+        {
+            AnalyticsTriggers.FireEvent(AnalyticsCategory.Signup, AnalyticsAction.SkipAction, popupName);
+            return Task.CompletedTask;
+        }
+
+        /// <summary>
+        /// Reuses the welcome-screen label that GetLabel returns for onboarding started from the
+        /// welcome screen.
+        /// </summary>
+        public Task SkipOnboardingScreenActionIntro()
+        {
+            AnalyticsTriggers.FireEvent(AnalyticsCategory.Signup, AnalyticsAction.SkipAction, AnalyticsLabel.OnboardingFromWelcomeScreen);
+            return Task.CompletedTask;
+        }
+
+        /// <summary>
+        /// Finishing the onboarding flow is reported as the CreateLocker action.
+        /// </summary>
+        public Task DoneOnboardingFlowClickAction()
+        {
+            AnalyticsTriggers.FireEvent(AnalyticsCategory.Signup, AnalyticsAction.CreateLocker);
+            return Task.CompletedTask;
+        }
+
+        public Task RecoveryKeyScreen()
+        {
+            AnalyticsTriggers.FireEvent(AnalyticsCategory.Signup, AnalyticsAction.RecoveryKeyScreen);
+            return Task.CompletedTask;
+        }
+
+        public Task RecoveryKeyCopy()
+        {
+            AnalyticsTriggers.FireEvent(AnalyticsCategory.Signup, AnalyticsAction.RecoveryKeyCopy);
+            return Task.CompletedTask;
+        }
+
+        public Task WelcomeScreenDisplayed()
+        {
+            AnalyticsTriggers.FireEvent(AnalyticsCategory.Signup, AnalyticsAction.WelcomeScreenDisplayed);
+            return Task.CompletedTask;
+        }
+
+        public Task WelcomeScreenOnboardingStarted()
+        {
+            AnalyticsTriggers.FireEvent(AnalyticsCategory.Signup, AnalyticsAction.WelcomeScreenOnboardingStarted);
+            return Task.CompletedTask;
+        }
+
+        public Task WelcomeScreenOnboardingSkipped()
+        {
+            AnalyticsTriggers.FireEvent(AnalyticsCategory.Signup, AnalyticsAction.WelcomeScreenOnboardingSkipped);
+            return Task.CompletedTask;
+        }
+
+        /// <summary>
+        /// The label says which entry point started onboarding, and the popup name goes as the next
+        /// argument. The four methods below follow the same pattern.
+        /// </summary>
+        public Task OnboardingPopupDisplayed(string popupName, bool isFromWelcomeScreen)
+        {
+            var analyticsLabel = GetLabel(isFromWelcomeScreen);
+            AnalyticsTriggers.FireEvent(AnalyticsCategory.Signup, AnalyticsAction.OnboardingPopupDisplayed, analyticsLabel, popupName);
+            return Task.CompletedTask;
+        }
+
+        public Task OnboardingPopupActionDone(string popupName, bool isFromWelcomeScreen)
+        {
+            var analyticsLabel = GetLabel(isFromWelcomeScreen);
+            AnalyticsTriggers.FireEvent(AnalyticsCategory.Signup, AnalyticsAction.OnboardingPopupActionDone, analyticsLabel, popupName);
+            return Task.CompletedTask;
+        }
+
+        public Task OnboardingPopupSkipped(string popupName, bool isFromWelcomeScreen)
+        {
+            var analyticsLabel = GetLabel(isFromWelcomeScreen);
+            AnalyticsTriggers.FireEvent(AnalyticsCategory.Signup, AnalyticsAction.OnboardingPopupSkipped, analyticsLabel, popupName);
+            return Task.CompletedTask;
+        }
+
+        public Task OnboardingClosed(string popupName, bool isFromWelcomeScreen)
+        {
+            var analyticsLabel = GetLabel(isFromWelcomeScreen);
+            AnalyticsTriggers.FireEvent(AnalyticsCategory.Signup, AnalyticsAction.OnboardingClosed, analyticsLabel, popupName);
+            return Task.CompletedTask;
+        }
+
+        /// <summary>
+        /// Reported under the OnboardingDone action, not under a name matching the method.
+        /// </summary>
+        public Task OnboardingFinished(string popupName, bool isFromWelcomeScreen)
+        {
+            var analyticsLabel = GetLabel(isFromWelcomeScreen);
+            AnalyticsTriggers.FireEvent(AnalyticsCategory.Signup, AnalyticsAction.OnboardingDone, analyticsLabel, popupName);
+            return Task.CompletedTask;
+        }
+
+        /// <summary>
+        /// Any value other than true gives the standard onboarding label.
+        /// </summary>
+        private AnalyticsLabel GetLabel(bool isFromWelcomeScreen)
+        {
+            return isFromWelcomeScreen
+                ? AnalyticsLabel.OnboardingFromWelcomeScreen
+                : AnalyticsLabel.OnboardingStandard;
+        }
+    }
+}

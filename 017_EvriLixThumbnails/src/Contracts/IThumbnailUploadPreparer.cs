@@ -1,0 +1,19 @@
+using EvriLix.Shared.Data.Models;
+using EvriLix.Shared.Data.Models.CloudStorage;
+using EvriLix.Shared.Data.Models.Thumbnails;
+
+namespace EvriLix.Thumbnails.Contracts;
+
+/// <summary>
+/// Prepares thumbnails for upload.
+/// </summary>
+internal interface IThumbnailUploadPreparer
+{
+    /// <summary>
+    /// Get thumbnails and their upload url for a locker.
+    /// </summary>
+    Task<(LegacyFileThumbnail Thumbnail, FileUploadUrls Url)[]?> GetThumbnailsToMigrate(
+        Locker locker,
+        CancellationToken cancellationToken
+    );
+}

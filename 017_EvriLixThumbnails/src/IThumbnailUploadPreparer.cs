@@ -1,0 +1,11 @@
+using EvriLix.Shared.Data;
+
+namespace EvriLix.Thumbnails;
+
+internal interface IThumbnailUploadPreparer
+{
+    /// <summary>
+    /// Pairs each thumbnail to migrate with the upload URLs it will be sent to.
+    /// </summary>
+    Task<(LegacyFileThumbnail, FileUploadUrls)[]> GetThumbnailsToMigrate(Locker locker, CancellationToken cancellationToken);
+}

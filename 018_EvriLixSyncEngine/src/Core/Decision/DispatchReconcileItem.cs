@@ -1,0 +1,8 @@
+using EvriLix.Shared.Data.Models.FileSystem;
+
+namespace EvriLix.SyncEngine.Core.Decision;
+
+/// <inheritdoc cref="DispatchedOperation"/>
+/// <param name="FileId">The file identifier used by the platform layer to
+/// locate the target entry.</param>
+internal sealed record DispatchReconcileItem(FileId FileId) : DispatchedOperation();

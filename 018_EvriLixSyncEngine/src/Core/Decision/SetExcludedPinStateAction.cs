@@ -1,0 +1,8 @@
+using EvriLix.Shared.Data.Models.FileSystem;
+
+namespace EvriLix.SyncEngine.Core.Decision;
+
+/// <summary>
+/// Decision to mark the file as excluded; unlike SetPinStateAction, it carries no pin state value.
+/// </summary>
+internal sealed record SetExcludedPinStateAction(FileId FileId) : InlineAction;

@@ -1,0 +1,13 @@
+using System.Runtime.InteropServices;
+
+namespace melranex.locker.bindings;
+
+/// <summary>
+/// Opaque 16-byte native value; Size must match the native layout.
+/// </summary>
+[global::System.Runtime.CompilerServices.NativeCppClass]
+[global::System.Runtime.InteropServices.StructLayout(global::System.Runtime.InteropServices.LayoutKind.Sequential, Size=16)]
+internal unsafe struct AppLocked
+{
+    long _storage;
+}

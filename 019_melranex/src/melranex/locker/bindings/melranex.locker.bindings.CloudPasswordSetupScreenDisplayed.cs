@@ -1,0 +1,13 @@
+using System.Runtime.InteropServices;
+
+namespace melranex.locker.bindings;
+
+/// <summary>
+/// Opaque 120-byte native value; the single long does not set its size.
+/// </summary>
+[global::System.Runtime.CompilerServices.NativeCppClass]
+[global::System.Runtime.InteropServices.StructLayout(global::System.Runtime.InteropServices.LayoutKind.Sequential, Size=120)]
+internal unsafe struct CloudPasswordSetupScreenDisplayed
+{
+    long _storage;
+}

@@ -1,0 +1,19 @@
+namespace EvriLix.Shared.Data
+{
+    /// <summary>
+    /// Implicit numbering from 0; inserting a member shifts every later value.
+    /// </summary>
+    public enum AnalyticsEvent
+    {
+        AppOpen,
+        ScreenView,
+        FileUploadStart,
+        FileUploadComplete,
+        FileUploadFail,
+        FileDownloadStart,
+        FileDownloadComplete,
+        FileDownloadFail,
+        CloudPasswordCreate,
+        UnlockSuccessful
+    }
+}

@@ -1,0 +1,8 @@
+using MediatR;
+
+namespace EvriLix.Shared.Data;
+
+/// <summary>
+/// Marker sent when a newer version is found.
+/// </summary>
+public class AppUpdateFoundMessage : INotification { }

@@ -1,0 +1,20 @@
+namespace EvriLix.Shared.Data
+{
+    /// <summary>
+    /// Numbering differs from ActivityCallbackType (FetchData is 0 here, 1 there), so convert by
+    /// name, not by cast.
+    /// </summary>
+    public enum CallbackType
+    {
+        FetchData,
+        CancelFetchData,
+        Dehydrate,
+        Rename,
+        RenameCompletion,
+        Delete,
+        DeleteCompletion,
+        FileClose,
+        FileOpen,
+        ValidateData
+    }
+}

@@ -1,0 +1,8 @@
+using MediatR;
+
+namespace EvriLix.Shared.Data;
+
+/// <summary>
+/// Asks the application to close.
+/// </summary>
+public class CloseApplicationMessage : INotification { }

@@ -1,0 +1,14 @@
+namespace EvriLix.Shared.Data
+{
+    public enum ExceptionSeverity
+    {
+        /// <summary>
+        /// Members rise in severity, so severity &gt;= Warning selects Warning, Error and Critical.
+        /// </summary>
+        Debug,
+        Info,
+        Warning,
+        Error,
+        Critical,
+    }
+}

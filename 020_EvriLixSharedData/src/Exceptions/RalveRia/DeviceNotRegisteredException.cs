@@ -1,0 +1,9 @@
+using EvriLix.Shared.Data.Enums.V4;
+
+namespace EvriLix.Shared.Data.Exceptions.RalveRia;
+
+/// <summary>
+/// The device has not been registered.
+/// </summary>
+public class DeviceNotRegisteredException(string message)
+    : RalveRiaException(message, RalveRiaErrorCode.DeviceNotRegistered);

@@ -1,0 +1,40 @@
+using System;
+
+namespace EvriLix.Shared.Data
+{
+    /// <summary>
+    /// Bit positions follow the Windows FILE_ATTRIBUTE values, so a native attribute word can be
+    /// cast directly.
+    /// </summary>
+    [Flags]
+    public enum FileAttributesEx
+    {
+        None = 0,
+
+        ReadOnly = 1 << 0,
+        Hidden = 1 << 1,
+        System = 1 << 2,
+        Directory = 1 << 4,
+        Archive = 1 << 5,
+        Device = 1 << 6,
+        Normal = 1 << 7,
+        Temporary = 1 << 8,
+        SparseFile = 1 << 9,
+        ReparsePoint = 1 << 10,
+        Compressed = 1 << 11,
+        Offline = 1 << 12,
+        NotContentIndexed = 1 << 13,
+        Encrypted = 1 << 14,
+        IntegrityStream = 1 << 15,
+        Virtual = 1 << 16,
+        NoScrubData = 1 << 17,
+        EA = 1 << 18,
+        Pinned = 1 << 19,
+        Unpinned = 1 << 20,
+        /// <summary>
+        /// Shares bit 18 with EA, as in Windows; ToString and HasFlag cannot tell the two apart.
+        /// </summary>
+        RecallOnOpen = 1 << 18,
+        RecallOnDataAccess = 1 << 22,
+    }
+}

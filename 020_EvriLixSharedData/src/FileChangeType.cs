@@ -1,0 +1,12 @@
+namespace EvriLix.Shared.Data;
+
+public enum FileChangeType
+{
+    /// <summary>
+    /// Same order as the first four FileWatcherEventType members.
+    /// </summary>
+    Added,
+    Updated,
+    Renamed,
+    Deleted
+}

@@ -1,0 +1,19 @@
+using System;
+
+namespace EvriLix.Shared.Data;
+
+/// <summary>
+/// Options of a pin operation, matching the CF_SET_PIN_FLAGS values.
+/// </summary>
+/// <see href="https://learn.microsoft.com/en-us/windows/win32/api/cfapi/ne-cfapi-cf_set_pin_flags"/>
+[Flags]
+public enum FilePinFlags
+{
+    /// <summary>
+    /// Combine with |, e.g. Recurse | RecurseStopOnError is 0x5.
+    /// </summary>
+    None = 0,
+    Recurse = 0x1,
+    RecurseOnly = 0x2,
+    RecurseStopOnError = 0x4,
+}

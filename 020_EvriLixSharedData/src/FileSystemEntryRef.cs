@@ -1,0 +1,14 @@
+namespace EvriLix.Shared.Data;
+
+/// <summary>
+/// Ref struct lives on the stack only and cannot be stored in fields of classes or boxed; FileId
+/// holds raw bytes for the span cast.
+/// </summary>
+public readonly ref struct FileSystemEntryRef
+{
+    public ReadOnlySpan<char> Name { get; }
+    public readonly ref FileAttributesEx Attributes;
+    public readonly ref long Length;
+    public ReadOnlySpan<byte> FileId { get; }
+    public readonly ref uint ReparsePointTag;
+}

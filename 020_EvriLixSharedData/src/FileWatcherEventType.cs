@@ -1,0 +1,15 @@
+namespace EvriLix.Shared.Data
+{
+    public enum FileWatcherEventType
+    {
+        Added,
+        Updated,
+        Renamed,
+        Deleted,
+        /// <summary>
+        /// The only member without a FileChangeType counterpart, so a cast-based mapping must
+        /// handle it separately.
+        /// </summary>
+        BufferOverflow
+    }
+}

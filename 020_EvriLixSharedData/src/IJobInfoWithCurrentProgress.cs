@@ -1,0 +1,9 @@
+namespace EvriLix.Shared.Data;
+
+public interface IJobInfoWithCurrentProgress
+{
+    /// <summary>
+    /// Range and unit are left to implementers.
+    /// </summary>
+    double CurrentProgress { get; }
+}

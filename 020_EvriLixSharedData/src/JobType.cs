@@ -1,0 +1,16 @@
+namespace EvriLix.Shared.Data;
+
+public enum JobType
+{
+    /// <summary>
+    /// Implicit numbering; inserting a member shifts every later value.
+    /// </summary>
+    Upload,
+    Update,
+    Rename,
+    Delete,
+    Download,
+    CreateLocker,
+    DeleteLocker,
+    RenameLocker
+}

@@ -1,0 +1,8 @@
+using MediatR;
+
+namespace EvriLix.Shared.Data;
+
+/// <summary>
+/// Marker sent when sign-out begins.
+/// </summary>
+public class LogoutChainStartedMessage : INotification { }

@@ -1,0 +1,8 @@
+using MediatR;
+
+namespace EvriLix.Shared.Data.Messages;
+
+/// <summary>
+/// Asks the application to shut down; carries no data.
+/// </summary>
+public class CloseApplicationMessage : INotification;

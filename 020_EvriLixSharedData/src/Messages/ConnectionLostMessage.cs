@@ -1,0 +1,8 @@
+using MediatR;
+
+namespace EvriLix.Shared.Data.Messages;
+
+/// <summary>
+/// Notification with no payload; handlers learn only that connection dropped.
+/// </summary>
+public class ConnectionLostMessage : INotification;

@@ -1,0 +1,8 @@
+using MediatR;
+
+namespace EvriLix.Shared.Data.Messages.Update.Background;
+
+/// <summary>
+/// Published when a background update has finished.
+/// </summary>
+public class BackgroundUpdateFinishedMessage : INotification { }

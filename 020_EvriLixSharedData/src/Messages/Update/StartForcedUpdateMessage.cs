@@ -1,0 +1,8 @@
+using MediatR;
+
+namespace EvriLix.Shared.Data.Messages.Update;
+
+/// <summary>
+/// Starts an update that the user cannot postpone.
+/// </summary>
+public class StartForcedUpdateMessage : INotification;

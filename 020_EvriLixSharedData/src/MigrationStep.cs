@@ -1,0 +1,13 @@
+namespace EvriLix.Shared.Data;
+
+/// <summary>
+/// Values run from 0 in declaration order; reordering changes the number each step stands for.
+/// </summary>
+public enum MigrationStep
+{
+  RemoteMigration,
+  LocalMigration,
+  Completed,
+  Error,
+  LocalMigrationError
+}

@@ -1,0 +1,14 @@
+namespace EvriLix.Shared.Data;
+
+/// <summary>
+/// Values run from 0 in declaration order; reordering changes the stored number.
+/// </summary>
+public enum NotificationCategory
+{
+  ShareReceived,
+  ShareRoleChanged,
+  FileConflict,
+  FilesRecovered,
+  FileSyncBlocked,
+  DebugTest
+}

@@ -1,0 +1,17 @@
+namespace EvriLix.Shared.Data;
+
+/// <summary>
+/// Created is 0, so a default value reads as Created.
+/// </summary>
+public enum OperationStatus
+{
+  Created,
+  Waiting,
+  Running,
+  Failed,
+  Successful,
+  Cancelled,
+  Aborted,
+  RetryScheduled,
+  NoOp
+}

@@ -1,0 +1,13 @@
+namespace EvriLix.Shared.Data;
+
+/// <summary>
+/// Numbers are explicit, so reordering the declarations keeps each role's value.
+/// </summary>
+public enum Permissions
+{
+  None = 0,
+  Owner = 1,
+  Editor = 2,
+  Viewer = 3,
+  Dropper = 4
+}

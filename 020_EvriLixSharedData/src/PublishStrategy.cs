@@ -1,0 +1,12 @@
+namespace EvriLix.Shared.Data;
+
+/// <summary>
+/// Values run from 0 in declaration order; ParallelNoWait is the default.
+/// </summary>
+public enum PublishStrategy
+{
+  ParallelNoWait,
+  ParallelWhenAll,
+  AsyncNoWait,
+  AsyncWhenAll
+}

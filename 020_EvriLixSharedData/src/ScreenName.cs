@@ -1,0 +1,11 @@
+namespace EvriLix.Shared.Data;
+
+/// <summary>
+/// Values run from 0 in declaration order; CloudStorageSetup is the default.
+/// </summary>
+public enum ScreenName
+{
+  CloudStorageSetup,
+  Unlock,
+  ActivityScreen
+}

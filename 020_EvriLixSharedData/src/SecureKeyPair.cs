@@ -1,0 +1,24 @@
+using MelranexSecurity.SecureData;
+
+namespace EvriLix.Shared.Data;
+
+/// <summary>
+/// Holds a decrypted private key; disposing the pair disposes that key.
+/// </summary>
+public sealed class SecureKeyPair : IDisposable
+{
+    public SecureKeyPair(byte[] publicKey, SecureValue privateKey)
+    {
+        // Null arguments are rejected so Dispose can call the key without a check.
+        PublicKey = publicKey ?? throw new ArgumentNullException(nameof(publicKey));
+        PrivateKey = privateKey ?? throw new ArgumentNullException(nameof(privateKey));
+    }
+
+    public byte[] PublicKey { get; }
+    public SecureValue PrivateKey { get; }
+
+    public void Dispose()
+    {
+        PrivateKey.Dispose();
+    }
+}

@@ -1,0 +1,9 @@
+namespace EvriLix.Shared.Data;
+
+/// <summary>
+/// KeyPair is a plain field, so a default instance holds a default KeyPair.
+/// </summary>
+public struct SuccessWithIdentity
+{
+  public UserKeyPair KeyPair;
+}

@@ -1,0 +1,12 @@
+namespace EvriLix.Shared.Data;
+
+/// <summary>
+/// Stopped is 0, so a default value reads as Stopped.
+/// </summary>
+public enum SyncEngineStatus
+{
+  Stopped,
+  Running,
+  Paused,
+  PausedOffline
+}

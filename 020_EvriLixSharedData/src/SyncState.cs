@@ -1,0 +1,15 @@
+namespace EvriLix.Shared.Data;
+
+/// <summary>
+/// JobsInProgress is 0, so a default value reads as JobsInProgress.
+/// </summary>
+public enum SyncState
+{
+  JobsInProgress,
+  Reconciling,
+  LostConnection,
+  Paused,
+  Error,
+  OperationsInProgress,
+  CacheUpdating
+}

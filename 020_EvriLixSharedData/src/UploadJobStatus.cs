@@ -1,0 +1,12 @@
+namespace EvriLix.Shared.Data;
+
+/// <summary>
+/// None is 0, so a default value means no job status.
+/// </summary>
+public enum UploadJobStatus
+{
+  None,
+  Expired,
+  ReceivedUrls,
+  CompletedUpload
+}

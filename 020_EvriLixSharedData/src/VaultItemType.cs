@@ -1,0 +1,12 @@
+namespace EvriLix.Shared.Data;
+
+/// <summary>
+/// Values run from 0 in declaration order; reordering changes the stored number.
+/// </summary>
+public enum VaultItemType
+{
+  LockerProperties,
+  FileTree,
+  Options,
+  RequestFilesProperties
+}

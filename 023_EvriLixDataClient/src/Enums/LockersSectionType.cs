@@ -1,0 +1,11 @@
+namespace EvriLix.Data.Client.Enums
+{
+    /// <summary>
+    /// List section a locker appears in.
+    /// </summary>
+    public enum LockersSectionType
+    {
+        Main,
+        SharedWithMe
+    }
+}

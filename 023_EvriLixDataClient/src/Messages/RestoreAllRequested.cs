@@ -1,0 +1,12 @@
+namespace EvriLix.Data.Client.Messages
+{
+    /// <summary>
+    /// Marker message with no data, requesting a restore of every item.
+    /// </summary>
+    public class RestoreAllRequested
+    {
+        public RestoreAllRequested()
+        {
+        }
+    }
+}

@@ -1,0 +1,14 @@
+using System.Windows.Controls;
+
+namespace EvriLix.UI.ActivityList.Views.Tabs;
+
+public partial class OpenFilesTabView : UserControl
+{
+    /// <summary>
+    /// Code-behind only loads the XAML; behaviour comes from bindings.
+    /// </summary>
+    public OpenFilesTabView()
+    {
+        InitializeComponent();
+    }
+}

@@ -1,0 +1,13 @@
+using System.Windows;
+using System.Windows.Controls;
+
+namespace EvriLix.UI;
+
+public partial class CertificateExpiredView : UserControl {
+    /// <summary>
+    /// Has no code-behind logic; the screen comes from XAML and its view model.
+    /// </summary>
+    public CertificateExpiredView() {
+        InitializeComponent();
+    }
+}

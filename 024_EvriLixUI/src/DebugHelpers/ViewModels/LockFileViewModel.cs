@@ -1,0 +1,166 @@
+using System.Collections.ObjectModel;
+using System.Diagnostics;
+using System.IO;
+using CommunityToolkit.Mvvm.ComponentModel;
+using CommunityToolkit.Mvvm.Input;
+using EvriLix.Shared.Contracts.CloudFilter;
+using EvriLix.Shared.Data.Enums.FileSystem;
+using EvriLix.UI.Core;
+using WinRT.Interop;
+using Application = System.Windows.Application;
+using MessageBox = System.Windows.MessageBox;
+using MessageBoxButton = System.Windows.MessageBoxButton;
+using MessageBoxImage = System.Windows.MessageBoxImage;
+
+namespace EvriLix.UI.DebugHelpers.ViewModels;
+
+public partial class LockFileViewModel(ISyncRootPathProvider pathProvider) : BaseViewModel
+{
+    public Array FileShareValues => Enum.GetValues(typeof(FileShare));
+
+    public Array DesiredAccessValues => Enum.GetValues(typeof(DesiredAccess));
+
+    [ObservableProperty]
+    private FileShare _fileShare;
+
+    [ObservableProperty]
+    private string _filePath = "";
+
+    [ObservableProperty]
+    private DesiredAccess _desiredAccess = DesiredAccess.None;
+
+    public record LockedFile
+    {
+        public required string Path { get; init; }
+
+        public required FileShare Share { get; init; }
+
+        public required DesiredAccess Access { get; init; }
+
+        public required Process Process { get; init; }
+    }
+
+    public ObservableCollection<LockedFile> LockedFiles { get; } = new();
+
+    [RelayCommand]
+    public async Task Loaded()
+    {
+        FilePath = pathProvider.GetRootPath();
+    }
+
+    [RelayCommand]
+    public async Task Closed()
+    {
+        // Closing the view kills every holder process, so no locks outlive the tool window.
+        await UnlockAll();
+    }
+
+    [RelayCommand]
+    public async Task ShowFilePicker()
+    {
+        var picker = new Windows.Storage.Pickers.FileOpenPicker()
+        {
+            ViewMode = Windows.Storage.Pickers.PickerViewMode.List,
+            SuggestedStartLocation = Windows.Storage.Pickers.PickerLocationId.Desktop,
+            FileTypeFilter = { "*" }
+        };
+
+        nint windowHandle = new System.Windows.Interop.WindowInteropHelper(Application.Current.MainWindow).Handle;
+        InitializeWithWindow.Initialize(picker, windowHandle);
+
+        var files = await picker.PickMultipleFilesAsync();
+        FilePath = string.Join(Path.PathSeparator, files.Select(f => f.Path));
+    }
+
+    [RelayCommand]
+    public async Task Lock()
+    {
+        try
+        {
+            // Each entry of FilePath, split on the platform path separator (';' on Windows), gets
+            // its own PowerShell process, so picking three files starts three lock holders.
+            foreach (string path in FilePath.Split(Path.PathSeparator))
+            {
+                // The child holds the file open until Read-Host returns; stdin is never written
+                // and not redirected, so the handle stays open until the process is killed. Single
+                // quotes are doubled because the path sits inside a PowerShell single-quoted
+                // string.
+                var ps = Process.Start(new ProcessStartInfo
+                {
+                    FileName = "powershell.exe",
+                    Arguments =
+                        $"-Command \"[System.IO.File]::Open('{path.Replace("'", "''")}', 'Open', 'ReadWrite', '{FileShare}'); Read-Host\"",
+                    CreateNoWindow = true,
+                    UseShellExecute = false,
+                    RedirectStandardOutput = true,
+                });
+
+                ArgumentNullException.ThrowIfNull(ps, nameof(ps));
+
+                // HasExited is checked right after start, so a child that fails a moment later
+                // still gets listed as locked.
+                if (ps.HasExited) // crashed
+                {
+                    // Output is redirected only so that a child that has already ended can show
+                    // why it failed.
+                    MessageBox.Show(ps.StandardOutput.ReadToEnd(), "Failed to lock", MessageBoxButton.OK,
+                        MessageBoxImage.Error);
+                }
+                else
+                {
+                    var file = new LockedFile
+                    {
+                        Path = path,
+                        Access = DesiredAccess,
+                        Share = FileShare,
+                        Process = ps,
+                    };
+
+                    LockedFiles.Add(file);
+                }
+            }
+        }
+        catch (Exception e)
+        {
+            MessageBox.Show(e.ToString(), "Failed to lock", MessageBoxButton.OK, MessageBoxImage.Error);
+        }
+    }
+
+    [RelayCommand]
+    public async Task UnlockAll()
+    {
+        try
+        {
+            foreach (var file in LockedFiles)
+            {
+                // If Kill throws on one entry, the loop stops and the list is not cleared, so
+                // later entries remain listed and still running.
+                file.Process.Kill();
+                file.Process.Dispose();
+            }
+
+            LockedFiles.Clear();
+        }
+        catch (Exception e)
+        {
+            MessageBox.Show(e.ToString(), "Failed to unlock all", MessageBoxButton.OK, MessageBoxImage.Error);
+        }
+    }
+
+    [RelayCommand]
+    public async Task Unlock(LockedFile file)
+    {
+        try
+        {
+            // The entry is removed before Kill, so it leaves the list even when killing its
+            // process fails.
+            LockedFiles.Remove(file);
+            file.Process.Kill();
+            file.Process.Dispose();
+        }
+        catch (Exception e)
+        {
+            MessageBox.Show(e.ToString(), "Failed to unlock", MessageBoxButton.OK, MessageBoxImage.Error);
+        }
+    }
+}

@@ -1,0 +1,11 @@
+namespace EvriLix.UI.Dialogs.ViewModels;
+
+/// <summary>
+/// Tab positions in the reset dialog; each value must match the tab order in the view.
+/// </summary>
+internal static class ResetMasterKeyDialogTabIndexes
+{
+    public const int RecoveryKeyInput = 0;
+    public const int NewMasterKey = 1;
+    public const int Success = 2;
+}

@@ -1,0 +1,14 @@
+using System.Windows.Controls;
+
+namespace EvriLix.UI;
+
+public partial class ForcedUpdateRequiredView : UserControl
+{
+    /// <summary>
+    /// The view has no code-behind logic beyond loading its XAML.
+    /// </summary>
+    public ForcedUpdateRequiredView()
+    {
+        InitializeComponent();
+    }
+}

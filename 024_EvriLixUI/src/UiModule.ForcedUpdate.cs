@@ -1,0 +1,7 @@
+using Autofac;
+
+namespace EvriLix.UI;
+
+public partial class UiModule
+{
+}

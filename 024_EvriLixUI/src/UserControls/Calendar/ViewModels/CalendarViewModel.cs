@@ -1,0 +1,131 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Linq;
+using System.Windows.Input;
+using CommunityToolkit.Mvvm.ComponentModel;
+using CommunityToolkit.Mvvm.Input;
+
+namespace EvriLix.UI.UserControls.Calendar.ViewModels;
+
+public partial class CalendarViewModel : EvriLix.UI.Core.BaseViewModel
+{
+    private DateTime _currentViewDate = DateTime.Today;
+
+    [ObservableProperty]
+    private DateTime _selectedDate;
+
+    [ObservableProperty]
+    private CalendarDropdownItemViewModel _selectedMonth;
+
+    [ObservableProperty]
+    private CalendarDropdownItemViewModel _selectedYear;
+
+    public ObservableCollection<CalendarDayViewModel> Days { get; } = [];
+
+    public List<CalendarDropdownItemViewModel> Months { get; }
+    public List<CalendarDropdownItemViewModel> Years { get; }
+
+    public ICommand PrevMonthCommand { get; }
+    public ICommand NextMonthCommand { get; }
+    public ICommand SelectDayCommand { get; }
+
+    public CalendarViewModel()
+    {
+        // MonthNames has a thirteenth, empty entry in most cultures; dropping empties keeps the
+        // index plus one equal to the month number.
+        this.Months = System.Globalization.DateTimeFormatInfo.CurrentInfo.MonthNames.Where<string>((Func<string, bool>) (m => !string.IsNullOrEmpty(m))).Select<string, CalendarDropdownItemViewModel>((Func<string, int, CalendarDropdownItemViewModel>) ((name, index) => new CalendarDropdownItemViewModel(name, index + 1))).ToList<CalendarDropdownItemViewModel>();
+        var year = DateTime.Today.Year;
+        // Offers this year and the next four; earlier or later years are added on demand in
+        // UpdateViewDate.
+        this.Years = Enumerable.Range(year, 5).Select(y => new CalendarDropdownItemViewModel(y.ToString(), y)).ToList();
+        this.OnPropertyChanged("Months");
+        this.OnPropertyChanged("Years");
+        this.PrevMonthCommand = new RelayCommand((Action) (() => this.UpdateViewDate(this._currentViewDate.AddMonths(-1))));
+        this.NextMonthCommand = new RelayCommand((Action) (() => this.UpdateViewDate(this._currentViewDate.AddMonths(1))));
+        this.SelectDayCommand = new RelayCommand<CalendarDayViewModel>(this.SelectDay);
+        // Setting SelectedMonth and SelectedYear here fires their change handlers, which call
+        // UpdateViewDate again; the repeat lands on the first of the same month.
+        this.UpdateViewDate(this._currentViewDate);
+    }
+
+    private void UpdateViewDate(DateTime newDate)
+    {
+        this._currentViewDate = newDate;
+        var calendarDropdownItemViewModel1 = this.Months.FirstOrDefault<CalendarDropdownItemViewModel>((Func<CalendarDropdownItemViewModel, bool>) (m => m.Value == this._currentViewDate.Month));
+        this.SelectedMonth = calendarDropdownItemViewModel1;
+        var calendarDropdownItemViewModel2 = this.Years.FirstOrDefault<CalendarDropdownItemViewModel>((Func<CalendarDropdownItemViewModel, bool>) (y => y.Value == this._currentViewDate.Year));
+        // Navigating beyond the listed years adds the year and keeps the list sorted so the
+        // dropdown can still show it.
+        if (calendarDropdownItemViewModel2 == null)
+        {
+            calendarDropdownItemViewModel2 = new CalendarDropdownItemViewModel(this._currentViewDate.Year.ToString(), this._currentViewDate.Year);
+            this.Years.Add(calendarDropdownItemViewModel2);
+            this.Years.Sort((Comparison<CalendarDropdownItemViewModel>) ((a, b) => a.Value.CompareTo(b.Value)));
+            this.OnPropertyChanged("Years");
+        }
+        this.SelectedYear = calendarDropdownItemViewModel2;
+        this.GenerateDays();
+    }
+
+    private void GenerateDays()
+    {
+        this.Days.Clear();
+        var dateTime1 = new DateTime(this._currentViewDate.Year, this._currentViewDate.Month, 1);
+        var num1 = DateTime.DaysInMonth(this._currentViewDate.Year, this._currentViewDate.Month);
+        // Shifts DayOfWeek so Monday is 0 and Sunday 6, making weeks start on Monday.
+        var num2 = ((int) dateTime1.DayOfWeek + 6) % 7;
+        var dateTime2 = dateTime1.AddDays((double) -num2);
+        // Six rows only when the lead days plus the month exceed 35 cells; e.g. 31 days starting
+        // on Saturday (offset 5) gives 36, so 42 cells.
+        var num3 = (num2 + num1 > 35 ? 6 : 5) * 7;
+        for (var index = 0; index < num3; ++index)
+        {
+            var dateTime3 = dateTime2.AddDays((double) index);
+            var isCurrentMonth = dateTime3.Month == this._currentViewDate.Month;
+            var day = new CalendarDayViewModel(dateTime3, isCurrentMonth, this.SelectDayCommand)
+            {
+                IsSelected = dateTime3.Date == this.SelectedDate.Date
+            };
+            this.Days.Add(day);
+        }
+    }
+
+    private void SelectDay(CalendarDayViewModel day)
+    {
+        if (day == null)
+            return;
+        this.SelectedDate = day.Date;
+        // Picking a greyed day from the neighbouring month moves the view to that month.
+        if (day.IsCurrentMonth)
+            return;
+        this.UpdateViewDate(new DateTime(day.Date.Year, day.Date.Month, 1));
+    }
+
+    private void UpdateSelectedVisuals()
+    {
+        foreach (var day in this.Days)
+        {
+            var date1 = day.Date;
+            var dateTime = this.SelectedDate;
+            var date2 = dateTime.Date;
+            day.IsSelected = date1 == date2;
+        }
+    }
+
+    partial void OnSelectedDateChanged(DateTime value) => this.UpdateSelectedVisuals();
+
+    partial void OnSelectedMonthChanged(CalendarDropdownItemViewModel value)
+    {
+        if (value == null)
+            return;
+        this.UpdateViewDate(new DateTime(this._currentViewDate.Year, value.Value, 1));
+    }
+
+    partial void OnSelectedYearChanged(CalendarDropdownItemViewModel value)
+    {
+        if (value == null)
+            return;
+        this.UpdateViewDate(new DateTime(value.Value, this._currentViewDate.Month, 1));
+    }
+}

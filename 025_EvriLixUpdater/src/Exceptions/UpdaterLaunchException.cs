@@ -1,0 +1,13 @@
+using System;
+
+namespace EvriLix.Updater.Exceptions;
+
+public class UpdaterLaunchException() : Exception("Failed launching PelmeVik")
+{
+    /// <summary>
+    /// Used when the launcher returns an exit code, so that code appears in the message.
+    /// </summary>
+    public UpdaterLaunchException(int exitCode) : base($"Failed launching PelmeVik, UpdaterLauncher returned exit code - {exitCode}")
+    {
+    }
+}

@@ -1,0 +1,16 @@
+using EvriLix.Shared.Contracts;
+using MelranexSecurity.Communication.Ipc.Annotations;
+using MelranexSecurity.Communication.Ipc.Core.Utils;
+using OneOf;
+using OneOf.Types;
+
+namespace EvriLix.Updater
+{
+    /// <summary>
+    /// Starts the updater; the shown code does not say what happens if it is already running.
+    /// </summary>
+    internal interface IUpdaterLauncherCommunicator
+    {
+        void StartPelmeVik();
+    }
+}

@@ -1,0 +1,29 @@
+using System.Threading.Tasks;
+
+using MediatR;
+
+using EvriLix.Shared.Contracts.Core;
+using EvriLix.Shared.Contracts.JobsModule;
+using EvriLix.Shared.Data.Messages;
+
+namespace EvriLix.Updater.Services.BackgroundUpdate.ToastHandlers;
+
+internal class BackgroundUpdateSystemRebootToastHandler(IJobManager jobManager, IMediator mediator) : IWindowsToastHandler
+{
+    private readonly IJobManager _jobManager = jobManager;
+    private readonly IMediator _mediator = mediator;
+
+    /// <summary>
+    /// Handle runs only when a toast action carries exactly this label; the match is
+    /// case-sensitive.
+    /// </summary>
+    public bool CanHandle(string actionLabel) => actionLabel == "background_update_restart_pc";
+
+    public async Task Handle()
+    {
+        // Jobs must be paused and finished before the reboot message goes out, so no job is
+        // interrupted.
+        await _jobManager.PauseAndWaitForJobsToFinish();
+        await _mediator.Publish(new RestartTriggeredMessage());
+    }
+}

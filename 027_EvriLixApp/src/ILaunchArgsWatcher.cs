@@ -1,0 +1,10 @@
+namespace EvriLix.App
+{
+	/// <summary>
+	/// Starts observing launch arguments.
+	/// </summary>
+	internal interface ILaunchArgsWatcher
+	{
+		void StartWatching();
+	}
+}

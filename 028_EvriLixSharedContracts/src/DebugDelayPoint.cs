@@ -1,0 +1,35 @@
+using R3;
+
+namespace EvriLix.Shared.Contracts;
+
+/// <summary>
+/// Named points where IDebugDelayService can insert an artificial delay to widen race windows in
+/// the sync pipeline.
+/// </summary>
+public enum DebugDelayPoint
+{
+    BeforeAddNode,
+    BeforeUpdateNode,
+    BeforeUploadData,
+    BeforeUpdateData,
+    AfterUploadBeforePlaceholderUpdate,
+    AfterUpdateBeforePlaceholderUpdate,
+    BeforeDownloadData,
+    BeforeDeleteNode,
+    BeforePlaceholderCreate,
+    BeforePlaceholderUpdate,
+    BeforeConvertToPlaceholder,
+    AfterMarkNode,
+    /// <summary>
+    /// Sits between two steps that must otherwise run back to back.
+    /// </summary>
+    BetweenStripAndConflictRename,
+    BeforeRemoteMigration,
+    MigrationBeforeConvertItem,
+    MigrationBeforeMarkNode,
+    MigrationBeforeInSyncEvaluation,
+    BeforeDirectoryScanItem,
+    BeforeRemoteJournalNotification,
+    BeforeDedupUnregister,
+    BeforeJournalBatchProcessing
+}

@@ -1,0 +1,9 @@
+namespace EvriLix.Shared.Contracts.Feedback;
+
+/// <summary>
+/// Sends a rating with its comment.
+/// </summary>
+public interface IFeedbackCommentFirestoreManager
+{
+    Task Submit(string rating, string comment);
+}

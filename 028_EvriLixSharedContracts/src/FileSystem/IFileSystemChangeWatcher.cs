@@ -1,0 +1,12 @@
+using EvriLix.Shared.Data.Models.FileSystem;
+
+namespace EvriLix.Shared.Contracts.FileSystem;
+
+/// <summary>
+/// Stop and start are paired around the whole sync root.
+/// </summary>
+public interface IFileSystemChangeWatcher
+{
+    void StartWatchingRoot();
+    void StopWatchingRoot();
+}

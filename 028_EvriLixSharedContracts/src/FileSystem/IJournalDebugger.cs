@@ -1,0 +1,9 @@
+namespace EvriLix.Shared.Contracts.FileSystem;
+
+/// <summary>
+/// Builds a graph of journal entries for diagnostics.
+/// </summary>
+public interface IJournalDebugger
+{
+    void CreateGraph();
+}

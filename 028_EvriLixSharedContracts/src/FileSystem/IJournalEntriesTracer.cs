@@ -1,0 +1,13 @@
+using EvriLix.Shared.Data.Models.FileSystem;
+
+namespace EvriLix.Shared.Contracts.FileSystem;
+
+/// <summary>
+/// Forget clears traced state so later traces start fresh.
+/// </summary>
+public interface IJournalEntriesTracer
+{
+    JournalChanges TraceChanges(FileId fileId, Usn usn);
+
+    void ForgetChanges();
+}

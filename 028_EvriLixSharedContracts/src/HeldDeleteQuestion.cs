@@ -1,0 +1,10 @@
+namespace EvriLix.Shared.Contracts;
+
+/// <summary>
+/// The reason a delete is held until the user gives consent.
+/// </summary>
+public enum HeldDeleteQuestion
+{
+    UnwitnessedAbsence = 0,
+    LargeDelete = 1
+}

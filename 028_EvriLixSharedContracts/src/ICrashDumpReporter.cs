@@ -1,0 +1,9 @@
+namespace EvriLix.Shared.Contracts;
+
+public interface ICrashDumpReporter
+{
+    /// <summary>
+    /// Reports crash dumps left over from earlier runs.
+    /// </summary>
+    void ReportPendingCrashDumps();
+}

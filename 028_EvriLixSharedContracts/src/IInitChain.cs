@@ -1,0 +1,9 @@
+namespace EvriLix.Shared.Contracts;
+
+/// <summary>
+/// Runs startup initialization and can be cancelled.
+/// </summary>
+public interface IInitChain
+{
+    Task Init(CancellationToken cancellationToken);
+}

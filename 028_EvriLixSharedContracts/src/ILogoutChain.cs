@@ -1,0 +1,9 @@
+namespace EvriLix.Shared.Contracts;
+
+/// <summary>
+/// Runs the logout sequence.
+/// </summary>
+public interface ILogoutChain
+{
+    Task Logout();
+}

@@ -1,0 +1,9 @@
+namespace EvriLix.Shared.Contracts;
+
+public interface IPlaceholdersUnpinner
+{
+    /// <summary>
+    /// Undoes pinning for the given path.
+    /// </summary>
+    void UnpinPlaceholder(string path);
+}

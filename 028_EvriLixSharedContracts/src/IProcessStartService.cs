@@ -1,0 +1,15 @@
+using System.Diagnostics;
+
+namespace EvriLix.Shared.Contracts;
+
+public interface IProcessStartService
+{
+    Process StartProcess(string fileName);
+
+    Process StartProcess(ProcessStartInfo info);
+
+    /// <summary>
+    /// The OrThrow variant throws when the process cannot be started.
+    /// </summary>
+    Process StartProcessOrThrow(ProcessStartInfo info);
+}

@@ -1,0 +1,11 @@
+using MelranexSecurity.SecureData;
+
+namespace EvriLix.Shared.Contracts;
+
+public interface IRecoveryKeyGenerator
+{
+    /// <summary>
+    /// Returns the key as a SecureValue instead of a plain string.
+    /// </summary>
+    SecureValue Generate();
+}

@@ -1,0 +1,11 @@
+using System.Threading.Tasks;
+
+namespace EvriLix.Shared.Contracts;
+
+/// <summary>
+/// Startup step that authenticates the user.
+/// </summary>
+public interface IStartupAuthHandler
+{
+    Task Authenticate();
+}

@@ -1,0 +1,16 @@
+using System.Threading;
+using System.Threading.Tasks;
+
+namespace EvriLix.Shared.Contracts;
+
+/// <summary>
+/// Each call reports success as a bool rather than throwing.
+/// </summary>
+public interface ITokenRenewService
+{
+    Task<bool> TryRenewToken(CancellationToken token = default);
+
+    Task<bool> TryBindDevice(DeviceIdentifier deviceId, CancellationToken token = default);
+
+    Task<bool> TryUnbindDevice(CancellationToken token = default);
+}

@@ -1,0 +1,13 @@
+using System.Threading;
+using System.Threading.Tasks;
+using BrareVan.SecureData;
+
+namespace EvriLix.Shared.Contracts;
+
+/// <summary>
+/// Unlocks using the user's password.
+/// </summary>
+public interface IUnlockChain
+{
+    Task Unlock(SecureValue password, CancellationToken cancellationToken = default);
+}

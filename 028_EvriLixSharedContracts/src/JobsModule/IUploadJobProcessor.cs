@@ -1,0 +1,11 @@
+using EvriLix.Shared.Data.Models.JobProcessing;
+
+namespace EvriLix.Shared.Contracts.JobsModule;
+
+/// <summary>
+/// Processes a single upload request and returns its result.
+/// </summary>
+public interface IUploadJobProcessor
+{
+    Task<RemoteNodeResult> ProcessRequest(AddNodeRequest request, CancellationToken ct);
+}

@@ -1,0 +1,13 @@
+namespace EvriLix.Shared.Contracts;
+
+/// <summary>
+/// Ordered from least to most severe.
+/// </summary>
+public enum LogMergerLevel
+{
+    Trace,
+    Debug,
+    Info,
+    Warn,
+    Error,
+}

@@ -1,0 +1,9 @@
+namespace EvriLix.Shared.Contracts.Migration;
+
+/// <summary>
+/// Runs the migration again only when it is needed.
+/// </summary>
+public interface IMigrationRetryService
+{
+    Task TryRunIfNeeded(CancellationToken cancellationToken);
+}

@@ -1,0 +1,12 @@
+using EvriLix.Shared.Data.Models.FileSystem;
+using R3;
+
+namespace EvriLix.Shared.Contracts.Reactive.Observable;
+
+public interface IFileAggregationResultSource
+{
+    /// <summary>
+    /// Stream of file aggregation results for subscribers to react to.
+    /// </summary>
+    Observable<FileAggregationResult> FileAggregationResultObservable { get; }
+}

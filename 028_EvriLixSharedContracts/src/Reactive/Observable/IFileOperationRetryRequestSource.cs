@@ -1,0 +1,12 @@
+using EvriLix.Shared.Data.Enums.FileSystem;
+using R3;
+
+namespace EvriLix.Shared.Contracts.Reactive.Observable;
+
+public interface IFileOperationRetryRequestSource
+{
+    /// <summary>
+    /// Emits batches of file operation requests that should be retried.
+    /// </summary>
+    Observable<FileOperationRequest[]> FileOperationRequestsObservable { get; }
+}

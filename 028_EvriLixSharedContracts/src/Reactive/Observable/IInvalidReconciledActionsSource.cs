@@ -1,0 +1,11 @@
+using R3;
+
+namespace EvriLix.Shared.Contracts.Reactive.Observable;
+
+public interface IInvalidReconciledActionsSource
+{
+    /// <summary>
+    /// Emits arrays of targets rather than single strings, unlike the forbidden actions source.
+    /// </summary>
+    Observable<string[]> ForbiddenActionsTargets { get; }
+}

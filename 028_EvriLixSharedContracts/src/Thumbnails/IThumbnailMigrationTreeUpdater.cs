@@ -1,0 +1,13 @@
+using EvriLix.Shared.Data.Models.Thumbnails;
+
+namespace EvriLix.Shared.Contracts.Thumbnails;
+
+public interface IThumbnailMigrationTreeUpdater
+{
+    /// <summary>
+    /// Both methods work per locker id.
+    /// </summary>
+    Task DeleteThumbnailBlobMetadata(Guid lockerId);
+
+    Task UpdateTreeThumbnails(Guid lockerId, IReadOnlyDictionary<Guid, ThumbnailMetadata> metadata);
+}

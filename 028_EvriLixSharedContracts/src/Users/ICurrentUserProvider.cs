@@ -1,0 +1,11 @@
+using EvriLix.Shared.Data.Models.Users;
+
+namespace EvriLix.Shared.Contracts.Users;
+
+public interface ICurrentUserProvider
+{
+    /// <summary>
+    /// The signed-in user.
+    /// </summary>
+    User User { get; }
+}

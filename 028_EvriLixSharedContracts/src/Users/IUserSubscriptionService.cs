@@ -1,0 +1,11 @@
+using EvriLix.Shared.Data.Models.Users;
+
+namespace EvriLix.Shared.Contracts.Users;
+
+public interface IUserSubscriptionService
+{
+    /// <summary>
+    /// skipQuota lets callers skip the quota part of the subscription data.
+    /// </summary>
+    Task<UserSubscription> GetUserSubscription(bool skipQuota = false, CancellationToken cancellationToken = default);
+}

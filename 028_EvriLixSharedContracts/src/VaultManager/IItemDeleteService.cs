@@ -1,0 +1,11 @@
+using EvriLix.Shared.Data.Models;
+
+namespace EvriLix.Shared.Contracts.VaultManager;
+
+public interface IItemDeleteService
+{
+    /// <summary>
+    /// Deletes the whole locker.
+    /// </summary>
+    Task DeleteLocker(Locker locker);
+}

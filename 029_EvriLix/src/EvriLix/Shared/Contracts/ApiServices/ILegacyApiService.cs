@@ -1,0 +1,13 @@
+using EvriLix.Shared.Models.LegacyContainers.Responses;
+
+namespace EvriLix.Shared.Contracts.ApiServices;
+
+/// <summary>
+/// Queries for containers and keychains kept in the legacy storage format.
+/// </summary>
+internal interface ILegacyApiService
+{
+    Task<ContainersCountResponse> GetContainersCount(CancellationToken cancellationToken = default);
+
+    Task<LegacyKeychainResponse[]> GetLegacyKeychains(CancellationToken cancellationToken = default);
+}

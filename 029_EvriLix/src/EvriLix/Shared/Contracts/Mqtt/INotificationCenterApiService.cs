@@ -1,0 +1,15 @@
+using EvriLix.Shared.Models;
+using EvriLix.Shared.Models.Mqtt.Requests;
+using EvriLix.Shared.Models.Mqtt.Responses;
+
+namespace EvriLix.Shared.Contracts.Mqtt;
+
+/// <summary>
+/// Fetches the credentials the client needs to connect to the notification broker.
+/// </summary>
+internal interface INotificationCenterApiService
+{
+    Task<MqttCredentialsResponse> GetNotificationCenterCredentials(
+        MqttCredentialsRequest request,
+        CancellationToken cancellationToken = default);
+}

@@ -1,0 +1,8 @@
+namespace EvriLix.Shared;
+
+/// <summary>
+/// Value equality covers both fields, so reports differ whenever kind or faulting address differs.
+/// </summary>
+internal sealed record AccessViolationInfo(
+    AccessViolationKind Kind,
+    ulong Address);

@@ -1,0 +1,14 @@
+using System.Net.Http;
+
+namespace EvriLix.Shared.Services.ApiClient.Clients;
+
+/// <summary>
+/// The handler is not disposed with the client, because it is shared.
+/// </summary>
+public class BackendHttpClient : HttpClient
+{
+    public BackendHttpClient(HttpMessageHandler handler)
+        : base(handler, false)
+    {
+    }
+}

@@ -1,0 +1,102 @@
+using Microsoft.Extensions.Logging;
+using EvriLix.CloudFilter.Extensions;
+using EvriLix.CloudFilter.Interfaces;
+using EvriLix.Shared.Contracts;
+using EvriLix.Shared.Contracts.CloudFilter;
+using EvriLix.Shared.Contracts.Exceptions;
+using EvriLix.Shared.Contracts.Wrappers.IO;
+using EvriLix.Shared.Core.Extensions.Exceptions;
+using EvriLix.Shared.Data.Enums.CloudFilter;
+using EvriLix.Shared.Data.Exceptions;
+using EvriLix.Shared.Data.Models.CloudFilter;
+using EvriLix.Shared.Helpers.CloudFilter;
+using System.Runtime.InteropServices;
+using Windows.Win32;
+using Windows.Win32.Storage.CloudFilters;
+
+namespace EvriLix.CloudFilter.CallbackHandlers;
+
+internal class DehydrateCallbackHandler(
+    IDehydrationGuard dehydrationGuard,
+    IFileOperationWrapper fileOperationWrapper,
+    ICloudFilterApi cloudFilterApi,
+    ILogger<DehydrateCallbackHandler> logger,
+    IExceptionHandler<DehydrateCallbackHandler> exceptionHandler,
+    IPathHashConverter pathHashConverter) : IDehydrateCallbackHandler
+{
+    public async void Handle(CF_CALLBACK_INFO cfCallbackInfo, CF_CALLBACK_PARAMETERS cfCallbackParameters)
+    {
+        try
+        {
+            var path = CloudFilterHelper.ResolveVolumePath(
+                cfCallbackInfo.VolumeDosName.ToString(),
+                cfCallbackInfo.NormalizedPath.ToString());
+
+            logger.LogDebug("Dehydration request received for `{File}`", path);
+
+            var canDehydrate = await CanDehydrate(cfCallbackInfo, path);
+
+            var cfOperationInfo =
+                OperationInfoProvider.CreateOperationInfo(cfCallbackInfo, CF_OPERATION_TYPE.CF_OPERATION_TYPE_ACK_DEHYDRATE);
+
+            var cfOperationParameters = GetParameters(cfCallbackInfo, cfCallbackParameters, canDehydrate);
+
+            logger.LogDebug("Dehydration request finished for `{File}`. Response: {CanDehydrate}", path, canDehydrate);
+
+            if (!canDehydrate)
+            {
+                var fileId = GetFileId(cfCallbackInfo).fileId;
+
+                logger.LogWarning(
+                    "Cannot dehydrate the file `{File}`, reverting placeholder. FileId={FileId}",
+                    pathHashConverter.GetHashedPath(path),
+                    fileId);
+                cloudFilterApi.RevertPlaceholder(path);
+            }
+
+            PInvoke.CfExecute(in cfOperationInfo, ref cfOperationParameters);
+        }
+        catch (Exception e)
+        {
+            var exception = ExceptionHelper.CreateWithEmptyStackTrace<DehydrationFailureException>(
+                "Exception during dehydration",
+                e);
+            exceptionHandler.HandleAsError(exception);
+        }
+    }
+
+    private async Task<bool> CanDehydrate(CF_CALLBACK_INFO cfCallbackInfo, string path)
+    {
+        if (fileOperationWrapper.DirectoryExists(path))
+        {
+            return true;
+        }
+
+        var (fileId, lockerId) = GetFileId(cfCallbackInfo);
+        return await dehydrationGuard.CanDehydrate(fileId, lockerId);
+    }
+
+    private unsafe CF_OPERATION_PARAMETERS GetParameters(
+        CF_CALLBACK_INFO cfCallbackInfo,
+        CF_CALLBACK_PARAMETERS cfCallbackParameters,
+        bool canDehydrate)
+    {
+        var status = canDehydrate ? CfOperationStatus.Success : CfOperationStatus.Unsuccessful;
+
+        var cfOperationParameters = new CF_OPERATION_PARAMETERS();
+        cfOperationParameters.Anonymous.AckDehydrate.CompletionStatus = status.ToNtStatus();
+        cfOperationParameters.Anonymous.AckDehydrate.FileIdentity = cfCallbackInfo.FileIdentity;
+        cfOperationParameters.Anonymous.AckDehydrate.FileIdentityLength = cfCallbackInfo.FileIdentityLength;
+        cfOperationParameters.Anonymous.AckDehydrate.Flags = CF_OPERATION_ACK_DEHYDRATE_FLAGS.CF_OPERATION_ACK_DEHYDRATE_FLAG_NONE;
+        cfOperationParameters.ParamSize =
+            (uint)Marshal.SizeOf(cfOperationParameters);
+        return cfOperationParameters;
+    }
+
+    private unsafe (Guid fileId, Guid lockerId) GetFileId(
+        CF_CALLBACK_INFO cfCallbackInfo)
+    {
+        var fileIdentity = (FileIdentity*)cfCallbackInfo.FileIdentity;
+        return (fileIdentity->Id, fileIdentity->LockerId);
+    }
+}

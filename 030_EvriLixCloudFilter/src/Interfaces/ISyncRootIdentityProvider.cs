@@ -1,0 +1,11 @@
+using EvriLix.Shared.Data.Models.CloudFilter;
+
+namespace EvriLix.CloudFilter.Interfaces;
+
+internal interface ISyncRootIdentityProvider
+{
+    /// <summary>
+    /// Returns the SyncRootIdentity for the sync root at syncRootPath.
+    /// </summary>
+    SyncRootIdentity GetIdentity(string syncRootPath);
+}

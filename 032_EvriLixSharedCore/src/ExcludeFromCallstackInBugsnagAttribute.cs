@@ -1,0 +1,8 @@
+using System;
+
+namespace EvriLix.Shared.Core
+{
+    public class ExcludeFromCallstackInBugsnagAttribute : Attribute
+    {
+    }
+}

@@ -1,0 +1,13 @@
+namespace EvriLix.UI.Core;
+
+/// <summary>
+/// Sync state that the sync drop-down button presents.
+/// </summary>
+public enum DropDownStatus
+{
+    UpToDate,
+    Syncing,
+    Paused,
+    Error,
+    Offline,
+}

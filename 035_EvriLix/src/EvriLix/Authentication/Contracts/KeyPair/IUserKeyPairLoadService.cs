@@ -1,0 +1,11 @@
+using EvriLix.Shared.Data.Models.Authentication;
+
+namespace EvriLix.Authentication.Contracts.KeyPair;
+
+internal interface IUserKeyPairLoadService
+{
+    /// <summary>
+    /// Returns a KeyPairLoadResult wrapper rather than a UserKeyPair.
+    /// </summary>
+    Task<KeyPairLoadResult> LoadKeyPair();
+}

@@ -1,0 +1,17 @@
+using EvriLix.Shared.Data.Models.Users;
+
+namespace EvriLix.Authentication.Contracts.Users;
+
+internal interface ICurrentUserManager
+{
+    /// <summary>
+    /// Null until a user has been set.
+    /// </summary>
+    User? User { get; }
+
+    Task SetCurrentUser(User user);
+
+    Task UpdateSubscription(UserSubscription subscription);
+    
+    void ClearCurrentUser();
+}

@@ -1,0 +1,20 @@
+using System;
+using System.Text.Json.Serialization;
+
+namespace EvriLix.Authentication
+{
+    /// <summary>
+    /// Request body carrying an identity and all its keys.
+    /// </summary>
+    class VaultIdentityRequest
+    {
+        [JsonPropertyName("identity_id")]
+        public required Guid Id { get; init; }
+
+        [JsonPropertyName("has_pending_shares")]
+        public required bool HasPendingShares { get; init; }
+
+        [JsonPropertyName("keys")]
+        public required IdentityKey[] Keys { get; init; }
+    }
+}

@@ -1,0 +1,242 @@
+namespace EvriLix.Core.Analytics.Enums
+{
+    /// <summary>
+    /// Actions reported to usage tracking, grouped loosely by feature area.
+    /// </summary>
+    public enum AnalyticsAction
+    {
+        /// <summary>
+        /// Values start at 1 and the rest follow implicitly, so inserting or reordering a member
+        /// shifts every later value; append new actions at the end if the numbers are stored or
+        /// sent.
+        /// </summary>
+        RegisterSuccess = 1,
+        RegisterFail,
+
+        LoginScreen,
+        LoginSuccess,
+        LoginFail,
+        MasterPassCreateScreen,
+        MasterPassCreateSuccess,
+
+        /// <summary>
+        /// Blank lines only group related actions; they do not affect the numbering.
+        /// </summary>
+        CreateLockerSuccess,
+        UpgradeToFullVersionResults,
+
+        OpenLocker,
+        NewFolderSuccess,
+        AddFileIntent,
+        AddFileSuccess,
+        KeepOriginal,
+        ExportDecryptedIntent,
+        ExportDecryptedSuccess,
+        DeleteFileIntent,
+        DeleteFileSuccess,
+        GiveAccessSuccess,
+        DoneOnboardingFlowClickAction,
+        UploadCloseButtonIntent,
+
+        CloudCopyLinkIntent,
+        CloudProgressScreen,
+        CloudShareLinkScreen,
+        CloudConfirmScreen,
+        CloudAuthenticationScreen,
+        LogoutAction,
+        OpenLockerNoAccess,
+
+        AddFileButtonClick,
+        VerifyYourEmailScreen,
+        SearchAction,
+
+        MasterPasswordEntryScreen,
+        ResetMasterPassIntent,
+        MasterPassUnlockSuccess,
+        MasterPassUnlockFail,
+
+        OpenAction,
+        ShowShareOptionsClickAction,
+        ShareIntent,
+        ResetAccountPassIntent,
+        ResendVerificationCodeIntent,
+        CloudUnlinkAction,
+
+        RecoveryKeyScreen,
+        CreateLockerIntent,
+        ImportFoldersButtonClick,
+        ManageShare,
+        RecoveryKeyCopy,
+        RenameLockerSuccess,
+        RemoveLockerSuccess,
+        DeleteLockerIntent,
+        DeleteLockerSuccess,
+        SkipOnboardingScreenAction,
+
+        ManageShareScreen,
+
+        ResetMasterPassSuccess,
+        ResetRecoveryKeySuccess,
+        ResetRecoveryKeyIntent,
+        EnterRecoveryKeySuccess,
+        EnterRecoveryKeyScreen,
+        ViewModeSelection,
+        SyncSettings,
+        SyncLockerStart,
+        SyncLockerSuccess,
+        SyncLockerFail,
+        AutoLockAction,
+
+        SubscriptionStatus,
+        SyncFileFail,
+        LaunchAppOnStartup,
+        AnonymousData,
+        VerifyYourEmailSuccess,
+        VerifyYourEmailFail,
+        FeedbackScreen,
+        SendFeedbackSuccess,
+        SendFeedbackFail,
+        AskMeLater,
+        FeedbackScreenClose,
+
+        OpenApp,
+        QuitApp,
+        LockButtonClick,
+        LaunchMinimizedApp,
+        SupportButtonClick,
+        DownloadOnDoubleClick,
+        LoadLockers,
+        SyncIgnoreFileAdd,
+        FirstAppStart,
+        CreateLockerFail,
+
+        ConvertToLocalLockerIntent,
+        ConvertToLocalLockerSuccess,
+        ConvertToCloudLockerIntent,
+        ConvertToCloudLockerSuccess,
+
+        RestoreOptionsEnabled,
+        RestoreExtensionsExecuted,
+        RestoreConfigExecuted,
+
+        /// <summary>
+        /// Each member's number depends on how many members precede it, so removing an unused
+        /// action renumbers everything after it.
+        /// </summary>
+        UseMFA,
+
+        LockerFixIntent,
+        LockerFixSuccess,
+        LockerFixFail,
+
+        StartScreen,
+        UpdatingScreen,
+        FailedScreen,
+        RestartAppScreen,
+        RestartAndUpdateScreen,
+        RestartDeviceScreen,
+        SetUpScreen,
+
+        MigrationSuccess,
+        MigrationFailIdentity,
+        MigrationFailSettings,
+        MigrationFailItems,
+        UpdatedKeyScreen,
+        TryAgain,
+
+        InviteScreen,
+        InviteAccept,
+        InviteAcceptSuccess,
+        DeclineInvitation,
+        InviteFailed,
+        InviteDeclineFailed,
+        ContactSupport,
+
+        OwnerRemoveAccessSuccess,
+        OwnerRemoveAccessFail,
+        AcceptSuccess,
+        AcceptFail,
+        DeclineSuccess,
+        DeclineFail,
+        RemoveFromSideBarSuccess,
+        RemoveFromSideBarFail,
+
+        ViewOnlyNotificationClose, 
+
+        SyncFailExportAndSync,
+        SyncFailSyncWithoutSaving,
+        SyncFailCancel,
+
+        ManageLeaveLocker,
+        LeaveLockerSuccess,
+        LeaveLockerFail,
+
+        EmailValidated,
+        EmailDeleted,
+        ShareSuccess,
+        ShareFail,
+        UsersCountPerTime,
+        ManageShareDone,
+        LoadSharedLockers,
+
+        /// <summary>
+        /// New actions belong here, after the last member, to keep existing numbers stable.
+        /// </summary>
+        UseBiometrics,
+    }
+
+    /// <summary>
+    /// Default is 0, so an unset category reads as Default.
+    /// </summary>
+    public enum AnalyticsCategory
+    {
+        /// <summary>
+        /// Implicit numbering starts at 0 here, unlike AnalyticsAction which starts at 1.
+        /// </summary>
+        Default,
+        UserOnboarding,
+        FileManagement,
+        CloudFileManagement,
+        FileSharing,
+        ManageSettings,
+        Feedback,
+        ForceUpdate,
+        KeychainIdentityItemsMigration,
+        BusinessInvite,
+        LockerShare,
+    }
+
+    /// <summary>
+    /// Labels are numbered from 0 in declaration order; reordering changes their values.
+    /// </summary>
+    public enum AnalyticsLabel
+    {
+        CloudAndLocally,
+        CloudOnly,
+        TopMenu,
+        Yes,
+        No,
+        On,
+        Off,
+        Original,
+        Copy,
+        ContextMenu,
+        Folder,
+        ConvertToLocker,
+        Premium,
+        Free,
+        UnknownError,
+        Business,
+        Decline,
+        Accept,
+        DeclineInvitation,
+        Cancel,
+        PreviewPanel,
+        InsideOrg,
+        OutsideOrg,
+        B2cUser,
+        NonExisting,
+        ShareList,
+        IntroScreen,
+    }
+}

@@ -1,0 +1,11 @@
+namespace EvriLix.Core.Analytics.Moose.Enums
+{
+    /// <summary>
+    /// Numbered from 0 in declaration order.
+    /// </summary>
+    public enum MooseUIElementEventType
+    {
+        UiElementClick,
+        UiElementHover
+    }
+}

@@ -1,0 +1,100 @@
+/// <summary>
+/// These enums are declared outside any namespace, so they sit in the global namespace.
+/// </summary>
+public enum DalnerioDeviceType
+{
+    DalnerioDeviceTypeUndefined,
+    DalnerioDeviceTypeDesktop,
+    DalnerioDeviceTypeMobile,
+    DalnerioDeviceTypeServer
+}
+
+public enum DalnerioUserInterfaceItemType
+{
+    DalnerioUserInterfaceItemTypeButton,
+    DalnerioUserInterfaceItemTypeCheckBox,
+    DalnerioUserInterfaceItemTypeRadioButton,
+    DalnerioUserInterfaceItemTypeSwitch,
+    DalnerioUserInterfaceItemTypeSlider,
+    DalnerioUserInterfaceItemTypeTextBox,
+    DalnerioUserInterfaceItemTypeDropdown,
+    DalnerioUserInterfaceItemTypeTabOrScreen,
+    DalnerioUserInterfaceItemTypeHyperlink
+}
+
+public enum DalnerioLockerType
+{
+    DalnerioLockerTypeLocal,
+    DalnerioLockerTypeCloud
+}
+
+/// <summary>
+/// The members are in alphabetical order, so their implicit values depend on that order. Inserting
+/// a member shifts every value after it.
+/// </summary>
+public enum DalnerioFileType
+{
+    DalnerioFileTypeAudio,
+    DalnerioFileTypeCompressed,
+    DalnerioFileTypeDatabase,
+    DalnerioFileTypeDocument,
+    DalnerioFileTypeExecutable,
+    DalnerioFileTypeFinancial,
+    DalnerioFileTypeImage,
+    DalnerioFileTypeOther,
+    DalnerioFileTypeScientific,
+    DalnerioFileTypeSecurity,
+    DalnerioFileTypeTechnology,
+    DalnerioFileTypeVideo
+}
+
+public enum DalnerioEventTrigger
+{
+    DalnerioEventTriggerUser,
+    DalnerioEventTriggerApp
+}
+
+public enum DalnerioLogLevel
+{
+    DalnerioLogLevelInfo,
+    DalnerioLogLevelDebug,
+    DalnerioLogLevelError,
+    DalnerioLogLevelCritical
+}
+
+public enum DalnerioNotificationType
+{
+    DalnerioNotificationTypeTray,
+    DalnerioNotificationTypePopUp
+}
+
+public enum DalnerioNotificationCategory
+{
+    DalnerioNotificationCategoryInApp,
+    DalnerioNotificationCategoryPush
+}
+
+public enum DalnerioCloudSyncType
+{
+    DalnerioCloudSyncTypeLocal,
+    DalnerioCloudSyncTypeOnlineOnly
+}
+
+/// <summary>
+/// Only Success marks completion. Both failure members are distinct outcomes and not variants of
+/// Attempt.
+/// </summary>
+public enum DalnerioEventStatus
+{
+    DalnerioEventStatusAttempt,
+    DalnerioEventStatusSuccess,
+    DalnerioEventStatusFailureDueToUserInterrupt,
+    DalnerioEventStatusFailureDueToRuntimeException
+}
+
+public enum DalnerioAddingDocumentsPreference
+{
+    DalnerioAddingDocumentsPreferenceMove,
+    DalnerioAddingDocumentsPreferenceCopy,
+    DalnerioAddingDocumentsPreferenceAskMeEverytime
+}

@@ -1,0 +1,47 @@
+using System;
+using System.Collections.Generic;
+using EvriLix.Core.Functional;
+
+namespace EvriLix.Core.Extensions
+{
+    public static class SynchronizedCollectionExtensions
+    {
+        public static T[] ToArrayThreadSafe<T>(this SynchronizedCollection<T> collection)
+        {
+            // The count and copy both run inside SyncRoot, so the array matches one consistent
+            // state.
+            Guard.NotNull(collection, nameof(collection));
+
+            lock (collection.SyncRoot)
+            {
+                T[] arr = new T[collection.Count];
+                collection.CopyTo(arr, 0);
+
+                return arr;
+            }
+        }
+
+        public static TDest[] CastToArrayThreadSafe<TSrc, TDest>(this SynchronizedCollection<TSrc> collection)
+            where TSrc
+            : TDest
+        {
+            Guard.NotNull(collection, nameof(collection));
+
+            // Count is read outside the lock; if the collection changes before CopyTo, the copy
+            // can throw.
+            TSrc[] src = new TSrc[collection.Count];
+            TDest[] dest = new TDest[collection.Count];
+
+            lock (collection.SyncRoot)
+            {
+                collection.CopyTo(src, 0);
+            }
+
+            // Works because TSrc derives from TDest, so each element copies across by reference
+            // conversion.
+            src.CopyTo(dest, 0);
+
+            return dest;
+        }
+    }
+}

@@ -1,0 +1,9 @@
+using System.Threading.Tasks;
+
+namespace EvriLix.Core.Lockers
+{
+    public interface ILockersLoadGrpcService
+    {
+        Task LoadLockers();
+    }
+}

@@ -1,0 +1,11 @@
+using MediatR;
+
+namespace EvriLix.Core.Settings.Notifications
+{
+    /// <summary>
+    /// Setting loaded message.
+    /// </summary>
+    public class UserSettingsLoaded : INotification
+    {
+    }
+}

@@ -1,0 +1,11 @@
+using MediatR;
+
+namespace EvriLix.Core.Settings.Notifications
+{
+    /// <summary>
+    /// Setting updated message.
+    /// </summary>
+    public class UserSettingsUpdated : INotification
+    {
+    }
+}

@@ -1,0 +1,17 @@
+using System.Threading.Tasks;
+using EvriLix.Core.Analytics.Interface;
+using EvriLix.Data.Analytics;
+
+namespace EvriLix.Core.Topics.UserJourney
+{
+    /// <summary>
+    /// Contract for analytics events along the user journey.
+    /// </summary>
+    public interface IUserJourneyEventsService
+    {
+        /// <summary>
+        /// Reported when the user contacts support after a locker failed to load.
+        /// </summary>
+        Task ContactSupportFromLockerLoadFail();
+    }
+}

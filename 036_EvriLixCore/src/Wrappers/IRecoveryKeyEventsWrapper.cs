@@ -1,0 +1,19 @@
+using EvriLix.Core.Analytics.Interface;
+using EvriLix.SystemBase.Extensions;
+using System.Threading.Tasks;
+using EvriLix.Data.Analytics;
+
+namespace EvriLix.Core.Wrappers
+{
+    /// <summary>
+    /// Contract for analytics events about the recovery key screen.
+    /// </summary>
+    public interface IRecoveryKeyEventsWrapper
+    {
+        /// <summary>
+        /// Both events carry whether the key chain is set.
+        /// </summary>
+        Task SendRecoveryKeyScreenToAnalytics(bool isKeyChainSet);
+        Task SendRecoveryKeyCopyToAnalytics(bool isKeyChainSet);
+    }
+}

@@ -1,0 +1,71 @@
+using System;
+using Caliburn.Micro;
+using EvriLix.Application.Abstract;
+using EvriLix.CloudIntegration.Enums;
+using EvriLix.CloudIntegration.Models;
+using EvriLix.CloudShareWizard.Handlers;
+using EvriLix.CloudShareWizard.Messages;
+using EvriLix.SharedLib.Utils;
+using EvriLix.Core.Analytics;
+using EvriLix.Core.Analytics.Enums;
+
+namespace EvriLix.CloudShareWizard.ViewModels
+{
+    [AppScope]
+    public class CloudShareConfirmViewModel
+        : CloudShareProgressViewModel,
+        IHandle<ShowCloudShareSuccessScreenMessage>,
+        IHandle<InitializeCloudShareMessage>
+    {
+        private readonly IEventAggregator _eventAggregator;
+        private readonly CloudShareHandler _cloudShareHandler;
+   
+        private IntegrationsEnum _integration;
+  
+        public IntegrationsEnum Integration
+        {
+            get => _integration;
+            set
+            {
+                Set(ref _integration, value);
+            }
+        }
+
+        public CloudShareConfirmViewModel(IEventAggregator eventAggregator,
+            IMessageDialogService messageDialogService,
+            CloudShareHandler cloudShareHandler)
+            : base(cloudShareHandler, messageDialogService, eventAggregator)
+        {
+            _eventAggregator = eventAggregator;
+            _cloudShareHandler = cloudShareHandler;
+        }
+
+        public async void Confirm()
+        {
+            IsProgressActive = true;
+
+            await Share();
+        }
+
+        public void Close()
+        {
+            if (IsProgressActive)
+            {
+                AnalyticsTriggers.FireEvent(AnalyticsCategory.Sharing, AnalyticsAction.SharingCloudCanceled, _cloudShareHandler.GetIntegrationType());
+                CancelToken();
+            }
+
+            _eventAggregator.PublishOnUIThread(new CloseCloudShareWizardRequestMessage());
+        }
+
+        public void Handle(ShowCloudShareSuccessScreenMessage message)
+        {
+            CancelToken();
+        }
+
+        public void Handle(InitializeCloudShareMessage message)
+        {
+            Integration = message.Integration;
+        }
+    }
+}

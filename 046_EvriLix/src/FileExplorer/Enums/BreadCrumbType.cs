@@ -1,0 +1,10 @@
+namespace EvriLix.FileExplorer.Enums;
+
+public enum BreadCrumbType
+{
+  LocalLocker,
+  CloudLocker,
+  Folder,
+  NoLockers,
+  TrashBin
+}

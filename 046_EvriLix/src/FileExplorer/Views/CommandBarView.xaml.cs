@@ -1,0 +1,36 @@
+using System.Windows;
+using System.Windows.Controls;
+using EvriLix.FileExplorer.ViewModels;
+
+namespace EvriLix.FileExplorer.Views
+{
+    public partial class CommandBarView : UserControl
+    {
+        public CommandBarView()
+        {
+            InitializeComponent();
+            Loaded += HookEvents;
+        }
+
+        /// <summary>
+        /// Subscribes once to the view model request, then unhooks so reloads add no duplicates.
+        /// </summary>
+        private void HookEvents(object sender, RoutedEventArgs e)
+        {
+            ((CommandBarViewModel)DataContext).FocusSearchField += (s, ev) =>
+            {
+                FocusSearchField();
+            };
+
+            Loaded -= HookEvents;
+        }
+
+        /// <summary>
+        /// The Focus result is discarded; a failed focus is ignored.
+        /// </summary>
+        public void FocusSearchField()
+        {
+            _ = SearchCriteriaTextBox.Focus();
+        }
+    }
+}

@@ -1,0 +1,21 @@
+using EvriLix.Data.Enums;
+using EvriLix.ForceUpdate.Enums;
+using Melranex.Common.Classes;
+
+namespace EvriLix.ForceUpdate.Messages
+{
+    /// <summary>
+    /// Asks for a force-update screen; UpdateInfo is null unless the sender supplies one.
+    /// </summary>
+    public class ActivateForceUpdateScreenMessage
+    {
+        public ForceUpdateScreens ScreenToActivate { get; }
+        public UpdateInfo UpdateInfo { get; }
+
+        public ActivateForceUpdateScreenMessage(ForceUpdateScreens screenToActivate, UpdateInfo updateInfo = null)
+        {
+            ScreenToActivate = screenToActivate;
+            UpdateInfo = updateInfo;
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace EvriLix.Onboarding.Feedback.Messages
+{
+    /// <summary>
+    /// Carries no data. Publishing the type alone is the request.
+    /// </summary>
+    public class CloseFeedbackFormMessage { }
+}

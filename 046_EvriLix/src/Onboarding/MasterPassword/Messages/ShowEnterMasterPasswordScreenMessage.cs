@@ -1,0 +1,10 @@
+namespace EvriLix.Onboarding.MasterPassword.Messages
+{
+	/// <summary>
+	/// Requests that the enter-password screen be shown.
+	/// </summary>
+	public class ShowEnterMasterPasswordScreenMessage
+	{
+
+	}
+}

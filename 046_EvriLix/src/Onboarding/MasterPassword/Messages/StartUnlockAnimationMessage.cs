@@ -1,0 +1,10 @@
+namespace EvriLix.Onboarding.MasterPassword.Messages
+{
+	/// <summary>
+	/// Message to start the unlocking animation
+	/// </summary>
+	public class StartUnlockAnimationMessage
+	{
+
+	}
+}

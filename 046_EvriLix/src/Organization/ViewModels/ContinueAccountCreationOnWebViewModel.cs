@@ -1,0 +1,58 @@
+using System.Diagnostics;
+using Caliburn.Micro;
+using EvriLix.Core.Authentication;
+using EvriLix.Core.UserSession;
+using EvriLix.SharedLib.Utils;
+using EvriLix.Shell.Messages;
+
+namespace EvriLix.Organization.ViewModels
+{
+    [AppScope(Scope.Application, false)]
+    public class ContinueAccountCreationOnWebViewModel : Screen
+    {
+        private readonly IEventAggregator _eventAggregator;
+
+        /// <summary>
+        /// Set only by QuitApp. It separates quitting from the plain logout that ContinueOnWeb also
+        /// requests.
+        /// </summary>
+        private bool _isQuitting;
+
+        public ContinueAccountCreationOnWebViewModel(
+            IEventAggregator eventAggregator,
+            IPersistedAuthenticator persistedAuthenticator)
+        {
+            _eventAggregator = eventAggregator;
+            // The window closes only once the Unauthenticated event fires, so logout finishes
+            // before the app quits.
+            persistedAuthenticator.Unauthenticated += OnLoggedOut;
+        }
+
+        public bool IsQuitting
+        {
+            get => _isQuitting;
+            set => Set(ref _isQuitting, value);
+        }
+
+        public void ContinueOnWeb()
+        {
+            Process.Start("https://cloud.example/");
+            // Opens the site in the default browser, then logs out without closing the window.
+            _eventAggregator.PublishOnUIThread(new LogoutRequestedMessage());
+        }
+
+        public void QuitApp()
+        {
+            IsQuitting = true;
+            _eventAggregator.PublishOnUIThread(new LogoutRequestedMessage());
+        }
+
+        private void OnLoggedOut(object? sender, UserEventArgs e)
+        {
+            if (IsQuitting)
+            {
+                _eventAggregator.PublishOnUIThread(new WindowCloseRequestedMessage());
+            }
+        }
+    }
+}

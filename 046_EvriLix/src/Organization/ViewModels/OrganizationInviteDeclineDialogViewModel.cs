@@ -1,0 +1,118 @@
+using System.Linq;
+using Caliburn.Micro;
+using EvriLix.Application.Abstract;
+using EvriLix.Core.Analytics;
+using EvriLix.Core.Analytics.Enums;
+using EvriLix.Core.Contracts;
+using EvriLix.Data.Languages;
+using EvriLix.Data.Models.Organization;
+
+namespace EvriLix.Organization.ViewModels
+{
+    /// <summary>
+    /// Confirmation dialog for declining one or more organization invitations. Show must run first,
+    /// because every other member reads the stored list.
+    /// </summary>
+    public class OrganizationInviteDeclineDialogViewModel : Screen
+    {
+        private const string ORGANIZATION_LIST_SEPARATOR = ", ";
+
+        private readonly ILockerDialogService _lockerDialogService;
+        private readonly ICloudApp _cloudApp;
+
+        private OrganizationInfo[] _organizationsInfo;
+        private string _title;
+        private string _description;
+
+        private bool _isSpinnerActive = false;
+
+        public string Title
+        {
+            get => _title;
+            set => Set(ref _title, value);
+        }
+
+        public string Description {
+            get => _description;
+            set => Set(ref _description, value);
+        }
+
+        public bool IsSpinnerActive
+        {
+            get => _isSpinnerActive;
+            set => Set(ref _isSpinnerActive, value);
+        }
+
+        public OrganizationInviteDeclineDialogViewModel(
+            ILockerDialogService lockerDialogService,
+            ICloudApp cloudApp)
+        {
+            _lockerDialogService = lockerDialogService;
+            _cloudApp = cloudApp;
+        }
+
+        /// <summary>
+        /// The spinner stays on for the whole decline call and is cleared even if the call throws.
+        /// The dialog closes only after a decline that does not throw.
+        /// </summary>
+        public async void ApproveDecline()
+        {
+            IsSpinnerActive = true;
+            try
+            {
+                await _cloudApp.DeclineOrganizationInvitation(_organizationsInfo);
+            }
+            finally
+            {
+                IsSpinnerActive = false;
+            }
+            TryClose();
+        }
+
+        public void Close()
+        {
+            // Dismissing without declining still records an analytics click.
+            AnalyticsTriggers.FireEvent(
+                AnalyticsCategory.SendActivity,
+                AnalyticsAction.DialogButtonClick,
+                AnalyticsLabel.ReminderOkButton);
+            TryClose();
+        }
+
+        public void Show(OrganizationInfo[] organizationsInfo)
+        {
+            // The list is stored before the texts are built, because SetTexts reads it.
+            _organizationsInfo = organizationsInfo;
+
+            AnalyticsTriggers.FireEvent(
+                AnalyticsCategory.SendActivity,
+                AnalyticsAction.Dialog,
+                AnalyticsLabel.ReminderAddAccountCreation);
+
+            SetTexts();
+
+            _lockerDialogService.ShowDialog(this);
+        }
+
+        private void SetTexts()
+        {
+            // Exactly one invitation gets a title naming that organization. Any other count uses
+            // the plural texts, so titles A and B give "A, B" in the description.
+            if (_organizationsInfo.Length == 1)
+            {
+                var organizationInfo = _organizationsInfo.First();
+
+                Title = string.Format(Strings.OrganizationInviteDeclineApproveTitle, organizationInfo.Title);
+                Description = Strings.OrganizationInviteDeclineApproveDescription;
+            }
+            else
+            {
+                Title = Strings.DeclineMultipleOrganizationsInvitations;
+                Description = string.Format(Strings.DeclineMultipleOrganizationsInvitationsDescription,
+                    string.Join(ORGANIZATION_LIST_SEPARATOR, _organizationsInfo.Select(oi => oi.Title)));
+            }
+        }
+
+
+    }
+}

@@ -1,0 +1,173 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using Caliburn.Micro;
+using EvriLix.Application.Abstract;
+using EvriLix.Application.Interfaces;
+using EvriLix.Core.Analytics;
+using EvriLix.Core.Analytics.Enums;
+using EvriLix.Core.Contracts;
+using EvriLix.Data.Languages;
+using EvriLix.Data.Models.Organization;
+using EvriLix.Error.Messages;
+using EvriLix.Shell.Messages;
+
+namespace EvriLix.Organization.ViewModels
+{
+    /// <summary>
+    /// Shows pending organization invitations. The user can accept one or decline all, but only
+    /// after agreeing to the business terms.
+    /// </summary>
+    public class OrganizationInviteViewModel : Screen
+    {
+        private readonly IEventAggregator _eventAggregator;
+        private readonly ICloudApp _cloudApp;
+        private readonly ILockerDialogService _lockerDialogService;
+        private readonly ILinkOpener _linkOpener;
+        
+        private OrganizationInfoViewModel[] _invitations;
+        private string _invitationText;
+        private bool _isSpinnerActive;
+        private bool _isBusinessTermsAgreed;
+        
+        public string InvitationText
+        {
+            get => _invitationText;
+            set => Set(ref _invitationText, value);
+        }
+        
+        /// <summary>
+        /// IsAcceptButtonActive is computed from this flag, so the setter must raise its change
+        /// notification as well, or the button keeps a stale state.
+        /// </summary>
+        public bool IsSpinnerActive
+        {
+            get => _isSpinnerActive;
+            set
+            {
+                Set(ref _isSpinnerActive, value);
+                NotifyOfPropertyChange(() => IsAcceptButtonActive);
+            }
+        }
+        
+        public bool IsBusinessTermsAgreed
+        {
+            get => _isBusinessTermsAgreed;
+            set
+            {
+                Set(ref _isBusinessTermsAgreed, value); 
+                NotifyOfPropertyChange(() => IsAcceptButtonActive);
+            }
+        }
+        
+        /// <summary>
+        /// Accept is enabled only after the terms are agreed and while no approval request runs, so
+        /// a second click cannot start another request.
+        /// </summary>
+        public bool IsAcceptButtonActive => _isBusinessTermsAgreed && !_isSpinnerActive;
+
+        /// <summary>
+        /// Reads the array directly, so Show must assign Invitations before anything reads this.
+        /// </summary>
+        public bool IsSingleInvitation => _invitations.Length == 1;
+
+        /// <summary>
+        /// Null when there are no invitations.
+        /// </summary>
+        public OrganizationInfoViewModel SingleInvitation => _invitations.FirstOrDefault();
+
+        /// <summary>
+        /// Replacing the list can switch the view between a single invitation and a chooser, so
+        /// IsSingleInvitation is re-announced.
+        /// </summary>
+        public OrganizationInfoViewModel[] Invitations
+        {
+            get => _invitations;
+            set
+            {
+                _invitations = value;
+                NotifyOfPropertyChange(() => IsSingleInvitation);
+            }
+        }
+
+        public OrganizationInviteViewModel(
+            IEventAggregator eventAggregator,
+            ICloudApp cloudApp,
+            ILockerDialogService lockerDialogService,
+            ILinkOpener linkOpener
+        )
+        {
+            _eventAggregator = eventAggregator;
+            _cloudApp = cloudApp;
+            _lockerDialogService = lockerDialogService;
+            _linkOpener = linkOpener;
+        }
+
+        /// <summary>
+        /// The spinner covers the whole request, and finally clears it whether approval succeeds or
+        /// throws.
+        /// </summary>
+        public async void Accept(OrganizationInfoViewModel organizationModel)
+        {
+            IsSpinnerActive = true;
+
+            try
+            {
+                await _cloudApp.ApproveOrganizationInvitation(organizationModel.OrganizationInfo);
+            }
+            catch
+            {
+            }
+            finally
+            {
+                IsSpinnerActive = false;
+            }
+        }
+
+        /// <summary>
+        /// Nothing is declined here. Every invitation's OrganizationInfo is handed to the
+        /// confirmation dialog.
+        /// </summary>
+        public void DeclineAll() => _lockerDialogService
+            .ShowOrganizationInvitationDeclineConfirmDialog(
+                _invitations.Select(i => i.OrganizationInfo).ToArray()
+            );
+
+        public void Close() => _eventAggregator.BeginPublishOnUIThread(new ReturnToLastScreenMessage());
+
+        /// <summary>
+        /// Invitations must be set before SetTitle, because the title depends on the count.
+        /// Analytics gets the count as text, e.g. "3". This screen is activated before
+        /// CloseEnterMpViewModelMessage is published.
+        /// </summary>
+        public async Task Show(List<OrganizationInfo> info)
+        {
+            Invitations = info.Select(i => new OrganizationInfoViewModel(i)).ToArray();
+            SetTitle();
+            AnalyticsTriggers.FireEvent(AnalyticsCategory.Organization, AnalyticsAction.InvitedUserWasSent, Invitations.Length.ToString());
+            await _eventAggregator.PublishOnUIThreadAsync(new ActivateScreenMessage(this));
+            await _eventAggregator.PublishOnUIThreadAsync(new CloseEnterMpViewModelMessage());
+        }
+
+        /// <summary>
+        /// Exactly one invitation puts its organization title into the formatted text. Zero or
+        /// several fall back to the generic prompt.
+        /// </summary>
+        private void SetTitle()
+        {
+            if (IsSingleInvitation)
+            {
+                InvitationText = string.Format(Strings.InvitationToJoinOrganization, SingleInvitation.OrganizationInfo.Title);
+            }
+            else
+            {
+                InvitationText = Strings.ChooseYourOrganization;
+            }
+        }
+
+        public void ShowTermsOfService() => _linkOpener.ShowBusinessTermsOfService();
+
+        public void ShowPrivacyPolicy() => _linkOpener.ShowBusinessPrivacyPolicy();
+    }
+}

@@ -1,0 +1,10 @@
+namespace EvriLix.Organization.Views {
+
+    public partial class OrganizationInviteDeclineDialogView : EvriLix.Styles.Controls.LockerDialogWindow {
+
+        public OrganizationInviteDeclineDialogView() {
+            // The XAML root is also LockerDialogWindow; both partial parts must name one base.
+            InitializeComponent();
+        }
+    }
+}

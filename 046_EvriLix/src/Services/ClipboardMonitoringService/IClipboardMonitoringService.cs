@@ -1,0 +1,8 @@
+using System;
+
+namespace EvriLix.Services.ClipboardMonitoringService;
+
+public interface IClipboardMonitoringService
+{
+  event EventHandler ClipboardUpdated;
+}

@@ -1,0 +1,9 @@
+using System.Threading.Tasks;
+using EvriLix.Core.Functional.Cryptography;
+
+namespace EvriLix.Services.Index.Contracts;
+
+public interface IIndexKeysService
+{
+  Task<SecureKeyPair> GetIndexKeyPair();
+}

@@ -1,0 +1,7 @@
+namespace EvriLix.Services.LockerDialog.Enums;
+
+public enum CloudOrLocalEnum
+{
+  Cloud,
+  Local
+}

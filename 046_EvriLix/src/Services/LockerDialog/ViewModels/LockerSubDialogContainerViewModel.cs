@@ -1,0 +1,46 @@
+using Caliburn.Micro;
+using EvriLix.Data.Client.Enums;
+using EvriLix.Services.LockerDialog.Messages;
+using EvriLix.SystemBase.Utils;
+
+namespace EvriLix.Services.LockerDialog.ViewModels
+{
+    [AppScope(scope: Scope.DialogScreen)]
+    public class LockerSubDialogContainerViewModel :
+        Conductor<Screen>.Collection.OneActive,
+        IHandle<CloseSubDialogWindowMessage>,
+        IHandle<ActivateDialogWindowMessage>
+    {
+        private readonly IEventAggregator _eventAggregator;
+
+        public LockerSubDialogContainerViewModel(IEventAggregator eventAggregator)
+        {
+            _eventAggregator = eventAggregator;
+        }
+
+        public void Handle(ActivateDialogWindowMessage message)
+        {
+            // Only hosted sub-dialogs are taken; top-level dialogs are left to other handlers.
+            if (!message.IsSubdialog || message.Dialog != Dialogs.HostedDialog)
+            {
+                return;
+            }
+
+            ActivateItem(message.DialogScreen);
+        }
+
+        public void Handle(CloseSubDialogWindowMessage message)
+        {
+            // Closes the hosted screen before the container itself.
+            ActiveItem?.TryClose();
+            TryClose();
+        }
+
+        public void Close()
+        {
+            // Publishes instead of closing directly, so every listener, this container's handler
+            // included, reacts.
+            _eventAggregator.PublishOnUIThread(new CloseSubDialogWindowMessage());
+        }
+    }
+}

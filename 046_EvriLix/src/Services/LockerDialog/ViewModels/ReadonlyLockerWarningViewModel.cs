@@ -1,0 +1,56 @@
+using System.Windows.Forms;
+
+using EvriLix.Application;
+using EvriLix.Core.Contracts;
+using EvriLix.SystemBase.Utils;
+
+namespace EvriLix.Services.LockerDialog.ViewModels
+{
+    [AppScope(scope: Scope.DialogScreen)]
+    public class ReadonlyLockerWarningViewModel : ModalDialogScreen
+    {
+        private readonly IUserSettingsManager _userSettingsManager;
+
+        private bool _doNotWarnNextTime;
+        public bool DoNotWarnNextTime
+        {
+            get => _doNotWarnNextTime;
+            set => Set(ref _doNotWarnNextTime, value);
+        }
+
+        public ReadonlyLockerWarningViewModel(
+            IUserSettingsManager userSettingsManager)
+        {
+            _userSettingsManager = userSettingsManager;
+        }
+
+        protected override void OnActivate()
+        {
+            // Reset on every activation so the box always starts unticked.
+            DoNotWarnNextTime = false;
+        }
+
+        private void SaveChoice()
+        {
+            // Inverted: ticking "do not warn" stores false for warn-before-opening.
+            _userSettingsManager.SetWarnBeforeOpeningReadonlyLocker(!DoNotWarnNextTime);
+        }
+
+        public void Close()
+        {
+            TryClose();
+        }
+
+        public void Ok()
+        {
+            // Only a ticked box writes the setting; Ok never turns warnings back on here.
+            if (DoNotWarnNextTime)
+            {
+                SaveChoice();
+            }
+
+            ModalDialogResult = DialogResult.Yes;
+            Close();
+        }
+    }
+}

@@ -1,0 +1,16 @@
+using System.Windows.Controls;
+
+namespace EvriLix.Settings.Views
+{
+    public partial class SettingsView : UserControl
+    {
+        #region Methods
+
+        public SettingsView()
+        {
+            InitializeComponent();
+        }
+
+        #endregion
+    }
+}

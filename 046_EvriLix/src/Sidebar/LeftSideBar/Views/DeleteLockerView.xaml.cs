@@ -1,0 +1,16 @@
+using EvriLix.Core.Extensions;
+using EvriLix.Core.Settings;
+using EvriLix.UIControls.Windows;
+using EvriLix.UIControls.Windows.Settings;
+using EvriLix.Util;
+
+namespace EvriLix.Sidebar.LeftSideBar.Views
+{
+    public partial class DeleteLockerView : DialogWindow
+    {
+        public DeleteLockerView()
+        {
+            InitializeComponent();
+        }
+    }
+}

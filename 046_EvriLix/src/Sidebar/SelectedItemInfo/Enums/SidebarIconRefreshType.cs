@@ -1,0 +1,8 @@
+namespace EvriLix.Sidebar.SelectedItemInfo.Enums;
+
+public enum SidebarIconRefreshType
+{
+  Locker,
+  Single,
+  Multi
+}

@@ -1,0 +1,9 @@
+namespace EvriLix.Sidebar.SideBarShared.Enums;
+
+public enum InfoTypeStatusEnum
+{
+  Default,
+  File,
+  Folder,
+  Locker
+}

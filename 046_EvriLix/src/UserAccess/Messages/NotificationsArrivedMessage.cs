@@ -1,0 +1,18 @@
+using System.Collections.Generic;
+using EvriLix.Data.Config;
+
+namespace EvriLix.UserAccess.Messages
+{
+    public class NotificationsArrivedMessage
+    {
+        public IEnumerable<ItemShareUser> Shares { get; }
+
+        /// <summary>
+        /// The sequence is stored as passed, not enumerated here.
+        /// </summary>
+        public NotificationsArrivedMessage(IEnumerable<ItemShareUser> shares)
+        {
+            Shares = shares;
+        }
+    }
+}

@@ -1,0 +1,37 @@
+using EvriLix.Application.Abstract;
+using EvriLix.Core.UserSession;
+using EvriLix.SharedLib.Utils;
+using EvriLix.UserAccess.Interfaces;
+
+namespace EvriLix.UserAccess.Services
+{
+    [AppScope(Scope.Application)]
+    public class UserAccessDialogService : IUserAccessDialogService
+    {
+        private readonly ILockerDialogService _lockerDialogService;
+        private readonly ILockerPermissionManager _lockerPermissionManager;
+        private readonly CurrentUser _currentUser;
+
+        public UserAccessDialogService(
+            ILockerDialogService lockerDialogService,
+            ILockerPermissionManager lockerPermissionManager,
+            CurrentUser currentUser)
+        {
+            _lockerDialogService = lockerDialogService;
+            _lockerPermissionManager = lockerPermissionManager;
+            _currentUser = currentUser;
+        }
+
+        public void ShowFileReadOnlyNotification()
+        {
+            // The warning appears only when the user cannot edit, add or delete files and has the
+            // warn-before-opening setting on. In every other case nothing is shown.
+            if (_lockerPermissionManager.CanEditAddDeleteFiles() || !_currentUser.Settings.WarnBeforeOpeningReadonlyLocker)
+            {
+                return;
+            }
+
+            _lockerDialogService.ShowReadonlyWarning();
+        }
+    }
+}

@@ -1,0 +1,49 @@
+#region Using Directives
+
+using System.Threading;
+using System.Threading.Tasks;
+using MediatR;
+using EvriLix.Core.Communication.Models;
+using EvriLix.Cloud.Enums;
+using EvriLix.Cloud.Queue.Interfaces;
+using EvriLix.Data.Tray.Events;
+
+#endregion
+
+namespace EvriLix.Cloud.Service
+{
+	// Interprets app events into queue events(callbacks).
+
+	public class CloudQueueHandler : INotificationHandler<QueueDeleteFiles>, INotificationHandler<QueueMigrateLegacyLocker>
+	{
+		#region Fields
+
+		private readonly ICloudQueueService _cloudQueueService;
+		#endregion
+
+		#region Constructors
+
+		public CloudQueueHandler(ICloudQueueService cloudQueueService)
+		{
+			_cloudQueueService = cloudQueueService;
+		}
+		#endregion
+
+		#region Methods
+
+		public async Task Handle(QueueDeleteFiles notification, CancellationToken cancellationToken)
+		{
+			// The notification's vault and file list are passed on unchanged; this handler does no
+			// checks of its own.
+			await _cloudQueueService.AddEventWithFiles(EventEnum.Delete, notification.Locker, notification.Files);
+		}
+
+		public async Task Handle(QueueMigrateLegacyLocker notification, CancellationToken cancellationToken)
+		{
+			// Migration carries no file list, so null is passed, and the notification's callback
+			// is handed to the queue service.
+			await _cloudQueueService.AddMigrationEvent(EventEnum.MigrateLegacyLocker, notification.Locker, null, notification.Callback);
+		}
+		#endregion
+	}
+}

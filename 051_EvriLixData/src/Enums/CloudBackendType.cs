@@ -1,0 +1,11 @@
+namespace EvriLix.Data.Enums
+{
+    /// <summary>
+    /// Which cloud backend the app talks to.
+    /// </summary>
+    public enum CloudBackendType
+    {
+        Production,
+        Staging
+    }
+}

@@ -1,0 +1,11 @@
+namespace EvriLix.Data.Enums
+{
+    /// <summary>
+    /// Kind of cloud item.
+    /// </summary>
+    public enum CloudItemType
+    {
+        File,
+        Directory
+    }
+}

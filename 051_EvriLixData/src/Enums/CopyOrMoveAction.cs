@@ -1,0 +1,12 @@
+namespace EvriLix.Data.Enums
+{
+    /// <summary>
+    /// Result of asking the user to copy, move or cancel.
+    /// </summary>
+    public enum CopyOrMoveAction
+    {
+        Cancel,
+        Copy,
+        Move
+    }
+}

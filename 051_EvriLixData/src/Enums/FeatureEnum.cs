@@ -1,0 +1,14 @@
+using System.ComponentModel.DataAnnotations;
+
+namespace EvriLix.Data.Enums {
+    /// <summary>
+    /// Display names match member names, so renaming a member alone leaves the displayed name
+    /// unchanged.
+    /// </summary>
+    public enum FeatureEnum {
+        [Display(Name = "ForceUpdate")] ForceUpdate,
+        [Display(Name = "LocalLockerConvert")] LocalLockerConvert,
+        [Display(Name = "CloudLockerConvert")] CloudLockerConvert,
+        [Display(Name = "CloudLockerShare")] CloudLockerShare,
+    }
+}

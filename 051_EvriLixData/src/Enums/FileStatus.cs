@@ -1,0 +1,49 @@
+using System.Runtime.Serialization;
+
+namespace EvriLix.Data.Enums
+{
+    /// <summary>
+    /// Sync status of a file; members with EnumMember serialize as their spaced names, such as
+    /// "Soft Error", when a string enum converter honors that attribute.
+    /// </summary>
+    public enum FileStatus
+    {
+        /// <summary>
+        /// None and NoStatus are separate values.
+        /// </summary>
+        None,
+        Synced,
+        Uploading,
+        Downloading,
+        Offloaded,
+        Conflicted,
+        TooLarge,
+        Mixed,
+        Success,
+        [EnumMember(Value = "Soft Error")]
+        SoftError,
+        [EnumMember(Value = "Normal Error")]
+        NormalError,
+        [EnumMember(Value = "Conflict")]
+        Conflict,
+        [EnumMember(Value = "Fatal Error")]
+        FatalError,
+        [EnumMember(Value = "No Status")]
+        NoStatus,
+        [EnumMember(Value = "File Ignored")]
+        FileIgnored,
+        [EnumMember(Value = "File Locked")]
+        FileLocked,
+        [EnumMember(Value = "Restoration")]
+        Restoration,
+        [EnumMember(Value = "Detail Error")]
+        DetailError,
+        [EnumMember(Value = "Blacklisted Error")]
+        BlacklistedError,
+        /// <summary>
+        /// Separate from TooLarge; the two serialize to different names.
+        /// </summary>
+        [EnumMember(Value = "File Too Large")]
+        FileTooLarge
+    }
+}

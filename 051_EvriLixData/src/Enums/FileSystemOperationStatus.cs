@@ -1,0 +1,15 @@
+namespace EvriLix.Data.Enums;
+
+/// <summary>
+/// None is 0, so an unset status reads as None rather than any running state.
+/// </summary>
+public enum FileSystemOperationStatus
+{
+	None,
+	Waiting,
+	Discovery,
+	Execution,
+	Completed,
+	Cancelled,
+	Failed
+}

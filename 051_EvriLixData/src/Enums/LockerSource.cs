@@ -1,0 +1,25 @@
+using System.ComponentModel.DataAnnotations;
+
+namespace EvriLix.Data.Enums {
+    /// <summary>
+    /// Values start at 2 and skip none after; only creation sources carry Display names.
+    /// </summary>
+    public enum LockerSource {
+        [Display(Name = "createFromOnboarding")] 
+        CreatedFromOnboarding = 2,
+        OpenedFromExplorer = 3,
+        [Display(Name = "createFromMenu")] 
+        CreatedFromMenu = 4,
+        Undefined = 5,
+        [Display(Name = "createFromEmptyState")] 
+        CreatedFromEmptyState = 6,
+        [Display(Name = "createFromLeftSidebar")] 
+        CreatedFromLeftSidebar = 7,
+        [Display(Name = "createFromShortcut")] 
+        CreatedFromShortcut = 8,
+        OpenedFromLeftSidebar = 9,
+        ConvertToLocker = 10,
+        LockerUnavailable = 11,
+        SystrayMenu = 12
+    }
+}

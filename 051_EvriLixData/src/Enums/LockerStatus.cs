@@ -1,0 +1,19 @@
+namespace EvriLix.Data.Enums;
+
+/// <summary>
+/// None is 0, the default for an unset status; other values follow declaration order.
+/// </summary>
+public enum LockerStatus
+{
+	None,
+	LocalOnly,
+	Synced,
+	Syncing,
+	Offloaded,
+	Offline,
+	PartiallySynced,
+	NotFound,
+	WaitingForSync,
+	Mixed,
+	FixingChecksum
+}

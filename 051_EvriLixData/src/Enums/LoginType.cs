@@ -1,0 +1,17 @@
+using System.ComponentModel.DataAnnotations;
+
+namespace EvriLix.Data.Enums {
+
+    /// <summary>
+    /// None is 0 and has no Display name, unlike SignIn and SignUp.
+    /// </summary>
+    public enum LoginType {
+        None,
+
+        [Display(Name = "login")]
+        SignIn,
+
+        [Display(Name = "registration")]
+        SignUp
+    }
+}

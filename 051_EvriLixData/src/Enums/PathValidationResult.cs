@@ -1,0 +1,13 @@
+namespace EvriLix.Data.Enums
+{
+	/// <summary>
+	/// Unexpected is 0, so a default result is never Valid.
+	/// </summary>
+	public enum PathValidationResult
+	{
+		Unexpected,
+		Valid,
+		SystemFolder,
+		InvalidPath
+	}
+}

@@ -1,0 +1,12 @@
+namespace EvriLix.Data.Enums
+{
+	/// <summary>
+	/// Success is 0, so a default-initialized result reads as Success.
+	/// </summary>
+	public enum ProgressStartResult
+	{
+		Success,
+		Busy,
+		Failed
+	}
+}

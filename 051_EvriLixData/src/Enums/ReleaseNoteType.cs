@@ -1,0 +1,13 @@
+namespace EvriLix.Data.Enums
+{
+	/// <summary>
+	/// Other is 0, the default for an unknown kind.
+	/// </summary>
+	public enum ReleaseNoteType
+	{
+		Other,
+		New,
+		Improved,
+		Fixed
+	}
+}

@@ -1,0 +1,10 @@
+namespace EvriLix.Data.Enums {
+
+    /// <summary>
+    /// Days is explicitly 0 and Months follows as 1.
+    /// </summary>
+    public enum TimeInterval {
+        Days = 0,
+        Months
+    }
+}

@@ -1,0 +1,12 @@
+namespace EvriLix.Data.Enums {
+
+    /// <summary>
+    /// Values are explicit from 0 to 3; Default is 0, separate from Freemium.
+    /// </summary>
+    public enum UserPlan {
+        Default = 0,
+        Freemium = 1,
+        Premium = 2,
+        Business = 3
+    }
+}

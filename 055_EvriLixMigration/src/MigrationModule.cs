@@ -1,0 +1,39 @@
+using Autofac;
+using Melranex.Communication.Ipc.Helpers;
+using Melranex.Communication.Ipc.Routing.Client;
+using EvriLix.Core.Migration;
+using EvriLix.Core.Modules;
+using EvriLix.Migration.ProcessManagers;
+using EvriLix.Migration.Services;
+
+namespace EvriLix.Migration
+{
+    /// <summary>
+    /// Wires the migration services into the container and exposes the migration service over IPC,
+    /// with the UI side reached as a gRPC client.
+    /// </summary>
+    public class MigrationModule : EvriLixModuleWithIpc
+    {
+        public MigrationModule(MelranexGrpcClientRouter melranexGrpcClientRouter) : base(melranexGrpcClientRouter) { }
+
+        protected override void RegisterTypes(ContainerBuilder builder)
+        {
+            // All services are single instances, so LockerMigrationService's running flag is
+            // shared by every caller that asks whether a migration is in progress.
+            builder.RegisterType<LockerV1MigrationService>().As<ILockerV1MigrationService>().SingleInstance();
+            builder.RegisterType<LockerV2MigrationService>().As<ILockerV2MigrationService>().SingleInstance();
+            builder.RegisterType<MigrationStartService>().As<IMigrationStartService>().SingleInstance();
+            builder.RegisterType<UnlockProcessManager>().AsImplementedInterfaces().SingleInstance();
+        }
+        
+        protected override void RegisterGrpcServices(ContainerBuilder builder)
+        {
+            IpcExtensions.RegisterGrpcServiceType<LockerMigrationService>(builder);
+        }
+
+        protected override void RegisterGrpcClients(ContainerBuilder builder, MelranexGrpcClientRouter melranexGrpcClientRouter)
+        {
+            IpcExtensions.RegisterClientOfType<ILockerMigrationUiService>(builder, melranexGrpcClientRouter);
+        }
+    }
+}
