@@ -1,5 +1,5 @@
 using System.Linq;
-using Melranex.Communication.Ipc.Annotations.Logging;
+using Melranex.Communication.Ipc.Core.Logging;
 
 namespace Melranex.Communication.Ipc.Routing.Common
 {

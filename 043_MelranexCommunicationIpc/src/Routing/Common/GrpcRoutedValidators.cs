@@ -4,7 +4,8 @@ using System.Net;
 using System.Reflection;
 using System.Threading.Tasks;
 using Melranex.Communication.Ipc.Annotations;
-using Melranex.Communication.Ipc.Annotations.Logging;
+using Melranex.Communication.Ipc.Data;
+using Melranex.Communication.Ipc.Core.Logging;
 using Melranex.Communication.Ipc.Annotations.Utilities.PipesWatcher;
 
 namespace Melranex.Communication.Ipc.Routing.Common

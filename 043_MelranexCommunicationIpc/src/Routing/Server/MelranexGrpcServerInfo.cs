@@ -7,6 +7,8 @@ namespace Melranex.Communication.Ipc.Routing.Server {
     using Melranex.Communication.Ipc.Annotations;
     using Melranex.Communication.Ipc.Core;
     using Melranex.Communication.Ipc.Core.Utils;
+    using Melranex.Communication.Ipc.Data;
+    using Melranex.Communication.Ipc.Utils;
 
     #endregion
 

@@ -9,6 +9,7 @@ using Google.Protobuf;
 using Grpc.Core;
 using Melranex.Communication.Grpc.Routing;
 using Melranex.Communication.Ipc.Annotations;
+using Melranex.Communication.Ipc.Data;
 using Newtonsoft.Json;
 
 #endregion

@@ -1,0 +1,32 @@
+using Autofac;
+using Melranex.Communication.Ipc.Annotations;
+using Melranex.Communication.Ipc.Chaining.Routing.Client;
+
+namespace Melranex.Communication.Ipc.Helpers
+{
+    public static class ContainerBuilderExtensions
+    {
+        /// <summary>
+        /// Registers a service that this process serves over IPC: one instance, which the routing
+        /// server receives among the <see cref="IGrpcServiceBuilder"/>s.
+        /// </summary>
+        public static void RegisterGrpcServiceType<T>(this ContainerBuilder builder)
+        {
+            var registration = builder.RegisterType<T>().AsSelf().SingleInstance();
+            if (typeof(IGrpcServiceBuilder).IsAssignableFrom(typeof(T)))
+            {
+                registration.As<IGrpcServiceBuilder>();
+            }
+        }
+
+        /// <summary>
+        /// Registers T as a client that calls the other process's service of that interface
+        /// through the client chain.
+        /// </summary>
+        public static void RegisterClientOfType<T>(this ContainerBuilder builder, ChainableRoutingIpcClient clientRouter)
+            where T : class
+        {
+            builder.Register(context => clientRouter.Get<T>()).As<T>().SingleInstance();
+        }
+    }
+}
