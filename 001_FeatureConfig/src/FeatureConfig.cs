@@ -1,4 +1,5 @@
 using NLog;
+using FeatureConfig.Abstractions;
 using FeatureConfig.Core.Helpers;
 using FeatureConfig.Core.Interfaces;
 using FeatureConfig.Core.Interfaces.Internal;

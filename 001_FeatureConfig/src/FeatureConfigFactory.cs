@@ -1,3 +1,4 @@
+using FeatureConfig.Abstractions;
 using FeatureConfig.Core.Interfaces;
 using FeatureConfig.Core.Interfaces.Internal;
 using FeatureConfig.Core.Model;

@@ -1,3 +1,4 @@
+using FeatureConfig.Abstractions;
 using FeatureConfig.Helpers;
 using FeatureConfig.Core.Interfaces;
 using FeatureConfig.Core.Interfaces.Internal;
@@ -39,6 +40,11 @@ namespace FeatureConfig
         {
             _environment = AppEnvironmentHelper.CreateAppEnvironment(channel, appVersion);
             return this;
+        }
+
+        public FeatureConfigFactoryBuilder WithMelranexVpnAppEnvironment(IMelranexVpnAppMetadata metadata)
+        {
+            return WithAppEnvironment(metadata.ChannelName(), metadata.AppVersion());
         }
 
         public FeatureConfigFactoryBuilder WithInMemoryCache()
@@ -92,6 +98,14 @@ namespace FeatureConfig
         {
             _logger = logger;
             return this;
+        }
+
+        /// <summary>
+        /// Like WithNLogLogger, with a logger that writes to the given factory's loggers.
+        /// </summary>
+        public FeatureConfigFactoryBuilder WithLogger(Microsoft.Extensions.Logging.ILoggerFactory loggerFactory)
+        {
+            return WithNLogLogger(LoggerFactoryAdapter.CreateLogger(loggerFactory));
         }
 
         /// <summary>

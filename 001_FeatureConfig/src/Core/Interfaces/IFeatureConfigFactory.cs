@@ -1,0 +1,9 @@
+using FeatureConfig.Abstractions;
+
+namespace FeatureConfig.Core.Interfaces
+{
+    public interface IFeatureConfigFactory
+    {
+        IFeatureConfig Create(string configName);
+    }
+}

@@ -1,0 +1,9 @@
+namespace FeatureConfig.Core.Model.Dto
+{
+    public class FeatureConfigDto
+    {
+        public int Version { get; set; }
+
+        public ConfigDto[] Configs { get; set; }
+    }
+}
