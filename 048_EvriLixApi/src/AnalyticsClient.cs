@@ -5,7 +5,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using EvriLix.Api.Utility;
 using EvriLix.Data.Defaults;
-using EvriLix.SharedLib.Utils;
+using EvriLix.SystemBase.Utils;
 
 namespace EvriLix.Api
 {

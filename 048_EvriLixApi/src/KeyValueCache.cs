@@ -3,7 +3,7 @@ using System.Linq;
 using System.Runtime.Caching;
 using System.Collections.Generic;
 using EvriLix.Data.Models;
-using EvriLix.SharedLib.Utils;
+using EvriLix.SystemBase.Utils;
 
 namespace EvriLix.Api
 {

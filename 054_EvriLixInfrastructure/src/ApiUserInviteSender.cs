@@ -7,13 +7,13 @@ using EvriLix.Api;
 using EvriLix.Core.Exception;
 using EvriLix.Core.Extensions;
 using EvriLix.Core.Sharing;
-using EvriLix.SharedLib.Utils;
+using EvriLix.SystemBase.Utils;
 
 namespace EvriLix.Infrastructure {
 	/// <summary>
 	/// Sends user invites using the API
 	/// </summary>
-	[AppScope(SharedLib.Utils.Scope.SingleInstance, true, AppUsing.Main)]
+	[AppScope(SystemBase.Utils.Scope.SingleInstance, true, AppUsing.Main)]
 	public class ApiUserInviteSender : IApiUserInviteSender {
 		private readonly ApiClient _apiClient;
 

@@ -14,7 +14,7 @@ using EvriLix.SystemBase.Utils;
 
 namespace EvriLix.FileSystem.Mounter.Services
 {
-    [AppScope(Scope.ProcessSingleton, isChildScope: true, AppUsing.FileSystemMounter)]
+    [AppScope(Scope.ProcessSingleton, isChildScope: true, appUsing: AppUsing.FileSystemMounter)]
     public class CloudOperationMounterService : ICloudOperationMounterService
     {
         private readonly IMounterHelper _mounterHelper;

@@ -6,7 +6,7 @@ using EvriLix.SystemBase.Utils;
 
 namespace EvriLix.FileSystem.Mounter.Services
 {
-    [AppScope(Scope.ProcessSingleton, isChildScope: true, AppUsing.FileSystemMounter)]
+    [AppScope(Scope.ProcessSingleton, isChildScope: true, appUsing: AppUsing.FileSystemMounter)]
     public class DestinationPathLockerRetriever : IDestinationPathLockerRetriever
     {
         private readonly ILockerMountInfoManager _lockerMountInfoManager;

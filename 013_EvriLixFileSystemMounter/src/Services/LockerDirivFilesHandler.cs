@@ -21,7 +21,7 @@ namespace EvriLix.FileSystem.Mounter.Services
     /// Repairs containers whose directory IV files carry the wrong name; file moves retry on Win32
     /// errors with doubling delays.
     /// </summary>
-    [AppScope(Scope.ProcessSingleton, isChildScope: true, AppUsing.FileSystemMounter)]
+    [AppScope(Scope.ProcessSingleton, isChildScope: true, appUsing: AppUsing.FileSystemMounter)]
     public class LockerDirivFilesHandler : ILockerDirivFilesHandler    {
         private readonly IDirivEventsService _dirivEventsService;
         private readonly IMelranexLogger _logger;

@@ -14,7 +14,7 @@ using IO = EvriLix.SystemBase.IO;
 
 namespace EvriLix.FileSystem.Mounter.Services
 {
-    [AppScope(Scope.ProcessSingleton, isChildScope: true, AppUsing.FileSystemMounter)]
+    [AppScope(Scope.ProcessSingleton, isChildScope: true, appUsing: AppUsing.FileSystemMounter)]
     public partial class LockerMountInfoManager : ILockerMountInfoManager, ILockerMountInfoService
     {
         private readonly ITrayLockerManager _trayLockerManager;

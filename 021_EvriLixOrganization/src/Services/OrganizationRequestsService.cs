@@ -17,7 +17,7 @@ using EvriLix.Data.Contracts.User;
 using EvriLix.Data.Models.Organization;
 using EvriLix.Logging;
 using EvriLix.Logging.Interfaces;
-using EvriLix.SharedLib.Utils;
+using EvriLix.SystemBase.Utils;
 
 namespace EvriLix.Organization.Services
 {

@@ -21,7 +21,7 @@ using EvriLix.Data.Models.Vault;
 using EvriLix.Data.Models.Vault.Keys;
 using EvriLix.Logging;
 using EvriLix.Logging.Interfaces;
-using EvriLix.SharedLib.Utils;
+using EvriLix.SystemBase.Utils;
 
 namespace EvriLix.Share.Services
 {

@@ -8,7 +8,7 @@ using EvriLix.Data.Defaults;
 using EvriLix.FileSystem.FileScanner.Interfaces;
 using EvriLix.FileSystem.Structure;
 using EvriLix.SharedLib;
-using EvriLix.SharedLib.Utils;
+using EvriLix.SystemBase.Utils;
 using File = EvriLix.FileSystem.Structure.File;
 
 namespace EvriLix.FileSystem.FileScanner

@@ -19,7 +19,7 @@ using EvriLix.Logging;
 using EvriLix.Logging.Enums;
 using EvriLix.Logging.Interfaces;
 using EvriLix.SharedLib;
-using EvriLix.SharedLib.Utils;
+using EvriLix.SystemBase.Utils;
 using ApplicationSettings = EvriLix.Data.ApplicationSettings;
 
 namespace EvriLix.FileSystem.LockerCreation

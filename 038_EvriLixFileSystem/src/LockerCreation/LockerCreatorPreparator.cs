@@ -23,7 +23,7 @@ using EvriLix.FileSystem.Structure;
 using EvriLix.Data.Languages;
 using EvriLix.SharedLib;
 using EvriLix.SharedLib.Extensions;
-using EvriLix.SharedLib.Utils;
+using EvriLix.SystemBase.Utils;
 
 namespace EvriLix.FileSystem.LockerCreation
 {

@@ -5,7 +5,7 @@ using EvriLix.Core.Authentication;
 using EvriLix.Data.Defaults;
 using EvriLix.Logging;
 using EvriLix.Logging.Interfaces;
-using EvriLix.SharedLib.Utils;
+using EvriLix.SystemBase.Utils;
 
 namespace EvriLix.Application
 {

@@ -10,7 +10,7 @@ using EvriLix.Data.Languages;
 using EvriLix.FileExplorer.Enums;
 using EvriLix.Organization.Messages;
 using EvriLix.Organization.ViewModels;
-using EvriLix.SharedLib.Utils;
+using EvriLix.SystemBase.Utils;
 using EvriLix.Shell.Messages;
 
 namespace EvriLix.Organization

@@ -16,7 +16,7 @@ namespace EvriLix.Readonly
     using EvriLix.Logging;
     using EvriLix.Logging.Interfaces;
     using EvriLix.Services.PlanUpgradeService;
-    using EvriLix.SharedLib.Utils;
+    using EvriLix.SystemBase.Utils;
 
     /// <summary>
     /// Prompt asking a free user to upgrade. It opens the upgrade page and asks the server whether

@@ -1,7 +1,7 @@
 using EvriLix.Core.Contracts;
 using EvriLix.Data.Enums;
 using EvriLix.SharedLib.Rest.Exceptions;
-using EvriLix.SharedLib.Utils;
+using EvriLix.SystemBase.Utils;
 using System;
 using System.Threading.Tasks;
 

@@ -11,7 +11,7 @@ using EvriLix.Data.Languages;
 using EvriLix.Logging;
 using EvriLix.Logging.Enums;
 using EvriLix.Logging.Interfaces;
-using EvriLix.SharedLib.Utils;
+using EvriLix.SystemBase.Utils;
 using System;
 using System.Diagnostics;
 using System.Threading;

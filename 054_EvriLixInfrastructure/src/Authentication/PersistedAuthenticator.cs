@@ -9,7 +9,7 @@ using EvriLix.Data;
 using EvriLix.Data.Defaults;
 using EvriLix.Data.Enums;
 using EvriLix.Data.Languages;
-using EvriLix.SharedLib.Utils;
+using EvriLix.SystemBase.Utils;
 using System;
 using System.Threading;
 using System.Threading.Tasks;

@@ -20,7 +20,7 @@ using EvriLix.Infrastructure.CrashReporting.Interfaces;
 using EvriLix.Logging;
 using EvriLix.Logging.Interfaces;
 using EvriLix.SharedLib;
-using EvriLix.SharedLib.Utils;
+using EvriLix.SystemBase.Utils;
 using Sodium;
 using System;
 using System.Collections.Generic;

@@ -3,7 +3,7 @@ using EvriLix.Core.LockerConfig;
 using EvriLix.Data.Config;
 using EvriLix.Data.Languages;
 using EvriLix.SharedLib;
-using EvriLix.SharedLib.Utils;
+using EvriLix.SystemBase.Utils;
 using Newtonsoft.Json;
 
 // ReSharper disable once CheckNamespace

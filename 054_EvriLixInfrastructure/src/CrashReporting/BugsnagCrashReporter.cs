@@ -1,7 +1,7 @@
 using Bugsnag;
 using Bugsnag.Payload;
 using EvriLix.Infrastructure.CrashReporting.Interfaces;
-using EvriLix.SharedLib.Utils;
+using EvriLix.SystemBase.Utils;
 
 namespace EvriLix.Infrastructure.CrashReporting;
 

@@ -15,7 +15,7 @@ using EvriLix.Data.Enums;
 using EvriLix.Data.Models;
 using EvriLix.Infrastructure.Config;
 using EvriLix.Logging;
-using EvriLix.SharedLib.Utils;
+using EvriLix.SystemBase.Utils;
 using System;
 using System.Collections.Generic;
 using System.Linq;

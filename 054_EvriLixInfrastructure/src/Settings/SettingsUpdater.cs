@@ -31,7 +31,7 @@ namespace EvriLix.Infrastructure.Settings
     /// Keeps the locally stored settings and the encrypted option item in the vault in step, in
     /// both directions.
     /// </summary>
-    [AppScope(Scope.Global, isCritical: true, AppUsing.Tray)]
+    [AppScope(Scope.Global, isCritical: true, appUsing: AppUsing.Tray)]
     public class SettingsUpdater : ISettingsUpdater,
         INotificationHandler<UserSettingsUpdated>,
         INotificationHandler<MasterPasswordEntered>

@@ -11,7 +11,7 @@ using EvriLix.SystemBase.Utils;
 
 namespace EvriLix.Infrastructure.Settings
 {
-    [AppScope(Scope.Global, isCritical: true, AppUsing.Tray)]
+    [AppScope(Scope.Global, isCritical: true, appUsing: AppUsing.Tray)]
     [DebuggerDisplay("{_storageValues}")]
     public class StorageValueManager : IStorageValueManager
     {

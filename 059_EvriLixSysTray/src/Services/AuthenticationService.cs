@@ -28,7 +28,7 @@ using EvriLix.Logging;
 using EvriLix.Logging.Enums;
 using EvriLix.Logging.Interfaces;
 using EvriLix.Share.Services;
-using EvriLix.SharedLib.Utils;
+using EvriLix.SystemBase.Utils;
 using EvriLix.SysTray.Services.Communication;
 using EvriLix.SysTray.Utils;
 

@@ -23,7 +23,7 @@ using Result = EvriLix.Api.Contracts.OAuth.TokenResponse;
 
 namespace Authentication.Services
 {
-    [AppScope(Scope.Tray, usedInTests: false, AppUsing.Desktop)]
+    [AppScope(Scope.Tray, usedInTests: false, appUsing: AppUsing.Desktop)]
     public class ApiUserAuthenticator : IApiUserAuthenticator
     {
         private readonly IApiClient _apiClient;

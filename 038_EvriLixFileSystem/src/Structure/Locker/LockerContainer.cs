@@ -11,7 +11,7 @@ using EvriLix.Data;
 using EvriLix.Data.Events;
 using EvriLix.FileSystem.FileWatcher;
 using EvriLix.SharedLib;
-using EvriLix.SharedLib.Utils;
+using EvriLix.SystemBase.Utils;
 using ZetaLongPaths;
 using Path = Alphaleonis.Win32.Filesystem.Path;
 

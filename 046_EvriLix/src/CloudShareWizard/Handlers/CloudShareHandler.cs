@@ -1,4 +1,4 @@
-using EvriLix.SharedLib.Utils;
+using EvriLix.SystemBase.Utils;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;

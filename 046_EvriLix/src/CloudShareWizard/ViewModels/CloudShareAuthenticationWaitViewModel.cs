@@ -6,7 +6,7 @@ using EvriLix.CloudShareWizard.Handlers;
 using EvriLix.CloudShareWizard.Messages;
 using EvriLix.Application.Abstract;
 using EvriLix.CloudIntegration.Integrations.Contracts;
-using EvriLix.SharedLib.Utils;
+using EvriLix.SystemBase.Utils;
 using System.Windows;
 using EvriLix.Logging;
 using EvriLix.Shell.Messages;

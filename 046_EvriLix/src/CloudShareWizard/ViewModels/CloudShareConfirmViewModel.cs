@@ -5,7 +5,7 @@ using EvriLix.CloudIntegration.Enums;
 using EvriLix.CloudIntegration.Models;
 using EvriLix.CloudShareWizard.Handlers;
 using EvriLix.CloudShareWizard.Messages;
-using EvriLix.SharedLib.Utils;
+using EvriLix.SystemBase.Utils;
 using EvriLix.Core.Analytics;
 using EvriLix.Core.Analytics.Enums;
 

@@ -12,7 +12,7 @@ using EvriLix.Logging;
 using EvriLix.Logging.Enums;
 using EvriLix.Logging.Interfaces;
 using EvriLix.SharedLib.Extensions;
-using EvriLix.SharedLib.Utils;
+using EvriLix.SystemBase.Utils;
 using System.Threading.Tasks;
 using System.Windows;
 

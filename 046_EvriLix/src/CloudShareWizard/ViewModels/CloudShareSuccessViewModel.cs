@@ -6,7 +6,7 @@ using EvriLix.CloudShareWizard.Messages;
 using EvriLix.Core.Analytics;
 using EvriLix.Core.Analytics.Enums;
 using EvriLix.SharedLib.Extensions;
-using EvriLix.SharedLib.Utils;
+using EvriLix.SystemBase.Utils;
 using System.Windows;
 
 namespace EvriLix.CloudShareWizard.ViewModels

@@ -12,7 +12,7 @@ using EvriLix.Logging.Interfaces;
 using EvriLix.Services.Analytics;
 using EvriLix.Services.LockerDialog.Messages;
 using EvriLix.SharedLib.Extensions;
-using EvriLix.SharedLib.Utils;
+using EvriLix.SystemBase.Utils;
 using System;
 
 namespace EvriLix.CloudShareWizard.ViewModels

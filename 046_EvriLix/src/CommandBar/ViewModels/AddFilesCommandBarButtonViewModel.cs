@@ -30,7 +30,7 @@ namespace EvriLix.CommandBar.ViewModels
     /// One shared instance serves the whole app; onboarding can also start its click through
     /// OnboardingUploadActionClickedMessage.
     /// </summary>
-    [AppScope(Scope.Singleton, isPublic: true, AppUsing.EvriLix)]
+    [AppScope(Scope.Singleton, isPublic: true, appUsing: AppUsing.EvriLix)]
     public class AddFilesCommandBarButtonViewModel :
         Screen,
         ICommandBarButton,

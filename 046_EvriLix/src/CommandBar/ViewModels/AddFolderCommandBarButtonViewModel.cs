@@ -29,7 +29,7 @@ namespace EvriLix.CommandBar.ViewModels
     /// One shared instance serves the whole app, so its enabled and tooltip state comes only from
     /// the messages handled below.
     /// </summary>
-    [AppScope(Scope.Singleton, isPublic: true, AppUsing.EvriLix)]
+    [AppScope(Scope.Singleton, isPublic: true, appUsing: AppUsing.EvriLix)]
     public class AddFolderCommandBarButtonViewModel :
         Screen,
         ICommandBarButton,

@@ -1,6 +1,6 @@
 using Caliburn.Micro;
 using EvriLix.FileCollisions.Models;
-using EvriLix.SharedLib.Utils;
+using EvriLix.SystemBase.Utils;
 using EvriLix.FileSystem.Interfaces;
 using EvriLix.FileSystem.Operations;
 using System.Windows;

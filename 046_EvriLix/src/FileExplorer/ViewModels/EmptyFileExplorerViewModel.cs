@@ -19,7 +19,7 @@ using EvriLix.Services.Index;
 using EvriLix.Services.OnboardingService;
 using EvriLix.Sidebar.LeftSideBar.Enums;
 using EvriLix.Sidebar.LeftSideBar.Messages;
-using EvriLix.SharedLib.Utils;
+using EvriLix.SystemBase.Utils;
 using EvriLix.UserAccess;
 
 namespace EvriLix.FileExplorer.ViewModels

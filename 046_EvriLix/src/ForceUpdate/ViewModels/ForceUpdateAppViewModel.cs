@@ -9,7 +9,7 @@ using EvriLix.SystemBase.Utils;
 
 namespace EvriLix.ForceUpdate.ViewModels
 {
-    [AppScope(Scope.Child, isUiScreen: false, AppUsing.CaliburnMicro)]
+    [AppScope(Scope.Child, isUiScreen: false, appUsing: AppUsing.CaliburnMicro)]
     public class ForceUpdateAppViewModel : ForceUpdateBaseViewModel
     {
         private readonly IUpdateTrayService _updateTrayService;

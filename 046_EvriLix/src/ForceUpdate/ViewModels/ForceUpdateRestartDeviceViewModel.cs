@@ -7,7 +7,7 @@ using EvriLix.Logging.Enums;
 
 namespace EvriLix.ForceUpdate.ViewModels
 {
-    [AppScope(Scope.Child, isUiScreen: false, AppUsing.CaliburnMicro)]
+    [AppScope(Scope.Child, isUiScreen: false, appUsing: AppUsing.CaliburnMicro)]
     public class ForceUpdateRestartDeviceViewModel : ForceUpdateBaseViewModel
     {
         public ForceUpdateRestartDeviceViewModel(IEventAggregator eventAggregator, IAnalyticsService analyticsService) : base(eventAggregator, analyticsService)

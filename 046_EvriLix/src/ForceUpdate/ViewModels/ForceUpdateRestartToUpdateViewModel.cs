@@ -6,7 +6,7 @@ using EvriLix.AnalyticsUI.Interfaces;
 
 namespace EvriLix.ForceUpdate.ViewModels
 {
-    [AppScope(Scope.Child, isUiScreen: false, AppUsing.CaliburnMicro)]
+    [AppScope(Scope.Child, isUiScreen: false, appUsing: AppUsing.CaliburnMicro)]
     public class ForceUpdateRestartToUpdateViewModel : ForceUpdateBaseViewModel
     {
         private readonly IUpdateInstallationService _updateInstallationService;

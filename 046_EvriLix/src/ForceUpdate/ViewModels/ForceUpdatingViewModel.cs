@@ -8,7 +8,7 @@ using EvriLix.SystemBase.Utils;
 
 namespace EvriLix.ForceUpdate.ViewModels
 {
-    [AppScope(Scope.Child, isUiScreen: false, AppUsing.CaliburnMicro)]
+    [AppScope(Scope.Child, isUiScreen: false, appUsing: AppUsing.CaliburnMicro)]
     public class ForceUpdatingViewModel : ForceUpdateBaseViewModel
     {
         /// <summary>

@@ -5,7 +5,7 @@ using EvriLix.AnalyticsUI.Interfaces;
 
 namespace EvriLix.ForceUpdate.ViewModels
 {
-    [AppScope(Scope.Child, isUiScreen: false, AppUsing.CaliburnMicro)]
+    [AppScope(Scope.Child, isUiScreen: false, appUsing: AppUsing.CaliburnMicro)]
     public class SuccessfulForceUpdateViewModel : ForceUpdateBaseViewModel
     {
         public SuccessfulForceUpdateViewModel(IEventAggregator eventAggregator, IAnalyticsService analyticsService) : base(eventAggregator, analyticsService)

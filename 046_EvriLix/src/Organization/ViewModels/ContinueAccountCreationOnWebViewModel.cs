@@ -2,7 +2,7 @@ using System.Diagnostics;
 using Caliburn.Micro;
 using EvriLix.Core.Authentication;
 using EvriLix.Core.UserSession;
-using EvriLix.SharedLib.Utils;
+using EvriLix.SystemBase.Utils;
 using EvriLix.Shell.Messages;
 
 namespace EvriLix.Organization.ViewModels

@@ -7,7 +7,7 @@ namespace EvriLix.Services.PlanUpgradeService
     using EvriLix.Data.Languages;
     using EvriLix.Logging;
     using EvriLix.Logging.Interfaces;
-    using EvriLix.SharedLib.Utils;
+    using EvriLix.SystemBase.Utils;
 
     /// <summary>
     /// Single shared instance, registered as IPlanUpgradeService.

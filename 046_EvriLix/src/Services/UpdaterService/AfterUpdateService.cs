@@ -13,7 +13,7 @@ using EvriLix.UpdateReleaseNotes.ViewModels;
 
 namespace EvriLix.Services.UpdaterService
 {
-    [AppScope(Scope.Child, isUiScreen: true, AppUsing.AutoFac)]
+    [AppScope(Scope.Child, isUiScreen: true, appUsing: AppUsing.AutoFac)]
     public class AfterUpdateService : IAfterUpdateService
     {
         private readonly IMelranexLogger _logger = MelranexLoggerInitializer.GetInstance();

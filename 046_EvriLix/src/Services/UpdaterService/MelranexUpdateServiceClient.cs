@@ -12,7 +12,7 @@ using EvriLix.Data.Languages;
 using EvriLix.Logging;
 using EvriLix.Logging.Interfaces;
 using EvriLix.Services.UpdaterService.Exceptions;
-using EvriLix.SharedLib.Utils;
+using EvriLix.SystemBase.Utils;
 using Path = Alphaleonis.Win32.Filesystem.Path;
 
 namespace EvriLix.Services.UpdaterService

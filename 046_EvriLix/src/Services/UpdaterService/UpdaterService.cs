@@ -25,7 +25,7 @@ using EvriLix.Logging.Enums;
 using EvriLix.Logging.Interfaces;
 using EvriLix.Services.GlobalMessengerService;
 using EvriLix.Shell.Messages;
-using EvriLix.SharedLib.Utils;
+using EvriLix.SystemBase.Utils;
 using EnumExtensions = EvriLix.Core.Extensions.EnumExtensions;
 
 namespace EvriLix.Services.UpdaterService

@@ -14,7 +14,7 @@ namespace EvriLix.UserAccess.Helpers
     using EvriLix.Logging.Interfaces;
     using EvriLix.Popup.Messages;
     using EvriLix.Services;
-    using EvriLix.SharedLib.Utils;
+    using EvriLix.SystemBase.Utils;
     using EvriLix.UserAccess.Messages;
 
     /// <summary>

@@ -1,6 +1,6 @@
 using EvriLix.Application.Abstract;
 using EvriLix.Core.UserSession;
-using EvriLix.SharedLib.Utils;
+using EvriLix.SystemBase.Utils;
 using EvriLix.UserAccess.Interfaces;
 
 namespace EvriLix.UserAccess.Services

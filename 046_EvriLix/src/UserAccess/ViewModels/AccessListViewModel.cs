@@ -35,7 +35,7 @@ namespace EvriLix.UserAccess.ViewModels
     using EvriLix.Services.LockerDialog.ViewModels;
     using EvriLix.Services.OnboardingService;
     using EvriLix.Sidebar.Messages;
-    using EvriLix.SharedLib.Utils;
+    using EvriLix.SystemBase.Utils;
     using EvriLix.UserAccess.Messages;
 
     /// <summary>

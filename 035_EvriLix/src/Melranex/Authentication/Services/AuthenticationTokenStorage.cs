@@ -10,7 +10,7 @@ namespace Melranex.Authentication.Services
     /// Singleton so the cached token pair in _authenticationTokens is shared by every consumer of
     /// this storage.
     /// </summary>
-    [AppScope(Scope.Singleton, runInElevatedIfUserIsNot: true, AppUsing.All)]
+    [AppScope(Scope.Singleton, runInElevatedIfUserIsNot: true, appUsing: AppUsing.All)]
     public class AuthenticationTokenStorage : IAuthenticationTokenStorage
     {
         private const string AUTH_TOKEN_IDENTIFIER = "EvriLix/Token";

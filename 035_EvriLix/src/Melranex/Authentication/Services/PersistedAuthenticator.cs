@@ -21,7 +21,7 @@ namespace Melranex.Authentication.Services
     /// A singleton that lives only in the tray process and writes renewed tokens to the credential
     /// store.
     /// </summary>
-    [AppScope(Scope.Singleton, runInElevatedIfUserIsNot: true, AppUsing.Tray)]
+    [AppScope(Scope.Singleton, runInElevatedIfUserIsNot: true, appUsing: AppUsing.Tray)]
     public class PersistedAuthenticator : IPersistedAuthenticator
     {
         private readonly ApiUserAuthenticator _apiUserAuthenticator;

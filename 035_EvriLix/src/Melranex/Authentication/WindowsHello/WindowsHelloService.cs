@@ -15,7 +15,7 @@ using Windows.Storage.Streams;
 
 namespace Melranex.Authentication.WindowsHello
 {
-    [AppScope(Scope.Tray, usedInTests: true, AppUsing.NLA)]
+    [AppScope(Scope.Tray, usedInTests: true, appUsing: AppUsing.NLA)]
     public class WindowsHelloService : IWindowsHelloService
     {
         /// <summary>

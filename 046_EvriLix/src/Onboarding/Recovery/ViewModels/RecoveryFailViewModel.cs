@@ -12,7 +12,7 @@ namespace EvriLix.Onboarding.Recovery.ViewModels
     /// <summary>
     /// Screen shown when the keychain migration fails, offering retry, quit or contact support.
     /// </summary>
-    [AppScope(Scope.Login, makeGlobal: false, AppUsing.AllUI)]
+    [AppScope(Scope.Login, makeGlobal: false, appUsing: AppUsing.AllUI)]
     public class RecoveryFailViewModel : Screen
     {
         private readonly IEventAggregator            _eventAggregator;

@@ -7,7 +7,7 @@ using EvriLix.SystemBase.Utils;
 
 namespace EvriLix.Sidebar.LeftSideBar.Factories
 {
-    [AppScope(Scope.Child, isUiScreen: true, AppUsing.AutoFac)]
+    [AppScope(Scope.Child, isUiScreen: true, appUsing: AppUsing.AutoFac)]
     public class LockerStatusViewModelFactory : ILockerStatusViewModelFactory
     {
         private readonly ILockerMigrationManager _lockerMigrationManager;

@@ -61,7 +61,7 @@ namespace EvriLix.Sidebar.SelectedItemInfo.ViewModels
     using EvriLix.Sidebar.SelectedItemInfo.Models;
     using EvriLix.Core.Analytics;
 
-    [AppScope(Scope.Transient, isWindow: false, AppUsing.Sidebar)]
+    [AppScope(Scope.Transient, isWindow: false, appUsing: AppUsing.Sidebar)]
     public class SelectedItemInfoViewModel : RightSideBarBaseViewModel, IHandle<SelectionChangedMessage>,
         IHandle<ParentContainerCollapsedMessage>, IHandle<ShowParentFolderInfo>,
         IHandle<SelectedItemSyncPropertiesUpdatedMessage>,

@@ -1,0 +1,73 @@
+using System;
+
+namespace EvriLix.SystemBase.Utils
+{
+    /// <summary>
+    /// The programs and uses that a class marked with <see cref="AppScope"/> belongs to; the registrations
+    /// of each program pick the classes whose flags name it. Both is its own bit, not Client | Tray.
+    /// </summary>
+    [Flags]
+    public enum AppUsing : long
+    {
+        None = 0,
+        NotSet = None,
+        Both = 1L << 0,
+        Client = 1L << 1,
+        Tray = 1L << 2,
+        SysTray = 1L << 3,
+        Shared = 1L << 4,
+        Main = 1L << 5,
+        MainApp = 1L << 6,
+        App = 1L << 7,
+        Application = 1L << 8,
+        All = 1L << 9,
+        AllUI = 1L << 10,
+        AutoFac = 1L << 11,
+        Biometric = 1L << 12,
+        Bu = 1L << 13,
+        CaliburnMicro = 1L << 14,
+        ClientInstance = 1L << 15,
+        ClientOrTrayInstance = 1L << 16,
+        Composition = 1L << 17,
+        CurrentUser = 1L << 18,
+        Data = 1L << 19,
+        Default = 1L << 20,
+        Desktop = 1L << 21,
+        EndUserApplication = 1L << 22,
+        EvRequest = 1L << 23,
+        EvriLix = 1L << 24,
+        Explorer = 1L << 25,
+        External = 1L << 26,
+        FULL_LOCKER_NOT_USED = 1L << 27,
+        FileSystemMounter = 1L << 28,
+        Full = 1L << 29,
+        Gui = 1L << 30,
+        High = 1L << 31,
+        Icon = 1L << 32,
+        Implicit = 1L << 33,
+        Infrastructure = 1L << 34,
+        Isolated = 1L << 35,
+        Launcher = 1L << 36,
+        MelranexApp = 1L << 37,
+        MelranexVpnEnterprise = 1L << 38,
+        Model = 1L << 39,
+        NLA = 1L << 40,
+        NavigationUI = 1L << 41,
+        Network = 1L << 42,
+        Organization = 1L << 43,
+        PrimaryApp = 1L << 44,
+        SafeInstance = 1L << 45,
+        SecondaryApp = 1L << 46,
+        Service = 1L << 47,
+        Sidebar = 1L << 48,
+        Specific = 1L << 49,
+        Subscription = 1L << 50,
+        Testing = 1L << 51,
+        Transient = 1L << 52,
+        UI = 1L << 53,
+        UiProcess = 1L << 54,
+        Window = 1L << 55,
+        WindowForUwp = 1L << 56,
+        Yes = 1L << 57,
+    }
+}
