@@ -5,7 +5,7 @@ using System.Security.AccessControl;
 using System.Security.Principal;
 using System.Threading.Tasks;
 using GrpcDotNetNamedPipes;
-using Melranex.Communication.Ipc.Utils;
+using Melranex.Communication.Ipc.Core.Utils;
 
 namespace Melranex.Communication.Ipc.Internal
 {

@@ -1,20 +1,37 @@
 using System;
+using System.Collections.Generic;
 using System.ComponentModel;
+using System.IO;
 using System.IO.Pipes;
+using System.Linq;
 using System.Runtime.InteropServices;
 using System.Text;
+using System.Text.RegularExpressions;
 
-namespace Melranex.Communication.Ipc.Utils
+namespace Melranex.Communication.Ipc.Core.Utils
 {
     /// <summary>
-    /// Who is on the other end of a server pipe: the client's process id (Windows:
-    /// GetNamedPipeClientProcessId; elsewhere the socket's peer credentials) and its image path.
+    /// The pipes of this machine, and who is on the other end of one: the process id (Windows:
+    /// GetNamedPipeClientProcessId/GetNamedPipeServerProcessId; elsewhere the socket's peer
+    /// credentials) and its image path.
     /// </summary>
     public static class PipeTools
     {
         private const int SolSocket = 1;
         private const int SoPeerCred = 17;
         private const uint ProcessQueryLimitedInformation = 0x1000;
+
+        /// <summary>
+        /// Names of the pipes whose whole name matches the regular expression.
+        /// </summary>
+        public static IEnumerable<string> GetPipes(string pattern)
+        {
+            var names = OperatingSystem.IsWindows()
+                ? Directory.GetFiles(@"\\.\pipe\").Select(path => path.Substring(@"\\.\pipe\".Length))
+                : Directory.GetFiles(Path.GetTempPath(), "CoreFxPipe_*").Select(path => Path.GetFileName(path).Substring("CoreFxPipe_".Length));
+            var regex = new Regex("^(?:" + pattern + ")$");
+            return names.Where(name => regex.IsMatch(name)).ToList();
+        }
 
         /// <summary>
         /// Zero when the client cannot be identified.
@@ -27,9 +44,39 @@ namespace Melranex.Communication.Ipc.Utils
                 return GetNamedPipeClientProcessId(handle, out var processId) ? (int)processId : 0;
             }
 
+            return GetPeerProcessId(handle);
+        }
+
+        /// <summary>
+        /// Connects to the pipe to learn its server's process id; zero when nobody answers.
+        /// </summary>
+        public static int GetNamedPipeServerProcessId(string serverName, string pipeName)
+        {
+            try
+            {
+                using (var client = new NamedPipeClientStream(serverName, pipeName, PipeDirection.InOut))
+                {
+                    client.Connect(500);
+                    var handle = client.SafePipeHandle.DangerousGetHandle();
+                    if (OperatingSystem.IsWindows())
+                    {
+                        return GetNamedPipeServerProcessId(handle, out var processId) ? (int)processId : 0;
+                    }
+
+                    return GetPeerProcessId(handle);
+                }
+            }
+            catch (Exception ex) when (ex is IOException || ex is TimeoutException || ex is UnauthorizedAccessException)
+            {
+                return 0;
+            }
+        }
+
+        private static int GetPeerProcessId(IntPtr socket)
+        {
             var credentials = new int[3];
             var length = sizeof(int) * 3;
-            return getsockopt((int)handle, SolSocket, SoPeerCred, credentials, ref length) == 0 ? credentials[0] : 0;
+            return getsockopt((int)socket, SolSocket, SoPeerCred, credentials, ref length) == 0 ? credentials[0] : 0;
         }
 
         public static string QueryFullProcessImageName(int processId)
@@ -64,6 +111,9 @@ namespace Melranex.Communication.Ipc.Utils
 
         [DllImport("kernel32.dll", SetLastError = true)]
         private static extern bool GetNamedPipeClientProcessId(IntPtr pipe, out uint clientProcessId);
+
+        [DllImport("kernel32.dll", SetLastError = true)]
+        private static extern bool GetNamedPipeServerProcessId(IntPtr pipe, out uint serverProcessId);
 
         [DllImport("kernel32.dll", SetLastError = true)]
         private static extern IntPtr OpenProcess(uint desiredAccess, bool inheritHandle, uint processId);
