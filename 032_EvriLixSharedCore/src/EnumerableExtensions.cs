@@ -1,3 +1,6 @@
+using System;
+using System.Collections.Generic;
+
 namespace EvriLix.Shared.Core;
 
 public static class EnumerableExtensions

@@ -65,7 +65,7 @@ public static class ExceptionHelper
                || ex?.HResult == HRESULT_OPERATION_CANCELLED_BY_THE_USER;
     }
 
-    public static Exception RethrowWithEmptyCallstack(Exception exception)
+    public static Exception RethrowWithEmptyCallstack(this Exception exception)
     {
         try
         {
@@ -77,7 +77,7 @@ public static class ExceptionHelper
         }
     }
 
-    public static Exception RethrowWithFullCallstack(Exception exception)
+    public static Exception RethrowWithFullCallstack(this Exception exception)
     {
         ExceptionDispatchInfo.SetCurrentStackTrace(exception);
         return exception;

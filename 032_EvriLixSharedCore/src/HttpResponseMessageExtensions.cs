@@ -1,3 +1,6 @@
+using System;
+using System.Net.Http;
+using System.Threading.Tasks;
 using System.IO;
 using System.Runtime.CompilerServices;
 

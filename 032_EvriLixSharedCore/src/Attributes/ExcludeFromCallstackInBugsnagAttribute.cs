@@ -1,3 +1,5 @@
+using System;
+
 namespace EvriLix.Shared.Core.Attributes;
 
 /// <summary>

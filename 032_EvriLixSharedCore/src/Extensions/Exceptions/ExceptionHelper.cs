@@ -91,7 +91,7 @@ public static class ExceptionHelper
     /// Throwing and catching replaces the stack trace with just this frame, discarding where the
     /// exception first came from.
     /// </summary>
-    public static Exception RethrowWithEmptyCallstack(Exception exception)
+    public static Exception RethrowWithEmptyCallstack(this Exception exception)
     {
         try
         {
@@ -103,7 +103,7 @@ public static class ExceptionHelper
         }
     }
 
-    public static Exception RethrowWithFullCallstack(Exception exception)
+    public static Exception RethrowWithFullCallstack(this Exception exception)
     {
         // Stamps the current call stack onto an exception that has not been thrown yet.
         ExceptionDispatchInfo.SetCurrentStackTrace(exception);

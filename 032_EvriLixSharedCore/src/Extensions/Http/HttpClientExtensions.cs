@@ -1,3 +1,7 @@
+using System;
+using System.Linq;
+using System.Net.Http;
+
 namespace EvriLix.Shared.Core.Extensions.Http;
 
 public static class HttpClientExtensions
