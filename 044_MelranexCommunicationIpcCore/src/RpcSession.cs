@@ -13,7 +13,7 @@ namespace Melranex.Communication.Ipc.Core
     {
         private readonly byte[] _key;
 
-        public RpcSession(Guid token, byte[] publicKey, byte[] key)
+        public RpcSession(ByteString token, byte[] publicKey, byte[] key)
         {
             Token = token;
             PublicKey = publicKey;
@@ -23,7 +23,7 @@ namespace Melranex.Communication.Ipc.Core
         /// <summary>
         /// The session's token, sent with each encrypted message.
         /// </summary>
-        public Guid Token { get; }
+        public ByteString Token { get; }
 
         /// <summary>
         /// This side's public key, which the other side needs to derive the same key.
@@ -34,7 +34,7 @@ namespace Melranex.Communication.Ipc.Core
         /// Derives the shared key from this side's ECDH key and the other side's public key
         /// (SubjectPublicKeyInfo bytes).
         /// </summary>
-        public static RpcSession Create(ECDiffieHellman ownKey, byte[] peerPublicKey, Guid token)
+        public static RpcSession Create(ECDiffieHellman ownKey, byte[] peerPublicKey, ByteString token)
         {
             using (var peer = ECDiffieHellman.Create())
             {
@@ -91,7 +91,7 @@ namespace Melranex.Communication.Ipc.Core
 
             return new EncryptedRequest
             {
-                SessionToken = ByteString.CopyFrom(Token.ToByteArray()),
+                SessionToken = Token,
                 Iv = ByteString.CopyFrom(iv),
                 Payload = ByteString.CopyFrom(encrypted),
             };

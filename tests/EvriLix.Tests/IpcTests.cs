@@ -136,6 +136,18 @@ public class IpcTests
     }
 
     [Fact]
+    public void PipeToolsFindAServedPipeAndItsServerProcess()
+    {
+        var channel = "evrilix-test-" + Guid.NewGuid().ToString("N");
+        using var server = new GrpcTransportServer(channel, null);
+        server.Start();
+
+        Assert.Equal(new[] { channel }, Melranex.Communication.Ipc.Core.Utils.PipeTools.GetPipes(System.Text.RegularExpressions.Regex.Escape(channel)));
+        Assert.Equal(Environment.ProcessId, Melranex.Communication.Ipc.Core.Utils.PipeTools.GetNamedPipeServerProcessId(".", channel));
+        Assert.Equal(0, Melranex.Communication.Ipc.Core.Utils.PipeTools.GetNamedPipeServerProcessId(".", channel + "-nobody"));
+    }
+
+    [Fact]
     public void RouterRefusesServicesThatCannotTravelOverIpc()
     {
         using var router = new MelranexGrpcServerRouter(NewChannel());

@@ -1,4 +1,5 @@
 using JetBrains.Annotations;
+using Melranex.Communication.Ipc.Core;
 using Melranex.Communication.Ipc.Data;
 using Melranex.Communication.Ipc.Data.Abstract;
 using Melranex.Communication.Ipc.Utils;

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Security.Cryptography;
+using Google.Protobuf;
 using Melranex.Communication.Ipc.Chaining.Encryption.Interfaces;
 using Melranex.Communication.Ipc.Chaining.Interfaces;
 using Melranex.Communication.Ipc.Core;
@@ -24,13 +25,13 @@ namespace Melranex.Communication.Ipc.Chaining.Encryption
 
     public class ServerSessionManager : IServerSessionManager
     {
-        private readonly ConcurrentDictionary<Guid, RpcSession> _sessions = new ConcurrentDictionary<Guid, RpcSession>();
+        private readonly ConcurrentDictionary<ByteString, RpcSession> _sessions = new ConcurrentDictionary<ByteString, RpcSession>();
 
         public RpcSession CreateSession(byte[] clientPublicKey)
         {
             using (var serverKey = ECDiffieHellman.Create(ECCurve.NamedCurves.nistP256))
             {
-                var session = RpcSession.Create(serverKey, clientPublicKey, Guid.NewGuid());
+                var session = RpcSession.Create(serverKey, clientPublicKey, ByteString.CopyFrom(RandomNumberGenerator.GetBytes(16)));
                 _sessions[session.Token] = session;
                 return session;
             }
@@ -38,12 +39,12 @@ namespace Melranex.Communication.Ipc.Chaining.Encryption
 
         public RpcSession GetSession(byte[] sessionToken)
         {
-            if (sessionToken == null || sessionToken.Length != 16)
+            if (sessionToken == null)
             {
                 return null;
             }
 
-            return _sessions.TryGetValue(new Guid(sessionToken), out var session) ? session : null;
+            return _sessions.TryGetValue(ByteString.CopyFrom(sessionToken), out var session) ? session : null;
         }
 
         public void Clear()
@@ -87,7 +88,7 @@ namespace Melranex.Communication.Ipc.Chaining.Encryption
                         throw new CryptographicException($"The session key exchange failed with code {response.ErrorCode}.");
                     }
 
-                    _session = RpcSession.Create(clientKey, response.Response, new Guid(Base64Url.Decode(token)));
+                    _session = RpcSession.Create(clientKey, response.Response, ByteString.CopyFrom(Base64Url.Decode(token)));
                     return _session;
                 }
             }

@@ -1,6 +1,6 @@
 using Melranex.Communication.Ipc.Data;
 
-namespace Melranex.Communication.Ipc.Common
+namespace Melranex.Communication.Ipc.Core
 {
     /// <summary>
     /// Result of a call without a reply: a code, zero on success, and the details of a failure.
