@@ -1,0 +1,37 @@
+namespace EvriLix.Data.Models.Cloud
+{
+    /// <summary>
+    /// A locker's contents as the sync core listed them, or the error that stopped the listing.
+    /// </summary>
+    public class RalveRiaCloudContentsResult
+    {
+        public bool Success { get; set; }
+        public RalveRiaError Error { get; set; }
+        public RalveRiaFileInfo[] Files { get; set; } = new RalveRiaFileInfo[0];
+
+        public RalveRiaCloudContentsResult() { }
+
+        public RalveRiaCloudContentsResult(RalveRiaCloudContentsResult result)
+        {
+            Success = result.Success;
+            Error = result.Error;
+            Files = result.Files;
+        }
+    }
+
+    /// <summary>
+    /// The result of a sync run, named after the locker it ran on.
+    /// </summary>
+    public class RalveRiaSyncResult : RalveRiaCloudContentsResult
+    {
+        public string AlternativeName { get; set; }
+
+        public RalveRiaSyncResult() { }
+
+        public RalveRiaSyncResult(RalveRiaCloudContentsResult result, string alternativeName = null)
+            : base(result)
+        {
+            AlternativeName = alternativeName;
+        }
+    }
+}
