@@ -1,3 +1,5 @@
+using EvriLix.Data.Client.Contracts.MenuItems;
+
 namespace EvriLix.Data.Client.Contracts
 {
     /// <summary>

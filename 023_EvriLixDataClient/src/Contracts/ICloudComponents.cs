@@ -1,0 +1,9 @@
+namespace EvriLix.Data.Client.Contracts
+{
+    /// <summary>
+    /// The cloud components, as a module initializer is handed them.
+    /// </summary>
+    public interface ICloudComponents
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace EvriLix.Data.Client.Contracts
+{
+    /// <summary>
+    /// The settings screen, as a module initializer is handed it.
+    /// </summary>
+    public interface ISettingsScreen
+    {
+    }
+}

@@ -1,0 +1,84 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Reflection;
+using EvriLix.Data;
+using EvriLix.Data.Enums;
+using EvriLix.Data.Languages;
+using EvriLix.Data.Lockers;
+using EvriLix.Data.Models;
+using EvriLix.Data.Models.Cloud;
+using EvriLix.Data.Models.Organization;
+using Xunit;
+
+namespace EvriLix.Tests;
+
+public class DataTests
+{
+    private static string Description(Enum value) =>
+        value.GetType().GetField(value.ToString())!.GetCustomAttribute<DescriptionAttribute>()!.Description;
+
+    [Fact]
+    public void ErrorCodesShowTheirLocalizedText()
+    {
+        Assert.Equal(Strings.OAuthAttemptNotFound, Description(LoginErrorEnum.FailedAttempt));
+        Assert.Equal(Strings.BlacklistedError, Description(ErrorCodesEnum.ERR_FILE_IS_BLACKLISTED));
+        Assert.False(string.IsNullOrWhiteSpace(Strings.BlacklistedError));
+        Assert.False(string.IsNullOrWhiteSpace(Errors.IpcExceptionMessage));
+    }
+
+    [Fact]
+    public void FormattedStringsTakeTheirValues()
+    {
+        Assert.Contains("3", string.Format(Strings.XItemsSelected, 3));
+        Assert.Contains("Work", string.Format(Strings.DeleteLockerHeader, "Work"));
+    }
+
+    [Theory]
+    [InlineData("Work", "Work.locker")]
+    [InlineData("Work.locker", "Work.locker")]
+    [InlineData(@"C:\Lockers\Work\", @"C:\Lockers\Work.locker")]
+    [InlineData("", "")]
+    public void LockerFoldersCarryTheExtension(string path, string extended)
+    {
+        Assert.Equal(extended, LockerContainerPath.Extended(path));
+    }
+
+    [Fact]
+    public void LockerNamesAreShownWithoutTheExtension()
+    {
+        Assert.Equal("Work", LockerContainerPath.Unextended("Work.LOCKER"));
+        Assert.Equal("Notes", LockerContainerPath.Unextended("Notes"));
+        Assert.Equal("Work", LockerContainerPath.GetUnextendedName(@"C:\Lockers\Work.locker"));
+        Assert.Equal("Work", LockerContainerPath.GetUnextendedName("/home/u/Lockers/Work.locker/"));
+        Assert.False(LockerContainerPath.HasExtension(null));
+    }
+
+    [Fact]
+    public void TheTrayHandsOnALockerWithItsSyncState()
+    {
+        var locker = new Locker(Guid.NewGuid(), LockerType.Cloud, @"C:\Lockers\Work", DateTime.UtcNow, 7, 3, AclEnum.Owner, isShared: true)
+        {
+            SyncStatus = LockerStatus.Syncing,
+            SyncProgress = 42,
+            SyncErrorFiles = new List<SimplifiedNLCloudFile> { new() { Path = "a.txt" } },
+            ErrorCode = SyncErrorCode.tooLarge
+        };
+
+        var sent = new LockerWithErrors(locker);
+
+        Assert.Equal(@"C:\Lockers\Work.locker", sent.Path);
+        Assert.Equal((locker.LockerId, LockerType.Cloud, 7, 3, AclEnum.Owner, true), (sent.LockerId, sent.Type, sent.UserId, sent.CloudCryptoVersion, sent.Permission, sent.IsShared));
+        Assert.Equal((LockerStatus.Syncing, 42d, SyncErrorCode.tooLarge), (sent.SyncStatus, sent.SyncProgress, sent.ErrorCode));
+        Assert.Same(locker.SyncErrorFiles, sent.SyncErrorFiles);
+    }
+
+    [Fact]
+    public void OnlyAnAcceptedInviteKeepsTheOrganization()
+    {
+        var organization = new OrganizationInfo("Acme", Guid.NewGuid());
+
+        Assert.Same(organization, new OrganizationInviteDecision(InviteDecision.Accepted, organization).AcceptedOrganizationInfo);
+        Assert.Null(new OrganizationInviteDecision(InviteDecision.Declined, organization).AcceptedOrganizationInfo);
+    }
+}
