@@ -1,6 +1,5 @@
 using System.Threading.Tasks;
 using EvriLix.Core.Analytics;
-using EvriLix.Core.Analytics.Interface;
 using EvriLix.Data.Analytics;
 using EvriLix.Data.Lockers;
 

@@ -1,4 +1,3 @@
-using EvriLix.Core.Analytics.Interface;
 using EvriLix.SystemBase.Extensions;
 using System.Threading.Tasks;
 using EvriLix.Data.Analytics;

@@ -1,5 +1,4 @@
 using System.Threading.Tasks;
-using EvriLix.Core.Analytics.Interface;
 using EvriLix.Core.Communication.Models;
 using EvriLix.Data.Analytics;
 using EvriLix.Data.Lockers;

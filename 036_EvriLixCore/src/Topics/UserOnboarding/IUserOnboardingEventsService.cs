@@ -1,5 +1,4 @@
 using System.Threading.Tasks;
-using EvriLix.Core.Analytics.Interface;
 using EvriLix.Core.Topics.Common.RecoveryKeyEvents;
 using EvriLix.Core.UserSession.Interface;
 using EvriLix.Data.Analytics;

@@ -1,0 +1,57 @@
+using System;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Text;
+
+namespace EvriLix.Core.Extensions
+{
+    public static class StringExtensions
+    {
+        private static readonly char[] InvalidFileNameChars = Path.GetInvalidFileNameChars()
+            .Union(new[] { '<', '>', ':', '"', '/', '\\', '|', '?', '*' })
+            .ToArray();
+
+        public static bool EqualsIgnoringCase(this string value, string other) =>
+            string.Equals(value, other, StringComparison.OrdinalIgnoreCase);
+
+        public static bool EqualsIgnoringCaseInvariantCulture(this string value, string other) =>
+            string.Equals(value, other, StringComparison.InvariantCultureIgnoreCase);
+
+        public static bool StartsWithNoCase(this string value, string prefix) =>
+            value.StartsWith(prefix, StringComparison.OrdinalIgnoreCase);
+
+        public static bool ContainsIgnoringCase(this string value, string part) =>
+            value.Contains(part, StringComparison.OrdinalIgnoreCase);
+
+        /// <summary>
+        /// The major number of a version text: "3.0.0" gives 3; text that has none gives 0.
+        /// </summary>
+        public static int ToVersionMajor(this string version)
+        {
+            if (string.IsNullOrWhiteSpace(version))
+            {
+                return 0;
+            }
+
+            string major = version.Trim().TrimStart('v', 'V').Split('.')[0];
+            return int.TryParse(major, NumberStyles.Integer, CultureInfo.InvariantCulture, out int value) ? value : 0;
+        }
+
+        /// <summary>
+        /// True when the name holds no character that Windows forbids in a file name.
+        /// </summary>
+        public static bool IsValidFileNameSymbols(this string name) => name.IndexOfAny(InvalidFileNameChars) < 0;
+
+        /// <summary>
+        /// Each character that Windows forbids in a file name becomes '_'.
+        /// </summary>
+        public static string ReplaceInvalidFileNameSymbols(this string name) =>
+            new string(name.Select(c => InvalidFileNameChars.Contains(c) ? '_' : c).ToArray());
+
+        /// <summary>
+        /// The text as UTF-8 bytes in a stream at its start.
+        /// </summary>
+        public static Stream ToStream(this string text) => new MemoryStream(Encoding.UTF8.GetBytes(text));
+    }
+}
