@@ -1,7 +1,7 @@
 using System;
 using System.Collections;
 using System.Security;
-using System.Text.RegularExpressions;
+using EvriLix.Core.Helpers;
 
 namespace EvriLix.Core.Extensions
 {
@@ -10,8 +10,6 @@ namespace EvriLix.Core.Extensions
     /// </summary>
     public static class Guard
     {
-        private static readonly Regex EmailRegex = new Regex(@"^[^@\s]+@[^@\s]+\.[^@\s]+$", RegexOptions.Compiled);
-
         public static void NotNull(object value, string name)
         {
             if (value == null)
@@ -59,6 +57,6 @@ namespace EvriLix.Core.Extensions
         /// <summary>
         /// Unlike the checks above, answers instead of throwing.
         /// </summary>
-        public static bool IsValidEmail(string email) => !string.IsNullOrWhiteSpace(email) && EmailRegex.IsMatch(email);
+        public static bool IsValidEmail(string email) => RegexHelper.IsValidEmail(email);
     }
 }
