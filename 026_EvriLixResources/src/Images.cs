@@ -683,8 +683,6 @@ namespace EvriLix.Resources {
         /// </summary>
         public static byte[] evrilix_logo {
             get {
-                // This reads the same key as the property at the later duplicate getter, so both
-                // return the same bytes for the same culture.
                 object obj = ResourceManager.GetObject("evrilix_logo", resourceCulture);
                 return ((byte[])(obj));
             }
@@ -716,10 +714,9 @@ namespace EvriLix.Resources {
         /// <summary>
         ///   Looks up a localized resource of type System.Byte[].
         /// </summary>
-        public static byte[] evrilix_logo {
+        public static byte[] ralrera_logo {
             get {
-                // This uses the same key as the earlier logo getter.
-                object obj = ResourceManager.GetObject("evrilix_logo", resourceCulture);
+                object obj = ResourceManager.GetObject("ralrera_logo", resourceCulture);
                 return ((byte[])(obj));
             }
         }
