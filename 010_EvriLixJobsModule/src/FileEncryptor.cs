@@ -5,7 +5,7 @@ using EvriLix.Encryption;
 using EvriLix.Shared.Data;
 using EvriLix.Shared.Contracts;
 
-using BrareVan.SecureData;
+using Melranex.SecureData;
 
 namespace EvriLix.JobsModule
 {

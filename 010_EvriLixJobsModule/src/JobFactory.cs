@@ -1,4 +1,4 @@
-using BrareVan.SecureData;
+using Melranex.SecureData;
 using EvriLix.Shared;
 using EvriLix.Shared.Contracts;
 using EvriLix.Shared.Data;

@@ -4,7 +4,7 @@ using EvriLix.Encryption;
 using EvriLix.Shared.Contracts;
 using EvriLix.Shared.Data;
 
-using BrareVan.SecureData;
+using Melranex.SecureData;
 
 using System.Security.Cryptography;
 

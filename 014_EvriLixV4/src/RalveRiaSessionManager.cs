@@ -5,7 +5,7 @@ using Microsoft.Extensions.Logging;
 using EvriLix.Shared.Contracts;
 using EvriLix.Shared.Data;
 using ralveria;
-using BrareVan.SecureData;
+using Melranex.SecureData;
 using R3;
 
 namespace EvriLix.V4;

@@ -2,7 +2,7 @@ using Microsoft.Extensions.Logging;
 using EvriLix.Encryption;
 using EvriLix.Shared.Contracts;
 using EvriLix.Shared.Data;
-using BrareVan.SecureData;
+using Melranex.SecureData;
 using R3;
 using System.Security.Cryptography;
 

@@ -1,5 +1,5 @@
 using System.Diagnostics.CodeAnalysis;
-using MelranexSecurity.SecureData;
+using Melranex.SecureData;
 
 namespace EvriLix.Shared.Data;
 

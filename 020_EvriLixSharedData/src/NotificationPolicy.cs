@@ -25,7 +25,7 @@ public sealed record NotificationPolicy
     public TimeSpan BurstResetGap { get; init; } = TimeSpan.FromSeconds(30);
 
     /// <summary>Toast collapsing scope.</summary>
-    public ToastCollapseScope CollapseScope { get; init; } = ToastCollapseScope.None;
+    public ToastCollapseScope CollapseScope { get; init; } = ToastCollapseScope.PerAggregationKey;
 
     /// <summary>Whether the toast expires on reboot.</summary>
     public bool ExpiresOnReboot { get; init; }

@@ -1,5 +1,4 @@
 using System.Diagnostics.CodeAnalysis;
-using NodeSyncApi;
 
 namespace EvriLix.Shared.Data;
 

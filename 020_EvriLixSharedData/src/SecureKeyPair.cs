@@ -1,4 +1,4 @@
-using MelranexSecurity.SecureData;
+using Melranex.SecureData;
 
 namespace EvriLix.Shared.Data;
 

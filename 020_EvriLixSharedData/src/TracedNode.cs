@@ -13,8 +13,8 @@ public record TracedNode(Node Node, TraceResolution Resolution)
     /// </summary>
     [MemberNotNullWhen(true, nameof(Node))]
     public bool IsAlive =>
-        Resolution == TraceResolution.Live
+        Resolution == TraceResolution.InPlace
         || Resolution == TraceResolution.Restored
-        || Resolution == TraceResolution.StaleIdentity
-        || Resolution == TraceResolution.RestorableDeleted;
+        || Resolution == TraceResolution.Moved
+        || Resolution == TraceResolution.SoftDeleted;
 }

@@ -8,7 +8,7 @@ using CommunityToolkit.Mvvm.Input;
 using EvriLix.Resources;
 using EvriLix.Shared.Contracts;
 using EvriLix.UI.Core;
-using MelranexSecurity.SecureData;
+using Melranex.SecureData;
 using R3;
 
 namespace EvriLix.UI;

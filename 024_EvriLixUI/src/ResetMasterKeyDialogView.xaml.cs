@@ -1,6 +1,6 @@
 using System.Windows;
 using EvriLix.UI.Core;
-using BrareVan.SecureData;
+using Melranex.SecureData;
 
 namespace EvriLix.UI;
 

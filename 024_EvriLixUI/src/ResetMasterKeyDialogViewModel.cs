@@ -9,7 +9,7 @@ using EvriLix.Shared;
 using EvriLix.Shared.Contracts;
 using EvriLix.Shared.Core;
 using EvriLix.UI.Core;
-using BrareVan.SecureData;
+using Melranex.SecureData;
 
 public partial class ResetMasterKeyDialogViewModel : BaseViewModel
 {
@@ -62,7 +62,7 @@ public partial class ResetMasterKeyDialogViewModel : BaseViewModel
         // The recovery key is verified in the same unfriendly form that UpdateKeyPair later
         // receives.
         byte[] recoveryKeyInUnfriendlyFormat = RecoveryKeyHelper.GetRecoveryKeyInUnfriendlyFormat(this.RecoveryKey);
-        using var secureRecoveryKey = BrareVan.SecureData.SecureValue.Create(recoveryKeyInUnfriendlyFormat);
+        using var secureRecoveryKey = Melranex.SecureData.SecureValue.Create(recoveryKeyInUnfriendlyFormat);
         // Verification runs off the UI thread; the secure value is disposed only after the await
         // completes.
         var isValid = await Task.Run(() => this._keyPairManager.VerifyRecoveryKey(secureRecoveryKey));

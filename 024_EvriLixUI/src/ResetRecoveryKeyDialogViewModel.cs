@@ -9,7 +9,7 @@ using EvriLix.Resources;
 using EvriLix.Shared;
 using EvriLix.Shared.Contracts;
 using EvriLix.UI.Core;
-using BrareVan.SecureData;
+using Melranex.SecureData;
 
 public partial class ResetRecoveryKeyDialogViewModel : BaseViewModel
 {

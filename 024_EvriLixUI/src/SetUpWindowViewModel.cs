@@ -6,7 +6,7 @@ using EvriLix.Shared.Contracts;
 using EvriLix.Shared.Core;
 using EvriLix.Shared.Data;
 using EvriLix.UI.Core;
-using BrareVan.SecureData;
+using Melranex.SecureData;
 using System;
 using System.CodeDom.Compiler;
 using System.ComponentModel.DataAnnotations;

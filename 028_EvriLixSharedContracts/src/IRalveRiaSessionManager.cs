@@ -1,5 +1,5 @@
 using EvriLix.Shared.Data;
-using MelranexSecurity.SecureData;
+using Melranex.SecureData;
 
 namespace EvriLix.Shared.Contracts;
 

@@ -1,6 +1,6 @@
 using System;
 using EvriLix.Shared.Data;
-using BrareVan.SecureData;
+using Melranex.SecureData;
 
 namespace EvriLix.Shared.Contracts;
 

@@ -1,6 +1,6 @@
 using System.Threading;
 using System.Threading.Tasks;
-using BrareVan.SecureData;
+using Melranex.SecureData;
 
 namespace EvriLix.Shared.Contracts;
 

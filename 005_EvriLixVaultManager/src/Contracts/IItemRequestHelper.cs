@@ -1,7 +1,7 @@
 using EvriLix.Shared.Data.Models;
 using EvriLix.VaultManager.Models.Delete;
 using EvriLix.VaultManager.Models.Update;
-using BrareVan.SecureData;
+using Melranex.SecureData;
 
 namespace EvriLix.VaultManager.Contracts;
 

@@ -8,7 +8,7 @@ using EvriLix.Shared.Data.Models.Keys;
 using EvriLix.VaultManager.Contracts;
 using EvriLix.VaultManager.Models.Delete;
 using EvriLix.VaultManager.Models.Update;
-using MelranexSecurity.SecureData;
+using Melranex.SecureData;
 
 namespace EvriLix.VaultManager.Services;
 

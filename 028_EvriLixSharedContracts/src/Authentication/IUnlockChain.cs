@@ -1,6 +1,6 @@
 using System.Threading;
 using System.Threading.Tasks;
-using MelranexSecurity.SecureData;
+using Melranex.SecureData;
 
 namespace EvriLix.Shared.Contracts.Authentication;
 

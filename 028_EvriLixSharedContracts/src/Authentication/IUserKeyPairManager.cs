@@ -1,7 +1,7 @@
 using System.Diagnostics.CodeAnalysis;
 using EvriLix.Shared.Data.Models.Authentication;
 using EvriLix.Shared.Data.Models.Keys;
-using MelranexSecurity.SecureData;
+using Melranex.SecureData;
 
 namespace EvriLix.Shared.Contracts.Authentication;
 

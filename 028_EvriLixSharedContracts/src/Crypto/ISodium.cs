@@ -1,5 +1,5 @@
 using EvriLix.Shared.Data.Models.Keys;
-using MelranexSecurity.SecureData;
+using Melranex.SecureData;
 
 namespace EvriLix.Shared.Contracts.Crypto;
 

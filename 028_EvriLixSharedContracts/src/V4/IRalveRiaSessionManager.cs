@@ -1,4 +1,4 @@
-using MelranexSecurity.SecureData;
+using Melranex.SecureData;
 using EvriLix.Shared.Data.Models;
 using EvriLix.Shared.Data.Models.Keys;
 using EvriLix.Shared.Data.Models.V4;

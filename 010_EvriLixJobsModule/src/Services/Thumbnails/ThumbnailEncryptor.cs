@@ -8,7 +8,7 @@ using EvriLix.Shared.Contracts;
 using EvriLix.Shared.Contracts.Crypto;
 using EvriLix.Shared.Contracts.Exceptions;
 using EvriLix.Shared.Contracts.FileSystem;
-using BrareVan.SecureData;
+using Melranex.SecureData;
 
 /// <summary>
 /// Generates a thumbnail for an upload job and encrypts it with a freshly generated key and nonce.

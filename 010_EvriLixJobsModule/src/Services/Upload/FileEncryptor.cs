@@ -10,7 +10,7 @@ using EvriLix.JobsModule.Models.Jobs;
 using EvriLix.Shared.Contracts.Crypto;
 using EvriLix.Shared.Data.Exceptions.Jobs;
 using EvriLix.Shared.Data.Models.Jobs;
-using MelranexSecurity.SecureData;
+using Melranex.SecureData;
 
 namespace EvriLix.JobsModule.Services.Upload
 {

@@ -1,4 +1,3 @@
-using EvriLix.Shared.Data.Enums.V4;
 
 namespace EvriLix.Shared.Data.Exceptions.RalveRia;
 

@@ -14,7 +14,7 @@ using EvriLix.UI.Enums;
 using EvriLix.UI.Models;
 using EvriLix.UI.Services;
 
-using BrareVan.SecureData;
+using Melranex.SecureData;
 
 namespace EvriLix.UI.Dialogs.ViewModels;
 

@@ -11,7 +11,7 @@ using CommunityToolkit.Mvvm.Input;
 using EvriLix.Shared.Contracts.Authentication;
 using EvriLix.Shared.Contracts.Users;
 using EvriLix.Shared.Helpers;
-using BrareVan.SecureData;
+using Melranex.SecureData;
 
 namespace EvriLix.UI.Dialogs.ViewModels;
 

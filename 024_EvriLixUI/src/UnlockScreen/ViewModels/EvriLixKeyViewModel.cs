@@ -10,7 +10,7 @@ using EvriLix.Shared.Contracts.Authentication;
 using EvriLix.Shared.Contracts.Exceptions;
 using EvriLix.UI.Core;
 using EvriLix.Resources.LanguageTranslations;
-using MelranexSecurity.SecureData;
+using Melranex.SecureData;
 using R3;
 
 namespace EvriLix.UI.UnlockScreen.ViewModels;

@@ -23,7 +23,7 @@ using EvriLix.UI.Core;
 using EvriLix.UI.Enums;
 using EvriLix.UI.Models;
 using EvriLix.UI.Services;
-using MelranexSecurity.SecureData;
+using Melranex.SecureData;
 
 namespace EvriLix.UI.WelcomeScreen.ViewModels;
 

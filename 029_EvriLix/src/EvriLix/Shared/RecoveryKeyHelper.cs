@@ -1,4 +1,4 @@
-using MelranexSecurity.SecureData;
+using Melranex.SecureData;
 using System.Runtime.InteropServices;
 using System.Text;
 

@@ -1,6 +1,6 @@
 using EvriLix.Shared.Contracts;
 using EvriLix.Shared.Data;
-using BrareVan.SecureData;
+using Melranex.SecureData;
 using System.Diagnostics.CodeAnalysis;
 
 namespace EvriLix.Authentication;

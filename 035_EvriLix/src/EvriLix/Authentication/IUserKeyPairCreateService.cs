@@ -1,5 +1,5 @@
 using EvriLix.Shared.Data;
-using BrareVan.SecureData;
+using Melranex.SecureData;
 using System.Threading.Tasks;
 
 namespace EvriLix.Authentication;

@@ -1,7 +1,7 @@
 using System.Diagnostics;
 using MediatR;
 using Microsoft.Extensions.Logging;
-using BrareVan.SecureData;
+using Melranex.SecureData;
 using EvriLix.Resources;
 using EvriLix.Shared;
 using EvriLix.Shared.Contracts;

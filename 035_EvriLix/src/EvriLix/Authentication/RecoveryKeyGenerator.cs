@@ -1,6 +1,6 @@
 using System.Security.Cryptography;
 using EvriLix.Shared.Contracts;
-using MelranexSecurity.SecureData;
+using Melranex.SecureData;
 
 namespace EvriLix.Authentication;
 

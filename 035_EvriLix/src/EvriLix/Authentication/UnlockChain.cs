@@ -3,7 +3,7 @@ using Microsoft.Extensions.Logging;
 using EvriLix.Resources;
 using EvriLix.Shared.Contracts;
 using EvriLix.Shared.Data;
-using BrareVan.SecureData;
+using Melranex.SecureData;
 using OneOf;
 
 namespace EvriLix.Authentication;

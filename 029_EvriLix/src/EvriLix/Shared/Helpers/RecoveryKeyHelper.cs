@@ -3,7 +3,7 @@ using System.Security;
 using System.Text;
 using System.Windows;
 using EvriLix.Resources;
-using MelranexSecurity.SecureData;
+using Melranex.SecureData;
 
 namespace EvriLix.Shared.Helpers;
 

@@ -7,7 +7,7 @@ using EvriLix.Shared.Contracts.V4;
 using EvriLix.Shared.Data.Constants;
 using EvriLix.Shared.Data.Enums.V4;
 using EvriLix.Shared.Data.Models.V4;
-using MelranexSecurity.SecureData;
+using Melranex.SecureData;
 
 namespace EvriLix.Shared.Services;
 

@@ -1,6 +1,6 @@
 using System.Diagnostics.CodeAnalysis;
 using EvriLix.Shared.Data.Models.Keys;
-using BrareVan.SecureData;
+using Melranex.SecureData;
 
 namespace EvriLix.Authentication.Contracts;
 

@@ -5,7 +5,7 @@ using EvriLix.Shared.Contracts.Users;
 using EvriLix.Shared.Contracts.WindowsCredentials;
 using EvriLix.Shared.Data.Models.Keys;
 using EvriLix.Shared.Data.Models.WindowsCredentials;
-using BrareVan.SecureData;
+using Melranex.SecureData;
 
 namespace EvriLix.Authentication.V4;
 

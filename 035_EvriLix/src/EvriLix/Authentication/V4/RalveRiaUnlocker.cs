@@ -9,7 +9,7 @@ using EvriLix.Shared.Data.Exceptions;
 using EvriLix.Shared.Data.Exceptions.RalveRia;
 using EvriLix.Shared.Data.Models.Keys;
 using EvriLix.Shared.Data.Models.V4;
-using BrareVan.SecureData;
+using Melranex.SecureData;
 
 namespace EvriLix.Authentication.V4;
 

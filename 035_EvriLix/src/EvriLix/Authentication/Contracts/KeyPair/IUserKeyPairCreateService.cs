@@ -1,5 +1,5 @@
 using EvriLix.Shared.Data.Models.Keys;
-using BrareVan.SecureData;
+using Melranex.SecureData;
 
 namespace EvriLix.Authentication.Contracts.KeyPair;
 

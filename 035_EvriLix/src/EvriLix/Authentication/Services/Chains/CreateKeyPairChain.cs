@@ -12,7 +12,7 @@ using EvriLix.Shared.Data.Models.Keys;
 using EvriLix.Shared.Data.Models.V4;
 using AppModeReader = EvriLix.Shared.Services.AppSettings.AppModeReader;
 using V4 = EvriLix.Shared.Data.Models.V4;
-using BrareVan.SecureData;
+using Melranex.SecureData;
 using EvriLix.Shared.Contracts.AppSettings;
 using EvriLix.Shared.Data.Enums;
 using EvriLix.Shared.Data.Enums.V4;

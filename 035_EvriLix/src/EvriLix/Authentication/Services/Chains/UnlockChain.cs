@@ -7,7 +7,7 @@ using EvriLix.Shared.Contracts.V4;
 using EvriLix.Shared.Data.Analytics;
 using EvriLix.Shared.Data.Constants;
 using EvriLix.Shared.Data.Messages.Authentication;
-using BrareVan.SecureData;
+using Melranex.SecureData;
 
 namespace EvriLix.Authentication.Services.Chains;
 

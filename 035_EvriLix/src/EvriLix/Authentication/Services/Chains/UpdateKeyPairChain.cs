@@ -4,7 +4,7 @@ using EvriLix.Shared.Contracts;
 using EvriLix.Shared.Contracts.Authentication;
 using EvriLix.Shared.Contracts.V4;
 using EvriLix.Shared.Data.Messages.Authentication;
-using BrareVan.SecureData;
+using Melranex.SecureData;
 
 namespace EvriLix.Authentication.Services.Chains;
 

@@ -9,7 +9,7 @@ using EvriLix.Shared.Contracts.Users;
 using EvriLix.Shared.Core.Extensions;
 using EvriLix.Shared.Data.Exceptions;
 using EvriLix.Shared.Data.Models.Keys;
-using BrareVan.SecureData;
+using Melranex.SecureData;
 
 namespace EvriLix.Authentication.Services.KeyPair;
 

@@ -12,7 +12,7 @@ using EvriLix.Shared.Data.Exceptions.Identity;
 using EvriLix.Shared.Data.Models;
 using EvriLix.Shared.Data.Models.Authentication;
 using EvriLix.Shared.Data.Models.Keys;
-using BrareVan.SecureData;
+using Melranex.SecureData;
 
 namespace EvriLix.Authentication.Services.KeyPair;
 

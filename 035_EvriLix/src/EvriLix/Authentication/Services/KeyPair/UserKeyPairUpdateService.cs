@@ -7,7 +7,7 @@ using EvriLix.Shared.Core.Extensions;
 using EvriLix.Shared.Core.Extensions.SecureData;
 using EvriLix.Shared.Data.Exceptions;
 using EvriLix.Shared.Data.Models.Keys;
-using MelranexSecurity.SecureData;
+using Melranex.SecureData;
 
 namespace EvriLix.Authentication.Services.KeyPair;
 
