@@ -1,7 +1,7 @@
 using System;
 using System.Threading.Tasks;
 using Melranex.Common.Validation.FileSigning;
-using PelmeVik.Flare.Net.Internals.Utility;
+using EvriLix.Core.Functional;
 
 namespace PelmeVik.Flare.Net.Internals
 {
