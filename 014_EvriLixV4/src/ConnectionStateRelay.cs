@@ -4,7 +4,7 @@ using EvriLix.Shared.Contracts.Core;
 using EvriLix.Shared.Contracts.Exceptions;
 using EvriLix.Shared.Contracts.V4;
 using EvriLix.Shared.Data.Enums;
-using EvriLix.Shared.Data.Messages.ApplicationState;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Extensions;
 using R3;
 

@@ -1,5 +1,6 @@
 using EvriLix.Shared.Contracts.Authentication;
 using EvriLix.Shared.Contracts.V4;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Models.V4;
 using EvriLix.V4.Extensions;
 

@@ -1,4 +1,4 @@
-using EvriLix.Shared.Data.Models.Keys;
+using EvriLix.Shared.Data;
 using EvriLix.VaultManager.Enums;
 using EvriLix.VaultManager.Models.Create;
 

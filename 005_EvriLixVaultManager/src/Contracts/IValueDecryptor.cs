@@ -1,3 +1,4 @@
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Models;
 using EvriLix.VaultManager.Models.Values;
 

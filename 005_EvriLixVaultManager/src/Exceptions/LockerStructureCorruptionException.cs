@@ -1,4 +1,4 @@
-using EvriLix.Shared.Data.Models.JsonValidation;
+using EvriLix.Shared.Data;
 
 namespace EvriLix.VaultManager.Exceptions;
 

@@ -1,6 +1,6 @@
 using EvriLix.Shared.Data.Enums;
 using EvriLix.Shared.Data.Models;
-using EvriLix.Shared.Data.Models.Thumbnails;
+using EvriLix.Shared.Data;
 using EvriLix.VaultManager.Enums;
 using EvriLix.VaultManager.Models.Get;
 using EvriLix.VaultManager.Models.Get.WithoutValues;

@@ -3,7 +3,7 @@ using System.Text.Json.Serialization;
 using EvriLix.Shared.Contracts.Authentication;
 using EvriLix.Shared.Contracts.Crypto;
 using EvriLix.Shared.Core.Extensions;
-using EvriLix.Shared.Data.Models.Keys;
+using EvriLix.Shared.Data;
 using EvriLix.VaultManager.Contracts;
 using EvriLix.VaultManager.Enums;
 using EvriLix.VaultManager.Models.Create;

@@ -1,5 +1,6 @@
 using EvriLix.Shared.Contracts;
 using EvriLix.Shared.Contracts.VaultManager;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Models;
 using EvriLix.VaultManager.Contracts;
 using EvriLix.VaultManager.Models.Delete;

@@ -4,7 +4,7 @@ using EvriLix.Shared.Contracts.Authentication;
 using EvriLix.Shared.Contracts.Crypto;
 using EvriLix.Shared.Core.Extensions;
 using EvriLix.Shared.Data.Models;
-using EvriLix.Shared.Data.Models.Keys;
+using EvriLix.Shared.Data;
 using EvriLix.VaultManager.Contracts;
 using EvriLix.VaultManager.Models.Delete;
 using EvriLix.VaultManager.Models.Update;

@@ -6,7 +6,7 @@ using Microsoft.Extensions.Logging;
 using EvriLix.Shared.Contracts;
 using EvriLix.Shared.Contracts.VaultManager;
 using EvriLix.Shared.Data.Models;
-using EvriLix.Shared.Data.Models.Thumbnails;
+using EvriLix.Shared.Data;
 using EvriLix.VaultManager.Contracts;
 using EvriLix.VaultManager.Helpers;
 using EvriLix.VaultManager.Models.Update;

@@ -9,7 +9,7 @@ using EvriLix.Shared.Contracts.Exceptions;
 using EvriLix.Shared.Core.Extensions;
 using EvriLix.Shared.Core.Helpers;
 using EvriLix.Shared.Data.Enums;
-using EvriLix.Shared.Data.Exceptions.Jobs;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Services.ApiClient.Clients;
 using EvriLix.Shared.Services.AppSettings;
 using EvriLix.VaultManager.Contracts;

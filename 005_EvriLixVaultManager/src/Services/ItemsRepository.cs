@@ -3,6 +3,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using EvriLix.Shared.Contracts.VaultManager;
 using EvriLix.Shared.Contracts.Users;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Models;
 using EvriLix.VaultManager.Contracts;
 using EvriLix.VaultManager.Enums;

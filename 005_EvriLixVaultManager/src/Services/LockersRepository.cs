@@ -5,6 +5,7 @@ using EvriLix.Shared.Contracts;
 using EvriLix.Shared.Contracts.AppSettings;
 using EvriLix.Shared.Contracts.Exceptions;
 using EvriLix.Shared.Contracts.VaultManager;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Enums;
 using EvriLix.Shared.Data.Models;
 using EvriLix.VaultManager.Contracts;

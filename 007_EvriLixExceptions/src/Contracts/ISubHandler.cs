@@ -1,4 +1,5 @@
 using System;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Models;
 
 namespace EvriLix.Exceptions.Contracts

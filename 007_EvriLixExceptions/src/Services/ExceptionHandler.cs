@@ -5,6 +5,7 @@ using EvriLix.Exceptions.Contracts;
 using EvriLix.Shared.Contracts.Exceptions;
 using EvriLix.Shared.Core.Extensions.Exceptions;
 using EvriLix.Shared.Core.Services;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Enums;
 using EvriLix.Shared.Data.Models;
 

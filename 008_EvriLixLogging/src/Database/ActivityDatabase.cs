@@ -9,11 +9,7 @@ using Microsoft.Extensions.Logging;
 using EvriLix.Logging.Constants;
 using EvriLix.Shared.Contracts;
 using EvriLix.Shared.Contracts.Logging;
-using EvriLix.Shared.Data.Constants;
-using EvriLix.Shared.Data.Enums.FileSystem;
-using EvriLix.Shared.Data.Enums.Logging;
-using EvriLix.Shared.Data.Models.CloudFilter;
-using EvriLix.Shared.Data.Models.FileSystem;
+using EvriLix.Shared.Data;
 
 namespace EvriLix.Logging.Database
 {

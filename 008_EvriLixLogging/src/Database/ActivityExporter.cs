@@ -1,11 +1,7 @@
 using System.Text;
 using Microsoft.Data.Sqlite;
 using EvriLix.Logging.LogMerger;
-using EvriLix.Shared.Data.Enums.FileSystem;
-using EvriLix.Shared.Data.Enums.Logging;
-using EvriLix.Shared.Data.Enums.V4;
-using EvriLix.Shared.Data.Models.CloudFilter;
-using EvriLix.Shared.Data.Models.FileSystem;
+using EvriLix.Shared.Data;
 
 namespace EvriLix.Logging.Database;
 

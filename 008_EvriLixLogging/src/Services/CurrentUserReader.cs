@@ -1,4 +1,5 @@
 using MediatR;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Messages.Authentication;
 
 namespace EvriLix.Logging.Services;

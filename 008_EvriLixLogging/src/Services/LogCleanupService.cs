@@ -1,5 +1,5 @@
 using Microsoft.Extensions.Logging;
-using EvriLix.Shared.Data.Constants;
+using EvriLix.Shared.Data;
 
 namespace EvriLix.Logging.Services;
 

@@ -1,5 +1,5 @@
 using EvriLix.JobsModule.Models.Jobs;
-using EvriLix.Shared.Data.Models.Jobs;
+using EvriLix.Shared.Data;
 
 namespace EvriLix.JobsModule.Contracts
 {

@@ -1,4 +1,5 @@
 using EvriLix.JobsModule.Models.Jobs;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Models;
 
 namespace EvriLix.JobsModule.Contracts;

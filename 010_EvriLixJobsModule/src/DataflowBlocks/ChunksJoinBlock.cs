@@ -1,6 +1,6 @@
 using System.Threading.Tasks.Dataflow;
 using EvriLix.JobsModule.Models.Jobs;
-using EvriLix.Shared.Data.Models.Jobs;
+using EvriLix.Shared.Data;
 
 namespace EvriLix.JobsModule.DataflowBlocks;
 

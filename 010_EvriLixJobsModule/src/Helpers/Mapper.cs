@@ -1,8 +1,7 @@
 using EvriLix.JobsModule.Models;
 using EvriLix.JobsModule.Models.Jobs;
 using EvriLix.JobsModule.Models.Jobs.V4;
-using EvriLix.Shared.Data.Models.Jobs.Models;
-using EvriLix.Shared.Data.Models.Thumbnails;
+using EvriLix.Shared.Data;
 using R3;
 
 namespace EvriLix.JobsModule.Helpers;

@@ -1,5 +1,5 @@
 using EvriLix.JobsModule.Models.Jobs;
-using EvriLix.Shared.Data.Enums.FileSystem;
+using EvriLix.Shared.Data;
 using System.Collections.Generic;
 
 namespace EvriLix.JobsModule.Models;

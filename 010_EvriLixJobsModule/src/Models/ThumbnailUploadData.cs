@@ -1,4 +1,4 @@
-using EvriLix.Shared.Data.Models.Jobs;
+using EvriLix.Shared.Data;
 using System;
 using System.Diagnostics.CodeAnalysis;
 

@@ -6,6 +6,7 @@ using System.Threading.Tasks;
 using EvriLix.JobsModule.Contracts;
 using EvriLix.Shared.Contracts.CloudStorage;
 using EvriLix.Shared.Contracts.FileTreeManager;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Models;
 
 namespace EvriLix.JobsModule.Services

@@ -8,6 +8,7 @@ using EvriLix.JobsModule.Models.Jobs;
 using EvriLix.Shared.Contracts.CloudFilter;
 using EvriLix.Shared.Contracts.Exceptions;
 using EvriLix.Shared.Contracts.FileTreeManager;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Models;
 
 namespace EvriLix.JobsModule.Services

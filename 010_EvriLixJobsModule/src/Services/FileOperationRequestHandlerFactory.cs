@@ -10,7 +10,7 @@ using EvriLix.Shared.Contracts.Exceptions;
 using EvriLix.Shared.Contracts.FileTreeManager;
 using EvriLix.Shared.Contracts.Wrappers.IO;
 using EvriLix.Shared.Core.Extensions.Exceptions;
-using EvriLix.Shared.Data.Enums.FileSystem;
+using EvriLix.Shared.Data;
 
 namespace EvriLix.JobsModule.Services
 {

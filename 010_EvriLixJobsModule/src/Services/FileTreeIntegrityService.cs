@@ -5,7 +5,7 @@ using EvriLix.JobsModule.Models.Jobs;
 using EvriLix.Shared.Contracts;
 using EvriLix.Shared.Contracts.CloudFilter;
 using EvriLix.Shared.Core.Helpers;
-using EvriLix.Shared.Data.Exceptions.FileTree;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Models;
 
 namespace EvriLix.JobsModule.Services

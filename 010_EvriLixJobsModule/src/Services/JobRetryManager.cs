@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using MediatR;
-using EvriLix.Shared.Data.Enums.FileSystem;
+using EvriLix.Shared.Data;
 
 namespace EvriLix.JobsModule.Services;
 

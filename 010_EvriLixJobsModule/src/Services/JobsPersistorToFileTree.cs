@@ -10,7 +10,7 @@ using EvriLix.Shared.Contracts.Exceptions;
 using EvriLix.Shared.Contracts.FileTreeManager;
 using EvriLix.Shared.Contracts.VaultManager;
 using EvriLix.Shared.Core.Extensions.Synchronization;
-using EvriLix.Shared.Data.Exceptions.Jobs;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Models;
 using EvriLix.Shared.Services;
 

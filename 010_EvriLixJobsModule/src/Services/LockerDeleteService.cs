@@ -4,7 +4,7 @@ using EvriLix.JobsModule.Contracts;
 using EvriLix.JobsModule.Models.Jobs;
 using EvriLix.Shared.Contracts.Exceptions;
 using EvriLix.Shared.Contracts.VaultManager;
-using EvriLix.Shared.Data.Exceptions.Jobs;
+using EvriLix.Shared.Data;
 
 namespace EvriLix.JobsModule.Services;
 

@@ -1,6 +1,6 @@
 using EvriLix.Analytics.Models.Requests;
 using EvriLix.Analytics.Models.Responses;
-using EvriLix.Shared.Data.Analytics;
+using EvriLix.Shared.Data;
 
 namespace EvriLix.Analytics.Contracts;
 

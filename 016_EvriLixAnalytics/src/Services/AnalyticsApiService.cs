@@ -6,7 +6,7 @@ using EvriLix.Analytics.Contracts;
 using EvriLix.Analytics.Models.Requests;
 using EvriLix.Analytics.Models.Responses;
 using EvriLix.Shared.Core.Extensions;
-using EvriLix.Shared.Data.Analytics;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Services.ApiClient.Clients;
 
 namespace EvriLix.Analytics.Services;

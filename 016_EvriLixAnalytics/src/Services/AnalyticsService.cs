@@ -1,5 +1,5 @@
 using EvriLix.Shared.Contracts.Analytics;
-using EvriLix.Shared.Data.Analytics;
+using EvriLix.Shared.Data;
 
 namespace EvriLix.Analytics.Services;
 

@@ -1,4 +1,5 @@
 using System.Diagnostics.CodeAnalysis;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Models;
 
 namespace EvriLix.Thumbnails.Contracts;

@@ -1,4 +1,5 @@
 using System.IO;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Models;
 
 namespace EvriLix.Thumbnails.Contracts;

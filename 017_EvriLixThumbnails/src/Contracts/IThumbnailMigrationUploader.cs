@@ -1,7 +1,6 @@
 using EvriLix.Shared.Contracts.CloudStorage;
 using EvriLix.Shared.Data.Models;
-using EvriLix.Shared.Data.Models.CloudStorage;
-using EvriLix.Shared.Data.Models.Thumbnails;
+using EvriLix.Shared.Data;
 
 namespace EvriLix.Thumbnails.Contracts;
 

@@ -5,7 +5,7 @@ using EvriLix.Shared.Contracts.CloudStorage;
 using EvriLix.Shared.Contracts.Exceptions;
 using EvriLix.Shared.Contracts.Thumbnails;
 using EvriLix.Shared.Data.Models;
-using EvriLix.Shared.Data.Models.Thumbnails;
+using EvriLix.Shared.Data;
 using EvriLix.Thumbnails.Contracts;
 
 namespace EvriLix.Thumbnails.Migration;

@@ -3,7 +3,7 @@ using Microsoft.Extensions.Logging;
 using EvriLix.Encryption.OpenSsl;
 using EvriLix.Shared.Contracts.CloudStorage;
 using EvriLix.Shared.Data.Models;
-using EvriLix.Shared.Data.Models.Thumbnails;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Services.ApiClient.Clients;
 using EvriLix.Thumbnails.Contracts;
 using EvriLix.Thumbnails.Protos;

@@ -1,5 +1,6 @@
 using Microsoft.Extensions.Logging;
 using EvriLix.Shared.Contracts.Exceptions;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Models;
 using EvriLix.Thumbnails.Contracts;
 

@@ -5,7 +5,7 @@ using EvriLix.Shared.Contracts.Exceptions;
 using EvriLix.Shared.Contracts.JobsModule;
 using EvriLix.Shared.Contracts.Reactive;
 using EvriLix.Shared.Contracts.VaultManager;
-using EvriLix.Shared.Data.Models.Jobs.Models;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Extensions;
 using EvriLix.Thumbnails.Contracts;
 using ObservableCollections;

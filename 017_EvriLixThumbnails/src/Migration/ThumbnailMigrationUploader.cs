@@ -3,10 +3,8 @@ using Microsoft.Extensions.Logging;
 using EvriLix.Encryption.OpenSsl;
 using EvriLix.Shared.Contracts.CloudStorage;
 using EvriLix.Shared.Contracts.Crypto;
-using EvriLix.Shared.Data.Exceptions.Jobs;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Models;
-using EvriLix.Shared.Data.Models.CloudStorage;
-using EvriLix.Shared.Data.Models.Thumbnails;
 using EvriLix.Thumbnails.Contracts;
 using R3;
 

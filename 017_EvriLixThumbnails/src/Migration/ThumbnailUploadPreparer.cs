@@ -2,7 +2,7 @@ using Microsoft.Extensions.Logging;
 using EvriLix.Shared.Contracts.CloudStorage;
 using EvriLix.Shared.Data.Enums;
 using EvriLix.Shared.Data.Models;
-using EvriLix.Shared.Data.Models.CloudStorage;
+using EvriLix.Shared.Data;
 using EvriLix.Thumbnails.Contracts;
 
 namespace EvriLix.Thumbnails.Migration;

@@ -1,9 +1,7 @@
 using EvriLix.Shared.Contracts.CloudFilter;
 using EvriLix.Shared.Contracts.V4;
 using EvriLix.Shared.Core.Extensions;
-using EvriLix.Shared.Data.Enums.FileSystem;
-using EvriLix.Shared.Data.Enums.V4;
-using EvriLix.Shared.Data.Models.CloudFilter;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Models.V4;
 using EvriLix.Shared.Utility.Handles;
 using EvriLix.Thumbnails.Contracts;

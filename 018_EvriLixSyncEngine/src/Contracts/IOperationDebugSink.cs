@@ -1,4 +1,4 @@
-using EvriLix.Shared.Data.Models.SyncEngine;
+using EvriLix.Shared.Data;
 
 namespace EvriLix.SyncEngine.Contracts;
 

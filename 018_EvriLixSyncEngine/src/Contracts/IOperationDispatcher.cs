@@ -1,4 +1,4 @@
-using EvriLix.Shared.Data.Models.SyncEngine;
+using EvriLix.Shared.Data;
 using EvriLix.SyncEngine.Core.Operations;
 using EvriLix.SyncEngine.Models;
 

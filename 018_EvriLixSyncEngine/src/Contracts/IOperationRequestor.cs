@@ -1,4 +1,4 @@
-using EvriLix.Shared.Data.Models.FileSystem;
+using EvriLix.Shared.Data;
 using EvriLix.SyncEngine.Core.Operations;
 using EvriLix.SyncEngine.Core.RunState;
 

@@ -1,6 +1,5 @@
 using EvriLix.Shared.Data.Enums.CloudFilter;
-using EvriLix.Shared.Data.Models.CloudFilter;
-using EvriLix.Shared.Data.Models.FileSystem;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Models.V4;
 
 namespace EvriLix.SyncEngine.Contracts;

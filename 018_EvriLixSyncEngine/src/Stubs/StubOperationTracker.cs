@@ -3,24 +3,19 @@ using EvriLix.Shared.Abstractions.Business.Events;
 using EvriLix.Shared.Contracts;
 using EvriLix.Shared.Contracts.SyncEngine;
 using EvriLix.Shared.Data.Models;
-using EvriLix.Shared.Data.Models.FileSystem;
-using EvriLix.Shared.Data.Models.Security;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Models.V4;
 using EvriLix.Shared.Core.Assets;
 using EvriLix.Shared.Core.Utils;
 using System.Collections.Concurrent;
 using ObservableCollections;
 using EvriLix.Shared.Core.Comparers;
-using EvriLix.Shared.Data.Models.SyncEngine;
 using EvriLix.Shared.Data.Models.Sharing;
-using EvriLix.Shared.Data.Models.Sharing.Aggregates;
-using EvriLix.Shared.Data.Models.Sharing.EntityBucket;
 using EvriLix.Shared.Core.Features;
 using EvriLix.SyncEngine.Contracts;
 using System.Diagnostics.CodeAnalysis;
 using EvriLix.SyncEngine.Core.Operations;
 using EvriLix.SyncEngine.Operations;
-using EvriLix.Shared.Data.Models.Encryption;
 
 namespace EvriLix.SyncEngine.Stubs;
 

@@ -5,7 +5,7 @@ using EvriLix.Shared.Abstractions.Business.Features;
 using EvriLix.Shared.Core.Environment;
 using EvriLix.Shared.Core.Environment.Bundle;
 using EvriLix.Shared.Core.Utils;
-using EvriLix.Shared.Data.Models.SyncEngine;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Contracts.SyncEngine;
 using R3;
 using ILogger = EvriLix.Shared.Contracts.ILogger;

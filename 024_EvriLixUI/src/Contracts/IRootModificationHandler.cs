@@ -1,6 +1,6 @@
 using System.Threading.Tasks;
 using System.Windows;
-using EvriLix.Shared.Data.Models.FileSystem;
+using EvriLix.Shared.Data;
 
 namespace EvriLix.UI.Contracts;
 

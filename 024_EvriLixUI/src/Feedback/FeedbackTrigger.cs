@@ -4,8 +4,7 @@ using Microsoft.Extensions.Logging;
 
 using EvriLix.Shared.Contracts.AppSettings;
 using EvriLix.Shared.Contracts.JobsModule;
-using EvriLix.Shared.Data.Enums.Jobs;
-using EvriLix.Shared.Data.Models.Jobs.Models;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Extensions;
 
 using ObservableCollections;

@@ -4,7 +4,7 @@ using EvriLix.Shared.Contracts;
 using EvriLix.Shared.Contracts.Exceptions;
 using EvriLix.Shared.Contracts.FileSystem;
 using EvriLix.Shared.Contracts.UI;
-using EvriLix.Shared.Data.Exceptions;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Extensions;
 using EvriLix.Shared.Services.IO;
 using EvriLix.UI.Dialogs.ViewModels;

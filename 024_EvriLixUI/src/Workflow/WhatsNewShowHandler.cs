@@ -6,6 +6,7 @@ using EvriLix.Shared.Contracts.AppSettings;
 using EvriLix.Shared.Contracts.Exceptions;
 using EvriLix.Shared.Contracts.Reactive;
 using EvriLix.Shared.Contracts.UI;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Messages;
 using EvriLix.UI.Dialogs.ViewModels;
 using EvriLix.UI.Dialogs.Views;

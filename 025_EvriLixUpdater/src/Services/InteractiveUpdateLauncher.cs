@@ -8,9 +8,7 @@ using EvriLix.Shared.Constants;
 using EvriLix.Shared.Contracts;
 using EvriLix.Shared.Contracts.Updater;
 using EvriLix.Shared.Contracts.Wrappers.IO;
-using EvriLix.Shared.Data.Exceptions;
-using EvriLix.Shared.Data.Exceptions.Update;
-using EvriLix.Shared.Data.Messages.Update;
+using EvriLix.Shared.Data;
 using MelranexSecurity.Validation.FileSigning;
 
 namespace EvriLix.Updater.Services;

@@ -6,7 +6,7 @@ using EvriLix.Shared.Contracts;
 using EvriLix.Shared.Contracts.Exceptions;
 using EvriLix.Shared.Core;
 using EvriLix.Shared.Core.Extensions.Async;
-using EvriLix.Shared.Data.Messages.Update;
+using EvriLix.Shared.Data;
 using EvriLix.Updater.Exceptions;
 using MelranexSecurity.Communication.Ipc.Core;
 using MelranexSecurity.Communication.UpdateService.Data.Enums;

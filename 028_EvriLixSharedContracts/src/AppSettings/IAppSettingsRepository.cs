@@ -1,4 +1,5 @@
 using System.Threading.Tasks;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Enums;
 using R3;
 

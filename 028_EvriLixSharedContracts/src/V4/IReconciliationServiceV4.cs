@@ -1,4 +1,5 @@
 using EvriLix.Shared.Contracts.FileTreeManager;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Models.V4;
 
 namespace EvriLix.Shared.Contracts.V4;

@@ -1,5 +1,6 @@
 using System.Diagnostics.CodeAnalysis;
 
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Models;
 using R3;
 

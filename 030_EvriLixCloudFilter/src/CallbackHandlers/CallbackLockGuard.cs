@@ -3,8 +3,7 @@ using EvriLix.Shared.Contracts;
 using EvriLix.Shared.Contracts.Reactive.Observable;
 using EvriLix.Shared.Contracts.V4;
 using EvriLix.Shared.Data.Enums.CloudFilter;
-using EvriLix.Shared.Data.Exceptions;
-using EvriLix.Shared.Data.Models.CloudFilter;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Helpers.CloudFilter;
 using R3;
 

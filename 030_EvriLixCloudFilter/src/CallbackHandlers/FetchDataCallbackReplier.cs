@@ -9,7 +9,7 @@ using EvriLix.CloudFilter.Interfaces;
 using EvriLix.CloudFilter.Utilities;
 using EvriLix.Shared.Contracts.CloudFilter;
 using EvriLix.Shared.Data.Enums.CloudFilter;
-using EvriLix.Shared.Data.Models.CloudFilter;
+using EvriLix.Shared.Data;
 
 namespace EvriLix.CloudFilter.CallbackHandlers;
 

@@ -1,5 +1,5 @@
 using System.Runtime.InteropServices;
-using EvriLix.Shared.Data.Models.CloudFilter;
+using EvriLix.Shared.Data;
 
 namespace EvriLix.CloudFilter.Constants
 {

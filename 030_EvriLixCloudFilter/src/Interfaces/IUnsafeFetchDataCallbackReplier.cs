@@ -1,5 +1,6 @@
 using Windows.Win32.Storage.CloudFilters;
 using EvriLix.Shared.Contracts.CloudFilter;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Enums.CloudFilter;
 
 namespace EvriLix.CloudFilter.Interfaces;

@@ -6,7 +6,7 @@ using Microsoft.Win32.SafeHandles;
 using EvriLix.Shared.Contracts.CloudFilter;
 using EvriLix.Shared.Data.Enums.CloudFilter;
 using EvriLix.Shared.Data.Models;
-using EvriLix.Shared.Data.Models.CloudFilter;
+using EvriLix.Shared.Data;
 
 namespace EvriLix.CloudFilter.Services
 {

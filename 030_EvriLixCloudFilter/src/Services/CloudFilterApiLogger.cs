@@ -7,10 +7,8 @@ using EvriLix.Shared.Contracts.CloudFilter;
 using EvriLix.Shared.Contracts.Logging;
 using EvriLix.Shared.Contracts.Wrappers.IO;
 using EvriLix.Shared.Data.Enums.CloudFilter;
-using EvriLix.Shared.Data.Enums.Logging;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Models;
-using EvriLix.Shared.Data.Models.CloudFilter;
-using EvriLix.Shared.Data.Models.FileSystem;
 using EvriLix.Shared.Data.Models.V4;
 
 namespace EvriLix.CloudFilter.Services;

@@ -2,9 +2,8 @@ using System.Runtime.InteropServices;
 using System.Security.Principal;
 using EvriLix.Shared.Contracts.CloudFilter;
 using EvriLix.Shared.Data.Enums.CloudFilter;
-using EvriLix.Shared.Data.Enums.FileSystem;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Models;
-using EvriLix.Shared.Data.Models.CloudFilter;
 using EvriLix.Shared.Utility.Handles;
 using FileShare = System.IO.FileShare;
 
@@ -144,7 +143,7 @@ internal class CloudFilterApiV3(ICloudFilterApiBase<FileIdentity> inner) : IClou
     ) => _inner.CreatePlaceholders(files, dirWithinRoot);
 
     public EvriLix.Shared.Data.Models.CloudFilter.PlaceholderCreationResultV4[] CreatePlaceholdersV4(
-        EvriLix.Shared.Data.Models.V4.Node[] items,
+        EvriLix.Shared.Data.Node[] items,
         string dirWithinRoot
     ) => _inner.CreatePlaceholdersV4(items, dirWithinRoot);
 

@@ -2,7 +2,7 @@ using System.Runtime.InteropServices;
 using EvriLix.Shared.Contracts.CloudFilter;
 using EvriLix.Shared.Data.Enums.CloudFilter;
 using EvriLix.Shared.Data.Models;
-using EvriLix.Shared.Data.Models.CloudFilter;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Models.V4;
 using EvriLix.Shared.Utility.Handles;
 using FileShare = System.IO.FileShare;

@@ -2,7 +2,7 @@ using EvriLix.Shared.Contracts.CloudFilter;
 using EvriLix.Shared.Contracts.CloudStorage;
 using EvriLix.Shared.Contracts.Exceptions;
 using EvriLix.Shared.Contracts.FileTreeManager;
-using EvriLix.Shared.Data.Exceptions;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Models;
 
 namespace EvriLix.CloudFilter.Services;

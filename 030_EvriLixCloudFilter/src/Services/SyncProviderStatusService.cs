@@ -9,9 +9,9 @@ using EvriLix.Shared.Contracts.CloudFilter;
 using EvriLix.Shared.Contracts.Exceptions;
 using EvriLix.Shared.Data.Enums;
 using EvriLix.Shared.Data.Enums.CloudFilter;
-using EvriLix.Shared.Data.Messages.ApplicationState;
+using EvriLix.Shared.Data;
 
-using SyncStatus = EvriLix.Shared.Data.Enums.CloudFilter.SyncStatus;
+using SyncStatus = EvriLix.Shared.Data.SyncStatus;
 
 namespace EvriLix.CloudFilter.Services;
 

@@ -3,9 +3,8 @@ using System.IO;
 using EvriLix.CloudFilter.Interfaces;
 using EvriLix.Shared.Contracts.CloudFilter;
 using EvriLix.Shared.Contracts.V4;
-using EvriLix.Shared.Data.Enums.FileSystem;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Models;
-using EvriLix.Shared.Data.Models.CloudFilter;
 
 namespace EvriLix.CloudFilter.Services;
 

@@ -1,5 +1,5 @@
 using EvriLix.FileTreeModule.Models;
-using EvriLix.Shared.Data.Models.FileSystem;
+using EvriLix.Shared.Data;
 
 namespace EvriLix.FileTreeModule.Contracts;
 

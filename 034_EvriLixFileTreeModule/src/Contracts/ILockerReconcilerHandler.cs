@@ -1,7 +1,6 @@
 using System.Threading.Tasks;
 using EvriLix.FileTreeModule.Models;
-using EvriLix.Shared.Data.Contracts.FileSystem;
-using EvriLix.Shared.Data.Enums.FileSystem;
+using EvriLix.Shared.Data;
 using OneOf;
 using OneOf.Types;
 

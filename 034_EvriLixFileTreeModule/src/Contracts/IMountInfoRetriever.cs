@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using EvriLix.FileTreeModule.Models;
-using EvriLix.Shared.Data.Contracts.FileSystem;
-using EvriLix.Shared.Data.Models.FileSystem;
+using EvriLix.Shared.Data;
 
 namespace EvriLix.FileTreeModule.Contracts;
 

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using EvriLix.Shared.Data.Enums.FileSystem;
+using EvriLix.Shared.Data;
 
 namespace EvriLix.FileTreeModule.Contracts;
 

@@ -1,7 +1,7 @@
 using System;
 using EvriLix.Shared.Data.Enums;
 using EvriLix.Shared.Data.Models;
-using EvriLix.Shared.Data.Models.ThumbnailService;
+using EvriLix.Shared.Data;
 
 namespace EvriLix.FileTreeModule.Helpers;
 

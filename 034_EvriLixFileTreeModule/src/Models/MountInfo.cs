@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using EvriLix.Shared.Data.Models.FileSystem;
+using EvriLix.Shared.Data;
 
 namespace EvriLix.FileTreeModule.Models;
 

@@ -1,9 +1,8 @@
 using EvriLix.FileTreeModule.Models;
 using EvriLix.Shared.Contracts.CloudFilter;
 using EvriLix.Shared.Contracts.Wrappers.IO;
-using EvriLix.Shared.Data.Enums.FileSystem;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Models;
-using EvriLix.Shared.Data.Models.CloudFilter;
 using EvriLix.Shared.Helpers;
 using System;
 using System.IO;

@@ -4,10 +4,10 @@ using System.Text.Json.Serialization;
 using EvriLix.Shared.Contracts.FileTreeManager;
 using EvriLix.Shared.Core.Extensions;
 using EvriLix.Shared.Core.JsonConverters;
-using EvriLix.Shared.Data.Enums.V4;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Models;
 using EvriLix.Shared.Data.Models.V4;
-using ExportedNode = EvriLix.Shared.Data.Models.V4.ExportedNode;
+using ExportedNode = EvriLix.Shared.Data.ExportedNode;
 
 namespace EvriLix.FileTreeModule.Services;
 

@@ -5,6 +5,7 @@ using EvriLix.Shared.Contracts.FileTreeManager;
 using EvriLix.Shared.Contracts.Filters;
 using EvriLix.Shared.Core.Extensions;
 using EvriLix.Shared.Core.Extensions.Synchronization;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Models;
 using OneOf;
 

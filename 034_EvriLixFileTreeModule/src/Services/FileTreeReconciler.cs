@@ -11,10 +11,8 @@ using EvriLix.Shared.Contracts.Users;
 using EvriLix.Shared.Contracts.Wrappers.IO;
 using EvriLix.Shared.Core.Extensions;
 using EvriLix.Shared.Core.Extensions.Exceptions;
-using EvriLix.Shared.Data.Enums.FileSystem;
-using EvriLix.Shared.Data.Exceptions.FileTree;
-using EvriLix.Shared.Data.Models.FileSystem;
-using ReconciliationException = EvriLix.Shared.Data.Exceptions.FileTree.ReconciliationException;
+using EvriLix.Shared.Data;
+using ReconciliationException = EvriLix.Shared.Data.ReconciliationException;
 
 namespace EvriLix.FileTreeModule.Services;
 

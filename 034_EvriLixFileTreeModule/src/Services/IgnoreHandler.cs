@@ -1,9 +1,8 @@
 using System.Threading.Tasks;
 using EvriLix.FileTreeModule.Models;
 using EvriLix.Shared.Data.Models;
-using EvriLix.Shared.Data.Models.FileSystem;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Enums.CloudFilter;
-using EvriLix.Shared.Data.Enums.FileSystem;
 using EvriLix.Shared.Contracts.CloudFilter;
 
 namespace EvriLix.FileTreeModule.Services;

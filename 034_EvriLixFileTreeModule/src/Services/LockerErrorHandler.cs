@@ -1,10 +1,10 @@
 using System;
 using System.Threading.Tasks;
 using EvriLix.FileTreeModule.Models;
-using EvriLix.Shared.Data.Enums.FileSystem;
+using EvriLix.Shared.Data;
 using OneOf;
 using OneOf.Types;
-using LockerUtilFileOperationRequest = EvriLix.Shared.Data.Enums.FileSystem.FileOperationRequest;
+using LockerUtilFileOperationRequest = EvriLix.Shared.Data.FileOperationRequest;
 
 namespace EvriLix.FileTreeModule.Services;
 

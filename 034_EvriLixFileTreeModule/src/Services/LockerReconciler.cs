@@ -4,7 +4,7 @@ using EvriLix.FileTreeModule.Models;
 using EvriLix.Shared.Contracts;
 using EvriLix.Shared.Contracts.Exceptions;
 using EvriLix.Shared.Contracts.FileTreeManager;
-using EvriLix.Shared.Data.Enums.FileSystem;
+using EvriLix.Shared.Data;
 using OneOf;
 using OneOf.Types;
 using System;

@@ -1,8 +1,7 @@
 using System.Threading.Tasks;
 using EvriLix.FileTreeModule.Models;
 using EvriLix.Shared.Data.Models;
-using EvriLix.Shared.Data.Models.FileSystem;
-using EvriLix.Shared.Data.Enums.FileSystem;
+using EvriLix.Shared.Data;
 
 namespace EvriLix.FileTreeModule.Services;
 

@@ -1,8 +1,8 @@
 using EvriLix.FileTreeModule.Models;
-using EvriLix.Shared.Data.Enums.FileSystem;
+using EvriLix.Shared.Data;
 using OneOf;
 using OneOf.Types;
-using LockerUtilFileOperationRequest = EvriLix.Shared.Data.Enums.FileSystem.FileOperationRequest;
+using LockerUtilFileOperationRequest = EvriLix.Shared.Data.FileOperationRequest;
 
 namespace EvriLix.FileTreeModule.Services;
 

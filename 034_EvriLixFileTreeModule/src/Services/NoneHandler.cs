@@ -1,6 +1,6 @@
 using System.Threading.Tasks;
 using EvriLix.FileTreeModule.Models;
-using EvriLix.Shared.Data.Enums.FileSystem;
+using EvriLix.Shared.Data;
 
 namespace EvriLix.FileTreeModule.Services;
 

@@ -2,7 +2,7 @@ using System;
 using Autofac;
 using EvriLix.FileTreeModule.Contracts;
 using EvriLix.FileTreeModule.Models;
-using EvriLix.Shared.Data.Models.FileSystem;
+using EvriLix.Shared.Data;
 
 namespace EvriLix.FileTreeModule.Services;
 

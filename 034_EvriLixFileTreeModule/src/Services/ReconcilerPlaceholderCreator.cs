@@ -5,7 +5,7 @@ using EvriLix.Shared.Contracts.CloudFilter;
 using System.Linq;
 using EvriLix.Shared.Contracts.FileTreeManager;
 using EvriLix.Shared.Contracts.Wrappers.IO;
-using EvriLix.Shared.Data.Enums.FileSystem;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Models;
 using EvriLix.Shared.Extensions;
 using EvriLix.Shared.Core.Extensions;

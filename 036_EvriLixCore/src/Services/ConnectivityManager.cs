@@ -3,6 +3,7 @@ using EvriLix.Shared.Contracts.ApplicationState;
 using EvriLix.Shared.Contracts.Core;
 using EvriLix.Shared.Contracts.Exceptions;
 using EvriLix.Shared.Contracts.Reactive;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Enums;
 using EvriLix.Shared.Extensions;
 using EvriLix.Shared.Reactive;

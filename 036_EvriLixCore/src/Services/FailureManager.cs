@@ -13,11 +13,8 @@ using EvriLix.Shared.Contracts.FileTreeManager;
 using EvriLix.Shared.Contracts.JobsModule;
 using EvriLix.Shared.Contracts.Reactive.Observable;
 using EvriLix.Shared.Data.Enums;
-using EvriLix.Shared.Data.Enums.Jobs;
-using EvriLix.Shared.Data.Exceptions;
-using EvriLix.Shared.Data.Exceptions.Jobs;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Messages;
-using EvriLix.Shared.Data.Models.Jobs.Models;
 using ObservableCollections;
 using R3;
 

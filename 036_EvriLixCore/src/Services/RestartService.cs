@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using MediatR;
 using Microsoft.Extensions.Logging;
 using EvriLix.Shared.Contracts.AppSettings;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Messages;
 using static System.Diagnostics.Process;
 using static System.Windows.Forms.Application;

@@ -1,5 +1,6 @@
 using System.Threading.Tasks;
 using EvriLix.Shared.Contracts.Exceptions;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Enums;
 using EvriLix.Shared.Data.Models;
 

@@ -6,8 +6,7 @@ using EvriLix.Shared.Contracts.FileSystem;
 using EvriLix.Shared.Contracts.Reactive.Observable;
 using EvriLix.Shared.Contracts.V4;
 using EvriLix.Shared.Contracts.Wrappers.IO;
-using EvriLix.Shared.Data.Enums.FileSystem;
-using EvriLix.Shared.Data.Enums.V4;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Extensions;
 using R3;
 

@@ -5,7 +5,7 @@ using EvriLix.Shared.Contracts.CloudFilter;
 using EvriLix.Shared.Contracts.FileSystem;
 using EvriLix.Shared.Contracts.Wrappers.IO;
 using EvriLix.Shared.Data.Models;
-using EvriLix.Shared.Data.Models.FileSystem;
+using EvriLix.Shared.Data;
 using System.Linq;
 
 namespace EvriLix.FileSystem.Services;

@@ -8,9 +8,8 @@ using EvriLix.Shared.Contracts.CloudFilter;
 using EvriLix.Shared.Contracts.FileSystem;
 using EvriLix.Shared.Contracts.Reactive;
 using EvriLix.Shared.Contracts.SyncEngine;
-using EvriLix.Shared.Data.Enums.FileSystem;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Models;
-using EvriLix.Shared.Data.Models.FileSystem;
 using EvriLix.Shared.Utility.Handles;
 
 namespace EvriLix.FileSystem.Services;

@@ -3,7 +3,7 @@ using EvriLix.Shared.Contracts.CloudFilter;
 using EvriLix.Shared.Contracts.Exceptions;
 using EvriLix.Shared.Contracts.FileSystem;
 using EvriLix.Shared.Contracts.Reactive;
-using EvriLix.Shared.Data.Enums.FileSystem;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Contracts.Reactive.Observable;
 using R3;
 

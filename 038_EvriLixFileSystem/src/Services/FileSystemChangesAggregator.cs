@@ -9,8 +9,7 @@ using EvriLix.Shared.Contracts.Exceptions;
 using EvriLix.Shared.Contracts.Reactive;
 using EvriLix.Shared.Contracts.Reactive.Observable;
 using EvriLix.Shared.Core.Extensions;
-using EvriLix.Shared.Data.Enums.FileSystem;
-using EvriLix.Shared.Data.Models.FileSystem;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Extensions;
 
 namespace EvriLix.FileSystem.Services;

@@ -2,7 +2,7 @@ using Microsoft.Extensions.Logging;
 using EvriLix.Shared.Contracts.FileSystem;
 using EvriLix.Shared.Contracts.Wrappers.IO;
 using EvriLix.Shared.Core.Helpers;
-using EvriLix.Shared.Data.Models.FileSystem;
+using EvriLix.Shared.Data;
 
 namespace EvriLix.FileSystem.Services;
 

@@ -2,7 +2,7 @@ using System.Collections;
 using EvriLix.FileSystem.ChangeJournal;
 using EvriLix.Shared.Contracts.CloudFilter;
 using EvriLix.Shared.Contracts.FileSystem;
-using EvriLix.Shared.Data.Models.FileSystem;
+using EvriLix.Shared.Data;
 using static EvriLix.FileSystem.ChangeJournal.ChangeReason;
 
 namespace EvriLix.FileSystem.Services;

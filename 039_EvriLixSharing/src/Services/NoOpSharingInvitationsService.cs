@@ -1,4 +1,5 @@
 using EvriLix.Shared.Contracts.Sharing;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Models.Sharing;
 
 // ReSharper disable once CheckNamespace

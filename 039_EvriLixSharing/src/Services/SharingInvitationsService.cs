@@ -2,6 +2,7 @@ using EvriLix.Shared.Contracts.Exceptions;
 using EvriLix.Shared.Contracts.Sharing;
 using EvriLix.Shared.Contracts.V4;
 using EvriLix.Shared.Core.Extensions;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Models.Sharing;
 using EvriLix.Shared.Data.Models.V4;
 using R3;

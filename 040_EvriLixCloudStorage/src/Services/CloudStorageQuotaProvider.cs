@@ -1,5 +1,6 @@
 using EvriLix.CloudStorage.Contracts;
 using EvriLix.Shared.Contracts;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Models;
 
 namespace EvriLix.CloudStorage.Services;

@@ -5,8 +5,7 @@ using EvriLix.CloudStorage.Models.Requests;
 using EvriLix.CloudStorage.Models.Responses;
 using EvriLix.Shared.Contracts.CloudStorage;
 using EvriLix.Shared.Core.Extensions;
-using EvriLix.Shared.Data.Models.CloudStorage;
-using EvriLix.Shared.Data.Models.Jobs;
+using EvriLix.Shared.Data;
 
 namespace EvriLix.CloudStorage.Services;
 

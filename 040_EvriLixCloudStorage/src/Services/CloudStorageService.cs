@@ -6,7 +6,7 @@ using EvriLix.CloudStorage.Models.Requests;
 using EvriLix.CloudStorage.Models.Responses;
 using EvriLix.Shared.Contracts.CloudStorage;
 using EvriLix.Shared.Core.Extensions;
-using EvriLix.Shared.Data.Models.CloudStorage;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Services.ApiClient.Clients;
 
 namespace EvriLix.CloudStorage.Services;

@@ -2,6 +2,7 @@ using System;
 using EvriLix.Exceptions.Contracts;
 using EvriLix.Shared.Contracts;
 using EvriLix.Shared.Contracts.Logging;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Models;
 
 namespace EvriLix.Exceptions.Services.SubHandlers

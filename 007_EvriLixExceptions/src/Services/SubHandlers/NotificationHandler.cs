@@ -1,5 +1,6 @@
 using System;
 using EvriLix.Exceptions.Contracts;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Models;
 
 namespace EvriLix.Exceptions.Services.SubHandlers;

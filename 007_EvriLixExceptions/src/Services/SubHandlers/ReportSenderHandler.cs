@@ -1,6 +1,7 @@
 using System;
 using EvriLix.Exceptions.Contracts;
 using EvriLix.Shared.Contracts.Logging;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Enums;
 using EvriLix.Shared.Data.Models;
 

@@ -1,5 +1,5 @@
 using EvriLix.JobsModule.Models.Jobs.V4;
-using EvriLix.Shared.Data.Models.JobProcessing;
+using EvriLix.Shared.Data;
 using OneOf;
 
 namespace EvriLix.JobsModule.Contracts.V4;

@@ -1,6 +1,6 @@
 using Microsoft.Win32.SafeHandles;
 using EvriLix.JobsModule.Models.Jobs.V4;
-using EvriLix.Shared.Data.Models.JobProcessing;
+using EvriLix.Shared.Data;
 using OneOf;
 
 namespace EvriLix.JobsModule.Contracts.V4;

@@ -1,7 +1,7 @@
 using Microsoft.Win32.SafeHandles;
 using OneOf;
 using EvriLix.JobsModule.Models.Jobs.V4;
-using EvriLix.Shared.Data.Models.JobProcessing;
+using EvriLix.Shared.Data;
 
 namespace EvriLix.JobsModule.Contracts.V4;
 

@@ -1,4 +1,4 @@
-using EvriLix.Shared.Data.Enums.Jobs;
+using EvriLix.Shared.Data;
 using System;
 
 namespace EvriLix.JobsModule.Models.Jobs;

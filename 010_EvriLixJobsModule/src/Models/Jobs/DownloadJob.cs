@@ -1,7 +1,6 @@
 using System;
-using EvriLix.Shared.Data.Enums.Jobs;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Models;
-using EvriLix.Shared.Data.Models.CloudFilter;
 using R3;
 
 namespace EvriLix.JobsModule.Models.Jobs;

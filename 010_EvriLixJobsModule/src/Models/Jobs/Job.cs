@@ -1,5 +1,5 @@
 using EvriLix.Shared.Contracts.JobsModule;
-using EvriLix.Shared.Data.Enums.Jobs;
+using EvriLix.Shared.Data;
 using R3;
 using System;
 using System.Diagnostics.CodeAnalysis;

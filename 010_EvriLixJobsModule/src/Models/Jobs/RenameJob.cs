@@ -1,5 +1,5 @@
 using EvriLix.JobsModule.Contracts;
-using EvriLix.Shared.Data.Enums.Jobs;
+using EvriLix.Shared.Data;
 
 namespace EvriLix.JobsModule.Models.Jobs;
 

@@ -1,4 +1,4 @@
-using EvriLix.Shared.Data.Enums.Jobs;
+using EvriLix.Shared.Data;
 
 namespace EvriLix.JobsModule.Models.Jobs;
 

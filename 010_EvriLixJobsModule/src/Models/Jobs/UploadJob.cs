@@ -1,6 +1,5 @@
 using EvriLix.JobsModule.Contracts;
-using EvriLix.Shared.Data.Enums.Jobs;
-using EvriLix.Shared.Data.Models.Jobs;
+using EvriLix.Shared.Data;
 using R3;
 using System;
 using System.Linq;

@@ -4,7 +4,7 @@ using EvriLix.JobsModule.Models;
 using EvriLix.JobsModule.Models.Jobs;
 using EvriLix.Shared.Contracts.CloudFilter;
 using EvriLix.Shared.Core.Helpers;
-using EvriLix.Shared.Data.Enums.FileSystem;
+using EvriLix.Shared.Data;
 
 namespace EvriLix.JobsModule.Services.Amendment;
 

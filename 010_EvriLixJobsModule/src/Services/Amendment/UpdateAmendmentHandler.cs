@@ -5,7 +5,7 @@ using EvriLix.JobsModule.Models.Jobs;
 using EvriLix.Shared.Contracts;
 using EvriLix.Shared.Contracts.CloudFilter;
 using EvriLix.Shared.Contracts.Wrappers.IO;
-using EvriLix.Shared.Data.Enums.FileSystem;
+using EvriLix.Shared.Data;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 

@@ -12,9 +12,8 @@ using EvriLix.Shared.Contracts.Exceptions;
 using EvriLix.Shared.Contracts.FileTreeManager;
 using EvriLix.Shared.Core.Helpers.Runtime;
 using EvriLix.Shared.Data.Enums.CloudFilter;
-using EvriLix.Shared.Data.Exceptions.Jobs;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Models;
-using EvriLix.Shared.Data.Models.CloudStorage;
 using EvriLix.Shared.Helpers.CloudFilter;
 using EvriLix.Shared.Services.ApiClient.Clients;
 

@@ -6,7 +6,7 @@ using EvriLix.Shared.Contracts.Exceptions;
 using EvriLix.Shared.Contracts.FileTreeManager;
 using EvriLix.Shared.Contracts.Reactive.Observable;
 using EvriLix.Shared.Contracts.Wrappers.IO;
-using EvriLix.Shared.Data.Enums.FileSystem;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Models;
 using EvriLix.Shared.Extensions;
 using R3;

@@ -1,6 +1,6 @@
 using EvriLix.JobsModule.Contracts;
 using EvriLix.JobsModule.Models.Jobs;
-using EvriLix.Shared.Data.Enums.FileSystem;
+using EvriLix.Shared.Data;
 
 namespace EvriLix.JobsModule.Services.FileOperationRequestHandlers;
 

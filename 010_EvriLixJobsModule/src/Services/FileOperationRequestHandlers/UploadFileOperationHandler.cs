@@ -12,10 +12,8 @@ using EvriLix.Shared.Contracts.Wrappers.IO;
 using EvriLix.Shared.Core.Extensions;
 using EvriLix.Shared.Core.Extensions.Exceptions;
 using EvriLix.Shared.Data.Enums.CloudFilter;
-using EvriLix.Shared.Data.Enums.FileSystem;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Models;
-using EvriLix.Shared.Data.Models.CloudFilter;
-using EvriLix.Shared.Data.Models.FileSystem;
 
 namespace EvriLix.JobsModule.Services.FileOperationRequestHandlers;
 

@@ -13,7 +13,7 @@ using EvriLix.Shared.Contracts.Exceptions;
 using EvriLix.Shared.Contracts.FileTreeManager;
 using EvriLix.Shared.Contracts.VaultManager;
 using EvriLix.Shared.Contracts.Wrappers.IO;
-using EvriLix.Shared.Data.Models.CloudFilter;
+using EvriLix.Shared.Data;
 using Microsoft.Extensions.Logging;
 using EvriLix.JobsModule.Helpers;
 

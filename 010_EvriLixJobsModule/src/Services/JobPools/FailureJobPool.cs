@@ -7,7 +7,7 @@ using Microsoft.Extensions.Logging;
 using EvriLix.JobsModule.Contracts;
 using EvriLix.JobsModule.Models.Jobs;
 using EvriLix.Shared.Core.Extensions;
-using EvriLix.Shared.Data.Enums.Jobs;
+using EvriLix.Shared.Data;
 
 namespace EvriLix.JobsModule.Services.JobPools;
 

@@ -5,9 +5,8 @@ using EvriLix.JobsModule.Contracts;
 using EvriLix.JobsModule.Models.Jobs;
 using EvriLix.Shared.Contracts;
 using EvriLix.Shared.Core.Extensions.Exceptions;
-using EvriLix.Shared.Data.Exceptions.Jobs;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Contracts.Exceptions;
-using EvriLix.Shared.Data.Enums.Jobs;
 
 namespace EvriLix.JobsModule.Services.JobPools;
 

@@ -18,7 +18,7 @@ using EvriLix.Shared.Contracts.CloudStorage;
 using EvriLix.Shared.Contracts.Exceptions;
 using EvriLix.Shared.Contracts.FileTreeManager;
 using EvriLix.Shared.Core.Extensions;
-using EvriLix.Shared.Data.Models.Jobs;
+using EvriLix.Shared.Data;
 
 namespace EvriLix.JobsModule.Services.JobPools;
 

@@ -4,7 +4,7 @@ using EvriLix.JobsModule.Models.Jobs;
 using EvriLix.Shared.Contracts.Exceptions;
 using EvriLix.Shared.Contracts.Reactive;
 using EvriLix.Shared.Contracts.Reactive.Observable;
-using EvriLix.Shared.Data.Models.CloudFilter;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Extensions;
 using R3;
 

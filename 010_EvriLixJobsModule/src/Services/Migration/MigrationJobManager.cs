@@ -1,8 +1,7 @@
 using EvriLix.JobsModule.Contracts;
 using EvriLix.JobsModule.Models.Jobs;
 using EvriLix.Shared.Contracts.JobsModule;
-using EvriLix.Shared.Data.Enums.Jobs;
-using EvriLix.Shared.Data.Models.Jobs.Models;
+using EvriLix.Shared.Data;
 using ObservableCollections;
 using R3;
 

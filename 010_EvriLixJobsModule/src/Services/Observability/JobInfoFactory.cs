@@ -3,7 +3,7 @@ namespace EvriLix.JobsModule.Services.Observability;
 using EvriLix.JobsModule.Helpers;
 using EvriLix.JobsModule.Models.Jobs;
 using EvriLix.JobsModule.Models.Jobs.V4;
-using EvriLix.Shared.Data.Models.Jobs.Models;
+using EvriLix.Shared.Data;
 
 /// <summary>
 /// Turns any supported job, legacy or V4, into a status record.

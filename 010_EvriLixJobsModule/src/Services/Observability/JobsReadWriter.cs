@@ -4,8 +4,7 @@ using EvriLix.JobsModule.Models.Jobs;
 using EvriLix.JobsModule.Models.Jobs.V4;
 using EvriLix.Shared.Contracts.JobsModule;
 using EvriLix.Shared.Core.Extensions;
-using EvriLix.Shared.Data.Enums.Jobs;
-using EvriLix.Shared.Data.Models.Jobs.Models;
+using EvriLix.Shared.Data;
 using ObservableCollections;
 using R3;
 

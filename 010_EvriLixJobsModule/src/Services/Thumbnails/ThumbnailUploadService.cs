@@ -6,8 +6,7 @@ using EvriLix.JobsModule.Models.Jobs;
 using EvriLix.Shared.Contracts;
 using EvriLix.Shared.Contracts.CloudStorage;
 using EvriLix.Shared.Contracts.Exceptions;
-using EvriLix.Shared.Data.Exceptions.Jobs;
-using EvriLix.Shared.Data.Models.CloudStorage;
+using EvriLix.Shared.Data;
 using R3;
 
 /// <summary>

@@ -7,8 +7,7 @@ using EvriLix.JobsModule.Helpers;
 using EvriLix.JobsModule.Models.Jobs;
 using EvriLix.Shared.Contracts.CloudFilter;
 using EvriLix.Shared.Contracts.Exceptions;
-using EvriLix.Shared.Data.Exceptions.FileTree;
-using EvriLix.Shared.Data.Exceptions.Jobs;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Models;
 
 /// <summary>

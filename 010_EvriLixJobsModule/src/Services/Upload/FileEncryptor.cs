@@ -8,8 +8,7 @@ using EvriLix.Encryption.OpenSsl;
 using EvriLix.JobsModule.Contracts;
 using EvriLix.JobsModule.Models.Jobs;
 using EvriLix.Shared.Contracts.Crypto;
-using EvriLix.Shared.Data.Exceptions.Jobs;
-using EvriLix.Shared.Data.Models.Jobs;
+using EvriLix.Shared.Data;
 using Melranex.SecureData;
 
 namespace EvriLix.JobsModule.Services.Upload

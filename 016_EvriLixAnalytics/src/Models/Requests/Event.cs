@@ -1,5 +1,5 @@
 using System.Text.Json.Serialization;
-using EvriLix.Shared.Data.Analytics;
+using EvriLix.Shared.Data;
 
 namespace EvriLix.Analytics.Models.Requests;
 

@@ -1,6 +1,6 @@
 using System.Diagnostics.CodeAnalysis;
 
-using EvriLix.Shared.Data.Enums.V4;
+using EvriLix.Shared.Data;
 
 namespace EvriLix.SyncEngine.Core.Decision;
 

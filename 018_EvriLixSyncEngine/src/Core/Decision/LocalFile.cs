@@ -1,8 +1,5 @@
 #nullable enable
-using EvriLix.Shared.Data.Enums.FileSystem;
-using EvriLix.Shared.Data.Extensions;
-using EvriLix.Shared.Data.Models.CloudFilter;
-using EvriLix.Shared.Data.Models.FileSystem;
+using EvriLix.Shared.Data;
 
 namespace EvriLix.SyncEngine.Core.Decision;
 

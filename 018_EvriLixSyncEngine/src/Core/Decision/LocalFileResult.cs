@@ -1,7 +1,5 @@
-using EvriLix.Shared.Data.Exceptions;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Models;
-using EvriLix.Shared.Data.Models.CloudFilter;
-using EvriLix.Shared.Data.Models.FileSystem;
 
 namespace EvriLix.SyncEngine.Core.Decision;
 

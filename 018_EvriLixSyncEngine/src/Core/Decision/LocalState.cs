@@ -1,7 +1,5 @@
 using System.Diagnostics.CodeAnalysis;
-using EvriLix.Shared.Data.Enums.V4;
-using EvriLix.Shared.Data.Models.CloudFilter;
-using EvriLix.Shared.Data.Models.FileSystem;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Models.V4;
 
 namespace EvriLix.SyncEngine.Core.Decision;

@@ -1,11 +1,7 @@
 #nullable enable
 using System;
 using System.Threading.Tasks;
-using EvriLix.Shared.Data.Enums.FileSystem;
-using EvriLix.Shared.Data.Enums.V4;
-using EvriLix.Shared.Data.Extensions;
-using EvriLix.Shared.Data.Models.CloudFilter;
-using EvriLix.Shared.Data.Models.FileSystem;
+using EvriLix.Shared.Data;
 using EvriLix.SyncEngine.Core.Services;
 
 namespace EvriLix.SyncEngine.Core.Decision;

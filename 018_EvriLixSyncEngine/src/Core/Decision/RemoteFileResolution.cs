@@ -1,5 +1,5 @@
 using EvriLix.Shared.Data.Models;
-using EvriLix.Shared.Data.Models.CloudFilter;
+using EvriLix.Shared.Data;
 
 namespace EvriLix.SyncEngine.Core.Decision;
 

@@ -1,5 +1,4 @@
-using EvriLix.Shared.Data.Exceptions;
-using EvriLix.Shared.Data.Models.FileSystem;
+using EvriLix.Shared.Data;
 
 namespace EvriLix.SyncEngine.Core.Decision;
 

@@ -1,5 +1,5 @@
 using Microsoft.Extensions.Logging;
-using EvriLix.Shared.Data.Models.FileSystem;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Models.V4;
 using EvriLix.SyncEngine.Contracts;
 using EvriLix.SyncEngine.Operations.Remote;

@@ -1,6 +1,6 @@
 using System.Collections.Concurrent;
 using Microsoft.Extensions.Logging;
-using EvriLix.Shared.Data.Models.FileSystem;
+using EvriLix.Shared.Data;
 using EvriLix.SyncEngine.Core.Operations;
 
 namespace EvriLix.SyncEngine.Core.Dispatch;

@@ -2,8 +2,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Threading;
 using EvriLix.Shared.Contracts.Exceptions;
-using EvriLix.Shared.Data.Exceptions.SyncEngine;
-using EvriLix.Shared.Data.Models.FileSystem;
+using EvriLix.Shared.Data;
 
 namespace EvriLix.SyncEngine.Core.Dispatch;
 

@@ -1,5 +1,5 @@
 using System.Diagnostics.CodeAnalysis;
-using EvriLix.Shared.Data.Models.FileSystem;
+using EvriLix.Shared.Data;
 
 namespace EvriLix.SyncEngine.Core.Operations;
 

@@ -4,7 +4,7 @@ using System.Runtime.CompilerServices;
 using Autofac;
 using Microsoft.Extensions.Logging;
 using EvriLix.Shared.Core.Extensions.Exceptions;
-using EvriLix.Shared.Data.Models.SyncEngine;
+using EvriLix.Shared.Data;
 using EvriLix.SyncEngine.Events;
 using EvriLix.SyncEngine.Models;
 using R3;

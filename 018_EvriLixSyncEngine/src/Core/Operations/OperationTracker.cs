@@ -1,7 +1,7 @@
 using ObservableCollections;
 
 using EvriLix.Shared.Contracts.SyncEngine;
-using EvriLix.Shared.Data.Models.SyncEngine;
+using EvriLix.Shared.Data;
 using EvriLix.SyncEngine.Contracts;
 
 namespace EvriLix.SyncEngine.Core.Operations;

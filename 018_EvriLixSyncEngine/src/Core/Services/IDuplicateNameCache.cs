@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Models.V4;
 
 namespace EvriLix.SyncEngine.Core.Services;

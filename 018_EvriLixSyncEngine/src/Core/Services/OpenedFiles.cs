@@ -2,8 +2,7 @@ using System.Diagnostics;
 using Microsoft.Extensions.Logging;
 using EvriLix.Shared.Contracts.Reactive.Observable;
 using EvriLix.Shared.Contracts.SyncEngine;
-using EvriLix.Shared.Data.Models.FileSystem;
-using EvriLix.Shared.Data.Models.SyncEngine;
+using EvriLix.Shared.Data;
 using ObservableCollections;
 using R3;
 

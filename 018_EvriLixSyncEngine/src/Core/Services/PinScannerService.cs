@@ -4,15 +4,11 @@ using EvriLix.Shared.Contracts;
 using EvriLix.Shared.Contracts.CloudFilter;
 using EvriLix.Shared.Contracts.FileSystem;
 using EvriLix.Shared.Contracts.Wrappers.IO;
-using EvriLix.Shared.Data.Enums.FileSystem;
-using EvriLix.Shared.Data.Models.CloudFilter;
-using EvriLix.Shared.Data.Models.FileSystem;
-using EvriLix.Shared.Data.Models.FileSystem.Enumerator;
-using EvriLix.Shared.Data.Models.SyncController;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Extensions;
 using EvriLix.SyncEngine.Contracts;
 using EvriLix.SyncEngine.Operations.Local;
-using static EvriLix.Shared.Data.Enums.CloudFilter.FileInSyncState;
+using static EvriLix.Shared.Data.FileInSyncState;
 using static EvriLix.Shared.Data.Enums.FileSystem.FileAttributes;
 using static System.IO.FileShare;
 

@@ -7,16 +7,13 @@ using EvriLix.Shared.Contracts.Exceptions;
 using EvriLix.Shared.Contracts.V4;
 using EvriLix.Shared.Contracts.Wrappers.IO;
 using EvriLix.Shared.Data.Enums.CloudFilter;
-using EvriLix.Shared.Data.Enums.FileSystem;
-using EvriLix.Shared.Data.Exceptions.SyncEngine;
-using EvriLix.Shared.Data.Models.CloudFilter;
-using EvriLix.Shared.Data.Models.FileSystem;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Models.V4;
 using EvriLix.Shared.Extensions;
 using EvriLix.SyncEngine.Contracts;
 using EvriLix.SyncEngine.Operations.Local;
 using static System.IO.FileShare;
-using NodeType = EvriLix.Shared.Data.Enums.V4.NodeType;
+using NodeType = EvriLix.Shared.Data.NodeType;
 
 namespace EvriLix.SyncEngine.Core.Services;
 

@@ -10,20 +10,15 @@ using EvriLix.Shared.Contracts.CloudFilter;
 using EvriLix.Shared.Contracts.V4;
 using EvriLix.Shared.Contracts.Wrappers.IO;
 using EvriLix.Shared.Data.Enums.CloudFilter;
-using EvriLix.Shared.Data.Enums.FileSystem;
-using EvriLix.Shared.Data.Enums.V4;
-using EvriLix.Shared.Data.Exceptions;
-using EvriLix.Shared.Data.Exceptions.RalveRia;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Models;
-using EvriLix.Shared.Data.Models.CloudFilter;
-using EvriLix.Shared.Data.Models.FileSystem;
 using EvriLix.Shared.Extensions;
 using Microsoft.Win32.SafeHandles;
 using EvriLix.Shared.Data.Models.V4;
 using EvriLix.SyncEngine.Contracts;
 using EvriLix.SyncEngine.Core.Decision;
 using EvriLix.SyncEngine.Core.Services;
-using Usn = EvriLix.Shared.Data.Models.FileSystem.Usn;
+using Usn = EvriLix.Shared.Data.Usn;
 
 namespace EvriLix.SyncEngine.Core.Snapshot;
 

@@ -1,8 +1,7 @@
 using EvriLix.Shared.Contracts.CloudFilter;
 using EvriLix.Shared.Contracts.FileSystem;
 using EvriLix.Shared.Contracts.Wrappers.IO;
-using EvriLix.Shared.Data.Enums.FileSystem;
-using EvriLix.Shared.Data.Models.FileSystem;
+using EvriLix.Shared.Data;
 using EvriLix.SyncEngine.Core.Operations;
 
 namespace EvriLix.SyncEngine.Core.Snapshot;

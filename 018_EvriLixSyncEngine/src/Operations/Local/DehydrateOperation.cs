@@ -3,7 +3,7 @@ using Microsoft.Win32.SafeHandles;
 using EvriLix.Shared.Contracts.CloudFilter;
 using EvriLix.Shared.Contracts.Wrappers.IO;
 using EvriLix.Shared.Data.Enums.CloudFilter;
-using EvriLix.Shared.Data.Enums.FileSystem;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Utility.Handles;
 using EvriLix.SyncEngine.Core.Operations;
 using System;

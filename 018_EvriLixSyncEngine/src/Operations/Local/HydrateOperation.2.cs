@@ -1,6 +1,5 @@
 using Microsoft.Extensions.Logging;
-using EvriLix.Shared.Data.Models.CloudFilter;
-using EvriLix.Shared.Data.Models.FileSystem;
+using EvriLix.Shared.Data;
 using EvriLix.SyncEngine.Core.Operations;
 
 namespace EvriLix.SyncEngine.Operations.Local;

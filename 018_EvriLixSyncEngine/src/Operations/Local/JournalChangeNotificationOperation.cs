@@ -3,7 +3,7 @@ using EvriLix.Shared.Contracts.FileSystem;
 using EvriLix.Shared.Contracts.CloudFilter;
 using EvriLix.Shared.Contracts.V4;
 using EvriLix.Shared.Contracts.Wrappers.IO;
-using EvriLix.Shared.Data.Models.FileSystem;
+using EvriLix.Shared.Data;
 using EvriLix.SyncEngine.Contracts;
 using EvriLix.SyncEngine.Core.Operations;
 using EvriLix.Shared.Contracts.SyncEngine;

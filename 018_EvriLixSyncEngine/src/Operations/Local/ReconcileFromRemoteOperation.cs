@@ -2,6 +2,7 @@ using Microsoft.Extensions.Logging;
 using EvriLix.Shared.Contracts.SyncEngine;
 using EvriLix.Shared.Contracts.V4;
 using EvriLix.Shared.Contracts.Wrappers.IO;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Models.V4;
 using EvriLix.SyncEngine.Contracts;
 using EvriLix.SyncEngine.Core.Decision;

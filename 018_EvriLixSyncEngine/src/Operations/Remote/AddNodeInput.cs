@@ -1,9 +1,8 @@
 using System.Diagnostics.CodeAnalysis;
 using EvriLix.Shared.Core.Comparers;
-using EvriLix.Shared.Data.Models.FileSystem;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Models.V4;
 using EvriLix.SyncEngine.Core.Operations;
-using EvriLix.Shared.Data.Models.Encryption;
 
 namespace EvriLix.SyncEngine.Operations.Remote;
 

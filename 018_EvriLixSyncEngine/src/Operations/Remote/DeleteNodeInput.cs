@@ -1,5 +1,5 @@
 using System.Diagnostics.CodeAnalysis;
-using EvriLix.Shared.Data.Models.FileSystem;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Models.V4;
 using EvriLix.SyncEngine.Core.Operations;
 using EvriLix.SyncEngine.Core.RunState;

@@ -1,7 +1,7 @@
 using MediatR;
 using EvriLix.Shared.Contracts.Reactive;
 using EvriLix.Shared.Data.Messages.Authentication;
-using EvriLix.Shared.Data.Models.Jobs.Models;
+using EvriLix.Shared.Data;
 using EvriLix.UI.ActivityList.ViewModels.Jobs;
 using EvriLix.UI.Contracts;
 

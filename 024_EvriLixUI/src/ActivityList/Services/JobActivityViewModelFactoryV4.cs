@@ -3,7 +3,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using MediatR;
 using EvriLix.Shared.Data.Messages.Authentication;
-using EvriLix.Shared.Data.Models.Jobs.Models;
+using EvriLix.Shared.Data;
 using EvriLix.UI.ActivityList.ViewModels.Jobs;
 using EvriLix.UI.ActivityList.ViewModels.V4;
 using EvriLix.UI.Contracts;

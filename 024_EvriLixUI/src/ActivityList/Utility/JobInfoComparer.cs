@@ -1,7 +1,6 @@
 using System.Collections;
-using EvriLix.Shared.Data.Enums.Jobs;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Interfaces;
-using EvriLix.Shared.Data.Models.Jobs.Models;
 
 namespace EvriLix.UI.ActivityList.Utility;
 

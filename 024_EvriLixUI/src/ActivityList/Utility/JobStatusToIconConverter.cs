@@ -1,6 +1,6 @@
 using System.Globalization;
 using System.Windows.Data;
-using EvriLix.Shared.Data.Enums.Jobs;
+using EvriLix.Shared.Data;
 
 namespace EvriLix.UI.ActivityList.Utility;
 

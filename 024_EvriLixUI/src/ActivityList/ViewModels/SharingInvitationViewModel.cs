@@ -1,6 +1,6 @@
 using System.Threading.Tasks;
 using EvriLix.Shared.Contracts.Reactive;
-using EvriLix.Shared.Data.Enums.V4;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Models.Sharing;
 using EvriLix.UI.Core;
 

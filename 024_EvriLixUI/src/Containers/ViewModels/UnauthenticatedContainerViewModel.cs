@@ -6,7 +6,7 @@ using EvriLix.Shared.Contracts.ApplicationState;
 using EvriLix.Shared.Contracts.Users;
 using EvriLix.Shared.Core.Events;
 using EvriLix.Shared.Data.Enums;
-using EvriLix.Shared.Data.Enums.Mediatr;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Messages;
 using EvriLix.Shared.Data.Messages.Authentication;
 using EvriLix.UI.Core;

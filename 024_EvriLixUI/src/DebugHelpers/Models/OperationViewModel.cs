@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using System.Windows.Media;
-using EvriLix.Shared.Data.Models.SyncEngine;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.ObservableCollections;
 using ObservableCollections;
 using R3;

@@ -1,5 +1,5 @@
 using System;
-using EvriLix.Shared.Data.Models.SyncEngine;
+using EvriLix.Shared.Data;
 
 namespace EvriLix.UI.DebugHelpers.Models;
 

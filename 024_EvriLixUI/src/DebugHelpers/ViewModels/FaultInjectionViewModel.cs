@@ -3,8 +3,7 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using EvriLix.Shared.Contracts.Reactive;
 using EvriLix.Shared.Contracts.V4;
-using EvriLix.Shared.Data.Enums.V4;
-using EvriLix.Shared.Data.Exceptions.RalveRia;
+using EvriLix.Shared.Data;
 using EvriLix.UI.Core;
 using R3;
 

@@ -1,7 +1,7 @@
 using System.Collections;
 using JetBrains.Annotations;
 using EvriLix.Shared.Contracts.SyncEngine;
-using EvriLix.Shared.Data.Models.FileSystem;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.ObservableCollections;
 using EvriLix.UI.Core;
 using ObservableCollections;

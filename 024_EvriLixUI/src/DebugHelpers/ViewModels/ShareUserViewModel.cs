@@ -1,5 +1,5 @@
 using System;
-using EvriLix.Shared.Data.Enums.V4;
+using EvriLix.Shared.Data;
 using CommunityToolkit.Mvvm.ComponentModel;
 
 namespace EvriLix.UI.DebugHelpers.ViewModels;

@@ -12,10 +12,8 @@ using EvriLix.Shared.Contracts.Sharing;
 using EvriLix.Shared.Contracts.Users;
 using EvriLix.Shared.Contracts.V4;
 using EvriLix.Shared.Contracts.Wrappers.IO;
-using EvriLix.Shared.Data.Enums.V4;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Models;
-using EvriLix.Shared.Data.Models.CloudFilter;
-using EvriLix.Shared.Data.Models.FileSystem;
 using EvriLix.Shared.Data.Models.V4;
 using EvriLix.Shared.Extensions;
 using EvriLix.UI.Core;
@@ -416,7 +414,7 @@ public partial class StorageExplorerViewModel : BaseViewModel
 			// mode avoids clashing with other handles on synced files.
 			using var handle = _fileOperationWrapper!.OpenHandle(
 				item.FullPath,
-				(EvriLix.Shared.Data.Enums.FileSystem.DesiredAccess)0,
+				(EvriLix.Shared.Data.DesiredAccess)0,
 				FileShare.ReadWrite | FileShare.Delete);
 
 			placeholderInfo = _cloudFilterApi!.GetStandardPlaceholderInfo(handle);
@@ -865,7 +863,7 @@ public partial class StorageExplorerViewModel : BaseViewModel
 		{
 			// The root's own handle is opened separately from the children walk, so a failing walk
 			// still yields the root with the exception attached.
-			using var handle = _fileOperationWrapper.OpenHandle(path, (EvriLix.Shared.Data.Enums.FileSystem.DesiredAccess)0, FileShare.Read | FileShare.Write | FileShare.Delete, false);
+			using var handle = _fileOperationWrapper.OpenHandle(path, (EvriLix.Shared.Data.DesiredAccess)0, FileShare.Read | FileShare.Write | FileShare.Delete, false);
 
 			var info = _fileOperationWrapper.GetHandleInfo(handle);
 			var entry = info.ToFileSystemEntry();
@@ -1018,7 +1016,7 @@ public partial class StorageExplorerViewModel : BaseViewModel
 
 		try
 		{
-			using var handle = _fileOperationWrapper!.OpenHandle(item.FullPath, (EvriLix.Shared.Data.Enums.FileSystem.DesiredAccess)0, FileShare.Read | FileShare.Write | FileShare.Delete);
+			using var handle = _fileOperationWrapper!.OpenHandle(item.FullPath, (EvriLix.Shared.Data.DesiredAccess)0, FileShare.Read | FileShare.Write | FileShare.Delete);
 			fileSystemInfo = _fileOperationWrapper.GetHandleInfo(handle).ToFileSystemEntry();
 			placeholderInfo = _cloudFilterApi!.GetStandardPlaceholderInfo(handle);
 		}

@@ -10,7 +10,7 @@ using EvriLix.Shared.Contracts.Reactive;
 using EvriLix.Shared.Contracts.Sharing;
 using EvriLix.Shared.Contracts.SyncEngine;
 using EvriLix.Shared.Core.Extensions;
-using EvriLix.Shared.Data.Models.SyncEngine;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Models.V4;
 using EvriLix.UI.DebugHelpers.Models;
 using EvriLix.Shared.ObservableCollections;

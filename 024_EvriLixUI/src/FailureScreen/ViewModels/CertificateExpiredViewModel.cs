@@ -2,7 +2,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using MediatR;
 using EvriLix.Shared.Data.Enums;
-using EvriLix.Shared.Data.Messages.ApplicationState;
+using EvriLix.Shared.Data;
 using EvriLix.UI.Core;
 using EvriLix.UI.Messages;
 

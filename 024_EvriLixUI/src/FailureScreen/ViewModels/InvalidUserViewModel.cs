@@ -4,7 +4,7 @@ using CommunityToolkit.Mvvm.Input;
 using MediatR;
 using EvriLix.Shared.Contracts;
 using EvriLix.Shared.Data.Enums;
-using EvriLix.Shared.Data.Messages.ApplicationState;
+using EvriLix.Shared.Data;
 using EvriLix.UI.Core;
 using EvriLix.UI.Messages;
 

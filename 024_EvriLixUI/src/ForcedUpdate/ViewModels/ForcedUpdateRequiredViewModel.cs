@@ -6,7 +6,7 @@ using MediatR;
 
 using EvriLix.Shared.Contracts;
 using EvriLix.Shared.Contracts.Exceptions;
-using EvriLix.Shared.Data.Messages.Update;
+using EvriLix.Shared.Data;
 using EvriLix.UI.Core;
 
 namespace EvriLix.UI.ForcedUpdate.ViewModels;

@@ -8,6 +8,7 @@ using MediatR;
 using EvriLix.Shared.Contracts;
 using EvriLix.Shared.Contracts.Exceptions;
 using EvriLix.Shared.Contracts.Reactive;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Messages;
 using EvriLix.UI.Core;
 using EvriLix.UI.ForcedUpdate.Views;

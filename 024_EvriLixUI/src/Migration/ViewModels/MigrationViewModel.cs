@@ -8,7 +8,7 @@ using EvriLix.Resources.LanguageTranslations;
 using EvriLix.Shared.Contracts;
 using EvriLix.Shared.Contracts.Migration;
 using EvriLix.Shared.Contracts.Reactive;
-using EvriLix.Shared.Data.Constants;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Enums;
 using EvriLix.UI.Core;
 using R3;

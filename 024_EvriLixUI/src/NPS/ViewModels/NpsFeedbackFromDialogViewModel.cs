@@ -10,6 +10,7 @@ using EvriLix.Shared.Contracts.AppSettings;
 using EvriLix.Shared.Contracts.Exceptions;
 using EvriLix.Shared.Contracts.Feedback;
 using EvriLix.Shared.Contracts.Reactive;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Messages;
 using EvriLix.UI.Core;
 using EvriLix.UI.Interfaces;

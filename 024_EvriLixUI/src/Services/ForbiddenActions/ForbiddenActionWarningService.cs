@@ -4,7 +4,7 @@ using EvriLix.Shared.Contracts.CloudFilter;
 using EvriLix.Shared.Contracts.Reactive;
 using EvriLix.Shared.Contracts.Reactive.Observable;
 using EvriLix.Shared.ControlFlow;
-using EvriLix.Shared.Data.Models.FileSystem;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Extensions;
 using EvriLix.UI.Dialogs.ViewModels;
 using EvriLix.UI.Dialogs.Views;

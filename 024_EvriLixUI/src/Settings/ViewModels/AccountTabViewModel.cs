@@ -12,8 +12,7 @@ using EvriLix.Shared.Contracts.Exceptions;
 using EvriLix.Shared.Contracts.Localization;
 using EvriLix.Shared.Data.Messages;
 using EvriLix.Shared.Data.Messages.Authentication;
-using EvriLix.Shared.Data.Messages.FileActions;
-using EvriLix.Shared.Data.Messages.Files;
+using EvriLix.Shared.Data;
 using EvriLix.UI.Core;
 using CommunityToolkit.Mvvm.ComponentModel;
 

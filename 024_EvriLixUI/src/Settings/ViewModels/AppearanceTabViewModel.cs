@@ -5,7 +5,7 @@ using MediatR;
 using EvriLix.Shared.Contracts.AppSettings;
 using EvriLix.Shared.Contracts.UI;
 using EvriLix.Shared.Data.Messages;
-using EvriLix.Shared.Data.Messages.ApplicationState;
+using EvriLix.Shared.Data;
 using EvriLix.UI.Core;
 using CommunityToolkit.Mvvm.ComponentModel;
 using R3;

@@ -4,7 +4,7 @@ using MediatR;
 using EvriLix.Shared.Contracts.UI;
 using EvriLix.Shared.Data.Enums;
 using EvriLix.Shared.Data.Messages;
-using EvriLix.Shared.Data.Messages.Update.Background;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Services.AppSettings;
 using EvriLix.UI.ActivityList.ViewModels;
 using EvriLix.UI.Core;

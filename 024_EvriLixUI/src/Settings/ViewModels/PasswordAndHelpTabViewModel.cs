@@ -1,7 +1,7 @@
 using System.Diagnostics;
 using CommunityToolkit.Mvvm.Input;
 using MediatR;
-using EvriLix.Shared.Data.Enums.Mediatr;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Messages;
 using EvriLix.UI.Core;
 using EvriLix.UI.Dialogs.ViewModels;

@@ -12,7 +12,7 @@ using EvriLix.Shared.Contracts.Exceptions;
 using EvriLix.Shared.Contracts.JobsModule;
 using EvriLix.Shared.Contracts.Updater;
 using EvriLix.Shared.Core.ApplicationSettings;
-using EvriLix.Shared.Data.Messages.Update.Background;
+using EvriLix.Shared.Data;
 using EvriLix.UI.Core;
 using EvriLix.UI.ForcedUpdate.ViewModels;
 using EvriLix.UI.ForcedUpdate.Views;

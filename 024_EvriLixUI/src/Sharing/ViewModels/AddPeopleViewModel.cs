@@ -8,6 +8,7 @@ using System.Threading.Tasks;
 using System.Windows.Media;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Models.Sharing;
 using EvriLix.UI.Core.Converters;
 using EvriLix.UI.Sharing.Models;

@@ -3,6 +3,7 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using EvriLix.Resources.LanguageTranslations;
 using EvriLix.Shared.Contracts.Sharing;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Models.Sharing;
 using EvriLix.Shared.Helpers.Http;
 

@@ -1,5 +1,6 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using EvriLix.Shared.Contracts.Sharing;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Models.Sharing;
 
 namespace EvriLix.UI.Sharing.ViewModels;

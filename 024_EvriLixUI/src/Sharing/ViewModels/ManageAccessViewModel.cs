@@ -3,6 +3,7 @@ using CommunityToolkit.Mvvm.Input;
 using EvriLix.Resources.LanguageTranslations;
 using EvriLix.Shared.Contracts.Reactive;
 using EvriLix.Shared.Contracts.Sharing;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Models.Sharing;
 using EvriLix.Shared.Data.Models.V4;
 using EvriLix.UI.Core;

@@ -1,5 +1,6 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Models.Sharing;
 using System.Windows.Media;
 

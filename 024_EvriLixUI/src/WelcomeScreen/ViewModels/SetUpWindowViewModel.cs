@@ -16,7 +16,7 @@ using EvriLix.Shared.Contracts.Authentication;
 using EvriLix.Shared.Contracts.Exceptions;
 using EvriLix.Shared.Contracts.Users;
 using EvriLix.Shared.Core.Utility;
-using EvriLix.Shared.Data.Analytics;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Helpers;
 using EvriLix.UI.Contracts;
 using EvriLix.UI.Core;

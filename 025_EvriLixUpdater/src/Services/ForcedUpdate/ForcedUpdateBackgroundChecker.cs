@@ -4,7 +4,6 @@ using EvriLix.Shared.Contracts.ApplicationState;
 using Microsoft.Extensions.Logging;
 using EvriLix.Shared.Contracts.Exceptions;
 using FeatureConfig.Abstractions;
-using EvriLix.Shared.Data.Constants;
 using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Enums;
 using EvriLix.Shared.Extensions;

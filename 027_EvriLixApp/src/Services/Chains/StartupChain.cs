@@ -13,8 +13,7 @@ using EvriLix.Shared.Contracts.Logging;
 using EvriLix.Shared.Contracts.Updater;
 using EvriLix.Shared.Contracts.UI;
 using EvriLix.Shared.Data.Enums;
-using EvriLix.Shared.Data.Messages.Update;
-using EvriLix.Shared.Data.Records.Keys;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Extensions;
 
 namespace EvriLix.App.Services.Chains;

@@ -8,7 +8,7 @@ using EvriLix.Logging;
 using EvriLix.Shared.Contracts.Authentication;
 using EvriLix.Shared.Contracts.UI;
 using EvriLix.Shared.Core.Extensions.Exceptions;
-using EvriLix.Shared.Data.Exceptions.Launch;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Extensions;
 using EvriLix.Shared.Contracts.Exceptions;
 

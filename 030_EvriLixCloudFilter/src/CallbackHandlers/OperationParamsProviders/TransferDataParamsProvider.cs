@@ -1,6 +1,7 @@
 using System.Runtime.InteropServices;
 using Windows.Win32.Storage.CloudFilters;
 using EvriLix.CloudFilter.Extensions;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Enums.CloudFilter;
 
 namespace EvriLix.CloudFilter.CallbackHandlers.OperationParamsProviders;

@@ -2,7 +2,7 @@ using System.ComponentModel;
 using System.Net;
 using System.Runtime.ExceptionServices;
 using System.Threading;
-using EvriLix.Shared.Data.Exceptions.RalveRia;
+using EvriLix.Shared.Data;
 
 namespace EvriLix.Shared.Core.Extensions.Exceptions;
 

@@ -4,7 +4,7 @@ using EvriLix.Shared.Contracts.Reactive.Observable;
 using EvriLix.Shared.Contracts.Wrappers.IO;
 using EvriLix.Shared.Core.Extensions;
 using EvriLix.Shared.Core.Helpers;
-using EvriLix.Shared.Data.Models.FileSystem;
+using EvriLix.Shared.Data;
 using R3;
 using System;
 using System.Collections.Generic;

@@ -1,7 +1,7 @@
 using FeatureConfig;
 using FeatureConfig.Abstractions;
 using Microsoft.Extensions.Logging;
-using EvriLix.Shared.Data.Constants;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Services.ApiClient.Clients;
 
 namespace EvriLix.Core.Services.FeatureConfig;

@@ -2,6 +2,7 @@ using System.Threading.Tasks;
 using MediatR;
 using EvriLix.Shared.Contracts.Core;
 using EvriLix.Shared.Contracts.Users;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Messages;
 
 namespace EvriLix.Core.Services.NPS;

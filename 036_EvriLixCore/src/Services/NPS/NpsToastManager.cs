@@ -7,6 +7,7 @@ using EvriLix.Shared.Contracts.AppSettings;
 using EvriLix.Shared.Contracts.Core;
 using EvriLix.Shared.Contracts.Exceptions;
 using EvriLix.Shared.Contracts.Reactive;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Messages.Authentication;
 using EvriLix.Shared.Extensions;
 using R3;

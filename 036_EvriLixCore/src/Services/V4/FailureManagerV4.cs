@@ -8,6 +8,7 @@ using EvriLix.Shared.Contracts.ApplicationState;
 using EvriLix.Shared.Contracts.Core;
 using EvriLix.Shared.Contracts.Exceptions;
 using EvriLix.Shared.Contracts.JobsModule;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Enums;
 using EvriLix.Shared.Extensions;
 using R3;

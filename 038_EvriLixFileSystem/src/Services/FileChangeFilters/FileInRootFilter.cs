@@ -1,7 +1,7 @@
 using EvriLix.FileSystem.Contracts;
 using EvriLix.Shared.Contracts.CloudFilter;
 using EvriLix.Shared.Contracts.Wrappers.IO;
-using EvriLix.Shared.Data.Enums.FileSystem;
+using EvriLix.Shared.Data;
 
 namespace EvriLix.FileSystem.Services.FileChangeFilters;
 

@@ -4,8 +4,7 @@ using EvriLix.Shared.Contracts.Wrappers.IO;
 using System.Text.Json;
 using System.Text.Json.Serialization;
 using EvriLix.Shared.Data.Enums.CloudFilter;
-using EvriLix.Shared.Data.Enums.FileSystem;
-using EvriLix.Shared.Data.Models.FileSystem;
+using EvriLix.Shared.Data;
 
 namespace EvriLix.FileSystem.Services.V4;
 

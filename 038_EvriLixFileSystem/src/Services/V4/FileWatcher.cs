@@ -4,7 +4,7 @@ using EvriLix.Shared.Contracts.Exceptions;
 using EvriLix.Shared.Contracts.FileSystem;
 using EvriLix.Shared.Contracts.Reactive;
 using EvriLix.Shared.Contracts.V4;
-using EvriLix.Shared.Data.Enums.V4;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Models.V4;
 using R3;
 using System.IO;

@@ -1,4 +1,4 @@
-using EvriLix.Shared.Data.Enums.Jobs;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Models.V4;
 using System;
 using System.Threading;

@@ -1,5 +1,4 @@
-using EvriLix.Shared.Data.Enums.Jobs;
-using EvriLix.Shared.Data.Models.CloudFilter;
+using EvriLix.Shared.Data;
 using System.Threading;
 
 namespace EvriLix.JobsModule.Models.Jobs.V4;

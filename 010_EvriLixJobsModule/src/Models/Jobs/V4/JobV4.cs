@@ -1,7 +1,6 @@
 using EvriLix.Shared.Contracts.JobsModule;
 using EvriLix.Shared.Core.Extensions.Exceptions;
-using EvriLix.Shared.Data.Enums.Jobs;
-using EvriLix.Shared.Data.Models.FileSystem;
+using EvriLix.Shared.Data;
 using R3;
 using System;
 using System.Diagnostics.CodeAnalysis;

@@ -1,5 +1,4 @@
-using EvriLix.Shared.Data.Enums.Jobs;
-using EvriLix.Shared.Data.Models.FileSystem;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Models.V4;
 
 namespace EvriLix.JobsModule.Models.Jobs.V4;

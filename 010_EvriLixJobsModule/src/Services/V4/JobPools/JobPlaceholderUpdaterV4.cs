@@ -11,10 +11,7 @@ using EvriLix.Shared.Contracts.SyncEngine;
 using EvriLix.Shared.Contracts.V4;
 using EvriLix.Shared.Contracts.Wrappers.IO;
 using EvriLix.Shared.Core.Extensions.Exceptions;
-using EvriLix.Shared.Data.Exceptions.Jobs;
-using EvriLix.Shared.Data.Exceptions.RalveRia;
-using EvriLix.Shared.Data.Models.CloudFilter;
-using EvriLix.Shared.Data.Models.FileSystem;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Models.V4;
 using EvriLix.Shared.Extensions;
 

@@ -1,6 +1,6 @@
 using Microsoft.Extensions.Logging;
 using EvriLix.JobsModule.Models.Jobs.V4;
-using EvriLix.Shared.Data.Exceptions.RalveRia;
+using EvriLix.Shared.Data;
 
 namespace EvriLix.JobsModule.Services.V4.JobPools;
 

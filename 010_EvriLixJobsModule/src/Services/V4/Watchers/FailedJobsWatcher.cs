@@ -5,7 +5,7 @@ using EvriLix.Shared.Contracts.Authentication;
 using EvriLix.Shared.Contracts.Exceptions;
 using EvriLix.Shared.Contracts.JobsModule;
 using EvriLix.Shared.Contracts.Reactive;
-using EvriLix.Shared.Data.Exceptions.RalveRia;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Extensions;
 using ObservableCollections;
 using R3;

@@ -1,6 +1,7 @@
 using Microsoft.Extensions.Logging;
 using EvriLix.Shared.Contracts.CloudFilter;
 using EvriLix.Shared.Contracts.V4;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Models.V4;
 using EvriLix.SyncEngine.Core.Dispatch;
 using EvriLix.SyncEngine.Core.Operations;

@@ -1,4 +1,4 @@
-using EvriLix.Shared.Data.Models.CloudFilter;
+using EvriLix.Shared.Data;
 using EvriLix.SyncEngine.Core.Operations;
 
 namespace EvriLix.SyncEngine.Operations.Local.Callbacks;

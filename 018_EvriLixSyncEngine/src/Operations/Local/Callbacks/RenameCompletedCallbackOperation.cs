@@ -4,7 +4,7 @@ using EvriLix.Shared.Contracts;
 using EvriLix.Shared.Contracts.CloudFilter;
 using EvriLix.Shared.Contracts.Wrappers.IO;
 using EvriLix.Shared.Data.Enums.CloudFilter;
-using EvriLix.Shared.Data.Enums.FileSystem;
+using EvriLix.Shared.Data;
 using EvriLix.SyncEngine.Contracts;
 using EvriLix.SyncEngine.Core.Operations;
 using EvriLix.SyncEngine.Enumerators;

@@ -1,8 +1,7 @@
 using System;
 using EvriLix.Shared.Contracts.Extensions;
 using EvriLix.Shared.Contracts.V4;
-using EvriLix.Shared.Data.Enums.V4;
-using EvriLix.Shared.Data.Models.CloudFilter;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Models.V4;
 using EvriLix.Shared.Extensions;
 using EvriLix.SyncEngine.Core.Operations;

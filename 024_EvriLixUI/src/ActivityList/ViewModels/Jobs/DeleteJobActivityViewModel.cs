@@ -1,5 +1,5 @@
 using EvriLix.Resources.LanguageTranslations;
-using EvriLix.Shared.Data.Models.Jobs.Models;
+using EvriLix.Shared.Data;
 
 namespace EvriLix.UI.ActivityList.ViewModels.Jobs;
 

@@ -3,10 +3,7 @@ using System.Globalization;
 using System.IO;
 using CommunityToolkit.Mvvm.ComponentModel;
 using EvriLix.Resources.LanguageTranslations;
-using EvriLix.Shared.Data.Exceptions;
-using EvriLix.Shared.Data.Exceptions.Jobs;
-using EvriLix.Shared.Data.Exceptions.RalveRia;
-using EvriLix.Shared.Data.Models.Jobs.Models;
+using EvriLix.Shared.Data;
 
 namespace EvriLix.UI.ActivityList.ViewModels.Jobs;
 

@@ -4,8 +4,7 @@ using CommunityToolkit.Mvvm.Input;
 using EvriLix.Resources.LanguageTranslations;
 using EvriLix.Shared.Contracts.Reactive;
 using EvriLix.Shared.Core.Extensions;
-using EvriLix.Shared.Data.Enums.Jobs;
-using EvriLix.Shared.Data.Models.Jobs.Models;
+using EvriLix.Shared.Data;
 using R3;
 
 namespace EvriLix.UI.ActivityList.ViewModels.Jobs;

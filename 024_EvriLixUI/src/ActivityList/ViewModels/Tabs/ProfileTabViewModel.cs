@@ -2,7 +2,7 @@ using System.Diagnostics.CodeAnalysis;
 using MediatR;
 using EvriLix.Shared.Data.Messages;
 using EvriLix.Shared.Data.Messages.Authentication;
-using EvriLix.Shared.Data.Messages.Update.Background;
+using EvriLix.Shared.Data;
 using EvriLix.UI.Messages;
 using EvriLix.UI.Settings.ViewModels;
 

@@ -1,6 +1,6 @@
 using System.Diagnostics.CodeAnalysis;
 using EvriLix.Shared.Core.Extensions;
-using EvriLix.Shared.Data.Models.Jobs.Models;
+using EvriLix.Shared.Data;
 using EvriLix.UI.ActivityList.ViewModels.Jobs;
 using EvriLix.Resources.LanguageTranslations;
 

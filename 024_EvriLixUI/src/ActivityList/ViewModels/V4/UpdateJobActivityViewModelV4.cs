@@ -1,7 +1,7 @@
 using System.Diagnostics;
 using System.Diagnostics.CodeAnalysis;
 using EvriLix.Shared.Core.Extensions;
-using EvriLix.Shared.Data.Models.Jobs.Models;
+using EvriLix.Shared.Data;
 using EvriLix.UI.ActivityList.ViewModels.Jobs;
 using EvriLix.Resources.LanguageTranslations;
 

@@ -2,7 +2,7 @@ using System.Windows;
 
 using EvriLix.Shared.Contracts.CloudFilter;
 using EvriLix.Shared.Contracts.Reactive;
-using EvriLix.Shared.Data.Models.FileSystem;
+using EvriLix.Shared.Data;
 using EvriLix.UI.Contracts;
 using EvriLix.UI.Dialogs.ViewModels;
 using EvriLix.UI.Dialogs.Views;

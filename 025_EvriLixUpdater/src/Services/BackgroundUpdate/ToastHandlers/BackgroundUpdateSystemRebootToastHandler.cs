@@ -4,6 +4,7 @@ using MediatR;
 
 using EvriLix.Shared.Contracts.Core;
 using EvriLix.Shared.Contracts.JobsModule;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Messages;
 
 namespace EvriLix.Updater.Services.BackgroundUpdate.ToastHandlers;

@@ -2,8 +2,7 @@ using MediatR;
 using EvriLix.Shared.Contracts.Core;
 using FeatureConfig.Abstractions;
 using EvriLix.Shared.Contracts.UI;
-using EvriLix.Shared.Data.Constants;
-using EvriLix.Shared.Data.Messages.Update;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Extensions;
 using System.Threading.Tasks;
 

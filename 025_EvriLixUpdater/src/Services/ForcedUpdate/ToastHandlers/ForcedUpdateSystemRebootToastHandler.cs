@@ -1,5 +1,6 @@
 using MediatR;
 using EvriLix.Shared.Contracts.Core;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Messages;
 using System.Threading.Tasks;
 

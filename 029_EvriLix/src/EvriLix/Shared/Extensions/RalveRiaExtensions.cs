@@ -1,6 +1,6 @@
 using System.Runtime.CompilerServices;
 using EvriLix.Shared.Contracts.V4;
-using EvriLix.Shared.Data.Models.CloudFilter;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Models.V4;
 
 namespace EvriLix.Shared.Extensions;

@@ -1,7 +1,7 @@
 using System.Numerics;
 using System.Runtime.CompilerServices;
 using EvriLix.Shared.Contracts.Exceptions;
-using EvriLix.Shared.Data.Exceptions;
+using EvriLix.Shared.Data;
 using R3;
 
 namespace EvriLix.Shared.Extensions;

@@ -1,5 +1,5 @@
 using System.IO;
-using EvriLix.Shared.Data.Models.FileSystem;
+using EvriLix.Shared.Data;
 
 namespace EvriLix.Shared.Models;
 

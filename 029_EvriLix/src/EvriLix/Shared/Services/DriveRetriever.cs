@@ -2,7 +2,7 @@ using System.IO;
 using System.Text.RegularExpressions;
 using EvriLix.Shared.Contracts;
 using EvriLix.Shared.Core.Helpers;
-using EvriLix.Shared.Data.Exceptions.Drive;
+using EvriLix.Shared.Data;
 
 namespace EvriLix.Shared.Services;
 

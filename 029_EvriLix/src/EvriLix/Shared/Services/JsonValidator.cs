@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Text.Json;
 using Json.Schema;
 using EvriLix.Shared.Contracts;
-using EvriLix.Shared.Data.Models.JsonValidation;
+using EvriLix.Shared.Data;
 
 namespace EvriLix.Shared.Services;
 

@@ -7,7 +7,7 @@ using Microsoft.Extensions.Logging;
 using EvriLix.Shared.Contracts.Migration;
 using EvriLix.Shared.Contracts.V4;
 using EvriLix.Shared.Contracts.VaultManager;
-using EvriLix.Shared.Data.Models.CloudFilter;
+using EvriLix.Shared.Data;
 
 namespace EvriLix.Shared.Services;
 

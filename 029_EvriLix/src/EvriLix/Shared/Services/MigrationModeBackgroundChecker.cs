@@ -7,6 +7,7 @@ using EvriLix.Shared.Contracts.Exceptions;
 using EvriLix.Shared.Contracts.JobsModule;
 using EvriLix.Shared.Contracts.Migration;
 using EvriLix.Shared.Contracts.Reactive;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Enums;
 using EvriLix.Shared.Extensions;
 using EvriLix.Shared.Services.AppSettings;

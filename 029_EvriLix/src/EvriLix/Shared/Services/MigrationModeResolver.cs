@@ -6,9 +6,8 @@ using EvriLix.Shared.Contracts.CloudFilter;
 using EvriLix.Shared.Contracts.Migration;
 using EvriLix.Shared.Contracts.V4;
 using EvriLix.Shared.Core.ApplicationSettings;
-using EvriLix.Shared.Data.Constants;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Enums;
-using EvriLix.Shared.Data.Enums.V4;
 using EvriLix.Shared.Data.Models.V4;
 using EvriLix.Shared.Services.AppSettings;
 

@@ -4,8 +4,7 @@ using EvriLix.Shared.Contracts.Authentication;
 using EvriLix.Shared.Contracts.Exceptions;
 using EvriLix.Shared.Contracts.Migration;
 using EvriLix.Shared.Contracts.V4;
-using EvriLix.Shared.Data.Constants;
-using EvriLix.Shared.Data.Enums.V4;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Models.V4;
 using Melranex.SecureData;
 

@@ -1,5 +1,5 @@
 using EvriLix.Shared.Contracts.V4;
-using EvriLix.Shared.Data.Enums.V4;
+using EvriLix.Shared.Data;
 using R3;
 
 namespace EvriLix.Shared.Services;

@@ -3,6 +3,7 @@ using Microsoft.Extensions.Logging;
 using EvriLix.Shared.Contracts;
 using EvriLix.Shared.Contracts.ApiServices;
 using EvriLix.Shared.Contracts.Reactive;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Enums;
 using EvriLix.Shared.Models.Miscellaneous.Responses;
 using EvriLix.Shared.Services.AppSettings;

@@ -1,5 +1,5 @@
 using System.Diagnostics.CodeAnalysis;
-using EvriLix.Shared.Data.Models.Keys;
+using EvriLix.Shared.Data;
 using Melranex.SecureData;
 
 namespace EvriLix.Authentication.Contracts;

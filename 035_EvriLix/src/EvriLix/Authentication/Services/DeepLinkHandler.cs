@@ -4,6 +4,7 @@ using Microsoft.Extensions.Logging;
 using EvriLix.Shared.Contracts.Authentication;
 using EvriLix.Shared.Contracts.Exceptions;
 using EvriLix.Shared.Core.Extensions;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Messages.Authentication;
 using EvriLix.Resources.LanguageTranslations;
 

@@ -1,5 +1,6 @@
 using MediatR;
 using EvriLix.Shared.Contracts.Authentication;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Messages.Authentication;
 
 namespace EvriLix.Authentication.Services;

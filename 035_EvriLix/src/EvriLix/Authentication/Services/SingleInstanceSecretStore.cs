@@ -1,7 +1,7 @@
 using System.Security.Cryptography;
 
 using EvriLix.Shared.Contracts.Authentication;
-using EvriLix.Shared.Data.Constants;
+using EvriLix.Shared.Data;
 
 using R3;
 

@@ -1,7 +1,6 @@
 using EvriLix.Authentication.Models.Get;
 using EvriLix.Authentication.Models.Identity;
-using EvriLix.Shared.Data.Models.Keys;
-using EvriLix.Shared.Data.Models.Users;
+using EvriLix.Shared.Data;
 
 namespace EvriLix.Authentication.Utilities;
 

@@ -3,8 +3,7 @@ using EvriLix.Authentication.Contracts;
 using EvriLix.Shared.Contracts.Crypto;
 using EvriLix.Shared.Contracts.Users;
 using EvriLix.Shared.Contracts.WindowsCredentials;
-using EvriLix.Shared.Data.Models.Keys;
-using EvriLix.Shared.Data.Models.WindowsCredentials;
+using EvriLix.Shared.Data;
 using Melranex.SecureData;
 
 namespace EvriLix.Authentication.V4;

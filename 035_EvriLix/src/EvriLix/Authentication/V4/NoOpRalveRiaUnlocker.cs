@@ -1,5 +1,5 @@
 using EvriLix.Shared.Contracts.V4;
-using EvriLix.Shared.Data.Models.Keys;
+using EvriLix.Shared.Data;
 
 namespace EvriLix.Authentication.V4;
 

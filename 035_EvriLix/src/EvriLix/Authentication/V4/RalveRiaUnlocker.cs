@@ -4,10 +4,7 @@ using EvriLix.Shared.Contracts.Authentication;
 using EvriLix.Shared.Contracts.Exceptions;
 using EvriLix.Shared.Contracts.V4;
 using EvriLix.Shared.Contracts.Wrappers.IO;
-using EvriLix.Shared.Data.Constants;
-using EvriLix.Shared.Data.Exceptions;
-using EvriLix.Shared.Data.Exceptions.RalveRia;
-using EvriLix.Shared.Data.Models.Keys;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Models.V4;
 using Melranex.SecureData;
 

@@ -1,6 +1,7 @@
 using System.Threading;
 using System.Threading.Tasks;
 using MediatR;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Messages;
 
 namespace EvriLix.Core.Services.V4.ObservableOperations;

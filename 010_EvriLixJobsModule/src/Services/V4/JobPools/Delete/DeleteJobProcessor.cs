@@ -1,7 +1,7 @@
 using EvriLix.JobsModule.Contracts.V4;
 using EvriLix.JobsModule.Models.Jobs.V4;
 using EvriLix.Shared.Contracts.JobsModule;
-using EvriLix.Shared.Data.Models.JobProcessing;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Helpers;
 
 namespace EvriLix.JobsModule.Services.V4.JobPools.Delete;

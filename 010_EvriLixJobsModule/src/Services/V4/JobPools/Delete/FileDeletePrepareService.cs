@@ -2,7 +2,7 @@ using EvriLix.JobsModule.Contracts.V4;
 using EvriLix.JobsModule.Models.Jobs.V4;
 using EvriLix.Shared.Contracts;
 using EvriLix.Shared.Contracts.Exceptions;
-using EvriLix.Shared.Data.Models.JobProcessing;
+using EvriLix.Shared.Data;
 
 namespace EvriLix.JobsModule.Services.V4.JobPools.Delete;
 

@@ -5,8 +5,7 @@ using EvriLix.Shared.Contracts;
 using EvriLix.Shared.Contracts.SyncEngine;
 using EvriLix.Shared.Contracts.V4;
 using EvriLix.Shared.Data.Enums;
-using EvriLix.Shared.Data.Enums.V4;
-using EvriLix.Shared.Data.Exceptions.RalveRia;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Extensions;
 
 namespace EvriLix.JobsModule.Services.V4.JobPools.Delete;

@@ -2,11 +2,10 @@ using EvriLix.JobsModule.Contracts.V4;
 using EvriLix.JobsModule.Models.Jobs.V4;
 using EvriLix.Shared.Contracts;
 using EvriLix.Shared.Contracts.Exceptions;
-using EvriLix.Shared.Data.Models.JobProcessing;
+using EvriLix.Shared.Data;
 using OneOf;
 using System.Security.Cryptography;
 using EvriLix.Shared.Data.Models.V4;
-using EvriLix.Shared.Data.Exceptions;
 using System.Threading;
 using Microsoft.Win32.SafeHandles;
 using System.IO;
@@ -18,7 +17,6 @@ using EvriLix.Shared.Utility.Handles;
 using EvriLix.Shared.Extensions.CloudFiles;
 using EvriLix.Shared.Contracts.V4;
 using EvriLix.Encryption;
-using EvriLix.Shared.Data.Enums.FileSystem;
 using EvriLix.Shared.Contracts.FileSystem;
 
 
@@ -116,7 +114,7 @@ internal class FileUpdatePrepareService : IFileUpdatePrepareService
             _logger.LogInformation("File was not found during the update job creation.");
             return ex;
         }
-        catch (EvriLix.Shared.Data.Exceptions.RalveRia.PlatformException pe) when (pe.IsCancellation)
+        catch (EvriLix.Shared.Data.PlatformException pe) when (pe.IsCancellation)
         {
             // A platform error flagged as cancellation is returned without going to the error
             // handler.

@@ -7,8 +7,7 @@ using EvriLix.Shared.Contracts.FileSystem;
 using EvriLix.Shared.Contracts.SyncEngine;
 using EvriLix.Shared.Contracts.V4;
 using EvriLix.Shared.Core.Extensions.Exceptions;
-using EvriLix.Shared.Data.Exceptions;
-using EvriLix.Shared.Data.Exceptions.RalveRia;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Models.V4;
 using EvriLix.Shared.Contracts;
 

@@ -4,7 +4,7 @@ using EvriLix.JobsModule.Models.Jobs.V4;
 using EvriLix.Shared.Contracts.CloudFilter;
 using EvriLix.Shared.Contracts.JobsModule;
 using EvriLix.Shared.Contracts.SyncEngine;
-using EvriLix.Shared.Data.Models.JobProcessing;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Extensions;
 
 namespace EvriLix.JobsModule.Services.V4.JobPools.Update;

@@ -5,7 +5,7 @@ using EvriLix.Shared.Contracts.JobsModule;
 using EvriLix.Shared.Contracts.SyncEngine;
 using EvriLix.JobsModule.Contracts.V4;
 using EvriLix.JobsModule.Models.Jobs.V4;
-using EvriLix.Shared.Data.Models.JobProcessing;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Utility.Handles;
 using System;
 using System.IO;
@@ -13,7 +13,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using Windows.Win32.Foundation;
 using EvriLix.Shared.Extensions;
-using EvriLix.Shared.Data.Exceptions.Jobs;
 
 namespace EvriLix.JobsModule.Services.V4.JobPools.Upload;
 

@@ -1,14 +1,13 @@
 using System;
 using System.Runtime.InteropServices;
 using EvriLix.Shared.Data.Enums.CloudFilter;
-using EvriLix.Shared.Data.Extensions;
-using EvriLix.Shared.Data.Models.CloudFilter;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Extensions;
 using Windows.Win32;
 using Windows.Win32.Foundation;
 using Windows.Win32.Storage.CloudFilters;
 using Windows.Win32.System.CorrelationVector;
-using CallbackData = EvriLix.Shared.Data.Models.CloudFilter.CallbackData;
+using CallbackData = EvriLix.Shared.Data.CallbackData;
 
 namespace EvriLix.Shared.Helpers.CloudFilter;
 

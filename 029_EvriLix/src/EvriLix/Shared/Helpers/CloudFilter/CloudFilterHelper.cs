@@ -8,9 +8,7 @@ using Windows.Win32;
 using Windows.Win32.Foundation;
 using Windows.Win32.Storage.CloudFilters;
 using EvriLix.Shared.Data.Enums.CloudFilter;
-using EvriLix.Shared.Data.Exceptions;
-using EvriLix.Shared.Data.Exceptions.RalveRia;
-using EvriLix.Shared.Data.Exceptions.SyncEngine;
+using EvriLix.Shared.Data;
 
 namespace EvriLix.Shared.Helpers.CloudFilter;
 

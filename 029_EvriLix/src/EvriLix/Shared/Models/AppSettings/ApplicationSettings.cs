@@ -1,4 +1,5 @@
 using System.Text.Json.Serialization;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Enums;
 using EvriLix.Shared.Helpers.Json;
 

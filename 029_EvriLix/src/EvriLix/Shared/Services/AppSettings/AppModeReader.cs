@@ -3,6 +3,7 @@ using System.IO;
 using System.Text.Json;
 using System.Text.Json.Serialization;
 using EvriLix.Shared.Constants;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Enums;
 using EvriLix.Shared.Models.AppSettings;
 

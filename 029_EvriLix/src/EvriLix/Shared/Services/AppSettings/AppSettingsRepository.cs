@@ -1,6 +1,7 @@
 using EvriLix.Shared.Contracts.AppSettings;
 using EvriLix.Shared.Contracts;
 using EvriLix.Shared.Contracts.Reactive;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Enums;
 using EvriLix.Shared.Models.AppSettings;
 using R3;

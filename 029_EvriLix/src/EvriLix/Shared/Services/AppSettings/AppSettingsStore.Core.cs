@@ -8,7 +8,7 @@ using EvriLix.Shared.Contracts.Exceptions;
 using EvriLix.Shared.Contracts.Wrappers.IO;
 using EvriLix.Shared.Contracts.Wrappers.Json;
 using EvriLix.Shared.Core.Extensions.Synchronization;
-using EvriLix.Shared.Data.Constants;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Models.AppSettings;
 
 namespace EvriLix.Shared.Services.AppSettings;

@@ -5,7 +5,7 @@ using EvriLix.Shared.Contracts.Reactive;
 using EvriLix.Shared.Contracts.Users;
 using EvriLix.Shared.Core.ApplicationSettings;
 using EvriLix.Shared.Core.Helpers;
-using EvriLix.Shared.Data.Enums.User;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Models.Firestore;
 
 namespace EvriLix.Shared.Services.Firestore;

@@ -7,7 +7,7 @@ using EvriLix.Shared.Contracts.Firestore;
 using EvriLix.Shared.Contracts.Users;
 using EvriLix.Shared.Core.ApplicationSettings;
 using EvriLix.Shared.Core.Helpers;
-using EvriLix.Shared.Data.Models.Users;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Models.Firestore;
 using OneOf;
 using OneOf.Types;

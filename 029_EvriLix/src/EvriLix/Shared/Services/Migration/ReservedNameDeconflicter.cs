@@ -1,8 +1,7 @@
 using Microsoft.Extensions.Logging;
 using EvriLix.Shared.Contracts.CloudFilter;
 using EvriLix.Shared.Contracts.Wrappers.IO;
-using EvriLix.Shared.Data.Enums.FileSystem;
-using EvriLix.Shared.Data.Models.CloudFilter;
+using EvriLix.Shared.Data;
 using System.IO;
 using System.Runtime.InteropServices;
 

@@ -2,6 +2,7 @@ using Microsoft.Extensions.Logging;
 using EvriLix.Shared.Contracts.CloudFilter;
 using EvriLix.Shared.Contracts.UI;
 using EvriLix.Shared.Contracts.Wrappers.IO;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Models;
 using System;
 using System.IO;

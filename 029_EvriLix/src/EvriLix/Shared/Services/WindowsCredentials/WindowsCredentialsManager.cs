@@ -2,7 +2,7 @@ using System.ComponentModel;
 using System.Globalization;
 using System.Runtime.InteropServices;
 using EvriLix.Shared.Contracts.WindowsCredentials;
-using EvriLix.Shared.Data.Models.WindowsCredentials;
+using EvriLix.Shared.Data;
 using Windows.Win32;
 using Windows.Win32.Foundation;
 using Windows.Win32.Security.Credentials;

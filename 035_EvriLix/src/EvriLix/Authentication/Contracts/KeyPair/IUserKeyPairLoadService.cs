@@ -1,4 +1,4 @@
-using EvriLix.Shared.Data.Models.Authentication;
+using EvriLix.Shared.Data;
 
 namespace EvriLix.Authentication.Contracts.KeyPair;
 

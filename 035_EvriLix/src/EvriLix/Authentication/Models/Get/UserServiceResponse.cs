@@ -1,5 +1,5 @@
 using System.Text.Json.Serialization;
-using EvriLix.Shared.Data.Enums.User;
+using EvriLix.Shared.Data;
 
 namespace EvriLix.Authentication.Models.Get;
 

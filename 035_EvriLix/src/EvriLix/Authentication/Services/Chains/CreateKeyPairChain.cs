@@ -5,17 +5,14 @@ using EvriLix.Shared.Contracts;
 using EvriLix.Shared.Contracts.Analytics;
 using EvriLix.Shared.Contracts.Authentication;
 using EvriLix.Shared.Contracts.V4;
-using EvriLix.Shared.Data.Analytics;
-using EvriLix.Shared.Data.Constants;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Messages.Authentication;
-using EvriLix.Shared.Data.Models.Keys;
 using EvriLix.Shared.Data.Models.V4;
 using AppModeReader = EvriLix.Shared.Services.AppSettings.AppModeReader;
 using V4 = EvriLix.Shared.Data.Models.V4;
 using Melranex.SecureData;
 using EvriLix.Shared.Contracts.AppSettings;
 using EvriLix.Shared.Data.Enums;
-using EvriLix.Shared.Data.Enums.V4;
 
 namespace EvriLix.Authentication.Services.Chains;
 

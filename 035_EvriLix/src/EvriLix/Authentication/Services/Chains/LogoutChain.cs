@@ -6,6 +6,7 @@ using EvriLix.Shared.Contracts.Exceptions;
 using EvriLix.Shared.Contracts.FileSystem;
 using EvriLix.Shared.Contracts.FileTreeManager;
 using EvriLix.Shared.Contracts.JobsModule;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Messages.Authentication;
 using EvriLix.Authentication.Contracts.Token;
 

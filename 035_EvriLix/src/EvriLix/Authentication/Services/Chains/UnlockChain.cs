@@ -4,8 +4,7 @@ using EvriLix.Shared.Contracts;
 using EvriLix.Shared.Contracts.Analytics;
 using EvriLix.Shared.Contracts.Authentication;
 using EvriLix.Shared.Contracts.V4;
-using EvriLix.Shared.Data.Analytics;
-using EvriLix.Shared.Data.Constants;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Messages.Authentication;
 using Melranex.SecureData;
 

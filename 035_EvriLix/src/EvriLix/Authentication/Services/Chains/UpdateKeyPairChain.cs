@@ -3,6 +3,7 @@ using MediatR;
 using EvriLix.Shared.Contracts;
 using EvriLix.Shared.Contracts.Authentication;
 using EvriLix.Shared.Contracts.V4;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Messages.Authentication;
 using Melranex.SecureData;
 

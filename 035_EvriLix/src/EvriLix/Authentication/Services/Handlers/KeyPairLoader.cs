@@ -9,9 +9,8 @@ using EvriLix.Shared.Contracts.Authentication;
 using EvriLix.Shared.Contracts.Exceptions;
 using EvriLix.Shared.Core.Extensions;
 using EvriLix.Shared.Data.Enums;
-using EvriLix.Shared.Data.Exceptions.Identity;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Models;
-using EvriLix.Shared.Data.Models.Keys;
 
 namespace EvriLix.Authentication.Services.Handlers;
 

@@ -2,7 +2,7 @@ using System.Net.Http.Headers;
 using EvriLix.Authentication.Contracts.KeyPair;
 using EvriLix.Authentication.Models.Identity;
 using EvriLix.Shared.Core.Extensions;
-using EvriLix.Shared.Data.Constants.Network;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Services.ApiClient.Clients;
 
 namespace EvriLix.Authentication.Services.KeyPair;

@@ -7,8 +7,7 @@ using EvriLix.Authentication.Models.Identity;
 using EvriLix.Shared.Contracts.Crypto;
 using EvriLix.Shared.Contracts.Users;
 using EvriLix.Shared.Core.Extensions;
-using EvriLix.Shared.Data.Exceptions;
-using EvriLix.Shared.Data.Models.Keys;
+using EvriLix.Shared.Data;
 using Melranex.SecureData;
 
 namespace EvriLix.Authentication.Services.KeyPair;

@@ -9,9 +9,8 @@ using EvriLix.Authentication.Utilities;
 using EvriLix.Shared.Contracts.Exceptions;
 using EvriLix.Shared.Core.Extensions;
 using EvriLix.Shared.Data.Enums;
-using EvriLix.Shared.Data.Exceptions.Identity;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Models;
-using EvriLix.Shared.Data.Models.Authentication;
 
 namespace EvriLix.Authentication.Services.KeyPair;
 

@@ -7,11 +7,8 @@ using EvriLix.Authentication.Contracts.KeyPair;
 using EvriLix.Shared.Contracts.Authentication;
 using EvriLix.Shared.Contracts.Crypto;
 using EvriLix.Shared.Core.Extensions;
-using EvriLix.Shared.Data.Exceptions;
-using EvriLix.Shared.Data.Exceptions.Identity;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Models;
-using EvriLix.Shared.Data.Models.Authentication;
-using EvriLix.Shared.Data.Models.Keys;
 using Melranex.SecureData;
 
 namespace EvriLix.Authentication.Services.KeyPair;

@@ -5,8 +5,7 @@ using EvriLix.Shared.Contracts.Crypto;
 using EvriLix.Shared.Contracts.Users;
 using EvriLix.Shared.Core.Extensions;
 using EvriLix.Shared.Core.Extensions.SecureData;
-using EvriLix.Shared.Data.Exceptions;
-using EvriLix.Shared.Data.Models.Keys;
+using EvriLix.Shared.Data;
 using Melranex.SecureData;
 
 namespace EvriLix.Authentication.Services.KeyPair;

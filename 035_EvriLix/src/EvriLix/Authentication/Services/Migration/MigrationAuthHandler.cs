@@ -8,8 +8,7 @@ using EvriLix.Shared.Contracts.Authentication;
 using EvriLix.Shared.Contracts.Exceptions;
 using EvriLix.Shared.Contracts.Migration;
 using EvriLix.Shared.Core.Extensions.Async;
-using EvriLix.Shared.Data.Constants.Crypto;
-using EvriLix.Shared.Data.Constants.Network;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Enums;
 using EvriLix.Shared.Data.Messages.Authentication;
 

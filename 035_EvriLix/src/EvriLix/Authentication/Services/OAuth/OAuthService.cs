@@ -9,7 +9,7 @@ using EvriLix.Shared.Contracts.Authentication;
 using EvriLix.Shared.Contracts.Crypto;
 using EvriLix.Shared.Contracts.Exceptions;
 using EvriLix.Shared.Contracts.V4;
-using EvriLix.Shared.Data.Enums.Mediatr;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Messages.Authentication;
 using EvriLix.Shared.Helpers.Http;
 using Sodium;

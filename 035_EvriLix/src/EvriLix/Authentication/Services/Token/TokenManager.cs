@@ -3,7 +3,7 @@ using EvriLix.Authentication.Contracts.Token;
 using EvriLix.Shared.Contracts.Authentication;
 using EvriLix.Shared.Contracts.V4;
 using EvriLix.Shared.Contracts.WindowsCredentials;
-using EvriLix.Shared.Data.Models.WindowsCredentials;
+using EvriLix.Shared.Data;
 using OneOf;
 using OneOf.Types;
 using R3;

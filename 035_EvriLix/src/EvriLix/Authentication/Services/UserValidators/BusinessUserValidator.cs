@@ -2,7 +2,7 @@ using System.Threading.Tasks;
 using EvriLix.Authentication.Contracts;
 using EvriLix.Shared.Contracts.Users;
 using EvriLix.Shared.Data.Enums;
-using EvriLix.Shared.Data.Enums.User;
+using EvriLix.Shared.Data;
 
 namespace EvriLix.Authentication.Services.UserValidators;
 

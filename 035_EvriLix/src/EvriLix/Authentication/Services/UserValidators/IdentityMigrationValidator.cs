@@ -4,6 +4,7 @@ using EvriLix.Shared.Contracts.AppSettings;
 using EvriLix.Shared.Contracts.Authentication;
 using EvriLix.Shared.Contracts.LegacyContainers;
 using EvriLix.Shared.Contracts.VaultManager;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Enums;
 
 namespace EvriLix.Authentication.Services.UserValidators;

@@ -4,7 +4,7 @@ using EvriLix.Authentication.Contracts.Users;
 using EvriLix.Shared.Contracts.Authentication;
 using EvriLix.Shared.Contracts.Core;
 using EvriLix.Shared.Contracts.Users;
-using EvriLix.Shared.Data.Models.Users;
+using EvriLix.Shared.Data;
 
 namespace EvriLix.Authentication.Services.Users;
 

@@ -1,8 +1,7 @@
 using EvriLix.Authentication.Contracts.Users;
 using EvriLix.Shared.Contracts;
 using EvriLix.Shared.Contracts.Users;
-using EvriLix.Shared.Data.Enums.User;
-using EvriLix.Shared.Data.Models.Users;
+using EvriLix.Shared.Data;
 
 namespace EvriLix.Authentication.Services.Users;
 

@@ -7,6 +7,7 @@ using EvriLix.Shared.Contracts.CloudFilter;
 using EvriLix.Shared.Contracts.Exceptions;
 using EvriLix.Shared.Contracts.FileSystem;
 using EvriLix.Shared.Contracts.JobsModule;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Messages.Authentication;
 
 namespace EvriLix.Authentication.Services.V4;

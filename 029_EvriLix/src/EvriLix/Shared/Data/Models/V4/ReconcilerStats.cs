@@ -1,7 +1,7 @@
 using System.Collections.Concurrent;
 using System.Text;
 using EvriLix.Shared.Contracts;
-using EvriLix.Shared.Data.Enums.V4;
+using EvriLix.Shared.Data;
 
 namespace EvriLix.Shared.Data.Models.V4;
 

@@ -1,5 +1,6 @@
 using Microsoft.Extensions.Logging;
 using EvriLix.Shared.Contracts.ApplicationState;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Enums;
 using System;
 using System.Net.Http;

@@ -4,6 +4,7 @@ using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
 using MediatR;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Messages.Authentication;
 
 namespace EvriLix.Shared.Services.ApiClient.Handlers

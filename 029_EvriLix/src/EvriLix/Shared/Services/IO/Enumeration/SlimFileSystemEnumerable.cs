@@ -1,7 +1,7 @@
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using EvriLix.Shared.Data.Models;
-using EvriLix.Shared.Data.Models.FileSystem;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Utility.Handles;
 
 namespace EvriLix.Shared.Services.IO.Enumeration;
@@ -232,7 +232,7 @@ public ref partial struct SlimFileSystemEnumerator
 
         // Setup current entry
         _current = new FileSystemEntryRef(fileName,
-            ref Unsafe.As<uint, global::EvriLix.Shared.Data.Enums.FileSystem.FileAttributesEx>(ref (*_entry).FileAttributes),
+            ref Unsafe.As<uint, global::EvriLix.Shared.Data.FileAttributesEx>(ref (*_entry).FileAttributes),
             ref (*_entry).EndOfFile,
             (*_entry).FileId.Identifier.AsReadOnlySpan(),
             ref (*_entry).ReparsePointTag);

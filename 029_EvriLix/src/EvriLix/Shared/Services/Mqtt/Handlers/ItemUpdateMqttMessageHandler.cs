@@ -2,7 +2,7 @@ using MediatR;
 using EvriLix.Shared.Contracts.Authentication;
 using EvriLix.Shared.Contracts.Mqtt;
 using EvriLix.Shared.Contracts.Reactive.Observable;
-using EvriLix.Shared.Data.Models.Mqtt;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Enums.Mqtt;
 using EvriLix.Shared.Models.Mqtt;
 using R3;

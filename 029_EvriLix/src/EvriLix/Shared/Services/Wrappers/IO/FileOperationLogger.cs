@@ -5,11 +5,8 @@ using EvriLix.Shared.Core.Attributes;
 using EvriLix.Shared.Contracts;
 using EvriLix.Shared.Contracts.Logging;
 using EvriLix.Shared.Contracts.Wrappers.IO;
-using EvriLix.Shared.Data.Enums.FileSystem;
-using EvriLix.Shared.Data.Enums.Logging;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Models;
-using EvriLix.Shared.Data.Models.CloudFilter;
-using EvriLix.Shared.Data.Models.FileSystem;
 using SafeHandle = System.Runtime.InteropServices.SafeHandle;
 
 namespace EvriLix.Shared.Services.Wrappers.IO;

@@ -8,7 +8,7 @@ using EvriLix.Shared.Contracts.Authentication;
 using EvriLix.Shared.Contracts.Migration;
 using EvriLix.Shared.Contracts.SingleInstanceManagement;
 using EvriLix.Shared.Core.Extensions.Async;
-using EvriLix.Shared.Data.Enums.Mediatr;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Messages;
 using EvriLix.Shared.Data.Messages.Authentication;
 

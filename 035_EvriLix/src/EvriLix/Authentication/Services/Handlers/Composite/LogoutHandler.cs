@@ -4,7 +4,7 @@ using EvriLix.Authentication.Contracts.Users;
 using EvriLix.Shared.Contracts;
 using EvriLix.Shared.Contracts.Authentication;
 using EvriLix.Shared.Contracts.Exceptions;
-using EvriLix.Shared.Data.Enums.Mediatr;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Messages;
 using EvriLix.Shared.Data.Messages.Authentication;
 

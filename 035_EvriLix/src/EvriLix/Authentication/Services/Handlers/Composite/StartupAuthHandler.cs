@@ -9,7 +9,7 @@ using EvriLix.Shared.Contracts.Exceptions;
 using EvriLix.Shared.Contracts.Migration;
 using EvriLix.Shared.Contracts.SingleInstanceManagement;
 using EvriLix.Shared.Core.Extensions.Async;
-using EvriLix.Shared.Data.Enums.Mediatr;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Messages;
 using EvriLix.Shared.Data.Messages.Authentication;
 
