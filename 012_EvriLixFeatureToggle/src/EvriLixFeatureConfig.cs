@@ -1,9 +1,11 @@
 using System.Threading;
 using System.Threading.Tasks;
+using FeatureConfig.Abstractions;
 using FeatureConfig.Core.Interfaces;
 using EvriLix.Data.Contracts;
 using EvriLix.Data.Enums;
 using EvriLix.Data.Features;
+using EvriLix.FeatureToggle.Interfaces;
 using EvriLix.SystemBase.Utils;
 using EvriLix.Core.Extensions;
 

@@ -1,5 +1,6 @@
 using System.Threading;
 using System.Threading.Tasks;
+using FeatureConfig.Abstractions;
 using FeatureConfig.Core.Interfaces;
 using EvriLix.Core.Functional;
 

@@ -3,6 +3,7 @@ using Autofac;
 using Melranex.Communication.Ipc.Annotations;
 using EvriLix.Data.Contracts;
 using EvriLix.Data.Enums;
+using EvriLix.FeatureToggle.Interfaces;
 using EvriLix.SystemBase.Utils;
 
 namespace EvriLix.Services
