@@ -5,6 +5,7 @@ using Bugsnag.Payload;
 using EvriLix.Shared.Contracts;
 using EvriLix.Shared.Core;
 using Payload = Bugsnag.Payload;
+using Exception = System.Exception;
 
 namespace EvriLix.Logging;
 

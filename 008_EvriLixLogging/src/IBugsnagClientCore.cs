@@ -2,6 +2,7 @@ using System;
 
 using Bugsnag;
 using Bugsnag.Payload;
+using Exception = System.Exception;
 
 using EvriLix.Shared.Data;
 
