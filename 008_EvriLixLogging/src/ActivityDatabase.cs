@@ -6,6 +6,7 @@ using System.Threading.Channels;
 using System.Threading.Tasks;
 using Microsoft.Data.Sqlite;
 using Microsoft.Extensions.Logging;
+using EvriLix.Logging.Database;
 using EvriLix.Shared.Contracts;
 using EvriLix.Shared.Data;
 

@@ -138,8 +138,8 @@ internal static partial class AppLogParser
         return new MergedEntry(
             localTime,
             utcTicks,
-            LineSource.App,
-            EntryKind.Plain,
+            LineSource.AppLog,
+            EntryKind.AppLog,
             normalizedText,
             fileId,
             null,

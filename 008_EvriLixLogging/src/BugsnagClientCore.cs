@@ -28,8 +28,8 @@ class BugsnagClientCore : IBugsnagClientCore
         var clientConfiguration = GetClientConfiguration();
         // The same delivery instance is kept so FlushReports can wait on the queue the client
         // writes to.
-        _delivery = new FlushableBugsnagDelivery(clientConfiguration);
-        _client = new Client(clientConfiguration, _delivery);
+        _delivery = new FlushableBugsnagDelivery(new System.Net.Http.HttpClient());
+        _client = new Client(clientConfiguration, _delivery, new Breadcrumbs(clientConfiguration), new SessionTracker(clientConfiguration));
 
         // Processors are filtered once at construction; ShouldProcess is not re-checked per
         // report.
@@ -57,7 +57,7 @@ class BugsnagClientCore : IBugsnagClientCore
     }
 
     /// <summary>
-    /// Cancels the token source held by the library's shared DefaultDelivery through reflection;
+    /// Cancels the token source held by the library's shared ThreadQueueDelivery through reflection;
     /// returns false when that private field is absent or unset, so callers must handle the false
     /// case.
     /// </summary>
@@ -65,13 +65,13 @@ class BugsnagClientCore : IBugsnagClientCore
     {
         try
         {
-            var cancellationTokenSourceField = typeof(DefaultDelivery)
+            var cancellationTokenSourceField = typeof(ThreadQueueDelivery)
                 .GetField("_cancellationTokenSource", System.Reflection.BindingFlags.NonPublic |
                     System.Reflection.BindingFlags.Instance);
 
             var cancellationTokenSource =
                 (System.Threading.CancellationTokenSource?)cancellationTokenSourceField?.GetValue(
-                    DefaultDelivery.Instance);
+                    ThreadQueueDelivery.Instance);
             if (cancellationTokenSource == null)
             {
                 return false;

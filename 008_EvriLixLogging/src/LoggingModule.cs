@@ -5,6 +5,7 @@ using Bugsnag;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using NLog.Extensions.Logging;
+using EvriLix.Logging.Interfaces;
 using EvriLix.Shared.Contracts;
 using Environment = System.Environment;
 
@@ -14,13 +15,15 @@ public class LoggingModule : Module {
     protected override void Load(ContainerBuilder builder) {
         base.Load(builder);
         builder.RegisterType<ActivityDatabase>().As<IActivityLog>().SingleInstance();
-        builder.RegisterType<LogMerger>().As<ILogMerger>().SingleInstance();
+        builder.RegisterType<LogMerger.LogMerger>().As<ILogMerger>().SingleInstance();
         builder.RegisterType<LogCleanupService>().SingleInstance();
 
         builder.RegisterType<BugsnagErrorLogger>().As<IBugsnagErrorLogger>().SingleInstance();
         builder.RegisterType<LogReader>().As<ILogReader>().SingleInstance();
         builder.RegisterType<BugsnagClientCore>().As<IBugsnagClientCore>().SingleInstance();
         builder.RegisterType<LoggerScopeContext>().As<ILoggerScopeContext>().SingleInstance();
+        // The older parts take their logger by injection as well as from the initializer: the same one.
+        builder.RegisterInstance(MelranexLoggerInitializer.GetInstance()).As<IMelranexLogger>();
         // AutoActivate builds this instance when the container is built instead of on first
         // resolve.
         builder.RegisterType<CurrentUserReader>().AsImplementedInterfaces().SingleInstance().AutoActivate();

@@ -84,7 +84,7 @@ internal static partial class RalveRiaLogParser
 
         // Timestamp keeps the source-local time, while Ticks holds UTC ticks for ordering across
         // sources.
-        return new MergedEntry(localTime, ticks, LineSource.RalveRia, EntryKind.SpdLog,
+        return new MergedEntry(localTime, ticks, LineSource.RalveRiaLog, EntryKind.RalveRiaLog,
             Text: text, Level: lvl, Message: msg);
     }
 

@@ -1,10 +1,7 @@
 using System.Text;
 using Microsoft.Data.Sqlite;
 using EvriLix.Logging.LogMerger;
-using EvriLix.Shared.Data.Enums.FileSystem;
-using EvriLix.Shared.Data.Enums.Logging;
-using EvriLix.Shared.Data.Enums.V4;
-using EvriLix.Shared.Data.Models.CloudFilter;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Models.FileSystem;
 
 namespace EvriLix.Logging.Database;
@@ -147,7 +144,7 @@ internal static class ActivityExporter
                 ? $" flags={(DeleteCallbackParameters.DeleteFlags)f}"
                 : $" flags={f}";
             var text = $"CALLBACK  {type,-18} file={FormatFileId(fid, knownIds)} process={pid}{flagsStr}";
-            yield return new MergedEntry(dt, ts, LineSource.Activity, EntryKind.Callback, text, FileId: fid, ProcessName: pid, Kind2: type.ToString());
+            yield return new MergedEntry(dt, ts, LineSource.Activity, EntryKind.Callback, text, FileId: fid, Process: pid, Tag: type.ToString());
         }
     }
 
@@ -171,7 +168,7 @@ internal static class ActivityExporter
             // Type 2 marks a completed rename. Every other value is labelled as a plain rename.
             var label = type == 2 ? "RENAME_DONE" : "RENAME";
             var text = $"CALLBACK  {label,-18} file={FormatFileId(fid, knownIds)} `{src}` -> `{tgt}` flags={flags} process={pid}";
-            yield return new MergedEntry(dt, ts, LineSource.Activity, EntryKind.Callback, text, FileId: fid, ProcessName: pid, Kind2: label);
+            yield return new MergedEntry(dt, ts, LineSource.Activity, EntryKind.Callback, text, FileId: fid, Process: pid, Tag: label);
         }
     }
 
@@ -192,7 +189,7 @@ internal static class ActivityExporter
             var ch     = (FileJournalChangeType)row.GetInt32("changes");
             var attrs  = (FileAttributesEx)row.GetInt32("attributes");
             var text   = $"JOURNAL   {tag,-18} file={FormatFileId(fid, knownIds)} parent={FormatFileId(parent, knownIds)} changes={ch} attrs={attrs}";
-            yield return new MergedEntry(dt, ts, LineSource.Activity, EntryKind.Journal, text, FileId: fid, ParentFileId: parent, Kind2: tag.ToString());
+            yield return new MergedEntry(dt, ts, LineSource.Activity, EntryKind.Journal, text, FileId: fid, ParentFileId: parent, Tag: tag.ToString());
         }
     }
 
@@ -211,7 +208,7 @@ internal static class ActivityExporter
             // filters do not match id 0.
             var fid  = row.IsNull("file_id") ? 0L : row.GetInt64("file_id");
             var text = $"OWN_OP    {type,-18} file={FormatFileId(fid, knownIds)}";
-            yield return new MergedEntry(dt, ts, LineSource.Activity, EntryKind.OwnOp, text, FileId: fid == 0 ? null : fid, Kind2: type.ToString());
+            yield return new MergedEntry(dt, ts, LineSource.Activity, EntryKind.OwnOp, text, FileId: fid == 0 ? null : fid, Tag: type.ToString());
         }
     }
 
@@ -236,7 +233,7 @@ internal static class ActivityExporter
             var pId  = row.IsNull("parent_id")  ? "" : " parent-node=" + FormatNodeId(new Guid(row.GetBytes("parent_id")), knownNodeIds);
             var xtra = row.IsNull("extra")      ? "" : FormatRalveRiaExtra(op, row.GetInt32("extra"));
             var text = $"RALVERIA    {op,-18}{fStr}{jId}{nId}{seq}{pId}{xtra}";
-            yield return new MergedEntry(dt, ts, LineSource.Activity, EntryKind.RalveRia, text, FileId: fid, Kind2: op.ToString());
+            yield return new MergedEntry(dt, ts, LineSource.Activity, EntryKind.RalveRia, text, FileId: fid, Tag: op.ToString());
         }
     }
 

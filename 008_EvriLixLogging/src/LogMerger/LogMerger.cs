@@ -3,7 +3,7 @@ using System.Text;
 using System.Text.RegularExpressions;
 using Microsoft.Extensions.Logging;
 using EvriLix.Logging.Database;
-using EvriLix.Shared.Contracts.Logging;
+using EvriLix.Shared.Contracts;
 
 namespace EvriLix.Logging.LogMerger;
 
@@ -99,12 +99,12 @@ public sealed class LogMerger : ILogMerger
 
         return new MergeResult(
             OutputPath: outputPath,
-            ChronologicalCount: finalWritten,
-            ActivityCount: totalActivity,
-            AppLogCount: totalAppLog,
-            RalveRiaLogCount: totalRalveRia,
-            GapMarkersInserted: gaps,
-            AppStartMarkersInserted: appStarts,
+            TotalLines: finalWritten,
+            ActivityEvents: totalActivity,
+            AppLogLines: totalAppLog,
+            RalveRiaLogLines: totalRalveRia,
+            GapMarkers: gaps,
+            AppStartMarkers: appStarts,
             Warnings: warnings);
     }
 
@@ -324,11 +324,11 @@ public sealed class LogMerger : ILogMerger
         // Kinds not listed here always pass, whatever categories are selected.
         return e.Kind switch
         {
-            EntryKind.Callback => categories.HasFlag(LogMergerCategories.Callbacks),
+            EntryKind.Callback => categories.HasFlag(LogMergerCategories.Callback),
             EntryKind.Journal => categories.HasFlag(LogMergerCategories.Journal),
             EntryKind.RalveRia => categories.HasFlag(LogMergerCategories.RalveRia),
-            EntryKind.OwnOp => categories.HasFlag(LogMergerCategories.OwnOps),
-            EntryKind.Session => categories.HasFlag(LogMergerCategories.Sessions),
+            EntryKind.OwnOp => categories.HasFlag(LogMergerCategories.OwnOp),
+            EntryKind.Session => categories.HasFlag(LogMergerCategories.Session),
             EntryKind.AppLog => categories.HasFlag(LogMergerCategories.AppLog),
             EntryKind.RalveRiaLog => categories.HasFlag(LogMergerCategories.RalveRiaLog),
             _ => true,
@@ -351,8 +351,8 @@ public sealed class LogMerger : ILogMerger
     {
         "TRACE" => LogMergerLevel.Trace,
         "DEBUG" => LogMergerLevel.Debug,
-        "INFO" => LogMergerLevel.Information,
-        "WARN" => LogMergerLevel.Warning,
+        "INFO" => LogMergerLevel.Info,
+        "WARN" => LogMergerLevel.Warn,
         "ERROR" => LogMergerLevel.Error,
         "FATAL" => LogMergerLevel.Error,
         _ => LogMergerLevel.Trace,
