@@ -2,6 +2,7 @@ using Microsoft.Extensions.Logging;
 
 using EvriLix.Shared.Contracts;
 using EvriLix.Shared.Core;
+using EvriLix.Shared.Core.Services;
 using EvriLix.Shared.Data;
 
 namespace EvriLix.Exceptions;

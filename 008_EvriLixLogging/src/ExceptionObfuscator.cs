@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Text.RegularExpressions;
 using EvriLix.Shared.Core;
+using EvriLix.Shared.Core.Helpers;
 
 namespace EvriLix.Logging;
 

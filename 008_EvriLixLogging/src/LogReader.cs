@@ -3,6 +3,7 @@ using System.IO;
 using System.Runtime.InteropServices;
 using System.Text;
 using EvriLix.Shared.Core;
+using EvriLix.Shared.Core.Services;
 
 namespace EvriLix.Logging;
 

@@ -5,6 +5,7 @@ using NLog.Common;
 using NLog.LayoutRenderers;
 using EvriLix;
 using EvriLix.Shared.Core;
+using EvriLix.Shared.Core.Services;
 
 namespace EvriLix.Logging;
 

@@ -3,6 +3,7 @@ using NLog;
 using NLog.Layouts;
 using NLog.LayoutRenderers;
 using EvriLix.Shared.Core;
+using EvriLix.Shared.Core.Services;
 
 namespace EvriLix.Logging;
 

@@ -2,6 +2,8 @@ using System;
 using Bugsnag.Payload;
 using EvriLix.Shared.Contracts;
 using EvriLix.Shared.Core;
+using EvriLix.Shared.Core.Services;
+using EvriLix.Shared.Core.Helpers;
 
 namespace EvriLix.Logging;
 

@@ -36,5 +36,10 @@ namespace EvriLix.Shared.Data
         /// </summary>
         RecallOnOpen = 1 << 18,
         RecallOnDataAccess = 1 << 22,
+
+        // The names ActivityDatabase classifies journal records by; INSIDE_LOCKER is the app's own
+        // bit, above the Windows ones, set on items under a locker.
+        DIRECTORY = Directory,
+        INSIDE_LOCKER = 1 << 30,
     }
 }

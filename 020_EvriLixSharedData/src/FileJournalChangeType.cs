@@ -15,5 +15,14 @@ public enum FileJournalChangeType
 	Deleted = 8,
 	Moved = 16,
 	AttributeChange = 32,
-	PlaceholderChange = 64
+	PlaceholderChange = 64,
+
+	// The change-journal names ActivityDatabase classifies journal records by.
+	FILE_ADD = Added,
+	FILE_DELETE = Deleted,
+	DATA_CHANGE = Updated,
+	BASIC_INFO_CHANGE = AttributeChange,
+	RENAME_OLD_NAME = Renamed,
+	RENAME_NEW_NAME = Moved,
+	SECURITY_CHANGE = 128
 }

@@ -16,5 +16,19 @@ public enum JournalTag : byte
     Renamed = 8,
     Updated = 9,
     CfOp = 10,
-    AttrChange = 11
+    AttrChange = 11,
+
+    // The tags ActivityDatabase.ClassifyTag gives journal records.
+    LockerItemDeleted = 12,
+    NonLockerItemDeleted = 13,
+    LockerFolderCreated = 14,
+    LockerFileAdded = 15,
+    NonLockerFolderCreated = 16,
+    NonLockerFileAdded = 17,
+    RenameSourcePath = 18,
+    RenameTargetPath = 19,
+    BasicInfoChanged = 20,
+    SecurityAttributesChanged = 21,
+    DataChanged = 22,
+    Uncategorized = 23
 }

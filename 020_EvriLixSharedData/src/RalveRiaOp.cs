@@ -14,5 +14,9 @@ public enum RalveRiaOp : byte
   ResetLocalMarks = 7,
   UnmarkNode = 8,
   RecoverHardDeletedNodes = 9,
-  RecoverPreviousVersions = 10
+  RecoverPreviousVersions = 10,
+  NodesDeleted = 11,
+  NodesUpdated = 12,
+
+  RecoverHardDeleted = RecoverHardDeletedNodes
 }

@@ -6,5 +6,9 @@ namespace EvriLix.Shared.Data;
 public enum RenameType : byte
 {
   Rename = 1,
-  RenameCompletion
+  RenameCompletion,
+
+  // The names ActivityDatabase writes: the rename callback itself, and its completion.
+  Metadata = Rename,
+  Completion = RenameCompletion
 }

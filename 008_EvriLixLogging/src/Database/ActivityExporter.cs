@@ -2,7 +2,6 @@ using System.Text;
 using Microsoft.Data.Sqlite;
 using EvriLix.Logging.LogMerger;
 using EvriLix.Shared.Data;
-using EvriLix.Shared.Data.Models.FileSystem;
 
 namespace EvriLix.Logging.Database;
 

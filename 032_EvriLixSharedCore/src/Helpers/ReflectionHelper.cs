@@ -9,7 +9,7 @@ public static class ReflectionHelper
     /// Sets an instance field that the object's type or one of its base types declares, public or not
     /// (for example <see cref="Exception"/>'s "_message" on any exception).
     /// </summary>
-    public static void SetPrivateFieldValue(object target, string fieldName, object? value)
+    public static void SetPrivateFieldValue(this object target, string fieldName, object? value)
     {
         for (var type = target.GetType(); type != null; type = type.BaseType)
         {

@@ -21,7 +21,7 @@ public static partial class FilePathsObfuscator
         return !string.IsNullOrEmpty(text) && FilePath().IsMatch(text);
     }
 
-    public static string ObfuscateFilePaths(string? text)
+    public static string ObfuscateFilePaths(this string? text)
     {
         return string.IsNullOrEmpty(text) ? text ?? string.Empty : FilePath().Replace(text, ObfuscatedPath);
     }

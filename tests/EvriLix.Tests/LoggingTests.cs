@@ -1,0 +1,88 @@
+using System;
+using System.IO;
+using System.Linq;
+using EvriLix.Logging;
+using EvriLix.Logging.Enums;
+using EvriLix.Logging.Interfaces;
+using EvriLix.Shared.Data;
+using Microsoft.Extensions.Logging;
+using NLog;
+using NLog.Targets;
+using Xunit;
+
+namespace EvriLix.Tests;
+
+/// <summary>
+/// The logging set up as Program.Main does it first: LoggerConfigurer, then loggers from LoggerProvider
+/// and, for the older parts, MelranexLoggerInitializer.
+/// </summary>
+public class LoggingTests
+{
+    public LoggingTests()
+    {
+        LoggerConfigurer.ConfigureLogger();
+    }
+
+    private static string ReadLog(string targetName)
+    {
+        LogManager.Flush();
+        var target = (FileTarget)LogManager.Configuration.AllTargets.Single(t => t.Name == targetName);
+        var path = target.FileName.Render(LogEventInfo.CreateNullEvent());
+        return ReadShared(path);
+    }
+
+    private static string ReadShared(string path)
+    {
+        using var stream = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite | FileShare.Delete);
+        return new StreamReader(stream).ReadToEnd();
+    }
+
+    [Fact]
+    public void LineWrittenThroughConfiguredLoggerReachesTheAppLogFile()
+    {
+        var marker = Guid.NewGuid().ToString("N");
+
+        LoggerProvider.CreateLogger("Program").LogInformation("Application started {Marker}", marker);
+
+        LogManager.Flush();
+        Assert.Contains($"INFO  Program -> Application started {marker}", ReadShared(LoggerConfigurer.GetCurrentLogsPath()));
+    }
+
+    [Fact]
+    public void OlderPartsLoggerWritesScopeAndException()
+    {
+        var marker = Guid.NewGuid().ToString("N");
+        IMelranexLogger logger = MelranexLoggerInitializer.GetInstance();
+
+        logger.Error($"Failed retrieving keys {marker}", new InvalidOperationException("no key"), MelranexLoggerScope.Keys);
+
+        var log = ReadLog("App");
+        Assert.Contains($"ERROR Keys -> Failed retrieving keys {marker}", log);
+        Assert.Contains("System.InvalidOperationException: no key", log);
+    }
+
+    [Fact]
+    public void FilePathsAreHiddenOnlyInOtherLoggersLines()
+    {
+        var marker = Guid.NewGuid().ToString("N");
+        var path = @"C:\Users\someone\Documents\secret.txt";
+
+        LoggerProvider.CreateLogger("Grpc.Net").LogWarning("{Marker} cannot open {Path}", marker, path);
+        MelranexLoggerInitializer.GetInstance().Warning($"{marker} own line {path}");
+
+        var log = ReadLog("App");
+        Assert.Contains($"{marker} cannot open <OBFUSCATED_PATH>", log);
+        Assert.Contains($"{marker} own line {path}", log);
+    }
+
+    [Fact]
+    public void RalveRiaLinesGoToTheirOwnFileOnly()
+    {
+        var marker = Guid.NewGuid().ToString("N");
+
+        LoggerProvider.CreateLogger(AppConstants.RALVERIA_LOGGER_NAME).LogInformation("native {Marker}", marker);
+
+        Assert.Contains($"native {marker}", ReadLog("RalveRia"));
+        Assert.DoesNotContain(marker, ReadLog("App"));
+    }
+}
