@@ -1,4 +1,7 @@
+using System;
+using System.Collections.Generic;
 using System.ComponentModel;
+using System.Net.Http;
 using System.Runtime.ExceptionServices;
 using System.Threading;
 using EvriLix.Shared.Data;

@@ -1,7 +1,7 @@
 using EvriLix.Resources;
 using EvriLix.Shared.Data;
 
-namespace EvriLix.UI.Core {
+namespace EvriLix.UI.Core.Extensions {
 	public static class AppStateExtensions {
 		/// <summary>
 		/// DownwardSyncSuspended still reads as up to date. Unlisted states return an empty label.

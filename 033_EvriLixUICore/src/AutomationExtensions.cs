@@ -1,7 +1,7 @@
 using System.Windows;
 using System.Windows.Automation.Peers;
 
-namespace EvriLix.UI.Core {
+namespace EvriLix.UI.Core.Extensions {
 	public static class AutomationExtensions {
 		/// <summary>
 		/// Raises <see cref="AutomationEvents.LiveRegionChanged"/> on the element's

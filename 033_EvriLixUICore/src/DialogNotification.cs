@@ -1,5 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
+using EvriLix.UI.Core.Extensions;
 
 namespace EvriLix.UI.Core;
 

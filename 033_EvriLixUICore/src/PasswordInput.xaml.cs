@@ -3,6 +3,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using EvriLix.Resources;
+using EvriLix.UI.Core.Extensions;
 
 namespace EvriLix.UI.Core;
 

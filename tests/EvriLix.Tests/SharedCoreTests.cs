@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Runtime.Serialization;
@@ -11,14 +13,17 @@ using System.Text.Json.Serialization;
 using System.Threading;
 using System.Threading.Tasks;
 using EvriLix.Shared.Core;
+using EvriLix.Shared.Core.Extensions.Exceptions;
 using EvriLix.Shared.Core.Extensions.Http;
 using EvriLix.Shared.Core.Extensions.Synchronization;
 using EvriLix.Shared.Core.Helpers;
 using EvriLix.Shared.Core.JsonConverters;
 using EvriLix.Shared.Core.Services;
 using EvriLix.Shared.Core.Utility;
+using EvriLix.Shared.Data;
 using Xunit;
 using AsyncTaskEx = EvriLix.Shared.Core.Extensions.Async.TaskEx;
+using ExceptionHelper = EvriLix.Shared.Core.Extensions.Exceptions.ExceptionHelper;
 
 namespace EvriLix.Tests;
 
@@ -236,5 +241,36 @@ public class SharedCoreTests
     {
         Assert.Equal("see <OBFUSCATED_PATH>", FeedbackSanitizationHelper.Sanitize("\u0007 see C:\\Users\\ann\\x.log\n"));
         Assert.Equal("a_b_c", FeedbackSanitizationHelper.ReplaceFirebaseForbiddenCharacters("a#b/c"));
+    }
+
+    [Fact]
+    public void ExceptionRulesUnwrapOneInnerAndTellCancellations()
+    {
+        var inner = new IOException();
+        Assert.Same(inner, ExceptionHelper.UnwrapAggregateException(new AggregateException(inner)));
+        var two = new AggregateException(inner, new TimeoutException());
+        Assert.Same(two, ExceptionHelper.UnwrapAggregateException(two));
+
+        using var source = new CancellationTokenSource();
+        Assert.True(ExceptionHelper.IsCancellationException(new OperationCanceledException(source.Token), source.Token));
+        Assert.False(ExceptionHelper.IsCancellationException(new OperationCanceledException(CancellationToken.None), source.Token));
+        Assert.True(ExceptionHelper.IsCancellationException(new PlatformException("[CANCELLED] upload")));
+        Assert.False(ExceptionHelper.IsCancellationException(new PlatformException("disk full")));
+        Assert.True(ExceptionHelper.IsSharingViolation(new Win32Exception(32)));
+        Assert.Equal([two, inner], ExceptionHelper.GetInnerExceptions(new InvalidOperationException("x", two)).Skip(1));
+    }
+
+    [Fact]
+    public void LocalNodeInfoTravelsAsItsFileId()
+    {
+        var options = new JsonSerializerOptions { Converters = { new LocalNodeInfoConverter() } };
+        LocalNodeInfo? info = new LocalNodeInfo { FileId = (FileId)42L };
+
+        var json = JsonSerializer.Serialize(info, options);
+
+        Assert.Equal("""{"FileId":42}""", json);
+        Assert.Equal(info, JsonSerializer.Deserialize<LocalNodeInfo?>(json, options));
+        Assert.Null(JsonSerializer.Deserialize<LocalNodeInfo?>("null", options));
+        Assert.Throws<JsonException>(() => JsonSerializer.Deserialize<LocalNodeInfo>("""{"FileId":"x"}""", options));
     }
 }

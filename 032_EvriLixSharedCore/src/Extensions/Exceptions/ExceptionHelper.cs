@@ -1,8 +1,11 @@
+using System;
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.Net;
 using System.Runtime.ExceptionServices;
 using System.Threading;
-using EvriLix.Shared.Data.Exceptions.RalveRia;
+using System.Net.Http;
+using EvriLix.Shared.Data;
 
 namespace EvriLix.Shared.Core.Extensions.Exceptions;
 
