@@ -1,7 +1,10 @@
+using System;
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.Net;
 using System.Runtime.ExceptionServices;
 using System.Threading;
+using System.Net.Http;
 using EvriLix.Shared.Data;
 
 namespace EvriLix.Shared.Core.Extensions.Exceptions;
