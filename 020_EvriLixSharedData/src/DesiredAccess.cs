@@ -32,5 +32,15 @@ public enum DesiredAccess : uint
 
     Delete = 0x00010000, // Allows delete a file or directory from the file system via th filesystem DACL
 
-    FileTraverse = (1 << 5) // Allows traversing a directory.
+    FileTraverse = (1 << 5), // Allows traversing a directory.
+
+    None = Metadata, // No data access: opens the entry only to query or change its attributes.
+
+    GenericRead = Read,
+
+    GenericWrite = Write,
+
+    FileReadAttributes = 0x00000080,
+
+    WriteAttributes = 0x00000100
 }
