@@ -104,6 +104,40 @@ public class SharedDataTests
     }
 
     [Fact]
+    public void UploadJobInfo_FollowsProgressAndComparesByIdAndStatus()
+    {
+        var progress = new R3.Subject<double>();
+        var id = Guid.NewGuid();
+        UploadJobInfo Job(JobStatus status) => new()
+        {
+            Id = id, CreationTime = DateTime.UtcNow, Path = "p", Status = status, Failure = null,
+            IsFile = true, Size = 1, UploadProgress = progress, UploadStatus = R3.Observable.Empty<UploadJobStatus>(),
+        };
+
+        using var job = Job(JobStatus.Created);
+        progress.OnNext(0.5);
+        Assert.Equal(0.5, job.CurrentProgress);
+        Assert.Equal(job, Job(JobStatus.Created));
+        Assert.NotEqual(job, Job(JobStatus.Paused));
+    }
+
+    [Fact]
+    public void FileTreeFile_CopyOwnsItsKeyMaterial()
+    {
+        var file = new FileTreeFile
+        {
+            Path = "a", Id = Guid.NewGuid(), LockerId = Guid.NewGuid(), ModTime = 1, Checksum = "c",
+            IV = [1], Key = [2], Size = 3, Tag = [4], Url = Guid.NewGuid(),
+        };
+
+        var copy = file with { Path = "b" };
+        copy.Key[0] = 9;
+
+        Assert.Equal(2, file.Key[0]);
+        Assert.Equal(file.Id, copy.Id);
+    }
+
+    [Fact]
     public void TracedNode_IsAliveOnlyForResolutionsThatKeepTheNode()
     {
         Assert.True(new TracedNode(null, TraceResolution.InPlace).IsAlive);
