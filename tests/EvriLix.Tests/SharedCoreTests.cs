@@ -21,6 +21,7 @@ using EvriLix.Shared.Core.JsonConverters;
 using EvriLix.Shared.Core.Services;
 using EvriLix.Shared.Core.Utility;
 using EvriLix.Shared.Data;
+using R3;
 using Xunit;
 using AsyncTaskEx = EvriLix.Shared.Core.Extensions.Async.TaskEx;
 using ExceptionHelper = EvriLix.Shared.Core.Extensions.Exceptions.ExceptionHelper;
@@ -272,5 +273,37 @@ public class SharedCoreTests
         Assert.Equal(info, JsonSerializer.Deserialize<LocalNodeInfo?>(json, options));
         Assert.Null(JsonSerializer.Deserialize<LocalNodeInfo?>("null", options));
         Assert.Throws<JsonException>(() => JsonSerializer.Deserialize<LocalNodeInfo>("""{"FileId":"x"}""", options));
+    }
+
+    [Fact]
+    public async Task ReadThroughStreamsReportProgressAndHashTheContent()
+    {
+        var data = Encoding.ASCII.GetBytes("abc");
+        var seen = new List<long>();
+        await using var progress = new ProgressStream(new MemoryStream(data));
+        using var _ = progress.Progress.Subscribe(seen.Add);
+        await using var sha1 = new SHA1Stream(progress);
+        var buffer = new byte[2];
+
+        while (await sha1.ReadAsync(buffer) > 0)
+            Assert.Empty(sha1.Hash);
+
+        Assert.Equal([2L, 3L], seen);
+        Assert.Equal("A9993E364706816ABA3E25717850C26C9CD0D89D", sha1.Hash);
+    }
+
+    [Fact]
+    public async Task ChunkedWritesReachTheActionInWholeBlocksThenTheRest()
+    {
+        var blocks = new List<string>();
+        await using (var chunked = new ChunkedWriteStream(new ActionStream((b, o, c) => blocks.Add(Encoding.ASCII.GetString(b, o, c))), 4))
+        {
+            await chunked.WriteAsync(Encoding.ASCII.GetBytes("abcdef"));
+            chunked.Write(Encoding.ASCII.GetBytes("ghij"));
+            await chunked.FlushAsync();
+            Assert.Equal(["abcd", "efgh"], blocks);
+        }
+
+        Assert.Equal(["abcd", "efgh", "ij"], blocks);
     }
 }
