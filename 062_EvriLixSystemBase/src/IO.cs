@@ -127,6 +127,8 @@ namespace EvriLix.SystemBase
             }
         }
 
+        public static string ReadAllText(string path) => File.ReadAllText(path);
+
         public static FileAttributes GetAttributes(string path) => File.GetAttributes(path);
 
         public static void SetAttributes(string path, FileAttributes attributes) => File.SetAttributes(path, attributes);

@@ -18,7 +18,7 @@ namespace EvriLix.Core.AutoMapper
         /// construction.
         /// </summary>
         private readonly Lazy<Assembly[]> assembliesToScan = new Lazy<Assembly[]>(() =>
-            AssemblyLocator.LoadMissingAssemblies(Array.Empty<Type>()));
+            AssemblyLoader.LoadMissingAssemblies(Array.Empty<Type>()));
 
         protected override void Load(ContainerBuilder builder)
         {

@@ -73,7 +73,7 @@ namespace EvriLix.Core.Communication.Models
 
         /// <inheritdoc />
         [JsonProperty(PropertyName = "type")]
-        public CloudItemTypeEnum Type { get; set; }
+        public CloudItemType Type { get; set; }
 
         /// <inheritdoc />
         [JsonProperty(PropertyName = "icon")]

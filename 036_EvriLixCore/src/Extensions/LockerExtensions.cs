@@ -1,0 +1,35 @@
+using System.Linq;
+using EvriLix.Data;
+using EvriLix.Data.Lockers;
+using EvriLix.SystemBase;
+
+namespace EvriLix.Core.Extensions
+{
+    /// <summary>
+    /// The names and paths of a locker, read from its folder path as <c>Recent</c> reads its own.
+    /// </summary>
+    public static class LockerExtensions
+    {
+        public static bool IsCloudLocker(this Locker locker) => locker.Type == LockerType.Cloud;
+
+        /// <summary>
+        /// Lockers of crypto version 3 and later have the newest container.
+        /// </summary>
+        public static bool HasNewestContainerVersion(this Locker locker) => locker.CloudCryptoVersion > 2;
+
+        /// <summary>
+        /// The folder name: C:\Lockers\Alpha.locker gives Alpha.locker.
+        /// </summary>
+        public static string ContainerName(this Locker locker) => locker.Path.Split('\\').Last();
+
+        public static string ContainerNameUnextended(this Locker locker) => LockerContainerPath.Unextended(locker.ContainerName());
+
+        /// <summary>
+        /// The name that the user gave, or the folder name while none is pending, without the extension.
+        /// </summary>
+        public static string NameUnextended(this Locker locker) =>
+            LockerContainerPath.Unextended(string.IsNullOrWhiteSpace(locker.NewName) ? locker.ContainerName() : locker.NewName);
+
+        public static string EncryptedPath(this Locker locker) => IO.PathCombine(locker.Path, "encrypted");
+    }
+}
