@@ -16,14 +16,14 @@ using EvriLix.Shared.Contracts.Authentication;
 using EvriLix.Shared.Contracts.Exceptions;
 using EvriLix.Shared.Contracts.Users;
 using EvriLix.Shared.Core.Utility;
-using EvriLix.Shared.Data.Analytics;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Helpers;
 using EvriLix.UI.Contracts;
 using EvriLix.UI.Core;
 using EvriLix.UI.Enums;
 using EvriLix.UI.Models;
 using EvriLix.UI.Services;
-using MelranexSecurity.SecureData;
+using Melranex.SecureData;
 
 namespace EvriLix.UI.WelcomeScreen.ViewModels;
 

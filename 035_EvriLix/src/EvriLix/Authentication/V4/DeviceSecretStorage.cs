@@ -3,9 +3,8 @@ using EvriLix.Authentication.Contracts;
 using EvriLix.Shared.Contracts.Crypto;
 using EvriLix.Shared.Contracts.Users;
 using EvriLix.Shared.Contracts.WindowsCredentials;
-using EvriLix.Shared.Data.Models.Keys;
-using EvriLix.Shared.Data.Models.WindowsCredentials;
-using BrareVan.SecureData;
+using EvriLix.Shared.Data;
+using Melranex.SecureData;
 
 namespace EvriLix.Authentication.V4;
 

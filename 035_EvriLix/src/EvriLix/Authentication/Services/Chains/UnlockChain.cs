@@ -4,10 +4,9 @@ using EvriLix.Shared.Contracts;
 using EvriLix.Shared.Contracts.Analytics;
 using EvriLix.Shared.Contracts.Authentication;
 using EvriLix.Shared.Contracts.V4;
-using EvriLix.Shared.Data.Analytics;
-using EvriLix.Shared.Data.Constants;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Messages.Authentication;
-using BrareVan.SecureData;
+using Melranex.SecureData;
 
 namespace EvriLix.Authentication.Services.Chains;
 

@@ -3,8 +3,9 @@ using MediatR;
 using EvriLix.Shared.Contracts;
 using EvriLix.Shared.Contracts.Authentication;
 using EvriLix.Shared.Contracts.V4;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Messages.Authentication;
-using BrareVan.SecureData;
+using Melranex.SecureData;
 
 namespace EvriLix.Authentication.Services.Chains;
 
