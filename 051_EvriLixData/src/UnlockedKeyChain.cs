@@ -1,5 +1,6 @@
 using System;
 using Melranex.SecureData;
+using EvriLix.Data.Tray.Models;
 
 namespace EvriLix.Data
 {

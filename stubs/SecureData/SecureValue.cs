@@ -123,6 +123,13 @@ namespace Melranex.SecureData
             return result;
         }
 
+        /// <summary>An independent copy of the secret, that the caller disposes.</summary>
+        public SecureValue Clone()
+        {
+            using var plain = GetSecureByteArray();
+            return Create(plain, _scope);
+        }
+
         public void Dispose()
         {
             if (_disposed) return;

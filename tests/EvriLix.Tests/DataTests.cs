@@ -9,6 +9,8 @@ using EvriLix.Data.Lockers;
 using EvriLix.Data.Models;
 using EvriLix.Data.Models.Cloud;
 using EvriLix.Data.Models.Organization;
+using EvriLix.Data.Tray.Models;
+using Melranex.SecureData;
 using Xunit;
 
 namespace EvriLix.Tests;
@@ -80,5 +82,39 @@ public class DataTests
 
         Assert.Same(organization, new OrganizationInviteDecision(InviteDecision.Accepted, organization).AcceptedOrganizationInfo);
         Assert.Null(new OrganizationInviteDecision(InviteDecision.Declined, organization).AcceptedOrganizationInfo);
+    }
+
+    [Fact]
+    public void EncryptedDataTravelsAsNonceThenCiphertext()
+    {
+        var nonce = new byte[24];
+        nonce[0] = 9;
+        var sealedData = new EncryptedData(nonce, new byte[] { 1, 2, 3 });
+
+        var read = new EncryptedData(sealedData.GetBytes());
+
+        Assert.Equal(nonce, read.Nonce);
+        Assert.Equal(new byte[] { 1, 2, 3 }, read.Data);
+        Assert.Throws<ArgumentException>(() => new EncryptedData(new byte[10]));
+    }
+
+    [Fact]
+    public void AnUnlockedKeyChainHoldsItsSecretOnceAndLocksWithoutIt()
+    {
+        var stored = new UserKeyChain(Guid.NewGuid(), Guid.NewGuid(), new byte[] { 5 }, null, null, new byte[] { 6 }, "XChaCha20-Poly1305-IETF", true, DateTime.UtcNow, "1");
+        using var secret = SecureValue.Create(new byte[] { 7, 8 });
+        var unlocked = new UnlockedKeyChain(stored, secret);
+
+        Assert.False(unlocked.SetSecret(SecureValue.Create(new byte[] { 1 })));
+        using (var bytes = unlocked.GetSecretBytes())
+            Assert.Equal(new byte[] { 7, 8 }, bytes.Buffer);
+
+        var locked = unlocked.LockKeyChain();
+        Assert.IsNotType<UnlockedKeyChain>(locked);
+        Assert.Equal((stored.IdentityId, stored.Guid, stored.Version), (locked.IdentityId, locked.Guid, locked.Version));
+
+        unlocked.Clear();
+        Assert.False(unlocked.IsSecretSet());
+        Assert.True(unlocked.SetSecret(secret));
     }
 }
