@@ -5,7 +5,7 @@ using EvriLix.Shared.Contracts.Exceptions;
 using EvriLix.Shared.Contracts.V4;
 using EvriLix.Shared.Data.Enums;
 using EvriLix.Shared.Data;
-using EvriLix.Shared.Extensions;
+using EvriLix.Shared;
 using R3;
 
 namespace EvriLix.V4;

@@ -1,5 +1,5 @@
 using System.Threading.Tasks.Dataflow;
-using EvriLix.Shared.Extensions;
+using EvriLix.Shared;
 using R3;
 
 namespace EvriLix.JobsModule.DataflowBlocks;

@@ -9,7 +9,7 @@ using EvriLix.Shared.Contracts.Reactive.Observable;
 using EvriLix.Shared.Core.Extensions;
 using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Models;
-using EvriLix.Shared.Extensions;
+using EvriLix.Shared;
 using ObservableCollections.R3;
 using R3;
 

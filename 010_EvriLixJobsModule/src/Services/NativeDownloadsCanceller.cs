@@ -5,7 +5,7 @@ using EvriLix.JobsModule.Contracts;
 using EvriLix.JobsModule.Models.Jobs;
 using EvriLix.Shared.Contracts.CloudFilter;
 using EvriLix.Shared.Contracts.Exceptions;
-using EvriLix.Shared.Extensions;
+using EvriLix.Shared;
 
 namespace EvriLix.JobsModule.Services;
 

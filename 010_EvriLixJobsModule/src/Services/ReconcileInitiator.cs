@@ -7,7 +7,7 @@ using EvriLix.Shared.Contracts.Exceptions;
 using EvriLix.Shared.Contracts.FileTreeManager;
 using EvriLix.Shared.Contracts.JobsModule;
 using EvriLix.Shared.Contracts.Reactive;
-using EvriLix.Shared.Extensions;
+using EvriLix.Shared;
 using R3;
 using JobConstants = EvriLix.JobsModule.Constants.JobConstants;
 

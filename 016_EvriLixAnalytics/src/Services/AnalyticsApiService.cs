@@ -7,7 +7,7 @@ using EvriLix.Analytics.Models.Requests;
 using EvriLix.Analytics.Models.Responses;
 using EvriLix.Shared.Core.Extensions;
 using EvriLix.Shared.Data;
-using EvriLix.Shared.Services.ApiClient.Clients;
+using EvriLix.Shared;
 
 namespace EvriLix.Analytics.Services;
 

@@ -4,7 +4,7 @@ using EvriLix.Encryption.OpenSsl;
 using EvriLix.Shared.Contracts.CloudStorage;
 using EvriLix.Shared.Data.Models;
 using EvriLix.Shared.Data;
-using EvriLix.Shared.Services.ApiClient.Clients;
+using EvriLix.Shared;
 using EvriLix.Thumbnails.Contracts;
 using EvriLix.Thumbnails.Protos;
 using ProtoBuf;

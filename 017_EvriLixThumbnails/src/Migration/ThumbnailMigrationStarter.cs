@@ -6,7 +6,7 @@ using EvriLix.Shared.Contracts.JobsModule;
 using EvriLix.Shared.Contracts.Reactive;
 using EvriLix.Shared.Contracts.VaultManager;
 using EvriLix.Shared.Data;
-using EvriLix.Shared.Extensions;
+using EvriLix.Shared;
 using EvriLix.Thumbnails.Contracts;
 using ObservableCollections;
 using R3;

@@ -5,7 +5,7 @@ using EvriLix.Shared.Contracts.Thumbnails;
 using EvriLix.Shared.Contracts.V4;
 using EvriLix.Shared.Contracts.Wrappers.IO;
 using EvriLix.Shared.Data;
-using EvriLix.Shared.Extensions;
+using EvriLix.Shared;
 using EvriLix.Thumbnails.Contracts;
 using EvriLix.Thumbnails.Models;
 

@@ -13,7 +13,7 @@ using EvriLix.Shared.Core.Utility.Synchronization;
 using EvriLix.Shared.Core.Utility.Sync;
 using EvriLix.Shared.Data.Enums;
 using EvriLix.Shared.Data;
-using EvriLix.Shared.Extensions;
+using EvriLix.Shared;
 using EvriLix.SyncEngine.Contracts;
 using EvriLix.SyncEngine.Core.RunState;
 using EvriLix.SyncEngine.Operations.Local;

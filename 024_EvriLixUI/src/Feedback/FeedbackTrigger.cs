@@ -5,7 +5,7 @@ using Microsoft.Extensions.Logging;
 using EvriLix.Shared.Contracts.AppSettings;
 using EvriLix.Shared.Contracts.JobsModule;
 using EvriLix.Shared.Data;
-using EvriLix.Shared.Extensions;
+using EvriLix.Shared;
 
 using ObservableCollections;
 

@@ -5,7 +5,7 @@ using EvriLix.Shared.Contracts.Exceptions;
 using EvriLix.Shared.Contracts.FileSystem;
 using EvriLix.Shared.Contracts.UI;
 using EvriLix.Shared.Data;
-using EvriLix.Shared.Extensions;
+using EvriLix.Shared;
 using EvriLix.Shared.Services.IO;
 using EvriLix.UI.Dialogs.ViewModels;
 using EvriLix.UI.Dialogs.Views;

@@ -1,7 +1,7 @@
 using EvriLix.Shared.Contracts;
 using EvriLix.Shared.Contracts.Exceptions;
 using EvriLix.Shared.Contracts.Reactive;
-using EvriLix.Shared.Extensions;
+using EvriLix.Shared;
 using R3;
 using Driver = EvriLix.Shared.Contracts.Updater;
 using UpdateConstants = EvriLix.Updater.Constants.UpdaterConstants;

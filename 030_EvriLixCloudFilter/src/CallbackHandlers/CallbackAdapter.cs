@@ -8,7 +8,7 @@ using EvriLix.Shared.Contracts.Reactive.Observable;
 using EvriLix.Shared.Data.Enums.CloudFilter;
 using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Models;
-using EvriLix.Shared.Helpers.CloudFilter;
+using EvriLix.Shared;
 using EvriLix.Shared.Utility.Extensions.Logging;
 using EvriLix.Shared.Utility.Handles;
 using R3;

@@ -4,7 +4,7 @@ using EvriLix.Shared.Contracts.Reactive.Observable;
 using EvriLix.Shared.Contracts.V4;
 using EvriLix.Shared.Data.Enums.CloudFilter;
 using EvriLix.Shared.Data;
-using EvriLix.Shared.Helpers.CloudFilter;
+using EvriLix.Shared;
 using R3;
 
 namespace EvriLix.CloudFilter.CallbackHandlers;

@@ -2,7 +2,7 @@ using Microsoft.Extensions.Logging;
 using EvriLix.CloudFilter.Interfaces;
 using EvriLix.Shared.Contracts.CloudFilter;
 using EvriLix.Shared.Contracts.Exceptions;
-using EvriLix.Shared.Helpers.CloudFilter;
+using EvriLix.Shared;
 using R3;
 using Windows.Win32.Storage.CloudFilters;
 

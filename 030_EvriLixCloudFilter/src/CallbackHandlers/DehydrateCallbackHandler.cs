@@ -8,7 +8,7 @@ using EvriLix.Shared.Contracts.Wrappers.IO;
 using EvriLix.Shared.Core.Extensions.Exceptions;
 using EvriLix.Shared.Data.Enums.CloudFilter;
 using EvriLix.Shared.Data;
-using EvriLix.Shared.Helpers.CloudFilter;
+using EvriLix.Shared;
 using System.Runtime.InteropServices;
 using Windows.Win32;
 using Windows.Win32.Storage.CloudFilters;

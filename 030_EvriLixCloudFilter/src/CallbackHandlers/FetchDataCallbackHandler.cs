@@ -6,7 +6,7 @@ using EvriLix.Shared.Contracts.Exceptions;
 using EvriLix.Shared.Contracts.Reactive.Observable;
 using EvriLix.Shared.Contracts.V4;
 using EvriLix.Shared.Data;
-using EvriLix.Shared.Helpers.CloudFilter;
+using EvriLix.Shared;
 using R3;
 using System.Threading;
 using Windows.Win32.Storage.CloudFilters;

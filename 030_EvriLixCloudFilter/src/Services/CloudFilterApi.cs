@@ -12,7 +12,7 @@ using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Models;
 using EvriLix.Shared.Data.Models.V4;
 using EvriLix.Shared.Services.IO;
-using EvriLix.Shared.Services.Wrappers.IO;
+using EvriLix.Shared;
 using EvriLix.Shared.Utility.Handles;
 using R3;
 using Windows.Win32;

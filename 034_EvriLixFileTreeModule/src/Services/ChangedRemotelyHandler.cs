@@ -3,7 +3,7 @@ using EvriLix.Shared.Contracts.CloudFilter;
 using EvriLix.Shared.Contracts.Wrappers.IO;
 using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Models;
-using EvriLix.Shared.Helpers;
+using EvriLix.Shared;
 using System;
 using System.IO;
 using System.Threading.Tasks;

@@ -6,7 +6,7 @@ using EvriLix.Shared.Contracts.Wrappers.IO;
 using EvriLix.Shared.Core.Extensions.Async;
 using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Models;
-using EvriLix.Shared.Helpers;
+using EvriLix.Shared;
 
 namespace EvriLix.FileTreeModule.Services;
 

@@ -5,8 +5,7 @@ using EvriLix.Shared.Contracts.Exceptions;
 using EvriLix.Shared.Contracts.Reactive;
 using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Enums;
-using EvriLix.Shared.Extensions;
-using EvriLix.Shared.Reactive;
+using EvriLix.Shared;
 using R3;
 using Windows.Networking.Connectivity;
 

@@ -7,7 +7,7 @@ using EvriLix.Shared.Contracts.Reactive.Observable;
 using EvriLix.Shared.Contracts.V4;
 using EvriLix.Shared.Contracts.Wrappers.IO;
 using EvriLix.Shared.Data;
-using EvriLix.Shared.Extensions;
+using EvriLix.Shared;
 using R3;
 
 namespace EvriLix.FileSystem.Services;

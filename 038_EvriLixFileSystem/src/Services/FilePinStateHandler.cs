@@ -7,8 +7,7 @@ using EvriLix.Shared.Contracts.Reactive.Observable;
 using EvriLix.Shared.Contracts.Wrappers.IO;
 using EvriLix.Shared.Data.Enums.CloudFilter;
 using EvriLix.Shared.Data;
-using EvriLix.Shared.Extensions;
-using EvriLix.Shared.Helpers;
+using EvriLix.Shared;
 using R3;
 using System.Runtime.InteropServices;
 

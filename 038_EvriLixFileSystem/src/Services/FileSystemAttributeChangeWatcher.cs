@@ -3,7 +3,7 @@ using EvriLix.Shared.Contracts.CloudFilter;
 using EvriLix.Shared.Contracts.Exceptions;
 using EvriLix.Shared.Contracts.FileSystem;
 using EvriLix.Shared.Contracts.Reactive.Observable;
-using EvriLix.Shared.Extensions;
+using EvriLix.Shared;
 using R3;
 
 namespace EvriLix.FileSystem.Services;

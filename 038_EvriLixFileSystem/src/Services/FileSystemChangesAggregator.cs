@@ -10,7 +10,7 @@ using EvriLix.Shared.Contracts.Reactive;
 using EvriLix.Shared.Contracts.Reactive.Observable;
 using EvriLix.Shared.Core.Extensions;
 using EvriLix.Shared.Data;
-using EvriLix.Shared.Extensions;
+using EvriLix.Shared;
 
 namespace EvriLix.FileSystem.Services;
 

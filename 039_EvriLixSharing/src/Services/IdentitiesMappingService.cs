@@ -3,7 +3,7 @@ using System.Text.Json;
 using System.Web;
 using EvriLix.Shared.Contracts.Sharing;
 using EvriLix.Shared.Core.Extensions;
-using EvriLix.Shared.Services.ApiClient.Clients;
+using EvriLix.Shared;
 using EvriLix.Sharing.Models;
 
 namespace EvriLix.Sharing.Services;

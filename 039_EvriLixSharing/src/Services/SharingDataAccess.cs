@@ -10,7 +10,7 @@ using EvriLix.Shared.Contracts.CloudFilter;
 using EvriLix.Shared.Contracts.Sharing;
 using EvriLix.Shared.Contracts.Users;
 using EvriLix.Shared.Contracts.V4;
-using EvriLix.Shared.Extensions;
+using EvriLix.Shared;
 using EvriLix.Shared.Utility.Handles;
 using R3;
 using Microsoft.Extensions.Logging;

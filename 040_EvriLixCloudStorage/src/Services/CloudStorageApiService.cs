@@ -5,7 +5,7 @@ using EvriLix.CloudStorage.Models.Responses;
 using EvriLix.Shared.Core.Extensions;
 using EvriLix.Shared.Core.Helpers;
 using EvriLix.Shared.Core.Utility;
-using EvriLix.Shared.Services.ApiClient.Clients;
+using EvriLix.Shared;
 using R3;
 
 namespace EvriLix.CloudStorage.Services;

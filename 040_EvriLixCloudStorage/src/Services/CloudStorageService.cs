@@ -7,7 +7,7 @@ using EvriLix.CloudStorage.Models.Responses;
 using EvriLix.Shared.Contracts.CloudStorage;
 using EvriLix.Shared.Core.Extensions;
 using EvriLix.Shared.Data;
-using EvriLix.Shared.Services.ApiClient.Clients;
+using EvriLix.Shared;
 
 namespace EvriLix.CloudStorage.Services;
 

@@ -1,6 +1,6 @@
 using Bugsnag.Payload;
 using EvriLix.Logging.Bugsnag.Contracts;
-using EvriLix.Shared.Services.AppSettings;
+using EvriLix.Shared;
 
 namespace EvriLix.Logging.Bugsnag.Middleware;
 

@@ -5,7 +5,7 @@ using EvriLix.Shared.Contracts;
 using EvriLix.Shared.Contracts.Exceptions;
 using EvriLix.Shared.Contracts.Reactive.Observable;
 using EvriLix.Shared.Data;
-using EvriLix.Shared.Extensions;
+using EvriLix.Shared;
 using R3;
 using System;
 using System.Collections.Generic;

@@ -14,8 +14,7 @@ using EvriLix.Shared.Core.Helpers.Runtime;
 using EvriLix.Shared.Data.Enums.CloudFilter;
 using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Models;
-using EvriLix.Shared.Helpers.CloudFilter;
-using EvriLix.Shared.Services.ApiClient.Clients;
+using EvriLix.Shared;
 
 namespace EvriLix.JobsModule.Services.Download;
 

@@ -7,7 +7,7 @@ using EvriLix.Shared.Contracts.FileTreeManager;
 using EvriLix.Shared.Contracts.Wrappers.IO;
 using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Models;
-using EvriLix.Shared.Extensions;
+using EvriLix.Shared;
 
 namespace EvriLix.JobsModule.Services.FileOperationRequestHandlers;
 

@@ -8,7 +8,7 @@ using EvriLix.Shared.Contracts.Reactive.Observable;
 using EvriLix.Shared.Contracts.Wrappers.IO;
 using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Models;
-using EvriLix.Shared.Extensions;
+using EvriLix.Shared;
 using R3;
 
 namespace EvriLix.JobsModule.Services.FileOperationRequestHandlers;

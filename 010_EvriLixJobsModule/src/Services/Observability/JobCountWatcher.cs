@@ -5,7 +5,7 @@ using EvriLix.JobsModule.Contracts;
 using EvriLix.Shared.Contracts.ApplicationState;
 using EvriLix.Shared.Contracts.Exceptions;
 using EvriLix.Shared.Contracts.JobsModule;
-using EvriLix.Shared.Extensions;
+using EvriLix.Shared;
 using ObservableCollections.R3;
 using R3;
 

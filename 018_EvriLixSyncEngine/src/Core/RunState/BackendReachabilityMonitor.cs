@@ -1,7 +1,7 @@
 using Microsoft.Extensions.Logging;
 using EvriLix.Shared.Contracts.Core;
 using EvriLix.Shared.Contracts.Reactive;
-using EvriLix.Shared.Extensions;
+using EvriLix.Shared;
 using EvriLix.SyncEngine.Contracts;
 using R3;
 using System;

@@ -6,7 +6,7 @@ using EvriLix.Shared.Contracts.Users;
 using EvriLix.Shared.Contracts.V4;
 using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Models.V4;
-using EvriLix.Shared.Extensions;
+using EvriLix.Shared;
 using R3;
 
 namespace EvriLix.SyncEngine.Core.Services;

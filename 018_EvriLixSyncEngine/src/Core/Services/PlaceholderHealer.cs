@@ -9,7 +9,7 @@ using EvriLix.Shared.Contracts.Wrappers.IO;
 using EvriLix.Shared.Data.Enums.CloudFilter;
 using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Models.V4;
-using EvriLix.Shared.Extensions;
+using EvriLix.Shared;
 using EvriLix.SyncEngine.Contracts;
 using EvriLix.SyncEngine.Operations.Local;
 using static System.IO.FileShare;

@@ -1,7 +1,7 @@
 using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Models;
 using EvriLix.Shared.Data.Models.V4;
-using EvriLix.Shared.Extensions;
+using EvriLix.Shared;
 using EvriLix.SyncEngine.Core.Decision;
 
 namespace EvriLix.SyncEngine.Core.Snapshot;

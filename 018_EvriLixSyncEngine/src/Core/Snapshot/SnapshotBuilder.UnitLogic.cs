@@ -5,7 +5,7 @@ using EvriLix.Encryption;
 using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Models;
 using EvriLix.Shared.Data.Models.V4;
-using EvriLix.Shared.Extensions;
+using EvriLix.Shared;
 using EvriLix.SyncEngine.Contracts;
 using EvriLix.SyncEngine.Core.Decision;
 using EvriLix.SyncEngine.Core.Services;

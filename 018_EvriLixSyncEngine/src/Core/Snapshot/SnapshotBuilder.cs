@@ -12,7 +12,7 @@ using EvriLix.Shared.Contracts.Wrappers.IO;
 using EvriLix.Shared.Data.Enums.CloudFilter;
 using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Models;
-using EvriLix.Shared.Extensions;
+using EvriLix.Shared;
 using Microsoft.Win32.SafeHandles;
 using EvriLix.Shared.Data.Models.V4;
 using EvriLix.SyncEngine.Contracts;

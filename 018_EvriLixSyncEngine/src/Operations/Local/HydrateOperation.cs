@@ -9,7 +9,7 @@ using EvriLix.Shared.Contracts.SyncEngine;
 using EvriLix.Shared.Contracts.Wrappers.IO;
 using EvriLix.Shared.Core.Extensions.Exceptions;
 using EvriLix.Shared.Data;
-using EvriLix.Shared.Helpers.CloudFilter;
+using EvriLix.Shared;
 using EvriLix.SyncEngine.Contracts;
 using EvriLix.SyncEngine.Core.Operations;
 using EvriLix.SyncEngine.Core.Services;

@@ -6,7 +6,7 @@ using EvriLix.Shared.Contracts.V4;
 using EvriLix.Shared.Contracts.Wrappers.IO;
 using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Models.V4;
-using EvriLix.Shared.Extensions;
+using EvriLix.Shared;
 using EvriLix.SyncEngine.Contracts;
 using EvriLix.SyncEngine.Core.Decision;
 using EvriLix.SyncEngine.Core.Operations;

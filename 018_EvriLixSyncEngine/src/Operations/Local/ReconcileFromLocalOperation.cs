@@ -7,7 +7,7 @@ using EvriLix.Shared.Contracts.SyncEngine;
 using EvriLix.Shared.Contracts.V4;
 using EvriLix.Shared.Contracts.Wrappers.IO;
 using EvriLix.Shared.Data;
-using EvriLix.Shared.Extensions;
+using EvriLix.Shared;
 using EvriLix.Shared.Utility.Handles;
 using EvriLix.SyncEngine.Contracts;
 using EvriLix.SyncEngine.Core.Decision;

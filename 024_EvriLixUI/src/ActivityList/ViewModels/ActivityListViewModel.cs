@@ -9,7 +9,7 @@ using EvriLix.Shared.Contracts.Reactive;
 using EvriLix.Shared.Contracts.Sharing;
 using EvriLix.Shared.Data.Enums;
 using EvriLix.Shared.Data;
-using EvriLix.Shared.Services.AppSettings;
+using EvriLix.Shared;
 using EvriLix.UI.ActivityList.ViewModels.Jobs;
 using EvriLix.UI.Contracts;
 using EvriLix.UI.Core;

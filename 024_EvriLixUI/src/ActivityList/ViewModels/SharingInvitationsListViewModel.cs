@@ -6,7 +6,7 @@ using EvriLix.Resources.LanguageTranslations;
 using EvriLix.Shared.Contracts.Exceptions;
 using EvriLix.Shared.Contracts.Reactive;
 using EvriLix.Shared.Contracts.Sharing;
-using EvriLix.Shared.Extensions;
+using EvriLix.Shared;
 using EvriLix.UI.Collections;
 using EvriLix.UI.Core;
 using R3;

@@ -15,7 +15,7 @@ using EvriLix.Shared.Contracts.SyncEngine;
 using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Enums;
 using EvriLix.Shared.Data.Messages.Authentication;
-using EvriLix.Shared.Services.AppSettings;
+using EvriLix.Shared;
 using EvriLix.UI.ActivityList.ViewModels;
 using EvriLix.UI.ActivityList.ViewModels.Tabs;
 using EvriLix.UI.Core;

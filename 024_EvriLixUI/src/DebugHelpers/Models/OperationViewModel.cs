@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Text;
 using System.Windows.Media;
 using EvriLix.Shared.Data;
-using EvriLix.Shared.ObservableCollections;
+using EvriLix.Shared;
 using ObservableCollections;
 using R3;
 

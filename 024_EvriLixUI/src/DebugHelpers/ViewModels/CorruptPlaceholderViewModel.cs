@@ -8,7 +8,7 @@ using EvriLix.Shared.Contracts.CloudFilter;
 using EvriLix.Shared.Contracts.Wrappers.IO;
 using EvriLix.Shared.Data.Enums;
 using EvriLix.Shared.Data;
-using EvriLix.Shared.Services.AppSettings;
+using EvriLix.Shared;
 using EvriLix.UI.Core;
 using WinRT.Interop;
 using Application = System.Windows.Application;

@@ -2,7 +2,7 @@ using System.Collections;
 using JetBrains.Annotations;
 using EvriLix.Shared.Contracts.SyncEngine;
 using EvriLix.Shared.Data;
-using EvriLix.Shared.ObservableCollections;
+using EvriLix.Shared;
 using EvriLix.UI.Core;
 using ObservableCollections;
 using System.Windows.Data;

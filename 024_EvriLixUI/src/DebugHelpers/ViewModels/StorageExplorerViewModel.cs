@@ -15,7 +15,7 @@ using EvriLix.Shared.Contracts.Wrappers.IO;
 using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Models;
 using EvriLix.Shared.Data.Models.V4;
-using EvriLix.Shared.Extensions;
+using EvriLix.Shared;
 using EvriLix.UI.Core;
 
 namespace EvriLix.UI.DebugHelpers.ViewModels;

@@ -13,7 +13,7 @@ using EvriLix.Shared.Core.Extensions;
 using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Models.V4;
 using EvriLix.UI.DebugHelpers.Models;
-using EvriLix.Shared.ObservableCollections;
+using EvriLix.Shared;
 using ObservableCollections;
 using R3;
 

@@ -7,7 +7,7 @@ using CommunityToolkit.Mvvm.Input;
 using EvriLix.Resources.LanguageTranslations;
 using EvriLix.Shared.Contracts.Authentication;
 using EvriLix.Shared.Core.Utility;
-using EvriLix.Shared.Helpers;
+using EvriLix.Shared;
 using EvriLix.UI.Contracts;
 using EvriLix.UI.Core;
 using EvriLix.UI.Enums;

@@ -10,7 +10,7 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using EvriLix.Shared.Contracts.Authentication;
 using EvriLix.Shared.Contracts.Users;
-using EvriLix.Shared.Helpers;
+using EvriLix.Shared;
 using Melranex.SecureData;
 
 namespace EvriLix.UI.Dialogs.ViewModels;

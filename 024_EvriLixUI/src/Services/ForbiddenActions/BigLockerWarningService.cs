@@ -5,7 +5,7 @@ using EvriLix.Shared.Contracts.AppSettings;
 using EvriLix.Shared.Contracts.JobsModule;
 using EvriLix.Shared.Contracts.Reactive;
 using EvriLix.Shared.Contracts.Reactive.Observable;
-using EvriLix.Shared.Extensions;
+using EvriLix.Shared;
 using EvriLix.UI.Dialogs.Views;
 
 using R3;

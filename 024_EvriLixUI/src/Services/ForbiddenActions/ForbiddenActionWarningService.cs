@@ -5,7 +5,7 @@ using EvriLix.Shared.Contracts.Reactive;
 using EvriLix.Shared.Contracts.Reactive.Observable;
 using EvriLix.Shared.ControlFlow;
 using EvriLix.Shared.Data;
-using EvriLix.Shared.Extensions;
+using EvriLix.Shared;
 using EvriLix.UI.Dialogs.ViewModels;
 using EvriLix.UI.Dialogs.Views;
 

@@ -3,7 +3,7 @@ using System.Windows;
 
 using EvriLix.Shared.Contracts.Reactive;
 using EvriLix.Shared.Contracts.Reactive.Observable;
-using EvriLix.Shared.Extensions;
+using EvriLix.Shared;
 using EvriLix.UI.Contracts;
 
 namespace EvriLix.UI.Services.ForbiddenActions;

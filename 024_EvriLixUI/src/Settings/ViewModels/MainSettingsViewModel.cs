@@ -5,7 +5,7 @@ using EvriLix.Shared.Contracts.UI;
 using EvriLix.Shared.Data.Enums;
 using EvriLix.Shared.Data.Messages;
 using EvriLix.Shared.Data;
-using EvriLix.Shared.Services.AppSettings;
+using EvriLix.Shared;
 using EvriLix.UI.ActivityList.ViewModels;
 using EvriLix.UI.Core;
 using EvriLix.UI.Dialogs.ViewModels;

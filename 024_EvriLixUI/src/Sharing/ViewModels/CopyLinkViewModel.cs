@@ -5,7 +5,7 @@ using EvriLix.Resources.LanguageTranslations;
 using EvriLix.Shared.Contracts.Sharing;
 using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Models.Sharing;
-using EvriLix.Shared.Helpers.Http;
+using EvriLix.Shared;
 
 namespace EvriLix.UI.Sharing.ViewModels;
 

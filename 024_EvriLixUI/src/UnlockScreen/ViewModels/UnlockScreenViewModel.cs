@@ -6,7 +6,7 @@ using EvriLix.Shared.Contracts.Analytics;
 using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Enums;
 using EvriLix.Shared.Data.Messages;
-using EvriLix.Shared.Services.AppSettings;
+using EvriLix.Shared;
 using EvriLix.UI.Core;
 using EvriLix.UI.Dialogs.ViewModels;
 using EvriLix.UI.Dialogs.Views;

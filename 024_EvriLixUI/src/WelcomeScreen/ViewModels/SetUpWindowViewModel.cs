@@ -17,7 +17,7 @@ using EvriLix.Shared.Contracts.Exceptions;
 using EvriLix.Shared.Contracts.Users;
 using EvriLix.Shared.Core.Utility;
 using EvriLix.Shared.Data;
-using EvriLix.Shared.Helpers;
+using EvriLix.Shared;
 using EvriLix.UI.Contracts;
 using EvriLix.UI.Core;
 using EvriLix.UI.Enums;

@@ -2,7 +2,7 @@ using EvriLix.Shared.Contracts;
 using EvriLix.Shared.Contracts.Exceptions;
 using EvriLix.Shared.Contracts.Reactive;
 using EvriLix.Shared.Contracts.Updater;
-using EvriLix.Shared.Extensions;
+using EvriLix.Shared;
 using R3;
 using EvriLix.Updater.Constants;
 using Microsoft.Extensions.Logging;

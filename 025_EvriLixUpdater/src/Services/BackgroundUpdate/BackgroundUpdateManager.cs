@@ -3,7 +3,7 @@ using EvriLix.Shared.Contracts;
 using EvriLix.Shared.Contracts.Core;
 using FeatureConfig.Abstractions;
 using EvriLix.Shared.Data;
-using EvriLix.Shared.Extensions;
+using EvriLix.Shared;
 using System.Threading;
 using System.Threading.Tasks;
 

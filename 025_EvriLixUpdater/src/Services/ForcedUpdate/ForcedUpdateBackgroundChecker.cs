@@ -6,7 +6,7 @@ using EvriLix.Shared.Contracts.Exceptions;
 using FeatureConfig.Abstractions;
 using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Enums;
-using EvriLix.Shared.Extensions;
+using EvriLix.Shared;
 using System;
 using System.Threading;
 using System.Threading.Tasks;

@@ -7,7 +7,7 @@ using EvriLix.Shared.Contracts.Updater;
 using EvriLix.Shared.Data;
 using EvriLix.Shared.Contracts.JobsModule;
 using EvriLix.Shared.Contracts;
-using EvriLix.Shared.Extensions;
+using EvriLix.Shared;
 using System;
 using System.Threading;
 using System.Threading.Tasks;

@@ -14,7 +14,7 @@ using EvriLix.Shared.Contracts.Updater;
 using EvriLix.Shared.Contracts.UI;
 using EvriLix.Shared.Data.Enums;
 using EvriLix.Shared.Data;
-using EvriLix.Shared.Extensions;
+using EvriLix.Shared;
 
 namespace EvriLix.App.Services.Chains;
 

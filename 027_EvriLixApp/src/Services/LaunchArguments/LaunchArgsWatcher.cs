@@ -9,7 +9,7 @@ using EvriLix.Shared.Contracts.Authentication;
 using EvriLix.Shared.Contracts.UI;
 using EvriLix.Shared.Core.Extensions.Exceptions;
 using EvriLix.Shared.Data;
-using EvriLix.Shared.Extensions;
+using EvriLix.Shared;
 using EvriLix.Shared.Contracts.Exceptions;
 
 namespace EvriLix.App.Services.LaunchArguments;

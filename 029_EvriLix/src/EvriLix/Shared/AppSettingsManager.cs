@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 using Microsoft.Extensions.Logging;
 using EvriLix.Shared.Contracts;
 using R3;
+using EvriLix.Shared.Contracts.AppSettings;
 
 namespace EvriLix.Shared;
 

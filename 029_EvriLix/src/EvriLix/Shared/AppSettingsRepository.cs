@@ -1,6 +1,7 @@
 using System.Threading.Tasks;
 using EvriLix.Shared.Contracts;
 using R3;
+using EvriLix.Shared.Contracts.AppSettings;
 
 namespace EvriLix.Shared;
 

@@ -11,6 +11,7 @@ using EvriLix.Shared.Contracts;
 using EvriLix.Shared.Core;
 using EvriLix.Shared.Data;
 using R3;
+using EvriLix.Shared.Contracts.AppSettings;
 
 namespace EvriLix.Shared;
 

@@ -12,6 +12,7 @@ using EvriLix.Shared.Contracts;
 using EvriLix.Shared.Core;
 using EvriLix.Shared.Data;
 using MQTTnet.Protocol;
+using EvriLix.Shared.Contracts.Mqtt;
 
 namespace EvriLix.Shared
 {

@@ -1,3 +1,4 @@
+using EvriLix.Shared.CrashDumps;
 namespace EvriLix.Shared;
 
 /// <summary>

@@ -2,6 +2,7 @@ using System.Text.Json;
 using System.Text.Json.Serialization;
 using EvriLix.Shared.Core;
 using EvriLix.Shared.Data;
+using EvriLix.Shared.Services.ExportedTreeCompare;
 
 namespace EvriLix.Shared;
 

@@ -4,6 +4,7 @@ using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
 using EvriLix.Shared.Contracts;
+using EvriLix.Shared.Contracts.ApiServices;
 
 namespace EvriLix.Shared;
 

@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 using Microsoft.Extensions.Logging;
 using EvriLix.Shared.Contracts;
 using EvriLix.Shared.Data;
+using EvriLix.Shared.Contracts.ApiServices;
 
 namespace EvriLix.Shared;
 

@@ -2,6 +2,7 @@ using System;
 using System.ComponentModel;
 using System.Runtime.InteropServices;
 using Windows.Win32.Foundation;
+using EvriLix.Shared.Enums;
 
 namespace EvriLix.Shared;
 

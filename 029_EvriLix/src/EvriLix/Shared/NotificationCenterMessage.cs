@@ -1,6 +1,7 @@
 using EvriLix.Shared.Core;
 using System.Text.Json;
 using System.Text.Json.Serialization;
+using EvriLix.Shared.Enums.Mqtt;
 
 namespace EvriLix.Shared;
 

@@ -13,6 +13,7 @@ using MQTTnet.Protocol;
 using EvriLix.Shared.Contracts;
 using EvriLix.Shared.Core;
 using EvriLix.Shared.Data;
+using EvriLix.Shared.Contracts.Mqtt;
 
 namespace EvriLix.Shared
 {

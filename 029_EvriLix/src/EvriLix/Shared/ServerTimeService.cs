@@ -4,6 +4,8 @@ using System.Threading.Tasks;
 using Microsoft.Extensions.Logging;
 using EvriLix.Shared.Contracts;
 using EvriLix.Shared.Data;
+using EvriLix.Shared.Contracts.ApiServices;
+using EvriLix.Shared.Services;
 
 namespace EvriLix.Shared;
 

@@ -1,6 +1,7 @@
 using System;
 using System.Threading.Tasks;
 using EvriLix.Shared.Contracts;
+using EvriLix.Shared.Services;
 
 namespace EvriLix.Shared;
 

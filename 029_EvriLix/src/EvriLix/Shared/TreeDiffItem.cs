@@ -1,4 +1,5 @@
 using EvriLix.Shared.Data;
+using EvriLix.Shared.Services.ExportedTreeCompare;
 
 namespace EvriLix.Shared;
 

@@ -1,5 +1,6 @@
 using System;
 using EvriLix.Shared.Contracts;
+using EvriLix.Shared.Contracts.WindowsRegistry;
 
 namespace EvriLix.Shared;
 

@@ -1,4 +1,5 @@
 using Microsoft.Win32;
+using EvriLix.Shared.Contracts.WindowsRegistry;
 
 namespace EvriLix.Shared;
 

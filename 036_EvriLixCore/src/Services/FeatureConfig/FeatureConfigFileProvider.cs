@@ -1,5 +1,5 @@
 using FeatureConfig.Abstractions;
-using EvriLix.Shared.Services.ApiClient.Clients;
+using EvriLix.Shared;
 
 namespace EvriLix.Core.Services.FeatureConfig;
 

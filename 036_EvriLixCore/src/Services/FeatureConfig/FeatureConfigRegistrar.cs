@@ -2,7 +2,7 @@ using FeatureConfig;
 using FeatureConfig.Abstractions;
 using Microsoft.Extensions.Logging;
 using EvriLix.Shared.Data;
-using EvriLix.Shared.Services.ApiClient.Clients;
+using EvriLix.Shared;
 
 namespace EvriLix.Core.Services.FeatureConfig;
 

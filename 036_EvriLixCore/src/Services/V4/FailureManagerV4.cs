@@ -10,7 +10,7 @@ using EvriLix.Shared.Contracts.Exceptions;
 using EvriLix.Shared.Contracts.JobsModule;
 using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Enums;
-using EvriLix.Shared.Extensions;
+using EvriLix.Shared;
 using R3;
 
 namespace EvriLix.Core.Services.V4;

@@ -2,7 +2,7 @@ using EvriLix.FileSystem.Contracts;
 using EvriLix.Shared.Contracts.CloudFilter;
 using EvriLix.Shared.Contracts.Wrappers.IO;
 using EvriLix.Shared.Data;
-using EvriLix.Shared.Helpers;
+using EvriLix.Shared;
 using System;
 using System.Collections.Generic;
 using System.IO;

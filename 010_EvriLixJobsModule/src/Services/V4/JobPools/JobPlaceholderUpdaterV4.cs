@@ -13,7 +13,7 @@ using EvriLix.Shared.Contracts.Wrappers.IO;
 using EvriLix.Shared.Core.Extensions.Exceptions;
 using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Models.V4;
-using EvriLix.Shared.Extensions;
+using EvriLix.Shared;
 
 namespace EvriLix.JobsModule.Services.V4.JobPools;
 

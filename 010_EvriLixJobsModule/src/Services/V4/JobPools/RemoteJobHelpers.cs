@@ -6,7 +6,7 @@ using EvriLix.Shared.Contracts.CloudFilter;
 using EvriLix.Shared.Contracts.FileSystem;
 using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Models.V4;
-using EvriLix.Shared.Extensions;
+using EvriLix.Shared;
 using EvriLix.Shared.Utility;
 using EvriLix.Shared.Utility.Handles;
 using Windows.Win32.Foundation;

@@ -6,7 +6,7 @@ using EvriLix.Shared.Contracts.Exceptions;
 using EvriLix.Shared.Contracts.JobsModule;
 using EvriLix.Shared.Contracts.Reactive;
 using EvriLix.Shared.Data;
-using EvriLix.Shared.Extensions;
+using EvriLix.Shared;
 using ObservableCollections;
 using R3;
 

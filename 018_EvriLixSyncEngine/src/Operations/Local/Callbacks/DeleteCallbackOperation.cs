@@ -3,8 +3,7 @@ using EvriLix.Shared.Contracts.CloudFilter;
 using EvriLix.Shared.Contracts.V4;
 using EvriLix.Shared.Contracts.Wrappers.IO;
 using EvriLix.Shared.Data;
-using EvriLix.Shared.Extensions;
-using EvriLix.Shared.Helpers.CloudFilter;
+using EvriLix.Shared;
 using EvriLix.Shared.Utility.Handles;
 using EvriLix.SyncEngine.Core.Operations;
 

@@ -3,13 +3,12 @@ using EvriLix.Shared.Contracts.Extensions;
 using EvriLix.Shared.Contracts.V4;
 using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Models.V4;
-using EvriLix.Shared.Extensions;
+using EvriLix.Shared;
 using EvriLix.SyncEngine.Core.Operations;
 using Microsoft.Extensions.Logging;
 
 namespace EvriLix.SyncEngine.Operations.Local.Callbacks;
 
-using EvriLix.Shared.Helpers.CloudFilter;
 using EvriLix.Encryption;
 using EvriLix.Shared.Contracts;
 

@@ -3,7 +3,7 @@ using EvriLix.Shared.Contracts.Core;
 using FeatureConfig.Abstractions;
 using EvriLix.Shared.Contracts.UI;
 using EvriLix.Shared.Data;
-using EvriLix.Shared.Extensions;
+using EvriLix.Shared;
 using System.Threading.Tasks;
 
 namespace EvriLix.Updater.Services.ForcedUpdate.ToastHandlers;

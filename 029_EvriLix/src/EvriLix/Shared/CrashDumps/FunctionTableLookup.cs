@@ -1,6 +1,7 @@
 using System.Runtime.InteropServices;
 
 using MinidumpParser;
+using EvriLix.Shared;
 
 namespace EvriLix.Shared.CrashDumps;
 

@@ -2,7 +2,7 @@ using EvriLix.JobsModule.Contracts.V4;
 using EvriLix.JobsModule.Models.Jobs.V4;
 using EvriLix.Shared.Contracts.JobsModule;
 using EvriLix.Shared.Data;
-using EvriLix.Shared.Helpers;
+using EvriLix.Shared;
 
 namespace EvriLix.JobsModule.Services.V4.JobPools.Delete;
 

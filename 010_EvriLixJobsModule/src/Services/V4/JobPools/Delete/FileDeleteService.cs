@@ -6,7 +6,7 @@ using EvriLix.Shared.Contracts.SyncEngine;
 using EvriLix.Shared.Contracts.V4;
 using EvriLix.Shared.Data.Enums;
 using EvriLix.Shared.Data;
-using EvriLix.Shared.Extensions;
+using EvriLix.Shared;
 
 namespace EvriLix.JobsModule.Services.V4.JobPools.Delete;
 

@@ -16,8 +16,7 @@ using EvriLix.Shared.Core.Extensions.Exceptions;
 using EvriLix.Shared.Core.Utility;
 using EvriLix.Shared.Data.Enums.CloudFilter;
 using EvriLix.Shared.Data;
-using EvriLix.Shared.Extensions;
-using EvriLix.Shared.Helpers.CloudFilter;
+using EvriLix.Shared;
 using R3;
 
 namespace EvriLix.JobsModule.Services.V4.JobPools.Download;

@@ -10,7 +10,7 @@ using System.Threading;
 using Microsoft.Win32.SafeHandles;
 using System.IO;
 using Microsoft.Extensions.Logging;
-using EvriLix.Shared.Extensions;
+using EvriLix.Shared;
 using EvriLix.Shared.Utility;
 using Windows.Win32.Foundation;
 using EvriLix.Shared.Utility.Handles;

@@ -5,7 +5,7 @@ using EvriLix.Shared.Contracts.CloudFilter;
 using EvriLix.Shared.Contracts.JobsModule;
 using EvriLix.Shared.Contracts.SyncEngine;
 using EvriLix.Shared.Data;
-using EvriLix.Shared.Extensions;
+using EvriLix.Shared;
 
 namespace EvriLix.JobsModule.Services.V4.JobPools.Update;
 

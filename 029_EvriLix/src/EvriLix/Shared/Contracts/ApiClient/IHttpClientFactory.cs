@@ -1,6 +1,6 @@
 using Autofac;
 
-using EvriLix.Shared.Services.ApiClient.Clients;
+using EvriLix.Shared;
 
 namespace EvriLix.Shared.Contracts.ApiClient;
 

@@ -1,4 +1,4 @@
-using EvriLix.Shared.Models.Miscellaneous.Responses;
+using EvriLix.Shared;
 
 namespace EvriLix.Shared.Contracts.ApiServices;
 

@@ -1,6 +1,4 @@
-using EvriLix.Shared.Models;
-using EvriLix.Shared.Models.Mqtt.Requests;
-using EvriLix.Shared.Models.Mqtt.Responses;
+using EvriLix.Shared;
 
 namespace EvriLix.Shared.Contracts.Mqtt;
 

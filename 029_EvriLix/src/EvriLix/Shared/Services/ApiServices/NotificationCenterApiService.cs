@@ -1,9 +1,7 @@
 using System.Net.Http.Json;
 using EvriLix.Shared.Contracts.ApiServices;
 using EvriLix.Shared.Core.Extensions;
-using EvriLix.Shared.Models.Mqtt.Requests;
-using EvriLix.Shared.Models.Mqtt.Responses;
-using EvriLix.Shared.Services.ApiClient.Clients;
+using EvriLix.Shared;
 
 namespace EvriLix.Shared.Services.ApiServices;
 

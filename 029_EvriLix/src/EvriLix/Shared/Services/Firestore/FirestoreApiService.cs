@@ -12,7 +12,7 @@ using EvriLix.Shared.Contracts.Firestore;
 using EvriLix.Shared.Core.Extensions;
 using EvriLix.Shared.Helpers.Firestore;
 using EvriLix.Shared.Models.Firestore;
-using EvriLix.Shared.Services.ApiClient.Clients;
+using EvriLix.Shared;
 
 namespace EvriLix.Shared.Services.Firestore;
 

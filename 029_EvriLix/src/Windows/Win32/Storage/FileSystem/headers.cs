@@ -3,7 +3,7 @@ namespace Windows.Win32.Storage.FileSystem
     //
     // Summary:
     //     Specifies what action to take when opening a file.
-    [System.CodeDom.Compiler.GeneratedCode("Microsoft.Windows.CsWin32", "0.3.321+b0f1e799e6.RR")]
+    [global::System.CodeDom.Compiler.GeneratedCode("Microsoft.Windows.CsWin32", "0.3.321+b0f1e799e6.RR")]
     public enum FILE_CREATION_DISPOSITION : uint
     {
         CREATE_NEW = 1,
@@ -19,7 +19,7 @@ namespace Windows.Win32.Storage.FileSystem
     //
     // Summary:
     //     Contains information that the GetFileInformationByHandle function retrieves.
-    [System.CodeDom.Compiler.GeneratedCode("Microsoft.Windows.CsWin32", "0.3.321+b0f1e799e6.RR")]
+    [global::System.CodeDom.Compiler.GeneratedCode("Microsoft.Windows.CsWin32", "0.3.321+b0f1e799e6.RR")]
     public partial struct BY_HANDLE_FILE_INFORMATION
     {
         public uint dwFileAttributes;
@@ -40,7 +40,7 @@ namespace Windows.Win32.Storage.FileSystem
     //
     // Summary:
     //     Contains the FileAttributes and ReparseTag for a file or directory.
-    [System.CodeDom.Compiler.GeneratedCode("Microsoft.Windows.CsWin32", "0.3.321+b0f1e799e6.RR")]
+    [global::System.CodeDom.Compiler.GeneratedCode("Microsoft.Windows.CsWin32", "0.3.321+b0f1e799e6.RR")]
     public partial struct FILE_ATTRIBUTE_TAG_INFO
     {
         public uint FileAttributes;
@@ -53,7 +53,7 @@ namespace Windows.Win32.Storage.FileSystem
     //
     // Summary:
     //     Contains basic information about a file.
-    [System.CodeDom.Compiler.GeneratedCode("Microsoft.Windows.CsWin32", "0.3.321+b0f1e799e6.RR")]
+    [global::System.CodeDom.Compiler.GeneratedCode("Microsoft.Windows.CsWin32", "0.3.321+b0f1e799e6.RR")]
     public partial struct FILE_BASIC_INFO
     {
         public long CreationTime;
@@ -69,7 +69,7 @@ namespace Windows.Win32.Storage.FileSystem
     //
     // Summary:
     //     Contains information indicating whether a file is to be deleted.
-    [System.CodeDom.Compiler.GeneratedCode("Microsoft.Windows.CsWin32", "0.3.321+b0f1e799e6.RR")]
+    [global::System.CodeDom.Compiler.GeneratedCode("Microsoft.Windows.CsWin32", "0.3.321+b0f1e799e6.RR")]
     public partial struct FILE_DISPOSITION_INFO
     {
         public Windows.Win32.Foundation.BOOLEAN DeleteFile;
@@ -77,8 +77,8 @@ namespace Windows.Win32.Storage.FileSystem
 }
 namespace Windows.Win32.Storage.CloudFilters
 {
-    [System.Flags]
-    [System.CodeDom.Compiler.GeneratedCode("Microsoft.Windows.CsWin32", "0.3.321+b0f1e799e6.RR")]
+    [global::System.Flags]
+    [global::System.CodeDom.Compiler.GeneratedCode("Microsoft.Windows.CsWin32", "0.3.321+b0f1e799e6.RR")]
     public enum CF_HYDRATION_POLICY_MODIFIER : ushort
     {
         CF_HYDRATION_POLICY_MODIFIER_NONE = 0,
@@ -97,7 +97,7 @@ namespace Windows.Win32.Storage.CloudFilters
 
 namespace Windows.Win32.Storage.CloudFilters
 {
-    [System.CodeDom.Compiler.GeneratedCode("Microsoft.Windows.CsWin32", "0.3.321+b0f1e799e6.RR")]
+    [global::System.CodeDom.Compiler.GeneratedCode("Microsoft.Windows.CsWin32", "0.3.321+b0f1e799e6.RR")]
     public enum CF_HYDRATION_POLICY_PRIMARY : ushort
     {
         //
@@ -121,8 +121,8 @@ namespace Windows.Win32.Storage.CloudFilters
 
 namespace Windows.Win32.Storage.CloudFilters
 {
-    [System.Flags]
-    [System.CodeDom.Compiler.GeneratedCode("Microsoft.Windows.CsWin32", "0.3.321+b0f1e799e6.RR")]
+    [global::System.Flags]
+    [global::System.CodeDom.Compiler.GeneratedCode("Microsoft.Windows.CsWin32", "0.3.321+b0f1e799e6.RR")]
     public enum CF_INSYNC_POLICY : uint
     {
         CF_INSYNC_POLICY_NONE = 0,
@@ -208,7 +208,7 @@ namespace Windows.Win32.Storage.CloudFilters
 
 namespace Windows.Win32.Storage.CloudFilters
 {
-    [System.CodeDom.Compiler.GeneratedCode("Microsoft.Windows.CsWin32", "0.3.321+b0f1e799e6.RR")]
+    [global::System.CodeDom.Compiler.GeneratedCode("Microsoft.Windows.CsWin32", "0.3.321+b0f1e799e6.RR")]
     public enum CF_IN_SYNC_STATE : int
     {
         //
@@ -227,8 +227,8 @@ namespace Windows.Win32.Storage.CloudFilters
 
 namespace Windows.Win32.Storage.CloudFilters
 {
-    [System.Flags]
-    [System.CodeDom.Compiler.GeneratedCode("Microsoft.Windows.CsWin32", "0.3.321+b0f1e799e6.RR")]
+    [global::System.Flags]
+    [global::System.CodeDom.Compiler.GeneratedCode("Microsoft.Windows.CsWin32", "0.3.321+b0f1e799e6.RR")]
     public enum CF_OPEN_FILE_FLAGS : int
     {
         CF_OPEN_FILE_FLAG_NONE = 0,
@@ -258,8 +258,8 @@ namespace Windows.Win32.Storage.CloudFilters
 
 namespace Windows.Win32.Storage.CloudFilters
 {
-    [System.Flags]
-    [System.CodeDom.Compiler.GeneratedCode("Microsoft.Windows.CsWin32", "0.3.321+b0f1e799e6.RR")]
+    [global::System.Flags]
+    [global::System.CodeDom.Compiler.GeneratedCode("Microsoft.Windows.CsWin32", "0.3.321+b0f1e799e6.RR")]
     public enum CF_OPERATION_ACK_DATA_FLAGS : int
     {
         CF_OPERATION_ACK_DATA_FLAG_NONE = 0,
@@ -268,8 +268,8 @@ namespace Windows.Win32.Storage.CloudFilters
 
 namespace Windows.Win32.Storage.CloudFilters
 {
-    [System.Flags]
-    [System.CodeDom.Compiler.GeneratedCode("Microsoft.Windows.CsWin32", "0.3.321+b0f1e799e6.RR")]
+    [global::System.Flags]
+    [global::System.CodeDom.Compiler.GeneratedCode("Microsoft.Windows.CsWin32", "0.3.321+b0f1e799e6.RR")]
     public enum CF_OPERATION_ACK_DEHYDRATE_FLAGS : int
     {
         CF_OPERATION_ACK_DEHYDRATE_FLAG_NONE = 0,
@@ -278,8 +278,8 @@ namespace Windows.Win32.Storage.CloudFilters
 
 namespace Windows.Win32.Storage.CloudFilters
 {
-    [System.Flags]
-    [System.CodeDom.Compiler.GeneratedCode("Microsoft.Windows.CsWin32", "0.3.321+b0f1e799e6.RR")]
+    [global::System.Flags]
+    [global::System.CodeDom.Compiler.GeneratedCode("Microsoft.Windows.CsWin32", "0.3.321+b0f1e799e6.RR")]
     public enum CF_OPERATION_ACK_DELETE_FLAGS : int
     {
         CF_OPERATION_ACK_DELETE_FLAG_NONE = 0,
@@ -288,8 +288,8 @@ namespace Windows.Win32.Storage.CloudFilters
 
 namespace Windows.Win32.Storage.CloudFilters
 {
-    [System.Flags]
-    [System.CodeDom.Compiler.GeneratedCode("Microsoft.Windows.CsWin32", "0.3.321+b0f1e799e6.RR")]
+    [global::System.Flags]
+    [global::System.CodeDom.Compiler.GeneratedCode("Microsoft.Windows.CsWin32", "0.3.321+b0f1e799e6.RR")]
     public enum CF_OPERATION_ACK_RENAME_FLAGS : int
     {
         CF_OPERATION_ACK_RENAME_FLAG_NONE = 0,
@@ -298,7 +298,7 @@ namespace Windows.Win32.Storage.CloudFilters
 
 namespace Windows.Win32.Storage.CloudFilters
 {
-    [System.CodeDom.Compiler.GeneratedCode("Microsoft.Windows.CsWin32", "0.3.321+b0f1e799e6.RR")]
+    [global::System.CodeDom.Compiler.GeneratedCode("Microsoft.Windows.CsWin32", "0.3.321+b0f1e799e6.RR")]
     public partial struct CF_OPERATION_INFO
     {
         public uint StructSize;
@@ -313,14 +313,14 @@ namespace Windows.Win32.Storage.CloudFilters
 
 namespace Windows.Win32.Storage.CloudFilters
 {
-    [System.CodeDom.Compiler.GeneratedCode("Microsoft.Windows.CsWin32", "0.3.321+b0f1e799e6.RR")]
+    [global::System.CodeDom.Compiler.GeneratedCode("Microsoft.Windows.CsWin32", "0.3.321+b0f1e799e6.RR")]
     public partial struct CF_OPERATION_PARAMETERS
     {
         [global::System.Runtime.InteropServices.StructLayout(global::System.Runtime.InteropServices.LayoutKind.Explicit)]
-        [System.CodeDom.Compiler.GeneratedCode("Microsoft.Windows.CsWin32", "0.3.321+b0f1e799e6.RR")]
+        [global::System.CodeDom.Compiler.GeneratedCode("Microsoft.Windows.CsWin32", "0.3.321+b0f1e799e6.RR")]
         public partial struct _Anonymous_e__Union
         {
-            [System.CodeDom.Compiler.GeneratedCode("Microsoft.Windows.CsWin32", "0.3.321+b0f1e799e6.RR")]
+            [global::System.CodeDom.Compiler.GeneratedCode("Microsoft.Windows.CsWin32", "0.3.321+b0f1e799e6.RR")]
             public partial struct _TransferData_e__Struct
             {
                 public CF_OPERATION_TRANSFER_DATA_FLAGS Flags;
@@ -330,7 +330,7 @@ namespace Windows.Win32.Storage.CloudFilters
                 public long Length;
             }
 
-            [System.CodeDom.Compiler.GeneratedCode("Microsoft.Windows.CsWin32", "0.3.321+b0f1e799e6.RR")]
+            [global::System.CodeDom.Compiler.GeneratedCode("Microsoft.Windows.CsWin32", "0.3.321+b0f1e799e6.RR")]
             public partial struct _RetrieveData_e__Struct
             {
                 public CF_OPERATION_RETRIEVE_DATA_FLAGS Flags;
@@ -340,7 +340,7 @@ namespace Windows.Win32.Storage.CloudFilters
                 public long ReturnedLength;
             }
 
-            [System.CodeDom.Compiler.GeneratedCode("Microsoft.Windows.CsWin32", "0.3.321+b0f1e799e6.RR")]
+            [global::System.CodeDom.Compiler.GeneratedCode("Microsoft.Windows.CsWin32", "0.3.321+b0f1e799e6.RR")]
             public partial struct _AckData_e__Struct
             {
                 public CF_OPERATION_ACK_DATA_FLAGS Flags;
@@ -349,7 +349,7 @@ namespace Windows.Win32.Storage.CloudFilters
                 public long Length;
             }
 
-            [System.CodeDom.Compiler.GeneratedCode("Microsoft.Windows.CsWin32", "0.3.321+b0f1e799e6.RR")]
+            [global::System.CodeDom.Compiler.GeneratedCode("Microsoft.Windows.CsWin32", "0.3.321+b0f1e799e6.RR")]
             public partial struct _RestartHydration_e__Struct
             {
                 public CF_OPERATION_RESTART_HYDRATION_FLAGS Flags;
@@ -358,7 +358,7 @@ namespace Windows.Win32.Storage.CloudFilters
                 public uint FileIdentityLength;
             }
 
-            [System.CodeDom.Compiler.GeneratedCode("Microsoft.Windows.CsWin32", "0.3.321+b0f1e799e6.RR")]
+            [global::System.CodeDom.Compiler.GeneratedCode("Microsoft.Windows.CsWin32", "0.3.321+b0f1e799e6.RR")]
             public partial struct _TransferPlaceholders_e__Struct
             {
                 public CF_OPERATION_TRANSFER_PLACEHOLDERS_FLAGS Flags;
@@ -369,7 +369,7 @@ namespace Windows.Win32.Storage.CloudFilters
                 public uint EntriesProcessed;
             }
 
-            [System.CodeDom.Compiler.GeneratedCode("Microsoft.Windows.CsWin32", "0.3.321+b0f1e799e6.RR")]
+            [global::System.CodeDom.Compiler.GeneratedCode("Microsoft.Windows.CsWin32", "0.3.321+b0f1e799e6.RR")]
             public partial struct _AckDehydrate_e__Struct
             {
                 public CF_OPERATION_ACK_DEHYDRATE_FLAGS Flags;
@@ -378,14 +378,14 @@ namespace Windows.Win32.Storage.CloudFilters
                 public uint FileIdentityLength;
             }
 
-            [System.CodeDom.Compiler.GeneratedCode("Microsoft.Windows.CsWin32", "0.3.321+b0f1e799e6.RR")]
+            [global::System.CodeDom.Compiler.GeneratedCode("Microsoft.Windows.CsWin32", "0.3.321+b0f1e799e6.RR")]
             public partial struct _AckRename_e__Struct
             {
                 public CF_OPERATION_ACK_RENAME_FLAGS Flags;
                 public Windows.Win32.Foundation.NTSTATUS CompletionStatus;
             }
 
-            [System.CodeDom.Compiler.GeneratedCode("Microsoft.Windows.CsWin32", "0.3.321+b0f1e799e6.RR")]
+            [global::System.CodeDom.Compiler.GeneratedCode("Microsoft.Windows.CsWin32", "0.3.321+b0f1e799e6.RR")]
             public partial struct _AckDelete_e__Struct
             {
                 public CF_OPERATION_ACK_DELETE_FLAGS Flags;
@@ -417,8 +417,8 @@ namespace Windows.Win32.Storage.CloudFilters
 
 namespace Windows.Win32.Storage.CloudFilters
 {
-    [System.Flags]
-    [System.CodeDom.Compiler.GeneratedCode("Microsoft.Windows.CsWin32", "0.3.321+b0f1e799e6.RR")]
+    [global::System.Flags]
+    [global::System.CodeDom.Compiler.GeneratedCode("Microsoft.Windows.CsWin32", "0.3.321+b0f1e799e6.RR")]
     public enum CF_OPERATION_RESTART_HYDRATION_FLAGS : int
     {
         CF_OPERATION_RESTART_HYDRATION_FLAG_NONE = 0,
@@ -428,8 +428,8 @@ namespace Windows.Win32.Storage.CloudFilters
 
 namespace Windows.Win32.Storage.CloudFilters
 {
-    [System.Flags]
-    [System.CodeDom.Compiler.GeneratedCode("Microsoft.Windows.CsWin32", "0.3.321+b0f1e799e6.RR")]
+    [global::System.Flags]
+    [global::System.CodeDom.Compiler.GeneratedCode("Microsoft.Windows.CsWin32", "0.3.321+b0f1e799e6.RR")]
     public enum CF_OPERATION_RETRIEVE_DATA_FLAGS : int
     {
         CF_OPERATION_RETRIEVE_DATA_FLAG_NONE = 0,
@@ -438,8 +438,8 @@ namespace Windows.Win32.Storage.CloudFilters
 
 namespace Windows.Win32.Storage.CloudFilters
 {
-    [System.Flags]
-    [System.CodeDom.Compiler.GeneratedCode("Microsoft.Windows.CsWin32", "0.3.321+b0f1e799e6.RR")]
+    [global::System.Flags]
+    [global::System.CodeDom.Compiler.GeneratedCode("Microsoft.Windows.CsWin32", "0.3.321+b0f1e799e6.RR")]
     public enum CF_OPERATION_TRANSFER_DATA_FLAGS : int
     {
         CF_OPERATION_TRANSFER_DATA_FLAG_NONE = 0,
@@ -448,8 +448,8 @@ namespace Windows.Win32.Storage.CloudFilters
 
 namespace Windows.Win32.Storage.CloudFilters
 {
-    [System.Flags]
-    [System.CodeDom.Compiler.GeneratedCode("Microsoft.Windows.CsWin32", "0.3.321+b0f1e799e6.RR")]
+    [global::System.Flags]
+    [global::System.CodeDom.Compiler.GeneratedCode("Microsoft.Windows.CsWin32", "0.3.321+b0f1e799e6.RR")]
     public enum CF_OPERATION_TRANSFER_PLACEHOLDERS_FLAGS : int
     {
         CF_OPERATION_TRANSFER_PLACEHOLDERS_FLAG_NONE = 0,
@@ -470,7 +470,7 @@ namespace Windows.Win32.Storage.CloudFilters
 
 namespace Windows.Win32.Storage.CloudFilters
 {
-    [System.CodeDom.Compiler.GeneratedCode("Microsoft.Windows.CsWin32", "0.3.321+b0f1e799e6.RR")]
+    [global::System.CodeDom.Compiler.GeneratedCode("Microsoft.Windows.CsWin32", "0.3.321+b0f1e799e6.RR")]
     public enum CF_PIN_STATE : int
     {
         //
@@ -498,8 +498,8 @@ namespace Windows.Win32.Storage.CloudFilters
 
 namespace Windows.Win32.Storage.CloudFilters
 {
-    [System.Flags]
-    [System.CodeDom.Compiler.GeneratedCode("Microsoft.Windows.CsWin32", "0.3.321+b0f1e799e6.RR")]
+    [global::System.Flags]
+    [global::System.CodeDom.Compiler.GeneratedCode("Microsoft.Windows.CsWin32", "0.3.321+b0f1e799e6.RR")]
     public enum CF_PLACEHOLDER_CREATE_FLAGS : int
     {
         //
@@ -522,7 +522,7 @@ namespace Windows.Win32.Storage.CloudFilters
 
 namespace Windows.Win32.Storage.CloudFilters
 {
-    [System.CodeDom.Compiler.GeneratedCode("Microsoft.Windows.CsWin32", "0.3.321+b0f1e799e6.RR")]
+    [global::System.CodeDom.Compiler.GeneratedCode("Microsoft.Windows.CsWin32", "0.3.321+b0f1e799e6.RR")]
     public partial struct CF_PLACEHOLDER_CREATE_INFO
     {
         public Windows.Win32.Foundation.PCWSTR RelativeFileName;
@@ -538,7 +538,7 @@ namespace Windows.Win32.Storage.CloudFilters
 
 namespace Windows.Win32.Storage.CloudFilters
 {
-    [System.CodeDom.Compiler.GeneratedCode("Microsoft.Windows.CsWin32", "0.3.321+b0f1e799e6.RR")]
+    [global::System.CodeDom.Compiler.GeneratedCode("Microsoft.Windows.CsWin32", "0.3.321+b0f1e799e6.RR")]
     public enum CF_PLACEHOLDER_INFO_CLASS : int
     {
         CF_PLACEHOLDER_INFO_BASIC = 0,
@@ -548,7 +548,7 @@ namespace Windows.Win32.Storage.CloudFilters
 
 namespace Windows.Win32.Storage.CloudFilters
 {
-    [System.CodeDom.Compiler.GeneratedCode("Microsoft.Windows.CsWin32", "0.3.321+b0f1e799e6.RR")]
+    [global::System.CodeDom.Compiler.GeneratedCode("Microsoft.Windows.CsWin32", "0.3.321+b0f1e799e6.RR")]
     public enum CF_PLACEHOLDER_MANAGEMENT_POLICY : int
     {
         CF_PLACEHOLDER_MANAGEMENT_POLICY_DEFAULT = 0,
@@ -560,7 +560,7 @@ namespace Windows.Win32.Storage.CloudFilters
 
 namespace Windows.Win32.Storage.CloudFilters
 {
-    [System.CodeDom.Compiler.GeneratedCode("Microsoft.Windows.CsWin32", "0.3.321+b0f1e799e6.RR")]
+    [global::System.CodeDom.Compiler.GeneratedCode("Microsoft.Windows.CsWin32", "0.3.321+b0f1e799e6.RR")]
     public enum CF_PLACEHOLDER_RANGE_INFO_CLASS : int
     {
         CF_PLACEHOLDER_RANGE_INFO_ONDISK = 1,
@@ -571,8 +571,8 @@ namespace Windows.Win32.Storage.CloudFilters
 
 namespace Windows.Win32.Storage.CloudFilters
 {
-    [System.Flags]
-    [System.CodeDom.Compiler.GeneratedCode("Microsoft.Windows.CsWin32", "0.3.321+b0f1e799e6.RR")]
+    [global::System.Flags]
+    [global::System.CodeDom.Compiler.GeneratedCode("Microsoft.Windows.CsWin32", "0.3.321+b0f1e799e6.RR")]
     public enum CF_PLACEHOLDER_STATE : uint
     {
         CF_PLACEHOLDER_STATE_NO_STATES = 0,
@@ -588,7 +588,7 @@ namespace Windows.Win32.Storage.CloudFilters
 
 namespace Windows.Win32.Storage.CloudFilters
 {
-    [System.CodeDom.Compiler.GeneratedCode("Microsoft.Windows.CsWin32", "0.3.321+b0f1e799e6.RR")]
+    [global::System.CodeDom.Compiler.GeneratedCode("Microsoft.Windows.CsWin32", "0.3.321+b0f1e799e6.RR")]
     public partial struct CF_PLATFORM_INFO
     {
         public uint BuildNumber;
@@ -599,7 +599,7 @@ namespace Windows.Win32.Storage.CloudFilters
 
 namespace Windows.Win32.Storage.CloudFilters
 {
-    [System.CodeDom.Compiler.GeneratedCode("Microsoft.Windows.CsWin32", "0.3.321+b0f1e799e6.RR")]
+    [global::System.CodeDom.Compiler.GeneratedCode("Microsoft.Windows.CsWin32", "0.3.321+b0f1e799e6.RR")]
     public partial struct CF_POPULATION_POLICY
     {
         public CF_POPULATION_POLICY_PRIMARY Primary;
@@ -609,8 +609,8 @@ namespace Windows.Win32.Storage.CloudFilters
 
 namespace Windows.Win32.Storage.CloudFilters
 {
-    [System.Flags]
-    [System.CodeDom.Compiler.GeneratedCode("Microsoft.Windows.CsWin32", "0.3.321+b0f1e799e6.RR")]
+    [global::System.Flags]
+    [global::System.CodeDom.Compiler.GeneratedCode("Microsoft.Windows.CsWin32", "0.3.321+b0f1e799e6.RR")]
     public enum CF_POPULATION_POLICY_MODIFIER : ushort
     {
         CF_POPULATION_POLICY_MODIFIER_NONE = 0,
@@ -619,7 +619,7 @@ namespace Windows.Win32.Storage.CloudFilters
 
 namespace Windows.Win32.Storage.CloudFilters
 {
-    [System.CodeDom.Compiler.GeneratedCode("Microsoft.Windows.CsWin32", "0.3.321+b0f1e799e6.RR")]
+    [global::System.CodeDom.Compiler.GeneratedCode("Microsoft.Windows.CsWin32", "0.3.321+b0f1e799e6.RR")]
     public enum CF_POPULATION_POLICY_PRIMARY : ushort
     {
         //
@@ -637,7 +637,7 @@ namespace Windows.Win32.Storage.CloudFilters
 
 namespace Windows.Win32.Storage.CloudFilters
 {
-    [System.CodeDom.Compiler.GeneratedCode("Microsoft.Windows.CsWin32", "0.3.321+b0f1e799e6.RR")]
+    [global::System.CodeDom.Compiler.GeneratedCode("Microsoft.Windows.CsWin32", "0.3.321+b0f1e799e6.RR")]
     public partial struct CF_PROCESS_INFO
     {
         public uint StructSize;
@@ -664,8 +664,8 @@ namespace Windows.Win32.Storage.CloudFilters
 
 namespace Windows.Win32.Storage.CloudFilters
 {
-    [System.Flags]
-    [System.CodeDom.Compiler.GeneratedCode("Microsoft.Windows.CsWin32", "0.3.321+b0f1e799e6.RR")]
+    [global::System.Flags]
+    [global::System.CodeDom.Compiler.GeneratedCode("Microsoft.Windows.CsWin32", "0.3.321+b0f1e799e6.RR")]
     public enum CF_REGISTER_FLAGS : int
     {
         CF_REGISTER_FLAG_NONE = 0,
@@ -679,8 +679,8 @@ namespace Windows.Win32.Storage.CloudFilters
 
 namespace Windows.Win32.Storage.CloudFilters
 {
-    [System.Flags]
-    [System.CodeDom.Compiler.GeneratedCode("Microsoft.Windows.CsWin32", "0.3.321+b0f1e799e6.RR")]
+    [global::System.Flags]
+    [global::System.CodeDom.Compiler.GeneratedCode("Microsoft.Windows.CsWin32", "0.3.321+b0f1e799e6.RR")]
     public enum CF_REVERT_FLAGS : int
     {
         CF_REVERT_FLAG_NONE = 0,
@@ -689,8 +689,8 @@ namespace Windows.Win32.Storage.CloudFilters
 
 namespace Windows.Win32.Storage.CloudFilters
 {
-    [System.Flags]
-    [System.CodeDom.Compiler.GeneratedCode("Microsoft.Windows.CsWin32", "0.3.321+b0f1e799e6.RR")]
+    [global::System.Flags]
+    [global::System.CodeDom.Compiler.GeneratedCode("Microsoft.Windows.CsWin32", "0.3.321+b0f1e799e6.RR")]
     public enum CF_SET_IN_SYNC_FLAGS : int
     {
         CF_SET_IN_SYNC_FLAG_NONE = 0,
@@ -699,8 +699,8 @@ namespace Windows.Win32.Storage.CloudFilters
 
 namespace Windows.Win32.Storage.CloudFilters
 {
-    [System.Flags]
-    [System.CodeDom.Compiler.GeneratedCode("Microsoft.Windows.CsWin32", "0.3.321+b0f1e799e6.RR")]
+    [global::System.Flags]
+    [global::System.CodeDom.Compiler.GeneratedCode("Microsoft.Windows.CsWin32", "0.3.321+b0f1e799e6.RR")]
     public enum CF_SET_PIN_FLAGS : int
     {
         CF_SET_PIN_FLAG_NONE = 0,
@@ -724,8 +724,8 @@ namespace Windows.Win32.Storage.CloudFilters
 
 namespace Windows.Win32.Storage.CloudFilters
 {
-    [System.Flags]
-    [System.CodeDom.Compiler.GeneratedCode("Microsoft.Windows.CsWin32", "0.3.321+b0f1e799e6.RR")]
+    [global::System.Flags]
+    [global::System.CodeDom.Compiler.GeneratedCode("Microsoft.Windows.CsWin32", "0.3.321+b0f1e799e6.RR")]
     public enum CF_SYNC_PROVIDER_STATUS : uint
     {
         CF_PROVIDER_STATUS_DISCONNECTED = 0x00000000,
@@ -744,7 +744,7 @@ namespace Windows.Win32.Storage.CloudFilters
 
 namespace Windows.Win32.Storage.CloudFilters
 {
-    [System.CodeDom.Compiler.GeneratedCode("Microsoft.Windows.CsWin32", "0.3.321+b0f1e799e6.RR")]
+    [global::System.CodeDom.Compiler.GeneratedCode("Microsoft.Windows.CsWin32", "0.3.321+b0f1e799e6.RR")]
     public partial struct CF_SYNC_REGISTRATION
     {
         public uint StructSize;
@@ -760,7 +760,7 @@ namespace Windows.Win32.Storage.CloudFilters
 
 namespace Windows.Win32.Storage.CloudFilters
 {
-    [System.CodeDom.Compiler.GeneratedCode("Microsoft.Windows.CsWin32", "0.3.321+b0f1e799e6.RR")]
+    [global::System.CodeDom.Compiler.GeneratedCode("Microsoft.Windows.CsWin32", "0.3.321+b0f1e799e6.RR")]
     public enum CF_SYNC_ROOT_INFO_CLASS : int
     {
         CF_SYNC_ROOT_INFO_BASIC = 0,

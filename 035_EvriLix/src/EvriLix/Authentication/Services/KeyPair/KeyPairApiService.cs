@@ -3,7 +3,7 @@ using EvriLix.Authentication.Contracts.KeyPair;
 using EvriLix.Authentication.Models.Identity;
 using EvriLix.Shared.Core.Extensions;
 using EvriLix.Shared.Data;
-using EvriLix.Shared.Services.ApiClient.Clients;
+using EvriLix.Shared;
 
 namespace EvriLix.Authentication.Services.KeyPair;
 

@@ -1,7 +1,7 @@
 using EvriLix.Authentication.Contracts.OAuth;
 using EvriLix.Authentication.Models.Oauth;
 using EvriLix.Shared.Core.Extensions;
-using EvriLix.Shared.Services.ApiClient.Clients;
+using EvriLix.Shared;
 
 namespace EvriLix.Authentication.Services.OAuth;
 

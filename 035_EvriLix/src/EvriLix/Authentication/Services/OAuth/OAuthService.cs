@@ -11,7 +11,7 @@ using EvriLix.Shared.Contracts.Exceptions;
 using EvriLix.Shared.Contracts.V4;
 using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Messages.Authentication;
-using EvriLix.Shared.Helpers.Http;
+using EvriLix.Shared;
 using Sodium;
 
 namespace EvriLix.Authentication.Services.OAuth;

@@ -2,7 +2,7 @@ using EvriLix.Authentication.Contracts.Token;
 using EvriLix.Authentication.Models.Token;
 using EvriLix.Shared.Contracts.V4;
 using EvriLix.Shared.Core.Extensions;
-using EvriLix.Shared.Services.ApiClient.Clients;
+using EvriLix.Shared;
 
 namespace EvriLix.Authentication.Services.Token;
 

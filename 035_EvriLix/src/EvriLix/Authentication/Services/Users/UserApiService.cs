@@ -3,7 +3,7 @@ using System.Text.Json;
 using EvriLix.Authentication.Contracts.Users;
 using EvriLix.Authentication.Models.Get;
 using EvriLix.Shared.Core.Extensions;
-using EvriLix.Shared.Services.ApiClient.Clients;
+using EvriLix.Shared;
 
 namespace EvriLix.Authentication.Services.Users;
 
