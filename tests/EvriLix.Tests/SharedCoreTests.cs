@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Runtime.Serialization;
@@ -11,14 +13,18 @@ using System.Text.Json.Serialization;
 using System.Threading;
 using System.Threading.Tasks;
 using EvriLix.Shared.Core;
+using EvriLix.Shared.Core.Extensions.Exceptions;
 using EvriLix.Shared.Core.Extensions.Http;
 using EvriLix.Shared.Core.Extensions.Synchronization;
 using EvriLix.Shared.Core.Helpers;
 using EvriLix.Shared.Core.JsonConverters;
 using EvriLix.Shared.Core.Services;
 using EvriLix.Shared.Core.Utility;
+using EvriLix.Shared.Data;
+using R3;
 using Xunit;
 using AsyncTaskEx = EvriLix.Shared.Core.Extensions.Async.TaskEx;
+using ExceptionHelper = EvriLix.Shared.Core.Extensions.Exceptions.ExceptionHelper;
 
 namespace EvriLix.Tests;
 
@@ -236,5 +242,68 @@ public class SharedCoreTests
     {
         Assert.Equal("see <OBFUSCATED_PATH>", FeedbackSanitizationHelper.Sanitize("\u0007 see C:\\Users\\ann\\x.log\n"));
         Assert.Equal("a_b_c", FeedbackSanitizationHelper.ReplaceFirebaseForbiddenCharacters("a#b/c"));
+    }
+
+    [Fact]
+    public void ExceptionRulesUnwrapOneInnerAndTellCancellations()
+    {
+        var inner = new IOException();
+        Assert.Same(inner, ExceptionHelper.UnwrapAggregateException(new AggregateException(inner)));
+        var two = new AggregateException(inner, new TimeoutException());
+        Assert.Same(two, ExceptionHelper.UnwrapAggregateException(two));
+
+        using var source = new CancellationTokenSource();
+        Assert.True(ExceptionHelper.IsCancellationException(new OperationCanceledException(source.Token), source.Token));
+        Assert.False(ExceptionHelper.IsCancellationException(new OperationCanceledException(CancellationToken.None), source.Token));
+        Assert.True(ExceptionHelper.IsCancellationException(new PlatformException("[CANCELLED] upload")));
+        Assert.False(ExceptionHelper.IsCancellationException(new PlatformException("disk full")));
+        Assert.True(ExceptionHelper.IsSharingViolation(new Win32Exception(32)));
+        Assert.Equal([two, inner], ExceptionHelper.GetInnerExceptions(new InvalidOperationException("x", two)).Skip(1));
+    }
+
+    [Fact]
+    public void LocalNodeInfoTravelsAsItsFileId()
+    {
+        var options = new JsonSerializerOptions { Converters = { new LocalNodeInfoConverter() } };
+        LocalNodeInfo? info = new LocalNodeInfo { FileId = (FileId)42L };
+
+        var json = JsonSerializer.Serialize(info, options);
+
+        Assert.Equal("""{"FileId":42}""", json);
+        Assert.Equal(info, JsonSerializer.Deserialize<LocalNodeInfo?>(json, options));
+        Assert.Null(JsonSerializer.Deserialize<LocalNodeInfo?>("null", options));
+        Assert.Throws<JsonException>(() => JsonSerializer.Deserialize<LocalNodeInfo>("""{"FileId":"x"}""", options));
+    }
+
+    [Fact]
+    public async Task ReadThroughStreamsReportProgressAndHashTheContent()
+    {
+        var data = Encoding.ASCII.GetBytes("abc");
+        var seen = new List<long>();
+        await using var progress = new ProgressStream(new MemoryStream(data));
+        using var _ = progress.Progress.Subscribe(seen.Add);
+        await using var sha1 = new SHA1Stream(progress);
+        var buffer = new byte[2];
+
+        while (await sha1.ReadAsync(buffer) > 0)
+            Assert.Empty(sha1.Hash);
+
+        Assert.Equal([2L, 3L], seen);
+        Assert.Equal("A9993E364706816ABA3E25717850C26C9CD0D89D", sha1.Hash);
+    }
+
+    [Fact]
+    public async Task ChunkedWritesReachTheActionInWholeBlocksThenTheRest()
+    {
+        var blocks = new List<string>();
+        await using (var chunked = new ChunkedWriteStream(new ActionStream((b, o, c) => blocks.Add(Encoding.ASCII.GetString(b, o, c))), 4))
+        {
+            await chunked.WriteAsync(Encoding.ASCII.GetBytes("abcdef"));
+            chunked.Write(Encoding.ASCII.GetBytes("ghij"));
+            await chunked.FlushAsync();
+            Assert.Equal(["abcd", "efgh"], blocks);
+        }
+
+        Assert.Equal(["abcd", "efgh", "ij"], blocks);
     }
 }
