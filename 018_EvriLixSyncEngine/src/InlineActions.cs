@@ -1,5 +1,6 @@
 using System;
 using EvriLix.Shared.Core;
+using EvriLix.Shared.Core.Helpers;
 using EvriLix.Shared.Data;
 
 namespace EvriLix.SyncEngine;

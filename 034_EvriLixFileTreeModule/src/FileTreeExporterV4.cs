@@ -4,6 +4,7 @@ using System.Text.Json.Serialization;
 using EvriLix.Shared;
 using EvriLix.Shared.Contracts;
 using EvriLix.Shared.Core;
+using EvriLix.Shared.Core.JsonConverters;
 using EvriLix.Shared.Data;
 
 namespace EvriLix.FileTreeModule;

@@ -2,6 +2,7 @@ using System.Diagnostics.CodeAnalysis;
 using EvriLix.Shared;
 using EvriLix.Shared.Contracts;
 using EvriLix.Shared.Core;
+using EvriLix.Shared.Core.Helpers;
 using EvriLix.Shared.Data;
 
 namespace EvriLix.FileTreeModule;

@@ -4,6 +4,7 @@ using MediatR;
 using Microsoft.Extensions.Logging;
 using EvriLix.Shared.Contracts;
 using EvriLix.Shared.Core;
+using EvriLix.Shared.Core.Extensions.Synchronization;
 using EvriLix.Shared.Data;
 
 namespace EvriLix.Shared {
