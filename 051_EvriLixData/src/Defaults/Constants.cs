@@ -3,9 +3,8 @@ using EvriLix.Data.Enums;
 using EvriLix.Data.Extensions;
 using EvriLix.Data.Languages;
 using EvriLix.Data.Models;
-using EvriLix.Data.Observables;
+using EvriLix.Data.Contracts;
 using EvriLix.SharedLib;
-using EvriLix.SharedLib.Models;
 using System;
 using System.Collections.Generic;
 
@@ -648,7 +647,7 @@ namespace EvriLix.Data.Defaults
                 // with a default sort (ascending). Each column's MinWidth equals its starting
                 // Width, so a default column can never be narrowed below its initial size.
                 ColumnName = Strings.NameColumnName,
-                ColumnSource = nameof(CloudFileSystemItem.Name),
+                ColumnSource = nameof(IColumnProperties.Name),
                 Width = NameColumnWidth,
                 MinWidth = NameColumnWidth,
                 IsRemovable = false,
@@ -657,23 +656,23 @@ namespace EvriLix.Data.Defaults
             new Column
             {
                 ColumnName = Strings.SizeColumnName,
-                ColumnSource = nameof(FileExplorerItem.ItemSize),
-                SortSource = nameof(FileExplorerItem.SizeInBytes),
+                ColumnSource = nameof(IColumnProperties.ItemSize),
+                SortSource = nameof(IColumnProperties.SizeInBytes),
                 Width = SizeColumnWidth,
                 MinWidth = SizeColumnWidth,
             },
             new Column
             {
                 ColumnName = Strings.TypeColumnName,
-                ColumnSource = nameof(FileExplorerItem.Type),
+                ColumnSource = nameof(IColumnProperties.Type),
                 Width = TypeColumnWidth,
                 MinWidth = TypeColumnWidth
             },
             new Column
             {
                 ColumnName = Strings.DateColumnName,
-                ColumnSource = nameof(FileExplorerItem.DateModifiedString),
-                SortSource = nameof(FileExplorerItem.DateModified),
+                ColumnSource = nameof(IColumnProperties.DateModifiedString),
+                SortSource = nameof(IColumnProperties.DateModified),
                 Width = DateColumnWidth,
                 MinWidth = DateColumnWidth
             },
