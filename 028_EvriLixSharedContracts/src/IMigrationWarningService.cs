@@ -1,3 +1,5 @@
+using EvriLix.Shared.Contracts.UI;
+
 namespace EvriLix.Shared.Contracts;
 
 public interface IMigrationWarningService

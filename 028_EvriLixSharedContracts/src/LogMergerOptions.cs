@@ -14,7 +14,7 @@ public sealed record LogMergerOptions {
     /// </summary>
     public bool OpenAfterMerge { get; init; } = true;
     public bool ShowSourceTags { get; init; } = true;
-    public LogMergerViewMode ViewMode { get; init; } = LogMergerViewMode.Timeline;
+    public LogMergerViewMode ViewMode { get; init; } = LogMergerViewMode.Chronological;
     public string? FileFilter { get; init; }
     public string? ProcessFilter { get; init; }
     public LogMergerCategories Categories { get; init; } = LogMergerCategories.All;

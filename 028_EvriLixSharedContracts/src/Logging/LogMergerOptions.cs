@@ -27,7 +27,7 @@ public sealed record LogMergerOptions
     public bool ShowSourceTags { get; init; } = true;
 
     /// <summary>View mode of the merged output.</summary>
-    public LogMergerViewMode ViewMode { get; init; } = LogMergerViewMode.Layered;
+    public LogMergerViewMode ViewMode { get; init; } = LogMergerViewMode.Chronological;
 
     /// <summary>File filter.</summary>
     public string FileFilter { get; init; } = "";
@@ -42,7 +42,7 @@ public sealed record LogMergerOptions
     public IReadOnlyList<string> Tags { get; init; } = [];
 
     /// <summary>Minimum log level to include.</summary>
-    public LogMergerLevel MinLevel { get; init; } = LogMergerLevel.None;
+    public LogMergerLevel MinLevel { get; init; } = LogMergerLevel.Trace;
 
     /// <summary>Optional start of the time window.</summary>
     public TimeSpan? FromTime { get; init; }
