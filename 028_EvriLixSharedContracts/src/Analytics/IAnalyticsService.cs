@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using EvriLix.Shared.Data.Analytics;
+using EvriLix.Shared.Data;
 
 namespace EvriLix.Shared.Contracts.Analytics;
 

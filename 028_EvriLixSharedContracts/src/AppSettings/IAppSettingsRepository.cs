@@ -1,5 +1,5 @@
 using System.Threading.Tasks;
-using EvriLix.Shared.Data.Enums;
+using EvriLix.Shared.Data;
 using R3;
 
 namespace EvriLix.Shared.Contracts.AppSettings;

@@ -1,5 +1,5 @@
 using System.Threading.Tasks;
-using EvriLix.Shared.Data.Enums;
+using EvriLix.Shared.Data;
 
 namespace EvriLix.Shared.Contracts.ApplicationState;
 

@@ -1,8 +1,7 @@
 using System.Diagnostics.CodeAnalysis;
 using System.Threading;
 using System.Threading.Tasks;
-using EvriLix.Shared.Data.Models.Authentication;
-using EvriLix.Shared.Data.Models.Users;
+using EvriLix.Shared.Data;
 
 namespace EvriLix.Shared.Contracts.Authentication;
 

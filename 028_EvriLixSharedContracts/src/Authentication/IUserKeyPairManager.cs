@@ -1,6 +1,5 @@
 using System.Diagnostics.CodeAnalysis;
-using EvriLix.Shared.Data.Models.Authentication;
-using EvriLix.Shared.Data.Models.Keys;
+using EvriLix.Shared.Data;
 using Melranex.SecureData;
 
 namespace EvriLix.Shared.Contracts.Authentication;

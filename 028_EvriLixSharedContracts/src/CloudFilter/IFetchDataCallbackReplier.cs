@@ -1,5 +1,5 @@
 using EvriLix.Shared.Data.Enums.CloudFilter;
-using EvriLix.Shared.Data.Models.CloudFilter;
+using EvriLix.Shared.Data;
 
 namespace EvriLix.Shared.Contracts.CloudFilter;
 

@@ -1,5 +1,4 @@
-using EvriLix.Shared.Data.Models.CloudStorage;
-using EvriLix.Shared.Data.Models.Jobs;
+using EvriLix.Shared.Data;
 using R3;
 
 namespace EvriLix.Shared.Contracts.CloudStorage;

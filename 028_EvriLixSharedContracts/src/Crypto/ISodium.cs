@@ -1,4 +1,4 @@
-using EvriLix.Shared.Data.Models.Keys;
+using EvriLix.Shared.Data;
 using Melranex.SecureData;
 
 namespace EvriLix.Shared.Contracts.Crypto;

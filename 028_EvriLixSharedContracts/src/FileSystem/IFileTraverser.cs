@@ -1,4 +1,4 @@
-using EvriLix.Shared.Data.Models.FileSystem;
+using EvriLix.Shared.Data;
 
 namespace EvriLix.Shared.Contracts.FileSystem;
 

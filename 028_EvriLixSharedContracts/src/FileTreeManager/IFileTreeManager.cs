@@ -1,5 +1,5 @@
 using System.Diagnostics.CodeAnalysis;
-using EvriLix.Shared.Data.Models;
+using EvriLix.Shared.Data;
 
 namespace EvriLix.Shared.Contracts.FileTreeManager;
 

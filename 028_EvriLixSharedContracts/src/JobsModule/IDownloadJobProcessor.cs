@@ -1,4 +1,4 @@
-using EvriLix.Shared.Data.Models.JobProcessing;
+using EvriLix.Shared.Data;
 
 namespace EvriLix.Shared.Contracts.JobsModule;
 

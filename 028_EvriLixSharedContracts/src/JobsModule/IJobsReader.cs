@@ -1,4 +1,4 @@
-using EvriLix.Shared.Data.Models.Jobs.Models;
+using EvriLix.Shared.Data;
 using ObservableCollections;
 
 namespace EvriLix.Shared.Contracts.JobsModule;

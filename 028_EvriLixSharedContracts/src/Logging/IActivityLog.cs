@@ -1,7 +1,4 @@
-using EvriLix.Shared.Data.Enums.FileSystem;
-using EvriLix.Shared.Data.Enums.Logging;
-using EvriLix.Shared.Data.Models.CloudFilter;
-using EvriLix.Shared.Data.Models.FileSystem;
+using EvriLix.Shared.Data;
 
 namespace EvriLix.Shared.Contracts.Logging;
 

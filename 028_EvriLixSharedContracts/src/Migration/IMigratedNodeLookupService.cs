@@ -1,4 +1,4 @@
-using EvriLix.Shared.Data.Models.CloudFilter;
+using EvriLix.Shared.Data;
 
 namespace EvriLix.Shared.Contracts.Migration;
 

@@ -1,4 +1,4 @@
-using EvriLix.Shared.Data.Enums;
+using EvriLix.Shared.Data;
 
 namespace EvriLix.Shared.Contracts.Migration;
 

@@ -1,4 +1,4 @@
-using EvriLix.Shared.Data.Models;
+using EvriLix.Shared.Data;
 using R3;
 
 namespace EvriLix.Shared.Contracts.SyncEngine;

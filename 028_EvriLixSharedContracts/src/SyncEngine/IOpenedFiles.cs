@@ -1,5 +1,4 @@
-using EvriLix.Shared.Data.Models.FileSystem;
-using EvriLix.Shared.Data.Models.SyncEngine;
+using EvriLix.Shared.Data;
 using ObservableCollections;
 
 namespace EvriLix.Shared.Contracts.SyncEngine;

@@ -1,5 +1,5 @@
 using ObservableCollections;
-using EvriLix.Shared.Data.Models.SyncEngine;
+using EvriLix.Shared.Data;
 
 namespace EvriLix.Shared.Contracts.SyncEngine;
 

@@ -1,4 +1,4 @@
-using EvriLix.Shared.Data.Models.Thumbnails;
+using EvriLix.Shared.Data;
 
 namespace EvriLix.Shared.Contracts.Thumbnails;
 

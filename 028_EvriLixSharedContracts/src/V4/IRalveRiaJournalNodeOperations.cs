@@ -1,5 +1,5 @@
 using EvriLix.Shared.Data.Models.V4;
-using EvriLix.Shared.Data.Enums.V4;
+using EvriLix.Shared.Data;
 
 namespace EvriLix.Shared.Contracts.V4;
 

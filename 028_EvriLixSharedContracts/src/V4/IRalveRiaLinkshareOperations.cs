@@ -1,4 +1,4 @@
-using EvriLix.Shared.Data.Enums.V4;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Models.V4;
 
 namespace EvriLix.Shared.Contracts.V4;

@@ -1,6 +1,5 @@
 using Melranex.SecureData;
-using EvriLix.Shared.Data.Models;
-using EvriLix.Shared.Data.Models.Keys;
+using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Models.V4;
 
 namespace EvriLix.Shared.Contracts.V4;

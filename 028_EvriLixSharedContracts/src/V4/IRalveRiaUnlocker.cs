@@ -1,4 +1,4 @@
-using EvriLix.Shared.Data.Models.Keys;
+using EvriLix.Shared.Data;
 
 namespace EvriLix.Shared.Contracts.V4;
 

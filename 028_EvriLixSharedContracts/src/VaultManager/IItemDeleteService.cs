@@ -1,4 +1,4 @@
-using EvriLix.Shared.Data.Models;
+using EvriLix.Shared.Data;
 
 namespace EvriLix.Shared.Contracts.VaultManager;
 

@@ -1,6 +1,6 @@
 using System.Diagnostics.CodeAnalysis;
 
-using EvriLix.Shared.Data.Models;
+using EvriLix.Shared.Data;
 using R3;
 
 namespace EvriLix.Shared.Contracts.VaultManager;

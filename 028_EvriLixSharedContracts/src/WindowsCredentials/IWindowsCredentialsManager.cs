@@ -1,4 +1,4 @@
-using EvriLix.Shared.Data.Models.WindowsCredentials;
+using EvriLix.Shared.Data;
 
 namespace EvriLix.Shared.Contracts.WindowsCredentials;
 

@@ -1,4 +1,4 @@
-using EvriLix.Shared.Data.Models.CloudFilter;
+using EvriLix.Shared.Data;
 using R3;
 
 namespace EvriLix.Shared.Contracts.Reactive.Observable;

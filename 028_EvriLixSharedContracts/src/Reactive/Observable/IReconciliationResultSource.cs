@@ -1,4 +1,4 @@
-using EvriLix.Shared.Data.Enums.FileSystem;
+using EvriLix.Shared.Data;
 
 namespace EvriLix.Shared.Contracts.Reactive.Observable;
 
