@@ -1,5 +1,6 @@
 using System.Threading.Tasks;
 using EvriLix.Shared.Data;
+using EvriLix.Shared.Data.Enums;
 
 namespace EvriLix.Shared.Contracts.ApplicationState;
 

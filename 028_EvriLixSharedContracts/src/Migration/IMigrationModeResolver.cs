@@ -1,4 +1,5 @@
 using EvriLix.Shared.Data;
+using EvriLix.Shared.Data.Enums;
 
 namespace EvriLix.Shared.Contracts.Migration;
 

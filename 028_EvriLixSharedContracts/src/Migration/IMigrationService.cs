@@ -1,4 +1,5 @@
 using EvriLix.Shared.Data;
+using EvriLix.Shared.Data.Enums;
 using R3;
 
 namespace EvriLix.Shared.Contracts.Migration;

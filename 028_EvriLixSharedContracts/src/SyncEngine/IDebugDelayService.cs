@@ -1,4 +1,5 @@
 using EvriLix.Shared.Data;
+using EvriLix.Shared.Data.Models;
 using R3;
 
 namespace EvriLix.Shared.Contracts.SyncEngine;

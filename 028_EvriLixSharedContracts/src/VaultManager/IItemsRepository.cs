@@ -1,4 +1,5 @@
 using EvriLix.Shared.Data;
+using EvriLix.Shared.Data.Models;
 
 namespace EvriLix.Shared.Contracts.VaultManager;
 

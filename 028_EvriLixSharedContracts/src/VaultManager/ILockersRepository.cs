@@ -1,6 +1,7 @@
 using System.Diagnostics.CodeAnalysis;
 
 using EvriLix.Shared.Data;
+using EvriLix.Shared.Data.Models;
 using R3;
 
 namespace EvriLix.Shared.Contracts.VaultManager;

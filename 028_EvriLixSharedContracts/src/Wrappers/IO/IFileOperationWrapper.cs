@@ -5,6 +5,7 @@ using System.Runtime.InteropServices;
 using System.Threading;
 using System.Threading.Tasks;
 using EvriLix.Shared.Data;
+using EvriLix.Shared.Data.Models;
 
 namespace EvriLix.Shared.Contracts.Wrappers.IO;
 
