@@ -1,5 +1,6 @@
 using System.Threading;
 using System.Threading.Tasks;
+using EvriLix.Shared.Contracts.V4;
 
 namespace EvriLix.Shared.Contracts;
 

@@ -13,7 +13,7 @@ public interface IWindowsCredentialsManager
         string applicationName,
         string userName,
         string password,
-        CredentialPersistence persistence = CredentialPersistence.LocalComputer
+        CredentialPersistence persistence = CredentialPersistence.LocalMachine
     );
 
     /// <summary>
@@ -25,7 +25,7 @@ public interface IWindowsCredentialsManager
         string userName,
         string password,
         string comment,
-        CredentialPersistence persistence = CredentialPersistence.LocalComputer
+        CredentialPersistence persistence = CredentialPersistence.LocalMachine
     );
 
     /// <summary>
