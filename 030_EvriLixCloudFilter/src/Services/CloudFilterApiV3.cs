@@ -142,7 +142,7 @@ internal class CloudFilterApiV3(ICloudFilterApiBase<FileIdentity> inner) : IClou
         string dirWithinRoot
     ) => _inner.CreatePlaceholders(files, dirWithinRoot);
 
-    public EvriLix.Shared.Data.Models.CloudFilter.PlaceholderCreationResultV4[] CreatePlaceholdersV4(
+    public EvriLix.Shared.Data.PlaceholderCreationResultV4[] CreatePlaceholdersV4(
         EvriLix.Shared.Data.Node[] items,
         string dirWithinRoot
     ) => _inner.CreatePlaceholdersV4(items, dirWithinRoot);
