@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
+using Autofac;
+using EvriLix.Core.gRPC;
 using Grpc.Core;
 using Melranex.Communication.Ipc.Annotations;
 using Melranex.Communication.Ipc.Cache;
@@ -12,6 +14,7 @@ using Melranex.Communication.Ipc.Chaining.Routing.Client;
 using Melranex.Communication.Ipc.Chaining.Routing.Server;
 using Melranex.Communication.Ipc.Chaining.Transport;
 using Melranex.Communication.Ipc.Data;
+using Melranex.Communication.Ipc.Helpers;
 using Melranex.Communication.Ipc.Routing.Server;
 using Melranex.Communication.Ipc.Routing.Utils;
 using Xunit;
@@ -68,6 +71,27 @@ public class IpcTests
         {
             Assert.Equal("abab", await client.Get<IEchoService>().Echo("ab", 2));
         }
+    }
+
+    [Fact]
+    public async Task ProcessesJoinedThroughTheContainerCallEachOther()
+    {
+        // As the tray and the app set up their IPC: the server chain and the services in one
+        // container, the client chain and the service clients in the other.
+        var channel = NewChannel();
+        var serverBuilder = new ContainerBuilder();
+        serverBuilder.RegisterGrpcServiceType<EchoService>();
+        ChainableIpcBuilder.RegisterGrpcServerChain(serverBuilder, channel);
+        using var serverContainer = serverBuilder.Build();
+        using var transportServer = serverContainer.Resolve<GrpcTransportServer>();
+        transportServer.Start();
+
+        var clientBuilder = new ContainerBuilder();
+        var router = ChainableIpcBuilder.BuildGrpcClientChain(clientBuilder, () => new GrpcTransportClient(channel), true);
+        clientBuilder.RegisterClientOfType<IEchoService>(router);
+        using var clientContainer = clientBuilder.Build();
+
+        Assert.Equal("okok", await clientContainer.Resolve<IEchoService>().Echo("ok", 2));
     }
 
     [Fact]
