@@ -3,7 +3,9 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Reflection;
 using EvriLix.Data;
+using EvriLix.Data.Config;
 using EvriLix.Data.Enums;
+using EvriLix.Data.Helpers;
 using EvriLix.Data.Languages;
 using EvriLix.Data.Lockers;
 using EvriLix.Data.Models;
@@ -116,5 +118,17 @@ public class DataTests
         unlocked.Clear();
         Assert.False(unlocked.IsSecretSet());
         Assert.True(unlocked.SetSecret(secret));
+    }
+
+    [Fact]
+    public void AShareNotificationMatchesTheSameShareWithinASecond()
+    {
+        var itemId = Guid.NewGuid();
+        var at = new DateTime(2026, 1, 1, 12, 0, 0, DateTimeKind.Utc);
+        var existing = new NotificationItem { ItemId = itemId, Email = "a@b.c", UpdatedAt = at };
+
+        Assert.True(NotificationItemHelper.ItemsMatch(existing, new NotificationItem { ItemId = itemId, Email = "a@b.c", UpdatedAt = at.AddMilliseconds(900).ToLocalTime() }));
+        Assert.False(NotificationItemHelper.ItemsMatch(existing, new NotificationItem { ItemId = itemId, Email = "a@b.c", UpdatedAt = at.AddSeconds(1) }));
+        Assert.False(NotificationItemHelper.ItemsMatch(existing, new NotificationItem { ItemId = itemId, Email = "x@b.c", UpdatedAt = at }));
     }
 }

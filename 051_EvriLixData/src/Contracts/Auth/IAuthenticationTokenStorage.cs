@@ -1,4 +1,4 @@
-using EvriLix.Data.Models.Auth;
+using EvriLix.Core.Authentication;
 using System.Threading.Tasks;
 
 namespace EvriLix.Data.Contracts.Auth

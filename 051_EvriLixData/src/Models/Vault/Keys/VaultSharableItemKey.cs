@@ -1,0 +1,21 @@
+using System;
+using EvriLix.Data.Enums;
+
+namespace EvriLix.Data.Models.Vault.Keys
+{
+    /// <summary>
+    /// One holder's key to a shared item: the identity key or the group folder it belongs to, the
+    /// share's state and rights, the item's private keys sealed for the holder, and when it was
+    /// revoked, if it was.
+    /// </summary>
+    public class VaultSharableItemKey
+    {
+        public Guid IdentityKeyId { get; set; }
+        public Guid? FolderId { get; set; }
+        public ItemShareStatus Status { get; set; }
+        public AclEnum[] ItemAcls { get; set; } = Array.Empty<AclEnum>();
+        public EncryptedData EncryptedItemPrivateKey { get; set; }
+        public EncryptedData EncryptedSecretPrivateKey { get; set; }
+        public DateTime? DeletedAt { get; set; }
+    }
+}

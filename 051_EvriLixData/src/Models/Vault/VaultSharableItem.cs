@@ -1,0 +1,21 @@
+using System;
+using EvriLix.Data.Enums;
+using EvriLix.Data.Models.Vault.Keys;
+
+namespace EvriLix.Data.Models.Vault
+{
+    /// <summary>
+    /// An item of the vault that can be shared, such as a locker: its id and type, the user's own
+    /// key to it, every key to it (one for each user or group it is shared with), and the key that
+    /// the client decrypts it with, once resolved.
+    /// </summary>
+    public class VaultSharableItem
+    {
+        public Guid Id { get; set; }
+        public ItemType Type { get; set; }
+        public DateTime? ItemDeletedAt { get; set; }
+        public VaultSharableItemKey ItemKey { get; set; }
+        public VaultSharableItemKey[] Keys { get; set; } = Array.Empty<VaultSharableItemKey>();
+        public VaultSharableItemKey ActiveItemKey { get; set; }
+    }
+}
