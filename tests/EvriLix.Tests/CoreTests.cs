@@ -5,6 +5,8 @@ using EvriLix.Core.Communication.Enums;
 using EvriLix.Core.Communication.Models;
 using EvriLix.Core.Extensions;
 using EvriLix.Core.Functional;
+using EvriLix.Data.Enums;
+using EvriLix.Data.Lockers;
 using Newtonsoft.Json;
 using Xunit;
 
@@ -68,5 +70,47 @@ public class CoreTests
         Assert.False("a:b?".IsValidFileNameSymbols());
         Assert.Equal("a_b_", "a:b?".ReplaceInvalidFileNameSymbols());
         Assert.True("ABC".EqualsIgnoringCase("abc"));
+    }
+
+    [Fact]
+    public void LockerExtensions_ReadNamesAndKindFromThePath()
+    {
+        var locker = new Locker(Guid.NewGuid(), LockerType.Cloud, @"C:\Lockers\Taxes", DateTime.Now, 1, 3, default(AclEnum));
+        Assert.Equal("Taxes.locker", locker.ContainerName());
+        Assert.Equal("Taxes", locker.ContainerNameUnextended());
+        Assert.Equal("Taxes", locker.NameUnextended());
+        Assert.True(locker.IsCloudLocker());
+        Assert.True(locker.HasNewestContainerVersion());
+        Assert.False(new Locker(Guid.NewGuid(), LockerType.Local, @"C:\L", DateTime.Now, 1, 2, default(AclEnum)).HasNewestContainerVersion());
+    }
+
+    [Fact]
+    public void ApplicationSettings_KnowTheProgramAndItsPartner()
+    {
+        var assembly = typeof(CoreTests).Assembly;
+        ApplicationSettings.Initialize(assembly, "/opt/evrilix/EvriLix.exe", "/opt/evrilix", AppType.MainApp);
+        Assert.Equal(assembly.GetName().Version, ApplicationSettings.AssemblyVersion);
+        Assert.Equal(assembly.GetName().Version.ToString(3), ApplicationSettings.GetAppVersionForMonitoring());
+        Assert.Equal(System.IO.Path.Combine("/opt/evrilix", "EvriLix.SysTray.exe"), ApplicationSettings.SysTrayAppPath);
+        Assert.Contains(assembly.GetName(), AssemblyLocator.FindReferencedAssemblies(assembly, "EvriLix"), new NameComparer());
+    }
+
+    private sealed class NameComparer : System.Collections.Generic.IEqualityComparer<System.Reflection.AssemblyName>
+    {
+        public bool Equals(System.Reflection.AssemblyName a, System.Reflection.AssemblyName b) => a.FullName == b.FullName;
+        public int GetHashCode(System.Reflection.AssemblyName a) => a.FullName.GetHashCode();
+    }
+
+    [Fact]
+    public void Collections_CopyAndRemoveInPlace()
+    {
+        int[] items = { 1, 2, 3, 4 };
+        int[] copy = items.Copy();
+        copy[0] = 9;
+        Assert.Equal(1, items[0]);
+        System.Collections.Generic.IList<int> list = new System.Collections.ObjectModel.Collection<int> { 1, 2, 3, 4 };
+        Assert.Equal(2, list.RemoveAll(i => i % 2 == 0));
+        Assert.Equal(new[] { 1, 3 }, list);
+        Assert.Equal(new[] { "2", "4" }, new[] { 2, 4 }.SelectToArray(i => i.ToString()));
     }
 }

@@ -1,6 +1,6 @@
 using EvriLix.Core.Communication.Models;
 using EvriLix.Core.Functional;
-using EvriLix.Core.FileSystem;
+using EvriLix.Data.Events;
 using System.Threading.Tasks;
 
 namespace EvriLix.Core.Communication

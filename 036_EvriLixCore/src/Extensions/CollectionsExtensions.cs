@@ -30,5 +30,23 @@ namespace EvriLix.Core.Extensions
 
             return result;
         }
+
+        /// <summary>
+        /// Removes in place every item that the predicate matches; gives how many went.
+        /// </summary>
+        public static int RemoveAll<T>(this IList<T> list, Predicate<T> predicate)
+        {
+            int removed = 0;
+            for (int i = list.Count - 1; i >= 0; i--)
+            {
+                if (predicate(list[i]))
+                {
+                    list.RemoveAt(i);
+                    removed++;
+                }
+            }
+
+            return removed;
+        }
     }
 }

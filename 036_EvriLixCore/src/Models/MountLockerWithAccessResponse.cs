@@ -1,4 +1,5 @@
 using EvriLix.Core.Contracts;
+using EvriLix.Data.Contracts;
 using EvriLix.Core.LockerConfig;
 
 namespace EvriLix.Core.Models

@@ -4,6 +4,7 @@ using System.Text.RegularExpressions;
 
 using Microsoft.Win32;
 
+using EvriLix.Core.Functional;
 using EvriLix.Core.Settings;
 
 namespace EvriLix.Core.Registry

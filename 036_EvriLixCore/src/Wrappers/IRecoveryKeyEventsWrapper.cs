@@ -1,4 +1,3 @@
-using EvriLix.SystemBase.Extensions;
 using System.Threading.Tasks;
 using EvriLix.Data.Analytics;
 

@@ -3,7 +3,6 @@ using EvriLix.Core.Communication.Models;
 using EvriLix.Data.Analytics;
 using EvriLix.Data.Lockers;
 using EvriLix.Data.Models.Cloud;
-using EvriLix.SystemBase.Extensions;
 
 namespace EvriLix.Core.Topics.Sync
 {
