@@ -5,7 +5,7 @@ using System.Windows;
 using System.Windows.Data;
 using System.Windows.Media;
 
-namespace EvriLix.UI.Core {
+namespace EvriLix.UI.Core.Converters {
 	[ValueConversion(typeof(string), typeof(Brush))]
 	public class AvatarBrushConverter: IValueConverter {
 		/// <summary>

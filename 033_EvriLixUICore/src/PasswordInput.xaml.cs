@@ -5,7 +5,7 @@ using System.Windows.Input;
 using EvriLix.Resources;
 using EvriLix.UI.Core.Extensions;
 
-namespace EvriLix.UI.Core;
+namespace EvriLix.UI.Core.Controls;
 
 public partial class PasswordInput
 {
