@@ -4,7 +4,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using MediatR;
 using Microsoft.Extensions.Logging;
-using EvriLix.Shared.Constants;
+using EvriLix.Shared;
 using EvriLix.Shared.Contracts;
 using EvriLix.Shared.Contracts.Updater;
 using EvriLix.Shared.Contracts.Wrappers.IO;

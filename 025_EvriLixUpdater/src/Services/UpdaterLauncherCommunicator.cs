@@ -1,6 +1,6 @@
 using System.Diagnostics;
 using Microsoft.Extensions.Logging;
-using EvriLix.Shared.Constants;
+using EvriLix.Shared;
 using EvriLix.Shared.Contracts;
 using EvriLix.Shared.Contracts.AppPath;
 using EvriLix.Updater.Exceptions;

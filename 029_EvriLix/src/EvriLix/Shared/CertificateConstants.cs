@@ -1,4 +1,4 @@
-using MelranexSecurity.Validation.Certificates;
+using Melranex.Common.Validation.FileSigning;
 
 namespace EvriLix.Shared;
 

@@ -1,5 +1,4 @@
 using Autofac;
-using EvriLix.Shared.Constants;
 using EvriLix.Shared.Contracts.ApiClient;
 using EvriLix.Shared.Core.Extensions.Http;
 using EvriLix.Shared;

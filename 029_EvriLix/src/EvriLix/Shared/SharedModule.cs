@@ -1,0 +1,119 @@
+using Autofac;
+using MediatR;
+using EvriLix.Shared.Contracts;
+using EvriLix.Shared.Contracts.WindowsRegistry;
+using EvriLix.Shared.Services;
+
+namespace EvriLix.Shared;
+
+/// <summary>
+/// Registrations of the EvriLix.Shared services that every runtime mode uses; each nested variant adds
+/// the server-time service of its mode.
+/// </summary>
+public class SharedModule : Module
+{
+    protected override void Load(ContainerBuilder builder)
+    {
+        RegisterMediator(builder);
+
+        builder.RegisterType<EnvironmentWrapper>()
+            .As<IEnvironmentWrapper>()
+            .SingleInstance();
+
+        builder.RegisterType<ProcessStartService>()
+            .As<IProcessStartService>()
+            .SingleInstance();
+
+        builder.RegisterType<RuntimeInformation>()
+            .As<IRuntimeInformation>()
+            .SingleInstance();
+
+        builder.RegisterType<SystemRestartService>()
+            .As<ISystemRestartService>()
+            .SingleInstance();
+
+        // One lock for the whole process: the migration unlocks it, the cloud filter reads it.
+        builder.RegisterType<MigrationSyncRootLock>()
+            .As<IMigrationSyncRootLock>()
+            .SingleInstance();
+
+        builder.RegisterType<NullDebugDelayService>()
+            .As<IDebugDelayService>()
+            .SingleInstance();
+
+        builder.RegisterType<NoOpDebugService>()
+            .As<IDebugService>()
+            .SingleInstance();
+
+        builder.RegisterType<AutoStartupManager>()
+            .As<IAutoStartupManager>()
+            .SingleInstance();
+
+        builder.RegisterType<WindowsRegistryWrapper>()
+            .As<IWindowsRegistryWrapper>()
+            .SingleInstance();
+
+        builder.RegisterType<LegacyContainersService>()
+            .As<ILegacyContainersService>()
+            .SingleInstance();
+
+        builder.RegisterType<TimeProviderRetryDelay>()
+            .As<IRetryDelay>()
+            .SingleInstance();
+    }
+
+    /// <summary>
+    /// IMediator is the shutdown-aware decorator over CustomMediator; both share the scope's
+    /// MediatorServiceProvider, so a publish during scope ending is dropped instead of resolving from
+    /// a disposed scope.
+    /// </summary>
+    private static void RegisterMediator(ContainerBuilder builder)
+    {
+        builder.RegisterType<MediatorServiceProvider>()
+            .AsSelf()
+            .As<IServiceProvider>()
+            .InstancePerLifetimeScope();
+
+        builder.RegisterType<ParallelNoWaitPublisher>().AsSelf().SingleInstance();
+        builder.RegisterType<ParallelWhenAllPublisher>().AsSelf().SingleInstance();
+        builder.RegisterType<AsyncNoWaitPublisher>().AsSelf().SingleInstance();
+        builder.RegisterType<AsyncWhenAllPublisher>().AsSelf().SingleInstance();
+
+        builder.RegisterType<CustomMediator>()
+            .AsSelf()
+            .InstancePerLifetimeScope();
+
+        builder.Register(ctx => new ShutdownAwareMediator(ctx.Resolve<CustomMediator>(), ctx.Resolve<MediatorServiceProvider>()))
+            .As<IMediator>()
+            .InstancePerLifetimeScope();
+    }
+
+    public class V3 : SharedModule
+    {
+        protected override void Load(ContainerBuilder builder)
+        {
+            base.Load(builder);
+            // The startup chain asks every mode for the V4 server time; V3 has none to report.
+            builder.RegisterType<NoOpServerTimeService>().As<IServerTimeServiceV4>().SingleInstance();
+        }
+    }
+
+    public class V4 : SharedModule
+    {
+        protected override void Load(ContainerBuilder builder)
+        {
+            base.Load(builder);
+            builder.RegisterType<ServerTimeServiceV4>().As<IServerTimeServiceV4>().SingleInstance();
+        }
+    }
+
+    public class Migration : SharedModule
+    {
+        protected override void Load(ContainerBuilder builder)
+        {
+            base.Load(builder);
+            // Same as V3.
+            builder.RegisterType<NoOpServerTimeService>().As<IServerTimeServiceV4>().SingleInstance();
+        }
+    }
+}

@@ -1,0 +1,100 @@
+using System;
+using System.Collections.Concurrent;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using Autofac;
+using EvriLix.Shared;
+using EvriLix.Shared.Data;
+using MediatR;
+using Microsoft.Extensions.Logging;
+using Microsoft.Extensions.Logging.Abstractions;
+using Xunit;
+
+namespace EvriLix.Tests;
+
+public class SharedTests
+{
+    public class Ping : CustomPublisherNotification
+    {
+        public string Text { get; init; }
+    }
+
+    public class Seen
+    {
+        public ConcurrentBag<string> Items { get; } = new();
+    }
+
+    public class FirstHandler(Seen seen) : INotificationHandler<Ping>
+    {
+        public Task Handle(Ping notification, CancellationToken cancellationToken)
+        {
+            seen.Items.Add("first:" + notification.Text);
+            return Task.CompletedTask;
+        }
+    }
+
+    public class FailingHandler(Seen seen) : INotificationHandler<Ping>
+    {
+        public Task Handle(Ping notification, CancellationToken cancellationToken)
+        {
+            seen.Items.Add("failing:" + notification.Text);
+            throw new InvalidOperationException("handler failed");
+        }
+    }
+
+    private static IContainer Build(params Type[] handlers)
+    {
+        var builder = new ContainerBuilder();
+        builder.RegisterModule<SharedModule.V4>();
+        // The program's logging module hands out the loggers.
+        builder.RegisterInstance(NullLoggerFactory.Instance).As<ILoggerFactory>();
+        builder.RegisterGeneric(typeof(Logger<>)).As(typeof(ILogger<>));
+        builder.RegisterType<Seen>().SingleInstance();
+        foreach (var handler in handlers)
+        {
+            builder.RegisterType(handler).As<INotificationHandler<Ping>>();
+        }
+
+        return builder.Build();
+    }
+
+    [Fact]
+    public async Task Mediator_PublishesToEveryHandlerWithTheNotificationsStrategy()
+    {
+        using var container = Build(typeof(FirstHandler), typeof(FailingHandler));
+        var mediator = container.Resolve<IMediator>();
+
+        var ex = await Assert.ThrowsAsync<InvalidOperationException>(() =>
+            mediator.Publish(new Ping { PublishStrategy = PublishStrategy.ParallelWhenAll, Text = "a" }));
+
+        Assert.Equal("handler failed", ex.Message);
+        // WhenAll: the failing handler does not stop the other one.
+        Assert.Equal(new[] { "failing:a", "first:a" }, container.Resolve<Seen>().Items.OrderBy(x => x));
+    }
+
+    [Fact]
+    public async Task Mediator_UnknownStrategyThrows()
+    {
+        using var container = Build(typeof(FirstHandler));
+        var mediator = container.Resolve<IMediator>();
+
+        await Assert.ThrowsAsync<ArgumentException>(() =>
+            mediator.Publish(new Ping { PublishStrategy = (PublishStrategy)99, Text = "b" }));
+        Assert.Empty(container.Resolve<Seen>().Items);
+    }
+
+    [Fact]
+    public async Task Mediator_DropsPublishesOnceItsScopeIsEnding()
+    {
+        using var container = Build(typeof(FirstHandler));
+        var scope = container.BeginLifetimeScope();
+        var mediator = scope.Resolve<IMediator>();
+
+        await mediator.Publish(new Ping { PublishStrategy = PublishStrategy.AsyncWhenAll, Text = "before" });
+        scope.Dispose();
+        await mediator.Publish(new Ping { PublishStrategy = PublishStrategy.AsyncWhenAll, Text = "after" });
+
+        Assert.Equal(new[] { "first:before" }, container.Resolve<Seen>().Items);
+    }
+}
