@@ -1,4 +1,5 @@
 using EvriLix.Shared.Contracts;
+using EvriLix.Shared.Contracts.UI;
 
 namespace EvriLix.Shared;
 

@@ -4,6 +4,7 @@ using EvriLix.Shared.Core;
 using EvriLix.Shared.Data;
 using R3;
 using AppConstants = EvriLix.Shared.Data.AppConstants;
+using EvriLix.Shared.Contracts.UI;
 
 namespace EvriLix.Shared;
 

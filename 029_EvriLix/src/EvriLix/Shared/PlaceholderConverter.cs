@@ -10,6 +10,7 @@ using System.Threading.Tasks;
 using Windows.Win32.Foundation;
 using System.IO;
 using WIN32_ERROR = Windows.Win32.Foundation.WIN32_ERROR;
+using EvriLix.Shared.Contracts.UI;
 
 namespace EvriLix.Shared;
 
