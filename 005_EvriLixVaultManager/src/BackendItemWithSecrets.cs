@@ -1,4 +1,5 @@
 using System.Text.Json.Serialization;
+using EvriLix.VaultManager.Models.Get;
 
 namespace EvriLix.VaultManager;
 

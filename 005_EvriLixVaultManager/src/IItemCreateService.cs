@@ -1,5 +1,6 @@
 using System;
 using EvriLix.Shared.Data;
+using EvriLix.VaultManager.Models.Create;
 
 namespace EvriLix.VaultManager;
 

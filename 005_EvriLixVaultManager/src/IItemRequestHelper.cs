@@ -1,6 +1,8 @@
 using System;
 using EvriLix.Shared.Data;
 using Melranex.SecureData;
+using EvriLix.VaultManager.Models.Delete;
+using EvriLix.VaultManager.Models.Update;
 
 namespace EvriLix.VaultManager;
 

@@ -1,6 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
+using EvriLix.VaultManager.Models.Create;
+using EvriLix.VaultManager.Models.Delete;
+using EvriLix.VaultManager.Models.Get;
+using EvriLix.VaultManager.Models.Get.WithoutValues;
+using EvriLix.VaultManager.Models.Update;
 
 namespace EvriLix.VaultManager;
 

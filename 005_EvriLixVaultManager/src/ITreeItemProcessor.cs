@@ -1,4 +1,5 @@
 using System;
+using EvriLix.VaultManager.Models.Values;
 
 namespace EvriLix.VaultManager;
 

@@ -1,5 +1,6 @@
 using System.Threading.Tasks;
 using EvriLix.Shared.Data;
+using EvriLix.VaultManager.Models.Values;
 
 namespace EvriLix.VaultManager;
 

@@ -2,6 +2,8 @@ using EvriLix.Shared.Contracts;
 using EvriLix.Shared.Core;
 using EvriLix.Shared.Data;
 using Melranex.SecureData;
+using EvriLix.VaultManager.Models.Create;
+using System.Text;
 
 namespace EvriLix.VaultManager;
 
@@ -54,11 +56,11 @@ internal class ItemCreateService : IItemCreateService
 
         // Signatures cover the Base64 text of the ciphertext, not the raw bytes, so verifiers must
         // encode the same way.
-        var itemSignature = _sodium.SignData(encryptedPrivateKey.ToBase64(), itemKeyPair.PrivateKey);
-        var sharerSignature = _sodium.SignData(encryptedPrivateKey.ToBase64(), keyPair.Secret);
+        var itemSignature = _sodium.SignData(Encoding.UTF8.GetBytes(encryptedPrivateKey.ToBase64()), itemKeyPair.PrivateKey);
+        var sharerSignature = _sodium.SignData(Encoding.UTF8.GetBytes(encryptedPrivateKey.ToBase64()), keyPair.Secret);
 
-        var valueSignature = _sodium.SignData(encryptedContent.ToBase64(), itemKeyPair.PrivateKey);
-        var editorSignature = _sodium.SignData(encryptedContent.ToBase64(), keyPair.Secret);
+        var valueSignature = _sodium.SignData(Encoding.UTF8.GetBytes(encryptedContent.ToBase64()), itemKeyPair.PrivateKey);
+        var editorSignature = _sodium.SignData(Encoding.UTF8.GetBytes(encryptedContent.ToBase64()), keyPair.Secret);
 
         // The secret starts as an encrypted empty JSON object under its own fresh key.
         using var secretKey = _sodium.GenerateKey();
@@ -67,15 +69,15 @@ internal class ItemCreateService : IItemCreateService
         using var secretKeyBuffer = secretKeyPair.PrivateKey.GetSecureByteArray();
         var encryptedSecretKey = _sodium.SealCurvedEncrypt(secretKeyBuffer.Buffer, _keyPairManager.KeyPair.PublicKey);
 
-        var secretKeySignature = _sodium.SignData(encryptedSecretKey.ToBase64(), secretKeyPair.PrivateKey);
-        var secretKeySharerSignature = _sodium.SignData(encryptedSecretKey.ToBase64(), keyPair.Secret);
-        var secretSignature = _sodium.SignData(encryptedSecret.ToBase64(), secretKeyPair.PrivateKey);
+        var secretKeySignature = _sodium.SignData(Encoding.UTF8.GetBytes(encryptedSecretKey.ToBase64()), secretKeyPair.PrivateKey);
+        var secretKeySharerSignature = _sodium.SignData(Encoding.UTF8.GetBytes(encryptedSecretKey.ToBase64()), keyPair.Secret);
+        var secretSignature = _sodium.SignData(Encoding.UTF8.GetBytes(encryptedSecret.ToBase64()), secretKeyPair.PrivateKey);
 
-        var secretSharerSignature = _sodium.SignData(encryptedSecret.ToBase64(), keyPair.Secret);
+        var secretSharerSignature = _sodium.SignData(Encoding.UTF8.GetBytes(encryptedSecret.ToBase64()), keyPair.Secret);
 
         // The item key also signs the secret and its sealed key, binding the secret to this item.
-        var secretValueSignature = _sodium.SignData(encryptedSecret.ToBase64(), itemKeyPair.PrivateKey);
-        var itemSecretSignature = _sodium.SignData(encryptedSecretKey.ToBase64(), itemKeyPair.PrivateKey);
+        var secretValueSignature = _sodium.SignData(Encoding.UTF8.GetBytes(encryptedSecret.ToBase64()), itemKeyPair.PrivateKey);
+        var itemSecretSignature = _sodium.SignData(Encoding.UTF8.GetBytes(encryptedSecretKey.ToBase64()), itemKeyPair.PrivateKey);
 
         return new ItemCreateRequest
         {

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using EvriLix.Shared.Contracts;
 using EvriLix.Shared.Data;
+using EvriLix.VaultManager.Models.Delete;
 
 namespace EvriLix.VaultManager;
 

@@ -3,6 +3,8 @@ using EvriLix.Shared.Core;
 using EvriLix.Shared.Data;
 using Melranex.SecureData;
 using System.Text;
+using EvriLix.VaultManager.Models.Delete;
+using EvriLix.VaultManager.Models.Update;
 
 namespace EvriLix.VaultManager;
 
@@ -105,7 +107,7 @@ internal class ItemRequestHelper : IItemRequestHelper
     /// </summary>
     public byte[] EncryptObject(object content, SecureValue valueKey)
     {
-        var jsonContent = content.FromObjectToJson();
+        var jsonContent = content.FromObjectToJson().GetAwaiter().GetResult();
         var byteContent = Encoding.UTF8.GetBytes(jsonContent);
 
         // Encrypt content using libsodium

@@ -1,6 +1,8 @@
 using Microsoft.Extensions.Logging;
 using EvriLix.Shared.Contracts;
 using EvriLix.Shared.Data;
+using EvriLix.VaultManager.Models.Values;
+using EvriLix.VaultManager.Helpers;
 
 namespace EvriLix.VaultManager;
 
@@ -47,6 +49,32 @@ internal class ItemUpdateService : IItemUpdateService
         var itemData = _itemRequestHelper.GetItemUpdateRequest(locker.TreeItem, lockerFileTree, timestamp);
 
         await _itemsApiService.UpdateItems(new[] { itemData }, timestamp);
+    }
+
+    /// <summary>
+    /// Each locker in the dictionary gets a rewritten tree from its node list while keeping its own
+    /// thumbnails and tree version. All requests go in one batch call.
+    /// </summary>
+    public async Task UpdateTreeItems(Dictionary<Locker, IEnumerable<FileTreeNode>> lockerToTreeDictionary)
+    {
+        // A single timestamp is shared by every request in the batch.
+        var timestamp = _serverTimeService.GetServerTime();
+
+        var updateRequests = lockerToTreeDictionary.Select(kvp =>
+        {
+            var tree = new DecryptedLockerFileTree()
+            {
+                Tree = kvp.Value.Select(i => i.ToDecryptedLockerFile()),
+                Icons = Mapper.ToTreeFileThumbnail(kvp.Key.ThumbnailsMetadata),
+                Version = kvp.Key.FileTreeVersion
+            };
+            return _itemRequestHelper.GetItemUpdateRequest(
+                kvp.Key.TreeItem,
+                tree,
+                timestamp);
+        }).ToArray();
+
+        await _itemsApiService.UpdateItems(updateRequests, timestamp);
     }
 
     public async Task UpdateLockerName(Locker lockerToUpdate, string newName)

@@ -5,6 +5,12 @@ using EvriLix.Shared;
 using EvriLix.Shared.Contracts;
 using EvriLix.Shared.Core;
 using EvriLix.Shared.Data;
+using EvriLix.VaultManager.Models.Create;
+using EvriLix.VaultManager.Models.Delete;
+using EvriLix.VaultManager.Models.Get;
+using EvriLix.VaultManager.Models.Get.WithoutValues;
+using EvriLix.VaultManager.Models.Update;
+using EvriLix.Api.Utility;
 
 namespace EvriLix.VaultManager;
 

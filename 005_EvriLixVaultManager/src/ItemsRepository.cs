@@ -1,5 +1,6 @@
 using EvriLix.Shared.Contracts;
 using EvriLix.Shared.Data;
+using EvriLix.VaultManager.Helpers;
 
 namespace EvriLix.VaultManager;
 

@@ -6,6 +6,10 @@ using EvriLix.Shared.Data;
 using OneOf;
 using OneOf.Types;
 using R3;
+using EvriLix.VaultManager.Models.Values;
+using EvriLix.VaultManager.Helpers;
+using EvriLix.VaultManager.Exceptions;
+using EvriLix.VaultManager.Extensions;
 
 namespace EvriLix.VaultManager;
 
@@ -92,7 +96,7 @@ internal class LockersRepository : ILockersRepository
                     // The icon is the first request file whose parent is this locker's vault item
                     // Id; it can be null.
                     VaultItem? iconItem = vaultItems.FirstOrDefault(i =>
-                        i.Type == VaultItemType.RequestFile &&
+                        i.Type == VaultItemType.RequestFilesProperties &&
                         i.ParentId == lockerDefinition.Item2.Id);
 
                     return Mapper.ToLocker(lockerDefinition.Item1, lockerDefinition.Item2, listTuple.Item1, listTuple.Item2, iconItem);
@@ -198,7 +202,7 @@ internal class LockersRepository : ILockersRepository
         IEnumerable<VaultItem> itemsWithContent = items.Where(i => i.EncryptedPrivateKey is not null);
 
         IEnumerable<Guid> requestFileIds = itemsWithContent
-            .Where(i => i.Type == VaultItemType.RequestFile)
+            .Where(i => i.Type == VaultItemType.RequestFilesProperties)
             .Select(i => i.Id);
         var requestFilesLookup = new HashSet<Guid>(requestFileIds);
 
@@ -249,10 +253,10 @@ internal class LockersRepository : ILockersRepository
         {
             switch (item.Type)
             {
-                case VaultItemType.Locker:
+                case VaultItemType.LockerProperties:
                     _corruptedLockersManager.Add(item.Id);
                     break;
-                case VaultItemType.FileList:
+                case VaultItemType.FileTree:
                     {
                         // Find the locker item for this file list item
                         VaultItem? lockerItem = items.FirstOrDefault(i => i.Id == item.ParentId);
@@ -273,9 +277,9 @@ internal class LockersRepository : ILockersRepository
         {
             return item.Type switch
             {
-                VaultItemType.Locker => await _decryptor.GetFolderValue(item),
-                VaultItemType.FileList => await _decryptor.GetFileList(item),
-                VaultItemType.RequestFile => default(None), // This is supported but not decrypted here
+                VaultItemType.LockerProperties => await _decryptor.GetFolderValue(item),
+                VaultItemType.FileTree => await _decryptor.GetFileList(item),
+                VaultItemType.RequestFilesProperties => default(None), // This is supported but not decrypted here
                 _ => await _decryptor.GetFolderValue(item)
             };
         }

@@ -5,6 +5,8 @@ using EvriLix.Shared.Contracts;
 using EvriLix.Shared.Data;
 using OneOf;
 using OneOf.Types;
+using EvriLix.VaultManager.Exceptions;
+using EvriLix.VaultManager.Extensions;
 
 namespace EvriLix.VaultManager;
 
@@ -30,7 +32,7 @@ internal class LockersVersionValidator : ILockersVersionValidator
         // Only Option items are decrypted, in parallel; items that fail or turn out to be shadow
         // lockers come back as None and are dropped, so they never block the check.
         var corruptedLockers = (await Task.WhenAll((await _itemsRepository.GetLockerItems()).AsParallel()
-            .Where(i => i.Type is VaultItemType.Option)
+            .Where(i => i.Type is VaultItemType.Options)
             .Select(DecryptSingle)))
             .Where(v => v.IsT0)
             .Select(v => v.AsT0)

@@ -1,5 +1,7 @@
 using System;
 using Microsoft.Extensions.Logging;
+using EvriLix.VaultManager.Models.Values;
+using EvriLix.Shared.Data;
 
 namespace EvriLix.VaultManager;
 

@@ -4,6 +4,8 @@ using System.Threading.Tasks;
 using EvriLix.Shared.Contracts;
 using EvriLix.Shared.Core;
 using EvriLix.Shared.Data;
+using EvriLix.VaultManager.Models.Values;
+using EvriLix.VaultManager.Exceptions;
 
 namespace EvriLix.VaultManager;
 

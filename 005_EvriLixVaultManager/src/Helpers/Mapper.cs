@@ -1,7 +1,6 @@
 using EvriLix.Shared.Data.Enums;
 using EvriLix.Shared.Data.Models;
 using EvriLix.Shared.Data;
-using EvriLix.VaultManager.Enums;
 using EvriLix.VaultManager.Models.Get;
 using EvriLix.VaultManager.Models.Get.WithoutValues;
 using EvriLix.VaultManager.Models.Values;
@@ -26,22 +25,20 @@ internal static class Mapper
         {
             Id = definition.Guid,
             Name = definition.LockerName,
+            Files = fileTree.Tree
+                .Select(i => i.ToLockerFile())
+                .ToArray(),
+            TreeItem = rawTreeItem,
+            // A tree without Icons, or with icons lacking a Url, leaves the locker without thumbnail
+            // metadata.
+            ThumbnailsMetadata = fileTree.Icons?.ToThumbnailMetadata(),
+            FileTreeVersion = fileTree.Version,
+            // ConfigVersion must parse as a version string, or this throws; only the major part is
+            // kept, so "3.0.0" gives 3.
+            LockerVersion = new Version(definition.ConfigVersion).Major,
+            DefinitionItem = definitionItem,
+            RequestFolderItem = requestFolderItem,
         };
-
-        locker.Files = fileTree.Tree
-            .Select(i => i.ToLockerFile())
-            .ToArray();
-
-        locker.TreeItem = rawTreeItem;
-        // A tree without Icons, or with icons lacking a Url, leaves the locker without thumbnail
-        // metadata.
-        locker.ThumbnailsMetadata = fileTree.Icons?.ToThumbnailMetadata();
-        locker.FileTreeVersion = fileTree.Version;
-        // ConfigVersion must parse as a version string, or this throws; only the major part is
-        // kept, so "3.0.0" gives 3.
-        locker.LockerVersion = new Version(definition.ConfigVersion).Major;
-        locker.DefinitionItem = definitionItem;
-        locker.RequestFolderItem = requestFolderItem;
 
         return locker;
     }
@@ -61,9 +58,8 @@ internal static class Mapper
             Tag = decryptedLockerFile.Tag,
             Type = decryptedLockerFile.Type,
             Url = string.IsNullOrEmpty(decryptedLockerFile.Url) ? null : Guid.Parse(decryptedLockerFile.Url),
+            ThumbnailMetadata = ToThumbnailMetadata(decryptedLockerFile.Thumbnail),
         };
-
-        file.ThumbnailMetadata = ToThumbnailMetadata(decryptedLockerFile.Thumbnail);
 
         return file;
     }
@@ -160,7 +156,7 @@ internal static class Mapper
     {
         return file.Type switch
         {
-            LockerItemType.Dir => new DecryptedLockerFile
+            LockerItemType.Directory => new DecryptedLockerFile
             {
                 Id = file.Id,
                 Checksum = null,
@@ -172,7 +168,7 @@ internal static class Mapper
                 ModTime = file.ModTime,
                 IsDeleted = file.IsDeleted,
                 Path = file.Path,
-                Type = LockerItemType.Dir,
+                Type = LockerItemType.Directory,
             },
             LockerItemType.File => new DecryptedLockerFile
             {
@@ -228,7 +224,7 @@ internal static class Mapper
                 ModTime = directory.ModTime,
                 IsDeleted = directory.IsDeleted,
                 Path = directory.Path,
-                Type = LockerItemType.Dir,
+                Type = LockerItemType.Directory,
             },
             _ => throw new ArgumentOutOfRangeException(
                 nameof(node),
@@ -245,10 +241,10 @@ internal static class Mapper
     {
         return type switch
         {
-            ItemType.Folder => VaultItemType.Folder,
-            ItemType.Item => VaultItemType.Item,
-            ItemType.Option => VaultItemType.Option,
-            ItemType.RequestFolder => VaultItemType.RequestFolder,
+            ItemType.Folder => VaultItemType.LockerProperties,
+            ItemType.Item => VaultItemType.FileTree,
+            ItemType.Option => VaultItemType.Options,
+            ItemType.RequestFolder => VaultItemType.RequestFilesProperties,
             _ => throw new NotImplementedException($"The mapper misses an implementation to convert from the `{type}` type."),
         };
     }
