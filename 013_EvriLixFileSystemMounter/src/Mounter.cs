@@ -23,7 +23,7 @@ using EvriLix.FileSystem.Shared.Interfaces;
 using EvriLix.Logging.Enums;
 using EvriLix.Logging.Interfaces;
 using EvriLix.SystemBase;
-using EvriLix.SystemBase.IO;
+using static EvriLix.SystemBase.IO;
 using EvriLix.SystemBase.Utils;
 
 namespace EvriLix.FileSystem.Mounter

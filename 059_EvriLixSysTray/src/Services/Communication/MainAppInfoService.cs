@@ -4,7 +4,7 @@ using System.Threading.Tasks;
 using EvriLix.Core.Contracts;
 using EvriLix.Core.Settings;
 using EvriLix.Data.Tray.Contracts.Communication;
-using EvriLix.SystemBase.IO;
+using static EvriLix.SystemBase.IO;
 using EvriLix.SystemBase.Utils;
 
 namespace EvriLix.SysTray.Services.Communication
