@@ -1,4 +1,4 @@
-using MelranexSecurity.Communication.Ipc.Annotations;
+using Melranex.Communication.Ipc.Data;
 
 namespace EvriLix.Updater;
 

@@ -1,6 +1,6 @@
 using EvriLix.Shared.Contracts;
-using MelranexSecurity.Communication.Ipc.Annotations;
-using MelranexSecurity.Communication.Ipc.Core.Utils;
+using Melranex.Communication.Ipc.Annotations;
+using Melranex.Communication.Ipc.Core.Utils;
 using OneOf;
 using OneOf.Types;
 

@@ -4,7 +4,7 @@ using Microsoft.Extensions.Logging;
 using EvriLix.Shared;
 using EvriLix.Shared.Contracts;
 using EvriLix.Shared.Data;
-using MelranexSecurity.Validation.FileSigning;
+using Melranex.Common.Validation.FileSigning;
 
 namespace EvriLix.Updater;
 

@@ -1,5 +1,5 @@
 using System.Diagnostics;
-using MelranexSecurity.Communication.Ipc.Core.Utils;
+using Melranex.Communication.Ipc.Core.Utils;
 using OneOf;
 using OneOf.Types;
 

@@ -2,7 +2,7 @@ using System;
 using Microsoft.Extensions.Logging;
 using EvriLix.Shared;
 using EvriLix.Shared.Contracts;
-using MelranexSecurity.Validation.FileSigning;
+using Melranex.Common.Validation.FileSigning;
 using System.Diagnostics;
 using System.ComponentModel;
 using System.Threading;

@@ -7,7 +7,7 @@ using EvriLix.Shared;
 using EvriLix.Shared.Contracts;
 using EvriLix.Shared.Core;
 using EvriLix.Shared.Data;
-using MelranexSecurity.Communication.Ipc.Core;
+using Melranex.Communication.Ipc.Core;
 using MelranexSecurity.Communication.UpdateService.Data.Json;
 using MelranexSecurity.Communication.UpdateService.Service;
 using OneOf;
