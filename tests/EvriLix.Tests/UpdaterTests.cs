@@ -1,5 +1,15 @@
+using System;
+using System.Diagnostics;
+using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Threading;
+using EvriLix.Shared;
+using EvriLix.Shared.Contracts;
+using EvriLix.Shared.Data;
 using EvriLix.Updater;
+using Melranex.Common.Validation.FileSigning;
+using Microsoft.Extensions.Logging.Abstractions;
 using Xunit;
 
 namespace EvriLix.Tests;
@@ -31,5 +41,71 @@ public class UpdaterTests
         var picked = Enumerable.Range(0, 2000).Select(_ => (string)ChannelRoller.PickChannel()).Distinct().ToList();
         Assert.All(picked, channel => Assert.Contains(channel, weighted));
         Assert.Contains("default", picked);
+    }
+
+    [Fact]
+    public void InstallerWhoseSignatureDoesNotVerifyIsNeitherDeferredNorLaunched()
+    {
+        var installer = Path.GetTempFileName();
+        File.WriteAllText(installer, "not a signed installer");
+        var runOnce = new RecordingRunOnce();
+        var processes = new RecordingProcessStart();
+        var state = new UpdaterState();
+        var launcher = new InteractiveUpdateLauncher(new FileSigningValidator(), FileOpener.Create(), NullLogger<InteractiveUpdateLauncher>.Instance, processes, runOnce, state);
+
+        Assert.Throws<ArgumentNullException>(launcher.LaunchInstaller);
+
+        launcher.Handle(new AppUpdateShutdownRequestedMessage { ExePath = installer }, CancellationToken.None).Wait();
+        Assert.Null(runOnce.Registered);
+
+        Assert.Throws<InvalidFileSignatureException>(launcher.LaunchInstaller);
+        Assert.Null(processes.Started);
+        Assert.StartsWith("Operation: InteractiveLaunch", state.GetStateSummary());
+        File.Delete(installer);
+    }
+
+    [Fact]
+    public void UnsignedServiceLauncherIsNotRunAndIsNotTriedTwice()
+    {
+        var processes = new RecordingProcessStart();
+        var state = new UpdaterState();
+        var communicator = new UpdaterLauncherCommunicator(NullLogger<UpdaterLauncherCommunicator>.Instance, processes, new FileSigningValidator(), new VersionFolder(), state);
+
+        communicator.StartPelmeVik();
+        Assert.Null(processes.Started);
+        Assert.Contains("Last elevation: not attempted, launcher signature invalid", state.GetStateSummary());
+
+        Assert.Throws<UpdaterStartSkippedException>(communicator.StartPelmeVik);
+    }
+
+    private class RecordingRunOnce : IRunOnceManager
+    {
+        public string Registered;
+        public void RegisterExecutable(string executablePath, string arguments = null) => Registered = executablePath;
+        public void RegisterExecutableNoThrow(string executablePath, string arguments = null) => Registered = executablePath;
+    }
+
+    private class RecordingProcessStart : IProcessStartService
+    {
+        public ProcessStartInfo Started;
+        public Process StartProcess(string fileName) => StartProcess(new ProcessStartInfo(fileName));
+        public Process StartProcess(ProcessStartInfo info) { Started = info; return null; }
+        public Process StartProcessOrThrow(ProcessStartInfo info) => StartProcess(info);
+    }
+
+    private class VersionFolder : IAppPathResolver
+    {
+        public string GetPathRelativeToVersionFolder(string path) => Path.Combine(Path.GetTempPath(), path);
+        public string GetPathRelativeToExecutableLocation(string path) => path;
+        public string GetPathRelativeToWrapperPath(string path) => path;
+    }
+
+    /// <summary>The file wrapper, answering only OpenRead(string) from the disk.</summary>
+    public class FileOpener : DispatchProxy
+    {
+        public static IFileOperationWrapper Create() => Create<IFileOperationWrapper, FileOpener>();
+
+        protected override object Invoke(MethodInfo targetMethod, object[] args) =>
+            targetMethod.Name == "OpenRead" && args[0] is string path ? File.OpenRead(path) : throw new NotSupportedException(targetMethod.Name);
     }
 }
