@@ -17,7 +17,7 @@ namespace EvriLix.SysTray
     using EvriLix.Core.Extensions;
     using EvriLix.Data.Enums;
     using EvriLix.Logging;
-    using EvriLix.Logging.CrashReporting.Interfaces;
+    using EvriLix.Shared.Contracts;
     using EvriLix.Logging.Interfaces;
     using EvriLix.SysTray.IoC;
     using EvriLix.SysTray.Services;

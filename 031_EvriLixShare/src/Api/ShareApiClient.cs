@@ -8,7 +8,7 @@ using EvriLix.Core.Json;
 using EvriLix.Data.Defaults;
 using EvriLix.Data.Models.Vault.Keys;
 using EvriLix.Data.Tray.Contracts.KeyChain;
-using EvriLix.Logging.CrashReporting.Interfaces;
+using EvriLix.Shared.Contracts;
 using EvriLix.Logging.Interfaces;
 using EvriLix.Share.Contracts;
 using EvriLix.Share.DefaultValues;

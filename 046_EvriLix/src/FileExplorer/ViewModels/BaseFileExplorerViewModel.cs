@@ -13,7 +13,7 @@ using EvriLix.Data.Defaults;
 using EvriLix.Data.Lockers;
 using EvriLix.FileExplorer.Helpers;
 using EvriLix.FileExplorer.Messages;
-using EvriLix.Logging.CrashReporting.Interfaces;
+using EvriLix.Shared.Contracts;
 using EvriLix.Logging.Enums;
 using EvriLix.Logging.Interfaces;
 using EvriLix.Services.DragDropService;

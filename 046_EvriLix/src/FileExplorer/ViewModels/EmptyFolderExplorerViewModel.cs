@@ -12,7 +12,7 @@ using EvriLix.FileExplorer.Clipboard.Abstract;
 using EvriLix.FileExplorer.CommandHandlers.Abstract;
 using EvriLix.FileExplorer.Messages;
 using EvriLix.FileSystem.Shared.Interfaces;
-using EvriLix.Logging.CrashReporting.Interfaces;
+using EvriLix.Shared.Contracts;
 using EvriLix.Logging.Interfaces;
 using EvriLix.Services.DragDropService;
 using EvriLix.UIControls.Interfaces;

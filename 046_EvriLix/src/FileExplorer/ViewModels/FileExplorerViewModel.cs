@@ -48,7 +48,7 @@ using EvriLix.FileSystem.Shared.Interfaces;
 using EvriLix.FileSystem.Shared.Services.FileAssociation;
 using EvriLix.FileSystem.Shared.Structure;
 using EvriLix.FileSystem.Shared.Structure.Locker;
-using EvriLix.Logging.CrashReporting.Interfaces;
+using EvriLix.Shared.Contracts;
 using EvriLix.Logging.Enums;
 using EvriLix.Logging.Interfaces;
 using EvriLix.OnboardingUI.Messages;

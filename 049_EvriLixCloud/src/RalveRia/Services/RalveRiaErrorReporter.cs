@@ -2,7 +2,7 @@ using System;
 using System.Runtime.CompilerServices;
 using EvriLix.Cloud.RalveRia.Contracts;
 using EvriLix.Cloud.RalveRia.Exceptions;
-using EvriLix.Logging.CrashReporting.Interfaces;
+using EvriLix.Shared.Contracts;
 using ralveria_bridge;
 
 namespace EvriLix.Cloud.RalveRia.Services

@@ -26,7 +26,7 @@ using EvriLix.Data.Tray.Contracts.Communication;
 using EvriLix.Data.Update.Enums;
 using EvriLix.Data.Update.Interfaces;
 using EvriLix.Data.Update.Models;
-using EvriLix.Logging.CrashReporting.Interfaces;
+using EvriLix.Shared.Contracts;
 using EvriLix.Logging.Enums;
 using EvriLix.Logging.Interfaces;
 using EvriLix.SysTray.Exceptions;
