@@ -5,6 +5,7 @@ using EvriLix.Logging;
 using EvriLix.Logging.Enums;
 using EvriLix.Logging.Interfaces;
 using EvriLix.Shared.Data;
+using FileId = EvriLix.Shared.Data.FileId;
 using Microsoft.Extensions.Logging;
 using NLog;
 using NLog.Targets;
@@ -84,5 +85,59 @@ public class LoggingTests
 
         Assert.Contains($"native {marker}", ReadLog("RalveRia"));
         Assert.DoesNotContain(marker, ReadLog("App"));
+    }
+}
+
+/// <summary>
+/// The diagnostics jobs beside the log files: the activity database and the log merger.
+/// </summary>
+public class ActivityLogTests
+{
+    private sealed class PlainPaths : EvriLix.Shared.Contracts.IPathHashConverter
+    {
+        public string GetHashedPath(string filePath) => "#" + filePath.Length;
+    }
+
+    [Fact]
+    public void JournalChangesAreTaggedAndExported()
+    {
+        var fileId = Random.Shared.NextInt64(1, long.MaxValue);
+        var activity = new ActivityDatabase(new PlainPaths(), LoggerProvider.CreateLogger<ActivityDatabase>());
+        activity.Start();
+        var name = $"root-{fileId}";
+        activity.SetKnownFileId(name, (FileId)fileId);
+        activity.LogJournalChange((FileId)fileId, default, FileJournalChangeType.FILE_ADD, FileAttributesEx.INSIDE_LOCKER | FileAttributesEx.DIRECTORY);
+        activity.LogJournalChange((FileId)fileId, default, FileJournalChangeType.FILE_DELETE | FileJournalChangeType.FILE_ADD, FileAttributesEx.None);
+        activity.Dispose();
+
+        var export = File.ReadAllText(activity.ExportToFile());
+
+        Assert.Contains($"JOURNAL   LockerFolderCreated file=<{name}>", export);
+        Assert.Contains($"JOURNAL   NonLockerItemDeleted file=<{name}>", export);
+    }
+
+    [Fact]
+    public void MergerOrdersAppLogLinesAndMarksGaps()
+    {
+        var dir = Directory.CreateTempSubdirectory().FullName;
+        var appLog = Path.Combine(dir, "app-2026-05-29.log");
+        File.WriteAllLines(appLog, new[]
+        {
+            "10:20:00.0000 WARN  Sync -> second",
+            "10:00:00.0000 INFO  Sync -> first",
+        });
+
+        var result = new EvriLix.Logging.LogMerger.LogMerger(LoggerProvider.CreateLogger<EvriLix.Logging.LogMerger.LogMerger>()).Merge(new EvriLix.Shared.Contracts.LogMergerOptions
+        {
+            ActivityDbPath = Path.Combine(dir, "none.nllog"),
+            AppLogPaths = new[] { appLog },
+            OutputPath = Path.Combine(dir, "merged.log"),
+            OpenAfterMerge = false,
+        });
+
+        var merged = File.ReadAllText(result.OutputPath);
+        Assert.Equal(2, result.AppLogLines);
+        Assert.Equal(1, result.GapMarkers);
+        Assert.True(merged.IndexOf("first", StringComparison.Ordinal) < merged.IndexOf("second", StringComparison.Ordinal));
     }
 }
