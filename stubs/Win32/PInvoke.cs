@@ -231,3 +231,43 @@ namespace Windows.Win32
         public static extern HRESULT CfExecute(in CF_OPERATION_INFO OpInfo, ref CF_OPERATION_PARAMETERS OpParams);
     }
 }
+
+namespace Windows.Win32.System.WinRT
+{
+    public readonly partial struct HSTRING : IEquatable<HSTRING>
+    {
+        public readonly nint Value;
+        public HSTRING(nint value) => this.Value = value;
+        public static implicit operator nint(HSTRING value) => value.Value;
+        public static explicit operator HSTRING(nint value) => new HSTRING(value);
+        public bool Equals(HSTRING other) => this.Value == other.Value;
+        public override bool Equals(object obj) => obj is HSTRING other && this.Equals(other);
+        public override int GetHashCode() => this.Value.GetHashCode();
+    }
+}
+
+namespace Windows.Win32.System.Power
+{
+    public readonly partial struct HPOWERNOTIFY : IEquatable<HPOWERNOTIFY>
+    {
+        public readonly nint Value;
+        public HPOWERNOTIFY(nint value) => this.Value = value;
+        public static implicit operator nint(HPOWERNOTIFY value) => value.Value;
+        public static explicit operator HPOWERNOTIFY(nint value) => new HPOWERNOTIFY(value);
+        public bool Equals(HPOWERNOTIFY other) => this.Value == other.Value;
+        public override bool Equals(object obj) => obj is HPOWERNOTIFY other && this.Equals(other);
+        public override int GetHashCode() => this.Value.GetHashCode();
+    }
+}
+
+namespace Windows.Win32
+{
+    public static partial class PInvoke
+    {
+        [DllImport("api-ms-win-core-winrt-string-l1-1-0.dll", ExactSpelling = true)]
+        public static extern HRESULT WindowsDeleteString(global::Windows.Win32.System.WinRT.HSTRING @string);
+
+        [DllImport("USER32.dll", ExactSpelling = true, SetLastError = true)]
+        public static extern BOOL UnregisterPowerSettingNotification(global::Windows.Win32.System.Power.HPOWERNOTIFY Handle);
+    }
+}
