@@ -1,0 +1,100 @@
+using System;
+using System.Linq;
+using System.Reflection;
+using System.Text.Json;
+using EvriLix.Shared.Data;
+using EvriLix.VaultManager;
+using Microsoft.Extensions.Logging.Abstractions;
+using Xunit;
+
+namespace EvriLix.Tests;
+
+/// <summary>
+/// 005: the vault manager's classes are internal, so they are reached through the Library assembly.
+/// </summary>
+public class VaultManagerTests
+{
+    private static readonly Assembly Library = typeof(ItemType).Assembly;
+
+    private static Type VaultType(string name) => Library.GetType("EvriLix.VaultManager." + name, throwOnError: true)!;
+
+    private static object ReadTree(string json) =>
+        JsonSerializer.Deserialize(json, VaultType("Models.Values.DecryptedLockerFileTree"))!;
+
+    private static object TreeProcessor(string name)
+    {
+        var loggerType = typeof(NullLogger<>).MakeGenericType(VaultType("TreeIconBlobProcessor"));
+        var logger = loggerType.GetField("Instance")!.GetValue(null);
+        return Activator.CreateInstance(VaultType(name), logger)!;
+    }
+
+    private static void Process(object processor, Guid lockerId, object tree)
+    {
+        try
+        {
+            processor.GetType().GetMethod("Process")!.Invoke(processor, new[] { lockerId, tree });
+        }
+        catch (TargetInvocationException e)
+        {
+            throw e.InnerException!;
+        }
+    }
+
+    private static object File(object tree) =>
+        ((System.Collections.IEnumerable)tree.GetType().GetProperty("Tree")!.GetValue(tree)!).Cast<object>().Single();
+
+    private static object Prop(object o, string name) => o.GetType().GetProperty(name)!.GetValue(o)!;
+
+    [Fact]
+    public void TreeFileProcessor_RepairsModTimeAndConvertsLegacyUrlToTheSameObjectIdEachTime()
+    {
+        var lockerId = Guid.NewGuid();
+        const string json = """{"tree":[{"id":"6f9619ff-8b86-d011-b42d-00cf4fc964ff","is_deleted":false,"mod_time":-5,"path":"/a.txt","size":3,"type":1,"url":"objects/abc"}],"version":"1"}""";
+        var first = ReadTree(json);
+        var second = ReadTree(json);
+
+        Process(TreeProcessor("TreeFileProcessor"), lockerId, first);
+        Process(TreeProcessor("TreeFileProcessor"), lockerId, second);
+
+        var file = File(first);
+        Assert.True((long)Prop(file, "ModTime") > 0);
+        var url = (string)Prop(file, "Url");
+        Assert.True(Guid.TryParse(url, out _));
+        Assert.Equal(url, Prop(File(second), "Url"));
+        // Another locker gives another object id for the same legacy path.
+        var other = ReadTree(json);
+        Process(TreeProcessor("TreeFileProcessor"), Guid.NewGuid(), other);
+        Assert.NotEqual(url, Prop(File(other), "Url"));
+    }
+
+    [Fact]
+    public void TreeProcessors_RejectMalformedUrls()
+    {
+        var files = ReadTree("""{"tree":[{"id":"6f9619ff-8b86-d011-b42d-00cf4fc964ff","is_deleted":false,"mod_time":5,"path":"/a","size":1,"type":1,"url":"http://x"}],"version":"1"}""");
+        Assert.Throws<MalformedUrlException>(() => Process(TreeProcessor("TreeFileProcessor"), Guid.NewGuid(), files));
+
+        var icons = ReadTree("""{"tree":[],"icons":{"iv":"AQ==","key":"AQ==","tag":"AQ==","url":"objects/x"},"version":"1"}""");
+        Assert.Throws<MalformedUrlException>(() => Process(TreeProcessor("TreeIconBlobProcessor"), Guid.NewGuid(), icons));
+    }
+
+    [Fact]
+    public void Mapper_RoundTripsAFileAndDropsTheCryptoFieldsOfADirectory()
+    {
+        var mapper = VaultType("Helpers.Mapper");
+        var tree = ReadTree($$"""{"tree":[{"id":"{{Guid.NewGuid()}}","checksum":"c","is_deleted":false,"iv":"AQ==","key":"Ag==","mod_time":7,"path":"/f","size":9,"tag":"Aw==","type":1,"url":"{{Guid.NewGuid()}}"}],"version":"1"}""");
+        var decrypted = File(tree);
+
+        var lockerFile = (LockerFile)mapper.GetMethod("ToLockerFile")!.Invoke(null, new[] { decrypted })!;
+        var back = mapper.GetMethods().Single(m => m.Name == "ToDecryptedLockerFile" && m.GetParameters()[0].ParameterType == typeof(LockerFile))
+            .Invoke(null, new object[] { lockerFile })!;
+        Assert.Equal(Prop(decrypted, "Url"), Prop(back, "Url"));
+        Assert.Equal(new byte[] { 2 }, (byte[])Prop(back, "Key"));
+        Assert.Equal(9L, Prop(back, "Size"));
+
+        var dir = new LockerFile { Id = Guid.NewGuid(), IsDeleted = false, ModTime = 1, Path = "/d", Size = 5, Type = LockerItemType.Directory, Key = new byte[] { 1 } };
+        var dirBack = mapper.GetMethods().Single(m => m.Name == "ToDecryptedLockerFile" && m.GetParameters()[0].ParameterType == typeof(LockerFile))
+            .Invoke(null, new object[] { dir })!;
+        Assert.Null(dirBack.GetType().GetProperty("Key")!.GetValue(dirBack));
+        Assert.Equal(0L, Prop(dirBack, "Size"));
+    }
+}
