@@ -8,6 +8,7 @@ using EvriLix.Data.Defaults;
 using EvriLix.Data.Enums;
 using EvriLix.Data.Models.Cloud;
 using EvriLix.SharedLib;
+using EvriLix.SystemBase;
 
 namespace EvriLix.Data
 {

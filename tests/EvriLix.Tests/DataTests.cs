@@ -131,4 +131,24 @@ public class DataTests
         Assert.False(NotificationItemHelper.ItemsMatch(existing, new NotificationItem { ItemId = itemId, Email = "a@b.c", UpdatedAt = at.AddSeconds(1) }));
         Assert.False(NotificationItemHelper.ItemsMatch(existing, new NotificationItem { ItemId = itemId, Email = "x@b.c", UpdatedAt = at }));
     }
+
+    [Fact]
+    public void ARecentLockerTakesANewerCopyAndReportsTheMove()
+    {
+        var id = Guid.NewGuid();
+        var recent = new Recent(id, Guid.Empty, @"C:\Lockers\Work", DateTime.UtcNow, string.Empty, 7, 3, string.Empty, AclEnum.Owner);
+        (string OldPath, string NewPath)? moved = null;
+        var statusChanges = 0;
+        recent.PathChanged += (_, paths) => moved = paths;
+        recent.StatusChanged += (_, _) => statusChanges++;
+
+        recent.Update(new Recent(id, Guid.Empty, @"C:\Lockers\Notes", DateTime.UtcNow, "Notes", 7, 3, string.Empty, AclEnum.Viewer));
+
+        Assert.Equal((@"C:\Lockers\Work.locker", @"C:\Lockers\Notes.locker"), moved);
+        Assert.Equal(1, statusChanges);
+        Assert.Equal(AclEnum.Viewer, recent.Permission);
+
+        recent.SyncProgress = 40.5;
+        Assert.Equal(LockerStatusEnum.Syncing, recent.SyncStatus);
+    }
 }

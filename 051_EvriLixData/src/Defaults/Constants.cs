@@ -5,6 +5,8 @@ using EvriLix.Data.Languages;
 using EvriLix.Data.Models;
 using EvriLix.Data.Contracts;
 using EvriLix.SharedLib;
+using EvriLix.SystemBase;
+using EvriLix.Core.Functional;
 using System;
 using System.Collections.Generic;
 
