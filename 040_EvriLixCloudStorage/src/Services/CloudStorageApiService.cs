@@ -1,4 +1,5 @@
 using System.Net.Http.Json;
+using EvriLix.Api.Utility;
 using EvriLix.CloudStorage.Contracts;
 using EvriLix.CloudStorage.Models.Requests;
 using EvriLix.CloudStorage.Models.Responses;
