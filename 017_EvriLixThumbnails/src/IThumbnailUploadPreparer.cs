@@ -7,5 +7,5 @@ internal interface IThumbnailUploadPreparer
     /// <summary>
     /// Pairs each thumbnail to migrate with the upload URLs it will be sent to.
     /// </summary>
-    Task<(LegacyFileThumbnail, FileUploadUrls)[]> GetThumbnailsToMigrate(Locker locker, CancellationToken cancellationToken);
+    Task<(LegacyFileThumbnail Thumbnail, FileUploadUrls UploadUrls)[]> GetThumbnailsToMigrate(Locker locker, CancellationToken cancellationToken);
 }

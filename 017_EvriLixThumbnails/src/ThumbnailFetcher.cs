@@ -78,8 +78,8 @@ internal class ThumbnailFetcher : IThumbnailFetcher
         {
             // Zip pairs results with nodes by position, so the download must return one task per
             // reference in the same order; surplus entries on either side are dropped.
-            IEnumerable<Task<RalveRiaThumbnail>> fetchedThumbnailsTasks = (await _ralveRiaJournalNodeOperations
-                .DownloadThumbnails(nodesForDownload.Select(r => r.Reference).ToList(), cancellationToken))
+            IEnumerable<Task<RalveRiaThumbnail>> fetchedThumbnailsTasks = await _ralveRiaJournalNodeOperations
+                .DownloadThumbnails(nodesForDownload.Select(r => r.Reference).ToList(), cancellationToken)
                 .Operation();
 
             var updateTasks = nodesForDownload

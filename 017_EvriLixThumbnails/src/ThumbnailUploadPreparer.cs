@@ -28,7 +28,7 @@ internal sealed class ThumbnailUploadPreparer : IThumbnailUploadPreparer
     /// Pairs each legacy thumbnail with a new upload operation. Only files that still have no
     /// ThumbnailMetadata are included, so already migrated files are skipped.
     /// </summary>
-    public async Task<(LegacyFileThumbnail, FileUploadUrls)[]> GetThumbnailsToMigrate(
+    public async Task<(LegacyFileThumbnail Thumbnail, FileUploadUrls UploadUrls)[]> GetThumbnailsToMigrate(
         Locker locker,
         CancellationToken cancellationToken)
     {
