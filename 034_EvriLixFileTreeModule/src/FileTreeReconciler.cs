@@ -48,7 +48,7 @@ internal class FileTreeReconciler : IFileTreeReconciler
     /// Walks every mounted item once. Retry is set only when reconciling an item throws; items
     /// skipped for USN reasons do not set it.
     /// </summary>
-    public async Task<(FileOperationRequest[] FileOperationRequests, bool Retry)> GetRequests(
+    public async Task<(FileOperationRequest[] requests, bool triggerAllVaultReconciliation)> GetRequests(
         HashSet<Guid>? locallyExistingFileIds = null)
     {
         var retry = false;
