@@ -10,5 +10,5 @@ internal interface IFileEncryptor
 	/// <summary>
 	/// Yields encrypted chunks, each paired with its job, as the stream is read.
 	/// </summary>
-	IAsyncEnumerable<(FileChunk, UploadJob)> EncryptFile(UploadJob uploadJob, Stream stream, CancellationToken cancellationToken);
+	IAsyncEnumerable<(FileChunk encryptedChunk, UploadJob uploadJob)> EncryptFile(UploadJob uploadJob, Stream stream, CancellationToken cancellationToken);
 }

@@ -1,5 +1,4 @@
 using Microsoft.Extensions.Logging;
-using EvriLix.JobsModule.Contracts;
 using EvriLix.Shared.Contracts;
 using EvriLix.Shared.Data;
 using System.Linq;

@@ -1,9 +1,7 @@
 using Microsoft.Extensions.Logging;
-using EvriLix.JobsModule.Contracts;
 using EvriLix.Shared;
 using EvriLix.Shared.Contracts;
 using EvriLix.Shared.Data;
-using EvriLix.Shared.Features.DictionaryWrapper;
 using R3;
 using System;
 using System.Collections.Generic;

@@ -1,9 +1,6 @@
-using EvriLix.JobsModule.Contracts;
-using EvriLix.JobsModule.Contracts.Logging;
 using EvriLix.Shared;
 using EvriLix.Shared.Contracts;
 using EvriLix.Shared.Data;
-using EvriLix.Shared.Features.Logging;
 using R3;
 using System;
 using System.Threading;

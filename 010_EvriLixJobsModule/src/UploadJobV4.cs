@@ -1,7 +1,5 @@
-using EvriLix.JobsModule.Contracts.Logging;
 using EvriLix.Shared.Contracts;
 using EvriLix.Shared.Data;
-using EvriLix.Shared.Features.Logging;
 using System;
 using System.Security.Cryptography;
 using System.Threading;

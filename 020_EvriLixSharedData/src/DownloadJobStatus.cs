@@ -7,5 +7,9 @@ namespace EvriLix.Shared.Data
         /// </summary>
         None,
         ReceivedDownloadUrl,
+
+        // The stages of a download job (010_EvriLixJobsModule's DownloadJob).
+        WaitingForDownloadPermission,
+        WaitingForDownloadFromServer,
     }
 }

@@ -10,4 +10,12 @@ public enum JobStatus
     Failed,
     Successful,
     Cancelled,
+
+    // The same states under the names that other versions' callers read.
+    InProgress = Created,
+    Pending = Created,
+    Success = Successful,
+    Finished = Successful,
+    Failure = Failed,
+    Error = Failed,
 }

@@ -12,5 +12,8 @@ public enum JobType
     Download,
     CreateLocker,
     DeleteLocker,
-    RenameLocker
+    RenameLocker,
+
+    // An upload under the name that the V4 jobs report.
+    Add = Upload,
 }

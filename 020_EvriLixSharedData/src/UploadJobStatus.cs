@@ -8,5 +8,10 @@ public enum UploadJobStatus
   None,
   Expired,
   ReceivedUrls,
-  CompletedUpload
+  CompletedUpload,
+
+  // The stages of an upload job (010_EvriLixJobsModule's UploadJob).
+  PreparingBatch,
+  Uploading,
+  Uploaded
 }

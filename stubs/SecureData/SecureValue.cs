@@ -9,7 +9,7 @@ using System.Text;
 
 namespace Melranex.SecureData
 {
-    public sealed class SecureValue : IDisposable
+    public sealed class SecureValue : IDisposable, IAsyncDisposable
     {
         private readonly byte[] _entropy;
         private readonly byte[] _secret;
@@ -136,6 +136,12 @@ namespace Melranex.SecureData
             SecureByteArray.Zero(_entropy);
             SecureByteArray.Zero(_secret);
             _disposed = true;
+        }
+
+        public System.Threading.Tasks.ValueTask DisposeAsync()
+        {
+            Dispose();
+            return default;
         }
     }
 }
