@@ -19,6 +19,35 @@ namespace EvriLix.Shared.Data
         ForcedUpdate, //10
         MachineTimeOutOfSync, //11
         Migration, //12
-        CertificateExpired //13
+        CertificateExpired, //13
+        ResourcesReconciledAndLocked, //14
+        DownwardSyncSuspended, //15
+        BackupError, //16
+        Processing, //17
+
+        // The same states under the names that other versions' callers read and set.
+        UserLoggedOut = LoggedOut, Unauthenticated = LoggedOut, UnauthenticatedShown = LoggedOut,
+        LoginScreen = LoggedOut, Uninitialized = LoggedOut,
+        LoggedInNotUnlocked = CreateIdentity, SignedInAndIdentityMissing = CreateIdentity,
+        IdentityMigrationRequired = CreateIdentity, Loading = CreateIdentity, NoUsers = CreateIdentity,
+        AccountDeleted = InvalidUser, Business = InvalidUser, ProlongedAuthenticationError = InvalidUser,
+        LockPasswordAttemptsExceeded = InvalidUser,
+        LockUsedByOtherComputer = OldAccount, OldLockersState = OldAccount, CannotDecryptLockers = OldAccount,
+        MainRequested = OldAccount, ModalsClosed = OldAccount,
+        LoggedIn = Locked, SignedIn = Locked, MountDriveAndLock = Locked, Authenticated = Locked, Ready = Locked,
+        SyncEngineConnecting = Locked, Unlock = Locked,
+        ResourcesReconciledAndUnlocked = Idle, Synced = Idle, Online = Idle, UnlockedSyncEngineConnected = Idle,
+        SyncPause = Paused, SyncResume = Paused, SyncPausedNetworkMeteredOff = Paused,
+        SyncPausedBatterySaverOn = Paused, SyncPausedNetworkOffline = Paused,
+        SyncInProgress = Syncing, UnlockedSyncInProgress = Syncing, Unlocked = Syncing, SYNC_URGENT = Syncing,
+        ConnectionLost = NoNetwork, Offline = NoNetwork, NoConnection = NoNetwork, UnlockedSyncOffline = NoNetwork,
+        QueueFailure = SyncError, Malfunctioned = SyncError,
+        UpdateInstalling = ForcedUpdate, BlockingError = ForcedUpdate, UpdateIsForced = ForcedUpdate,
+        OutdatedApp = ForcedUpdate, ForceUpdateState = ForcedUpdate,
+        WrongSystemTime = MachineTimeOutOfSync, TimeOutOfSync = MachineTimeOutOfSync,
+        DateTimeOutOfSync = MachineTimeOutOfSync,
+        SYNC_MIGRATING = Migration,
+        CertificateExpiredState = CertificateExpired, ConnectionError = CertificateExpired,
+        LockedSyncEngineConnected = ResourcesReconciledAndLocked, AppSynced = ResourcesReconciledAndLocked
     }
 }

@@ -6,5 +6,10 @@ namespace EvriLix.Shared.Data;
 public enum NodeType
 {
   File,
-  Dir
+  Dir,
+  None,
+
+  // The folder kind under the names that other versions' callers read.
+  Directory = Dir,
+  Folder = Dir
 }

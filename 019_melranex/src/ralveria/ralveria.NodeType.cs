@@ -7,4 +7,5 @@ public enum NodeType
 {
     File = 0,
     Dir = 1,
+    Folder = Dir,
 }

@@ -6,6 +6,9 @@ namespace EvriLix.Data.Enums
     public enum AppType
     {
         MainApp,
-        TrayApp
+        TrayApp,
+
+        Desktop = MainApp,
+        SysTray = TrayApp
     }
 }

@@ -18,6 +18,10 @@ namespace EvriLix.Data.Enums {
         [EnumMember(Value = "channel-25")]
         Channel25 = 25,
         [EnumMember(Value = "channel-50")]
-        Channel50 = 50
+        Channel50 = 50,
+
+        // Stable is the default channel's other name; Invalid marks a channel not yet set.
+        Stable = Default,
+        Invalid = -1
     }
 }
