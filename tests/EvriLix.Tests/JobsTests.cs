@@ -1,0 +1,53 @@
+using System;
+using Autofac;
+using System.IO;
+using System.Security.Cryptography;
+using System.Threading;
+using System.Threading.Tasks;
+using EvriLix.Encryption;
+using EvriLix.JobsModule;
+using EvriLix.Shared.Contracts;
+using EvriLix.Shared.Data;
+using Xunit;
+
+namespace EvriLix.Tests;
+
+public class JobsTests
+{
+    [Fact]
+    public async Task FileEncryptor_EncryptsAFileIntoChunksThatDecryptBackToIt()
+    {
+        var builder = new ContainerBuilder();
+        builder.RegisterModule<EncryptionModule.V3>();
+        var sodium = builder.Build().Resolve<ISodium>();
+        var content = RandomNumberGenerator.GetBytes(10 * 1024 * 1024 + 12345);
+        var path = Path.GetTempFileName();
+        await File.WriteAllBytesAsync(path, content);
+        try
+        {
+            var job = new UploadJob { FileId = Guid.NewGuid(), LockerId = Guid.NewGuid(), Path = path, Size = content.Length, ModTime = 0, IsFile = true };
+            job.ChunksToUpload = [new FileChunk { Url = "u1", PartNumber = 1 }, new FileChunk { Url = "u2", PartNumber = 2 }];
+
+            var uploaded = new MemoryStream();
+            await using (var stream = File.OpenRead(path))
+            {
+                await foreach (var (chunk, _) in new FileEncryptor(sodium).EncryptFile(job, stream, CancellationToken.None))
+                {
+                    uploaded.Write(chunk.EncryptedBuffer);
+                }
+            }
+
+            Assert.Equal(10 * 1024 * 1024, job.ChunksToUpload[0].EncryptedBuffer.Length);
+            Assert.Equal(12345, job.ChunksToUpload[1].EncryptedBuffer.Length);
+            uploaded.Position = 0;
+            await using var decryptor = OpenSslAesStream.GetDecryptor(uploaded, CryptoStreamMode.Read, job.Secret, job.Nonce, job.Tag);
+            var downloaded = new MemoryStream();
+            await decryptor.CopyToAsync(downloaded);
+            Assert.Equal(content, downloaded.ToArray());
+        }
+        finally
+        {
+            File.Delete(path);
+        }
+    }
+}
