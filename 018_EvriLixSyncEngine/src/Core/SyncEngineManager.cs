@@ -21,6 +21,18 @@ using R3;
 using System;
 using System.Threading;
 using System.Threading.Tasks;
+using EvriLix.Shared.Contracts;
+using IActivityLog = EvriLix.Shared.Contracts.IActivityLog;
+using IApplicationStateManager = EvriLix.Shared.Contracts.IApplicationStateManager;
+using IFileJournalWatcher = EvriLix.Shared.Contracts.IFileJournalWatcher;
+using IFileOperationWrapper = EvriLix.Shared.Contracts.IFileOperationWrapper;
+using IJobManager = EvriLix.Shared.Contracts.IJobManager;
+using IRalveRiaJournalInfo = EvriLix.Shared.Contracts.IRalveRiaJournalInfo;
+using IRalveRiaJournalNodeOperations = EvriLix.Shared.Contracts.IRalveRiaJournalNodeOperations;
+using ISpecialDirsHandler = EvriLix.Shared.Contracts.ISpecialDirsHandler;
+using ISyncEngineManager = EvriLix.Shared.Contracts.SyncEngine.ISyncEngineManager;
+using ISyncRootManager = EvriLix.Shared.Contracts.ISyncRootManager;
+using ISyncRootPathProvider = EvriLix.Shared.Contracts.ISyncRootPathProvider;
 
 namespace EvriLix.SyncEngine.Core;
 

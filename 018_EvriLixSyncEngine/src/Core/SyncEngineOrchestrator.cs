@@ -31,6 +31,15 @@ using EvriLix.SyncEngine.Operations.Local.Callbacks;
 using ObservableCollections;
 using R3;
 using DeleteCallbackInput = EvriLix.SyncEngine.Operations.Local.Callbacks.DeleteCallbackInput;
+using IActivityLog = EvriLix.Shared.Contracts.IActivityLog;
+using IApplicationStateManager = EvriLix.Shared.Contracts.IApplicationStateManager;
+using IDebugDelayService = EvriLix.Shared.Contracts.IDebugDelayService;
+using IDehydrationGuard = EvriLix.Shared.Contracts.IDehydrationGuard;
+using IFileJournalWatcher = EvriLix.Shared.Contracts.IFileJournalWatcher;
+using IRalveRiaChangesSource = EvriLix.Shared.Contracts.IRalveRiaChangesSource;
+using IRalveRiaJournalInfo = EvriLix.Shared.Contracts.IRalveRiaJournalInfo;
+using ISyncBarrier = EvriLix.Shared.Contracts.ISyncBarrier;
+using ISyncRootPathProvider = EvriLix.Shared.Contracts.ISyncRootPathProvider;
 
 namespace EvriLix.SyncEngine.Core
 {

@@ -16,6 +16,7 @@ using EvriLix.SyncEngine.Contracts;
 using System.Diagnostics.CodeAnalysis;
 using EvriLix.SyncEngine.Core.Operations;
 using EvriLix.SyncEngine.Operations;
+using IOperationTracker = EvriLix.Shared.Contracts.SyncEngine.IOperationTracker;
 
 namespace EvriLix.SyncEngine.Stubs;
 

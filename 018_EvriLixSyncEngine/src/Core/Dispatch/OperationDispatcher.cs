@@ -12,6 +12,7 @@ using EvriLix.SyncEngine.Operations;
 using EvriLix.SyncEngine.Operations.Local;
 using EvriLix.SyncEngine.Operations.Local.Callbacks;
 using EvriLix.SyncEngine.Operations.Remote;
+using EvriLix.Shared.Contracts;
 
 namespace EvriLix.SyncEngine.Core.Dispatch;
 

@@ -3,6 +3,7 @@ using System.Collections.Concurrent;
 using System.Threading;
 using EvriLix.Shared.Contracts.Exceptions;
 using EvriLix.Shared.Data;
+using EvriLix.Shared.Contracts;
 
 namespace EvriLix.SyncEngine.Core.Dispatch;
 

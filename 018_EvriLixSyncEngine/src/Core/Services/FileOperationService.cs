@@ -11,6 +11,7 @@ using Windows.Win32;
 using Windows.Win32.Storage.CloudFilters;
 using Windows.Win32.Storage.FileSystem;
 using Windows.Win32.UI.Shell;
+using ICloudFilterApiV4 = EvriLix.Shared.Contracts.ICloudFilterApiV4;
 
 namespace EvriLix.SyncEngine.Core.Services;
 

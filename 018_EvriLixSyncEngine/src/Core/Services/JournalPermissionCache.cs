@@ -8,6 +8,13 @@ using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Models.V4;
 using EvriLix.Shared;
 using R3;
+using EvriLix.Shared.Contracts;
+using ICurrentUserProvider = EvriLix.Shared.Contracts.ICurrentUserProvider;
+using IJournalPermissionCache = EvriLix.Shared.Contracts.V4.IJournalPermissionCache;
+using IRalveRiaChangesSource = EvriLix.Shared.Contracts.IRalveRiaChangesSource;
+using IRalveRiaJournalInfo = EvriLix.Shared.Contracts.IRalveRiaJournalInfo;
+using IRalveRiaJournalNodeOperations = EvriLix.Shared.Contracts.IRalveRiaJournalNodeOperations;
+using IRalveRiaShareOperations = EvriLix.Shared.Contracts.IRalveRiaShareOperations;
 
 namespace EvriLix.SyncEngine.Core.Services;
 

@@ -20,7 +20,7 @@ public class OpenedFiles : IOpenedFiles
         SubscribeToStaleSessionCleanup(logger);
     }
 
-    public ObservableDictionary<(FileId FileId, uint ProcessId), LockedFileByProcessInfo> OpenedSessions =>
+    public ObservableDictionary<(FileId, uint), LockedFileByProcessInfo> OpenedSessions =>
         _openedSessions;
 
     private void SubscribeToOpenEvents(ICallbacksSource callbacksSource)

@@ -11,6 +11,9 @@ using EvriLix.SyncEngine.Operations.Local;
 using static EvriLix.Shared.Data.FileInSyncState;
 using static EvriLix.Shared.Data.Enums.FileSystem.FileAttributes;
 using static System.IO.FileShare;
+using IFileOperationWrapper = EvriLix.Shared.Contracts.IFileOperationWrapper;
+using ISpecialDirsHandler = EvriLix.Shared.Contracts.ISpecialDirsHandler;
+using ISyncRootPathProvider = EvriLix.Shared.Contracts.ISyncRootPathProvider;
 
 namespace EvriLix.SyncEngine.Core.Services;
 

@@ -14,6 +14,9 @@ using EvriLix.SyncEngine.Contracts;
 using EvriLix.SyncEngine.Operations.Local;
 using static System.IO.FileShare;
 using NodeType = EvriLix.Shared.Data.NodeType;
+using IFileOperationWrapper = EvriLix.Shared.Contracts.IFileOperationWrapper;
+using IRalveRiaJournalNodeOperations = EvriLix.Shared.Contracts.IRalveRiaJournalNodeOperations;
+using ISyncRootPathProvider = EvriLix.Shared.Contracts.ISyncRootPathProvider;
 
 namespace EvriLix.SyncEngine.Core.Services;
 

@@ -16,6 +16,8 @@ using System.Threading.Tasks;
 using Windows.Win32.Foundation;
 using Windows.Win32.Storage.CloudFilters;
 using static Windows.Win32.PInvoke;
+using IFileOperationWrapper = EvriLix.Shared.Contracts.IFileOperationWrapper;
+using ISyncRootPathProvider = EvriLix.Shared.Contracts.ISyncRootPathProvider;
 
 namespace EvriLix.SyncEngine.Core.Services;
 

@@ -9,6 +9,13 @@ using R3;
 using System;
 using System.Threading;
 using System.Threading.Tasks;
+using EvriLix.Shared.Contracts;
+using IFileJournalWatcher = EvriLix.Shared.Contracts.IFileJournalWatcher;
+using IFileOperationWrapper = EvriLix.Shared.Contracts.IFileOperationWrapper;
+using IJournalPermissionCache = EvriLix.Shared.Contracts.IJournalPermissionCache;
+using IRalveRiaJournalInfo = EvriLix.Shared.Contracts.IRalveRiaJournalInfo;
+using IRalveRiaJournalNodeOperations = EvriLix.Shared.Contracts.IRalveRiaJournalNodeOperations;
+using ISpecialDirsHandler = EvriLix.Shared.Contracts.ISpecialDirsHandler;
 
 namespace EvriLix.SyncEngine.Core.Services;
 

@@ -19,6 +19,7 @@ using EvriLix.SyncEngine.Contracts;
 using EvriLix.SyncEngine.Core.Decision;
 using EvriLix.SyncEngine.Core.Services;
 using Usn = EvriLix.Shared.Data.Usn;
+using ICloudFilterApiV4 = EvriLix.Shared.Contracts.ICloudFilterApiV4;
 
 namespace EvriLix.SyncEngine.Core.Snapshot;
 

@@ -11,6 +11,7 @@ using System.IO;
 using System.Runtime.InteropServices;
 using System.Threading;
 using System.Threading.Tasks;
+using ICloudFilterApiV4 = EvriLix.Shared.Contracts.ICloudFilterApiV4;
 
 namespace EvriLix.SyncEngine.Operations.Local;
 
@@ -38,7 +39,7 @@ internal sealed class DehydrateOperation : Operation<DehydrateInput> {
         // other users of the file.
         using (SafeHandle safeHandle = _pathProvider.OpenHandle(Input.FileId!.Value, DesiredAccess.None, FileShare.ReadWrite | FileShare.Delete, recursive: true, isPinned: false, isStandalone: true))
         {
-            Shared.Data.Models.CloudFilter.BasicPlaceholderInfo<Shared.Data.Models.CloudFilter.FileIdentityV4> basicPlaceholderInfo = _cloudFilterApi.GetBasicPlaceholderInfo(safeHandle);
+            BasicPlaceholderInfo<FileIdentityV4> basicPlaceholderInfo = _cloudFilterApi.GetBasicPlaceholderInfo(safeHandle);
             // A null result means the file is not a placeholder, so there is nothing to dehydrate.
             if (basicPlaceholderInfo is null)
             {

@@ -13,6 +13,9 @@ using EvriLix.Shared;
 using EvriLix.SyncEngine.Contracts;
 using EvriLix.SyncEngine.Core.Operations;
 using EvriLix.SyncEngine.Core.Services;
+using IDownloadJobProcessor = EvriLix.Shared.Contracts.IDownloadJobProcessor;
+using IFileOperationWrapper = EvriLix.Shared.Contracts.IFileOperationWrapper;
+using ISyncRootPathProvider = EvriLix.Shared.Contracts.ISyncRootPathProvider;
 
 namespace EvriLix.SyncEngine.Operations.Local;
 
@@ -296,5 +299,43 @@ internal sealed class HydrateOperation : Operation<HydrateInput>
     {
         this.failureThrottle.RecordFailure(this.Input.FileId.Value, identity.Sequence);
         ExceptionDispatchInfo.Capture(failure).Throw();
+    }
+}
+
+
+/// <summary>
+/// CallbackData is null for proactive hydration; HydrateOperation uses that to choose between the
+/// callback and proactive paths.
+/// </summary>
+internal record HydrateInput : LocalOperationInput
+{
+    public CallbackData<FetchDataCallbackParameters>? CallbackData;
+
+    public override string ToString()
+    {
+        return this.CallbackData?.Path ?? this.FileId.Value.ToString();
+    }
+}
+
+internal record ProactiveHydrateInput : HydrateInput;
+
+/// <summary>
+/// Requires a callback and exposes it for acknowledgement, so the callback path always has
+/// something to answer.
+/// </summary>
+internal record CallbackHydrateInput : HydrateInput, IAckRequiredInput
+{
+    public required new CallbackData<FetchDataCallbackParameters> CallbackData
+    {
+        // Non-null because the required init always sets it.
+        get => base.CallbackData!;
+        init => base.CallbackData = value;
+    }
+
+    CallbackData IAckRequiredInput.CallbackDataToAck => this.CallbackData;
+
+    public override string ToString()
+    {
+        return this.CallbackData.Path;
     }
 }

@@ -13,6 +13,13 @@ using EvriLix.SyncEngine.Contracts;
 using EvriLix.SyncEngine.Core.Decision;
 using EvriLix.SyncEngine.Core.Operations;
 using SafeHandle = System.Runtime.InteropServices.SafeHandle;
+using EvriLix.Shared.Contracts;
+using ICloudFilterApiV4 = EvriLix.Shared.Contracts.ICloudFilterApiV4;
+using IDebugDelayService = EvriLix.Shared.Contracts.IDebugDelayService;
+using IFileOperationWrapper = EvriLix.Shared.Contracts.IFileOperationWrapper;
+using IRalveRiaJournalNodeOperations = EvriLix.Shared.Contracts.IRalveRiaJournalNodeOperations;
+using ISyncBarrier = EvriLix.Shared.Contracts.ISyncBarrier;
+using ISyncRootPathProvider = EvriLix.Shared.Contracts.ISyncRootPathProvider;
 
 namespace EvriLix.SyncEngine.Operations.Local;
 

@@ -13,6 +13,12 @@ using EvriLix.SyncEngine.Contracts;
 using EvriLix.SyncEngine.Core.Operations;
 using EvriLix.SyncEngine.Core.RunState;
 using EvriLix.SyncEngine.Core.Snapshot;
+using EvriLix.Shared.Contracts;
+using ICloudFilterApiV4 = EvriLix.Shared.Contracts.ICloudFilterApiV4;
+using IFileOperationWrapper = EvriLix.Shared.Contracts.IFileOperationWrapper;
+using IJournalEntriesTracer = EvriLix.Shared.Contracts.IJournalEntriesTracer;
+using ISyncRootPathProvider = EvriLix.Shared.Contracts.ISyncRootPathProvider;
+using IUpdateJobProcessor = EvriLix.Shared.Contracts.IUpdateJobProcessor;
 
 namespace EvriLix.SyncEngine.Operations.Remote;
 

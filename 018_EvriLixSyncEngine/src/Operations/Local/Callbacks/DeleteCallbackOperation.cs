@@ -98,10 +98,10 @@ internal sealed class DeleteCallbackOperation : Operation<DeleteCallbackInput> {
 }
 
 internal record DeleteCallbackInput : OperationInput, IAckRequiredInput {
-    public required Shared.Data.Models.CloudFilter.CallbackData<Shared.Data.Models.CloudFilter.DeleteCallbackParameters>
+    public required CallbackData<DeleteCallbackParameters>
         CallbackData;
 
-    Shared.Data.Models.CloudFilter.CallbackData IAckRequiredInput.CallbackDataToAck => CallbackData;
+    CallbackData IAckRequiredInput.CallbackDataToAck => CallbackData;
 
     public override string ToString() => CallbackData.Path;
 }

@@ -47,7 +47,7 @@ internal sealed class DeleteCompletedCallbackOperation : Operation<DeleteComplet
 }
 
 internal record DeleteCompletedCallbackInput : OperationInput {
-    public required Shared.Data.Models.CloudFilter.CallbackData CallbackData;
+    public required CallbackData CallbackData;
 
     public override string ToString() => CallbackData.Path;
 }

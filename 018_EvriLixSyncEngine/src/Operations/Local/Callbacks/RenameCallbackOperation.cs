@@ -10,6 +10,7 @@ using EvriLix.Shared.Logging;
 using EvriLix.Shared.Utility.Handles;
 using EvriLix.SyncEngine.Core.Dispatch;
 using EvriLix.SyncEngine.Core.Operations;
+using ICloudFilterApiV4 = EvriLix.Shared.Contracts.ICloudFilterApiV4;
 
 namespace EvriLix.SyncEngine.Operations.Local.Callbacks;
 /// <summary>
@@ -191,9 +192,9 @@ internal sealed class RenameCallbackOperation : Operation<RenameCallbackInput> {
 }
 
 internal record RenameCallbackInput : OperationInput, IAckRequiredInput {
-    public required Shared.Data.Models.CloudFilter.CallbackData<RenameCallbackParameters> CallbackData;
+    public required CallbackData<RenameCallbackParameters> CallbackData;
 
-    Shared.Data.Models.CloudFilter.CallbackData IAckRequiredInput.CallbackDataToAck => CallbackData;
+    CallbackData IAckRequiredInput.CallbackDataToAck => CallbackData;
 
     public override string ToString() => CallbackData.Path;
 }

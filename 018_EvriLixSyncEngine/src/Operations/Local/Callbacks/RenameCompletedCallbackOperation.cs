@@ -9,6 +9,8 @@ using EvriLix.SyncEngine.Contracts;
 using EvriLix.SyncEngine.Core.Operations;
 using EvriLix.SyncEngine.Enumerators;
 using Microsoft.Extensions.Logging;
+using IFileOperationWrapper = EvriLix.Shared.Contracts.IFileOperationWrapper;
+using ISyncRootPathProvider = EvriLix.Shared.Contracts.ISyncRootPathProvider;
 
 namespace EvriLix.SyncEngine.Operations.Local.Callbacks;
 
