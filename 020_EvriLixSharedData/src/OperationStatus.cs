@@ -13,5 +13,11 @@ public enum OperationStatus
   Cancelled,
   Aborted,
   RetryScheduled,
-  NoOp
+  NoOp,
+  // The sync engine's operations (018) report these.
+  Defined,
+  Queued,
+  Fatal,
+  Finalized,
+  Completed
 }

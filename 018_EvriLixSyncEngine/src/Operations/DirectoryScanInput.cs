@@ -1,5 +1,4 @@
 using System.Diagnostics.CodeAnalysis;
-using EvriLix.Shared.Core.Comparers;
 using EvriLix.SyncEngine.Core.Operations;
 using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Models.V4;

@@ -1,17 +1,11 @@
-using EvriLix.Shared.Abstractions.Business.Features;
-using EvriLix.Shared.Abstractions.Business.Events;
 using EvriLix.Shared.Contracts;
 using EvriLix.Shared.Contracts.SyncEngine;
 using EvriLix.Shared.Data.Models;
 using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Models.V4;
-using EvriLix.Shared.Core.Assets;
-using EvriLix.Shared.Core.Utils;
 using System.Collections.Concurrent;
 using ObservableCollections;
-using EvriLix.Shared.Core.Comparers;
 using EvriLix.Shared.Data.Models.Sharing;
-using EvriLix.Shared.Core.Features;
 using EvriLix.SyncEngine.Contracts;
 using System.Diagnostics.CodeAnalysis;
 using EvriLix.SyncEngine.Core.Operations;

@@ -1,14 +1,9 @@
 using System.Runtime.Versioning;
 using System.Threading;
 using System.Threading.Tasks;
-using EvriLix.Shared.Abstractions.Business.Features;
-using EvriLix.Shared.Core.Environment;
-using EvriLix.Shared.Core.Environment.Bundle;
-using EvriLix.Shared.Core.Utils;
 using EvriLix.Shared.Data;
 using EvriLix.Shared.Contracts.SyncEngine;
 using R3;
-using ILogger = EvriLix.Shared.Contracts.ILogger;
 
 namespace EvriLix.SyncEngine.Stubs;
 

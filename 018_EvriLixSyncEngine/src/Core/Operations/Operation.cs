@@ -5,7 +5,6 @@ using Autofac;
 using Microsoft.Extensions.Logging;
 using EvriLix.Shared.Core.Extensions.Exceptions;
 using EvriLix.Shared.Data;
-using EvriLix.SyncEngine.Events;
 using EvriLix.SyncEngine.Models;
 using R3;
 

@@ -1,7 +1,6 @@
 using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Models.V4;
 using EvriLix.SyncEngine.Core.Operations;
-using EvriLix.SyncEngine.Core.Placeholders;
 
 namespace EvriLix.SyncEngine.Operations.Remote;
 

@@ -1,0 +1,52 @@
+using Autofac;
+using EvriLix.Shared.Contracts.SyncEngine;
+using EvriLix.SyncEngine.Contracts;
+using EvriLix.SyncEngine.Core;
+using EvriLix.SyncEngine.Core.Dispatch;
+using EvriLix.SyncEngine.Core.Operations;
+using EvriLix.SyncEngine.Core.RunState;
+using EvriLix.SyncEngine.Core.Services;
+using EvriLix.SyncEngine.Stubs;
+
+namespace EvriLix.SyncEngine;
+
+/// <summary>
+/// Registers the sync engine. V3 has no engine of its own: it gets the stand-ins of Stubs/, which
+/// complete every call at once. V4 and Migration get the engine's services.
+/// </summary>
+public class SyncEngineModule : Module
+{
+    protected override void Load(ContainerBuilder builder)
+    {
+        builder.RegisterType<OperationTracker>().As<IOperationTracker>().As<IOperationDebugSink>().SingleInstance();
+        builder.RegisterType<NullSyncBarrier>().As<ISyncBarrier>().SingleInstance();
+        builder.RegisterType<PauseController>().As<IPauseController>().SingleInstance();
+        builder.RegisterType<GetQuotaBackendProbe>().As<IBackendProbe>().SingleInstance();
+        builder.RegisterType<BackendReachabilityMonitor>().As<IBackendReachabilityMonitor>().SingleInstance();
+        builder.RegisterType<SyncEngineGate>().As<ISyncEngineGate>().SingleInstance();
+        builder.RegisterType<ReconciliationScanScheduler>().As<IReconciliationScanScheduler>().SingleInstance();
+        builder.RegisterType<OperationDeduplicator>().AsSelf().SingleInstance();
+        builder.RegisterType<OperationSpinDetector>().As<IOperationSpinDetector>().SingleInstance();
+        builder.RegisterType<RetryQueue>().AsSelf().SingleInstance();
+        builder.RegisterType<DuplicateNameCache>().As<IDuplicateNameCache>().SingleInstance();
+        builder.RegisterType<HydrateFailureThrottle>().AsSelf().SingleInstance();
+        builder.RegisterInstance(TimeProvider.System).As<TimeProvider>().IfNotRegistered(typeof(TimeProvider));
+    }
+
+    public class V3 : Module
+    {
+        protected override void Load(ContainerBuilder builder)
+        {
+            builder.RegisterType<StubSyncEngineManager>().As<ISyncEngineManager>().SingleInstance();
+            builder.RegisterType<StubOperationTracker>().As<IOperationTracker>().As<IOperationDebugSink>().SingleInstance();
+        }
+    }
+
+    public class V4 : SyncEngineModule
+    {
+    }
+
+    public class Migration : SyncEngineModule
+    {
+    }
+}
