@@ -12,6 +12,7 @@ namespace ralveria
 		Warning,
 		Error,
 		Fatal,
-		Off
+		Off,
+		Critical
 	}
 }

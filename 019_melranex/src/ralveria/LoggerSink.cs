@@ -6,7 +6,8 @@ namespace ralveria
 	/// This allows the library to log to your platform's preferred logging service
 	/// without direct dependency on platform APIs like os_log, UE_LOG, etc.
 	/// </summary>
-	public interface LoggerSink
+	public abstract class LoggerSink
 	{
+		public abstract void Log(LoggerLevel level, long threadId, long timestamp, string message);
 	}
 }
