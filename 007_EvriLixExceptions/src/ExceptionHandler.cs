@@ -11,7 +11,7 @@ namespace EvriLix.Exceptions;
 /// Routes one error to every sub-handler. Each sub-handler reads the options and decides for itself
 /// whether to act.
 /// </summary>
-internal class ExceptionHandler : IExceptionHandler
+internal class ExceptionHandler : IExceptionHandler, Shared.Contracts.Exceptions.IExceptionHandler
 {
     private readonly ISubHandler[] _handlers;
     private readonly ILogger<ExceptionHandler> _logger;
@@ -91,6 +91,9 @@ internal class ExceptionHandler : IExceptionHandler
         var options = GetOptions(exception, message, ExceptionSeverity.Error, writeToLog);
         Handle(exception, options);
     }
+
+    void Shared.Contracts.Exceptions.IExceptionHandler.HandleAsError(Exception exception, string? message) =>
+        HandleAsError(exception, message);
 
     public void HandleAsCritical(Exception exception, string? message = null)
     {

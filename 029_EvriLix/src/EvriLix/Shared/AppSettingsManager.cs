@@ -5,6 +5,7 @@ using Microsoft.Extensions.Logging;
 using EvriLix.Shared.Contracts;
 using R3;
 using EvriLix.Shared.Contracts.AppSettings;
+using IAppSettingsLoader = EvriLix.Shared.Contracts.IAppSettingsLoader;
 
 namespace EvriLix.Shared;
 

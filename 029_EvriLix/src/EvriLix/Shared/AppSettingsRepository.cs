@@ -2,6 +2,7 @@ using System.Threading.Tasks;
 using EvriLix.Shared.Contracts;
 using R3;
 using EvriLix.Shared.Contracts.AppSettings;
+using IAppSettingsRepository = EvriLix.Shared.Contracts.IAppSettingsRepository;
 
 namespace EvriLix.Shared;
 

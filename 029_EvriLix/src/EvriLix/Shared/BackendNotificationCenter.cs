@@ -13,6 +13,7 @@ using EvriLix.Shared.Core;
 using EvriLix.Shared.Data;
 using MQTTnet.Protocol;
 using EvriLix.Shared.Contracts.Mqtt;
+using IMqttMessageHandler = EvriLix.Shared.Contracts.IMqttMessageHandler;
 
 namespace EvriLix.Shared
 {

@@ -1,5 +1,6 @@
 using EvriLix.Shared.Contracts;
 using EvriLix.Shared.Contracts.UI;
+using IMigrationWarningService = EvriLix.Shared.Contracts.IMigrationWarningService;
 
 namespace EvriLix.Shared;
 

@@ -5,6 +5,7 @@ using EvriLix.Shared.Data;
 using R3;
 using AppConstants = EvriLix.Shared.Data.AppConstants;
 using EvriLix.Shared.Contracts.UI;
+using IMigrationWarningService = EvriLix.Shared.Contracts.IMigrationWarningService;
 
 namespace EvriLix.Shared;
 

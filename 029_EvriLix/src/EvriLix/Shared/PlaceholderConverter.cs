@@ -11,6 +11,7 @@ using Windows.Win32.Foundation;
 using System.IO;
 using WIN32_ERROR = Windows.Win32.Foundation.WIN32_ERROR;
 using EvriLix.Shared.Contracts.UI;
+using IMigrationWarningService = EvriLix.Shared.Contracts.IMigrationWarningService;
 
 namespace EvriLix.Shared;
 

@@ -1,6 +1,7 @@
 using System;
 using EvriLix.Shared.Contracts;
 using EvriLix.Shared.Contracts.WindowsRegistry;
+using IWindowsRegistryManager = EvriLix.Shared.Contracts.IWindowsRegistryManager;
 
 namespace EvriLix.Shared;
 
