@@ -14,4 +14,9 @@ internal partial class AnalyticsClientIdGenerator : IAnalyticsClientIdGenerator
     /// A Guid is built from exactly 16 bytes.
     /// </summary>
     private const int GUID_INIT_ARRAY_LENGTH = 16;
+
+    /// <summary>
+    /// The same hardware-based id as <see cref="Services.AnalyticsClientIdGenerator.Generate"/>.
+    /// </summary>
+    public Guid Generate() => new Services.AnalyticsClientIdGenerator().Generate();
 }

@@ -1,5 +1,5 @@
 using EvriLix.Analytics.Enums;
-using EvriLix.Core.Analytics.Moose.LibMoose;
+using EvriLix.Analytics.LibMoose;
 
 namespace EvriLix.Analytics.Interfaces
 {

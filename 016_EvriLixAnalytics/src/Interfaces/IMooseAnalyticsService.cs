@@ -1,7 +1,7 @@
 using EvriLix.Core.Analytics.Moose.Enums;
 using EvriLix.Data.Models.Cloud;
 using EvriLix.Analytics.Enums;
-using EvriLix.Core.Analytics.Moose.LibMoose;
+using EvriLix.Analytics.LibMoose;
 
 namespace EvriLix.Analytics.Interfaces
 {

@@ -1,5 +1,5 @@
 using EvriLix.Analytics.Interfaces;
-using EvriLix.Core.Analytics.Moose.LibMoose;
+using EvriLix.Analytics.LibMoose;
 using EvriLix.SystemBase.Utils;
 
 namespace EvriLix.Analytics.LibMoose

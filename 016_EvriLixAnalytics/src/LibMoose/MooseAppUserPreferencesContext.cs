@@ -1,6 +1,6 @@
 using EvriLix.Analytics.Enums;
 using EvriLix.Analytics.Interfaces;
-using EvriLix.Core.Analytics.Moose.LibMoose;
+using EvriLix.Analytics.LibMoose;
 using EvriLix.Data.Enums;
 
 namespace EvriLix.Analytics.LibMoose

@@ -15,7 +15,7 @@ namespace EvriLix.Analytics.Services.FileSystem.Cloud
     /// Exposed over IPC; every method records synchronously and returns an already completed task,
     /// so callers never wait on analytics delivery.
     /// </summary>
-    [GRpcService]
+    [GrpcService]
     public class CloudLockerEventsService : Core.Topics.FileSystem.Cloud.ICloudLockerEventsService
     {
         private readonly IMooseLockerManagementEventsService _mooseLockerManagementEventsService;

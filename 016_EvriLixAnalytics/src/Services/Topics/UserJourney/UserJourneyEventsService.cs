@@ -6,7 +6,7 @@ using System.Threading.Tasks;
 
 namespace EvriLix.Analytics.Services.Topics.UserJourney
 {
-    [GRpcService]
+    [GrpcService]
     public class UserJourneyEventsService : IUserJourneyEventsService
     {
         /// <summary>

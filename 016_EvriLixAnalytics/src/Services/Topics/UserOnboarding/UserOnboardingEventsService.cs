@@ -9,7 +9,7 @@ namespace EvriLix.Analytics.Services.Topics.UserOnboarding
     /// <summary>
     /// Onboarding screen events, all under the Signup category with no tracker events.
     /// </summary>
-    [GRpcService]
+    [GrpcService]
     public class UserOnboardingEventsService : IUserOnboardingEventsService
     {
         public Task SkipOnboardingScreenAction(string popupName)

@@ -15,7 +15,7 @@ namespace EvriLix.Analytics.Services.Topics.UserOnboarding
     /// Locker creation during onboarding; tracker events use the UserOnboarding trigger instead of
     /// UserInterface.
     /// </summary>
-    [GRpcService]
+    [GrpcService]
     public class UserOnboardingLockerEventsService : IUserOnboardingLockerEventsService
     {
         private readonly IMooseLockerManagementEventsService _mooseLockerManagementEventsService;
