@@ -5,7 +5,7 @@ using EvriLix.Shared.Data;
 
 namespace EvriLix.Exceptions;
 
-internal class ExceptionHandler<T> : ExceptionHandler, IExceptionHandler<T>, Shared.Contracts.Exceptions.IExceptionHandler<T>
+internal class ExceptionHandler<T> : ExceptionHandler, IExceptionHandler<T>
 {
     public ExceptionHandler(ISubHandler[] handlers, ILogger<ExceptionHandler> logger) : base(handlers, logger)
     {

@@ -16,7 +16,7 @@ public class ExceptionsModule : Module
         // Each IExceptionHandler<T> resolves to its own closed ExceptionHandler<T>, which tags
         // every error with T as its source.
         builder.RegisterGeneric(typeof(ExceptionHandler<>))
-            .As(typeof(IExceptionHandler<>), typeof(Shared.Contracts.Exceptions.IExceptionHandler<>));
+            .As(typeof(IExceptionHandler<>));
         builder.RegisterType<ExceptionHandler>().As<IExceptionHandler, Shared.Contracts.Exceptions.IExceptionHandler>();
 
         RegisterInternal(builder);
