@@ -6,6 +6,7 @@ using EvriLix.Shared.Contracts.Exceptions;
 using EvriLix.Shared.Contracts.Users;
 using EvriLix.Shared.Core;
 using ApplicationSettingsProvider = EvriLix.Shared.Core.ApplicationSettings;
+using ICurrentUserProvider = EvriLix.Shared.Contracts.ICurrentUserProvider;
 
 namespace EvriLix.Analytics.Services;
 

@@ -1,6 +1,5 @@
 using System.Threading.Tasks;
 using EvriLix.Core.Analytics;
-using EvriLix.Data.Analytics;
 using EvriLix.Data.Lockers;
 
 namespace EvriLix.Core.Wrappers

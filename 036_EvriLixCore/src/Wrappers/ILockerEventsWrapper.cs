@@ -1,5 +1,4 @@
 using System.Threading.Tasks;
-using EvriLix.Data.Analytics;
 using EvriLix.Data.Enums;
 using EvriLix.Data.Lockers;
 using EvriLix.Data.Models.Cloud;

@@ -1,5 +1,4 @@
 using System.Threading.Tasks;
-using EvriLix.Data.Analytics;
 
 namespace EvriLix.Core.Topics.LockerShare
 {

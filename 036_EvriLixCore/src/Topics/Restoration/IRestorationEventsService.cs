@@ -1,6 +1,5 @@
 using System.Threading.Tasks;
 using EvriLix.Core.UserSession.Interface;
-using EvriLix.Data.Analytics;
 
 namespace EvriLix.Core.Topics.Restoration
 {

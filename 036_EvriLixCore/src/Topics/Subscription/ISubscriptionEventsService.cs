@@ -1,5 +1,4 @@
 using System.Threading.Tasks;
-using EvriLix.Data.Analytics;
 using EvriLix.Data.Enums;
 
 namespace EvriLix.Core.Topics.Subscription

@@ -1,6 +1,5 @@
 using System.Threading.Tasks;
 using EvriLix.Core.Communication.Models;
-using EvriLix.Data.Analytics;
 using EvriLix.Data.Lockers;
 using EvriLix.Data.Models.Cloud;
 

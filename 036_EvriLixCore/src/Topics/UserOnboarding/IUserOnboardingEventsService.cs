@@ -1,7 +1,6 @@
 using System.Threading.Tasks;
 using EvriLix.Core.Topics.Common.RecoveryKeyEvents;
 using EvriLix.Core.UserSession.Interface;
-using EvriLix.Data.Analytics;
 namespace EvriLix.Core.Topics.UserOnboarding
 {
     /// <summary>

@@ -1,0 +1,70 @@
+using System;
+using System.Collections.Generic;
+using System.Net;
+using System.Net.Http;
+using System.Text.Json;
+using System.Threading;
+using System.Threading.Tasks;
+using EvriLix.Analytics;
+using EvriLix.Shared;
+using EvriLix.Shared.Data;
+using Xunit;
+
+namespace EvriLix.Tests;
+
+/// <summary>
+/// 016: an analytics event as the API service builds and posts it.
+/// </summary>
+public class AnalyticsTests
+{
+    private sealed class Handler(HttpStatusCode status) : HttpMessageHandler
+    {
+        public readonly List<(Uri Uri, string Body)> Requests = new();
+
+        protected override async Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
+        {
+            Requests.Add((request.RequestUri, await request.Content!.ReadAsStringAsync(cancellationToken)));
+            return new HttpResponseMessage(status) { Content = new StringContent("{}") };
+        }
+    }
+
+    private static AnalyticsApiService Api(Handler handler) =>
+        new(new AnalyticsHttpClient(handler) { BaseAddress = new Uri("http://localhost/") },
+            new BackendHttpClient(handler) { BaseAddress = new Uri("http://localhost/") });
+
+    private static UserProperties Properties() => new()
+    {
+        ApplicationVersion = new StringObject { Value = "1.2.3" },
+        Platform = new StringObject { Value = "windows" },
+        GeoId = new StringObject { Value = "Undefined" },
+        IsAuthenticated = new StringObject { Value = "False" },
+    };
+
+    [Fact]
+    public async Task SendAnalyticsEvent_PostsOneEventWithItsClientIdNameAndParameters()
+    {
+        var handler = new Handler(HttpStatusCode.NoContent);
+        var clientId = Guid.NewGuid();
+
+        await Api(handler).SendAnalyticsEvent(AnalyticsEvent.ScreenView, new Dictionary<string, object> { ["screen"] = "main" }, Properties(), clientId);
+
+        var (uri, body) = Assert.Single(handler.Requests);
+        Assert.Equal("/mp/collect", uri.AbsolutePath);
+        Assert.Contains("measurement_id=", uri.Query);
+        using var json = JsonDocument.Parse(body);
+        Assert.Equal(clientId, json.RootElement.GetProperty("client_id").GetGuid());
+        Assert.True(json.RootElement.GetProperty("non_personalized_ads").GetBoolean());
+        Assert.Equal("windows", json.RootElement.GetProperty("user_properties").GetProperty("platform").GetProperty("value").GetString());
+        var sent = Assert.Single(json.RootElement.GetProperty("events").EnumerateArray());
+        Assert.Equal((int)AnalyticsEvent.ScreenView, sent.GetProperty("name").GetInt32());
+        Assert.Equal("main", sent.GetProperty("params").GetProperty("screen").GetString());
+    }
+
+    [Fact]
+    public async Task SendAnalyticsEvent_ThrowsWhenTheServiceRefusesTheEvent()
+    {
+        var handler = new Handler(HttpStatusCode.BadRequest);
+
+        await Assert.ThrowsAnyAsync<Exception>(() => Api(handler).SendAnalyticsEvent(AnalyticsEvent.AppOpen, new Dictionary<string, object>(), Properties(), Guid.Empty));
+    }
+}
