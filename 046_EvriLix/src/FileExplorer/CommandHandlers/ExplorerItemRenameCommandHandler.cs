@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using DevExpress.Utils;
 using EvriLix.Core.Analytics;
 using EvriLix.Core.Extensions;
 using EvriLix.Core.Registry;

@@ -15,7 +15,6 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Windows.Threading;
 using Caliburn.Micro;
-using DevExpress.Utils;
 using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Grid;
 using EvriLix.Core.Analytics;

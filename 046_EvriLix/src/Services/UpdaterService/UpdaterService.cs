@@ -209,7 +209,7 @@ namespace EvriLix.Services.UpdaterService
             VerifyAndStartUpdateWithShutdown(this, updateInfo);
         }
 
-        private void ShowUpdatesFoundDialog(object sender, UpdateFoundEventArgs e)
+        private void ShowUpdatesFoundDialog(object sender, UpdateEventArgs e)
         {
             e.InstallUpdate = _lockerDialogService.ShowUpdateReleaseNotesDialog(e.UpdateInfo) == DialogResult.Yes;
         }

@@ -1,5 +1,4 @@
 using Caliburn.Micro;
-using DevExpress.Utils;
 using Microsoft.WindowsAPICodePack.Shell;
 using Microsoft.WindowsAPICodePack.Shell.PropertySystem.ShellProperties;
 using EvriLix.SystemBase.Utils;

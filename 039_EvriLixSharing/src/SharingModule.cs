@@ -1,0 +1,46 @@
+using Autofac;
+using EvriLix.Shared.Contracts.Sharing;
+using EvriLix.Sharing.Services;
+
+namespace EvriLix.Sharing;
+
+/// <summary>
+/// Registers the sharing services. The identities mapping serves every shell; sharing through the
+/// V4 journals (the data access and the invitations) only V4, while V3 and Migration get the no-op
+/// invitations service that the invitations list still takes.
+/// </summary>
+public class SharingModule : Module
+{
+    protected override void Load(ContainerBuilder builder)
+    {
+        builder.RegisterType<IdentitiesMappingService>().As<IIdentitiesMappingService>().SingleInstance();
+    }
+
+    public class V3 : SharingModule
+    {
+        protected override void Load(ContainerBuilder builder)
+        {
+            base.Load(builder);
+            builder.RegisterType<NoOpSharingInvitationsService>().As<ISharingInvitationsService>().SingleInstance();
+        }
+    }
+
+    public class V4 : SharingModule
+    {
+        protected override void Load(ContainerBuilder builder)
+        {
+            base.Load(builder);
+            builder.RegisterType<SharingInvitationsService>().As<ISharingInvitationsService>().SingleInstance();
+            builder.RegisterType<SharingDataAccess>().As<ISharingDataAccess>().SingleInstance();
+        }
+    }
+
+    public class Migration : SharingModule
+    {
+        protected override void Load(ContainerBuilder builder)
+        {
+            base.Load(builder);
+            builder.RegisterType<NoOpSharingInvitationsService>().As<ISharingInvitationsService>().SingleInstance();
+        }
+    }
+}
