@@ -1,5 +1,4 @@
 using System;
-using EvriLix.Data.Abstract;
 using EvriLix.SystemBase.Abstract;
 using ZetaLongPaths;
 using FileInfo = EvriLix.SystemBase.Data.FileInfo;

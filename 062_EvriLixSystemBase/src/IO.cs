@@ -1,5 +1,15 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Threading;
+using Alphaleonis.Win32.Filesystem;
+using ZetaLongPaths;
+using Directory = System.IO.Directory;
+using File = System.IO.File;
+using FileAttributes = System.IO.FileAttributes;
+using FileInfo = System.IO.FileInfo;
+using Path = System.IO.Path;
 
 namespace EvriLix.SystemBase
 {
@@ -133,12 +143,123 @@ namespace EvriLix.SystemBase
 
         public static void SetAttributes(string path, FileAttributes attributes) => File.SetAttributes(path, attributes);
 
-        public static System.IO.FileInfo FileInfo(string path) => new System.IO.FileInfo(path);
+        public static ZlpFileInfo FileInfo(string path) => new ZlpFileInfo(path);
 
-        public static System.IO.DirectoryInfo DirectoryInfo(string path) => new System.IO.DirectoryInfo(path);
+        public static ZlpDirectoryInfo DirectoryInfo(string path) => new ZlpDirectoryInfo(path);
 
         public static DateTime GetFileModifiedDate(string path) => File.GetLastWriteTime(path);
 
         public static DateTime GetFileCreationDate(string path) => File.GetCreationTime(path);
+
+        /// <summary>
+        /// The files in the folder (no subfolders).
+        /// </summary>
+        public static ZlpFileInfo[] GetFiles(string path) => new ZlpDirectoryInfo(path).GetFiles();
+
+        public static ZlpFileInfo[] GetFiles(string path, string pattern, SearchOption searchOption) =>
+            new ZlpDirectoryInfo(path).GetFiles(pattern, searchOption);
+
+        public static ZlpDirectoryInfo[] GetDirectories(string path, string pattern, SearchOption searchOption) =>
+            new ZlpDirectoryInfo(path).GetDirectories(pattern, searchOption);
+
+        /// <summary>
+        /// The files of the folder, then its subfolders (one level).
+        /// </summary>
+        public static IEnumerable<IZlpFileSystemInfo> GetFileSystemInfo(string path)
+        {
+            var folder = new ZlpDirectoryInfo(path);
+            return folder.GetFiles().Cast<IZlpFileSystemInfo>().Concat(folder.GetDirectories());
+        }
+
+        /// <summary>
+        /// Deletes the file; a <paramref name="secure"/> delete first overwrites its content with zeros.
+        /// </summary>
+        public static void DeleteFile(string path, bool secure)
+        {
+            if (secure && File.Exists(path))
+            {
+                File.SetAttributes(path, FileAttributes.Normal);
+                using (var stream = new FileStream(path, FileMode.Open, FileAccess.Write, FileShare.None))
+                {
+                    var zeros = new byte[CopyBufferSize];
+                    for (long left = stream.Length; left > 0; left -= zeros.Length)
+                    {
+                        stream.Write(zeros, 0, (int)Math.Min(zeros.Length, left));
+                    }
+
+                    stream.Flush(true);
+                }
+            }
+
+            File.Delete(path);
+        }
+
+        private const int CopyBufferSize = 1024 * 1024;
+
+        /// <summary>
+        /// Copies the file in chunks, reporting each to <paramref name="progress"/> (with the token as its
+        /// user data); a Cancel or Stop answer, or the token, stops the copy and removes the partial file.
+        /// </summary>
+        public static void CopyFile(string source, string destination, CopyMoveProgressRoutine progress, CancellationToken token)
+        {
+            var completed = false;
+            try
+            {
+                using (var input = new FileStream(source, FileMode.Open, FileAccess.Read, FileShare.Read))
+                using (var output = new FileStream(destination, FileMode.CreateNew, FileAccess.Write))
+                {
+                    long total = input.Length;
+                    long copied = 0;
+                    var buffer = new byte[CopyBufferSize];
+                    var reason = CopyMoveProgressCallbackReason.StreamSwitch;
+                    int read;
+                    do
+                    {
+                        token.ThrowIfCancellationRequested();
+                        read = input.Read(buffer, 0, buffer.Length);
+                        output.Write(buffer, 0, read);
+                        copied += read;
+                        var answer = progress?.Invoke(total, copied, total, copied, 1, reason, token) ?? CopyMoveProgressResult.Continue;
+                        if (answer == CopyMoveProgressResult.Cancel || answer == CopyMoveProgressResult.Stop)
+                        {
+                            throw new OperationCanceledException(token);
+                        }
+
+                        reason = CopyMoveProgressCallbackReason.ChunkFinished;
+                    }
+                    while (read > 0);
+                }
+
+                File.SetLastWriteTimeUtc(destination, File.GetLastWriteTimeUtc(source));
+                completed = true;
+            }
+            finally
+            {
+                if (!completed && File.Exists(destination))
+                {
+                    File.Delete(destination);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Moves the file and reports it done to <paramref name="progress"/>.
+        /// </summary>
+        public static void MoveFile(string source, string destination, CopyMoveProgressRoutine progress, CancellationToken token)
+        {
+            token.ThrowIfCancellationRequested();
+            long size = new FileInfo(source).Length;
+            File.Move(source, destination);
+            progress?.Invoke(size, size, size, size, 1, CopyMoveProgressCallbackReason.ChunkFinished, token);
+        }
+
+        /// <summary>
+        /// Copies the file, then deletes the source securely.
+        /// </summary>
+        public static void MoveFileAsCopyDelete(string source, string destination, CopyMoveProgressRoutine progress, CancellationToken token)
+        {
+            CopyFile(source, destination, progress, token);
+            DeleteFile(source, true);
+        }
     }
 }

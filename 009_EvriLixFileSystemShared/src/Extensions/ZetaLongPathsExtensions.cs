@@ -1,5 +1,6 @@
 using System;
 using EvriLix.FileSystem.Shared.Structure;
+using File = EvriLix.FileSystem.Shared.Structure.File;
 using ZetaLongPaths;
 
 namespace EvriLix.FileSystem.Shared.Extensions

@@ -67,7 +67,7 @@ namespace EvriLix.FileSystem.Shared.Structure
         {
             return string.IsNullOrEmpty(parentPath) ||
                    path.EqualsIgnoringCaseInvariantCulture(rootPath) ||
-                   !path.StartsWithIgnoringCase(rootPath);
+                   !path.StartsWithNoCase(rootPath);
         }
 
         private static FileStructureItem CreateFileStructureItem(string path, FileStructureItem parentItem, bool isFolder)

@@ -10,7 +10,7 @@ namespace EvriLix.Core.Extensions
     /// </summary>
     public static class Guard
     {
-        public static void NotNull(object value, string name)
+        public static void NotNull(this object value, string name)
         {
             if (value == null)
             {

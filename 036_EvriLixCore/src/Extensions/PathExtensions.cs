@@ -126,7 +126,7 @@ namespace EvriLix.Core.Extensions
 
                 // Deletion is handed to TaskRunner; the result reflects only whether creation
                 // succeeded.
-                TaskRunner.Run(IO.DeleteDirectory,
+                Functional.TaskRunner.Run(IO.DeleteDirectory,
                      tempDirName,
                      false,
                      CancellationToken.None);

@@ -6,6 +6,7 @@ namespace EvriLix.Data.Enums
     public enum CloudItemType
     {
         File,
-        Directory
+        Directory,
+        Folder = Directory
     }
 }

@@ -44,6 +44,16 @@ namespace EvriLix.Data.Enums
         /// Separate from TooLarge; the two serialize to different names.
         /// </summary>
         [EnumMember(Value = "File Too Large")]
-        FileTooLarge
+        FileTooLarge,
+
+        // The statuses that the file index (part 006) gives its items.
+        Unknown,
+        Local,
+        New,
+        Pending,
+        Updated,
+        Uploaded,
+        Error,
+        Failed
     }
 }

@@ -11,5 +11,11 @@ public enum FileSystemOperationCollisionDecisionAction
 	Skip,
 	Abort,
 	Merge,
-	Decide
+	Decide,
+	None,
+	Manual,
+	Cancel,
+	KeepBoth,
+	Replace,
+	ProceedWithExisting
 }

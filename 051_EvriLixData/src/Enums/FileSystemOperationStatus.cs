@@ -11,5 +11,8 @@ public enum FileSystemOperationStatus
 	Execution,
 	Completed,
 	Cancelled,
-	Failed
+	Failed,
+	Preparing,
+	InProgress,
+	Processing
 }

@@ -14,5 +14,20 @@ public enum FileSystemOperationType
 	SafeDelete,
 	None,
 	Cloud,
-	MoveWithoutSafeDelete
+	MoveWithoutSafeDelete,
+	Share,
+	Skip,
+	Unfollow,
+
+	// The names that the file-system operations (part 009) read the same values under.
+	Move = MoveAsCopyDelete,
+	MoveAndOverwrite = MoveWithoutSafeDelete,
+	MOVING = MoveAsCopyDelete,
+	SERVERSIDEMOVING = MoveWithoutSafeDelete,
+	COPYING = Copy,
+	CREATING = Create,
+	RENAMING = Rename,
+	DELETING = Delete,
+	PERMANENTDELETING = SafeDelete,
+	UNFOLLOWING = Unfollow
 }

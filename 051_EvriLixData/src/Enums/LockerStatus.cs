@@ -15,5 +15,8 @@ public enum LockerStatus
 	NotFound,
 	WaitingForSync,
 	Mixed,
-	FixingChecksum
+	FixingChecksum,
+	Pending,
+	UpToDate,
+	Error
 }

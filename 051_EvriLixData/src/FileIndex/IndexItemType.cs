@@ -6,6 +6,7 @@ namespace EvriLix.Data.FileIndex
     public enum IndexItemType
     {
         File = 0,
-        Directory = 1
+        Directory = 1,
+        Folder = Directory
     }
 }

@@ -4,6 +4,7 @@ using EvriLix.FileIndex.Models;
 using EvriLix.FileIndex.Abstract.Internal;
 
 using Alphaleonis.Win32.Filesystem;
+using File = Alphaleonis.Win32.Filesystem.File;
 
 namespace EvriLix.FileIndex.Internal.Cache
 {

@@ -10,6 +10,7 @@ using EvriLix.SystemBase;
 using EvriLix.SystemBase.Abstract;
 using EvriLix.SystemBase.Data;
 using FileInfo = EvriLix.SystemBase.Data.FileInfo;
+using DirectoryInfo = EvriLix.SystemBase.Data.DirectoryInfo;
 
 namespace EvriLix.FileIndex.Internal.FileSystem {
     /// <summary>

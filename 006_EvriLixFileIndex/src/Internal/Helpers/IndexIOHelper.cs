@@ -5,6 +5,8 @@ using EvriLix.SystemBase.Abstract;
 using System;
 using System.Runtime.CompilerServices;
 using EvriLix.SystemBase.Data;
+using DirectoryInfo = EvriLix.SystemBase.Data.DirectoryInfo;
+using FileInfo = EvriLix.SystemBase.Data.FileInfo;
 using Path = Alphaleonis.Win32.Filesystem.Path;
 using static EvriLix.SystemBase.IO;
 

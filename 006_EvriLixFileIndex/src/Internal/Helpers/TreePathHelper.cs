@@ -67,7 +67,7 @@ namespace EvriLix.FileIndex.Internal.Helpers {
             // Appending '\\' to both sides makes "a\\b" match "a" but not "ab", and an equal path
             // also matches.
             foreach (var p in paths) {
-                if (patternToMatch.StartsWithIgnoringCase(p + '\\')) {
+                if (patternToMatch.StartsWithNoCase(p + '\\')) {
                     return p;
                 }
             }

@@ -1,4 +1,5 @@
 using EvriLix.FileSystem.Shared.Structure;
+using File = EvriLix.FileSystem.Shared.Structure.File;
 using EvriLix.SystemBase;
 using EvriLix.SystemBase.Utils;
 using System;

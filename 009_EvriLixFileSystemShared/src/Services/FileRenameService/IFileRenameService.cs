@@ -1,5 +1,6 @@
 using System.Threading.Tasks;
 using EvriLix.FileSystem.Shared.Structure;
+using File = EvriLix.FileSystem.Shared.Structure.File;
 
 namespace EvriLix.FileSystem.Shared.Services.FileRenameService;
 

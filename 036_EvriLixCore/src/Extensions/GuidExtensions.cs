@@ -1,0 +1,11 @@
+using System;
+
+namespace EvriLix.Core.Extensions
+{
+    public static class GuidExtensions
+    {
+        public static bool IsEmpty(this Guid value) => value == Guid.Empty;
+
+        public static bool IsNullOrEmpty<T>(this T[] array) => array == null || array.Length == 0;
+    }
+}
