@@ -17,7 +17,7 @@ public class ExceptionsModule : Module
         // every error with T as its source.
         builder.RegisterGeneric(typeof(ExceptionHandler<>))
             .As(typeof(IExceptionHandler<>));
-        builder.RegisterType<ExceptionHandler>().As<IExceptionHandler>();
+        builder.RegisterType<ExceptionHandler>().As<IExceptionHandler, Shared.Contracts.Exceptions.IExceptionHandler>();
 
         RegisterInternal(builder);
     }
