@@ -26,7 +26,7 @@ internal class ConnectionStateRelay :
     public ConnectionStateRelay(
         IRalveRiaSessionManager sessionManager,
         IConnectivityManager connectivityManager,
-        IExceptionHandler<ConnectionStateRelay> exceptionHandler,
+        EvriLix.Shared.Contracts.IExceptionHandler<ConnectionStateRelay> exceptionHandler,
         ILogger<ConnectionStateRelay> logger)
     {
         _sessionManager = sessionManager;

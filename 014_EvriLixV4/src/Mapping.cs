@@ -5,6 +5,7 @@ using EvriLix.Shared.Contracts;
 using EvriLix.Shared.Data;
 using ralveria;
 using ContentHash = EvriLix.Shared.Data.ContentHash;
+using DeletedNode = EvriLix.Shared.Data.DeletedNode;
 using Node = EvriLix.Shared.Data.Node;
 using NodeReference = EvriLix.Shared.Data.NodeReference;
 using NodeType = EvriLix.Shared.Data.NodeType;

@@ -8,6 +8,7 @@ using EvriLix.Shared.Core;
 using EvriLix.Shared.Data;
 
 using R3;
+using Unit = R3.Unit;
 
 namespace EvriLix.V4;
 
@@ -140,7 +141,7 @@ public class RalveRiaEventReceiver : IRalveRiaEventReceiver, IRalveRiaChangesSou
 
             default:
                 // Any code not listed, including new ones, is escalated as an error.
-                _exceptionHandler.HandleAsError(exception, "RalveRia exception received through notification.", isGeneric: true);
+                _exceptionHandler.HandleAsError(exception, "RalveRia exception received through notification.");
                 break;
         }
     }
@@ -167,7 +168,7 @@ public class RalveRiaEventReceiver : IRalveRiaEventReceiver, IRalveRiaChangesSou
         }
         catch (Exception e)
         {
-            _exceptionHandler.HandleAsError(e, "Failed to handle ralveria unauthorized callback", isGeneric: true);
+            _exceptionHandler.HandleAsError(e, "Failed to handle ralveria unauthorized callback");
         }
     }
 }

@@ -7,6 +7,8 @@ using EvriLix.Shared.Data;
 using ralveria;
 using Melranex.SecureData;
 using R3;
+using ShareLinkUnlockResult = EvriLix.Shared.Data.ShareLinkUnlockResult;
+using UnlockResult = EvriLix.Shared.Data.UnlockResult;
 
 namespace EvriLix.V4;
 
