@@ -19,7 +19,7 @@ namespace EvriLix.V4;
 /// <summary>
 /// Two-way conversions between core types and shared app types. Enum mappings throw
 /// ArgumentOutOfRangeException on values they do not know; the one exception is ToErrorCode, which
-/// falls back to Undefined.
+/// falls back to Unknown.
 /// </summary>
 internal static class Mapping
 {
@@ -34,42 +34,42 @@ internal static class Mapping
         };
 
     /// <summary>
-    /// Any core error code not listed here becomes Undefined instead of throwing, so an unfamiliar
+    /// Any core error code not listed here becomes Unknown instead of throwing, so an unfamiliar
     /// error still arrives as an exception.
     /// </summary>
     public static RalveRiaErrorCode ToErrorCode(this ErrorCode errorCode) =>
         errorCode switch
         {
-            ErrorCode.InvalidArgument => RalveRiaErrorCode.InvalidArgument,
-            ErrorCode.InvalidCredentials => RalveRiaErrorCode.InvalidCredentials,
-            ErrorCode.InvalidSession => RalveRiaErrorCode.InvalidSession,
-            ErrorCode.Conflict => RalveRiaErrorCode.Conflict,
-            ErrorCode.NotFound => RalveRiaErrorCode.NotFound,
-            ErrorCode.OutOfQuota => RalveRiaErrorCode.OutOfQuota,
-            ErrorCode.Forbidden => RalveRiaErrorCode.Forbidden,
-            ErrorCode.Duplicate => RalveRiaErrorCode.Duplicate,
+            ErrorCode.InternalError => RalveRiaErrorCode.InternalError,
+            ErrorCode.PlatformError => RalveRiaErrorCode.PlatformError,
+            ErrorCode.ConstraintViolation => RalveRiaErrorCode.ConstraintViolation,
+            ErrorCode.OperationCancelled => RalveRiaErrorCode.OperationCancelled,
+            ErrorCode.NotImplemented => RalveRiaErrorCode.NotImplemented,
+            ErrorCode.ConnectionFailure => RalveRiaErrorCode.ConnectionFailure,
             ErrorCode.Timeout => RalveRiaErrorCode.Timeout,
-            ErrorCode.Network => RalveRiaErrorCode.Network,
-            ErrorCode.ConnectionIssue => RalveRiaErrorCode.ConnectionIssue,
-            ErrorCode.UnsyncedChanges => RalveRiaErrorCode.UnsyncedChanges,
-            ErrorCode.UnexpectedDeletion => RalveRiaErrorCode.UnexpectedDeletion,
-            ErrorCode.InvalidLock => RalveRiaErrorCode.InvalidLock,
-            ErrorCode.FsOpenFailed => RalveRiaErrorCode.FsOpenFailed,
-            ErrorCode.FsReadFailed => RalveRiaErrorCode.FsReadFailed,
-            ErrorCode.FsWriteFailed => RalveRiaErrorCode.FsWriteFailed,
-            ErrorCode.FsPermissionDenied => RalveRiaErrorCode.FsPermissionDenied,
-            ErrorCode.FsTimeout => RalveRiaErrorCode.FsTimeout,
-            ErrorCode.FsKeyLocked => RalveRiaErrorCode.FsKeyLocked,
-            ErrorCode.InvalidJournalId => RalveRiaErrorCode.InvalidJournalId,
-            ErrorCode.InvalidNodeId => RalveRiaErrorCode.InvalidNodeId,
-            ErrorCode.InvalidPageId => RalveRiaErrorCode.InvalidPageId,
-            ErrorCode.InvalidNodeReference => RalveRiaErrorCode.InvalidNodeReference,
-            ErrorCode.InvalidPath => RalveRiaErrorCode.InvalidPath,
-            ErrorCode.JournalNotEmpty => RalveRiaErrorCode.JournalNotEmpty,
-            ErrorCode.Unknown => RalveRiaErrorCode.Unknown,
-            ErrorCode.NonExisting => RalveRiaErrorCode.NonExisting,
-            ErrorCode.ProviderError => RalveRiaErrorCode.ProviderError,
-            _ => RalveRiaErrorCode.Undefined,
+            ErrorCode.QuotaExceeded => RalveRiaErrorCode.QuotaExceeded,
+            ErrorCode.Unauthorized => RalveRiaErrorCode.Unauthorized,
+            ErrorCode.DataReaderSizeExceeded => RalveRiaErrorCode.DataReaderSizeExceeded,
+            ErrorCode.NameConflict => RalveRiaErrorCode.NameConflict,
+            ErrorCode.MissingPermissions => RalveRiaErrorCode.MissingPermissions,
+            ErrorCode.ActionOverwritten => RalveRiaErrorCode.ActionOverwritten,
+            ErrorCode.UnsynchronizedLocalState => RalveRiaErrorCode.UnsynchronizedLocalState,
+            ErrorCode.UntrustedEntry => RalveRiaErrorCode.UntrustedEntry,
+            ErrorCode.JournalBusy => RalveRiaErrorCode.JournalBusy,
+            ErrorCode.NodeChanged => RalveRiaErrorCode.NodeChanged,
+            ErrorCode.UnreachableAncestor => RalveRiaErrorCode.UnreachableAncestor,
+            ErrorCode.ServiceTemporarilyUnavailable => RalveRiaErrorCode.ServiceTemporarilyUnavailable,
+            ErrorCode.ClockSkew => RalveRiaErrorCode.ClockSkew,
+            ErrorCode.MissingThumbnail => RalveRiaErrorCode.MissingThumbnail,
+            ErrorCode.ChecksumMismatch => RalveRiaErrorCode.ChecksumMismatch,
+            ErrorCode.InvalidDownloadTag => RalveRiaErrorCode.InvalidDownloadTag,
+            ErrorCode.LostJournalAccess => RalveRiaErrorCode.LostJournalAccess,
+            ErrorCode.DeviceRegistrationNeeded => RalveRiaErrorCode.DeviceRegistrationNeeded,
+            ErrorCode.ShareLinkExpired => RalveRiaErrorCode.ShareLinkExpired,
+            ErrorCode.DropLinkExpired => RalveRiaErrorCode.DropLinkExpired,
+            ErrorCode.UploadRetryNeeded => RalveRiaErrorCode.UploadRetryNeeded,
+            ErrorCode.ThumbnailUpdateNotSupported => RalveRiaErrorCode.ThumbnailUpdateNotSupported,
+            _ => RalveRiaErrorCode.Unknown,
         };
 
     /// <summary>
@@ -115,7 +115,7 @@ internal static class Mapping
         };
 
     /// <summary>
-    /// The levels are shifted on purpose: core Trace maps to Debug and core Critical maps to Error.
+    /// The levels are shifted on purpose: core Trace maps to Debug and core Fatal maps to Error.
     /// Any level not listed maps to Critical.
     /// </summary>
     public static Microsoft.Extensions.Logging.LogLevel ToLogLevel(this LoggerLevel loggerLevel) =>
@@ -124,7 +124,7 @@ internal static class Mapping
             LoggerLevel.Trace => Microsoft.Extensions.Logging.LogLevel.Debug,
             LoggerLevel.Info => Microsoft.Extensions.Logging.LogLevel.Information,
             LoggerLevel.Warning => Microsoft.Extensions.Logging.LogLevel.Warning,
-            LoggerLevel.Critical => Microsoft.Extensions.Logging.LogLevel.Error,
+            LoggerLevel.Fatal => Microsoft.Extensions.Logging.LogLevel.Error,
             _ => Microsoft.Extensions.Logging.LogLevel.Critical,
         };
 
@@ -199,10 +199,10 @@ internal static class Mapping
 
     /// <summary>
     /// The message is the only thing kept; the exception type is lost, and the result always uses
-    /// ErrorCode.Unknown.
+    /// ErrorCode.InternalError.
     /// </summary>
     public static ralveria.Error ToError(this Exception exception) =>
-        new(exception.Message, ErrorCode.Unknown);
+        new(exception.Message, ErrorCode.InternalError);
 
     public static ralveria.DeletionType ToNlDeletionType(this Shared.Data.DeletionType deletionType) =>
         deletionType switch
@@ -256,8 +256,8 @@ internal static class Mapping
     public static Shared.Data.HashType ToHashType(this ralveria.HashType hashType) =>
         hashType switch
         {
-            ralveria.HashType.Sha256 => Shared.Data.HashType.Sha256,
-            ralveria.HashType.NlId256 => Shared.Data.HashType.NlId256,
+            ralveria.HashType.Sha1 => Shared.Data.HashType.Sha1,
+            ralveria.HashType.Blake2b256 => Shared.Data.HashType.Blake2b256,
             _ => throw new ArgumentOutOfRangeException(nameof(hashType), hashType, message: null),
         };
 
@@ -272,8 +272,8 @@ internal static class Mapping
         this Shared.Data.ConflictResolutionStrategy conflictResolutionStrategy) =>
         conflictResolutionStrategy switch
         {
-            Shared.Data.ConflictResolutionStrategy.Skip => ralveria.ConflictResolutionStrategy.Skip,
-            Shared.Data.ConflictResolutionStrategy.Replace => ralveria.ConflictResolutionStrategy.Replace,
+            Shared.Data.ConflictResolutionStrategy.None => ralveria.ConflictResolutionStrategy.None,
+            Shared.Data.ConflictResolutionStrategy.KeepBoth => ralveria.ConflictResolutionStrategy.KeepBoth,
             _ => throw new ArgumentOutOfRangeException(nameof(conflictResolutionStrategy), conflictResolutionStrategy, message: null),
         };
 
@@ -304,32 +304,32 @@ internal static class Mapping
     public static Shared.Data.Permissions ToPermissions(this ralveria.Permissions permissions) =>
         permissions switch
         {
-            ralveria.Permissions.Read => Shared.Data.Permissions.Read,
-            ralveria.Permissions.ReadWrite => Shared.Data.Permissions.ReadWrite,
-            ralveria.Permissions.ReadWriteDelete => Shared.Data.Permissions.ReadWriteDelete,
-            ralveria.Permissions.ReadWriteShare => Shared.Data.Permissions.ReadWriteShare,
-            ralveria.Permissions.ReadWriteShareDelete => Shared.Data.Permissions.ReadWriteShareDelete,
+            ralveria.Permissions.None => Shared.Data.Permissions.None,
+            ralveria.Permissions.Owner => Shared.Data.Permissions.Owner,
+            ralveria.Permissions.Editor => Shared.Data.Permissions.Editor,
+            ralveria.Permissions.Viewer => Shared.Data.Permissions.Viewer,
+            ralveria.Permissions.Dropper => Shared.Data.Permissions.Dropper,
             _ => throw new ArgumentOutOfRangeException(nameof(permissions), permissions, message: null),
         };
 
     public static Shared.Data.AccessType ToAccessType(this ralveria.AccessType accessType) =>
         accessType switch
         {
-            ralveria.AccessType.Owner => Shared.Data.AccessType.Owner,
-            ralveria.AccessType.UserLink => Shared.Data.AccessType.UserLink,
+            ralveria.AccessType.User => Shared.Data.AccessType.User,
+            ralveria.AccessType.RootShareLink => Shared.Data.AccessType.RootShareLink,
             ralveria.AccessType.ShareLink => Shared.Data.AccessType.ShareLink,
-            ralveria.AccessType.Mount => Shared.Data.AccessType.Mount,
+            ralveria.AccessType.DropLink => Shared.Data.AccessType.DropLink,
             _ => throw new ArgumentOutOfRangeException(nameof(accessType), accessType, message: null),
         };
 
     public static ralveria.Permissions ToNlPermissions(this Shared.Data.Permissions permissions) =>
         permissions switch
         {
-            Shared.Data.Permissions.Read => ralveria.Permissions.Read,
-            Shared.Data.Permissions.ReadWrite => ralveria.Permissions.ReadWrite,
-            Shared.Data.Permissions.ReadWriteDelete => ralveria.Permissions.ReadWriteDelete,
-            Shared.Data.Permissions.ReadWriteShare => ralveria.Permissions.ReadWriteShare,
-            Shared.Data.Permissions.ReadWriteShareDelete => ralveria.Permissions.ReadWriteShareDelete,
+            Shared.Data.Permissions.None => ralveria.Permissions.None,
+            Shared.Data.Permissions.Owner => ralveria.Permissions.Owner,
+            Shared.Data.Permissions.Editor => ralveria.Permissions.Editor,
+            Shared.Data.Permissions.Viewer => ralveria.Permissions.Viewer,
+            Shared.Data.Permissions.Dropper => ralveria.Permissions.Dropper,
             _ => throw new ArgumentOutOfRangeException(nameof(permissions), permissions, message: null),
         };
 
@@ -355,8 +355,8 @@ internal static class Mapping
     public static Shared.Data.Protection ToProtection(this ralveria.Protection protection) =>
         protection switch
         {
-            ralveria.Protection.None => Shared.Data.Protection.None,
-            ralveria.Protection.Password => Shared.Data.Protection.Password,
+            ralveria.Protection.Secret => Shared.Data.Protection.Secret,
+            ralveria.Protection.SecretAndPassword => Shared.Data.Protection.SecretAndPassword,
             _ => throw new ArgumentOutOfRangeException(nameof(protection), protection, message: null),
         };
 
@@ -369,13 +369,13 @@ internal static class Mapping
     public static Shared.Data.MigrationState ToMigrationState(this ralveria.MigrationState migrationState) =>
         migrationState switch
         {
-            ralveria.MigrationState.NeedsCompaction => Shared.Data.MigrationState.NeedsCompaction,
-            ralveria.MigrationState.RequiresUpgrade => Shared.Data.MigrationState.RequiresUpgrade,
-            ralveria.MigrationState.Compacting => Shared.Data.MigrationState.Compacting,
-            ralveria.MigrationState.RegeneratingThumbnails => Shared.Data.MigrationState.RegeneratingThumbnails,
-            ralveria.MigrationState.AssigningNaturalIds => Shared.Data.MigrationState.AssigningNaturalIds,
-            ralveria.MigrationState.EncryptingShareLinks => Shared.Data.MigrationState.EncryptingShareLinks,
-            ralveria.MigrationState.Completed => Shared.Data.MigrationState.Completed,
+            ralveria.MigrationState.Unqualified => Shared.Data.MigrationState.Unqualified,
+            ralveria.MigrationState.Qualified => Shared.Data.MigrationState.Qualified,
+            ralveria.MigrationState.Migrated => Shared.Data.MigrationState.Migrated,
+            ralveria.MigrationState.Skipped => Shared.Data.MigrationState.Skipped,
+            ralveria.MigrationState.RetryNeeded => Shared.Data.MigrationState.RetryNeeded,
+            ralveria.MigrationState.VersionTooLowBeforeMigration => Shared.Data.MigrationState.VersionTooLowBeforeMigration,
+            ralveria.MigrationState.VersionTooLowAfterMigration => Shared.Data.MigrationState.VersionTooLowAfterMigration,
             _ => throw new ArgumentOutOfRangeException(nameof(migrationState), migrationState, message: null),
         };
 }

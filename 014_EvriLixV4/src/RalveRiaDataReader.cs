@@ -19,7 +19,7 @@ public sealed class RalveRiaDataReader(System.IO.Stream stream) : DataReader, ID
     private const int MAX_BUFFER_SIZE = 20 * 1024 * 1024;
 
     // bucket size based on the cpu count
-    private static readonly int _maxBucketSize = (int)(Environment.ProcessorCount * 1.5);
+    private static readonly int _maxBucketSize = (int)(System.Environment.ProcessorCount * 1.5);
 
     /// <summary>
     /// This pool is shared by every reader. Any array larger than MAX_BUFFER_SIZE is allocated

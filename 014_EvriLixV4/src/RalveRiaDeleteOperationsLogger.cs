@@ -40,7 +40,7 @@ public class RalveRiaDeleteOperationsLogger : IRalveRiaDeleteOperations
             RalveRiaOp.DeleteNode,
             nodeReference.JournalId,
             nodeReference.Sequence,
-            details2: (long)deletionType);
+            extra: (long)deletionType);
 
         return _target.DeleteNode(nodeReference, deletionType, cancellationToken);
     }
@@ -71,7 +71,7 @@ public class RalveRiaDeleteOperationsLogger : IRalveRiaDeleteOperations
             RalveRiaOp.RestoreNode,
             nodeReference.JournalId,
             nodeReference.Sequence,
-            details2: (long)resolutionStrategy);
+            extra: (long)resolutionStrategy);
 
         return _target.RestoreNode(nodeReference, resolutionStrategy, cancellationToken);
     }

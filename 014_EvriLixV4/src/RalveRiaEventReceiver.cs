@@ -55,7 +55,7 @@ public class RalveRiaEventReceiver : IRalveRiaEventReceiver, IRalveRiaChangesSou
             .DistinctUntilChanged()
             .SelectAwait(
                 async (isUpdating, ct) => await appStateManager
-                        .ChangeSyncState(SyncState.UpdatingStorage, isUpdating)
+                        .ChangeSyncState(SyncState.CacheUpdating, isUpdating)
                         .ConfigureAwait(false),
                 AwaitOperation.Sequential,
                 configureAwait: false)

@@ -27,9 +27,9 @@ internal static class RalveRiaExceptionFactory
                     StringComparison.Ordinal)
                     ? new NameTooLongException(error.Message)
                     : new ConstraintViolationException(error.Message),
-            RalveRiaErrorCode.OperationCanceled =>
+            RalveRiaErrorCode.OperationCancelled =>
                 new RalveRiaOperationCanceledException(error.Message),
-            RalveRiaErrorCode.ConnectionFailed =>
+            RalveRiaErrorCode.ConnectionFailure =>
                 new ConnectionFailureException(error.Message),
             RalveRiaErrorCode.Timeout =>
                 new RalveRiaTimeoutException(error.Message),
@@ -85,8 +85,8 @@ internal static class RalveRiaExceptionFactory
                 new ThumbnailUpdateNotSupportedException(error.Message),
 
             // LEAVE THIS TO THE END: Use UnknownRalveRiaException only for unknown exceptions (errors)
-            RalveRiaErrorCode.UnknownError =>
-                new UnknownRalveRiaException(error.Message, RalveRiaErrorCode.UnknownError),
+            RalveRiaErrorCode.Unknown =>
+                new UnknownRalveRiaException(error.Message, RalveRiaErrorCode.Unknown),
             _ =>
                 throw new NotImplementedException("Received unknown error code from RalveRia.")
         };

@@ -32,7 +32,7 @@ internal class RalveRiaJournalNodeOperations(
             Progress = progressListener.Progress,
             Operation = async () => await WithTokenRefresh(async () =>
             {
-                await syncBarrier.CheckAsync(SyncBarrierPoint.AddNodeStart, cancellationToken).ConfigureAwait(false);
+                await syncBarrier.CheckAsync(SyncBarrierPoint.BeforeRalveRiaAddNode, cancellationToken).ConfigureAwait(false);
 
                 RalveRiaDataReader? contentReader = null;
                 try
@@ -61,7 +61,7 @@ internal class RalveRiaJournalNodeOperations(
 
                     // The end barrier runs only after the node has been mapped, so a hold at this
                     // point sees the add as already committed in the engine.
-                    await syncBarrier.CheckAsync(SyncBarrierPoint.AddNodeEnd, cancellationToken).ConfigureAwait(false);
+                    await syncBarrier.CheckAsync(SyncBarrierPoint.AfterRalveRiaAddNode, cancellationToken).ConfigureAwait(false);
 
                     return node;
                 }
@@ -87,7 +87,7 @@ internal class RalveRiaJournalNodeOperations(
             Progress = progressListener.Progress,
             Operation = async () => await WithTokenRefresh(async () =>
             {
-                await syncBarrier.CheckAsync(SyncBarrierPoint.UpdateNodeStart, cancellationToken).ConfigureAwait(false);
+                await syncBarrier.CheckAsync(SyncBarrierPoint.BeforeRalveRiaUpdateNode, cancellationToken).ConfigureAwait(false);
 
                 RalveRiaDataReader? contentReader = null;
                 try
@@ -112,7 +112,7 @@ internal class RalveRiaJournalNodeOperations(
 
                     var node = Mapping.ToNode(updatedNode.GetValue(), journalInfo);
 
-                    await syncBarrier.CheckAsync(SyncBarrierPoint.UpdateNodeEnd, cancellationToken).ConfigureAwait(false);
+                    await syncBarrier.CheckAsync(SyncBarrierPoint.AfterRalveRiaUpdateNode, cancellationToken).ConfigureAwait(false);
 
                     return node;
                 }
@@ -252,14 +252,14 @@ internal class RalveRiaJournalNodeOperations(
                 var traced = tracedResult.GetValue();
                 // An undetermined resolution means the engine could not decide offline, so it is
                 // raised as a connectivity error instead of being returned as a result.
-                if (traced?.Resolution is ralveria.TraceResolution.Undetermined)
+                if (traced?.Resolution is ralveria.TraceResolution.ConnectivityRequired)
                 {
                     throw new ConnectivityRequiredException(
                         $"TraceNode requires network connectivity (journal={journalId}, node={nodeId})");
                 }
 
                 // When the engine returns no trace, the null resolution falls through to the
-                // default arm and is reported as JournalAccessible.
+                // default arm and is reported as InPlace.
                 var resolution = MapTraceResolution(traced?.Resolution);
                 var node = traced?.Node is { } nlNode ? Mapping.ToNode(nlNode, journalInfo) : null;
 
@@ -269,21 +269,20 @@ internal class RalveRiaJournalNodeOperations(
     }
 
     /// <summary>
-    /// Unknown or null engine values map to JournalAccessible; the engine's Repository names become
-    /// Journal names on this side.
+    /// Unknown or null engine values map to InPlace.
     /// </summary>
     static TraceResolution MapTraceResolution(ralveria.TraceResolution? resolution) => resolution switch
     {
-        ralveria.TraceResolution.Accessible => TraceResolution.Accessible,
-        ralveria.TraceResolution.Deleted => TraceResolution.Deleted,
-        ralveria.TraceResolution.Inaccessible => TraceResolution.Inaccessible,
-        ralveria.TraceResolution.Replaced => TraceResolution.Replaced,
-        ralveria.TraceResolution.Gone => TraceResolution.Gone,
-        ralveria.TraceResolution.RepositoryMissing => TraceResolution.JournalMissing,
-        ralveria.TraceResolution.RepositoryAccessible => TraceResolution.JournalAccessible,
-        ralveria.TraceResolution.Current => TraceResolution.Current,
-        ralveria.TraceResolution.Undetermined => TraceResolution.Undetermined,
-        _ => TraceResolution.JournalAccessible,
+        ralveria.TraceResolution.InPlace => TraceResolution.InPlace,
+        ralveria.TraceResolution.SoftDeleted => TraceResolution.SoftDeleted,
+        ralveria.TraceResolution.HardDeleted => TraceResolution.HardDeleted,
+        ralveria.TraceResolution.Moved => TraceResolution.Moved,
+        ralveria.TraceResolution.Mounted => TraceResolution.Mounted,
+        ralveria.TraceResolution.Restored => TraceResolution.Restored,
+        ralveria.TraceResolution.LostAccess => TraceResolution.LostAccess,
+        ralveria.TraceResolution.NotFound => TraceResolution.NotFound,
+        ralveria.TraceResolution.ConnectivityRequired => TraceResolution.ConnectivityRequired,
+        _ => TraceResolution.InPlace,
     };
 
     public Task<Node[]> GetNodeAncestorsRaw(Guid journalId, Guid nodeId)
@@ -306,7 +305,7 @@ internal class RalveRiaJournalNodeOperations(
         {
             // The barrier is checked before the transaction is created, so a cancellation during
             // the barrier wait never starts a refresh.
-            await syncBarrier.CheckAsync(SyncBarrierPoint.ForceRefreshLocalStateStart, cancellationToken).ConfigureAwait(false);
+            await syncBarrier.CheckAsync(SyncBarrierPoint.BeforeRalveRiaForceRefresh, cancellationToken).ConfigureAwait(false);
 
             var nlTransaction = ralveria.Journal.ForceRefreshLocalState();
 

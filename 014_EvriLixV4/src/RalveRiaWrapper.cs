@@ -22,11 +22,11 @@ internal abstract class RalveRiaWrapper
 
     protected static ralveria.Environment GetEnvironment()
     {
-        // QA is used only when IsDebug is set and the override is not "Production". Otherwise it
+        // QA (the core's Staging) is used only when IsDebug is set and the override is not "Production". Otherwise it
         // is always Production.
         return EvriLix.Shared.Default.IsDebug &&
                 EvriLix.Shared.Default.ConfigOverrides.CoreEnvironment != "Production"
-                ? ralveria.Environment.Qa
+                ? ralveria.Environment.Staging
                 : ralveria.Environment.Production;
     }
 

@@ -35,6 +35,23 @@ public enum RalveRiaErrorCode
   PlatformError,
   UploadRetryNeeded,
   ThumbnailUpdateNotSupported,
+  // Background error codes that EvriLix.V4.RalveRiaEventReceiver sorts (another version of the core).
+  BlobNotReady,
+  BlobIntegrityCheckFailed,
+  BlobNotFound,
+  RefreshFailed,
+  RefreshTokenNotYetUsable,
+  WebSocketFailed,
+  InvalidToken,
+  JournalKeychainUnreachable,
+  InsufficientStorage,
+  CacheObjectNotFound,
+  OrdinalNotFound,
+  RefreshTokenExpired,
+  Operational,
+  ApiError,
+  Conflict,
+  BackendError,
   /// <summary>
   /// Pinned to int.MaxValue so it stays clear of the sequential codes as new members are added.
   /// </summary>

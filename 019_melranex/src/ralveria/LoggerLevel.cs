@@ -12,7 +12,6 @@ namespace ralveria
 		Warning,
 		Error,
 		Fatal,
-		Off,
-		Critical
+		Off
 	}
 }

@@ -6,11 +6,12 @@ namespace ralveria
 /// <summary>
 /// A running operation of the core that reports progress (from 0 to 1) until its result arrives.
 /// </summary>
-public abstract class Transaction
+public abstract class Transaction : IDisposable
 {
     public abstract Task<Result<object>> Result();
     public abstract void Cancel();
     public abstract void AttachProgressListener(ProgressListener listener);
+    public abstract void Dispose();
     /// <summary>
     /// Passes each progress value, then a failed result if the transaction fails, to onProgress until disposed.
     /// </summary>

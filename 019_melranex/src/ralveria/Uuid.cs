@@ -6,7 +6,7 @@ namespace ralveria
 /// A 128-bit id as the core holds it: two 64-bit halves (see EvriLix.V4.Mapping.ToGuid/ToUuid).
 /// </summary>
 [Serializable]
-public struct Uuid
+public class Uuid
 {
     private long _low;
     private long _high;

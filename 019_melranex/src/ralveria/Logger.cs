@@ -1,0 +1,11 @@
+namespace ralveria
+{
+/// <summary>
+/// The core's logging: the core writes its log through the sink it is given, from the given level up.
+/// </summary>
+public abstract class Logger
+{
+    public static Result<object> Initialize(LoggerSink sink, LoggerLevel minLevel) => NativeCore.InitializeLogger(sink, minLevel);
+    public static Result<object> Shutdown() => NativeCore.ShutdownLogger();
+}
+}
