@@ -1,7 +1,7 @@
 namespace EvriLix.Core.Analytics
 {
     /// <summary>
-    /// A file gathered for analytics: its path and size. Files always have IsFile set to true.
+    /// Files always have IsFile set to true.
     /// </summary>
     public class AnalyticsFile : AnalyticsFileStructureItem
     {
