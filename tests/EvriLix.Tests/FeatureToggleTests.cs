@@ -1,4 +1,12 @@
+using System;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using EvriLix.FeatureToggle;
 using EvriLix.FeatureToggle.Models;
+using EvriLix.Services;
+using FeatureConfig;
+using FeatureConfig.Abstractions;
 using Newtonsoft.Json;
 using Xunit;
 
@@ -17,5 +25,30 @@ public class FeatureToggleTests
         Assert.Contains("\"Availability\":\"5-20\"", JsonConvert.SerializeObject(data));
         Assert.Null(JsonConvert.DeserializeObject<AdditionalData>("{\"Availability\":null}").Availability);
         Assert.ThrowsAny<System.Exception>(() => JsonConvert.DeserializeObject<AdditionalData>("{\"Availability\":\"five-20\"}"));
+    }
+
+    private sealed class OneFileProvider : IFileProvider
+    {
+        private const string Json = """
+            { "Version": 1, "Configs": [
+              { "Feature": "CloudShare", "Type": "bool", "Settings": [ { "Value": true, "Weight": 1 } ] },
+              { "Feature": "WindowsHello", "Type": "bool", "Settings": [ { "Value": false, "Weight": 1 } ] } ] }
+            """;
+
+        public Task<byte[]> GetAsync(string fileName, CancellationToken ct) =>
+            Task.FromResult(Encoding.UTF8.GetBytes(fileName.EndsWith(".json") ? Json : "1"));
+    }
+
+    [Fact]
+    public async Task FeatureSwitchesAreReadFromTheFeatureConfigUnderTheFeatureName()
+    {
+        var config = new FeatureConfigFactoryBuilder().WithFileProvider(new OneFileProvider())
+            .WithAppEnvironment("default", Version.Parse("1.0")).Build().Create("EvriLix_PROD");
+        await config.Synchronize();
+        var toggles = new FeatureToggleService(new EvriLixFeatureConfig(config));
+
+        Assert.True(await toggles.IsCloudShareEnabled());
+        Assert.False(await toggles.IsWindowsHelloEnabled());
+        Assert.False(await toggles.IsCloudToLocalConvertEnabled());
     }
 }

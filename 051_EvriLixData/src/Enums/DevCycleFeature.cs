@@ -9,38 +9,38 @@ namespace EvriLix.Data.Enums
     public enum DevCycleFeature
     {
         [Description("force-update")]
-        ForceUpdate,
+        UpdateDevCycleMandatoryShowAppEnabled,
         [Description("local-locker-convert")]
-        LocalLockerConvert,
+        ServerConvertLocalToCloudLockerEnabled,
         [Description("cloud-locker-convert")]
-        CloudLockerConvert,
+        ServerConvertCloudToLocalLockerEnabled,
         [Description("cloud-locker-share")]
-        CloudLockerShare,
+        ServerCloudToCloudShareEnabled,
         [Description("b2b-to-b2c-share")]
-        B2BToB2CShare,
+        ServerCloudToCloudB2BShareEnabled,
         [Description("locker-version-migration")]
-        LockerVersionMigration,
+        ServerCloudVersionUpgradeFeature,
         [Description("windows-hello")]
-        WindowsHello,
+        ClientWhelloEnabled,
         [Description("share-for-groups")]
-        ShareForGroups,
+        ServerCloudShareToGroupsEnabled,
         [Description("share-via-link")]
-        ShareViaLink,
+        ServerCloudShareViaLinkEnabled,
         [Description("share-facelift")]
-        ShareFacelift,
+        ServerCloudShareFaceliftEnabled,
         [Description("nps-form")]
-        NpsForm,
+        ClientNpsEnabled,
         [Description("trash-bin")]
-        TrashBin,
+        ClientTrashBinEnabled,
         [Description("extension-categories")]
-        ExtensionCategories,
+        ClientExtensionCategories,
         [Description("notifications-facelift")]
-        NotificationsFacelift,
+        ClientNotificationsFaceliftEnabled,
         [Description("automatic-feedback")]
-        AutomaticFeedback,
+        ClientAutomaticFeedbackEnabled,
         [Description("role-change")]
-        RoleChange,
+        ClientRoleChangeEnabled,
         [Description("remove-local-lockers")]
-        RemoveLocalLockers,
+        ClientRemoveLocalLockersEnabled,
     }
 }

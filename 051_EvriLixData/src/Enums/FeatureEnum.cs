@@ -10,5 +10,10 @@ namespace EvriLix.Data.Enums {
         [Display(Name = "LocalLockerConvert")] LocalLockerConvert,
         [Display(Name = "CloudLockerConvert")] CloudLockerConvert,
         [Display(Name = "CloudLockerShare")] CloudLockerShare,
+        [Display(Name = "Cloud2LocalConverter")] Cloud2LocalConverter,
+        [Display(Name = "Local2CloudConverter")] Local2CloudConverter,
+        [Display(Name = "CloudShare")] CloudShare,
+        [Display(Name = "WindowsHello")] WindowsHello,
+        [Display(Name = "CloudVersionUpgrade")] CloudVersionUpgrade,
     }
 }
