@@ -7,9 +7,9 @@ using EvriLix.Shared.Contracts;
 using EvriLix.Shared.Core;
 using EvriLix.Shared.Data;
 using Melranex.Communication.Ipc.Core;
-using MelranexSecurity.Communication.UpdateService.Data.Enums;
-using MelranexSecurity.Communication.UpdateService.Data.Json;
-using MelranexSecurity.Communication.UpdateService.Product;
+using Melranex.Communication.UpdateService.Data.Enums;
+using Melranex.Communication.UpdateService.Data.Json;
+using Melranex.Communication.UpdateService.Product;
 
 namespace EvriLix.Updater;
 

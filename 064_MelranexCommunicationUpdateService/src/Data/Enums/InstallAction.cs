@@ -1,0 +1,11 @@
+namespace Melranex.Communication.UpdateService.Data.Enums
+{
+    /// <summary>
+    /// What the product tells the update service to do with an update it downloaded.
+    /// </summary>
+    public enum InstallAction
+    {
+        Install,
+        Cancel,
+    }
+}

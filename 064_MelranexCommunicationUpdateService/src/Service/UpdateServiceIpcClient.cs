@@ -1,0 +1,82 @@
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using Melranex.Communication.Ipc.Chaining.Encryption;
+using Melranex.Communication.Ipc.Chaining.Encryption.Interceptors;
+using Melranex.Communication.Ipc.Chaining.Interfaces;
+using Melranex.Communication.Ipc.Chaining.Transport;
+using Melranex.Communication.Ipc.Common;
+using Melranex.Communication.Ipc.Core;
+using Melranex.Communication.Ipc.Core.Data;
+using Melranex.Communication.Ipc.Data;
+using Melranex.Communication.Ipc.Data.Abstract;
+using Melranex.Communication.UpdateService.Data.Json;
+using Newtonsoft.Json;
+
+namespace Melranex.Communication.UpdateService.Service
+{
+    /// <summary>
+    /// The product's side of the update service's pipe: a session is set up by a key exchange on
+    /// first use, and each call goes as a JSON message encrypted with its key. A non-zero code in
+    /// the answer is a failed result with the answer's text as details.
+    /// </summary>
+    public class UpdateServiceIpcClient
+    {
+        private readonly ClientSessionManager _sessionManager;
+        private readonly ITransportClient _chain;
+
+        public UpdateServiceIpcClient(string pipeName)
+        {
+            _sessionManager = new ClientSessionManager(() => new GrpcTransportClient(pipeName));
+            _chain = new AesCbcEncryptionClientInterceptor(() => _sessionManager) { Next = new GrpcTransportClient(pipeName) };
+        }
+
+        public Task<RpcSession> GetSessionAsync()
+        {
+            return Task.Run(_sessionManager.GetSession);
+        }
+
+        public Task<RpcResult> RegisterProductV3(ProductRegistrationMessageV3 message, CancellationToken ct = default)
+        {
+            return Call(nameof(RegisterProductV3), message, ct);
+        }
+
+        public Task<RpcResult> CheckForProductUpdates(CheckForProductUpdatesMessage message, CancellationToken ct = default)
+        {
+            return Call(nameof(CheckForProductUpdates), message, ct);
+        }
+
+        public Task<RpcResult> Heartbeat(SimpleProductRequestMessage message, CancellationToken ct = default)
+        {
+            return Call(nameof(Heartbeat), message, ct);
+        }
+
+        public async Task<RpcResult<ServiceCapabilitiesMessage>> GetServiceCapabilities(CancellationToken ct = default)
+        {
+            var response = await Send(nameof(GetServiceCapabilities), null, ct);
+            return response.ErrorCode != 0
+                ? RpcResult<ServiceCapabilitiesMessage>.Failure((ErrorCode)response.ErrorCode, Text(response))
+                : RpcResult<ServiceCapabilitiesMessage>.Success(JsonConvert.DeserializeObject<ServiceCapabilitiesMessage>(Text(response)));
+        }
+
+        private async Task<RpcResult> Call(string method, JsonMessage message, CancellationToken ct)
+        {
+            var response = await Send(method, message, ct);
+            return response.ErrorCode != 0 ? RpcResult.Failure((ErrorCode)response.ErrorCode, Text(response)) : RpcResult.Success();
+        }
+
+        private Task<IpcResponse> Send(string method, JsonMessage message, CancellationToken ct)
+        {
+            return _chain.ExecuteRequestAsync(new IpcRequest
+            {
+                Method = method,
+                Payload = Encoding.UTF8.GetBytes(message == null ? "{}" : JsonConvert.SerializeObject(message)),
+            }).WaitAsync(ct);
+        }
+
+        private static string Text(IpcResponse response)
+        {
+            return Encoding.UTF8.GetString(response.Response ?? new byte[0]);
+        }
+    }
+}
