@@ -98,7 +98,7 @@ namespace Melranex.Communication.UpdateService.Product
             return Answer(result, message);
         }
 
-        private static IpcResponse NotHandled()
+        private IpcResponse NotHandled()
         {
             return Answer(RpcResult.Failure(ErrorCode.GrpcImplementationNotFound, null), null);
         }
