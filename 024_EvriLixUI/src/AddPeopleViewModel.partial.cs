@@ -6,6 +6,7 @@ using EvriLix.Resources;
 using EvriLix.Shared.Contracts;
 using EvriLix.Shared.Data;
 using EvriLix.UI.Core;
+using EvriLix.UI.Core.Converters;
 
 namespace EvriLix.UI;
 

@@ -1,4 +1,5 @@
 using EvriLix.UI.Core;
+using EvriLix.UI.Core.Extensions;
 
 namespace EvriLix.UI;
 

@@ -4,6 +4,7 @@ using MediatR;
 using EvriLix.Resources;
 using EvriLix.Shared.Contracts;
 using EvriLix.Shared.Core;
+using EvriLix.Shared.Core.Utility;
 using EvriLix.Shared.Data;
 
 namespace EvriLix.UI

@@ -8,6 +8,7 @@ using EvriLix.Shared.Contracts;
 using EvriLix.Shared.Data;
 using EvriLix.UI.Core;
 using R3;
+using Unit = R3.Unit;
 using CommunityToolkit.Mvvm.ComponentModel;
 
 namespace EvriLix.UI;

@@ -2,6 +2,7 @@ using System.ComponentModel.DataAnnotations;
 using EvriLix.Resources;
 using EvriLix.Shared.Contracts;
 using EvriLix.Shared.Core;
+using EvriLix.Shared.Core.Utility;
 using EvriLix.Shared.Data;
 
 namespace EvriLix.UI;

@@ -21,7 +21,7 @@ internal static partial class PasswordStrengthResolver
     [GeneratedRegex("[^a-zA-Z0-9]")]
     private static partial Regex OtherUnicodeCharacters();
 
-    public static PasswordStrengthResult ResolvePasswordStrength(EvriLix.Shared.Core.UnmanagedSecureString unsafeString)
+    public static PasswordStrengthResult ResolvePasswordStrength(EvriLix.Shared.Core.Utility.UnmanagedSecureString unsafeString)
     {
         if (unsafeString.Length == 0)
         {

@@ -1,5 +1,6 @@
 using System.Windows;
 using EvriLix.UI.Core;
+using EvriLix.UI.Core.Controls;
 using Melranex.SecureData;
 
 namespace EvriLix.UI;

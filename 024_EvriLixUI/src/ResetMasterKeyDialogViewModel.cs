@@ -8,6 +8,7 @@ using EvriLix.Resources;
 using EvriLix.Shared;
 using EvriLix.Shared.Contracts;
 using EvriLix.Shared.Core;
+using EvriLix.Shared.Core.Utility;
 using EvriLix.UI.Core;
 using Melranex.SecureData;
 

@@ -1,3 +1,5 @@
+using System.Windows;
+
 namespace EvriLix.UI;
 
 public partial class ResetRecoveryKeyDialogView {
@@ -37,7 +39,7 @@ public partial class ResetRecoveryKeyDialogView {
     /// earlier error message.
     /// </summary>
     private void OnPasswordChanged(object sender, RoutedEventArgs e) {
-        _viewModel.MasterKey = ((UI.Core.PasswordInput)sender).SecurePassword;
+        _viewModel.MasterKey = ((UI.Core.Controls.PasswordInput)sender).SecurePassword;
         _viewModel.MasterKeyError = string.Empty;
     }
 }

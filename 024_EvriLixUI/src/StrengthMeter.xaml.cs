@@ -7,6 +7,7 @@ using System.Windows;
 using System.Windows.Controls;
 using EvriLix.Resources;
 using EvriLix.UI.Core;
+using EvriLix.UI.Core.Extensions;
 
 namespace EvriLix.UI
 {

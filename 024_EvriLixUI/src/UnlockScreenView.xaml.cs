@@ -1,6 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 using EvriLix.UI.Core;
+using EvriLix.UI.Core.Controls;
 
 namespace EvriLix.UI;
 

@@ -2,6 +2,7 @@ using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
 using EvriLix.UI.Core;
+using EvriLix.UI.Core.Extensions;
 
 namespace EvriLix.UI;
 

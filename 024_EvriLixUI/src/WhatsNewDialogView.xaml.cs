@@ -1,5 +1,7 @@
 using System.ComponentModel;
+using System.Windows;
 using EvriLix.UI.Core;
+using EvriLix.UI.Core.Extensions;
 
 namespace EvriLix.UI;
 

@@ -4,7 +4,7 @@ namespace EvriLix.Shared.Contracts;
 
 public interface IProcessStartService
 {
-    Process StartProcess(string fileName);
+    Process StartProcess(string uri);
 
     Process StartProcess(ProcessStartInfo info);
 

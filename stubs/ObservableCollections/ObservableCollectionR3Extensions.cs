@@ -1,10 +1,11 @@
 // Stand-in for the ObservableCollections library's R3 half (no registry serves it): the change
 // streams of collections and views, written from the callers' use of them.
+// Declared in namespace R3, as the library does, so that the callers that import R3 alone find them.
 using System;
 using System.Collections.Specialized;
-using R3;
+using ObservableCollections;
 
-namespace ObservableCollections;
+namespace R3;
 
 public readonly record struct CollectionAddEvent<T>(int Index, T Value);
 

@@ -63,6 +63,31 @@ public class ObservableList<T> : IList<T>, IReadOnlyList<T>, IObservableCollecti
         }
     }
 
+    public void InsertRange(int index, IEnumerable<T> items)
+    {
+        T[] added = items.ToArray();
+        if (added.Length == 0)
+        {
+            return;
+        }
+
+        lock (SyncRoot)
+        {
+            _items.InsertRange(index, added);
+            Raise(NotifyCollectionChangedEventArgs<T>.Add(added, index));
+        }
+    }
+
+    public void RemoveRange(int index, int count)
+    {
+        lock (SyncRoot)
+        {
+            T[] removed = _items.GetRange(index, count).ToArray();
+            _items.RemoveRange(index, count);
+            Raise(NotifyCollectionChangedEventArgs<T>.Remove(removed, index));
+        }
+    }
+
     public bool Remove(T item)
     {
         lock (SyncRoot)
