@@ -14,6 +14,9 @@ namespace EvriLix.Shared.Data
         FileDownloadComplete,
         FileDownloadFail,
         CloudPasswordCreate,
-        UnlockSuccessful
+        UnlockSuccessful,
+
+        // The same event under the name that other versions' callers read.
+        View = ScreenView
     }
 }

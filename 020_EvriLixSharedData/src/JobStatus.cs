@@ -10,4 +10,10 @@ public enum JobStatus
     Failed,
     Successful,
     Cancelled,
+
+    // A job that has started and not yet ended (the name that other versions' callers read).
+    InProgress,
+
+    // The same values under the names that other versions' callers read.
+    Succeeded = Successful, Finished = Successful, Completed = Successful, OnHold = Paused, Started = InProgress,
 }

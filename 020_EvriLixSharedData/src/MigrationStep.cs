@@ -9,5 +9,8 @@ public enum MigrationStep
   LocalMigration,
   Completed,
   Error,
-  LocalMigrationError
+  LocalMigrationError,
+
+  // The same steps under the names that other versions' callers read.
+  Remote = RemoteMigration, Local = LocalMigration, RemoteError = Error, LocalError = LocalMigrationError
 }

@@ -8,5 +8,8 @@ public enum PublishStrategy
   ParallelNoWait,
   ParallelWhenAll,
   AsyncNoWait,
-  AsyncWhenAll
+  AsyncWhenAll,
+
+  // The same strategies under the names that other versions' callers read.
+  Async = AsyncWhenAll, AsyncContinueOnException = AsyncWhenAll
 }

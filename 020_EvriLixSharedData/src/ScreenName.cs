@@ -7,5 +7,8 @@ public enum ScreenName
 {
   CloudStorageSetup,
   Unlock,
-  ActivityScreen
+  ActivityScreen,
+
+  // The same screens under the names that other versions' callers read.
+  SetUp = CloudStorageSetup, CloudSync = ActivityScreen
 }

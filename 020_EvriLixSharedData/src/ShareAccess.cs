@@ -8,5 +8,8 @@ public enum ShareAccess
   None = 0,
   Owner = 1,
   Editor = 2,
-  Viewer = 3
+  Viewer = 3,
+
+  // The same value under the name that other versions' callers read.
+  NoAccess = None
 }

@@ -8,5 +8,8 @@ public enum UnsyncableReason
   ViewerNotInSync,
   SyncRootStowaway,
   SharedRootStowaway,
-  SyncFailed
+  SyncFailed,
+
+  // The same reasons under the names that other versions' callers read.
+  ReadOnly = ViewerNotInSync, InOriginalLocationNotSynced = SyncRootStowaway, OutsideSyncRoot = SharedRootStowaway
 }

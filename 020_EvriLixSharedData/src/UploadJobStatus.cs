@@ -8,5 +8,8 @@ public enum UploadJobStatus
   None,
   Expired,
   ReceivedUrls,
-  CompletedUpload
+  CompletedUpload,
+
+  // The same status under the name that other versions' callers read: uploading once the URLs are received.
+  Uploading = ReceivedUrls
 }

@@ -158,7 +158,7 @@ public partial class CopyLinkViewModel : ObservableObject
     [RelayCommand]
     private void NavigateBack()
     {
-        _navigateBack?.Invoke(withChanges: false, navigateSuccessfully: false);
+        _navigateBack?.Invoke(showSuccessLabel: false, shouldRefresh: false);
     }
 
     [RelayCommand]

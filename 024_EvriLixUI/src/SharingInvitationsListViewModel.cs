@@ -38,7 +38,7 @@ public partial class SharingInvitationsListViewModel : BaseViewModel
             .Select(invs =>
                 invs.Select(invitationViewModelFactory)
                     .ToList())
-                .SubscribeHandled(this, invitations =>
+                .SubscribeHandled(invitations =>
                 {
                     Invitations.ReplaceRange(invitations);
                     UpdateVisibleInvitations();

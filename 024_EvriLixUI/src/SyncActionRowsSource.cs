@@ -178,10 +178,7 @@ public sealed class SyncActionRowsSource : ISyncActionRowsSource
             using SafeHandle handle = _syncRootPathProvider.OpenHandle(
                 blocked.BlockerFileId,
                 DesiredAccess.Delete,
-                FileShare.ReadWrite | FileShare.Delete,
-                useCanonicalPath: true,
-                enableWriteThrough: false,
-                isBackgroundSync: false);
+                FileShare.ReadWrite | FileShare.Delete);
 
             if (handle.IsInvalid)
             {

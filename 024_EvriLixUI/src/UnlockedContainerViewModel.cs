@@ -6,6 +6,7 @@ using EvriLix.Shared;
 using EvriLix.Shared.Contracts;
 using EvriLix.Shared.Data;
 using EvriLix.UI.Core;
+using EvriLix.UI.Core.Extensions;
 using R3;
 using System;
 using System.Linq;

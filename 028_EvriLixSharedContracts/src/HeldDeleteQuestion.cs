@@ -6,5 +6,8 @@ namespace EvriLix.Shared.Contracts;
 public enum HeldDeleteQuestion
 {
     UnwitnessedAbsence = 0,
-    LargeDelete = 1
+    LargeDelete = 1,
+
+    // The same questions under the names that other versions' callers read.
+    Confirm = UnwitnessedAbsence, LargeScale = LargeDelete
 }

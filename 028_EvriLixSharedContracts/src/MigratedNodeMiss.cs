@@ -8,6 +8,9 @@ public enum ReplicaAbsence
     Destroyed,
     InRecycleBin,
     OutsideSyncRoot,
+
+    // The same reasons under the names that other versions' callers read.
+    RecycleBin = InRecycleBin, RemovedFromTemporaryLocation = OutsideSyncRoot,
 }
 
 public enum MigratedNodeMiss

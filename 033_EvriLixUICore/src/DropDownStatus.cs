@@ -10,4 +10,7 @@ public enum DropDownStatus
     Paused,
     Error,
     Offline,
+
+    // The same states under the names that other versions' callers read.
+    Synced = UpToDate, Action = Error,
 }

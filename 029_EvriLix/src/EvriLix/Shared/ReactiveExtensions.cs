@@ -126,7 +126,7 @@ public static class ReactiveExtensions
                             ? (function(item).AsTask(), previous.Index + 1)
                             : previous)
                 .DistinctUntilChanged()
-                .SelectAwait((e, ct) => new(e.Task));
+                .SelectAwait((e, ct) => new ValueTask<TResult>(e.Task));
     }
 
     public static Observable<Unit> ExhaustMap<TSource>(
