@@ -11,9 +11,15 @@ public enum JobStatus
     Successful,
     Cancelled,
 
-    // A job that has started and not yet ended (the name that other versions' callers read).
-    InProgress,
-
-    // The same values under the names that other versions' callers read.
-    Succeeded = Successful, Finished = Successful, Completed = Successful, OnHold = Paused, Started = InProgress,
+    // The same states under the names that other versions' callers read.
+    InProgress = Created,
+    Pending = Created,
+    Success = Successful,
+    Finished = Successful,
+    Failure = Failed,
+    Error = Failed,
+    Succeeded = Successful,
+    Completed = Successful,
+    OnHold = Paused,
+    Started = InProgress,
 }

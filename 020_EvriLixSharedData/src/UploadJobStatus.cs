@@ -10,6 +10,8 @@ public enum UploadJobStatus
   ReceivedUrls,
   CompletedUpload,
 
-  // The same status under the name that other versions' callers read: uploading once the URLs are received.
-  Uploading = ReceivedUrls
+  // The stages of an upload job (010_EvriLixJobsModule's UploadJob).
+  PreparingBatch,
+  Uploading,
+  Uploaded
 }
