@@ -1,5 +1,6 @@
 using System;
 using System.Windows;
+using Application = System.Windows.Application;
 using Microsoft.Win32;
 using EvriLix.Shared;
 using EvriLix.Shared.Contracts;

@@ -1,6 +1,7 @@
 using EvriLix.Shared.Contracts;
 using R3;
 using System.Windows;
+using Application = System.Windows.Application;
 using System.Windows.Controls.Primitives;
 
 namespace EvriLix.UI;

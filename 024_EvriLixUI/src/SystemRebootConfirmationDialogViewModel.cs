@@ -3,6 +3,7 @@ using System.Diagnostics.CodeAnalysis;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
+using Application = System.Windows.Application;
 using CommunityToolkit.Mvvm.Input;
 using MediatR;
 using EvriLix.Shared.Contracts;
