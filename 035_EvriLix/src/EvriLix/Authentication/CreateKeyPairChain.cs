@@ -89,14 +89,14 @@ public class CreateKeyPairChain : ICreateKeyPairChain
 
             // Migration is skipped only if it has not started or is only enabled. Any other state
             // is left alone.
-            if (migrationState is MigrationState.NotStarted or MigrationState.Enabled)
+            if (migrationState is MigrationState.Unqualified or MigrationState.Qualified)
             {
                 _logger.LogInformation ("Skipping migration for this account");
                 await _migrationManager.Skip (cancellationToken);
             }
         }
 
-        _analyticsService.SendEvent (AnalyticsEvent.LoginSuccess);
+        _analyticsService.SendEvent (AnalyticsEvent.CloudPasswordCreate);
         await _mediator.Publish (new UserKeyPairCreatedMessage(), cancellationToken);
 
         // Runs last, after the created message is published.

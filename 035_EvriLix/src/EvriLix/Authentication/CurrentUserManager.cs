@@ -1,4 +1,5 @@
 using Microsoft.Extensions.Logging;
+using OneOf.Types;
 using EvriLix.Shared.Contracts;
 using EvriLix.Shared.Core;
 using EvriLix.Shared.Data;
@@ -27,7 +28,7 @@ internal class CurrentUserManager(
             var currentUserResponse = await userTask;
             var plan = await planTask;
             // The user must be set before UpdateSubscription, which throws when no user is loaded.
-            SetCurrentUser(currentUserResponse.ToUser());
+            SetCurrentUser(Mapper.ToUser(currentUserResponse, plan));
             UpdateSubscription(plan);
             return new Success();
         }

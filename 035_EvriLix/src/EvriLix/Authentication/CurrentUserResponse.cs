@@ -1,6 +1,7 @@
 using System;
 using System.Text.Json.Serialization;
 using EvriLix.Shared.Core;
+using EvriLix.Shared.Core.JsonConverters;
 
 namespace EvriLix.Authentication
 {

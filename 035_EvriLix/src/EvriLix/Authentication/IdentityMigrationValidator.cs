@@ -86,7 +86,7 @@ internal class IdentityMigrationValidator : IUserValidator
 
     private async Task<bool> AreContainerKeysMigrated(VaultItem[] items)
     {
-        bool hasContainers = items.Any(i => i.Type == VaultItemType.Container);
+        bool hasContainers = items.Any(i => i.Type == VaultItemType.LockerProperties);
 
         // Any container item in the repository is taken as proof the container keys were migrated.
         if (hasContainers)
@@ -106,7 +106,7 @@ internal class IdentityMigrationValidator : IUserValidator
 
     private async Task<bool> AreOptionsMigrated(VaultItem[] items)
     {
-        bool hasCloudKeys = items.Any(i => i.Type == VaultItemType.OptionsContainer);
+        bool hasCloudKeys = items.Any(i => i.Type == VaultItemType.Options);
         if (hasCloudKeys)
         {
             return true;

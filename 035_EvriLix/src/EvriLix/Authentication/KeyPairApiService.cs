@@ -22,21 +22,21 @@ internal class KeyPairApiService(BackendHttpClientSilent httpClientSilent) : IKe
         using var response = await httpClientSilent.GetAsync("v2/users/identities", token);
         // Throws before deserializing, so callers never see a parsed error body as identities.
         await response.EnsureSuccessStatusCodeWithErrorBody();
-        return await response.Content.FromJsonToObject<VaultIdentityResponse[]>(token: token);
+        return await response.Content.FromJsonToObject<VaultIdentityResponse[]>(cancellationToken: token);
     }
 
     public async Task<VaultIdentityResponse[]> CreateUserIdentity(VaultIdentityRequest identity, CancellationToken token = default)
     {
-        var stringContent = await identity.FromObjectToJson(token: token);
+        var stringContent = await identity.FromObjectToJson(cancellationToken: token);
         using var stringHttpContent = new StringContent(stringContent, new MediaTypeHeaderValue("application/json"));
         using var response = await httpClientSilent.PostAsync("v2/users/identities", stringHttpContent, token);
         await response.EnsureSuccessStatusCodeWithErrorBody();
-        return await response.Content.FromJsonToObject<VaultIdentityResponse[]>(token: token);
+        return await response.Content.FromJsonToObject<VaultIdentityResponse[]>(cancellationToken: token);
     }
 
     public async Task UpdateUserIdentity(VaultIdentityUpdateRequest identity, DateTimeOffset dateOffset, CancellationToken token = default)
     {
-        var stringContent = await identity.FromObjectToJson(token: token);
+        var stringContent = await identity.FromObjectToJson(cancellationToken: token);
         // Update goes to the v3 route with PUT, unlike the v2 routes used for reading and
         // creating.
         using var message = new HttpRequestMessage(HttpMethod.Put, "v3/users/identities");

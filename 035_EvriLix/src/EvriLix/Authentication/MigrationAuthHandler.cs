@@ -62,7 +62,7 @@ internal class MigrationAuthHandler : IStartupAuthHandler
     /// </summary>
     public async Task Authenticate()
     {
-        await _mediator.Publish(new AuthProgressMessage(isRefreshing: true, initialAuth: false));
+        await _mediator.Publish(new AuthProgressMessage(true, false));
 
         try
         {
@@ -129,7 +129,7 @@ internal class MigrationAuthHandler : IStartupAuthHandler
         {
             // Runs on every path, including early returns, so the progress indicator is always
             // cleared.
-            await _mediator.Publish(new AuthProgressMessage(isRefreshing: false, initialAuth: false));
+            await _mediator.Publish(new AuthProgressMessage(false, false));
         }
     }
 

@@ -5,6 +5,7 @@ using Melranex.SecureData;
 using EvriLix.Resources;
 using EvriLix.Shared;
 using EvriLix.Shared.Contracts;
+using EvriLix.Shared.Contracts.V4;
 using EvriLix.Shared.Data;
 
 namespace EvriLix.Authentication;

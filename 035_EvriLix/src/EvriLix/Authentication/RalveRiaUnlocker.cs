@@ -1,5 +1,6 @@
 using Microsoft.Extensions.Logging;
 using EvriLix.Shared.Contracts;
+using DeviceIdentifier = EvriLix.Shared.Contracts.V4.DeviceIdentifier;
 using EvriLix.Shared.Data;
 using Melranex.SecureData;
 

@@ -92,7 +92,7 @@ internal class StartupAuthHandler : IStartupAuthHandler
         }
         catch (Exception ex)
         {
-            _exceptionHandler.HandleAsError(ex, preferNotification: true);
+            _exceptionHandler.HandleAsError(ex);
             await ClearState();
             await NotifyFailure();
         }

@@ -1,6 +1,7 @@
 using Microsoft.Extensions.Logging;
 using EvriLix.Shared;
 using EvriLix.Shared.Contracts;
+using EvriLix.Shared.Contracts.V4;
 using EvriLix.Shared.Core;
 namespace EvriLix.Authentication;
 

@@ -1,5 +1,6 @@
 using Microsoft.Extensions.Logging;
 using EvriLix.Shared.Contracts;
+using EvriLix.Shared.Contracts.V4;
 using EvriLix.Shared.Data;
 using OneOf;
 using OneOf.Types;

@@ -1,4 +1,5 @@
 using EvriLix.Shared.Contracts;
+using EvriLix.Shared.Contracts.V4;
 using System.Net;
 using Microsoft.Extensions.Logging;
 

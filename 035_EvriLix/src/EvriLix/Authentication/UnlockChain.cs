@@ -50,7 +50,7 @@ public class UnlockChain(
             _comRegistrar.CreateObjects();
         }
 
-        _analyticsService.SendEvent(AnalyticsEvent.Login);
+        _analyticsService.SendEvent(AnalyticsEvent.UnlockSuccessful);
         // Subscribers hear of the unlock before the init chain starts, so they can react before
         // setup runs.
         await _mediator.Publish(new UserKeyPairUnlockedMessage(), cancellationToken);

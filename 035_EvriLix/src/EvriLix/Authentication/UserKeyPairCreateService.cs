@@ -2,6 +2,8 @@ using EvriLix.Shared.Contracts;
 using EvriLix.Shared.Core;
 using EvriLix.Shared.Data;
 using Melranex.SecureData;
+using System.Security.Cryptography;
+using System.Text;
 
 namespace EvriLix.Authentication;
 
@@ -52,8 +54,8 @@ internal class UserKeyPairCreateService(
         var recoveryKeyEncryptedValues = sodium.SecretEncrypt(privateSecureBytes.Buffer, recoveryKeySecureSource);
 
         // Stored layout is ciphertext followed by nonce; decryption must split it in that order.
-        byte[] encryptedPrivateKey = privateKeyEncryptedValues.CipherText.Concat(privateKeyEncryptedValues.Nonce).ToArray();
-        byte[] encryptedRecoveryKey = recoveryKeyEncryptedValues.CipherText.Concat(recoveryKeyEncryptedValues.Nonce).ToArray();
+        byte[] encryptedPrivateKey = privateKeyEncryptedValues.ciphertext.Concat(privateKeyEncryptedValues.nonce).ToArray();
+        byte[] encryptedRecoveryKey = recoveryKeyEncryptedValues.ciphertext.Concat(recoveryKeyEncryptedValues.nonce).ToArray();
 
         var createUserKeyPair = new UserKeyPair(
             Guid.NewGuid(),
@@ -94,8 +96,8 @@ internal class UserKeyPairCreateService(
             PublicKey = userKeyPair.PublicKey,
             EncryptedPrivateKey = userKeyPair.EncryptedPrivateKey,
             EncryptedRecoveryKey = userKeyPair.EncryptedRecoveryKey,
-            PrivateSignature = sodium.SignData(userKeyPair.EncryptedPrivateKey.ToBase64(), privateKey),
-            RecoverySignature = sodium.SignData(userKeyPair.EncryptedRecoveryKey.ToBase64(), privateKey),
+            PrivateSignature = sodium.SignData(Encoding.UTF8.GetBytes(userKeyPair.EncryptedPrivateKey.ToBase64()), privateKey),
+            RecoverySignature = sodium.SignData(Encoding.UTF8.GetBytes(userKeyPair.EncryptedRecoveryKey.ToBase64()), privateKey),
             Salt = salt,
             DekInfo = userKeyPair.DataEncryptionKeyInfo,
             Version = userKeyPair.Version,

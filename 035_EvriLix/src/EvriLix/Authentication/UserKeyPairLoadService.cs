@@ -44,7 +44,7 @@ internal class UserKeyPairLoadService(
             // identities never block the load.
             LogCorruptedIdentity(identities);
 
-            return KeyPairLoadResult.GetSuccess(identity.Keys[0].ToUserKeyPair());
+            return KeyPairLoadResult.GetSuccess(Mapper.ToUserKeyPair(identity.Keys[0]));
         }
         catch (HttpRequestException ex) when (ex.StatusCode == HttpStatusCode.Unauthorized)
         {
@@ -81,7 +81,7 @@ internal class UserKeyPairLoadService(
         {
             DisplayMessage = exception.Message,
             SendBugReport = true,
-            Severity = ExceptionSeverity.High,
+            Severity = ExceptionSeverity.Error,
             ShowCrashHandler = false,
             ShowNotification = false,
         };

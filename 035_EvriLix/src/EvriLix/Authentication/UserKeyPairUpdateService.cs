@@ -2,6 +2,7 @@ using EvriLix.Shared.Contracts;
 using EvriLix.Shared.Core;
 using EvriLix.Shared.Data;
 using Melranex.SecureData;
+using System.Text;
 
 namespace EvriLix.Authentication;
 
@@ -47,8 +48,8 @@ internal class UserKeyPairUpdateService : IUserKeyPairUpdateService
         
         using SecureByteArray authKey = masterKey.GetSecureByteArray();
         using SecureByteArray recoveryCode = recoveryKey.GetSecureByteArray();
-        using SecureValue argonedMasterKey = _sodium.ArgonHash(authKey.Buffer, keyPair.Salt).ToSecureData();
-        using SecureValue argonedRecoveryKey = _sodium.ArgonHash(recoveryCode.Buffer, keyPair.Salt).ToSecureData();
+        using SecureValue argonedMasterKey = SecureValue.CreateAndDisposeSource(_sodium.ArgonHash(authKey.Buffer, keyPair.Salt));
+        using SecureValue argonedRecoveryKey = SecureValue.CreateAndDisposeSource(_sodium.ArgonHash(recoveryCode.Buffer, keyPair.Salt));
 
         // A new master key means the old master wrap can't be opened, so the private key is
         // recovered through the recovery wrap, and the reverse for a new recovery key.
@@ -62,7 +63,7 @@ internal class UserKeyPairUpdateService : IUserKeyPairUpdateService
         
         // The stored blob is nonce followed by ciphertext, so readers must split off the nonce by
         // its fixed length before decrypting.
-        var keyPairBytes  = newEncryptedPrivateKey.Nonce.Concat(newEncryptedPrivateKey.Ciphertext).ToArray();
+        var keyPairBytes  = newEncryptedPrivateKey.nonce.Concat(newEncryptedPrivateKey.ciphertext).ToArray();
         // One server time value feeds the record, the action signature and the API call, so all
         // three agree on the same instant.
         var serverTime = _serverTimeService.GetServerTime();
@@ -89,8 +90,8 @@ internal class UserKeyPairUpdateService : IUserKeyPairUpdateService
             Id = userKeyPair.Id,
             EncryptedPrivateKey = userKeyPair.EncryptedPrivateKey,
             EncryptedRecoveryKey = userKeyPair.EncryptedRecoveryKey,
-            PrivateSignature = _sodium.SignData(userKeyPair.EncryptedPrivateKey.ToBase64(), privateKey),
-            RecoverySignature = _sodium.SignData(userKeyPair.EncryptedRecoveryKey.ToBase64(), privateKey),
+            PrivateSignature = _sodium.SignData(Encoding.UTF8.GetBytes(userKeyPair.EncryptedPrivateKey.ToBase64()), privateKey),
+            RecoverySignature = _sodium.SignData(Encoding.UTF8.GetBytes(userKeyPair.EncryptedRecoveryKey.ToBase64()), privateKey),
             ActionSignature = _sodium.GetActionSignature(privateKey, "identity-update", dateOffset, userKeyPair.Id)
         };
     }

@@ -26,11 +26,11 @@ internal class UserSubscriptionService : IUserSubscriptionService
         var userSubscription = services.FirstOrDefault(s => s.ServiceId == SERVICE_PREMIUM_ID);
         var subscriptionType = userSubscription is { Active: true }
             ? userSubscription.SubscriptionType
-            : UserSubscriptionType.Free;
+            : UserSubscriptionType.Freemium;
 
         // Free users can always upgrade; skipQuota skips the two extra requests and assumes
         // upgrade is possible.
-        var canBeUpgraded = subscriptionType == UserSubscriptionType.Free || skipQuota || await CanBeUpgraded(cancellationToken);
+        var canBeUpgraded = subscriptionType == UserSubscriptionType.Freemium || skipQuota || await CanBeUpgraded(cancellationToken);
 
         return new UserSubscription
         {
