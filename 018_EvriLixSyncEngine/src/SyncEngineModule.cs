@@ -30,6 +30,7 @@ public class SyncEngineModule : Module
         builder.RegisterType<RetryQueue>().AsSelf().SingleInstance();
         builder.RegisterType<DuplicateNameCache>().As<IDuplicateNameCache>().SingleInstance();
         builder.RegisterType<HydrateFailureThrottle>().AsSelf().SingleInstance();
+        builder.RegisterType<OpenedFiles>().As<IOpenedFiles>().SingleInstance();
         builder.RegisterInstance(TimeProvider.System).As<TimeProvider>().IfNotRegistered(typeof(TimeProvider));
     }
 

@@ -54,7 +54,7 @@ public class OpenedFiles : IOpenedFiles
                         key,
                         new LockedFileByProcessInfo
                         {
-                            Count = 1, FileId = data.FileId, Path = data.Path, ProcessInfo = data.ProcessInfo
+                            Count = 1, FileId = data.FileId, Path = data.Path.ToString(), ProcessInfo = data.ProcessInfo
                         });
                 }
             });
@@ -91,7 +91,7 @@ public class OpenedFiles : IOpenedFiles
                         key,
                         new LockedFileByProcessInfo
                         {
-                            Count = -1, FileId = data.FileId, Path = data.Path, ProcessInfo = data.ProcessInfo
+                            Count = -1, FileId = data.FileId, Path = data.Path.ToString(), ProcessInfo = data.ProcessInfo
                         });
                 }
             });
