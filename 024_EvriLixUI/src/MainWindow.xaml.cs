@@ -1,6 +1,5 @@
 using System;
 using System.Windows;
-using Application = System.Windows.Application;
 using Microsoft.Win32;
 using EvriLix.Shared;
 using EvriLix.Shared.Contracts;
@@ -42,7 +41,7 @@ namespace EvriLix.UI
             // The flag is set before Shutdown so other code can tell closing this window ends the
             // whole app.
             AppLifecycleInformation.IsAppShutdownInProgress = true;
-            Application.Current.Shutdown();
+            System.Windows.Application.Current.Shutdown();
         }
 
         bool IMainWindowActivityService.IsVisible => IsVisible;

@@ -3,7 +3,6 @@ using System.Diagnostics.CodeAnalysis;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
-using Application = System.Windows.Application;
 using CommunityToolkit.Mvvm.Input;
 using MediatR;
 using EvriLix.Shared.Contracts;
@@ -60,7 +59,7 @@ public partial class SystemRebootConfirmationDialogViewModel : BaseViewModel, IN
         SystemRebootConfirmationDialogView view = new SystemRebootConfirmationDialogView
         {
             DataContext = this,
-            Owner = Application.Current.MainWindow,
+            Owner = System.Windows.Application.Current.MainWindow,
         };
 
         view.ShowDialog();
