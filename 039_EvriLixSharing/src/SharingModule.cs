@@ -5,9 +5,9 @@ using EvriLix.Sharing.Services;
 namespace EvriLix.Sharing;
 
 /// <summary>
-/// Registers the sharing services. The identities mapping serves every shell; sharing through the
-/// V4 journals (the data access and the invitations) only V4, while V3 and Migration get the no-op
-/// invitations service that the invitations list still takes.
+/// Registers the sharing services. The identities mapping serves every shell; the invitations
+/// through the V4 journals only V4, while V3 and Migration get the no-op invitations service that
+/// the invitations list still takes.
 /// </summary>
 public class SharingModule : Module
 {
@@ -31,7 +31,6 @@ public class SharingModule : Module
         {
             base.Load(builder);
             builder.RegisterType<SharingInvitationsService>().As<ISharingInvitationsService>().SingleInstance();
-            builder.RegisterType<SharingDataAccess>().As<ISharingDataAccess>().SingleInstance();
         }
     }
 

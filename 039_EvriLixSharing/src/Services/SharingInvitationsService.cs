@@ -1,3 +1,4 @@
+using EvriLix.Shared.Contracts;
 using EvriLix.Shared.Contracts.Exceptions;
 using EvriLix.Shared.Contracts.Sharing;
 using EvriLix.Shared.Contracts.V4;
@@ -6,6 +7,10 @@ using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Models.Sharing;
 using EvriLix.Shared.Data.Models.V4;
 using R3;
+using IIdentitiesMappingService = EvriLix.Shared.Contracts.Sharing.IIdentitiesMappingService;
+using IRalveRiaChangesSource = EvriLix.Shared.Contracts.Sharing.IRalveRiaChangesSource;
+using IRalveRiaShareOperations = EvriLix.Shared.Contracts.V4.IRalveRiaShareOperations;
+using ISharingInvitationsService = EvriLix.Shared.Contracts.Sharing.ISharingInvitationsService;
 
 namespace EvriLix.Sharing.Services;
 
