@@ -61,9 +61,9 @@ internal class UserKeyPairUpdateService : IUserKeyPairUpdateService
 
         var newEncryptedPrivateKey = (updateType != KeyPairUpdateType.NewMasterKey) ? _sodium.SecretEncrypt(secureArray.Buffer, argonedRecoveryKey) : _sodium.SecretEncrypt(secureArray.Buffer, argonedMasterKey);
         
-        // The stored blob is nonce followed by ciphertext, so readers must split off the nonce by
-        // its fixed length before decrypting.
-        var keyPairBytes  = newEncryptedPrivateKey.nonce.Concat(newEncryptedPrivateKey.ciphertext).ToArray();
+        // The stored blob is ciphertext followed by nonce, as UserKeyPairCreateService stores it, so
+        // readers split off the nonce by its fixed length from the end before decrypting.
+        var keyPairBytes  = newEncryptedPrivateKey.ciphertext.Concat(newEncryptedPrivateKey.nonce).ToArray();
         // One server time value feeds the record, the action signature and the API call, so all
         // three agree on the same instant.
         var serverTime = _serverTimeService.GetServerTime();

@@ -1,0 +1,120 @@
+using System;
+using System.Security.Cryptography;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using Autofac;
+using EvriLix.Authentication;
+using EvriLix.Encryption;
+using EvriLix.Shared.Contracts;
+using EvriLix.Shared.Data;
+using Melranex.SecureData;
+using Microsoft.Extensions.Logging.Abstractions;
+using Xunit;
+
+namespace EvriLix.Tests;
+
+/// <summary>
+/// 035: the user's key pair: created under the master password and the recovery key, it unlocks with the master
+/// password and refuses a wrong one, and a changed master password (through the recovery key) unlocks it afterwards.
+/// </summary>
+public class AuthenticationTests
+{
+    private sealed class SignedInUser : ICurrentUserProvider
+    {
+        public User User { get; } = new()
+        {
+            Id = 1,
+            CreatedAt = DateTimeOffset.UnixEpoch,
+            UpdatedAt = DateTimeOffset.UnixEpoch,
+            Salt = RandomNumberGenerator.GetBytes(16),
+            Uuid = Guid.NewGuid(),
+            Email = "user@example.com",
+            CloudUri = "https://example.com",
+            Subscription = new UserSubscription { Type = UserSubscriptionType.Freemium, TerminatesAt = null, CanBeUpgraded = true },
+        };
+    }
+
+    private sealed class IdentityApi : IKeyPairApiService
+    {
+        public VaultIdentityRequest Created;
+
+        public Task<VaultIdentityResponse[]> GetUserIdentitiesSilent(CancellationToken token = default) => throw new NotSupportedException();
+
+        public Task<VaultIdentityResponse[]> CreateUserIdentity(VaultIdentityRequest identity, CancellationToken token = default)
+        {
+            Created = identity;
+            return Task.FromResult(Array.Empty<VaultIdentityResponse>());
+        }
+
+        public Task UpdateUserIdentity(VaultIdentityUpdateRequest identity, DateTimeOffset dateOffset, CancellationToken token = default) => Task.CompletedTask;
+    }
+
+    private sealed class ServerTime : IServerTimeService
+    {
+        public bool IsTimeInSync => true;
+
+        public DateTimeOffset GetServerTime() => DateTimeOffset.UtcNow;
+
+        public Task InitializeServerTime() => Task.CompletedTask;
+    }
+
+    private static SecureValue Secret(string text) => SecureValue.CreateAndDisposeSource(Encoding.UTF8.GetBytes(text));
+
+    private static (UserKeyPairManager Manager, UserKeyPairUpdateService Update, IdentityApi Api) NewManager()
+    {
+        var builder = new ContainerBuilder();
+        builder.RegisterModule<EncryptionModule.V4>();
+        var sodium = builder.Build().Resolve<ISodium>();
+        var user = new SignedInUser();
+        var api = new IdentityApi();
+        var update = new UserKeyPairUpdateService(user, sodium, api, new ServerTime());
+        var manager = new UserKeyPairManager(
+            new UserKeyPairCreateService(user, sodium, api),
+            update,
+            null,
+            NullLogger<UserKeyPairManager>.Instance,
+            sodium);
+        return (manager, update, api);
+    }
+
+    private static UserKeyPair Locked(UserKeyPair keyPair) => new(
+        keyPair.Id, keyPair.PublicKey, keyPair.EncryptedPrivateKey, keyPair.EncryptedRecoveryKey, keyPair.Salt,
+        keyPair.DataEncryptionKeyInfo, keyPair.UpdatedAt, keyPair.Version);
+
+    [Fact]
+    public async Task KeyPair_CreatedWithAMasterPassword_UnlocksWithIt_AndRefusesAWrongOne()
+    {
+        var (manager, _, api) = NewManager();
+
+        await manager.CreateNewKeyPair(Secret("recovery-key"), Secret("master-password"));
+
+        Assert.NotNull(api.Created);
+        Assert.True(manager.VerifyMasterKey(Secret("master-password")));
+        Assert.False(manager.VerifyMasterKey(Secret("wrong-password")));
+        Assert.True(manager.VerifyRecoveryKey(Secret("recovery-key")));
+        Assert.False(manager.VerifyRecoveryKey(Secret("master-password")));
+
+        Assert.True(manager.IsKeyPairUnlocked());
+        manager.LockKeyPair();
+        Assert.ThrowsAny<Exception>(() => manager.UnlockKeyPair(Secret("wrong-password")));
+        Assert.False(manager.IsKeyPairUnlocked());
+        manager.UnlockKeyPair(Secret("master-password"));
+        Assert.True(manager.IsKeyPairUnlocked());
+    }
+
+    [Fact]
+    public async Task NewMasterPassword_SetThroughTheRecoveryKey_UnlocksTheKeyPair()
+    {
+        var (manager, update, _) = NewManager();
+        await manager.CreateNewKeyPair(Secret("recovery-key"), Secret("master-password"));
+
+        var updated = await update.UpdateMasterKey(Secret("recovery-key"), Secret("new-password"), manager.KeyPair);
+        var (reloaded, _, _) = NewManager();
+        reloaded.InitializeKeyPair(Locked(updated));
+
+        Assert.False(reloaded.VerifyMasterKey(Secret("master-password")));
+        reloaded.UnlockKeyPair(Secret("new-password"));
+        Assert.True(reloaded.IsKeyPairUnlocked());
+    }
+}
