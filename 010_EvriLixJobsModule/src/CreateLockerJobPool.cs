@@ -103,7 +103,7 @@ internal class CreateLockerJobPool : JobPool<CreateLockerJob>
         finalDispatcher.Completion.ContinueWith(
             task =>
                 this._exceptionHandler.HandleAsCritical(
-                    task.Exception ?? new InvalidOperationException("No exception received"),
+                    (Exception)task.Exception ?? new InvalidOperationException("No exception received"),
                     "Data Flow pipeline completed"));
     }
 

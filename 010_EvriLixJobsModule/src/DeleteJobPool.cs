@@ -55,7 +55,7 @@ internal class DeleteJobPool : JobPool<DeleteJob>
 
         // The final block only completes on a fault or shutdown; either case is reported as
         // critical, with a placeholder exception when none was recorded.
-        rootDeletionBlock.Completion.ContinueWith(task => _exceptionHandler.HandleAsCritical(task.Exception ?? new InvalidOperationException("No exception received"), "Data Flow pipeline completed"));
+        rootDeletionBlock.Completion.ContinueWith(task => _exceptionHandler.HandleAsCritical((Exception)task.Exception ?? new InvalidOperationException("No exception received"), "Data Flow pipeline completed"));
     }
 
     protected override ITargetBlock<DeleteJob> StartBlock => _deletePipeline;

@@ -48,7 +48,7 @@ internal class DeleteLockerJobPool : JobPool<DeleteLockerJob>
 
         // Reported as critical whenever the final block stops, with a placeholder exception when
         // it stopped without one.
-        rootDeletionBlock.Completion.ContinueWith(task => _exceptionHandler.HandleAsCritical(task.Exception ?? new InvalidOperationException("No exception received"), "Data Flow pipeline completed"));
+        rootDeletionBlock.Completion.ContinueWith(task => _exceptionHandler.HandleAsCritical((Exception)task.Exception ?? new InvalidOperationException("No exception received"), "Data Flow pipeline completed"));
     }
 
     protected override ITargetBlock<DeleteLockerJob> StartBlock => _deletePipeline;

@@ -67,7 +67,7 @@ internal class DownloadJobPool : JobPool<DownloadJob>
 
         // The pipeline is never completed on purpose, so any completion, faulted or not, is
         // treated as critical.
-        finalizeJob.Completion.ContinueWith(task => exceptionHandler.HandleAsCritical(task.Exception ?? new InvalidOperationException("No exception received"), "Data Flow pipeline completed"));
+        finalizeJob.Completion.ContinueWith(task => exceptionHandler.HandleAsCritical((Exception)task.Exception ?? new InvalidOperationException("No exception received"), "Data Flow pipeline completed"));
     }
 
     protected override ITargetBlock<DownloadJob> StartBlock => _downloadPipeline;

@@ -1,6 +1,8 @@
 using System.Runtime.CompilerServices;
 using EvriLix.Shared.Contracts;
 using EvriLix.Shared.Core;
+using EvriLix.Shared.Core.Extensions.Synchronization;
+using EvriLix.Shared.Core.Utility;
 using EvriLix.Shared.Data;
 
 namespace EvriLix.JobsModule;

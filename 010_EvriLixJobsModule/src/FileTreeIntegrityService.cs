@@ -2,6 +2,7 @@ using System.Diagnostics.CodeAnalysis;
 using Microsoft.Extensions.Logging;
 using EvriLix.Shared.Contracts;
 using EvriLix.Shared.Core;
+using EvriLix.Shared.Core.Helpers;
 using EvriLix.Shared.Data;
 using FileTreeDictionary = System.Collections.Generic.Dictionary<System.Guid, EvriLix.Shared.Data.FileTreeNode>;
 

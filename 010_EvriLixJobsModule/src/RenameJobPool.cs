@@ -70,7 +70,7 @@ internal class RenameJobPool : JobPool<RenameJob> {
         // without a fault, is reported as critical.
         finalizeProgress.Completion.ContinueWith(task =>
                 exceptionHandler.HandleAsCritical(
-                    task.Exception ?? new InvalidOperationException("No exception received"),
+                    (Exception)task.Exception ?? new InvalidOperationException("No exception received"),
                     "Data Flow pipeline completed"
                 )
         );

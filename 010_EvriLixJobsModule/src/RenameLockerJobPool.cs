@@ -69,7 +69,7 @@ internal class RenameLockerJobPool : JobPool<RenameLockerJob> {
 
         finalizeProgress.Completion.ContinueWith(task =>
                 exceptionHandler.HandleAsCritical(
-                    task.Exception ?? new InvalidOperationException("No exception received"),
+                    (Exception)task.Exception ?? new InvalidOperationException("No exception received"),
                     "Data Flow pipeline completed"
                 )
         );

@@ -21,5 +21,12 @@ public enum CfUpdateFlags
     RemoveProperty = 0x00000080,
     PassthroughFsMetadata = 0x00000100,
     AlwaysFull = 0x00000200,
-    AllowPartial = 0x00000400
+    AllowPartial = 0x00000400,
+
+    // The same flags under the names that other versions' callers read.
+    UpdateNone = None,
+    UpdateMarkInSync = MarkInSync,
+    CF_UPDATE_FLAG_NONE = None,
+    CF_UPDATE_FLAG_MARK_IN_SYNC = MarkInSync,
+    CF_UPDATE_FLAG_CLEAR_IN_SYNC = ClearInSync
 }

@@ -31,5 +31,14 @@ public enum DebugDelayPoint
     BeforeDirectoryScanItem,
     BeforeRemoteJournalNotification,
     BeforeDedupUnregister,
-    BeforeJournalBatchProcessing
+    BeforeJournalBatchProcessing,
+
+    // The jobs' points under other versions' names: the same points, and three that only the jobs have.
+    BeforeNodeAdd = BeforeAddNode,
+    BeforeUpload = BeforeUpdateNode,
+    DeleteRalveRiaDeleteOperation = BeforeDeleteNode,
+    BeforePlaceholderUpload = AfterUploadBeforePlaceholderUpdate,
+    AfterNodeAddInvoked = BeforeJournalBatchProcessing + 1,
+    BeforeFetch,
+    BeforeFinalize
 }

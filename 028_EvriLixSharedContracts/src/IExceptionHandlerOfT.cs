@@ -4,6 +4,6 @@ namespace EvriLix.Shared.Contracts;
 /// The exception handler as its callers take it, typed by the class that reports (as ILogger&lt;T&gt;
 /// is), so the reports can name their source.
 /// </summary>
-public interface IExceptionHandler<T> : IExceptionHandler
+public interface IExceptionHandler<out T> : IExceptionHandler
 {
 }

@@ -30,6 +30,13 @@ public enum SyncBarrierPoint
     AfterDownloadChunk,
     BeforeDestinationCollisionProbe,
     BeforeRalveRiaForceRefresh,
+
+    // The jobs' points under other versions' names: the same points, and three that only the jobs have.
+    BeforePlaceholderUpload = AfterUploadBeforePlaceholderUpdate,
+    AfterPlaceholderUpload = AfterPlaceholderUpdate,
+    BeforeFinalizeJob = BeforeRalveRiaForceRefresh + 1,
+    AfterClosePlaceholder,
+    CombinedPreferParentMatch,
 }
 
 /// <summary>

@@ -50,4 +50,27 @@ public class JobsTests
             File.Delete(path);
         }
     }
+
+    [Fact]
+    public void JobsReadWriter_ListsAFailedJobAsFailed_UntilAnUploadOfTheSameFileSucceeds()
+    {
+        var writer = new JobsReadWriter();
+        UploadJob NewUpload() => new() { FileId = Guid.NewGuid(), LockerId = Guid.NewGuid(), Path = @"C:\Lockers.txt", Size = 1, ModTime = 0, IsFile = true };
+
+        var failing = NewUpload();
+        writer.AddJob(failing);
+        Assert.Single(writer.ActiveJobs);
+
+        failing.Failure = new IOException("disk gone");
+        failing.FinishWithStatus(JobStatus.Failed);
+        Assert.Empty(writer.ActiveJobs);
+        Assert.Equal(failing.Id, Assert.Single(writer.FailedJobs).Id);
+
+        var retry = NewUpload();
+        writer.AddJob(retry);
+        retry.FinishWithStatus(JobStatus.Successful);
+        Assert.Empty(writer.FailedJobs);
+        Assert.Equal(retry.Id, Assert.Single(writer.SuccessfulJobs).Id);
+        Assert.Equal(1, writer.CompletedJobCount);
+    }
 }
