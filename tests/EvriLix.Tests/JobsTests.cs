@@ -8,6 +8,7 @@ using EvriLix.Encryption;
 using EvriLix.JobsModule;
 using EvriLix.Shared.Contracts;
 using EvriLix.Shared.Data;
+using Microsoft.Extensions.Logging.Abstractions;
 using Xunit;
 
 namespace EvriLix.Tests;
@@ -72,5 +73,37 @@ public class JobsTests
         Assert.Empty(writer.FailedJobs);
         Assert.Equal(retry.Id, Assert.Single(writer.SuccessfulJobs).Id);
         Assert.Equal(1, writer.CompletedJobCount);
+    }
+
+    [Fact]
+    public async Task ThumbnailEncryptor_EncryptsTheFilesThumbnail_UnderTheKeyIvAndTagItStoresOnTheJob()
+    {
+        var builder = new ContainerBuilder();
+        builder.RegisterModule<EncryptionModule.V3>();
+        var sodium = builder.Build().Resolve<ISodium>();
+        var image = Path.GetTempFileName() + ".png";
+        using (var source = new ImageMagick.MagickImage(ImageMagick.MagickColors.Blue, 800, 400))
+        {
+            await source.WriteAsync(image, ImageMagick.MagickFormat.Png);
+        }
+
+        try
+        {
+            var generator = new EvriLix.Thumbnails.ThumbnailGenerator();
+            var job = new UploadJob { FileId = Guid.NewGuid(), LockerId = Guid.NewGuid(), Path = image, Size = 1, ModTime = 0, IsFile = true };
+            job.ThumbnailUploadData.Chunk = new FileChunk { Url = "t", PartNumber = 1 };
+
+            await new ThumbnailEncryptor(sodium, generator, null, NullLogger<ThumbnailEncryptor>.Instance, null).EncryptThumbnail(job);
+
+            var data = job.ThumbnailUploadData;
+            await using var decryptor = OpenSslAesStream.GetDecryptor(new MemoryStream(data.Chunk.EncryptedBuffer), CryptoStreamMode.Read, data.Key, data.IV, data.Tag);
+            var thumbnail = new MemoryStream();
+            await decryptor.CopyToAsync(thumbnail);
+            Assert.Equal(await generator.RetrieveThumbnail(image), thumbnail.ToArray());
+        }
+        finally
+        {
+            File.Delete(image);
+        }
     }
 }

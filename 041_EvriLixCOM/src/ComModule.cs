@@ -1,0 +1,28 @@
+using Autofac;
+using EvriLix.COM.Contracts;
+using EvriLix.COM.ShellServiceProviders;
+
+namespace EvriLix.COM;
+
+/// <summary>
+/// Registers the shell thumbnail handlers' factory; every engine version (V3, V4, Migration) uses the same one.
+/// </summary>
+public class ComModule : Module
+{
+    protected override void Load(ContainerBuilder builder)
+    {
+        builder.RegisterType<WindowsThumbnailHandlerFactory>().As<IWindowsThumbnailHandlerFactory>().SingleInstance();
+    }
+
+    public class V3 : ComModule
+    {
+    }
+
+    public class V4 : ComModule
+    {
+    }
+
+    public class Migration : ComModule
+    {
+    }
+}
