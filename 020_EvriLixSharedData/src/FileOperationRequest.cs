@@ -20,7 +20,7 @@ public record FileOperationRequest
     /// (e.g. when performing RENAME type of operation), there is requirement to know both new and
     /// old path of the supplied file. 
     /// </param>
-    public FileOperationRequest(FileOperation operationType, string filePath, string? oldFilePath)
+    public FileOperationRequest(FileOperation operationType, string filePath, string? oldFilePath = null)
     {
         // OldFilePath may be null for every operation that is not a rename.
         OperationType = operationType;
