@@ -12,6 +12,7 @@ using EvriLix.Logging.Interfaces;
 using EvriLix.SystemBase;
 using EvriLix.SystemBase.Utils;
 using Path = Alphaleonis.Win32.Filesystem.Path;
+using File = EvriLix.FileSystem.Shared.Structure.File;
 
 namespace EvriLix.FileSystem.Shared
 {

@@ -78,7 +78,7 @@ namespace EvriLix.SystemBase
                 : LongPathPrefix + path;
         }
 
-        public static string RemoveLongPathPrefix(string path)
+        public static string RemoveLongPathPrefix(this string path)
         {
             if (string.IsNullOrEmpty(path))
             {

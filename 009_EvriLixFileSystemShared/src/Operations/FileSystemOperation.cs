@@ -775,8 +775,8 @@ namespace EvriLix.FileSystem.Shared.Operations
         internal bool IsOperationInLocker(string path)
         {
             // A null Destination would throw here.
-            return Destination.ContainsNoCase(path) ||
-                   OperationItems.Any(i => i.Path.ContainsNoCase(path));
+            return Destination.ContainsIgnoringCase(path) ||
+                   OperationItems.Any(i => i.Path.ContainsIgnoringCase(path));
         }
         
         private FileSystemOperationItem PreProcessDirectory(ZetaLongPaths.ZlpDirectoryInfo dir, string destinationPath)

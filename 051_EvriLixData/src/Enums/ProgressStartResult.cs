@@ -7,6 +7,7 @@ namespace EvriLix.Data.Enums
 	{
 		Success,
 		Busy,
-		Failed
+		Failed,
+		Failure = Failed
 	}
 }

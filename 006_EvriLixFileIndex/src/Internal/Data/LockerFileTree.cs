@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Alphaleonis.Win32.Filesystem;
+using Path = Alphaleonis.Win32.Filesystem.Path;
 using EvriLix.Core.Extensions;
 using EvriLix.Core.Functional.Synchronization;
 using EvriLix.Data.FileIndex;

@@ -122,12 +122,12 @@ namespace EvriLix.FileIndex.Internal.FileSystem {
                 indexFiles[i] = ioHelper.CreateIndexFileForDirectory(rootPath, directories[i]);
                 // The folder entry's status is set after creation; files get Pending passed in
                 // instead.
-                indexFiles[i].Status = Data.Enums.FileStatus.Pending;
+                indexFiles[i].Status = EvriLix.Data.Enums.FileStatus.Pending;
             }
 
             // enumerate files and map to index models
             for (var i = 0; i < files.Length; i++) {
-                indexFiles[i + directories.Length] = ioHelper.CreateIndexFileForFile(rootPath, files[i], Data.Enums.FileStatus.Pending);
+                indexFiles[i + directories.Length] = ioHelper.CreateIndexFileForFile(rootPath, files[i], EvriLix.Data.Enums.FileStatus.Pending);
             }
 
             return indexFiles;
