@@ -15,6 +15,9 @@ namespace EvriLix.Shared.Data
         DeleteCompletion,
         FileClose,
         FileOpen,
-        ValidateData
+        ValidateData,
+
+      // The same values under the names that other versions' callers use.
+        FETCHDATA = FetchData, ACKDEHYDRATE = Dehydrate, ACKRENAME = Rename, ACKDELETE = Delete, ACKDATA = ValidateData
     }
 }

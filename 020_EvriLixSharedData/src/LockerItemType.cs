@@ -6,6 +6,9 @@ namespace EvriLix.Shared.Data
         /// Same order as ExportedItemType, so values convert by cast.
         /// </summary>
         Directory,
-        File
+        File,
+
+        // A locker's own entry is a directory.
+        Locker = Directory
     }
 }

@@ -12,5 +12,9 @@ public enum MigrationState
   Skipped,
   RetryNeeded,
   VersionTooLowBeforeMigration,
-  VersionTooLowAfterMigration
+  VersionTooLowAfterMigration,
+
+  // The same values under the names that other versions' callers use.
+  NotNeeded = Unqualified, Required = Qualified, MigrationCompleted = Migrated, RootNeedsMigration = Skipped,
+  InProgress = VersionTooLowBeforeMigration
 }

@@ -15,5 +15,8 @@ public enum OwnOpType : byte
   ConvertPlaceholder = 10, // 0x0A
   UpdatePlaceholder, // 0x0B
   RevertPlaceholder, // 0x0C
-  SetOutOfSync // 0x0D
+  SetOutOfSync, // 0x0D
+
+  // The same values under the names that other versions' callers use.
+  Remove = DeleteDir
 }

@@ -18,5 +18,8 @@ public enum ReconcilerV4Action
   UpdateAndMoveNodeRemotely,
   Conflict,
   ReuploadAbandoned,
-  MergeDirectories
+  MergeDirectories,
+
+  // The same values under the names that other versions' callers use.
+  Untracked = None
 }

@@ -6,5 +6,8 @@ namespace EvriLix.Shared.Data;
 public enum SyncProviderState
 {
   Running,
-  Stopped
+  Stopped,
+
+  // The same values under the names that other versions' callers use.
+  Idle = Running, Paused = Running, NotStarted = Stopped
 }

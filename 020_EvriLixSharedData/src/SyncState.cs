@@ -11,5 +11,8 @@ public enum SyncState
   Paused,
   Error,
   OperationsInProgress,
-  CacheUpdating
+  CacheUpdating,
+
+  // The same values under the names that other versions' callers use.
+  SomeJobFailed = Error
 }

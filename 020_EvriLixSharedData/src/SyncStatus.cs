@@ -10,5 +10,8 @@ public enum SyncStatus
   ShutDown,
   InitFailed,
   MovedIntoRoot,
-  MigrationInProgress
+  MigrationInProgress,
+
+  // The same values under the names that other versions' callers use.
+  NlUnavailable = ShutDown, SharedFolderMigration = MovedIntoRoot, ProtectionMigration = MigrationInProgress
 }

@@ -15,4 +15,7 @@ public enum MigratedNodeMiss
     LockerMissing,
     NodeNotInTree,
     RalveRiaReturnedNull,
+
+    // The same values under the names that other versions' callers use.
+    LockerUnknown = LockerMissing, NodeInV3Tree = NodeNotInTree, MigratedNodeAbsent = RalveRiaReturnedNull,
 }

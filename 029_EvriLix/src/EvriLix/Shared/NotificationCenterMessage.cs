@@ -2,6 +2,7 @@ using EvriLix.Shared.Core;
 using System.Text.Json;
 using System.Text.Json.Serialization;
 using EvriLix.Shared.Enums.Mqtt;
+using EvriLix.Shared.Core.JsonConverters;
 
 namespace EvriLix.Shared;
 

@@ -1,4 +1,5 @@
 using System.Text.Json.Serialization;
+using EvriLix.Shared.Enums.Mqtt;
 
 namespace EvriLix.Shared;
 

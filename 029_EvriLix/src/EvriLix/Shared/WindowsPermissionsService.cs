@@ -1,5 +1,5 @@
 using System.Security.AccessControl;
-using DenyAudience = EvriLix.Shared.DenyAudience;
+using DenyAudience = EvriLix.Shared.Services.IO.DenyAudience;
 
 namespace EvriLix.Shared;
 

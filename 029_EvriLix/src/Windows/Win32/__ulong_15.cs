@@ -10,6 +10,8 @@ public unsafe struct __ulong_15
 
 	public readonly int Length => SpanLength;
 
+	public ulong this[int index] => Value[index];
+
 	[global::System.Diagnostics.CodeAnalysis.UnscopedRef]
 	public global::System.Span<ulong> AsSpan() => global::System.Runtime.InteropServices.MemoryMarshal.CreateSpan(ref Value[0], SpanLength);
 
