@@ -18,4 +18,8 @@ public enum JobStatus
     Finished = Successful,
     Failure = Failed,
     Error = Failed,
+    Succeeded = Successful,
+    Completed = Successful,
+    OnHold = Paused,
+    Started = InProgress,
 }
