@@ -5,6 +5,7 @@ using System.Runtime.Versioning;
 using Windows.Win32;
 using Windows.Win32.Foundation;
 using Windows.Win32.System.Diagnostics.Debug;
+using EvriLix.Shared.CrashDumps;
 
 namespace EvriLix.Shared;
 
@@ -178,12 +179,12 @@ internal static partial class MinidumpParser
             exceptionCode,
             exceptionName,
             exceptionAddress,
-            faultingModule: module,
-            faultingModuleBase: moduleBase,
-            faultingOffset: offset,
-            accessViolation: accessViolation,
-            modules: _modules,
-            stackFrames: frames
+            FaultingModule: module,
+            FaultingModuleBase: moduleBase,
+            FaultingModuleOffset: offset,
+            AccessViolation: accessViolation,
+            LoadedModules: _modules,
+            StackFrames: frames
         );
     }
 
