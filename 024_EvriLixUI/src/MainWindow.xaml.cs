@@ -1,6 +1,5 @@
 using System;
 using System.Windows;
-using Application = System.Windows.Application;
 using Microsoft.Win32;
 using EvriLix.Shared;
 using EvriLix.Shared.Contracts;
@@ -8,6 +7,7 @@ using EvriLix.Shared.Data;
 
 namespace EvriLix.UI
 {
+    using Application = System.Windows.Application;
     public partial class MainWindow : IMainWindowActivityService
     {
         public MainWindow(IMainDataContext mainViewModel)

@@ -1,10 +1,10 @@
 using EvriLix.Shared.Contracts;
 using R3;
 using System.Windows;
-using Application = System.Windows.Application;
 using System.Windows.Controls.Primitives;
 
 namespace EvriLix.UI;
+using Application = System.Windows.Application;
 
 /// <summary>
 /// Merged dictionaries are kept as the static global styles first, then the current theme's

@@ -3,7 +3,6 @@ using System.Diagnostics.CodeAnalysis;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
-using Application = System.Windows.Application;
 using CommunityToolkit.Mvvm.Input;
 using MediatR;
 using EvriLix.Shared.Contracts;
@@ -11,6 +10,7 @@ using EvriLix.Shared.Data;
 using EvriLix.UI.Core;
 
 namespace EvriLix.UI;
+using Application = System.Windows.Application;
 
 public partial class SystemRebootConfirmationDialogViewModel : BaseViewModel, INotificationHandler<RestartTriggeredMessage>
 {
