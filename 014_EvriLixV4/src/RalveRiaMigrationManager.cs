@@ -33,7 +33,7 @@ namespace EvriLix.V4
             return WithTokenRefresh(async () =>
             {
                 var userSettings = new UserSettings(Mapping.ToUuid(settings.IdentityId), settings.CachePath, GetEnvironment());
-                var txn = Migration.GetState(userSettings);
+                var txn = ralveria.Migration.GetState(userSettings);
                 // Cancelling the token cancels the engine transaction; the registration is
                 // disposed when the lambda ends, so a late cancel no longer reaches a finished
                 // transaction.
@@ -50,7 +50,7 @@ namespace EvriLix.V4
         {
             return WithTokenRefresh(async () =>
             {
-                var txn = Migration.Skip(GetEnvironment());
+                var txn = ralveria.Migration.Skip(GetEnvironment());
                 await using var reg = ct.Register(txn.Cancel).ConfigureAwait(false);
                 var result = await txn.Result().ConfigureAwait(false);
                 result.EnsureSuccess();
@@ -70,7 +70,7 @@ namespace EvriLix.V4
                 Progress = progressListener.Progress,
                 Operation = async () => await WithTokenRefresh(async () =>
                 {
-                    var txn = Migration.Run(userSignatureKey);
+                    var txn = ralveria.Migration.Run(userSignatureKey);
                     // The listener is attached before Result is awaited so progress from the start
                     // of the run is forwarded.
                     txn.AttachProgressListener(progressListener);
@@ -86,7 +86,7 @@ namespace EvriLix.V4
         {
             return WithTokenRefresh(async () =>
             {
-                var result = await Migration.FindMigratedNode(Mapping.ToUuid(itemId), treeIndex).ConfigureAwait(false);
+                var result = await ralveria.Migration.FindMigratedNode(Mapping.ToUuid(itemId), treeIndex).ConfigureAwait(false);
                 result.EnsureSuccess();
                 RalveRiaNode node = result.GetValue();
                 // A null node from the engine is passed on as null rather than mapped.
