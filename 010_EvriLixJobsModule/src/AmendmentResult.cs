@@ -9,7 +9,7 @@ public class AmendmentResult
 {
     public required IEnumerable<FileOperationRequest> ImmediateRun { get; init; }
 
-    public required IEnumerable<(Job, FileOperationRequest)> PostponedRun { get; init; }
+    public required IEnumerable<(Job job, FileOperationRequest req)> PostponedRun { get; init; }
 
     /// <summary>
     /// Returns a new instance each call with both sequences empty.

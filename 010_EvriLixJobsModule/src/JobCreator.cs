@@ -93,8 +93,8 @@ internal sealed class JobCreator : IDisposable
                     handler: _fileOperationRequestHandlerFactory.ResolveRequestHandler(request)))
                 .Split(r => r.handler is LockerOperationHandler);
 
-            var lockerRequests = requestHandlers.matched;
-            var fileRequests = requestHandlers.unmatched;
+            var lockerRequests = requestHandlers.Matching;
+            var fileRequests = requestHandlers.Remaining;
 
             await ProcessLockers(lockerRequests, requests);
             await ProcessFiles(fileRequests, requests);

@@ -11,5 +11,8 @@ public enum SyncState
   Paused,
   Error,
   OperationsInProgress,
-  CacheUpdating
+  CacheUpdating,
+
+  // The jobs' count watcher sets the jobs-in-progress state under this name (the flag it passes says whether jobs run).
+  Idle = JobsInProgress
 }
