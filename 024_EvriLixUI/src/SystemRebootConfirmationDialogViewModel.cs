@@ -10,6 +10,7 @@ using EvriLix.Shared.Data;
 using EvriLix.UI.Core;
 
 namespace EvriLix.UI;
+using Application = System.Windows.Application;
 
 public partial class SystemRebootConfirmationDialogViewModel : BaseViewModel, INotificationHandler<RestartTriggeredMessage>
 {
