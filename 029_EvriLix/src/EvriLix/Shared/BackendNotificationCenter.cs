@@ -1,3 +1,4 @@
+using EvriLix.Shared.Enums.Mqtt;
 using MediatR;
 using Microsoft.Extensions.Logging;
 using MQTTnet;

@@ -1,3 +1,4 @@
+using EvriLix.Shared.Enums.Mqtt;
 using MediatR;
 using EvriLix.Shared.Contracts;
 using EvriLix.Shared.Data;
