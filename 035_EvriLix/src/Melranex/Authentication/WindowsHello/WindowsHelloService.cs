@@ -71,7 +71,8 @@ namespace Melranex.Authentication.WindowsHello
                     TaskRunner.Run(
                         () => _windowsHelperService.BringWindowOnTopRepeated(
                             WINDOWS_HELLO_CLASS_NAME,
-                            processPath: PathCombine(Environment.SystemDirectory, WINDOWS_HELLO_PROCESS_NAME),
+                            windowName: null,
+                            processFullPath: PathCombine(Environment.SystemDirectory, WINDOWS_HELLO_PROCESS_NAME),
                             cancellationToken: cts.Token));
 
                     // FailIfExists lets an existing credential be reported as
