@@ -4,6 +4,7 @@ using System.Windows;
 using System.Windows.Controls.Primitives;
 
 namespace EvriLix.UI;
+using Application = System.Windows.Application;
 
 /// <summary>
 /// Merged dictionaries are kept as the static global styles first, then the current theme's
