@@ -42,7 +42,7 @@ namespace EvriLix.UI
             // The flag is set before Shutdown so other code can tell closing this window ends the
             // whole app.
             AppLifecycleInformation.IsAppShutdownInProgress = true;
-            Application.Current.Shutdown();
+            System.Windows.Application.Current.Shutdown();
         }
 
         bool IMainWindowActivityService.IsVisible => IsVisible;

@@ -48,25 +48,25 @@ internal class StylesManager(IAppSettingsRepository settingsRepository) : IStyle
     {
         // This breaks theming if added to dictionary .xaml file
 
-        Application.Current.Resources.Add(SystemParameters.MenuPopupAnimationKey, PopupAnimation.None);
+        System.Windows.Application.Current.Resources.Add(SystemParameters.MenuPopupAnimationKey, PopupAnimation.None);
 
         foreach (var style in _staticGlobalStyles)
         {
             var resource = new ResourceDictionary { Source = style };
-            Application.Current.Resources.MergedDictionaries.Add(resource);
+            System.Windows.Application.Current.Resources.MergedDictionaries.Add(resource);
         }
     }
 
     private void ResetStyleResources()
     {
         // Resource dictionaries can only be added on the main thread
-        if (!Application.Current.Dispatcher.CheckAccess())
+        if (!System.Windows.Application.Current.Dispatcher.CheckAccess())
         {
-            Application.Current.Dispatcher.Invoke(ResetStyleResources);
+            System.Windows.Application.Current.Dispatcher.Invoke(ResetStyleResources);
             return;
         }
 
-        var mergedDictionaries = Application.Current.Resources.MergedDictionaries;
+        var mergedDictionaries = System.Windows.Application.Current.Resources.MergedDictionaries;
 
         // Everything past the static prefix is treated as theme styles, so anything else appended
         // to MergedDictionaries later would be removed on a theme change.

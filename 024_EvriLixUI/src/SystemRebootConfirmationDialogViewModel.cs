@@ -60,7 +60,7 @@ public partial class SystemRebootConfirmationDialogViewModel : BaseViewModel, IN
         SystemRebootConfirmationDialogView view = new SystemRebootConfirmationDialogView
         {
             DataContext = this,
-            Owner = Application.Current.MainWindow,
+            Owner = System.Windows.Application.Current.MainWindow,
         };
 
         view.ShowDialog();
