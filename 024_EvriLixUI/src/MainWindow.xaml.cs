@@ -7,6 +7,7 @@ using EvriLix.Shared.Data;
 
 namespace EvriLix.UI
 {
+    using Application = System.Windows.Application;
     public partial class MainWindow : IMainWindowActivityService
     {
         public MainWindow(IMainDataContext mainViewModel)
