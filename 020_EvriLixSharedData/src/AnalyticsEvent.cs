@@ -17,6 +17,9 @@ namespace EvriLix.Shared.Data
         UnlockSuccessful,
 
         // The same event under the name that other versions' callers read.
-        View = ScreenView
+        View = ScreenView,
+
+        // Sent once the main window first shows for a registered device (EvriLix.App's MainWindowService).
+        DeviceRegistration
     }
 }

@@ -7,6 +7,7 @@ using EvriLix.Shared.Contracts;
 using EvriLix.Shared.Data;
 using EvriLix.UI;
 using EvriLix.UI.Core;
+using EvriLix.UI.Core.Extensions;
 using IExceptionHandler = EvriLix.Shared.Contracts.IExceptionHandler;
 using Application = System.Windows.Application;
 
@@ -100,7 +101,7 @@ namespace EvriLix.App
 			}
 
 			_windowInitialized = true;
-			Application.Current.Dispatcher.Invoke(() =>
+			System.Windows.Application.Current.Dispatcher.Invoke(() =>
 			{
 				System.Windows.Forms.Integration.ElementHost.EnableModelessKeyboardInterop(_mainWindow);
 				System.Windows.Forms.Integration.ElementHost.EnableModelessKeyboardInterop(_contextMenuView);
@@ -121,7 +122,7 @@ namespace EvriLix.App
 
 		public void ShowWindow()
 		{
-			Application.Current.Dispatcher.Invoke(() =>
+			System.Windows.Application.Current.Dispatcher.Invoke(() =>
 			{
 				_mainWindow.AlignToPosition();
 				_mainWindow.Show();
@@ -149,7 +150,7 @@ namespace EvriLix.App
 		{
 			if (_mainWindow.IsVisible)
 			{
-				Application.Current.Dispatcher.Invoke(HideWindow);
+				System.Windows.Application.Current.Dispatcher.Invoke(HideWindow);
 			}
 			else
 			{
@@ -159,12 +160,12 @@ namespace EvriLix.App
 
 		public void CloseWindow()
 		{
-			Application.Current.Dispatcher.Invoke(() => _mainWindow.Close());
+			System.Windows.Application.Current.Dispatcher.Invoke(() => _mainWindow.Close());
 		}
 
 		public void ShowTrayIconContextMenu()
 		{
-			Application.Current.Dispatcher.Invoke(() =>
+			System.Windows.Application.Current.Dispatcher.Invoke(() =>
 			{
 				_contextMenuView.Show();
 				_contextMenuView.Activate();

@@ -5,6 +5,7 @@ using EvriLix.Resources;
 using EvriLix.Shared;
 using EvriLix.Shared.Data;
 using EvriLix.UI.Core;
+using EvriLix.UI.Core.Extensions;
 
 namespace EvriLix.App
 {

@@ -1,7 +1,7 @@
 using Microsoft.Extensions.Logging;
 using EvriLix.App.Services;
 using EvriLix.Logging;
-using EvriLix.Resources.Languages;
+using EvriLix.Resources;
 using BrareVan.AppHost.Common;
 using Windows.Win32;
 using Windows.Win32.Foundation;

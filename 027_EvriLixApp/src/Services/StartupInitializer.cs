@@ -12,6 +12,6 @@ internal class StartupInitializer : IStartable
   public void Start()
   {
     // ReSharper disable once UnusedVariable
-    var app = new Application();
+    var app = new System.Windows.Application();
   }
 }
