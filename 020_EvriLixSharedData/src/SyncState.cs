@@ -14,5 +14,8 @@ public enum SyncState
   CacheUpdating,
 
   // The same values under the names that other versions' callers use.
-  SomeJobFailed = Error
+  SomeJobFailed = Error,
+
+  // The jobs' count watcher sets the jobs-in-progress state under this name (the flag it passes says whether jobs run).
+  Idle = JobsInProgress
 }
