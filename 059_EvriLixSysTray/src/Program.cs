@@ -9,6 +9,9 @@ namespace EvriLix.SysTray
     {
         [STAThread]
         private static void Main(string[] args)
-        { }
+        {
+            // TrayApp holds the single-instance mutex and runs the WinForms loop of the tray context.
+            Environment.ExitCode = new TrayApp().Main(args);
+        }
     }
 }

@@ -1,0 +1,83 @@
+using System;
+using System.IO;
+using System.Linq;
+using EvriLix.Data.Enums;
+using EvriLix.Data.FileIndex;
+using EvriLix.FileIndex.Index.Factories;
+using EvriLix.FileIndex.Index.Services;
+using EvriLix.FileSystem.Shared;
+using File = System.IO.File;
+using Xunit;
+using Folder = EvriLix.FileSystem.Shared.Structure.Folder;
+
+namespace EvriLix.Tests;
+
+public sealed class FileSystemSharedTests : IDisposable
+{
+    private readonly string _root = Directory.CreateTempSubdirectory("evrilix-fs-").FullName;
+
+    public void Dispose() => Directory.Delete(_root, true);
+
+    [Fact]
+    public void IndexFileFactory_IndexesTheFolderContentRelativeToTheMountPath()
+    {
+        Directory.CreateDirectory(Path.Combine(_root, "docs"));
+        File.WriteAllText(Path.Combine(_root, "docs", "a.txt"), "a");
+        var factory = new IndexFileFactory(null, new PathWithinLockerResolver(null));
+
+        var index = new Folder(_root).GetContent(SearchOption.AllDirectories)
+            .Select(item => factory.CreateFromFileSystemInfo(item, _root))
+            .ToDictionary(f => f.RelativePath, f => f.ItemType);
+
+        Assert.Equal(IndexItemType.Directory, index["docs"]);
+        Assert.Equal(IndexItemType.File, index[Path.Combine("docs", "a.txt")]);
+        Assert.Equal(2, index.Count);
+    }
+
+    [Fact]
+    public void IndexFileFactory_CreateFromPath_FollowsAChangeOnDisk()
+    {
+        var path = Path.Combine(_root, "x");
+        var factory = new IndexFileFactory(null, new PathWithinLockerResolver(null));
+
+        // A path that does not exist yet, or no longer, counts as a file.
+        Assert.Equal(IndexItemType.File, factory.CreateFromFileSystemInfo(ZetaLongPaths.ZlpFileInfo.FromString(path), _root).ItemType);
+        Directory.CreateDirectory(path);
+        Assert.Equal(IndexItemType.Directory, factory.CreateFromFileSystemInfo(ZetaLongPaths.ZlpDirectoryInfo.FromString(path), _root).ItemType);
+    }
+
+    [Fact]
+    public void ResolveUniquePath_NumbersTheBaseNameOnly()
+    {
+        var taken = Path.Combine(_root, "a.txt");
+        File.WriteAllText(taken, "a");
+        File.WriteAllText(Path.Combine(_root, "a (1).txt"), "a");
+
+        Assert.Equal(Path.Combine(_root, "a (2).txt"), FileSystemManagerHelper.ResolveUniquePath(taken));
+        // Names only the caller knows of count as taken too, ignoring case; the disk is skipped with ignoreLocal.
+        Assert.Equal(Path.Combine(_root, "a (1).txt"),
+            FileSystemManagerHelper.ResolveUniquePath(taken, new[] { taken.ToUpperInvariant() }, ignoreLocal: true));
+    }
+
+    [Fact]
+    public void ResolveFolderUniquePath_KeepsTheLockerExtensionLast()
+    {
+        Directory.CreateDirectory(Path.Combine(_root, "box.locker"));
+
+        Assert.Equal(Path.Combine(_root, "box (1).locker"), FileSystemManagerHelper.ResolveFolderUniquePath(Path.Combine(_root, "box.locker")));
+        Assert.Equal(Path.Combine(_root, "free"), FileSystemManagerHelper.ResolveFolderUniquePath(Path.Combine(_root, "free")));
+    }
+
+    [Fact]
+    public void FolderContents_ListsFilesAndFoldersAsTheirStructureItems()
+    {
+        Directory.CreateDirectory(Path.Combine(_root, "sub"));
+        File.WriteAllText(Path.Combine(_root, "f.bin"), "f");
+
+        var contents = new Folder(_root).Contents().ToList();
+
+        Assert.IsType<Folder>(contents.Single(c => c.Path.EndsWith("sub")));
+        Assert.IsType<EvriLix.FileSystem.Shared.Structure.File>(contents.Single(c => c.Path.EndsWith("f.bin")));
+        Assert.Empty(new Folder(Path.Combine(_root, "missing")).Contents());
+    }
+}
