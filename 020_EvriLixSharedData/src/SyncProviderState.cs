@@ -7,7 +7,8 @@ public enum SyncProviderState
 {
   Running,
   Stopped,
+  Paused,
 
   // The same values under the names that other versions' callers use.
-  Idle = Running, Paused = Running, NotStarted = Stopped
+  Idle = Running, NotStarted = Stopped
 }
