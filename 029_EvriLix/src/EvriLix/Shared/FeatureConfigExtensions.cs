@@ -6,11 +6,11 @@ public static class FeatureConfigExtensions
 {
     public static async Task<bool> GetUpdateIsForcedFlag(this IFeatureConfig featureConfig, CancellationToken ct = default)
     {
-        return await featureConfig.GetValue<bool>(key: "UpdateIsForced", ct: ct, fallback: false);
+        return await featureConfig.GetValue<bool>(feature: "UpdateIsForced", ct: ct, defaultValue: false);
     }
 
     public static async Task<bool> IsThumbnailMigrationEnabled(this IFeatureConfig featureConfig, CancellationToken ct = default)
     {
-        return await featureConfig.GetValue<bool>(key: "ThumbnailMigrationEnabled", ct: ct, fallback: false);
+        return await featureConfig.GetValue<bool>(feature: "ThumbnailMigrationEnabled", ct: ct, defaultValue: false);
     }
 }
