@@ -1,7 +1,9 @@
 namespace EvriLix.Core.UserSession {
     using Contracts;
     using EvriLix.Data.Contracts;
+    using EvriLix.Data.Enums;
     using System;
+    using System.Threading.Tasks;
 
     /// <summary>
     /// Keeps track of the current user.
@@ -12,7 +14,7 @@ namespace EvriLix.Core.UserSession {
         /// <summary>
         /// Gets the current user.
         /// </summary>
-        public IUser User { get; private set; }
+        public User User { get; private set; }
 
         /// <summary>
         /// User has changed.
@@ -48,13 +50,22 @@ namespace EvriLix.Core.UserSession {
         /// Sets a new user.
         /// </summary>
         /// <param name="user">An instance of <see cref="User"/> containing the new information.</param>
-        public void SetUser(User user) {
+        public Task SetUser(User user) {
             // Passing false unloads the previous user's settings without raising UserUpdated, so
             // listeners never observe the null User that exists between these two lines.
             Clear(false);
             User = user;
             // UserChanged fires before UserUpdated, and both see the new user already assigned.
             UserChanged?.Invoke(this, EventArgs.Empty);
+            UserUpdated?.Invoke(this, EventArgs.Empty);
+            return Task.CompletedTask;
+        }
+
+        /// <summary>
+        /// Sets the plan that the user's subscription now has.
+        /// </summary>
+        public void SetUserPlan(UserPlan userPlan) {
+            User.UserPlan = userPlan;
             UserUpdated?.Invoke(this, EventArgs.Empty);
         }
 

@@ -1,0 +1,29 @@
+using System;
+using EvriLix.Core.Analytics.Enums;
+
+namespace EvriLix.Core.Analytics
+{
+    /// <summary>
+    /// Fires analytics events from anywhere in the code; the analytics manager of the process
+    /// listens to <see cref="EventFired"/> and sends them.
+    /// </summary>
+    public static class AnalyticsTriggers
+    {
+        public static event EventHandler<AnalyticsEvent> EventFired;
+
+        public static void FireEvent(AnalyticsCategory category, AnalyticsAction action, string label = "", ulong? value = null, int? cm1 = null, string cd2 = "", string cd3 = "")
+        {
+            EventFired?.Invoke(null, new AnalyticsEvent(category.ToString(), action.ToString(), label, value, cm1, cd2, cd3));
+        }
+
+        public static void FireEvent(AnalyticsCategory category, AnalyticsAction action, AnalyticsLabel label, AnalyticsCustomDim customDim)
+        {
+            FireEvent(category, action, label.ToString(), cd2: customDim.ToString());
+        }
+
+        public static void FireEvent(AnalyticsCategory category, AnalyticsAction action, AnalyticsLabel label)
+        {
+            FireEvent(category, action, label.ToString());
+        }
+    }
+}

@@ -1,0 +1,12 @@
+namespace EvriLix.Core.Migration
+{
+    /// <summary>
+    /// Which older formats the lockers waiting for migration are in.
+    /// </summary>
+    public enum LockersMigrationType
+    {
+        V1Locked,
+        V2Locked,
+        AllLocked,
+    }
+}
