@@ -5,20 +5,24 @@ using System.Threading.Tasks;
 using EvriLix.Api.Utility;
 using EvriLix.Data.Models;
 using EvriLix.Logging;
+using EvriLix.Logging.Interfaces;
 
 namespace EvriLix.Api
 {
     public abstract class ApiClientBase
     {
-        private readonly TokenHandler _tokenHandler;
+        private readonly ITokenHandler _tokenHandler;
         private const int CONNECTION_CHECK_INTERVAL = 2;
         private DateTime _connectionCheckTime;
         private bool _connectionCheckResult;
 
-        public ApiClientBase(TokenHandler tokenHandler)
+        public ApiClientBase(ITokenHandler tokenHandler, IMelranexLogger logger)
         {
             _tokenHandler = tokenHandler;
+            Logger = logger;
         }
+
+        protected IMelranexLogger Logger { get; }
 
         protected void UpdateTokens(string authToken, string renewalToken) 
             => _tokenHandler.UpdateTokens(authToken, renewalToken);

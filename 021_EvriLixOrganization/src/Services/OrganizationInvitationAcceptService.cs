@@ -12,6 +12,7 @@ using EvriLix.Data.Tray.Events;
 using EvriLix.Logging.Interfaces;
 using EvriLix.Organization.Contracts;
 using EvriLix.Organization.Models;
+using IOrganizationInvitationAcceptService = EvriLix.Core.Contracts.IOrganizationInvitationAcceptService;
 using Melranex.Communication.Ipc.Annotations;
 
 namespace EvriLix.Organization.Services

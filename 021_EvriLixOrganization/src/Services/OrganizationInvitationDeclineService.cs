@@ -5,6 +5,7 @@ using EvriLix.Core.Topics.BusinessInvite;
 using EvriLix.Core.UserSession;
 using EvriLix.Organization.Contracts;
 using EvriLix.Organization.Models;
+using IOrganizationInvitationDeclineService = EvriLix.Core.Contracts.IOrganizationInvitationDeclineService;
 using Melranex.Communication.Ipc.Annotations;
 
 namespace EvriLix.Organization.Services

@@ -110,7 +110,7 @@ namespace EvriLix.Share.Services
         /// each for the recipient. Each result carries signatures from the item key and from the
         /// sharer.
         /// </summary>
-        private VaultItemShareKey GetVaultItemShareKeys(VaultSharableItem item, Data.Tray.Models.UnlockedKeyChain keyChain, Data.Tray.Models.UnlockedKeyChain secretKeyChain, byte[] publicKey, byte[] secretPublicKey, string keyEmail, Guid identityKeyId, Guid? folderId = null)
+        private VaultItemShareKey GetVaultItemShareKeys(VaultSharableItem item, Data.UnlockedKeyChain keyChain, Data.UnlockedKeyChain secretKeyChain, byte[] publicKey, byte[] secretPublicKey, string keyEmail, Guid identityKeyId, Guid? folderId = null)
         {
             var parentKeyChain = _keyChainLockService.GetUnlockedKeyChain();
             using var senderSecretKey = parentKeyChain.GetSecretBytes();

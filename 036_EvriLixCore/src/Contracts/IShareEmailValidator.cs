@@ -10,6 +10,6 @@ namespace EvriLix.Core.Contracts
     /// </summary>
     public interface IShareEmailValidator
     {
-        Task<Result> Validate(Dictionary<string, List<ShareStatus>> validationMap);
+        Task<Result> Validate(Dictionary<string, List<ShareValidation>> validationMap);
     }
 }

@@ -1,5 +1,5 @@
 using Autofac;
-using Melranex.Communication.Ipc.Routing.Client;
+using Melranex.Communication.Ipc.Chaining.Routing.Client;
 
 namespace EvriLix.Core.Modules
 {
@@ -20,11 +20,11 @@ namespace EvriLix.Core.Modules
 
     public abstract class EvriLixModuleWithIpc : EvriLixModule
     {
-        private readonly MelranexGrpcClientRouter _melranexGrpcClientRouter;
+        private readonly ChainableRoutingIpcClient _melranexGrpcClientRouter;
 
         protected abstract void RegisterGrpcServices(ContainerBuilder builder);
 
-        protected EvriLixModuleWithIpc(MelranexGrpcClientRouter melranexGrpcClientRouter)
+        protected EvriLixModuleWithIpc(ChainableRoutingIpcClient melranexGrpcClientRouter)
         {
             _melranexGrpcClientRouter = melranexGrpcClientRouter;
         }
@@ -42,7 +42,7 @@ namespace EvriLix.Core.Modules
         /// <summary>
         /// Empty by default; only modules that need gRPC clients override this.
         /// </summary>
-        protected virtual void RegisterGrpcClients(ContainerBuilder builder, MelranexGrpcClientRouter melranexGrpcClientRouter)
+        protected virtual void RegisterGrpcClients(ContainerBuilder builder, ChainableRoutingIpcClient melranexGrpcClientRouter)
         {
         }
     }

@@ -14,8 +14,8 @@ namespace EvriLix.Data.Models.Vault.Keys
         public Guid? FolderId { get; set; }
         public ItemShareStatus Status { get; set; }
         public AclEnum[] ItemAcls { get; set; } = Array.Empty<AclEnum>();
-        public EncryptedData EncryptedItemPrivateKey { get; set; }
-        public EncryptedData EncryptedSecretPrivateKey { get; set; }
+        public byte[] EncryptedItemPrivateKey { get; set; }
+        public byte[] EncryptedSecretPrivateKey { get; set; }
         public DateTime? DeletedAt { get; set; }
     }
 }
