@@ -5,8 +5,10 @@ using System.Security.AccessControl;
 using System.Security.Principal;
 using Microsoft.Win32.SafeHandles;
 using EvriLix.Shared.Data;
+using EvriLix.Shared.Utility.Handles;
 using Windows.Win32;
 using Windows.Win32.Security;
+using DenyAudience = EvriLix.Shared.Services.IO.DenyAudience;
 
 namespace EvriLix.Shared;
 
@@ -281,7 +283,7 @@ public static partial class AclHelper
         // read, write and delete let other open handles stay valid.
         using var handle = new SafeWin32FileHandle(
             path,
-            DesiredAccess.READ_CONTROL | DesiredAccess.WRITE_DAC,
+            DesiredAccess.ReadControl | DesiredAccess.WriteDac,
             FileShare.ReadWrite | FileShare.Delete,
             false,
             true);
@@ -610,4 +612,26 @@ public static partial class AclHelper
     /// Whether the path is denied deletion.
     /// </summary>
     public static bool IsDeleteDenied(string path) => IsDeleteDenied(LocalPath.Parse(path));
+
+    /// <summary>
+    /// Whether a deny ACE for the world principal, explicit or inherited (as the migration rule is
+    /// on descendants), withholds Delete on the path.
+    /// </summary>
+    public static bool IsDeleteDenied(LocalPath path)
+    {
+        var win32Path = path.ForWin32();
+        FileSystemSecurity security = Directory.Exists(win32Path)
+            ? new DirectoryInfo(win32Path).GetAccessControl(AccessControlSections.Access)
+            : new FileInfo(win32Path).GetAccessControl(AccessControlSections.Access);
+        var world = new SecurityIdentifier(WellKnownSidType.WorldSid, null);
+        foreach (FileSystemAccessRule rule in security.GetAccessRules(true, true, typeof(SecurityIdentifier)))
+        {
+            if (rule.AccessControlType == AccessControlType.Deny && world.Equals(rule.IdentityReference) &&
+                (rule.FileSystemRights & FileSystemRights.Delete) != 0)
+            {
+                return true;
+            }
+        }
+        return false;
+    }
 }
