@@ -86,10 +86,18 @@ internal class ExceptionHandler : IExceptionHandler, Shared.Contracts.Exceptions
         Handle(exception, options);
     }
 
-    public void HandleAsError(Exception exception, string? message = null, bool writeToLog = true)
+    public void HandleAsError(Exception exception, string? message = null, bool writeToLog = true, bool showMessage = true, bool critical = false)
     {
         var options = GetOptions(exception, message, ExceptionSeverity.Error, writeToLog);
-        Handle(exception, options);
+        Handle(exception, new ExceptionHandlerOptions
+        {
+            DisplayMessage = options.DisplayMessage,
+            SendBugReport = options.SendBugReport,
+            ShowNotification = showMessage,
+            ShowCrashHandler = false,
+            Severity = critical ? ExceptionSeverity.Critical : ExceptionSeverity.Error,
+            WriteToLog = writeToLog,
+        });
     }
 
     void Shared.Contracts.Exceptions.IExceptionHandler.HandleAsError(Exception exception, string? message) =>

@@ -17,5 +17,8 @@ public enum SyncState
   SomeJobFailed = Error,
 
   // The jobs' count watcher sets the jobs-in-progress state under this name (the flag it passes says whether jobs run).
-  Idle = JobsInProgress
+  Idle = JobsInProgress,
+
+  // The init chain holds this while it repairs, scans and first reconciles the tree.
+  TREE_UPLOAD = OperationsInProgress
 }

@@ -48,7 +48,7 @@ internal class DalneRioRunner
 
         // With ThrowException, UI-thread exceptions are not swallowed by a WinForms dialog; they
         // leave Application.Run and reach the catch in RunMessageLoop.
-        Application.SetUnhandledExceptionMode(UnhandledExceptionMode.ThrowException);
+        System.Windows.Forms.Application.SetUnhandledExceptionMode(UnhandledExceptionMode.ThrowException);
         // Disables WinForms' SWC to prevent conflicts with SWP's
         WindowsFormsSynchronizationContext.AutoInstall = false;
         // Set before the container is built and before the loop starts.
@@ -92,7 +92,7 @@ internal class DalneRioRunner
         _container?.Resolve<ILogger<DalneRioRunner>>().LogInformation("Application exit event received, shutting down.");
 
         // Ends Application.Run, so RunMessageLoop continues into its finally and shuts down.
-        Application.Exit();
+        System.Windows.Forms.Application.Exit();
     }
 
     /// <summary>
@@ -108,7 +108,7 @@ internal class DalneRioRunner
 
             LogDeviceInfo(mode);
 
-            Application.Run(new DalneRiolicationContext(_container));
+            System.Windows.Forms.Application.Run(new DalneRiolicationContext(_container));
 
             log.LogInformation("Application exiting");
         }

@@ -30,9 +30,10 @@ public interface IExceptionHandler
     void HandleAsWarning(Exception exception, string? message = null);
 
     /// <summary>
-    /// Write error message, send log to LogService.
+    /// Write error message, send log to LogService. showMessage: notify the user; critical: log and report it as
+    /// critical, still without the crash handler.
     /// </summary>
-    void HandleAsError(Exception exception, string? message = null, bool writeToLog = true);
+    void HandleAsError(Exception exception, string? message = null, bool writeToLog = true, bool showMessage = true, bool critical = false);
 
     /// <summary>
     /// Write fatal error message, send log to LogService.

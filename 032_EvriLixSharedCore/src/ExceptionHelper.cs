@@ -68,6 +68,18 @@ public static class ExceptionHelper
                || ex?.HResult == HRESULT_OPERATION_CANCELLED_BY_THE_USER;
     }
 
+    /// <summary>
+    /// Creates the exception from the given constructor arguments (none, or the message or path and the inner exception)
+    /// with the stack trace of a throw here in place of an empty one.
+    /// </summary>
+    public static T CreateWithEmptyStackTrace<T>(string? path = null, Exception? inner = null) where T : Exception
+    {
+        var exception = path is null && inner is null
+            ? Activator.CreateInstance<T>()
+            : (T)Activator.CreateInstance(typeof(T), path, inner)!;
+        return (T)exception.RethrowWithEmptyCallstack();
+    }
+
     public static Exception RethrowWithEmptyCallstack(this Exception exception)
     {
         try

@@ -74,6 +74,16 @@ public class ExceptionsTests
     }
 
     [Fact]
+    public void CriticalErrorIsReportedAsUnhandledWithoutRestart()
+    {
+        // As the App's start reports a damaged install: the user has already seen a message box.
+        _container.Resolve<IExceptionHandler>().HandleAsError(Thrown(new DllNotFoundException("'a.dll'")), "Fatal.", critical: true);
+
+        Assert.Equal(new[] { "Unhandled DllNotFoundException ", "Flush" }, _bugsnag.Calls);
+        Assert.Empty(_restarter.Restarts);
+    }
+
+    [Fact]
     public void ComponentHandlerTagsItsTypeAsSource()
     {
         _container.Resolve<IExceptionHandler<ExceptionsTests>>().HandleAsWarning(Thrown(new TimeoutException()));
