@@ -79,7 +79,7 @@ public class ExceptionsTests
         // As the App's start reports a damaged install: the user has already seen a message box.
         _container.Resolve<IExceptionHandler>().HandleAsError(Thrown(new DllNotFoundException("'a.dll'")), "Fatal.", critical: true);
 
-        Assert.Equal(new[] { "Unhandled DllNotFoundException ", "Flush" }, _bugsnag.Calls);
+        Assert.Equal(new[] { "Unhandled DllNotFoundException " }, _bugsnag.Calls);
         Assert.Empty(_restarter.Restarts);
     }
 
