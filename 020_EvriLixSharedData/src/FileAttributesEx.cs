@@ -41,5 +41,7 @@ namespace EvriLix.Shared.Data
         // bit, above the Windows ones, set on items under a locker.
         DIRECTORY = Directory,
         INSIDE_LOCKER = 1 << 30,
+        // The excluded pin state: both pin bits at once (see FileAttributesExtensions.IsExcluded).
+        PinStateExcluded = Pinned | Unpinned,
     }
 }

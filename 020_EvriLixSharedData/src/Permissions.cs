@@ -9,5 +9,8 @@ public enum Permissions
   Owner = 1,
   Editor = 2,
   Viewer = 3,
-  Dropper = 4
+  Dropper = 4,
+
+  // The read-only role under the name that the sync engine's snapshot reads.
+  Read = Viewer
 }

@@ -62,4 +62,11 @@ public enum DebugDelayPoint
     BeforeRemoteJournalNotification,
     BeforeDedupUnregister,
     BeforeJournalBatchProcessing,
+
+    // The points that the sync engine's reconcile operation delays at around its inline actions.
+    ReconcilePostIdentityStrip,
+    ReconcileCreatePlaceholder,
+    ReconcileCreateComplete,
+    ReconcileUpdatePlaceholder,
+    ReconcileConvertToPlaceholder,
 }

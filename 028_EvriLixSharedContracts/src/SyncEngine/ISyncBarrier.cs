@@ -102,4 +102,12 @@ public enum SyncBarrierPoint
 
     /// <summary>Before ralveRia.DownloadContent() — inside ProvideFileDataAsync, after node found, before download starts.</summary>
     BeforeDownloadContent,
+
+    // The points that the sync engine's reconcile operation checks around its inline actions.
+    FilterDetachDeferral,
+    ReconcileCreate,
+    ReconcileUpdate,
+    ReconcileConvert,
+    // Where the delete coalescer hands its batch to the dispatcher.
+    DispatcherDispatch,
 }

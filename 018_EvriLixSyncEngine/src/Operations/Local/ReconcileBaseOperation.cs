@@ -3,6 +3,7 @@ using Autofac;
 using Microsoft.Extensions.Logging;
 using EvriLix.Shared.Contracts.SyncEngine;
 using EvriLix.Shared.Contracts.V4;
+using IRalveRiaJournalNodeOperations = EvriLix.Shared.Contracts.IRalveRiaJournalNodeOperations;
 using EvriLix.Shared.Contracts.Wrappers.IO;
 using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Models.V4;
@@ -282,7 +283,7 @@ internal abstract class ReconcileBaseOperation<T> : Operation<T>
     private async Task<bool> ExecuteRenameToConflict(RenameToConflictAction rename, CancellationToken ct)
     {
         // Use a deconflicting path — the UserData node may already occupy the original path
-        var deconflicted = _fileOperationWrapper.GetDeconflictingPath(rename.OriginalPath);
+        var deconflicted = _fileOperationWrapper.GetDeconflictingPath(rename.OriginalPath.ToString());
         _logger.LogDebug("[NTFS] RenameToConflict `{FileId}` → `{ConflictPath}`", rename.FileId, deconflicted);
         await _fileOperationService.RenameAsync(rename.FileId, deconflicted, ct).ConfigureAwait(false);
 
@@ -323,7 +324,7 @@ internal abstract class ReconcileBaseOperation<T> : Operation<T>
         var fileId = _fileOperationWrapper.GetFileId(createdPath);
 
         // Mark node→file relation
-        await _nodeOperations.MarkNode(create.Node, new LocalNodeInfo { FileId = fileId }, localFileName: create.LocalFileName).ConfigureAwait(false);
+        await _nodeOperations.MarkNode(create.Node, new LocalNodeInfo { FileId = fileId }, localName: create.LocalFileName).ConfigureAwait(false);
 
         await _debugDelayService.DelayAsync(DebugDelayPoint.ReconcileCreateComplete, ct).ConfigureAwait(false);
 
@@ -414,7 +415,7 @@ internal abstract class ReconcileBaseOperation<T> : Operation<T>
             : mark.LocalFileName;
 
         _logger.LogDebug("[NTFS] MarkNode {NodeId} → `{FileId}` localName=`{LocalName}`", mark.Node.NodeId, mark.FileId, localName);
-        await _nodeOperations.MarkNode(mark.Node, new LocalNodeInfo { FileId = mark.FileId }, localFileName: localName).ConfigureAwait(false);
+        await _nodeOperations.MarkNode(mark.Node, new LocalNodeInfo { FileId = mark.FileId }, localName: localName).ConfigureAwait(false);
 
         return false;
     }

@@ -1,6 +1,7 @@
 using Microsoft.Extensions.Logging;
 using EvriLix.Shared.Contracts.SyncEngine;
 using EvriLix.Shared.Contracts.V4;
+using IRalveRiaJournalNodeOperations = EvriLix.Shared.Contracts.IRalveRiaJournalNodeOperations;
 using EvriLix.Shared.Contracts.Wrappers.IO;
 using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Models.V4;
