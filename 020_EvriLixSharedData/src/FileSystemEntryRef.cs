@@ -11,4 +11,13 @@ public readonly ref struct FileSystemEntryRef
     public readonly ref long Length;
     public ReadOnlySpan<byte> FileId { get; }
     public readonly ref uint ReparsePointTag;
+
+    public FileSystemEntryRef(ReadOnlySpan<char> name, ref FileAttributesEx attributes, ref long length, ReadOnlySpan<byte> fileId, ref uint reparsePointTag)
+    {
+        Name = name;
+        Attributes = ref attributes;
+        Length = ref length;
+        FileId = fileId;
+        ReparsePointTag = ref reparsePointTag;
+    }
 }

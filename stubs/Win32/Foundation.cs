@@ -110,6 +110,7 @@ namespace Windows.Win32.Foundation
         public static readonly NTSTATUS STATUS_NO_MORE_FILES = (NTSTATUS)unchecked((int)0x80000006);
         public static readonly NTSTATUS STATUS_ACCESS_DENIED = (NTSTATUS)unchecked((int)0xC0000022);
         public static implicit operator int(NTSTATUS value) => value.Value;
+        public static explicit operator uint(NTSTATUS value) => (uint)value.Value;
         public static explicit operator NTSTATUS(int value) => new NTSTATUS(value);
         public static bool operator ==(NTSTATUS left, NTSTATUS right) => left.Value == right.Value;
         public static bool operator !=(NTSTATUS left, NTSTATUS right) => !(left == right);

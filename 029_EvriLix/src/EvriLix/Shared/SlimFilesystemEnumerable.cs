@@ -269,6 +269,21 @@ public unsafe ref partial struct SlimFileSystemEnumerator
     }
 
     /// <summary>
+    /// Moves <see cref="_entry"/> to the next entry in the buffer; after the buffer's last entry it
+    /// refills the buffer from the directory, and GetData marks the end when nothing is left.
+    /// </summary>
+    private void FindNextEntry()
+    {
+        if (_entry != null && _entry->NextEntryOffset != 0)
+        {
+            _entry = (FILE_ID_EXTD_DIR_INFO*)((byte*)_entry + _entry->NextEntryOffset);
+            return;
+        }
+
+        _entry = GetData() ? (FILE_ID_EXTD_DIR_INFO*)_buffer : null;
+    }
+
+    /// <summary>
     /// Moves to the next entry
     /// </summary>
     /// <returns></returns>
