@@ -18,5 +18,7 @@ public enum LockerStatus
 	FixingChecksum,
 	Pending,
 	UpToDate,
-	Error
+	Error,
+	/// <summary>Error under the name the tray's delete service reads.</summary>
+	Error_Unknown = Error
 }

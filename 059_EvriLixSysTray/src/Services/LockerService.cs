@@ -10,7 +10,7 @@ using EvriLix.Core.Functional;
 using EvriLix.Core.Extensions;
 using EvriLix.Data.Tray.Events;
 using EvriLix.Data.Tray.Events.Lockers;
-using EvriLix.Data.Tray.Events.UserSettings;
+using EvriLix.Core.Settings.Notifications;
 using EvriLix.Api.Contracts.Container;
 using EvriLix.Data.Lockers;
 using EvriLix.Data.Enums;

@@ -6,7 +6,8 @@ namespace EvriLix.Api.Contracts.User
 {
 	public enum UserActionType
 	{
-		PlatformUnlock
+		PlatformUnlock,
+		LogInUser
 	}
 
 	public class UserAction

@@ -21,7 +21,6 @@ using Melranex.Communication.Ipc.Annotations;
 using EvriLix.Core.Analytics;
 using EvriLix.Core.Settings;
 using EvriLix.SystemBase.Utils;
-using EvriLix.SystemBase.Utils.Services;
 
 namespace EvriLix.SysTray.Services.LockerCreation
 {

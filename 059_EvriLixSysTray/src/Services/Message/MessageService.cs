@@ -2,7 +2,6 @@ using System;
 using EvriLix.Data.Contracts;
 using EvriLix.SysTray.Enums;
 using EvriLix.SystemBase.Utils;
-using EvriLix.SystemBase.Utils.Services;
 
 namespace EvriLix.SysTray.Services.Message
 {

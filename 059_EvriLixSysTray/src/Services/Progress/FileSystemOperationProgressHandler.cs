@@ -7,7 +7,7 @@ using EvriLix.FileSystem.Shared.Interfaces;
 using EvriLix.FileSystem.Shared.Operations;
 using EvriLix.FileSystem.Shared.Structure;
 using EvriLix.SystemBase.Utils;
-using EvriLix.SystemBase.Utils.Services;
+using File = EvriLix.FileSystem.Shared.Structure.File;
 
 namespace EvriLix.SysTray.Services.Progress
 {

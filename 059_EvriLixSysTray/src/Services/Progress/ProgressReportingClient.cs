@@ -5,7 +5,6 @@ using EvriLix.Data.Enums;
 using EvriLix.Data.Models;
 using EvriLix.FileSystem.Shared.Operations;
 using EvriLix.SystemBase.Utils;
-using EvriLix.SystemBase.Utils.Services;
 
 namespace EvriLix.SysTray.Services.Progress
 {
