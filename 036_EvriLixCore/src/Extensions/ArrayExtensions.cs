@@ -17,6 +17,21 @@ namespace EvriLix.Core.Extensions
             return copy;
         }
 
+        /// <summary>
+        /// A new array of the <paramref name="length"/> items that start at <paramref name="offset"/>.
+        /// </summary>
+        public static T[] Copy<T>(this T[] array, int offset, int length)
+        {
+            var copy = new T[length];
+            Array.Copy(array, offset, copy, 0, length);
+            return copy;
+        }
+
+        /// <summary>
+        /// Each item converted, into a new array of the same length and order.
+        /// </summary>
+        public static TResult[] Convert<T, TResult>(this T[] array, Func<T, TResult> converter) => Array.ConvertAll(array, x => converter(x));
+
         public static string Join(this IEnumerable<string> values, string separator) => string.Join(separator, values);
 
         /// <summary>

@@ -6,6 +6,8 @@ namespace EvriLix.Core.Extensions
     {
         public static bool IsEmpty(this Guid value) => value == Guid.Empty;
 
+        public static bool IsNotEmpty(this Guid value) => value != Guid.Empty;
+
         public static bool IsNullOrEmpty<T>(this T[] array) => array == null || array.Length == 0;
     }
 }

@@ -10,13 +10,11 @@ using EvriLix.FileIndex.Internal.Extensions;
 using EvriLix.FileIndex.Models;
 using EvriLix.FileIndex.Abstract;
 using EvriLix.FileIndex.Abstract.Internal;
-using EvriLix.FileIndex.Common;
 using EvriLix.FileIndex.Exceptions;
 using EvriLix.FileIndex.Internal.Data;
 using EvriLix.FileIndex.Internal.Helpers;
 using EvriLix.Data.FileIndex;
 using EvriLix.Data.Enums;
-using EvriLix.FileIndex.Common.Interfaces;
 using EvriLix.Core.Extensions;
 
 
@@ -29,7 +27,7 @@ namespace EvriLix.FileIndex.Internal.Cache
     internal class LockerFileCacheManager : ILockerFileCacheManager
     {
         private const FileStatus INITIAL_FILE_STATUS = FileStatus.Uploaded;
-        private const LockerStatus INITIAL_LOCKER_STATUS = LockerStatus.Code_0_Healthy;
+        private const LockerStatus INITIAL_LOCKER_STATUS = LockerStatus.Synced;
         /// <summary>
         /// Relative to the mount path, so the index is saved inside the locker's own contents.
         /// </summary>

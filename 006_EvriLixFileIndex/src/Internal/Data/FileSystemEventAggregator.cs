@@ -6,7 +6,6 @@ using EvriLix.Core.Functional.Aggregation;
 using EvriLix.Data.FileIndex;
 using EvriLix.FileIndex.Abstract;
 using EvriLix.FileIndex.Abstract.Internal;
-using EvriLix.FileIndex.Data.Interface;
 
 namespace EvriLix.FileIndex.Internal.Data
 {

@@ -238,7 +238,7 @@ namespace EvriLix.FileIndex.Internal.Data
             {
                 for (int i = 0; i < pathNodes.Length; i++)
                 {
-                    var pathToNode = pathNodes.Take(i + 1);
+                    var pathToNode = pathNodes.Take(i + 1).ToArray();
                     LockerTreeNode pathNode = GetNodeByPath(Root, pathToNode, Guid.Empty);
 
                     if (pathNode is null)

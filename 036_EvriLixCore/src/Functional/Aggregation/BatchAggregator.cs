@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 
@@ -16,20 +17,22 @@ namespace EvriLix.Core.Functional.Aggregation
 
     /// <summary>
     /// Collects items: the first one starts a delay, and when it has passed every item that came in
-    /// meanwhile goes to the callback at once, in arrival order.
+    /// meanwhile goes to the callback at once, in arrival order. Once disposed, nothing more goes
+    /// to the callback.
     /// </summary>
-    public class BatchAggregator<T>
+    public class BatchAggregator<T> : IDisposable
     {
         private readonly IBatchAggregatorCallback<T> _callback;
-        private readonly int _delayMilliseconds;
+        private readonly TimeSpan _delay;
         private readonly object _sync = new object();
         private readonly List<T> _items = new List<T>();
         private bool _flushScheduled;
+        private bool _disposed;
 
-        public BatchAggregator(IBatchAggregatorCallback<T> callback, int delayMilliseconds)
+        public BatchAggregator(IBatchAggregatorCallback<T> callback, TimeSpan delay)
         {
             _callback = callback;
-            _delayMilliseconds = delayMilliseconds;
+            _delay = delay;
         }
 
         /// <summary>
@@ -39,6 +42,11 @@ namespace EvriLix.Core.Functional.Aggregation
         {
             lock (_sync)
             {
+                if (_disposed)
+                {
+                    return Task.CompletedTask;
+                }
+
                 _items.Add(item);
                 if (_flushScheduled)
                 {
@@ -54,11 +62,16 @@ namespace EvriLix.Core.Functional.Aggregation
 
         private async Task FlushAfterDelay()
         {
-            await Task.Delay(_delayMilliseconds).ConfigureAwait(false);
+            await Task.Delay(_delay).ConfigureAwait(false);
 
             T[] batch;
             lock (_sync)
             {
+                if (_disposed)
+                {
+                    return;
+                }
+
                 batch = _items.ToArray();
                 _items.Clear();
                 _flushScheduled = false;
@@ -71,6 +84,15 @@ namespace EvriLix.Core.Functional.Aggregation
             else
             {
                 await _callback.ItemBatchCallback(batch).ConfigureAwait(false);
+            }
+        }
+
+        public void Dispose()
+        {
+            lock (_sync)
+            {
+                _disposed = true;
+                _items.Clear();
             }
         }
     }
