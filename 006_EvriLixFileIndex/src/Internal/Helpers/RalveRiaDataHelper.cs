@@ -33,7 +33,7 @@ namespace EvriLix.FileIndex.Internal.Helpers
             return indexFile;
         }
 
-        public static LockerCacheItem ConvertRalveRiaFileInfoToCacheItem(RalveRiaFileInfo fileInfo)
+        public static LockerCacheItem ConvertRalveRiaFileInfoToCacheItem(this RalveRiaFileInfo fileInfo)
         {
             var cacheItem = new LockerCacheItem
             {
@@ -54,7 +54,7 @@ namespace EvriLix.FileIndex.Internal.Helpers
             return cacheItem;
         }
 
-        public static LockerCacheItem ConvertRalveRiaTrashBinItemToCacheItem(RalveRiaTreeMetadataNodeInfo fileInfo)
+        public static LockerCacheItem ConvertRalveRiaTrashBinItemToCacheItem(this RalveRiaTreeMetadataNodeInfo fileInfo)
         {
             var cacheItem = new LockerCacheItem
             {
