@@ -10,5 +10,8 @@ namespace EvriLix.Shared.Data
         Warning,
         Error,
         Critical,
+
+        // The name that EvriLix.Core's unobserved task exception watcher uses.
+        Fatal = Critical,
     }
 }

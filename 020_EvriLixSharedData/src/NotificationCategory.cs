@@ -10,5 +10,10 @@ public enum NotificationCategory
   FileConflict,
   FilesRecovered,
   FileSyncBlocked,
-  DebugTest
+  DebugTest,
+
+  // The names that the EvriLix.Core sync notifications use: the blocked-files toasts that
+  // FileSyncBlockedNotificationComposer shows and UnsyncableFilesNotifier clears.
+  Sync = FileSyncBlocked,
+  DeviceOwnership = FileSyncBlocked
 }

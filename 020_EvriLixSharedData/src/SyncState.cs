@@ -15,6 +15,7 @@ public enum SyncState
 
   // The same values under the names that other versions' callers use.
   SomeJobFailed = Error,
+  Failed = Error,
 
   // The jobs' count watcher sets the jobs-in-progress state under this name (the flag it passes says whether jobs run).
   Idle = JobsInProgress

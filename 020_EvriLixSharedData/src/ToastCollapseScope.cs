@@ -6,5 +6,8 @@ namespace EvriLix.Shared.Data;
 public enum ToastCollapseScope
 {
   PerAggregationKey,
-  PerCategory
+  PerCategory,
+
+  // The name that the EvriLix.Core notification composers use.
+  Category = PerCategory
 }

@@ -15,8 +15,8 @@ public sealed record ToastRequest(
     /// Buttons becomes an empty array rather than null, so callers can enumerate it without a null
     /// check.
     /// </summary>
-    public ToastRequest(string title, string description, IReadOnlyDictionary<string, string> activationArgs)
-        : this(title, description, activationArgs, System.Array.Empty<ToastRequestButton>())
+    public ToastRequest(string Title, string Description, IReadOnlyDictionary<string, string> ActivationArgs)
+        : this(Title, Description, ActivationArgs, System.Array.Empty<ToastRequestButton>())
     {
     }
 }

@@ -8,6 +8,9 @@ using R3;
 
 namespace EvriLix.Core;
 
+// EvriLix.Application, a namespace of the app, would hide the WinForms application here.
+using Application = System.Windows.Forms.Application;
+
 /// <summary>
 /// Restarts by launching a new copy of the executable and killing the current process; post-error
 /// restarts are capped by a counter kept in app settings.

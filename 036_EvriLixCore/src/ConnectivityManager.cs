@@ -1,6 +1,7 @@
 using System;
 using EvriLix.Shared;
 using EvriLix.Shared.Contracts;
+using EvriLix.Shared.Data;
 using R3;
 
 namespace EvriLix.Core;
@@ -73,7 +74,7 @@ internal sealed class ConnectivityManager : IConnectivityManager, IDisposable
             verifiedNetworkState.Select(r => r.IsOnline).Subscribe(_connectionState.AsObserver()),
             _connectionState.DistinctUntilChanged().Skip(1).SelectAwait(async (isOnline, ct) =>
             {
-                await appStateManager.ChangeSyncState(SyncState.Syncing, !isOnline).ConfigureAwait(false);
+                await appStateManager.ChangeSyncState(SyncState.LostConnection, !isOnline).ConfigureAwait(false);
             }).SubscribeHandled(exceptionHandler),
             verifiedNetworkState.Connect()
         ];

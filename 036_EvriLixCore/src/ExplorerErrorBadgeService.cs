@@ -1,5 +1,9 @@
 using ObservableCollections;
 using R3;
+using Microsoft.Extensions.Logging;
+using EvriLix.Shared.Contracts;
+using EvriLix.Shared;
+using EvriLix.Shared.Data;
 
 namespace EvriLix.Core;
 

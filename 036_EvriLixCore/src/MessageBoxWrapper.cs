@@ -5,6 +5,9 @@ using System.Windows;
 
 namespace EvriLix.Core;
 
+// EvriLix.MessageBox, a namespace of the app, would hide the WPF message box here.
+using MessageBox = System.Windows.MessageBox;
+
 internal class MessageBoxWrapper : IMessageBoxWrapper
 {
     public void ShowSyncRootPathFailure()

@@ -154,7 +154,7 @@ internal sealed class NotificationBatcher : INotificationBatcher
         }
         catch (Exception e)
         {
-            _exceptionHandler.HandleAsError(e, "Failed to flush notification batches", isUserVisible: true);
+            _exceptionHandler.HandleAsError(e, "Failed to flush notification batches");
         }
     }
 

@@ -1,3 +1,6 @@
+using EvriLix.Shared.Contracts;
+using EvriLix.Shared.Data;
+
 namespace EvriLix.Core;
 
 /// <summary>

@@ -1,6 +1,8 @@
 using System.Diagnostics.CodeAnalysis;
 using System.Runtime.CompilerServices;
 using Microsoft.Toolkit.Uwp.Notifications;
+using Microsoft.Extensions.Logging;
+using EvriLix.Shared.Contracts;
 
 namespace EvriLix.Core;
 

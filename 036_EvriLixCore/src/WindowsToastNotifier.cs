@@ -1,6 +1,7 @@
 using Microsoft.Toolkit.Uwp.Notifications;
 using Windows.UI.Notifications;
 using ToastContentBuilder = Microsoft.Toolkit.Uwp.Notifications.ToastContentBuilder;
+using EvriLix.Shared.Contracts;
 
 namespace EvriLix.Core;
 

@@ -1,5 +1,6 @@
 using Microsoft.Toolkit.Uwp.Notifications;
 using Windows.UI.Notifications;
+using Microsoft.Extensions.Logging;
 
 namespace EvriLix.Core;
 
