@@ -16,4 +16,7 @@ public enum FilePinFlags
     Recurse = 0x1,
     RecurseOnly = 0x2,
     RecurseStopOnError = 0x4,
+
+    // Recurse under the name that the reconciler's IgnoreHandler uses.
+    Recursive = Recurse,
 }

@@ -7,6 +7,7 @@ using System.Linq;
 using System.Text.Json;
 using System.Text.Json.Serialization;
 using EvriLix.Shared.Core;
+using EvriLix.Shared.Core.JsonConverters;
 using EvriLix.Shared.Data;
 using System.Threading.Tasks;
 

@@ -1,6 +1,7 @@
 using Microsoft.Extensions.Logging;
 using EvriLix.Shared.Contracts;
 using EvriLix.Shared.Core;
+using EvriLix.Shared.Core.Extensions.Synchronization;
 using EvriLix.Shared.Data;
 using System;
 using System.Collections.Generic;
