@@ -6,7 +6,8 @@ namespace EvriLix.FileSystem.Mounter.Enums
     public enum LockerRenameResult
     {
         NoChange,
-        Renamed,
+        Success,
+        Failure,
         Error
     }
 }

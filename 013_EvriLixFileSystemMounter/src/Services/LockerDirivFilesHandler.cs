@@ -14,6 +14,8 @@ using EvriLix.Logging.Interfaces;
 using EvriLix.SystemBase.Utils;
 using ZetaLongPaths;
 using IO = EvriLix.SystemBase.IO;
+using File = Alphaleonis.Win32.Filesystem.File;
+using Directory = Alphaleonis.Win32.Filesystem.Directory;
 
 namespace EvriLix.FileSystem.Mounter.Services
 {
