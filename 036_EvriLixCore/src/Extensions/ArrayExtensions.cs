@@ -6,6 +6,8 @@ namespace EvriLix.Core.Extensions
 {
     public static class ArrayExtensions
     {
+        public static string ToBase64(this byte[] bytes) => System.Convert.ToBase64String(bytes);
+
         /// <summary>
         /// A shallow copy: a new array holding the same items, so the copy can be cleared or
         /// changed without touching the original.

@@ -5,6 +5,14 @@ namespace EvriLix.Core.Extensions
 {
     public static class CollectionsExtensions
     {
+        public static void ForEach<T>(this IEnumerable<T> items, Action<T> action)
+        {
+            foreach (var item in items)
+            {
+                action(item);
+            }
+        }
+
         /// <summary>
         /// Maps each item into a new array of the same length and order.
         /// </summary>

@@ -12,6 +12,11 @@ namespace EvriLix.Core.Extensions
             .Union(new[] { '<', '>', ':', '"', '/', '\\', '|', '?', '*' })
             .ToArray();
 
+        /// <summary>
+        /// The text's UTF-8 bytes, as they are signed and sealed.
+        /// </summary>
+        public static byte[] ToBytes(this string value) => Encoding.UTF8.GetBytes(value);
+
         public static bool EqualsIgnoringCase(this string value, string other) =>
             string.Equals(value, other, StringComparison.OrdinalIgnoreCase);
 
