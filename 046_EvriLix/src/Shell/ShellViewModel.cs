@@ -59,6 +59,7 @@ using EvriLix.Onboarding.Recovery.ViewModels;
 using EvriLix.OrganizationUI.Events;
 using EvriLix.ProgressBar.Views;
 using EvriLix.Services;
+using IFeatureToggleService = EvriLix.Core.Contracts.IFeatureToggleService;
 using EvriLix.Services.CustomDialogs;
 using EvriLix.Services.GlobalMessengerService;
 using EvriLix.Services.IPC;

@@ -5,7 +5,7 @@ using Caliburn.Micro;
 using EvriLix.Core.Contracts;
 using EvriLix.Core.Functional;
 using EvriLix.Core.Localisation;
-using EvriLix.UICommon.ViewModels.Modals;
+using EvriLix.Application;
 using System.Windows.Forms;
 using EvriLix.Core.Topics.AccountSettings;
 using EvriLix.Core.Topics.FileSystem.Cloud;
@@ -16,7 +16,7 @@ using EvriLix.Data.Client.Messages;
 using EvriLix.Data.Contracts;
 using EvriLix.Data.Languages;
 using EvriLix.Data.Models.Cloud;
-using EvriLix.UICommon.Interfaces;
+using EvriLix.Data.Client.Contracts;
 
 namespace EvriLix.Cloud.ViewModels
 {

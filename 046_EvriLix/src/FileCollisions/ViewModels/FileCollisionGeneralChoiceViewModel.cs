@@ -4,8 +4,8 @@ using EvriLix.Data.Client.Enums;
 using EvriLix.Data.Enums;
 using EvriLix.Data.Languages;
 using EvriLix.Data.Models.CollisionResolver;
-using EvriLix.UICommon.Interfaces;
-using EvriLix.UICommon.ViewModels.Modals;
+using EvriLix.Data.Client.Contracts;
+using EvriLix.Application;
 using static Alphaleonis.Win32.Filesystem.Path;
 using DialogResult = System.Windows.Forms.DialogResult;
 

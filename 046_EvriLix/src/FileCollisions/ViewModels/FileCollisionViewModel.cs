@@ -11,8 +11,8 @@ using EvriLix.FileSystem.Shared.Icons;
 using EvriLix.FileSystem.Shared.Icons.Enums;
 using EvriLix.FileSystem.Shared.Operations;
 using EvriLix.FileSystem.Shared.Structure;
-using EvriLix.UICommon.ViewModels.Modals;
-using EvriLix.UICommon.Interfaces;
+using EvriLix.Application;
+using EvriLix.Data.Client.Contracts;
 using static Alphaleonis.Win32.Filesystem.Path;
 
 namespace EvriLix.FileCollisions.ViewModels

@@ -8,8 +8,8 @@ using EvriLix.Data.Languages;
 using EvriLix.FileSystem.Shared;
 using EvriLix.FileSystem.Shared.Operations;
 using EvriLix.FileSystem.Shared.Structure;
-using EvriLix.UICommon.Interfaces;
-using EvriLix.UICommon.ViewModels.Modals;
+using EvriLix.Data.Client.Contracts;
+using EvriLix.Application;
 
 namespace EvriLix.FileCollisions.ViewModels
 {

@@ -12,6 +12,7 @@ using EvriLix.Data;
 using EvriLix.Data.Enums;
 using EvriLix.FileExplorer.Enums;
 using EvriLix.FileExplorer.Messages;
+using EvriLix.Data.Client.Messages;
 using EvriLix.FileSystem.Interfaces;
 using EvriLix.Services;
 using EvriLix.Services.DragDropService;

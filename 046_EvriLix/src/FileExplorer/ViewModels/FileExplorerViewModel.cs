@@ -52,6 +52,7 @@ using EvriLix.Logging.Enums;
 using EvriLix.Logging.Interfaces;
 using EvriLix.OnboardingUI.Messages;
 using EvriLix.Services;
+using IFeatureToggleService = EvriLix.Core.Contracts.IFeatureToggleService;
 using EvriLix.Services.ClipboardMonitoringService;
 using EvriLix.Services.DragDropService;
 using EvriLix.Services.GlobalMessengerService;

@@ -19,8 +19,7 @@ using EvriLix.FileSystem.Shared.Icons.Enums;
 using EvriLix.FileSystem.Shared.Structure;
 using EvriLix.Services;
 using EvriLix.SystemBase;
-using EvriLix.UICommon.Interfaces;
-using EvriLix.UICommon.ViewModels.Modals;
+using EvriLix.Application;
 using File = EvriLix.FileSystem.Shared.Structure.File;
 
 namespace EvriLix.FileSyncErrorDialog.ViewModels

@@ -1,5 +1,5 @@
 using System.Windows;
-using EvriLix.UICommon.ViewModels.Modals;
+using EvriLix.Application;
 using EvriLix.UIControls.Windows;
 
 namespace EvriLix.FilesInUseDialog.Views {

@@ -12,7 +12,7 @@ using EvriLix.Data.Languages;
 using EvriLix.Data.Models;
 using EvriLix.ProgressBar.ViewModels.Abstract;
 using EvriLix.SystemBase.Utils;
-using EvriLix.UICommon.Interfaces;
+using EvriLix.Data.Client.Contracts;
 
 namespace EvriLix.ProgressBar.ViewModels
 {

@@ -13,7 +13,7 @@ using EvriLix.Data.Models;
 using EvriLix.ProgressBar.ViewModels.Abstract;
 using EvriLix.ProgressBar.Messages;
 using EvriLix.SystemBase.Extensions;
-using EvriLix.UICommon.Interfaces;
+using EvriLix.Data.Client.Contracts;
 
 namespace EvriLix.ProgressBar.ViewModels
 {

@@ -5,8 +5,8 @@ using EvriLix.Data.Client.Contracts.Windows;
 using EvriLix.Data.Client.Enums;
 using EvriLix.Data.Languages;
 using EvriLix.SystemBase.Utils;
-using EvriLix.UICommon.Interfaces;
-using EvriLix.UICommon.ViewModels.Modals;
+using EvriLix.Data.Client.Contracts;
+using EvriLix.Application;
 using EvriLix.UIControls.Interfaces;
 using DialogResult = System.Windows.Forms.DialogResult;
 

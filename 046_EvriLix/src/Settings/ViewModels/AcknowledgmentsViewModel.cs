@@ -10,8 +10,8 @@ using EvriLix.Data.Client.Enums;
 using EvriLix.Data.Models;
 using EvriLix.Properties;
 using EvriLix.SystemBase.Utils;
-using EvriLix.UICommon.Interfaces;
-using EvriLix.UICommon.ViewModels.Modals;
+using EvriLix.Data.Client.Contracts;
+using EvriLix.Application;
 
 namespace EvriLix.Settings.ViewModels
 {

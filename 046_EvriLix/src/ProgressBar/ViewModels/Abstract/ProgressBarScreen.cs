@@ -1,8 +1,8 @@
 using System;
 using System.Windows.Forms;
 using EvriLix.Data.Languages;
-using EvriLix.UICommon.Interfaces;
-using EvriLix.UICommon.ViewModels.Modals;
+using EvriLix.Data.Client.Contracts;
+using EvriLix.Application;
 using Screen = Caliburn.Micro.Screen;
 
 namespace EvriLix.ProgressBar.ViewModels.Abstract

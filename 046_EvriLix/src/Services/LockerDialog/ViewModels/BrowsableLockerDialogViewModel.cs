@@ -6,8 +6,7 @@ using EvriLix.Data.Client.Contracts.Windows;
 using EvriLix.Data.Languages;
 using EvriLix.SystemBase;
 using EvriLix.SystemBase.Extensions;
-using EvriLix.UICommon.Interfaces;
-using EvriLix.UICommon.ViewModels.Modals;
+using EvriLix.Application;
 
 namespace EvriLix.Services.LockerDialog.ViewModels;
 

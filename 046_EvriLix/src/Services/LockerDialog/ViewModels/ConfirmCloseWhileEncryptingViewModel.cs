@@ -2,8 +2,8 @@ using System.Threading.Tasks;
 using System.Windows.Forms;
 using EvriLix.Data.Client.Enums;
 using EvriLix.SystemBase.Utils;
-using EvriLix.UICommon.Interfaces;
-using EvriLix.UICommon.ViewModels.Modals;
+using EvriLix.Data.Client.Contracts;
+using EvriLix.Application;
 
 namespace EvriLix.Services.LockerDialog.ViewModels;
 

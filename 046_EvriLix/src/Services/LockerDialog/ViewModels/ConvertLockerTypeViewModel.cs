@@ -14,7 +14,6 @@ using EvriLix.Logging.Interfaces;
 using EvriLix.SystemBase;
 using EvriLix.Data.Languages;
 using System.Threading.Tasks;
-using EvriLix.UICommon.Interfaces;
 using EvriLix.Application.Utils;
 using EvriLix.Services.LockerDialog.ViewModels;
 using EvriLix.SystemBase.Utils;

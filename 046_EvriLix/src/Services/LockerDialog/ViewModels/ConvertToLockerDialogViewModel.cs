@@ -10,8 +10,8 @@ using EvriLix.Properties;
 using EvriLix.Services.LockerDialog.Models;
 using EvriLix.Services.Messages;
 using EvriLix.SystemBase.Extensions;
-using EvriLix.UICommon.Interfaces;
-using EvriLix.UICommon.ViewModels.Modals;
+using EvriLix.Data.Client.Contracts;
+using EvriLix.Application;
 
 namespace EvriLix.Services.LockerDialog.ViewModels;
 

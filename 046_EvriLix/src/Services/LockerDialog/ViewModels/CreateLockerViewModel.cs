@@ -21,7 +21,6 @@ using EvriLix.Logging.Enums;
 using EvriLix.Logging.Interfaces;
 using EvriLix.Services.LockerDialog.Enums;
 using EvriLix.Services.LockerDialog.ViewModels;
-using EvriLix.UICommon.Interfaces;
 
 namespace EvriLix.Services.LockerDialog.ViewModels
 {

@@ -25,6 +25,7 @@ using EvriLix.Logging.Enums;
 using EvriLix.Logging.Interfaces;
 using EvriLix.OnboardingUI.Messages;
 using EvriLix.Services;
+using IFeatureToggleService = EvriLix.Core.Contracts.IFeatureToggleService;
 using EvriLix.SystemBase.Netsparker;
 using EvriLix.SystemBase.Onboarding;
 using EvriLix.SystemBase.Utils;

@@ -1,8 +1,8 @@
 using System.Threading.Tasks;
 using EvriLix.Data.Client.Enums;
 using EvriLix.Data.Lockers;
-using EvriLix.UICommon.Interfaces;
-using EvriLix.UICommon.ViewModels.Modals;
+using EvriLix.Data.Client.Contracts;
+using EvriLix.Application;
 using EvriLix.Services;
 using System.Windows.Forms;
 using System;
