@@ -11,6 +11,7 @@ namespace EvriLix {
 
     [STAThread]
     public static void Main(string[] args) {
+      Environment.ExitCode = new MelranexApp().Main(args);
     }
 
     /// <summary>

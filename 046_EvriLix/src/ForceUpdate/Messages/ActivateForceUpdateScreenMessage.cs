@@ -1,5 +1,5 @@
 using EvriLix.Data.Enums;
-using EvriLix.ForceUpdate.Enums;
+using ForceUpdateScreens = EvriLix.Data.Update.Enums.ForceUpdateScreen;
 using Melranex.Common.Classes;
 
 namespace EvriLix.ForceUpdate.Messages

@@ -2,7 +2,7 @@ using System;
 using Caliburn.Micro;
 using EvriLix.Data.Update.Interfaces;
 using EvriLix.Data.Update.Models;
-using EvriLix.ForceUpdate.Enums;
+using ForceUpdateScreens = EvriLix.Data.Update.Enums.ForceUpdateScreen;
 using EvriLix.ForceUpdate.Messages;
 using EvriLix.AnalyticsUI.Interfaces;
 using EvriLix.SystemBase.Utils;

@@ -1,6 +1,6 @@
 using Caliburn.Micro;
 using EvriLix.Data.Defaults;
-using EvriLix.ForceUpdate.Enums;
+using ForceUpdateScreens = EvriLix.Data.Update.Enums.ForceUpdateScreen;
 using EvriLix.ForceUpdate.Messages;
 using System.Timers;
 using EvriLix.AnalyticsUI.Interfaces;

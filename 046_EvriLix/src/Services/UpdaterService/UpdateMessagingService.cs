@@ -8,7 +8,7 @@ using EvriLix.Data.Languages;
 using EvriLix.Data.Models;
 using EvriLix.Data.Update.Enums;
 using EvriLix.Data.Update.Interfaces;
-using EvriLix.ForceUpdate.Enums;
+using ForceUpdateScreens = EvriLix.Data.Update.Enums.ForceUpdateScreen;
 using EvriLix.ForceUpdate.Messages;
 using EvriLix.Services.GlobalMessengerService;
 using EvriLix.SystemBase.Utils;

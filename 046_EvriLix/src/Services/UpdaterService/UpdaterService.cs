@@ -18,7 +18,7 @@ using EvriLix.Core.Helpers.ProcessStartService;
 using EvriLix.Core.Settings;
 using EvriLix.Data.Enums;
 using EvriLix.Data.Languages;
-using EvriLix.ForceUpdate.Enums;
+using ForceUpdateScreens = EvriLix.Data.Update.Enums.ForceUpdateScreen;
 using EvriLix.ForceUpdate.Messages;
 using EvriLix.Logging;
 using EvriLix.Logging.Enums;

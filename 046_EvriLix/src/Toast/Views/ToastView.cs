@@ -7,7 +7,7 @@ namespace EvriLix.Toast.Views {
   /// <summary>
   /// Interaction logic for ToastView.xaml
   /// </summary>
-  public partial class ToastView : Popup {
+  public partial class ToastView : System.Windows.Controls.Primitives.Popup {
     /// <summary>
     /// Code-behind for the popup that shows ToastViewModel text.
     /// </summary>

@@ -8,7 +8,7 @@ using EvriLix.SystemBase.WinApi;
 
 namespace EvriLix.Sidebar.LockerInfo.Views
 {
-    public partial class PopupStatusInfoView : Popup
+    public partial class PopupStatusInfoView : System.Windows.Controls.Primitives.Popup
     {
         /// <summary>
         /// Reuses Window.Topmost so the popup can be bound like a window; changing it reapplies the
