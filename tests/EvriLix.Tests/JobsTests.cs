@@ -106,4 +106,55 @@ public class JobsTests
             File.Delete(image);
         }
     }
+
+    [Fact]
+    public async Task ChangeAwareStream_ReadsTheFile_AndFailsWhenTheJournalShowsAContentChangeSinceTheUsn()
+    {
+        var path = Path.GetTempFileName();
+        try
+        {
+            File.WriteAllBytes(path, new byte[] { 1, 2, 3, 4, 5 });
+            using var handle = File.OpenHandle(path);
+            var journal = new JournalSinceUsn();
+
+            // Only an attribute change since the USN: the bytes read are the planned state.
+            journal.Changes = new[] { Change(FileJournalChangeType.AttributeChange) };
+            var read = new MemoryStream();
+            await new ChangeAwareStream(handle, journal, new FileId(7), new Usn(40)).CopyToAsync(read);
+            Assert.Equal(new byte[] { 1, 2, 3, 4, 5 }, read.ToArray());
+            Assert.Equal((new FileId(7), new Usn(40)), journal.Asked);
+
+            journal.Changes = new[] { Change(FileJournalChangeType.Updated) };
+            await Assert.ThrowsAsync<UsnMismatchPlatformException>(
+                () => new ChangeAwareStream(handle, journal, new FileId(7), new Usn(40)).CopyToAsync(Stream.Null));
+            // The handle stays its caller's: it is still open after the streams are gone.
+            Assert.False(handle.IsClosed);
+        }
+        finally
+        {
+            File.Delete(path);
+        }
+    }
+
+    private static JournalChange Change(FileJournalChangeType type) => new()
+    {
+        FileId = new FileId(7), Changes = type, RawReason = 0, Attributes = 0, ParentId = new FileId(1), Timestamp = DateTime.UtcNow,
+    };
+
+    /// <summary>The change journal as the tracer reads it: the entries since the USN asked for.</summary>
+    private class JournalSinceUsn : IJournalEntriesTracer
+    {
+        public JournalChange[] Changes = Array.Empty<JournalChange>();
+        public (FileId, Usn) Asked;
+
+        public JournalChanges TraceChanges(FileId fileId, Usn usn)
+        {
+            Asked = (fileId, usn);
+            return new JournalChanges { Changes = Changes, JournalStillExists = true, HasAllEntries = true };
+        }
+
+        public void ForgetChanges()
+        {
+        }
+    }
 }
