@@ -1,6 +1,8 @@
 // Stand-in for the CsWin32-generated Windows.Win32 surface (Microsoft.Windows.CsWin32, not served) that
-// SlimFilesystemEnumerable calls: OpenFileById (KERNEL32), RtlNtStatusToDosError (ntdll), FILE_ID_EXTD_DIR_INFO and
-// FILE_FLAGS_AND_ATTRIBUTES, as plain DllImport declarations and structs in the generator's shape.
+// SlimFilesystemEnumerable and FileOperationWrapper call: OpenFileById, FindFirstFile, GetFileSizeEx,
+// GetFileInformationByHandle, GetFinalPathNameByHandle, MoveFile, SetFileInformationByHandle (KERNEL32),
+// RtlNtStatusToDosError (ntdll), FILE_ID_EXTD_DIR_INFO and FILE_FLAGS_AND_ATTRIBUTES, as plain DllImport declarations
+// with the generator's SafeHandle and Span overloads.
 using System;
 using System.Diagnostics.CodeAnalysis;
 using System.Runtime.CompilerServices;
@@ -18,6 +20,50 @@ namespace Windows.Win32
 
         [DllImport("ntdll.dll", ExactSpelling = true)]
         public static extern uint RtlNtStatusToDosError(NTSTATUS Status);
+
+        [DllImport("KERNEL32.dll", EntryPoint = "FindFirstFileW", ExactSpelling = true, SetLastError = true, CharSet = CharSet.Unicode)]
+        public static extern FindCloseSafeHandle FindFirstFile(string lpFileName, out WIN32_FIND_DATAW lpFindFileData);
+
+        [DllImport("KERNEL32.dll", EntryPoint = "MoveFileW", ExactSpelling = true, SetLastError = true, CharSet = CharSet.Unicode)]
+        public static extern BOOL MoveFile(string lpExistingFileName, string lpNewFileName);
+
+        [DllImport("KERNEL32.dll", ExactSpelling = true, SetLastError = true)]
+        public static extern BOOL GetFileSizeEx(SafeHandle hFile, out long lpFileSize);
+
+        [DllImport("KERNEL32.dll", ExactSpelling = true, SetLastError = true)]
+        public static extern BOOL GetFileInformationByHandle(SafeHandle hFile, out BY_HANDLE_FILE_INFORMATION lpFileInformation);
+
+        [DllImport("KERNEL32.dll", EntryPoint = "GetFinalPathNameByHandleW", ExactSpelling = true, SetLastError = true)]
+        private static extern unsafe uint GetFinalPathNameByHandle(SafeHandle hFile, char* lpszFilePath, uint cchFilePath, GETFINALPATHNAMEBYHANDLE_FLAGS dwFlags);
+
+        /// <summary>Returns the length of the path without its NUL, or, when the span is too small, the size it needs with the NUL; 0 on failure.</summary>
+        public static unsafe uint GetFinalPathNameByHandle(SafeHandle hFile, Span<char> lpszFilePath, GETFINALPATHNAMEBYHANDLE_FLAGS dwFlags)
+        {
+            fixed (char* path = lpszFilePath)
+                return GetFinalPathNameByHandle(hFile, path, (uint)lpszFilePath.Length, dwFlags);
+        }
+
+        [DllImport("KERNEL32.dll", ExactSpelling = true, SetLastError = true)]
+        private static extern unsafe BOOL SetFileInformationByHandle(SafeHandle hFile, FILE_INFO_BY_HANDLE_CLASS FileInformationClass, void* lpFileInformation, uint dwBufferSize);
+
+        public static unsafe BOOL SetFileInformationByHandle(SafeHandle hFile, FILE_INFO_BY_HANDLE_CLASS FileInformationClass, ReadOnlySpan<byte> lpFileInformation)
+        {
+            fixed (byte* information = lpFileInformation)
+                return SetFileInformationByHandle(hFile, FileInformationClass, information, (uint)lpFileInformation.Length);
+        }
+    }
+
+    /// <summary>A search handle of FindFirstFile, closed with FindClose.</summary>
+    public sealed partial class FindCloseSafeHandle : global::Microsoft.Win32.SafeHandles.SafeHandleZeroOrMinusOneIsInvalid
+    {
+        public FindCloseSafeHandle() : base(true)
+        {
+        }
+
+        [DllImport("KERNEL32.dll", ExactSpelling = true)]
+        private static extern BOOL FindClose(nint hFindFile);
+
+        protected override bool ReleaseHandle() => FindClose(this.handle);
     }
 
     public partial struct __byte_16

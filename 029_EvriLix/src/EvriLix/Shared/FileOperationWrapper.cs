@@ -12,7 +12,9 @@ using System.Threading;
 using System.Threading.Tasks;
 using EvriLix.Shared.Contracts;
 using EvriLix.Shared.Core;
+using EvriLix.Shared.Core.Helpers;
 using EvriLix.Shared.Data;
+using EvriLix.Shared.Utility.Handles;
 using Microsoft.Extensions.Logging;
 using Microsoft.Win32.SafeHandles;
 using R3;
@@ -39,7 +41,7 @@ public partial class FileOperationWrapper : IFileOperationWrapper
 
     public FileAttributesEx GetAttributes(LocalPath path)
     {
-        return File.GetAttributes(ForIo(path));
+        return (FileAttributesEx)File.GetAttributes(ForIo(path));
     }
 
     public FileAttributesEx GetAttributes(SafeHandle handle)
@@ -47,7 +49,7 @@ public partial class FileOperationWrapper : IFileOperationWrapper
         if (handle is not SafeFileHandle fileHandle)
             throw new ArgumentException("Provided handle is not file handle");
 
-        return File.GetAttributes(fileHandle);
+        return (FileAttributesEx)File.GetAttributes(fileHandle);
     }
 
     public bool FileExists(LocalPath path)
@@ -92,7 +94,7 @@ public partial class FileOperationWrapper : IFileOperationWrapper
     {
         return (SafeFileHandle)new SafeWin32FileHandle(
             path,
-            DesiredAccess.GENERIC_READ,
+            DesiredAccess.GenericRead,
             fileShare,
             false,
             true);
@@ -665,6 +667,56 @@ public partial class FileOperationWrapper : IFileOperationWrapper
         }
 
         return data.UsnJournalID;
+    }
+
+    /// <summary>
+    /// Reads the item's last change journal record: a V2 record, or V3 where the volume uses 128-bit
+    /// file ids.
+    /// </summary>
+    public unsafe UsnRecord GetUsn(SafeHandle handle)
+    {
+        Span<byte> buffer = stackalloc byte[1024];
+        if (!PInvoke.DeviceIoControl(handle, PInvoke.FSCTL_READ_FILE_USN_DATA, null, buffer, null))
+        {
+            throw new Win32Exception(Marshal.GetLastPInvokeError());
+        }
+
+        fixed (byte* record = buffer)
+        {
+            return ((USN_RECORD_V2*)record)->MajorVersion == 3
+                ? ToUsnRecord(*(USN_RECORD_V3*)record)
+                : ToUsnRecord(*(USN_RECORD_V2*)record);
+        }
+    }
+
+    public unsafe FileAttributeTag GetAttributeTag(SafeHandle handle)
+    {
+        FILE_ATTRIBUTE_TAG_INFO info;
+        if (!PInvoke.GetFileInformationByHandleEx(handle, FILE_INFO_BY_HANDLE_CLASS.FileAttributeTagInfo,
+                new Span<byte>(&info, sizeof(FILE_ATTRIBUTE_TAG_INFO))))
+        {
+            throw new Win32Exception(Marshal.GetLastPInvokeError());
+        }
+
+        return new FileAttributeTag { Attributes = (FileAttributesEx)info.FileAttributes, ReparseTag = info.ReparseTag };
+    }
+
+    public FileHandleInfo GetHandleInfo(SafeHandle handle)
+    {
+        if (!PInvoke.GetFileInformationByHandle(handle, out var info))
+            throw new Win32Exception(Marshal.GetLastPInvokeError());
+
+        return new FileHandleInfo
+        {
+            Name = Path.GetFileName(GetFilePathByHandle(handle).ForWin32().TrimEnd('\\')),
+            Attributes = (FileAttributesEx)info.dwFileAttributes,
+            Length = ((long)info.nFileSizeHigh << 32) | info.nFileSizeLow,
+            FileId = FileId.From(info.nFileIndexLow, info.nFileIndexHigh),
+            ReparsePointTag = GetAttributeTag(handle).ReparseTag,
+            NumberOfLinks = info.nNumberOfLinks,
+            CreationTimeUtc = DateTime.FromFileTimeUtc(FiletimeToLong(info.ftCreationTime)),
+            LastWriteTimeUtc = DateTime.FromFileTimeUtc(FiletimeToLong(info.ftLastWriteTime)),
+        };
     }
 
     /// <summary>

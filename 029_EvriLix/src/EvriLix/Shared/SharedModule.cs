@@ -60,6 +60,20 @@ public class SharedModule : Module
         builder.RegisterType<TimeProviderRetryDelay>()
             .As<IRetryDelay>()
             .SingleInstance();
+
+        builder.RegisterType<PathHashConverter>()
+            .As<IPathHashConverter>()
+            .SingleInstance();
+
+        // File operations go through FileOperationLogger, which records them in the activity log.
+        builder.RegisterType<FileOperationWrapper>()
+            .As<IFileOperationWrapper>()
+            .SingleInstance();
+        builder.RegisterDecorator<FileOperationLogger, IFileOperationWrapper>();
+
+        builder.RegisterType<FileLockInspector>()
+            .As<IFileLockInspector>()
+            .SingleInstance();
     }
 
     /// <summary>
