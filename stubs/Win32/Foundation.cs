@@ -189,6 +189,7 @@ namespace Windows.Win32.Foundation
     {
         public int cx;
         public int cy;
+        public SIZE(int cx, int cy) { this.cx = cx; this.cy = cy; }
     }
 
     public partial struct POINT
