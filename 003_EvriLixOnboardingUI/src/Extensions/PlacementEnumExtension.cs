@@ -53,8 +53,14 @@ namespace EvriLix.OnboardingUI.Extensions
                     return PlacementEnum.RightBottom;
                 case PlacementEnum.LeftBottom:
                     return PlacementEnum.RightTop;
-                // The plain sides Top, Right, Bottom and Left have no case here, so asking for
-                // their opposite throws just like an undefined value does.
+                case PlacementEnum.Top:
+                    return PlacementEnum.Bottom;
+                case PlacementEnum.Right:
+                    return PlacementEnum.Left;
+                case PlacementEnum.Bottom:
+                    return PlacementEnum.Top;
+                case PlacementEnum.Left:
+                    return PlacementEnum.Right;
                 default:
                     throw new ArgumentOutOfRangeException(nameof(value), value, null);
             }

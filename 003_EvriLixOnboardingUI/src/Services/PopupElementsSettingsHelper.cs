@@ -16,7 +16,7 @@ namespace EvriLix.OnboardingUI.Services {
             // set, because nothing checks them at compile time.
             dynamic settings = new ExpandoObject();
 
-            settings.Owner = Application.Current.MainWindow;
+            settings.Owner = System.Windows.Application.Current.MainWindow;
             settings.Placement = PlacementMode.Custom;
             settings.PlacementTarget = placementTarget;
             // StaysOpen keeps the popup or marker open when the user clicks elsewhere.
@@ -35,7 +35,7 @@ namespace EvriLix.OnboardingUI.Services {
         public static object GetMarkerSettings(UIElement placementTarget, OnboardingPopupConfigItem item) {
             dynamic settings = new ExpandoObject();
 
-            settings.Owner = Application.Current.MainWindow;
+            settings.Owner = System.Windows.Application.Current.MainWindow;
             // Center placement puts the marker in the middle of the target, and the per-item
             // offsets below then shift it from there.
             settings.Placement = PlacementMode.Center;

@@ -10,7 +10,7 @@ namespace EvriLix.OnboardingUI.Services {
         /// Completes at once when there is no main window or it is already active.
         /// </summary>
         public async Task WaitForWindowActive() {
-            var mainWindow = Application.Current.MainWindow;
+            var mainWindow = System.Windows.Application.Current.MainWindow;
             if (mainWindow == null || mainWindow.IsActive) return;
 
             // Waits for the next Activated event only, then waits one more second before

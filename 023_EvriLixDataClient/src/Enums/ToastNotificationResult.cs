@@ -9,5 +9,7 @@ namespace EvriLix.Data.Client.Enums
         Error,
         Warning,
         Info,
+        // Another version's name for Error (the NPS and import toasts use it).
+        Failure = Error,
     }
 }

@@ -19,6 +19,11 @@ namespace EvriLix.Core.Extensions
             return new DateTimeOffset(dateTime).ToUnixTimeSeconds();
         }
 
+        public static long ToUnixTimeInMilliseconds(this DateTime dateTime)
+        {
+            return new DateTimeOffset(dateTime).ToUnixTimeMilliseconds();
+        }
+
         public static DateTime ToDateTime(this long timestamp)
         {
             // The timestamp is converted to local time before the clamp, so the comparison uses

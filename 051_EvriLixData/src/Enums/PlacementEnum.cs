@@ -39,6 +39,12 @@ namespace EvriLix.Data.Enums {
         LeftMiddle,
 
         [PopupArrowPosition(3, 4, 90)]
-        LeftBottom
+        LeftBottom,
+
+        // The onboarding popups' names for the middle of each side.
+        Top = TopCenter,
+        Right = RightMiddle,
+        Bottom = BottomCenter,
+        Left = LeftMiddle
     }
 }

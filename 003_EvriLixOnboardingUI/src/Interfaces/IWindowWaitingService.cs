@@ -1,0 +1,9 @@
+using System.Threading.Tasks;
+
+namespace EvriLix.OnboardingUI.Interfaces
+{
+    public interface IWindowWaitingService
+    {
+        Task WaitForWindowActive();
+    }
+}
