@@ -69,4 +69,6 @@ public enum DebugDelayPoint
     ReconcileCreateComplete,
     ReconcileUpdatePlaceholder,
     ReconcileConvertToPlaceholder,
+    // Before a journal change notification is processed.
+    BeforeProcessChange,
 }

@@ -59,7 +59,7 @@ internal sealed class JournalChangeNotificationOperation : Operation<JournalChan
 
         // The journal id is passed as both arguments, so the node traced is the journal's own root
         // node.
-        Shared.Data.Models.V4.Node? nl3Node = (await this.nodeOperations.TraceNodeRaw(this.Input.JournalId, this.Input.JournalId, ct).Operation().ConfigureAwait(false)).Node;
+        Node? nl3Node = (await this.nodeOperations.TraceNodeRaw(this.Input.JournalId, this.Input.JournalId, ct).Operation().ConfigureAwait(false)).Node;
         if (nl3Node == null)
         {
             // A journal whose node cannot be traced is skipped with a warning rather than failing
