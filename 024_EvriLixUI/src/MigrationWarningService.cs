@@ -2,6 +2,8 @@ using Microsoft.Extensions.Logging;
 using EvriLix.Shared;
 using EvriLix.Shared.Contracts;
 using EvriLix.Shared.Data;
+using MigrationStats = EvriLix.Shared.Contracts.UI.MigrationStats;
+using DenyAudience = EvriLix.Shared.Services.IO.DenyAudience;
 
 namespace EvriLix.UI;
 
