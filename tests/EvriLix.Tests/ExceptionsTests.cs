@@ -13,6 +13,7 @@ namespace EvriLix.Tests;
 /// <summary>
 /// IExceptionHandler as ExceptionsModule registers it, with a recording Bugsnag logger and app restarter.
 /// </summary>
+[Collection("Logging")]
 public class ExceptionsTests
 {
     private sealed class BugsnagRecorder : IBugsnagErrorLogger

@@ -187,12 +187,12 @@ public class IpcTests
     [Fact]
     public async Task CacheDictionaryEntriesExpireAfterTheirLifetime()
     {
-        using var cache = new CacheDictionary<string, int>(TimeSpan.FromMilliseconds(300));
+        using var cache = new CacheDictionary<string, int>(TimeSpan.FromSeconds(1));
         cache.Add("a", 1);
         Assert.True(cache.TryGetValue("a", out var value));
         Assert.Equal(1, value);
 
-        await Task.Delay(1500);
+        await Task.Delay(3000);
         // MemoryCache removes expired entries on access.
         Assert.False(cache.TryGetValue("a", out _));
         Assert.False(cache.ContainsKey("a"));

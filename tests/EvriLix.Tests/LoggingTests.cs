@@ -15,8 +15,10 @@ namespace EvriLix.Tests;
 
 /// <summary>
 /// The logging set up as Program.Main does it first: LoggerConfigurer, then loggers from LoggerProvider
-/// and, for the older parts, MelranexLoggerInitializer.
+/// and, for the older parts, MelranexLoggerInitializer. The tests that configure the logger share one collection,
+/// so that none of them swaps the configuration while another writes.
 /// </summary>
+[Collection("Logging")]
 public class LoggingTests
 {
     public LoggingTests()
