@@ -129,7 +129,7 @@ internal class CreateLockerJobPool : JobPool<CreateLockerJob>
         catch (Exception exception)
         {
             this._exceptionHandler.HandleAsError(
-                exception, "Error when creating locker.", showPopup: true);
+                exception, "Error when creating locker.", showMessage: true);
             // Failure routes the job to finalization, where the folder is marked not in sync.
             job.Failure = exception;
         }
@@ -198,7 +198,7 @@ internal class CreateLockerJobPool : JobPool<CreateLockerJob>
         catch (Exception ex)
         {
             uploadJob.Failure = ex;
-            this._exceptionHandler.HandleAsError(ex, "Failed to update placeholder on locker creation.", showPopup: true);
+            this._exceptionHandler.HandleAsError(ex, "Failed to update placeholder on locker creation.", showMessage: true);
         }
 
         return uploadJob;

@@ -74,7 +74,7 @@ internal class DeleteJobPool : JobPool<DeleteJob>
         {
             // A sort failure marks the whole batch as failed but still passes it on, so every job
             // reaches FinalizeJob.
-            _exceptionHandler.HandleAsError(ex, $"Failed to sort the jobs.", isCritical: true);
+            _exceptionHandler.HandleAsError(ex, $"Failed to sort the jobs.", critical: true);
             foreach (var job in deleteJobs)
             {
                 job.Failure = ex;

@@ -68,7 +68,7 @@ internal class DeleteLockerJobPool : JobPool<DeleteLockerJob>
         {
             lockerDeletion.Failure = ex;
 
-            _exceptionHandler.HandleAsError(ex, $"Failed to delete locker from backend API, locker id: {lockerDeletion.LockerId}", isCritical: true);
+            _exceptionHandler.HandleAsError(ex, $"Failed to delete locker from backend API, locker id: {lockerDeletion.LockerId}", critical: true);
         }
 
         return lockerDeletion;
@@ -85,7 +85,7 @@ internal class DeleteLockerJobPool : JobPool<DeleteLockerJob>
         {
             deleteLockerJob.Failure = ex;
 
-            _exceptionHandler.HandleAsError(ex, $"Failed to delete locker from cloud storage, locker id: {deleteLockerJob.LockerId}.", isCritical: true);
+            _exceptionHandler.HandleAsError(ex, $"Failed to delete locker from cloud storage, locker id: {deleteLockerJob.LockerId}.", critical: true);
         }
 
         return deleteLockerJob;

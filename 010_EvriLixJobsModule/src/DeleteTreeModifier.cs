@@ -35,7 +35,7 @@ internal class DeleteTreeModifier(
             }
             catch (Exception e)
             {
-                exceptionHandler.HandleAsError(e, "Failed to update the file tree for the delete job.", sendEvent: true);
+                exceptionHandler.HandleAsError(e, "Failed to update the file tree for the delete job.");
                 deleteJob.Failure = e;
             }
         }

@@ -86,7 +86,7 @@ internal sealed class ReconcileInitiator(
                 _isEnabled = false;
             }
 
-            exceptionHandler.HandleAsError(e, "Reconciliation triggered by timer failed", sendEvent: true);
+            exceptionHandler.HandleAsError(e, "Reconciliation triggered by timer failed");
         }
     }
 

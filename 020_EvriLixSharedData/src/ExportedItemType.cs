@@ -6,6 +6,9 @@ namespace EvriLix.Shared.Data
         /// Same order as LockerItemType, so a cast maps Dir to Directory and File to File.
         /// </summary>
         Dir,
-        File
+        File,
+
+        // The name that another version's callers use.
+        Directory = Dir
     }
 }

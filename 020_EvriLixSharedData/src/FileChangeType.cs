@@ -5,8 +5,8 @@ public enum FileChangeType
     /// <summary>
     /// Same order as the first four FileWatcherEventType members.
     /// </summary>
-    Added,
-    Updated,
+    Created,
+    Changed,
     Renamed,
     Deleted
 }

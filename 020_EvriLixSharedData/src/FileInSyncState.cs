@@ -9,5 +9,9 @@ public enum FileInSyncState
     /// NotInSync is 0 and InSync is 1.
     /// </summary>
     NotInSync,
-    InSync
+    InSync,
+    /// <summary>
+    /// No in-sync state was read for the item (it has no placeholder identity).
+    /// </summary>
+    Unknown
 }

@@ -2,7 +2,7 @@ namespace EvriLix.Shared.Data
 {
     public enum FileWatcherEventType
     {
-        Added,
+        Created,
         Updated,
         Renamed,
         Deleted,

@@ -2,6 +2,7 @@ using EvriLix.Shared;
 using EvriLix.Shared.Data;
 using Windows.Win32.System.Ioctl;
 using FileAttributes = System.IO.FileAttributes;
+using ChangeReason = EvriLix.Shared.Data.JournalChangeReason;
 
 namespace EvriLix.FileSystem;
 

@@ -1,5 +1,6 @@
 using EvriLix.Shared.Data;
 using Windows.Win32.System.Ioctl;
+using ChangeReason = EvriLix.Shared.Data.JournalChangeReason;
 
 namespace EvriLix.FileSystem;
 

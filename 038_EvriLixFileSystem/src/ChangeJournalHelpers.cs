@@ -1,4 +1,5 @@
 using EvriLix.Shared.Data;
+using ChangeReason = EvriLix.Shared.Data.JournalChangeReason;
 
 namespace EvriLix.FileSystem;
 

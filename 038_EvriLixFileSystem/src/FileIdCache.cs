@@ -4,6 +4,7 @@ using System.IO;
 using EvriLix.Shared;
 using EvriLix.Shared.Contracts;
 using EvriLix.Shared.Data;
+using ChangeReason = EvriLix.Shared.Data.JournalChangeReason;
 namespace EvriLix.FileSystem;
 internal partial class FileIdCache : IFileIdCache
 {

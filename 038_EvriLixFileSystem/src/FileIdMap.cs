@@ -1,6 +1,7 @@
 using System.Collections.Immutable;
 using EvriLix.Shared.Contracts;
 using EvriLix.Shared.Data;
+using ChangeReason = EvriLix.Shared.Data.JournalChangeReason;
 
 namespace EvriLix.FileSystem;
 

@@ -4,6 +4,7 @@ using EvriLix.Shared;
 using EvriLix.Shared.Contracts;
 using EvriLix.Shared.Data;
 using R3;
+using ChangeReason = EvriLix.Shared.Data.JournalChangeReason;
 
 namespace EvriLix.FileSystem {
   public class FileJournalWatcher : IFileJournalWatcher {

@@ -1,5 +1,6 @@
 using EvriLix.Shared.Contracts;
 using EvriLix.Shared.Core;
+using EvriLix.Shared.Core.Helpers;
 using EvriLix.Shared.Data;
 namespace EvriLix.FileSystem;
 public class InvalidPathFilter : IFileChangeFilter

@@ -6,6 +6,7 @@ using Windows.Win32.Foundation;
 using Windows.Win32.System.Ioctl;
 using Windows.Win32.System.IO;
 using FileAttributes = System.IO.FileAttributes;
+using ChangeReason = EvriLix.Shared.Data.JournalChangeReason;
 
 namespace EvriLix.FileSystem;
 

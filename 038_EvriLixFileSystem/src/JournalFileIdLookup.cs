@@ -5,6 +5,7 @@ using Windows.Win32.Foundation;
 using EvriLix.Shared;
 using EvriLix.Shared.Contracts;
 using EvriLix.Shared.Data;
+using ChangeReason = EvriLix.Shared.Data.JournalChangeReason;
 
 namespace EvriLix.FileSystem;
 

@@ -4,11 +4,7 @@ using EvriLix.Shared.Data;
 
 namespace EvriLix.JobsModule.Services;
 
-using Contracts;
-using Models.Jobs;
-using Shared.Contracts.Exceptions;
-using Shared.Contracts.FileTreeManager;
-using Shared.Contracts.Reactive.Observable;
+using EvriLix.Shared.Contracts;
 using Shared.Data.Messages;
 
 using R3;

@@ -4,15 +4,11 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.Extensions.Logging;
-using EvriLix.JobsModule.Contracts;
-using EvriLix.JobsModule.Models.Jobs;
-using EvriLix.Shared.Contracts.Exceptions;
-using EvriLix.Shared.Contracts.FileTreeManager;
-using EvriLix.Shared.Contracts.VaultManager;
+using EvriLix.Shared.Contracts;
 using EvriLix.Shared.Core.Extensions.Synchronization;
 using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Models;
-using EvriLix.Shared.Services;
+using EvriLix.Shared;
 
 namespace EvriLix.JobsModule.Services
 {

@@ -1,9 +1,6 @@
 using System;
 using System.Threading.Tasks;
-using EvriLix.JobsModule.Contracts;
-using EvriLix.JobsModule.Models.Jobs;
-using EvriLix.Shared.Contracts.Exceptions;
-using EvriLix.Shared.Contracts.VaultManager;
+using EvriLix.Shared.Contracts;
 using EvriLix.Shared.Data;
 
 namespace EvriLix.JobsModule.Services;
