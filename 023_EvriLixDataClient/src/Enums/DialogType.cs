@@ -40,6 +40,25 @@ namespace EvriLix.Data.Client.Enums
         ProgressBar,
         ShareLockerViaLinkDelete,
         ShareACopyViaLinkDelete,
-        HardDeleteConfirmation
+        HardDeleteConfirmation,
+        // The names that the newer view models use: the same dialogs, and the kinds that the shell reads.
+        About = AboutDialog,
+        Acknowledgments = AcknowledgmentsDialog,
+        ConfirmAccountPassword = ConfirmMasterPassword,
+        ConfirmCloseWhileEncrypting = ConfirmCloseEncryptionDialog,
+        ConvertToLockerDialog = ConvertToLocker,
+        DeleteModalFileShareLink = ShareACopyViaLinkDelete,
+        DeleteModalLockerShareLink = ShareLockerViaLinkDelete,
+        FileCollisionGeneralChoiceModal = GeneralCollisionDialog,
+        FileCollisionModal = FileCollisionDialog,
+        FolderCollisionModal = FolderCollisionDialog,
+        ModalProgressBarDialog = ProgressBar,
+        ProgressBarDialogView = ProgressBarDialog,
+        OnTop = HardDeleteConfirmation + 1,
+        Controls,
+        AddFilesOrFolders,
+        NewLocker,
+        SharedWithMe,
+        NewLockerDefaultPath
     }
 }

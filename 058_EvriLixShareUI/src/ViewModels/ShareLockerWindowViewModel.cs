@@ -11,6 +11,7 @@ using EvriLix.Data.Lockers;
 using EvriLix.ShareUI.Abstract.ViewModels;
 using EvriLix.UICommon.Interfaces;
 using EvriLix.UICommon.ViewModels.Modals;
+using IDialogService = EvriLix.UICommon.Interfaces.IDialogService;
 
 namespace EvriLix.ShareUI.ViewModels
 {

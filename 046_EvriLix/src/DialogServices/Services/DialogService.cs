@@ -10,7 +10,7 @@ using MessageBox = System.Windows.MessageBox;
 namespace DialogServices.Services
 {
     [AppScope(Scope.Singleton, true, AppUsing.Service)]
-    public class DialogService : IDialogService
+    public class DialogService : IDialogService, EvriLix.UICommon.Interfaces.IDialogService
     {
         private readonly IWindowManager _windowManager;
 
