@@ -51,4 +51,7 @@ public enum CfOperationStatus : uint
     STATUS_CLOUD_FILE_PROVIDER_TERMINATED = 0xC000CF1DU,
     STATUS_NOT_A_CLOUD_SYNC_ROOT = 0xC000CF1EU,
     STATUS_CLOUD_FILE_REQUEST_TIMEOUT = 0xC000CF1FU,
+
+    // STATUS_SUCCESS under the name that the transfer-data callers read.
+    Success = STATUS_SUCCESS,
 }

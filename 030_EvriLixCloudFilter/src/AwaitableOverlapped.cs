@@ -7,6 +7,7 @@ using Microsoft.Win32.SafeHandles;
 using Windows.Win32;
 using Windows.Win32.Foundation;
 using EvriLix.Shared;
+using EvriLix.Shared.Utility.Handles;
 
 namespace EvriLix.CloudFilter;
 

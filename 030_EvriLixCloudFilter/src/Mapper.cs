@@ -39,12 +39,11 @@ internal static class Mapper
     }
 
     /// <summary>
-    /// Returns the value unchanged, so this relies on an implicit conversion from CfUpdateFlags to
-    /// the native flag type.
+    /// Returns the value unchanged: CfUpdateFlags keeps the native flag values.
     /// </summary>
     public static CF_UPDATE_FLAGS ToCfUpdateFlags(this CfUpdateFlags updateFlags)
     {
-        return updateFlags;
+        return (CF_UPDATE_FLAGS)updateFlags;
     }
 
     /// <summary>
@@ -90,12 +89,11 @@ internal static class Mapper
     }
 
     /// <summary>
-    /// Like ToCfUpdateFlags, this depends on an implicit conversion from FilePinFlags to
-    /// CF_SET_PIN_FLAGS.
+    /// Like ToCfUpdateFlags, this keeps the value: FilePinFlags holds the CF_SET_PIN_FLAGS values.
     /// </summary>
     public static CF_SET_PIN_FLAGS ToCfSetPinFlags(FilePinFlags pinFlags)
     {
-        return pinFlags;
+        return (CF_SET_PIN_FLAGS)pinFlags;
     }
 
     /// <summary>

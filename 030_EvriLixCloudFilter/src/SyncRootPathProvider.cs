@@ -10,6 +10,7 @@ using Microsoft.Extensions.Logging;
 using EvriLix.Shared;
 using EvriLix.Shared.Contracts;
 using EvriLix.Shared.Data;
+using EvriLix.Shared.Services;
 
 namespace EvriLix.CloudFilter;
 

@@ -6,6 +6,8 @@ using EvriLix.Shared.Data.Enums.CloudFilter;
 using EvriLix.Shared.Data;
 using EvriLix.Shared;
 using R3;
+using ICallbacksSource = EvriLix.Shared.Contracts.ICallbacksSource;
+using IRalveRiaJournalInfo = EvriLix.Shared.Contracts.IRalveRiaJournalInfo;
 
 namespace EvriLix.CloudFilter.CallbackHandlers;
 
@@ -27,7 +29,7 @@ public class CallbackLockGuard(
     public Observable<CallbackData> OpenSource =>
         inner.OpenSource;
 
-    public Observable<CallbackData> CloseSource =>
+    public Observable<CallbackData<CloseCompletionCallbackParameters>> CloseSource =>
         inner.CloseSource;
 
     public Observable<CallbackData<DeleteCallbackParameters>> DeleteSource =>

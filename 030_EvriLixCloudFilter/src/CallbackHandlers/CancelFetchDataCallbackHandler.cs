@@ -10,7 +10,7 @@ namespace EvriLix.CloudFilter.CallbackHandlers;
 
 internal class CancelFetchDataCallbackHandler : ICancelFetchDataCallbackHandler, ICancelFetchDataObservableSource
 {
-    private readonly IExceptionHandler<CancelFetchDataCallbackHandler> _exceptionHandler;
+    private readonly Shared.Contracts.IExceptionHandler<CancelFetchDataCallbackHandler> _exceptionHandler;
     private readonly ILogger<CancelFetchDataCallbackHandler> _logger;
     private readonly Subject<string> _subject = new();
 
@@ -18,7 +18,7 @@ internal class CancelFetchDataCallbackHandler : ICancelFetchDataCallbackHandler,
 
     public CancelFetchDataCallbackHandler(
         ILogger<CancelFetchDataCallbackHandler> logger,
-        IExceptionHandler<CancelFetchDataCallbackHandler> exceptionHandler)
+        Shared.Contracts.IExceptionHandler<CancelFetchDataCallbackHandler> exceptionHandler)
     {
         _logger = logger;
         _exceptionHandler = exceptionHandler;

@@ -1,5 +1,4 @@
 using Microsoft.Extensions.Logging;
-using EvriLix.CloudFilter.Extensions;
 using EvriLix.CloudFilter.Interfaces;
 using EvriLix.Shared.Contracts;
 using EvriLix.Shared.Contracts.CloudFilter;
@@ -12,6 +11,9 @@ using EvriLix.Shared;
 using System.Runtime.InteropServices;
 using Windows.Win32;
 using Windows.Win32.Storage.CloudFilters;
+using ICloudFilterApi = EvriLix.Shared.Contracts.ICloudFilterApi;
+using IDehydrationGuard = EvriLix.Shared.Contracts.IDehydrationGuard;
+using IFileOperationWrapper = EvriLix.Shared.Contracts.IFileOperationWrapper;
 
 namespace EvriLix.CloudFilter.CallbackHandlers;
 

@@ -1,6 +1,5 @@
 using Microsoft.Extensions.Logging;
 using EvriLix.CloudFilter.Interfaces;
-using EvriLix.CloudFilter.Utilities;
 using EvriLix.Shared.Contracts.Authentication;
 using EvriLix.Shared.Contracts.Exceptions;
 using EvriLix.Shared.Contracts.Reactive.Observable;
@@ -16,7 +15,7 @@ namespace EvriLix.CloudFilter.CallbackHandlers;
 internal class FetchDataCallbackHandler(
     IUnsafeFetchDataCallbackReplier dataReplier,
     IUserKeyPairManager keyPairManager,
-    IExceptionHandler<FetchDataCallbackHandler> exceptionHandler,
+    Shared.Contracts.IExceptionHandler<FetchDataCallbackHandler> exceptionHandler,
     ILogger<FetchDataCallbackHandler> logger,
     ISyncProviderStateService syncProviderStateService) : IFetchDataCallbackHandler, IFileDownloadRequestSource
 {

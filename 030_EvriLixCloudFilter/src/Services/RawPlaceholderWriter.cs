@@ -3,7 +3,7 @@ using System.IO;
 using System.Runtime.InteropServices;
 
 using EvriLix.Shared.Contracts.CloudFilter;
-using EvriLix.Shared.Services.IO;
+using EvriLix.Shared;
 
 using Windows.Win32;
 using Windows.Win32.Foundation;
@@ -17,7 +17,7 @@ namespace EvriLix.CloudFilter.Services;
 /// Writes, converts and creates Cloud Files placeholders whose file identity is the caller's bytes
 /// as given; every Cloud Files failure is thrown as an exception.
 /// </summary>
-internal class RawPlaceholderWriter : IRawPlaceholderWriter
+internal class RawPlaceholderWriter : IRawPlaceholderWriter, Shared.Contracts.IRawPlaceholderWriter
 {
     public void WriteRawIdentity(SafeHandle fileHandle, byte[] identityBytes)
     {

@@ -23,7 +23,7 @@ internal class SyncProviderStatusService(
     SyncRootManager syncRootManager,
     ISyncRootPathProvider pathProvider,
     ILogger<SyncProviderStatusService> logger,
-    IExceptionHandler<SyncProviderStatusService> exceptionHandler
+    Shared.Contracts.IExceptionHandler<SyncProviderStatusService> exceptionHandler
     ) : ISyncProviderStatusService, MediatR.INotificationHandler<ApplicationStateChanged>
 {
     public void ReportSyncStatusAsLocked()

@@ -1,6 +1,5 @@
 using System.Runtime.InteropServices;
 using Windows.Win32.Storage.CloudFilters;
-using EvriLix.CloudFilter.Extensions;
 using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Enums.CloudFilter;
 
