@@ -73,7 +73,7 @@ namespace EvriLix.Core.Functional
 
     public class Result<T> : Result
     {
-        public Result(T value, bool success, string error, int errorCode = DefaultSuccessCode) : base(success, error, errorCode)
+        public Result(T value, bool success, string error = null, int errorCode = DefaultSuccessCode) : base(success, error, errorCode)
         {
             Value = value;
         }

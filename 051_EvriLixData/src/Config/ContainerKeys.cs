@@ -18,5 +18,16 @@ namespace EvriLix.Data.Config
             SigningSecretKey = signingSecretKey;
             VolumeKey = volumeKey;
         }
+
+        /// <summary>
+        /// Zeroes the keys in place, so every holder of this object sees them cleared.
+        /// </summary>
+        public void Clear()
+        {
+            foreach (var key in new[] { EncryptionSecretKey, SigningSecretKey, VolumeKey })
+            {
+                if (key != null) System.Array.Clear(key, 0, key.Length);
+            }
+        }
     }
 }

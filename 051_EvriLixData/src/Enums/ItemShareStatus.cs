@@ -10,6 +10,7 @@ namespace EvriLix.Data.Enums
 		/// explicit name.
 		/// </summary>
 		[EnumMember(Value = "pending")] Pending,
-		[EnumMember(Value = "accepted")] Accepted
+		[EnumMember(Value = "accepted")] Accepted,
+		[EnumMember(Value = "removed")] Removed
 	}
 }

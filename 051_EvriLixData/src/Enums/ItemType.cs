@@ -16,5 +16,7 @@ namespace EvriLix.Data.Enums {
         Folder,
         [EnumMember(Value = "option")]
         Option,
+        [EnumMember(Value = "locker")]
+        Locker,
     }
 }

@@ -78,11 +78,11 @@ namespace EvriLix.Infrastructure.Configuration
             return locker;
         }
 
-        private Config.Config SaveConfig(string encryptedPath, Guid guid)
+        private Data.Config.Config SaveConfig(string encryptedPath, Guid guid)
         {
             // Writes config version 3 with crypto version 1, which matches the "3.0.0" and 1
             // stored in the vault item.
-            var clearConfig = new Config.Config(guid, default, default, 3, 1);
+            var clearConfig = new Data.Config.Config(guid, default, default, 3, 1);
 
             _configurationStorage.Write(encryptedPath, clearConfig);
 

@@ -62,7 +62,7 @@ namespace EvriLix.Infrastructure.Configuration
 
             // The returned config takes its versions from the vault item, not from the local file;
             // only the GUID comes from the file.
-            var configCopy = new Config.Config(
+            var configCopy = new Data.Config.Config(
                 configResult.Value.GUID,
                 default,
                 default,
@@ -79,7 +79,7 @@ namespace EvriLix.Infrastructure.Configuration
         /// Rebuilds the locker from vault data, keeping the permission, accessibility, sharing and
         /// sync state of an existing tray entry if one is found.
         /// </summary>
-        private Locker MakeLocker(string containerPath, ref Locker locker, Config.Config config, VaultSharableItem item, ItemContainerKeys decryptedItem)
+        private Locker MakeLocker(string containerPath, ref Locker locker, Data.Config.Config config, VaultSharableItem item, ItemContainerKeys decryptedItem)
         {
             if (locker is null)
             {

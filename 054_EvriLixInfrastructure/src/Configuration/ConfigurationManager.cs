@@ -7,6 +7,7 @@ using EvriLix.Core.Functional;
 using EvriLix.Core.Keys;
 using EvriLix.Core.LockerConfig;
 using EvriLix.Core.UserSession;
+using EvriLix.Data;
 using EvriLix.Data.Config;
 using EvriLix.Data.Enums;
 using EvriLix.Data.Languages;

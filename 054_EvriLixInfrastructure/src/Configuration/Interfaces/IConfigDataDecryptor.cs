@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using EvriLix.Api.Contracts.Container;
 using EvriLix.Core.Functional;
+using EvriLix.Data;
 using EvriLix.Data.Config;
 using EvriLix.Data.Tray.Models;
 

@@ -2,6 +2,7 @@ using System;
 using System.Threading.Tasks;
 using EvriLix.Core.Functional;
 using EvriLix.Core.LockerConfig;
+using EvriLix.Data;
 using EvriLix.Data.Config;
 using EvriLix.Data.Lockers;
 using EvriLix.Data.Tray.Models;
