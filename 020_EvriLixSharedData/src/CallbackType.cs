@@ -18,6 +18,7 @@ namespace EvriLix.Shared.Data
         ValidateData,
 
       // The same values under the names that other versions' callers use.
-        FETCHDATA = FetchData, ACKDEHYDRATE = Dehydrate, ACKRENAME = Rename, ACKDELETE = Delete, ACKDATA = ValidateData
+        FETCHDATA = FetchData, ACKDEHYDRATE = Dehydrate, ACKRENAME = Rename, ACKDELETE = Delete, ACKDATA = ValidateData,
+        FileOpenComplete = FileOpen, FileCloseComplete = FileClose
     }
 }

@@ -52,6 +52,8 @@ public enum CfOperationStatus : uint
     STATUS_NOT_A_CLOUD_SYNC_ROOT = 0xC000CF1EU,
     STATUS_CLOUD_FILE_REQUEST_TIMEOUT = 0xC000CF1FU,
 
-    // STATUS_SUCCESS under the name that the transfer-data callers read.
+    // Statuses under the names that the callback handlers read.
     Success = STATUS_SUCCESS,
+    Unsuccessful = STATUS_CLOUD_FILE_UNSUCCESSFUL,
+    CannotAccessCloud = STATUS_CLOUD_FILE_ACCESS_DENIED,
 }

@@ -42,5 +42,8 @@ public enum DesiredAccess : uint
 
     FileReadAttributes = 0x00000080,
 
-    WriteAttributes = 0x00000100
+    WriteAttributes = 0x00000100,
+
+    // None under the name that the V3 cloud filter API uses.
+    Empty = None
 }

@@ -13,5 +13,8 @@ namespace EvriLix.Shared.Data
 
         // The name that EvriLix.Core's unobserved task exception watcher uses.
         Fatal = Critical,
+
+        // The name that the sync root registration uses for a failure it reports and then closes on.
+        High = Error,
     }
 }

@@ -19,4 +19,8 @@ public enum FilePinFlags
 
     // Recurse under the name that the reconciler's IgnoreHandler uses.
     Recursive = Recurse,
+
+    // The flag that the placeholder update passes while it unpins before dehydrating; CF_SET_PIN_FLAGS has no bit for it,
+    // so it sets none.
+    FilePinFlagBlockDehydration = None,
 }

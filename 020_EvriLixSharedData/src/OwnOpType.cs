@@ -18,5 +18,7 @@ public enum OwnOpType : byte
   SetOutOfSync, // 0x0D
 
   // The same values under the names that other versions' callers use.
-  Remove = DeleteDir
+  Remove = DeleteDir,
+  OwnOpConvertToPlaceholder = ConvertPlaceholder, OwnOpUpdatePlaceholder = UpdatePlaceholder,
+  OwnOpRevert = RevertPlaceholder, OwnOpMarkOutOfSync = SetOutOfSync
 }

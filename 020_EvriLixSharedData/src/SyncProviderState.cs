@@ -10,5 +10,8 @@ public enum SyncProviderState
   Paused,
 
   // The same values under the names that other versions' callers use.
-  Idle = Running, NotStarted = Stopped
+  Idle = Running, NotStarted = Stopped,
+
+  // The state in which the V4 fetch handler refuses hydration.
+  TrashModeEnabled = 3
 }

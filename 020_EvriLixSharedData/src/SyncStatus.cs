@@ -13,5 +13,6 @@ public enum SyncStatus
   MigrationInProgress,
 
   // The same values under the names that other versions' callers use.
-  NlUnavailable = ShutDown, SharedFolderMigration = MovedIntoRoot, ProtectionMigration = MigrationInProgress
+  NlUnavailable = ShutDown, SharedFolderMigration = MovedIntoRoot, ProtectionMigration = MigrationInProgress,
+  InSync = None
 }

@@ -179,7 +179,7 @@ namespace EvriLix.CloudFilter
 
             var callbackParams = new CloseCompletionCallbackParameters
             {
-                Flags = flags,
+                Flags = (CloseCompletionCallbackParameters.CloseCompletionFlags)flags,
             };
 
             var callbackData = MapCallbackData(callbackInfo, CallbackType.FileCloseComplete, callbackParams);
@@ -194,7 +194,7 @@ namespace EvriLix.CloudFilter
 
             var callbackParams = new DeleteCallbackParameters
             {
-                Flags = deleteParams.Flags,
+                Flags = (DeleteCallbackParameters.DeleteFlags)deleteParams.Flags,
             };
 
             var callbackData = MapCallbackData(callbackInfo, CallbackType.Delete, callbackParams);
@@ -235,7 +235,7 @@ namespace EvriLix.CloudFilter
                 TargetPath = CloudFilterHelper.ResolveVolumePath(
                     callbackInfo->VolumeDosName.ToString(),
                     renameParams.TargetPath.ToString()),     
-                Flags = renameParams.Flags,
+                Flags = (RenameCallbackParameters.RenameFlags)renameParams.Flags,
             };
             var callbackData = MapCallbackData(
                 callbackInfo,
@@ -318,11 +318,9 @@ namespace EvriLix.CloudFilter
                 // The handle is opened with no sharing so the revert has the file to itself.
                 using var fileHandle = _pathProvider.OpenHandle(
                     fileId,
-                    desiredAccess: DesiredAccess.GenericWrite,
+                    access: DesiredAccess.GenericWrite,
                     fileShare: System.IO.FileShare.None,
-                    skipMetadataRead: true,
-                    hasDataMismatch: false,
-                    useBackupSemantics: true);
+                    backupSemantics: true);
 
                 _cloudFilterApi.RevertPlaceholder(fileHandle);
             }
@@ -410,7 +408,7 @@ namespace EvriLix.CloudFilter
             {
                 // Every mapping failure is reported as fatal and then rethrown to the native
                 // callback caller.
-                _exceptionHandler.HandleAsError(ex, $"Failed when processing callback of type {callbackType}", isFatal: true);
+                _exceptionHandler.HandleAsError(ex, $"Failed when processing callback of type {callbackType}", critical: true);
                 throw;
             }
         }
@@ -484,7 +482,7 @@ namespace EvriLix.CloudFilter
             }
             catch (Exception ex)
             {
-                _exceptionHandler.HandleAsError(ex, $"Failed when processing callback of type {callbackType}", isFatal: true);
+                _exceptionHandler.HandleAsError(ex, $"Failed when processing callback of type {callbackType}", critical: true);
                 throw;
             }
         }

@@ -13,6 +13,7 @@ using Windows.Win32.Storage.CloudFilters;
 using EvriLix.Shared;
 using EvriLix.Shared.Contracts;
 using EvriLix.Shared.Data;
+using EvriLix.Shared.Utility.Handles;
 
 namespace EvriLix.CloudFilter;
 
@@ -111,8 +112,8 @@ internal class CloudFilterApi<T> : ICloudFilterApiBase<T>
         {
             PinState = Mapper.ToFilePinState(info.PinState),
             InSyncState = Mapper.ToFileInSyncState(info.InSyncState),
-            FileId = info.FileId,
-            SyncRootFileId = info.SyncRootFileId,
+            FileId = (FileId)info.FileId,
+            SyncRootFileId = (FileId)info.SyncRootFileId,
             FileIdentity = fileIdentity,
         };
     }
@@ -148,8 +149,8 @@ internal class CloudFilterApi<T> : ICloudFilterApiBase<T>
         {
             PinState = Mapper.ToFilePinState(info.PinState),
             InSyncState = Mapper.ToFileInSyncState(info.InSyncState),
-            FileId = info.FileId,
-            SyncRootFileId = info.SyncRootFileId,
+            FileId = (FileId)info.FileId,
+            SyncRootFileId = (FileId)info.SyncRootFileId,
             FileIdentity = fileIdentity,
         };
     }
@@ -201,8 +202,8 @@ internal class CloudFilterApi<T> : ICloudFilterApiBase<T>
         {
             PinState = Mapper.ToFilePinState(info.PinState),
             InSyncState = Mapper.ToFileInSyncState(info.InSyncState),
-            FileId = info.FileId,
-            SyncRootFileId = info.SyncRootFileId,
+            FileId = (FileId)info.FileId,
+            SyncRootFileId = (FileId)info.SyncRootFileId,
             FileIdentity = fileIdentity,
             OnDiskDataSize = info.OnDiskDataSize,
             ValidatedDataSize = info.ValidatedDataSize,
@@ -262,7 +263,7 @@ internal class CloudFilterApi<T> : ICloudFilterApiBase<T>
 
         return new StandardSyncRootInfo
         {
-            SyncRootFileId = info.SyncRootFileId,
+            SyncRootFileId = (FileId)info.SyncRootFileId,
             ProviderStatus = (uint)info.ProviderStatus,
             ProviderName = info.ProviderName.ToString(),
             ProviderVersion = info.ProviderVersion.ToString(),

@@ -1,5 +1,7 @@
 using Autofac;
 using MediatR;
+using EvriLix.CloudFilter.CallbackHandlers;
+using EvriLix.CloudFilter.Services;
 using EvriLix.Shared.Contracts;
 
 #pragma warning disable CS0618 // Type or member is obsolete

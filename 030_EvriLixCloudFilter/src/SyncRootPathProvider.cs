@@ -11,6 +11,7 @@ using EvriLix.Shared;
 using EvriLix.Shared.Contracts;
 using EvriLix.Shared.Data;
 using EvriLix.Shared.Services;
+using EvriLix.Shared.Utility.Handles;
 
 namespace EvriLix.CloudFilter;
 
@@ -286,8 +287,7 @@ internal class SyncRootPathProvider : ISyncRootPathProvider, INotificationHandle
             var systemDriveHandle = _fileOperationWrapper.OpenHandle(
                 drive,
                 DesiredAccess.FileReadAttributes,
-                FileShare.Read | FileShare.Write | FileShare.Delete,
-                backupSemantics: false
+                FileShare.Read | FileShare.Write | FileShare.Delete
             );
             using var driveReference = systemDriveHandle.GetReference();
 
@@ -313,8 +313,7 @@ internal class SyncRootPathProvider : ISyncRootPathProvider, INotificationHandle
             var appDriveHandle = _fileOperationWrapper.OpenHandle(
                 drive,
                 DesiredAccess.FileReadAttributes,
-                FileShare.Read | FileShare.Write | FileShare.Delete,
-                backupSemantics: false
+                FileShare.Read | FileShare.Write | FileShare.Delete
             );
             using var driveReference = appDriveHandle.GetReference();
 
@@ -351,8 +350,7 @@ internal class SyncRootPathProvider : ISyncRootPathProvider, INotificationHandle
         _syncRootInfo.DirectoryHandle = _fileOperationWrapper.OpenHandle(
             path: _syncRootInfo.SyncRoot,
             access: DesiredAccess.None,
-            shareFlags: FileShare.Read | FileShare.Write | FileShare.Delete,
-            backupSemantics: false
+            fileShare: FileShare.Read | FileShare.Write | FileShare.Delete
         );
         _syncRootInfo.SyncRootFileId = _fileOperationWrapper.GetFileId(_syncRootInfo.DirectoryHandle);
         // The old handle is disposed only after the new one and its file id are in place, so a
@@ -436,8 +434,7 @@ internal class SyncRootPathProvider : ISyncRootPathProvider, INotificationHandle
         var directoryHandle = _fileOperationWrapper.OpenHandle(
             path,
             access: DesiredAccess.None,
-            shareFlags: FileShare.Read | FileShare.Write | FileShare.Delete,
-            backupSemantics: false
+            fileShare: FileShare.Read | FileShare.Write | FileShare.Delete
         );
 
         return (directoryHandle, _fileOperationWrapper.GetFileId(directoryHandle));

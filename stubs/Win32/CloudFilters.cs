@@ -230,6 +230,21 @@ namespace Windows.Win32
         public static extern HRESULT CfUpdateSyncProviderStatus(CF_CONNECTION_KEY ConnectionKey, CF_SYNC_PROVIDER_STATUS ProviderStatus);
 
         [DllImport("cldapi.dll", ExactSpelling = true)]
+        public static extern HRESULT CfReportProviderProgress2(CF_CONNECTION_KEY ConnectionKey, long TransferKey, long RequestKey, long ProviderProgressTotal, long ProviderProgressCompleted, uint TargetSessionId);
+
+        [DllImport("cldapi.dll", ExactSpelling = true)]
+        public static extern void CfCloseHandle(HANDLE FileHandle);
+
+        [DllImport("cldapi.dll", ExactSpelling = true)]
+        public static extern BOOLEAN CfReferenceProtectedHandle(HANDLE ProtectedHandle);
+
+        [DllImport("cldapi.dll", ExactSpelling = true)]
+        public static extern void CfReleaseProtectedHandle(HANDLE ProtectedHandle);
+
+        [DllImport("cldapi.dll", ExactSpelling = true)]
+        public static extern HANDLE CfGetWin32HandleFromProtectedHandle(HANDLE ProtectedHandle);
+
+        [DllImport("cldapi.dll", ExactSpelling = true)]
         public static extern CF_PLACEHOLDER_STATE CfGetPlaceholderStateFromAttributeTag(uint FileAttributes, uint ReparseTag);
     }
 }

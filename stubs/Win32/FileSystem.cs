@@ -16,6 +16,23 @@ namespace Windows.Win32
     public static partial class PInvoke
     {
         [DllImport("KERNEL32.dll", ExactSpelling = true, SetLastError = true)]
+        private static extern unsafe BOOL CancelIoEx(HANDLE hFile, [Optional] global::System.Threading.NativeOverlapped* lpOverlapped);
+
+        public static unsafe BOOL CancelIoEx(SafeHandle hFile, [Optional] global::System.Threading.NativeOverlapped* lpOverlapped)
+        {
+            bool added = false;
+            try
+            {
+                hFile.DangerousAddRef(ref added);
+                return CancelIoEx((HANDLE)hFile.DangerousGetHandle(), lpOverlapped);
+            }
+            finally
+            {
+                if (added) hFile.DangerousRelease();
+            }
+        }
+
+        [DllImport("KERNEL32.dll", ExactSpelling = true, SetLastError = true)]
         public static extern unsafe HANDLE OpenFileById(HANDLE hVolumeHint, FILE_ID_DESCRIPTOR* lpFileId, uint dwDesiredAccess, FILE_SHARE_MODE dwShareMode, SECURITY_ATTRIBUTES* lpSecurityAttributes, FILE_FLAGS_AND_ATTRIBUTES dwFlagsAndAttributes);
 
         [DllImport("ntdll.dll", ExactSpelling = true)]

@@ -31,7 +31,7 @@ internal class CancelFetchDataCallbackHandler : ICancelFetchDataCallbackHandler,
         {
             var filePath = CloudFilterHelper.ResolveVolumePath(
                 cfCallbackInfo.VolumeDosName.ToString(),
-                cfCallbackInfo.NormalizedPath.ToString());
+                cfCallbackInfo.NormalizedPath.ToString()).ToString();
             _subject.OnNext(filePath);
         }
         catch (Exception e)

@@ -14,6 +14,7 @@ using Windows.Win32.Storage.CloudFilters;
 using ICloudFilterApi = EvriLix.Shared.Contracts.ICloudFilterApi;
 using IDehydrationGuard = EvriLix.Shared.Contracts.IDehydrationGuard;
 using IFileOperationWrapper = EvriLix.Shared.Contracts.IFileOperationWrapper;
+using ExceptionHelper = EvriLix.Shared.Core.ExceptionHelper;
 
 namespace EvriLix.CloudFilter.CallbackHandlers;
 
@@ -31,7 +32,7 @@ internal class DehydrateCallbackHandler(
         {
             var path = CloudFilterHelper.ResolveVolumePath(
                 cfCallbackInfo.VolumeDosName.ToString(),
-                cfCallbackInfo.NormalizedPath.ToString());
+                cfCallbackInfo.NormalizedPath.ToString()).ToString();
 
             logger.LogDebug("Dehydration request received for `{File}`", path);
 

@@ -33,7 +33,7 @@ internal class FetchDataCallbackHandler(
 
         var data = cfCallbackParameters.Anonymous.FetchData;
 
-        if (syncProviderStateService.State == Shared.Data.Enums.V4.SyncProviderState.TrashModeEnabled)
+        if (syncProviderStateService.State == SyncProviderState.TrashModeEnabled)
         {
             dataReplier.SendFailureResultForFetchData(
                 CfOperationStatus.CannotAccessCloud,
@@ -60,7 +60,7 @@ internal class FetchDataCallbackHandler(
                 CorrelationVector = cfCallbackInfo.CorrelationVector->Vector.ToByteArray(),
                 Path = CloudFilterHelper.ResolveVolumePath(
                     cfCallbackInfo.VolumeDosName.ToString(),
-                    cfCallbackInfo.NormalizedPath.ToString()),
+                    cfCallbackInfo.NormalizedPath.ToString()).ToString(),
                 FileId = (FileId)cfCallbackInfo.FileId,
                 Identity = default
             };
@@ -75,7 +75,7 @@ internal class FetchDataCallbackHandler(
                               Modtime = modtime,
                               FileSystemPath = CloudFilterHelper.ResolveVolumePath(
                                   cfCallbackInfo.VolumeDosName.ToString(),
-                                  cfCallbackInfo.NormalizedPath.ToString())
+                                  cfCallbackInfo.NormalizedPath.ToString()).ToString()
                           };
             _downloadOperationSubject.OnNext(request);
         }

@@ -5,6 +5,9 @@ using EvriLix.Shared.Contracts.CloudFilter;
 using EvriLix.Shared.Contracts.V4;
 using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Models;
+using ICloudFilterApiV4 = EvriLix.Shared.Contracts.ICloudFilterApiV4;
+using IRalveRiaJournalInfo = EvriLix.Shared.Contracts.IRalveRiaJournalInfo;
+using ISyncRootPathProvider = EvriLix.Shared.Contracts.ISyncRootPathProvider;
 
 namespace EvriLix.CloudFilter.Services;
 
@@ -13,15 +16,39 @@ internal class SyncRootIdentityProvider : ISyncRootIdentityProvider
     private readonly Shared.Contracts.Wrappers.IO.IFileOperationWrapper _fileOperationWrapper;
     private readonly ISyncRootPathProvider _syncRootPathProvider;
     private readonly IRalveRiaJournalInfo _journalInfo;
+    private readonly ICloudFilterApiV4 _cloudFilterApi;
 
     public SyncRootIdentityProvider(
         Shared.Contracts.Wrappers.IO.IFileOperationWrapper fileOperationWrapper,
         ISyncRootPathProvider syncRootPathProvider,
-        IRalveRiaJournalInfo journalInfo)
+        IRalveRiaJournalInfo journalInfo,
+        ICloudFilterApiV4 cloudFilterApi)
     {
         _fileOperationWrapper = fileOperationWrapper;
         _syncRootPathProvider = syncRootPathProvider;
         _journalInfo = journalInfo;
+        _cloudFilterApi = cloudFilterApi;
+    }
+
+    /// <summary>
+    /// The identity carries the root and shared-root journal ids, known once the key pair has been unlocked.
+    /// </summary>
+    public bool IsIdentityAvailable() =>
+        _journalInfo.RootJournalId != Guid.Empty && _journalInfo.SharedRootJournalId != Guid.Empty;
+
+    /// <summary>
+    /// The registered sync root's identity is stale when its journal ids are not the current ones.
+    /// </summary>
+    public bool IsRegisteredIdentityStale()
+    {
+        if (!IsIdentityAvailable())
+        {
+            return false;
+        }
+
+        var registered = _cloudFilterApi.GetStandardSyncRootInfo(_syncRootPathProvider.GetRootPath()).SyncRootIdentity;
+        return registered.RootJournalId != _journalInfo.RootJournalId
+            || registered.SharedRootJournalId != _journalInfo.SharedRootJournalId;
     }
 
     /// <summary>
