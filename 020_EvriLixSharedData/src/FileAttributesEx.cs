@@ -40,6 +40,15 @@ namespace EvriLix.Shared.Data
         // The names ActivityDatabase classifies journal records by; INSIDE_LOCKER is the app's own
         // bit, above the Windows ones, set on items under a locker.
         DIRECTORY = Directory,
+        // The Windows constant names, which other versions' callers read.
+        FILE_ATTRIBUTE_DIRECTORY = Directory,
+        FILE_ATTRIBUTE_HIDDEN = Hidden,
+        FILE_ATTRIBUTE_SYSTEM = System,
+        FILE_ATTRIBUTE_OFFLINE = Offline,
+        FILE_ATTRIBUTE_REPARSE_POINT = ReparsePoint,
+        FILE_ATTRIBUTE_PINNED = Pinned,
+        FILE_ATTRIBUTE_UNPINNED = Unpinned,
+        FILE_ATTRIBUTE_RECALL_ON_DATA_ACCESS = RecallOnDataAccess,
         INSIDE_LOCKER = 1 << 30,
         // The excluded pin state: both pin bits at once (see FileAttributesExtensions.IsExcluded).
         PinStateExcluded = Pinned | Unpinned,

@@ -11,6 +11,8 @@ public enum SyncProviderState
 
   // The same values under the names that other versions' callers use.
   Idle = Running, NotStarted = Stopped,
+  // The state before the provider is started.
+  Start = Stopped,
 
   // The state in which the V4 fetch handler refuses hydration.
   TrashModeEnabled = 3

@@ -68,13 +68,13 @@ internal sealed class ExplorerErrorBadgeService(
 				this.ClearBadge(request.FileId);
 			}
 		}
-		catch (Exception ex) when (!request.Add)
+		catch (System.Exception ex) when (!request.Add)
 		{
 			// Failures while clearing are only logged as warnings,
 			// so they don't get auto-submitted as bug reports.
 			logger.LogWarning(ex, "Could not clear the Explorer error badge on `{FileId}`", request.FileId);
 		}
-		catch (Exception ex)
+		catch (System.Exception ex)
 		{
 			exceptionHandler.HandleAsError(
 			new ExplorerErrorBadgeException(request.FileId, request.Add, ex));

@@ -76,7 +76,7 @@ public class FailureManager : IFailureManager,
         }).SubscribeHandled(exceptionHandler);
     }
 
-    private bool ShouldStopReconciliations(Exception? ex)
+    private bool ShouldStopReconciliations(System.Exception? ex)
     {
         // Tree-update failures wrap the real cause, so the check looks one level in.
         if (ex is FileTreeUpdateException)
@@ -120,7 +120,7 @@ public class FailureManager : IFailureManager,
                 await _reconciliationService.TriggerScan();
             }
         }
-        catch (Exception ex)
+        catch (System.Exception ex)
         {
             _exceptionHandler.HandleAsError(ex, "Retry of last failure failed");
         }

@@ -66,7 +66,7 @@ internal class FailureManagerV4 : IFailureManager
             if (_initChainObservableOperation.IsFailed)
                 await _initChain.Init(cancellationToken);
         }
-        catch (Exception e)
+        catch (System.Exception e)
         {
             // Cancellation of the re-run init also ends here and is reported as an error.
             _exceptionHandler.HandleAsError(e, "Manual refresh failed", true);

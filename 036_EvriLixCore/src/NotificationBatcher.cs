@@ -152,7 +152,7 @@ internal sealed class NotificationBatcher : INotificationBatcher
         {
             FlushDueWindows();
         }
-        catch (Exception e)
+        catch (System.Exception e)
         {
             _exceptionHandler.HandleAsError(e, "Failed to flush notification batches");
         }

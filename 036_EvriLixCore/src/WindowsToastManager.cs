@@ -30,7 +30,7 @@ internal sealed class WindowsToastManager(
 			// matches the tag every notifier toast is shown with.
 			ToastNotificationManagerCompat.History.Remove("evrilix_update_tag");
 		}
-		catch (Exception ex)
+		catch (System.Exception ex)
 		{
 			exceptionHandler.HandleAsWarning(ex, "Error during initialization of toast manager");
 		}
@@ -46,7 +46,7 @@ internal sealed class WindowsToastManager(
 		{
 			ToastNotificationManagerCompat.OnActivated -= OnMessageReceived;
 		}
-		catch (Exception ex)
+		catch (System.Exception ex)
 		{
 			exceptionHandler.HandleAsWarning(ex, "Failure during removing toast manager event");
 		}
@@ -90,7 +90,7 @@ internal sealed class WindowsToastManager(
 
 			await handler.Handle(result);
 		}
-		catch (Exception ex)
+		catch (System.Exception ex)
 		{
 			exceptionHandler.HandleAsWarning(ex, "Windows toast action failed.");
 		}
@@ -103,7 +103,7 @@ internal sealed class WindowsToastManager(
 			result = ToastArguments.Parse(argument).ToDictionary(pair => pair.Key, pair => pair.Value);
 			return true;
 		}
-		catch (Exception ex)
+		catch (System.Exception ex)
 		{
 			exceptionHandler.HandleAsWarning(ex, "Failed parsing toast arguments.");
 			result = null;
@@ -147,7 +147,7 @@ internal sealed class WindowsToastManager(
 			File.Delete(toastIconPath);
 			File.Copy(iconPath, toastIconPath);
 		}
-		catch (Exception ex)
+		catch (System.Exception ex)
 		{
 			exceptionHandler.HandleAsWarning(ex, "Unable to apply Windows Notification Toast workaround");
 		}

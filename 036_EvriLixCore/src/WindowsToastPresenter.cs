@@ -75,7 +75,7 @@ internal sealed class WindowsToastPresenter : IToastPresenter
             // callers.
             ToastNotificationManagerCompat.History.RemoveGroup(group);
         }
-        catch (Exception e)
+        catch (System.Exception e)
         {
             _logger.LogWarning(e, "Failed to remove toast group {Group} from Action Center.", group);
         }

@@ -27,7 +27,7 @@ internal sealed class WindowsToastSender(ILogger<WindowsToastSender> logger) : I
 				logger.LogInformation("Toast notifier reports non-enabled setting: {Setting}", notifier.Setting);
 			}
 		}
-		catch (Exception ex)
+		catch (System.Exception ex)
 		{
 			logger.LogWarning(ex, "Failed to create toast notifier; toast suppressed.");
 			return;
@@ -37,7 +37,7 @@ internal sealed class WindowsToastSender(ILogger<WindowsToastSender> logger) : I
 		{
 			notifier.Show(notification);
 		}
-		catch (Exception ex)
+		catch (System.Exception ex)
 		{
 			logger.LogWarning(ex, "Failed to show toast notification; toast suppressed.");
 		}

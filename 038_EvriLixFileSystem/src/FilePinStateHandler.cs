@@ -135,7 +135,7 @@ namespace EvriLix.FileSystem {
       _subscription = attributeChangeSource.AttributeChangesObservable
         .Merge(
           fileSystemChangeSource.ChangesObservable
-            .Where(x => x.ChangeType == FileChangeType.CreatedOrRenamedInToWatcher)
+            .Where(x => x.ChangeType is FileChangeType.Created or FileChangeType.Renamed)
             .Select(x => x.FilePath)
         )
         .AccumulateUniqueWhileProcessing(ProcessPaths)

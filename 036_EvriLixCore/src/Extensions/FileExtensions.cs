@@ -77,7 +77,7 @@ namespace EvriLix.Core.Extensions
 
                 return Result.Ok();
             }
-            catch (Exception ex)
+            catch (System.Exception ex)
             {
                 return Result.Fail(ex);
             }
@@ -91,7 +91,7 @@ namespace EvriLix.Core.Extensions
                 // Result, the same way as a read or parse error.
                 if (!File.Exists(path))
                 {
-                    throw new Exception("File does not exist.");
+                    throw new System.Exception("File does not exist.");
                 }
 
                 var json = ReadAllText(path);
@@ -99,7 +99,7 @@ namespace EvriLix.Core.Extensions
 
                 return Result.Ok(data);
             }
-            catch (Exception ex)
+            catch (System.Exception ex)
             {
                 return Result.Fail<T>(ex);
             }

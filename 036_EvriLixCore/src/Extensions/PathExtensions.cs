@@ -133,7 +133,7 @@ namespace EvriLix.Core.Extensions
 
                 return true;
             }
-            catch (Exception)
+            catch (System.Exception)
             {
                 return false;
             }

@@ -60,7 +60,7 @@ namespace EvriLix.Core.Functional
 					await Task.Run(actionQueueItem.Execute, cts.Token);
 				}
 			}
-			catch (Exception)
+			catch (System.Exception)
 			{
 				// Ignore
 			}

@@ -44,7 +44,7 @@ namespace EvriLix.Core.Functional
             {
                 assembly = FindAndLoadAssembly(domain, assemblyName);
             }
-            catch (Exception)
+            catch (System.Exception)
             {
                 return;
             }

@@ -29,7 +29,7 @@ namespace EvriLix.Core.Functional
                 {
                     action();
                 }
-                catch (Exception e)
+                catch (System.Exception e)
                 {
                     MelranexLoggerInitializer.GetInstance().Error("Failed to run action: ", e, MelranexLoggerScope.NL);
                 }
@@ -52,7 +52,7 @@ namespace EvriLix.Core.Functional
                 {
                     await task();
                 }
-                catch (Exception e)
+                catch (System.Exception e)
                 {
                     MelranexLoggerInitializer.GetInstance().Error("Failed to run task: ", e, MelranexLoggerScope.NL);
                 }

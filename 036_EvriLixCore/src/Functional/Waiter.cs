@@ -14,7 +14,7 @@ namespace EvriLix.Core.Functional
         private SemaphoreSlim _callbackSemaphore;
 
         private bool _success;
-        private Exception _exception;
+        private System.Exception _exception;
         private T _result;
 
         protected Task<T> Task { get; }
@@ -55,7 +55,7 @@ namespace EvriLix.Core.Functional
             Release();
         }
 
-        protected void SetError(Exception exception)
+        protected void SetError(System.Exception exception)
         {
             _result = default;
             _exception = exception;
@@ -91,7 +91,7 @@ namespace EvriLix.Core.Functional
             SetError(new OperationCanceledException());
         }
 
-        public void Fail(Exception exception)
+        public void Fail(System.Exception exception)
         {
             SetError(exception);
         }
@@ -124,7 +124,7 @@ namespace EvriLix.Core.Functional
             SetError(new OperationCanceledException());
         }
 
-        public void Fail(Exception exception)
+        public void Fail(System.Exception exception)
         {
             SetError(exception);
         }

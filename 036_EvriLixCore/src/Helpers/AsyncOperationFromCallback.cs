@@ -49,7 +49,7 @@ namespace EvriLix.Core.Helpers
                 }
 
                 // A failed result faults the awaited task with the result's error text.
-                _waiter.Fail(new Exception(result.Error));
+                _waiter.Fail(new System.Exception(result.Error));
             }
             else
             {

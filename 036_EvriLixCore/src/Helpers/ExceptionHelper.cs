@@ -11,7 +11,7 @@ namespace EvriLix.Core.Helpers
 		private const int NOT_ENOUGH_SPACE_EXCEPTION_CODE = 0x70;
 		private const string NOT_ENOUGH_SPACE_MESSAGE = "Not enough disc space";
 
-		public static bool IsNotEnoughSpaceException(Exception exception)
+		public static bool IsNotEnoughSpaceException(System.Exception exception)
 		{
 			return exception is IOException && (exception.HResult & 0xFFFF) == NOT_ENOUGH_SPACE_EXCEPTION_CODE;
 		}

@@ -105,7 +105,7 @@ namespace EvriLix.Core.Helpers
                     }
                 }
             }
-            catch (Exception e)
+            catch (System.Exception e)
             {
                 // Any failure ends the loop for good; the exception is logged and not rethrown.
                 _logger.Error("Failed to bring window on top", e);

@@ -144,7 +144,7 @@ namespace EvriLix.Core.Settings
                 // A successful save returns no settings value.
                 return Result.Ok<GlobalSettings>();
             }
-            catch (Exception e)
+            catch (System.Exception e)
             {
                 return Result.Fail<GlobalSettings>(e.Message);
             }
@@ -174,7 +174,7 @@ namespace EvriLix.Core.Settings
                 // An empty file deserializes to null, which is replaced by defaults.
                 return Result.Ok(jsonSetting ?? new GlobalSettings());
             }
-            catch (Exception e)
+            catch (System.Exception e)
             {
                 _logger?.Error("Failed to get global app settings", e, MelranexLoggerScope.NL);
 
@@ -210,7 +210,7 @@ namespace EvriLix.Core.Settings
 
                 return Result.Ok();
             }
-            catch (Exception e)
+            catch (System.Exception e)
             {
                 _logger?.Error("Failed to save global app settings", e, MelranexLoggerScope.NL);
 
@@ -244,7 +244,7 @@ namespace EvriLix.Core.Settings
 
                 RegistryService.UpdateEvriLixAutoStart();
             }
-            catch (Exception e)
+            catch (System.Exception e)
             {
                 _logger?.Error("Failed writing to registry", e, MelranexLoggerScope.NL);
             }
@@ -261,7 +261,7 @@ namespace EvriLix.Core.Settings
 
                 RegistryService.UpdateSystrayAutoStart();
             }
-            catch (Exception e)
+            catch (System.Exception e)
             {
                 _logger?.Error("Failed writing to registry", e, MelranexLoggerScope.NL);
             }
@@ -289,7 +289,7 @@ namespace EvriLix.Core.Settings
                     RegistryService.ToggleSysTrayAppAutoStart(false);
                 }
             }
-            catch (Exception e)
+            catch (System.Exception e)
             {
                 _logger?.Error("Failed writing to registry", e, MelranexLoggerScope.NL);
             }
@@ -308,7 +308,7 @@ namespace EvriLix.Core.Settings
                 // rethrown.
                 SettingsUpdated?.Invoke(null, settingsUpdateType);
             }
-            catch (Exception e)
+            catch (System.Exception e)
             {
                 _logger.Info("Error while invoking SettingsUpdated: " + e.Message, MelranexLoggerScope.NL);
             }

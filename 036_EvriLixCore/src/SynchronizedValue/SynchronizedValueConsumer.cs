@@ -69,7 +69,7 @@ namespace EvriLix.Core.SynchronizedValue
 				_ownerGrpcClient.SetValue(Timestamped.Create(newValue, DateTimeOffset.UtcNow))
 					.Wait();
 			}
-			catch (Exception ex)
+			catch (System.Exception ex)
 			{
 				// Failures are logged only; callers are not told the write was lost.
 				_logger.Error(_threadName + " failed to set value", ex);
@@ -89,7 +89,7 @@ namespace EvriLix.Core.SynchronizedValue
 			{	
 				return await _ownerGrpcClient.GetValue();
 			}
-			catch (Exception)
+			catch (System.Exception)
 			{
 				_logger.Error(_threadName + " failed to get value", null);
 				throw;

@@ -85,7 +85,7 @@ namespace EvriLix.Core.SynchronizedValue
 				// later change gets through.
 				_consumerGrpcClient.PropagateValue(value.Value).Wait();
 			}
-			catch (Exception ex)
+			catch (System.Exception ex)
 			{
 				_logger.Error(_threadName + " failed to propagate value", ex);
 			}

@@ -47,7 +47,7 @@ namespace EvriLix.Core.TaskRunner
                     }
                 }
             }
-            catch (Exception)
+            catch (System.Exception)
             {
                 // Any unhandled error may occur and asserts debugger, so simply ignore it.
             }

@@ -99,7 +99,7 @@ namespace EvriLix.FileIndex.Internal.Helpers
             }
         }
 
-        public static RalveRiaFileInfo[] FixRalveRiaFilePaths(RalveRiaFileInfo[] ralveRiaFiles, string rootPath)
+        public static RalveRiaFileInfo[] FixRalveRiaFilePaths(this RalveRiaFileInfo[] ralveRiaFiles, string rootPath)
         {
             // Null entries in the input stay null in the output at the same position.
             return ralveRiaFiles.SelectToArray(f => FixRalveRiaFilePath(f, rootPath));

@@ -38,7 +38,7 @@ namespace EvriLix.Core.Pipe.Service
                         // the whole check.
                         clientProcessPath = process.MainModule?.FileName;
                     }
-                    catch (Exception)
+                    catch (System.Exception)
                     {
                         continue;
                     }
@@ -64,7 +64,7 @@ namespace EvriLix.Core.Pipe.Service
                 // Any error during verification counts as invalid rather than propagating.
                 return FileSignatureValidationHelper.IsValid(clientProcess, requiredPublisher);
             }
-            catch (Exception ex)
+            catch (System.Exception ex)
             {
                 _logger.Error("Failed verifying pipe process", ex);
                 return false;

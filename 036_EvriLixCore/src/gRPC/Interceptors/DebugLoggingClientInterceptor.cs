@@ -26,7 +26,7 @@ namespace EvriLix.Core.gRPC.Interceptors
                 LogResponse(msgHash, request.Method, response);
                 return response;
             }
-            catch (Exception ex)
+            catch (System.Exception ex)
             {
                 LogError(msgHash, request, ex);
                 // Logging never suppresses the failure; the original exception is rethrown with
@@ -46,7 +46,7 @@ namespace EvriLix.Core.gRPC.Interceptors
                 LogResponse(msgHash, request.Method, response);
                 return response;
             }
-            catch (Exception ex)
+            catch (System.Exception ex)
             {
                 LogError(msgHash, request, ex);
                 throw;
@@ -71,7 +71,7 @@ namespace EvriLix.Core.gRPC.Interceptors
         /// The error entry lists every header and the full payload, so it can be large and may hold
         /// header values verbatim.
         /// </summary>
-        private void LogError(string msgHash, IpcRequest request, Exception ex)
+        private void LogError(string msgHash, IpcRequest request, System.Exception ex)
         {
             var errorBuilder = new StringBuilder();
             errorBuilder.AppendLine("[" + msgHash + "] Outgoing gRPC call to method `" + request.Method +

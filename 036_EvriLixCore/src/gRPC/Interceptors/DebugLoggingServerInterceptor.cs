@@ -26,7 +26,7 @@ namespace EvriLix.Core.gRPC.Interceptors
                 LogResponse(msgHash, request.Method, response);
                 return response;
             }
-            catch (Exception ex)
+            catch (System.Exception ex)
             {
                 LogError(msgHash, request, ex);
                 // The exception is rethrown after logging so that the interceptors further out
@@ -46,7 +46,7 @@ namespace EvriLix.Core.gRPC.Interceptors
                 LogResponse(msgHash, request.Method, response);
                 return response;
             }
-            catch (Exception ex)
+            catch (System.Exception ex)
             {
                 LogError(msgHash, request, ex);
                 throw;
@@ -72,7 +72,7 @@ namespace EvriLix.Core.gRPC.Interceptors
         /// Builds one multi-line error entry with the method, exception type, all request headers
         /// and the full payload.
         /// </summary>
-        private void LogError(string msgHash, IpcRequest request, Exception ex)
+        private void LogError(string msgHash, IpcRequest request, System.Exception ex)
         {
             var errorBuilder = new StringBuilder();
             errorBuilder.AppendLine("[" + msgHash + "] Incoming gRPC call to method `" + request.Method +

@@ -31,7 +31,7 @@ namespace EvriLix.Core.gRPC.Interceptors
 
                 return resp;
             }
-            catch (Exception ex)
+            catch (System.Exception ex)
             {
                 LogException(request, ex);
                 // Rethrows with the original stack, so logging never swallows a failure.
@@ -52,7 +52,7 @@ namespace EvriLix.Core.gRPC.Interceptors
 
                 return resp;
             }
-            catch (Exception ex)
+            catch (System.Exception ex)
             {
                 LogException(request, ex);
                 throw;
@@ -70,7 +70,7 @@ namespace EvriLix.Core.gRPC.Interceptors
             );
         }
 
-        private void LogException(IpcRequest request, Exception ex)
+        private void LogException(IpcRequest request, System.Exception ex)
         {
             _logger.Error(
                 "Outgoing gRPC call to method `" + request.Method + "` has thrown an exception `" + ex.GetType().Name +

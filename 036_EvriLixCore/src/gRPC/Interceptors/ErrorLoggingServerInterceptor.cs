@@ -31,7 +31,7 @@ namespace EvriLix.Core.gRPC.Interceptors
 
                 return resp;
             }
-            catch (Exception ex)
+            catch (System.Exception ex)
             {
                 LogError(request, ex);
                 // Rethrow keeps the original stack so the IPC layer still sees the failure.
@@ -52,7 +52,7 @@ namespace EvriLix.Core.gRPC.Interceptors
 
                 return resp;
             }
-            catch (Exception ex)
+            catch (System.Exception ex)
             {
                 LogError(request, ex);
                 throw;
@@ -68,7 +68,7 @@ namespace EvriLix.Core.gRPC.Interceptors
             );
         }
 
-        private void LogError(IpcRequest request, Exception ex)
+        private void LogError(IpcRequest request, System.Exception ex)
         {
             _logger.Error(
                 "Incoming gRPC call to method `" + request.Method + "` has thrown an exception `" + ex.GetType().Name +

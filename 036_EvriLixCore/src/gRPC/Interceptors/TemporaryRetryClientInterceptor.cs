@@ -48,7 +48,7 @@ namespace EvriLix.Core.gRPC.Interceptors
             int tryNum = 0;
             // Doubles after every failure; a large retry count can overflow this int.
             int nextDelay = _delay;
-            List<Exception> exceptions = new List<Exception>();
+            List<System.Exception> exceptions = new List<System.Exception>();
 
             // A do-while, so at least one attempt is made even when retries is zero or negative.
             do
@@ -71,7 +71,7 @@ namespace EvriLix.Core.gRPC.Interceptors
 
                     nextDelay *= 2;
                 }
-                catch (Exception e)
+                catch (System.Exception e)
                 {
                     _logger.Warning($"IPC Request failed: {tryNum}, retry in {nextDelay} ms.", e);
 
@@ -102,7 +102,7 @@ namespace EvriLix.Core.gRPC.Interceptors
         {
             int tryNum = 0;
             int nextDelay = _delay;
-            List<Exception> exceptions = new List<Exception>();
+            List<System.Exception> exceptions = new List<System.Exception>();
 
             do
             {
@@ -125,7 +125,7 @@ namespace EvriLix.Core.gRPC.Interceptors
 
                     nextDelay *= 2;
                 }
-                catch (Exception e)
+                catch (System.Exception e)
                 {
                     _logger.Warning($"IPC Request failed: {tryNum}, retry in {nextDelay} ms.", e);
 
@@ -166,7 +166,7 @@ namespace EvriLix.Core.gRPC.Interceptors
         /// <summary>
         /// Always throws; the return type only lets callers write return Yeet(...).
         /// </summary>
-        private static IpcResponse Yeet(List<Exception> exceptions)
+        private static IpcResponse Yeet(List<System.Exception> exceptions)
         {
             throw new AggregateException(exceptions);
         }

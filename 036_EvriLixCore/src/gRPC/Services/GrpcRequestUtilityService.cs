@@ -33,7 +33,7 @@ namespace EvriLix.Core.gRPC.Services
                 catch (MelranexClientGrpcException)
                 {
                 }
-                catch (Exception e)
+                catch (System.Exception e)
                 {
                     _logger.Error("Grpc task in background failed.", e);
                 }
