@@ -1,5 +1,6 @@
 using EvriLix.Shared.Contracts;
 using EvriLix.Shared.Core;
+using EvriLix.Shared.Core.Helpers;
 using System.IO;
 
 namespace EvriLix.Shared {

@@ -2,6 +2,7 @@ using System.IO;
 using System.Text.RegularExpressions;
 using EvriLix.Shared.Contracts;
 using EvriLix.Shared.Core;
+using EvriLix.Shared.Core.Helpers;
 using EvriLix.Shared.Data;
 
 namespace EvriLix.Shared;

@@ -1,6 +1,7 @@
 using System.Text.Json;
 using System.Text.Json.Serialization;
 using EvriLix.Shared.Core;
+using EvriLix.Shared.Core.JsonConverters;
 using EvriLix.Shared.Data;
 using EvriLix.Shared.Services.ExportedTreeCompare;
 

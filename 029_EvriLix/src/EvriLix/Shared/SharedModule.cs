@@ -74,6 +74,19 @@ public class SharedModule : Module
         builder.RegisterType<FileLockInspector>()
             .As<IFileLockInspector>()
             .SingleInstance();
+
+        builder.RegisterType<AppPathResolver>().As<IAppPathResolver>().SingleInstance();
+        builder.RegisterType<DriveRetriever>().As<IDriveRetriever>().SingleInstance();
+        builder.RegisterType<MigrationRetryService>().As<IMigrationRetryService>().SingleInstance();
+        builder.RegisterType<ExportedTreeComparer>()
+            .As<Services.ExportedTreeCompare.IExportedTreeComparer>()
+            .SingleInstance();
+        builder.RegisterType<Services.Firestore.FeedbackFirestoreManager>()
+            .As<Contracts.Feedback.IFeedbackFirestoreManager>()
+            .SingleInstance();
+        builder.RegisterType<Services.Firestore.FeedbackCommentFirestoreManager>()
+            .As<Contracts.Feedback.IFeedbackCommentFirestoreManager>()
+            .SingleInstance();
     }
 
     /// <summary>

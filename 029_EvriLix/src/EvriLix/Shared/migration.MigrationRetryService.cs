@@ -98,7 +98,7 @@ internal class MigrationRetryService : IMigrationRetryService
             _exceptionHandler.HandleAsError(
                 exception,
                 "Silent migration retry failed; will retry on next app start",
-                showToUser: true
+                showMessage: true
             );
         }
     }

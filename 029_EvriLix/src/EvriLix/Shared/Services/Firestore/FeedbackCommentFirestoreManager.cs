@@ -18,14 +18,14 @@ internal class FeedbackCommentFirestoreManager : IFeedbackCommentFirestoreManage
     internal static readonly TimeSpan InitialRetryDelay = TimeSpan.FromSeconds(2);
     internal const int MaxSubmitAttempts = 3;
 
-    private readonly IExceptionHandler<FeedbackCommentFirestoreManager> _exceptionHandler;
+    private readonly Contracts.IExceptionHandler<FeedbackCommentFirestoreManager> _exceptionHandler;
     private readonly ICurrentUserProvider _currentUserProvider;
     private readonly ITimeProvidersSource _timeProvidersSource;
     private readonly IFirestoreApiService _firestoreApiService;
 
     public FeedbackCommentFirestoreManager(
         IFirestoreApiService firestoreApiService,
-        IExceptionHandler<FeedbackCommentFirestoreManager> exceptionHandler,
+        Contracts.IExceptionHandler<FeedbackCommentFirestoreManager> exceptionHandler,
         ICurrentUserProvider currentUserProvider,
         ITimeProvidersSource timeProvidersSource)
     {

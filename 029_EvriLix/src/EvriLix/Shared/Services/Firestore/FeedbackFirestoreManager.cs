@@ -26,14 +26,14 @@ internal class FeedbackFirestoreManager : IFeedbackFirestoreManager
 
     private const string PLATFORM_VALUE = "win";
 
-    private readonly IExceptionHandler<FeedbackFirestoreManager> _exceptionHandler;
+    private readonly Contracts.IExceptionHandler<FeedbackFirestoreManager> _exceptionHandler;
 
     private readonly ICurrentUserProvider _currentUserProvider;
     private readonly IFirestoreApiService _firestoreApiService;
 
     public FeedbackFirestoreManager(
         IFirestoreApiService firestoreApiService,
-        IExceptionHandler<FeedbackFirestoreManager> exceptionHandler,
+        Contracts.IExceptionHandler<FeedbackFirestoreManager> exceptionHandler,
         ICurrentUserProvider currentUserProvider
     )
     {
@@ -125,9 +125,9 @@ internal class FeedbackFirestoreManager : IFeedbackFirestoreManager
     /// <summary>
     /// Every subscription type other than Premium is reported as freemium.
     /// </summary>
-    private static string GetSubscriptionType(Data.Enums.User.UserSubscriptionType value)
+    private static string GetSubscriptionType(UserSubscriptionType value)
     {
-        return value == Data.Enums.User.UserSubscriptionType.Premium ?
+        return value == UserSubscriptionType.Premium ?
             SUBSCRIPTION_TYPE_PREMIUM_VALUE :
             SUBSCRIPTION_TYPE_FREEMIUM_VALUE;
     }
