@@ -10,7 +10,7 @@ public class PermissionsAttribute : Attribute
 {
     public AclEnum[]? ValidRoles { get; set; }
 
-    public PermissionsAttribute(AclEnum[] validRoles)
+    public PermissionsAttribute(params AclEnum[] validRoles)
     {
         ValidRoles = validRoles;
     }

@@ -1,8 +1,9 @@
 using EvriLix.Data.Attributes;
-using EvriLix.ShareUI.Properties;
 
 namespace EvriLix.ShareUI.Enums
 {
+	using EvriLix.ShareUI.Properties;
+
 	/// <summary>
 	/// NotSet has no localized description; Manager is not produced by the ACL conversion in the
 	/// list row.

@@ -1,9 +1,10 @@
 using System.ComponentModel;
 using EvriLix.Data.Attributes;
-using EvriLix.ShareUI.Properties;
 
 namespace EvriLix.ShareUI.Enums
 {
+	using EvriLix.ShareUI.Properties;
+
 	public enum UIShareStatus
 	{
 		/// <summary>

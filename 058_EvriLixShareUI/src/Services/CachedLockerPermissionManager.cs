@@ -2,7 +2,7 @@ using System;
 using System.Threading;
 using System.Threading.Tasks;
 using Caliburn.Micro;
-using EvriLix.Core.Functional.Cache;
+using Melranex.Communication.Ipc.Cache;
 using EvriLix.Data.Client.Contracts;
 using EvriLix.Data.Client.Messages;
 using EvriLix.Data.Defaults;

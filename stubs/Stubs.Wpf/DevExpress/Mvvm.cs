@@ -2,6 +2,7 @@
 // the visual-tree walk its callers use.
 using System;
 using System.Collections.Generic;
+using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
 using DevExpress.Xpf.Core.Native;
@@ -33,6 +34,41 @@ namespace DevExpress.Mvvm
         {
             if (CanExecute(parameter))
                 _execute();
+        }
+
+        public void RaiseCanExecuteChanged() => CanExecuteChanged?.Invoke(this, EventArgs.Empty);
+    }
+
+    /// <summary>Starts its task; it can't start again while the last one runs.</summary>
+    public class AsyncCommand : IDelegateCommand
+    {
+        private readonly Func<Task> _execute;
+        private bool _isExecuting;
+
+        public AsyncCommand(Func<Task> execute)
+        {
+            _execute = execute ?? throw new ArgumentNullException(nameof(execute));
+        }
+
+        public event EventHandler CanExecuteChanged;
+
+        public bool CanExecute(object parameter) => !_isExecuting;
+
+        public async void Execute(object parameter)
+        {
+            if (!CanExecute(parameter))
+                return;
+            _isExecuting = true;
+            RaiseCanExecuteChanged();
+            try
+            {
+                await _execute();
+            }
+            finally
+            {
+                _isExecuting = false;
+                RaiseCanExecuteChanged();
+            }
         }
 
         public void RaiseCanExecuteChanged() => CanExecuteChanged?.Invoke(this, EventArgs.Empty);

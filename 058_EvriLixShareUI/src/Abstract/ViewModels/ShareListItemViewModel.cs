@@ -4,7 +4,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using Caliburn.Micro;
 using EvriLix.Core.Extensions;
-using EvriLix.Core.Properties;
 using EvriLix.Core.Topics.LockerShare;
 using EvriLix.Core.UserSession;
 using EvriLix.Data.Client.Contracts;

@@ -1,0 +1,15 @@
+using System.Windows.Controls;
+
+namespace EvriLix.UIControls.Styles.Typography.Controls
+{
+    /// <summary>
+    /// Body text.
+    /// </summary>
+    public class RegularBody : TextBlock
+    {
+        public RegularBody()
+        {
+            FontSize = 14;
+        }
+    }
+}

@@ -1,0 +1,15 @@
+using System.Windows.Controls;
+
+namespace EvriLix.UIControls.Styles.Typography.Controls
+{
+    /// <summary>
+    /// Small body text.
+    /// </summary>
+    public class RegularSmall : TextBlock
+    {
+        public RegularSmall()
+        {
+            FontSize = 12;
+        }
+    }
+}
