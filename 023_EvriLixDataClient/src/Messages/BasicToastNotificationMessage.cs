@@ -17,9 +17,9 @@ namespace EvriLix.Data.Client.Messages
         public bool IsCloseTimeoutEnabled { get; }
 
         /// <summary>
-        /// The sub-header comes last so callers may leave it out.
+        /// The type, the timeout and the sub-header may be left out: a success toast that closes by itself.
         /// </summary>
-        public BasicToastNotificationMessage(string text, ToastNotificationResult type, bool isCloseTimeoutEnabled, string subHeader = null)
+        public BasicToastNotificationMessage(string text, ToastNotificationResult type = ToastNotificationResult.Success, bool isCloseTimeoutEnabled = true, string subHeader = null)
         {
             this.Text = text;
             this.Type = type;
