@@ -9,6 +9,7 @@ namespace EvriLix.Data.Client.Enums
         Error,
         Warning,
         Info,
+        MigrationInProgress,
         // Another version's name for Error (the NPS and import toasts use it).
         Failure = Error,
     }

@@ -1,13 +1,18 @@
 using System;
 using System.Threading.Tasks;
+using EvriLix.Data.Enums;
+using EvriLix.Data.Lockers;
 
 namespace EvriLix.Core.Migration
 {
     /// <summary>
-    /// The app's side of a locker migration: the background process reports its progress here.
+    /// The app's side of a locker migration: the background process asks the user through its window
+    /// and reports its progress here.
     /// </summary>
     public interface ILockerMigrationUiService
     {
+        Task ShowMigrationWindow(Locker[] lockersToMigrate, LockersMigrationType lockersMigrationType);
+
         Task HandleMigrationStarted();
 
         Task HandleMigrationFinished(bool success);

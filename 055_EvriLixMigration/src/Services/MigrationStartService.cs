@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Threading.Tasks;
+using EvriLix.Data.Enums;
 using EvriLix.Data.Lockers;
 using EvriLix.Core.Functional;
 using EvriLix.Core.Migration;
@@ -72,21 +73,16 @@ namespace EvriLix.Migration.Services
         {
             try
             {
-                // A declined prompt or a failed prompt call both end without migrating; the
-                // failure is only logged.
-                var result = await _migrationUiService.DoesUserStartMigration(lockersToMigrate, CanPostponeMigration());
-                if (!result)
-                {
-                    return;
-                }
+                // The window asks the user; its start button starts the migration through
+                // ILockerMigrationService. A failed prompt call is only logged.
+                var hasV2Lockers = lockersToMigrate.Any(x => x.CloudCryptoVersion == 2);
+                await _migrationUiService.ShowMigrationWindow(lockersToMigrate, !CanPostponeMigration() ? LockersMigrationType.V2Locked
+                    : hasV2Lockers ? LockersMigrationType.AllLocked : LockersMigrationType.V1Locked);
             }
             catch (Exception e)
             {
                 _logger.Error("Failed to get user response regarding migration start.", e);
-                return;
             }
-            
-            await _migrationService.MigrateLockers(lockersToMigrate);
         }
     }
 }

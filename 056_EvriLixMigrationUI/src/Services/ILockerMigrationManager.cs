@@ -1,5 +1,6 @@
 using System;
 using System.Threading.Tasks;
+using EvriLix.Data.Lockers;
 
 namespace EvriLix.MigrationUI.Services;
 
@@ -8,12 +9,15 @@ namespace EvriLix.MigrationUI.Services;
 /// </summary>
 public interface ILockerMigrationManager
 {
-    int InitialMigrationLockersCount { get; }
-    Task Reset(Guid[] lockersToMigrate);
+    int InitialV2MigrationLockersCount { get; }
+    Task Reset(Locker[] lockersToMigrate);
 
     bool IsMigrationLocker(Guid lockerId);
     bool IsLockerMigrating(Guid lockerId);
     bool IsMigrationRunning();
+    bool IsLockerDownloadInProgress();
+    Task DownloadStartedForLocker(Guid lockerId);
+    Task DownloadFinishedForLocker(Guid lockerId, bool success);
     Task MigrationStartedForLocker(Guid lockerId);
     Task MigrationFinishedForLocker(Guid lockerId);
     Task MigrationStarted();

@@ -8,6 +8,8 @@ using EvriLix.Data.Client.Contracts;
 using EvriLix.Data.Client.Messages;
 using EvriLix.Data.Lockers;
 using EvriLix.MigrationUI.Messages;
+using LockerMigrationStartedMessage = EvriLix.MigrationUI.Messages.LockerMigrationStartedMessage;
+using LockerMigrationFinishedMessage = EvriLix.MigrationUI.Messages.LockerMigrationFinishedMessage;
 
 namespace EvriLix.MigrationUI.Services
 {

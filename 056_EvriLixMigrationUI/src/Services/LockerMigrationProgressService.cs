@@ -7,6 +7,8 @@ using EvriLix.Data.Client.Enums;
 using EvriLix.Data.Client.Messages;
 using EvriLix.Data.Languages;
 using EvriLix.MigrationUI.Messages;
+using LockerMigrationStartedMessage = EvriLix.MigrationUI.Messages.LockerMigrationStartedMessage;
+using LockerMigrationFinishedMessage = EvriLix.MigrationUI.Messages.LockerMigrationFinishedMessage;
 using EvriLix.MigrationUI.ViewModels;
 
 namespace EvriLix.MigrationUI.Services {

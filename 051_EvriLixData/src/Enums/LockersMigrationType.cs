@@ -1,4 +1,4 @@
-namespace EvriLix.Core.Migration
+namespace EvriLix.Data.Enums
 {
     /// <summary>
     /// Which older formats the lockers waiting for migration are in.
