@@ -47,7 +47,7 @@ internal sealed class AppRestarter : IAppRestarter
             if (TryGetRestartCount(out var count) && count > 0)
                 await _settings.ResetRestartCount();
         }
-        catch (Exception ex)
+        catch (System.Exception ex)
         {
             _logger.LogWarning(ex, "Could not reset the restart counter");
         }
@@ -89,7 +89,7 @@ internal sealed class AppRestarter : IAppRestarter
             // success.
             Process.GetCurrentProcess().Kill();
         }
-        catch (Exception e)
+        catch (System.Exception e)
         {
             _logger.LogInformation(e, "Exception caught during restart, exiting");
             Application.Exit();
@@ -135,7 +135,7 @@ internal sealed class AppRestarter : IAppRestarter
                 Application.Exit();
             }
         }
-        catch (Exception e)
+        catch (System.Exception e)
         {
             _logger.LogInformation(e, "Exception caught during restart, exiting");
             Application.Exit();
