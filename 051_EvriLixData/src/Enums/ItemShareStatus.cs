@@ -11,6 +11,10 @@ namespace EvriLix.Data.Enums
 		/// </summary>
 		[EnumMember(Value = "pending")] Pending,
 		[EnumMember(Value = "accepted")] Accepted,
-		[EnumMember(Value = "removed")] Removed
+		[EnumMember(Value = "removed")] Removed,
+
+		// Another version's names (the share list).
+		unconfirmed = Pending,
+		confirmed = Accepted
 	}
 }

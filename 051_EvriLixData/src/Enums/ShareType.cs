@@ -8,5 +8,10 @@ public enum ShareType
 	Undefined,
 	NonExistingUser,
 	User,
-	Group
+	Group,
+
+	// Another version's names (the share list): an invitation to join for a person without an account, and a
+	// share that waits for a user's answer.
+	getAccess = NonExistingUser,
+	link = User
 }

@@ -12,10 +12,11 @@ using EvriLix.Data.Lockers;
 using EvriLix.ShareUI.Abstract.ViewModels;
 using EvriLix.ShareUI.Interfaces;
 using EvriLix.ShareUI.Messages;
-using EvriLix.ShareUI.Properties;
 
 namespace EvriLix.ShareUI.ViewModels
 {
+    using EvriLix.ShareUI.Properties;
+
     /// <summary>
     /// Tab listing who the locker is shared with, with an option to invite more people. It is
     /// read-only without owner access.
