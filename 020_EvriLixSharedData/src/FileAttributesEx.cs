@@ -40,6 +40,13 @@ namespace EvriLix.Shared.Data
         // The names ActivityDatabase classifies journal records by; INSIDE_LOCKER is the app's own
         // bit, above the Windows ones, set on items under a locker.
         DIRECTORY = Directory,
+        // The Win32 names the journal classifier, dispatcher and placeholder code read.
+        FILE_ATTRIBUTE_SYSTEM = System,
+        FILE_ATTRIBUTE_DIRECTORY = Directory,
+        FILE_ATTRIBUTE_REPARSE_POINT = ReparsePoint,
+        FILE_ATTRIBUTE_OFFLINE = Offline,
+        FILE_ATTRIBUTE_PINNED = Pinned,
+        FILE_ATTRIBUTE_UNPINNED = Unpinned,
         INSIDE_LOCKER = 1 << 30,
         // The excluded pin state: both pin bits at once (see FileAttributesExtensions.IsExcluded).
         PinStateExcluded = Pinned | Unpinned,

@@ -8,5 +8,10 @@ public enum SyncEngineStatus
   Stopped,
   Running,
   Paused,
-  PausedOffline
+  PausedOffline,
+  // The names the newer SyncEngineManager reports under.
+  Inactive = Stopped,
+  Active = Running,
+  Suspended = Paused,
+  AwaitingConnectivity = PausedOffline
 }

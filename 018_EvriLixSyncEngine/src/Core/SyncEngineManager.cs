@@ -9,8 +9,6 @@ using EvriLix.Shared.Contracts.SyncEngine;
 using EvriLix.Shared.Contracts.V4;
 using EvriLix.Shared.Contracts.Wrappers.IO;
 using EvriLix.Shared.Core.Extensions.Synchronization;
-using EvriLix.Shared.Core.Utility.Synchronization;
-using EvriLix.Shared.Core.Utility.Sync;
 using EvriLix.Shared.Data.Enums;
 using EvriLix.Shared.Data;
 using EvriLix.Shared;

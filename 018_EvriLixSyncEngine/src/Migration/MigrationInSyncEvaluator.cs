@@ -1,8 +1,8 @@
 using System;
 using System.Linq;
 using System.Runtime.InteropServices;
-using EvriLix.Shared.Contracts.Extensions;
 using EvriLix.Shared.Contracts.Migration;
+using MigrationItemContext = EvriLix.Shared.Contracts.MigrationItemContext;
 using EvriLix.Shared.Contracts.V4;
 using EvriLix.Shared.Contracts.Wrappers.IO;
 using EvriLix.Shared.Data;

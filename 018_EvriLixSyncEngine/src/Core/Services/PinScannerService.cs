@@ -9,7 +9,6 @@ using EvriLix.Shared;
 using EvriLix.SyncEngine.Contracts;
 using EvriLix.SyncEngine.Operations.Local;
 using static EvriLix.Shared.Data.FileInSyncState;
-using static EvriLix.Shared.Data.Enums.FileSystem.FileAttributes;
 using static System.IO.FileShare;
 using IFileOperationWrapper = EvriLix.Shared.Contracts.IFileOperationWrapper;
 using ISpecialDirsHandler = EvriLix.Shared.Contracts.ISpecialDirsHandler;

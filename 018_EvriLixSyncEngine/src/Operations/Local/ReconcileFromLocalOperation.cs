@@ -1,7 +1,6 @@
 using System.IO;
 using Microsoft.Extensions.Logging;
 using EvriLix.Shared.Contracts.CloudFilter;
-using EvriLix.Shared.Contracts.Cryptfs;
 using EvriLix.Shared.Contracts.Exceptions;
 using EvriLix.Shared.Contracts.SyncEngine;
 using EvriLix.Shared.Contracts.V4;

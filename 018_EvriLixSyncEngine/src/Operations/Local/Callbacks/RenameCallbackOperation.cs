@@ -6,7 +6,6 @@ using EvriLix.Shared.Data.Enums.CloudFilter;
 using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Models.V4;
 using EvriLix.Shared;
-using EvriLix.Shared.Logging;
 using EvriLix.Shared.Utility.Handles;
 using EvriLix.SyncEngine.Core.Dispatch;
 using EvriLix.SyncEngine.Core.Operations;

@@ -7,7 +7,6 @@ using EvriLix.Shared.Data.Enums.CloudFilter;
 using EvriLix.Shared.Data;
 using EvriLix.SyncEngine.Contracts;
 using EvriLix.SyncEngine.Core.Operations;
-using EvriLix.SyncEngine.Enumerators;
 using Microsoft.Extensions.Logging;
 using IFileOperationWrapper = EvriLix.Shared.Contracts.IFileOperationWrapper;
 using ISyncRootPathProvider = EvriLix.Shared.Contracts.ISyncRootPathProvider;

@@ -1,5 +1,4 @@
 using System;
-using EvriLix.Shared.Contracts.Extensions;
 using EvriLix.Shared.Contracts.V4;
 using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Models.V4;
