@@ -31,6 +31,8 @@ public class SyncEngineModule : Module
         builder.RegisterType<DuplicateNameCache>().As<IDuplicateNameCache>().SingleInstance();
         builder.RegisterType<HydrateFailureThrottle>().AsSelf().SingleInstance();
         builder.RegisterType<OpenedFiles>().As<IOpenedFiles>().SingleInstance();
+        builder.RegisterType<PinScannerService>().AsSelf().SingleInstance();
+        builder.RegisterType<SyncEngineManager>().As<ISyncEngineManager>().SingleInstance();
         builder.RegisterInstance(TimeProvider.System).As<TimeProvider>().IfNotRegistered(typeof(TimeProvider));
     }
 

@@ -72,7 +72,7 @@ internal sealed class HydrateOperation : Operation<HydrateInput>
                 callback.Path, callback.ProcessInfo?.ImagePath, callback.Parameters.RequiredFileOffset,
                 callback.Parameters.RequiredLength);
 
-            path = callback.Path;
+            path = callback.Path.ToString();
             identity = callback.Identity;
 
             // Drift is checked before downloading because the callback identity may not match the
@@ -173,10 +173,10 @@ internal sealed class HydrateOperation : Operation<HydrateInput>
                 fileId,
                 DesiredAccess.None,
                 FileShare.Read | FileShare.Write | FileShare.Delete,
-                requireReparsePoint: true,
-                throwOnMissing: false))
+                openReparsePoint: true,
+                throwOnError: false))
             {
-                path = this.fileOperationWrapper.GetFilePathByHandle(handle);
+                path = this.fileOperationWrapper.GetFilePathByHandle(handle).ToString();
                 StandardPlaceholderInfo<FileIdentityV4> placeholderInfo = this.cloudFilterApi.GetStandardPlaceholderInfo(handle)
                                                                           ?? throw new InvalidOperationException("File for hydration is not a placeholder");
                 identity = placeholderInfo.FileIdentity;
@@ -233,8 +233,8 @@ internal sealed class HydrateOperation : Operation<HydrateInput>
             fileId,
             DesiredAccess.None,
             FileShare.Read | FileShare.Write | FileShare.Delete,
-            requireReparsePoint: true,
-            throwOnMissing: false);
+            openReparsePoint: true,
+            throwOnError: false);
 
         // Any size other than zero goes through the normal download.
         if (this.fileOperationWrapper.GetFileSize(reparseHandle) != 0)
@@ -313,7 +313,7 @@ internal record HydrateInput : LocalOperationInput
 
     public override string ToString()
     {
-        return this.CallbackData?.Path ?? this.FileId.Value.ToString();
+        return this.CallbackData?.Path.ToString() ?? this.FileId.Value.ToString();
     }
 }
 
@@ -336,6 +336,6 @@ internal record CallbackHydrateInput : HydrateInput, IAckRequiredInput
 
     public override string ToString()
     {
-        return this.CallbackData.Path;
+        return this.CallbackData.Path.ToString();
     }
 }

@@ -32,16 +32,16 @@ internal sealed class DeleteCompletedCallbackOperation : Operation<DeleteComplet
         // the coalescer separately.
         var deleteRef = new NodeReference(callbackData.Identity.JournalId, callbackData.Identity.Sequence);
 
-        var fileName = Path.GetFileName(callbackData.Path);
+        var fileName = Path.GetFileName(callbackData.Path.ToString());
 
         // Excluded names and items directly in the root are never deleted remotely.
-        if (NamePatterns.IsExcludedName(fileName) || _pathProvider.IsInRoot(callbackData.Path)) {
+        if (NamePatterns.IsExcludedName(fileName) || _pathProvider.IsInRoot(callbackData.Path.ToString())) {
             _logger.LogInformation("Excluded file deleted — skipping remote delete for `{FileId}`",
                 callbackData.FileId);
             return;
         }
 
-        await _deleteCoalescer.Enqueue(deleteRef, callbackData.Identity.NodeId, callbackData.Path, callbackData.FileId)
+        await _deleteCoalescer.Enqueue(deleteRef, callbackData.Identity.NodeId, callbackData.Path.ToString(), callbackData.FileId)
             .ConfigureAwait(false);
     }
 }
@@ -49,5 +49,5 @@ internal sealed class DeleteCompletedCallbackOperation : Operation<DeleteComplet
 internal record DeleteCompletedCallbackInput : OperationInput {
     public required CallbackData CallbackData;
 
-    public override string ToString() => CallbackData.Path;
+    public override string ToString() => CallbackData.Path.ToString();
 }

@@ -13,7 +13,7 @@ internal record RenameCompletedCallbackInput : OperationInput
     /// <summary>
     /// ToString gives only the path of the callback.
     /// </summary>
-    public override string ToString() => CallbackData.Path;
+    public override string ToString() => CallbackData.Path.ToString();
 
     protected override bool PrintMembers(System.Text.StringBuilder builder)
     {

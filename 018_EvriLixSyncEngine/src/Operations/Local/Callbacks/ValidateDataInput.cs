@@ -10,7 +10,7 @@ namespace EvriLix.SyncEngine.Operations.Local.Callbacks;
 internal record ValidateDataInput : OperationInput, IAckRequiredInput
 {
     public required CallbackData<ValidateDataCallbackParameters> CallbackData;
-    public override string ToString() => CallbackData.Path;
+    public override string ToString() => CallbackData.Path.ToString();
     /// <summary>
     /// Explicit implementation; the ack data is reachable only through the interface.
     /// </summary>
