@@ -40,12 +40,11 @@ namespace EvriLix.Shared.Data
         // The names ActivityDatabase classifies journal records by; INSIDE_LOCKER is the app's own
         // bit, above the Windows ones, set on items under a locker.
         DIRECTORY = Directory,
-        // The Windows constant names, which other versions' callers read.
-        FILE_ATTRIBUTE_DIRECTORY = Directory,
-        FILE_ATTRIBUTE_HIDDEN = Hidden,
+        // The Win32 names the journal classifier, dispatcher and placeholder code read.
         FILE_ATTRIBUTE_SYSTEM = System,
-        FILE_ATTRIBUTE_OFFLINE = Offline,
+        FILE_ATTRIBUTE_DIRECTORY = Directory,
         FILE_ATTRIBUTE_REPARSE_POINT = ReparsePoint,
+        FILE_ATTRIBUTE_OFFLINE = Offline,
         FILE_ATTRIBUTE_PINNED = Pinned,
         FILE_ATTRIBUTE_UNPINNED = Unpinned,
         FILE_ATTRIBUTE_RECALL_ON_DATA_ACCESS = RecallOnDataAccess,
