@@ -1,9 +1,14 @@
 using System;
+using System.Collections.Generic;
+using System.IO;
 using System.Collections.Concurrent;
 using System.Threading;
 using System.Threading.Tasks;
 using Autofac;
+using EvriLix.Data.Config;
 using EvriLix.Data.Tray.MediatorModels;
+using EvriLix.Infrastructure.Configuration;
+using EvriLix.Logging.Interfaces;
 using EvriLix.Infrastructure.MediatorConfig;
 using MediatR;
 using Xunit;
@@ -65,5 +70,26 @@ public class InfrastructureTests
         using var twoFailing = Build(typeof(Failing), typeof(Failing));
         var error = await Record.ExceptionAsync(() => twoFailing.Resolve<IMediator>().Publish(new Posted { Text = "two", PublishStrategy = PublishStrategy.ParallelWhenAll }));
         Assert.All(Assert.IsType<AggregateException>(error).InnerExceptions, e => Assert.IsType<InvalidOperationException>(e));
+    }
+
+    [Fact]
+    public void ALockerConfigWrittenToItsFolderReadsBackUnderTheFileFormatNames()
+    {
+        var folder = Directory.CreateTempSubdirectory().FullName;
+        var storage = new LocalConfigurationStorage(SyncEngineDecisionTests.Recorder.For<IMelranexLogger>(new List<(string, object[])>()));
+        var config = new Config(Guid.NewGuid(), [1, 2], [3], 3, 2);
+
+        Assert.True(storage.Write(folder, config).Success);
+        var read = storage.Read(folder);
+
+        Assert.True(read.Success);
+        Assert.Equal(config.GUID, read.Value.GUID);
+        Assert.Equal(new byte[] { 1, 2 }, read.Value.EncryptionPublicKey);
+        Assert.Equal(new byte[] { 3 }, read.Value.SigningPublicKey);
+        Assert.Equal((3, 2), (read.Value.ConfigVersion, read.Value.CryptoConfigVersion));
+        var json = File.ReadAllText(Path.Combine(folder, "_locker.config"));
+        Assert.Contains("ContainerEncryptionPublicKey", json);
+        Assert.Contains("ContainerConfigVersion", json);
+        Assert.False(storage.Read(Directory.CreateTempSubdirectory().FullName).Success);
     }
 }

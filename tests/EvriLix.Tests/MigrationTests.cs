@@ -1,0 +1,84 @@
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using System.Threading.Tasks;
+using EvriLix.Core.Migration;
+using EvriLix.Data.Enums;
+using EvriLix.Data.Lockers;
+using EvriLix.Migration.Services;
+using Xunit;
+
+namespace EvriLix.Tests;
+
+public class MigrationTests
+{
+    public class Lockers : DispatchProxy
+    {
+        public Locker[] All;
+
+        protected override object Invoke(MethodInfo method, object[] args) => method.Name == "get_Lockers" ? All : null;
+    }
+
+    private sealed class Window : ILockerMigrationUiService
+    {
+        public readonly TaskCompletionSource<(Locker[], LockersMigrationType)> Shown = new();
+        public Task ShowMigrationWindow(Locker[] lockersToMigrate, LockersMigrationType lockersMigrationType)
+        {
+            Shown.SetResult((lockersToMigrate, lockersMigrationType));
+            return Task.CompletedTask;
+        }
+        public Task HandleMigrationStarted() => Task.CompletedTask;
+        public Task HandleMigrationFinished(bool success) => Task.CompletedTask;
+        public Task HandleSingleLockerMigrationStarted(Guid lockerId) => Task.CompletedTask;
+        public Task HandleSingleLockerMigrationFinished(Guid lockerId) => Task.CompletedTask;
+        public Task UpdateSingleLockerMigrationProgress(Guid lockerId, int progress) => Task.CompletedTask;
+    }
+
+    private sealed class Migration(bool running) : ILockerMigrationService
+    {
+        public readonly List<Locker[]> Started = new();
+        public bool IsMigrationRunning() => running;
+        public Task MigrateLockers(Locker[] lockersToMigrate) { Started.Add(lockersToMigrate); return Task.CompletedTask; }
+    }
+
+    private static Locker Make(LockerType type, int cryptoVersion) =>
+        new(Guid.NewGuid(), type, "/l", DateTime.UtcNow, 1, cryptoVersion, default);
+
+    private static MigrationStartService Start(Window window, Migration migration, params Locker[] lockers)
+    {
+        var manager = DispatchProxy.Create<ITrayLockerManager, Lockers>();
+        ((Lockers)(object)manager).All = lockers;
+        return new MigrationStartService(manager, window, migration);
+    }
+
+    [Theory]
+    [InlineData(1, 2, LockersMigrationType.AllLocked)]
+    [InlineData(1, 1, LockersMigrationType.V1Locked)]
+    [InlineData(2, 2, LockersMigrationType.V2Locked)]
+    public async Task OlderCloudLockersOpenTheMigrationWindowWithTheirType(int first, int second, LockersMigrationType expected)
+    {
+        var window = new Window();
+        var migration = new Migration(false);
+        var v1 = Make(LockerType.Cloud, first);
+        var v2 = Make(LockerType.Cloud, second);
+
+        Start(window, migration, v1, v2, Make(LockerType.Cloud, 3), Make(LockerType.Local, 3)).CheckLockersAndAskUser();
+
+        var (shown, type) = await window.Shown.Task.WaitAsync(TimeSpan.FromSeconds(10));
+        Assert.Equal(new[] { v1, v2 }, shown);
+        Assert.Equal(expected, type);
+        // The window's start button starts the migration, not the prompt.
+        Assert.Empty(migration.Started);
+    }
+
+    [Fact]
+    public async Task NoWindowWhileAMigrationRunsOrWithNoOlderCloudLocker()
+    {
+        var window = new Window();
+        Start(window, new Migration(true), Make(LockerType.Cloud, 1)).CheckLockersAndAskUser();
+        Start(window, new Migration(false), Make(LockerType.Cloud, 3), Make(LockerType.Local, 1)).CheckLockersAndAskUser();
+
+        await Task.Delay(200);
+        Assert.False(window.Shown.Task.IsCompleted);
+    }
+}
