@@ -24,6 +24,11 @@ namespace EvriLix.Core.Extensions
             return new DateTimeOffset(dateTime).ToUnixTimeMilliseconds();
         }
 
+        public static DateTime ToUtcDateTimeFromUnixTimeInMilliseconds(this long timestamp)
+        {
+            return DateTimeOffset.FromUnixTimeMilliseconds(timestamp).UtcDateTime;
+        }
+
         public static DateTime ToDateTime(this long timestamp)
         {
             // The timestamp is converted to local time before the clamp, so the comparison uses

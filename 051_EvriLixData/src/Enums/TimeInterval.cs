@@ -5,6 +5,10 @@ namespace EvriLix.Data.Enums {
     /// </summary>
     public enum TimeInterval {
         Days = 0,
-        Months
+        Months,
+
+        // Another version's names (the feedback delays).
+        Day = Days,
+        Month = Months
     }
 }
