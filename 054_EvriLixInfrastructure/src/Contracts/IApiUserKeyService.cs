@@ -1,6 +1,7 @@
 using System.Threading;
 using System.Threading.Tasks;
 using EvriLix.Core.Functional;
+using EvriLix.Data;
 using EvriLix.Data.Tray.Models;
 
 namespace EvriLix.Infrastructure.Contracts

@@ -71,10 +71,10 @@ public class BugsnagCrashReporter : IBugsnagCrashReporter
 
     private void RegisterReporter()
     {
-        var bugsnagConfig = new Configuration
+        var bugsnagConfig = new Bugsnag.Configuration
         {
             ApiKey = _apiKey,
-            AppVersion = EvriLix.Data.ApplicationSettings.GetAppVersionForMonitoring(),
+            AppVersion = EvriLix.Core.Functional.ApplicationSettings.GetAppVersionForMonitoring(),
             Endpoint = new System.Uri("https://bugs-notify.crashreports.example/"),
             SessionEndpoint = new System.Uri("https://bugs-sessions.crashreports.example/")
         };

@@ -1,4 +1,5 @@
 using Melranex.SecureData;
+using EvriLix.Data;
 using EvriLix.Data.Tray.Models;
 using Sodium;
 using System;

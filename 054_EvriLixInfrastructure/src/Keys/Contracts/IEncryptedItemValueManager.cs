@@ -1,3 +1,4 @@
+using EvriLix.Data;
 using EvriLix.Data.Tray.Models;
 using EvriLix.Infrastructure.Models;
 using Sodium;
