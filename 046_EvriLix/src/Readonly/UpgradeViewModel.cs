@@ -7,6 +7,7 @@ namespace EvriLix.Readonly
 
     using EvriLix.Account;
     using EvriLix.Application.Abstract;
+    using EvriLix.Data.Client.Contracts.Windows;
     using EvriLix.Core.Analytics;
     using EvriLix.Core.Analytics.Enums;
     using EvriLix.Core.Exception;

@@ -8,6 +8,9 @@ namespace EvriLix.Data.Enums
 		Other,
 		New,
 		Improved,
-		Fixed
+		Fixed,
+		// The names that the release notes' text and 046's ReleaseNoteViewModel use.
+		Feature = New,
+		Fix = Fixed
 	}
 }

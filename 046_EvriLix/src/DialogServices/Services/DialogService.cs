@@ -6,6 +6,7 @@ using EvriLix.Data.Client.Contracts;
 using EvriLix.SystemBase.Utils;
 using Application = System.Windows.Application;
 using MessageBox = System.Windows.MessageBox;
+using Screen = Caliburn.Micro.Screen;
 
 namespace DialogServices.Services
 {

@@ -3,6 +3,7 @@ using EvriLix.Data.Defaults;
 using ForceUpdateScreens = EvriLix.Data.Update.Enums.ForceUpdateScreen;
 using EvriLix.ForceUpdate.Messages;
 using System.Timers;
+using Timer = System.Timers.Timer;
 using EvriLix.AnalyticsUI.Interfaces;
 using EvriLix.SystemBase.Utils;
 

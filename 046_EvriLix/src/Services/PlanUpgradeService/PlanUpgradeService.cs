@@ -4,6 +4,7 @@ namespace EvriLix.Services.PlanUpgradeService
     using System.Diagnostics;
 
     using EvriLix.Application.Abstract;
+    using EvriLix.Data.Client.Contracts.Windows;
     using EvriLix.Data.Languages;
     using EvriLix.Logging;
     using EvriLix.Logging.Interfaces;

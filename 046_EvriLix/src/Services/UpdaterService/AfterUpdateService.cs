@@ -2,6 +2,7 @@ using System;
 using System.Threading.Tasks;
 using Caliburn.Micro;
 using EvriLix.Application.Abstract;
+using EvriLix.Data.Client.Contracts.Windows;
 using EvriLix.Core.Settings;
 using EvriLix.Data.Client.Messages;
 using EvriLix.Data.Update.Interfaces;

@@ -3,6 +3,7 @@ using Melranex.Common.Classes;
 using Melranex.Communication.Ipc.Annotations.Attributes;
 using EvriLix.Core.Contracts;
 using EvriLix.Data.Update.Enums;
+using EvriLix.Data.Update.Interfaces;
 
 // ReSharper disable once CheckNamespace
 
@@ -13,7 +14,7 @@ namespace EvriLix.Services.UpdaterService
     /// every prompt and decision stays in that one service.
     /// </summary>
     [MelranexService]
-    public class UpdaterGrpcService : IUpdateGrpcService
+    public class UpdaterGrpcService : IUpdateMessagingGrpcService
     {
         private readonly IUpdateMessagingService _updateMessagingService;
 

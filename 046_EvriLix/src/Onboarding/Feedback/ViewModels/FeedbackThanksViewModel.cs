@@ -1,5 +1,6 @@
 using System;
 using System.Timers;
+using Timer = System.Timers.Timer;
 using EvriLix.Data.Defaults;
 using EvriLix.Onboarding.Feedback.Enums;
 using EvriLix.SystemBase.Utils;
