@@ -51,4 +51,9 @@ public enum CfOperationStatus : uint
     STATUS_CLOUD_FILE_PROVIDER_TERMINATED = 0xC000CF1DU,
     STATUS_NOT_A_CLOUD_SYNC_ROOT = 0xC000CF1EU,
     STATUS_CLOUD_FILE_REQUEST_TIMEOUT = 0xC000CF1FU,
+
+    // Statuses under the names that the callback handlers read.
+    Success = STATUS_SUCCESS,
+    Unsuccessful = STATUS_CLOUD_FILE_UNSUCCESSFUL,
+    CannotAccessCloud = STATUS_CLOUD_FILE_ACCESS_DENIED,
 }

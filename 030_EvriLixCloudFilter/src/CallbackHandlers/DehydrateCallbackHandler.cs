@@ -1,5 +1,4 @@
 using Microsoft.Extensions.Logging;
-using EvriLix.CloudFilter.Extensions;
 using EvriLix.CloudFilter.Interfaces;
 using EvriLix.Shared.Contracts;
 using EvriLix.Shared.Contracts.CloudFilter;
@@ -12,6 +11,10 @@ using EvriLix.Shared;
 using System.Runtime.InteropServices;
 using Windows.Win32;
 using Windows.Win32.Storage.CloudFilters;
+using ICloudFilterApi = EvriLix.Shared.Contracts.ICloudFilterApi;
+using IDehydrationGuard = EvriLix.Shared.Contracts.IDehydrationGuard;
+using IFileOperationWrapper = EvriLix.Shared.Contracts.IFileOperationWrapper;
+using ExceptionHelper = EvriLix.Shared.Core.ExceptionHelper;
 
 namespace EvriLix.CloudFilter.CallbackHandlers;
 
@@ -29,7 +32,7 @@ internal class DehydrateCallbackHandler(
         {
             var path = CloudFilterHelper.ResolveVolumePath(
                 cfCallbackInfo.VolumeDosName.ToString(),
-                cfCallbackInfo.NormalizedPath.ToString());
+                cfCallbackInfo.NormalizedPath.ToString()).ToString();
 
             logger.LogDebug("Dehydration request received for `{File}`", path);
 

@@ -1,6 +1,5 @@
 using Microsoft.Extensions.Logging;
 using EvriLix.CloudFilter.Interfaces;
-using EvriLix.CloudFilter.Utilities;
 using EvriLix.Shared.Contracts.Authentication;
 using EvriLix.Shared.Contracts.Exceptions;
 using EvriLix.Shared.Contracts.Reactive.Observable;
@@ -16,7 +15,7 @@ namespace EvriLix.CloudFilter.CallbackHandlers;
 internal class FetchDataCallbackHandler(
     IUnsafeFetchDataCallbackReplier dataReplier,
     IUserKeyPairManager keyPairManager,
-    IExceptionHandler<FetchDataCallbackHandler> exceptionHandler,
+    Shared.Contracts.IExceptionHandler<FetchDataCallbackHandler> exceptionHandler,
     ILogger<FetchDataCallbackHandler> logger,
     ISyncProviderStateService syncProviderStateService) : IFetchDataCallbackHandler, IFileDownloadRequestSource
 {
@@ -34,7 +33,7 @@ internal class FetchDataCallbackHandler(
 
         var data = cfCallbackParameters.Anonymous.FetchData;
 
-        if (syncProviderStateService.State == Shared.Data.Enums.V4.SyncProviderState.TrashModeEnabled)
+        if (syncProviderStateService.State == SyncProviderState.TrashModeEnabled)
         {
             dataReplier.SendFailureResultForFetchData(
                 CfOperationStatus.CannotAccessCloud,
@@ -61,7 +60,7 @@ internal class FetchDataCallbackHandler(
                 CorrelationVector = cfCallbackInfo.CorrelationVector->Vector.ToByteArray(),
                 Path = CloudFilterHelper.ResolveVolumePath(
                     cfCallbackInfo.VolumeDosName.ToString(),
-                    cfCallbackInfo.NormalizedPath.ToString()),
+                    cfCallbackInfo.NormalizedPath.ToString()).ToString(),
                 FileId = (FileId)cfCallbackInfo.FileId,
                 Identity = default
             };
@@ -76,7 +75,7 @@ internal class FetchDataCallbackHandler(
                               Modtime = modtime,
                               FileSystemPath = CloudFilterHelper.ResolveVolumePath(
                                   cfCallbackInfo.VolumeDosName.ToString(),
-                                  cfCallbackInfo.NormalizedPath.ToString())
+                                  cfCallbackInfo.NormalizedPath.ToString()).ToString()
                           };
             _downloadOperationSubject.OnNext(request);
         }
