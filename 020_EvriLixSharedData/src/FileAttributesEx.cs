@@ -47,6 +47,7 @@ namespace EvriLix.Shared.Data
         FILE_ATTRIBUTE_OFFLINE = Offline,
         FILE_ATTRIBUTE_PINNED = Pinned,
         FILE_ATTRIBUTE_UNPINNED = Unpinned,
+        FILE_ATTRIBUTE_RECALL_ON_DATA_ACCESS = RecallOnDataAccess,
         INSIDE_LOCKER = 1 << 30,
         // The excluded pin state: both pin bits at once (see FileAttributesExtensions.IsExcluded).
         PinStateExcluded = Pinned | Unpinned,
