@@ -96,5 +96,12 @@ namespace EvriLix.Cloud.RalveRia.Contracts
         /// </summary>
         RestoreNodesRes FixChecksumForLocker(string uuid,
             ProgressListener progressListener);
+
+        HardDeleteRes HardDeleteFiles(string lockerUuid,
+            List<string> nodeIds);
+
+        RestoreNodesRes RestoreSoftDeletedFiles(string lockerUuid,
+            List<string> nodeIds,
+            bool recursive);
     }
 }

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using ralveria_bridge;
 using EvriLix.Cloud.RalveRia.Contracts;
 using EvriLix.Cloud.RalveRia.Internal.Abstract;
@@ -14,5 +15,11 @@ namespace EvriLix.Cloud.RalveRia.Internal
         }
 
         public RalveriaInterface GetInstance() => InterfaceInstance;
+
+        public ErrorInfo UpdateToken(string token) => WrapException(() => InterfaceInstance.UpdateToken(token));
+
+        public UserQuotas GetUserQuotas() => WrapException(() => InterfaceInstance.GetUserQuotas());
+
+        public LockersRemoteResList AreLockersRemote(List<string> lockerUuid) => WrapException(() => InterfaceInstance.AreLockersRemote(lockerUuid));
     }
 }

@@ -1,4 +1,4 @@
-using EvriLix.CloudIntegration.Entities;
+using EvriLix.CloudIntegration.Models;
 using System;
 using System.Collections.Generic;
 using System.Threading;

@@ -3,19 +3,19 @@ namespace EvriLix.Data.Models.Cloud
     /// <summary>
     /// A locker's contents as the sync core listed them, or the error that stopped the listing.
     /// </summary>
-    public class RalveRiaCloudContentsResult
+    public class RalveRiaCloudContentsResult : RalveRiaResult
     {
-        public bool Success { get; set; }
-        public RalveRiaError Error { get; set; }
         public RalveRiaFileInfo[] Files { get; set; } = new RalveRiaFileInfo[0];
 
         public RalveRiaCloudContentsResult() { }
 
-        public RalveRiaCloudContentsResult(RalveRiaCloudContentsResult result)
+        public RalveRiaCloudContentsResult(RalveRiaResult result)
+            : base(result)
         {
-            Success = result.Success;
-            Error = result.Error;
-            Files = result.Files;
+            if (result is RalveRiaCloudContentsResult contents)
+            {
+                Files = contents.Files;
+            }
         }
     }
 
@@ -28,7 +28,7 @@ namespace EvriLix.Data.Models.Cloud
 
         public RalveRiaSyncResult() { }
 
-        public RalveRiaSyncResult(RalveRiaCloudContentsResult result, string alternativeName = null)
+        public RalveRiaSyncResult(RalveRiaResult result, string alternativeName = null)
             : base(result)
         {
             AlternativeName = alternativeName;

@@ -1,0 +1,9 @@
+namespace EvriLix.Core.Contracts
+{
+    /// <summary>
+    /// One progress report of a locker's cloud transfer.
+    /// </summary>
+    public interface ICloudProgress
+    {
+    }
+}

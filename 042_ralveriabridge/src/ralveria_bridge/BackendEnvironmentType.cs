@@ -1,0 +1,10 @@
+namespace ralveria_bridge
+{
+	/// <summary>
+	/// Which of the cloud's environments a session talks to.
+	/// </summary>
+	public enum BackendEnvironmentType
+	{
+		Production
+	}
+}
