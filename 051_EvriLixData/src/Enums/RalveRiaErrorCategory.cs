@@ -18,6 +18,18 @@ namespace EvriLix.Data.Enums
 		[Description("ralveria")] Core,
 		[Description("nl-filesystem")] FileSystem,
 		[Description("nl-cloudstorage")] CloudStorage,
-		[Description("nl-json")] JsonException
+		[Description("nl-json")] JsonException,
+
+		// The categories under the names that the newer sync core (049's error helpers) gives them.
+		Unknown = None,
+		External = 11,
+		LocalFileSystem,
+		Metadatum,
+		Kms,
+		Authentication,
+		DevError,
+		HttpError,
+		HttpParsingError,
+		OperationNotComplete
 	}
 }
