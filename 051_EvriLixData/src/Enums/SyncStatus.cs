@@ -28,6 +28,27 @@ namespace EvriLix.Data.Enums
 
         BlacklistedError = 10,
 
-        FileTooLarge = 11
+        FileTooLarge = 11,
+
+        // A cloud file's sync state, under the names that the newer sync core's callers (049) give it.
+        Operational = 12,
+
+        Pushing = 13,
+
+        Uploaded = 14,
+
+        Synced = 15,
+
+        UpToDate = 16,
+
+        Inactive = 17,
+
+        Offloaded = 18,
+
+        Available = 19,
+
+        Unavailable = 20,
+
+        NotConnected = 21
     }
 }

@@ -26,7 +26,7 @@ namespace EvriLix.Cloud.RalveRia.Utils
                 // category only passes if the enum defines it.
                 int errorCategory = errorCode / CATEGORY_OFFSET;
 
-                if (!Enum.IsDefined(typeof(RalveRiaErrorCategory), errorCategory))
+                if (!System.Enum.IsDefined(typeof(RalveRiaErrorCategory), errorCategory))
                 {
                     return false;
                 }
@@ -53,7 +53,7 @@ namespace EvriLix.Cloud.RalveRia.Utils
             {
                 int errorCategory = errorCode / CATEGORY_OFFSET;
 
-                if (!Enum.IsDefined(typeof(RalveRiaErrorCategory), errorCategory))
+                if (!System.Enum.IsDefined(typeof(RalveRiaErrorCategory), errorCategory))
                 {
                     return false;
                 }
