@@ -8,12 +8,13 @@ using EvriLix.Data.Client.Enums;
 using EvriLix.Data.Client.Messages;
 using EvriLix.Data.Models;
 using EvriLix.ShareUI.Messages;
-using EvriLix.ShareUI.Properties;
 using EvriLix.UICommon.Interfaces;
 using EvriLix.UICommon.ViewModels.Modals;
 using DialogResult = System.Windows.Forms.DialogResult;
 
 namespace EvriLix.ShareUI.ViewModels {
+    using EvriLix.ShareUI.Properties;
+
     /// <summary>
     /// Confirmation dialog that revokes a locker's public link. It follows the same flow as the
     /// file version, but its success message carries no id.
