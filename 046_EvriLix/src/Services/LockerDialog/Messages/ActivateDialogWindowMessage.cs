@@ -20,10 +20,10 @@ namespace EvriLix.Services.LockerDialog.Messages
         }
 
         /// <summary>
-        /// Hosted screens always carry Dialogs.HostedDialog, which the sub-dialog container
+        /// Hosted screens always carry Dialogs.DialogScreen, which the sub-dialog container
         /// requires before it activates DialogScreen.
         /// </summary>
-        public ActivateDialogWindowMessage(LockerDialogBaseViewModel dialogScreen, bool isSubdialog = false) : this(Dialogs.HostedDialog, isSubdialog)
+        public ActivateDialogWindowMessage(LockerDialogBaseViewModel dialogScreen, bool isSubdialog = false) : this(Dialogs.DialogScreen, isSubdialog)
         {
             DialogScreen = dialogScreen;
         }

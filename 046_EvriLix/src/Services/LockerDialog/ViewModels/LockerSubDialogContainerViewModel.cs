@@ -21,7 +21,7 @@ namespace EvriLix.Services.LockerDialog.ViewModels
         public void Handle(ActivateDialogWindowMessage message)
         {
             // Only hosted sub-dialogs are taken; top-level dialogs are left to other handlers.
-            if (!message.IsSubdialog || message.Dialog != Dialogs.HostedDialog)
+            if (!message.IsSubdialog || message.Dialog != Dialogs.DialogScreen)
             {
                 return;
             }
