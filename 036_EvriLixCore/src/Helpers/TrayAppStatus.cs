@@ -11,6 +11,12 @@ namespace EvriLix.Core.Helpers
         /// The two version values mean a tray process was found but its version did not match.
         /// </summary>
         TrayVersionTooOld,
-        TrayVersionTooNew
+        TrayVersionTooNew,
+        /// <summary>
+        /// The names MelranexApp reads for the values above.
+        /// </summary>
+        NotRunning = NotPresent,
+        IncorrectVersion = TrayVersionTooOld,
+        TooNew = TrayVersionTooNew
     }
 }

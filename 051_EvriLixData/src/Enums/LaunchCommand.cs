@@ -9,5 +9,9 @@ public enum LaunchCommand
 	/// MfaDeepLink is pinned to 98, so DeepLink becomes 99; the first three stay 0 to 2.
 	/// </summary>
 	MfaDeepLink = 98,
-	DeepLink
+	DeepLink,
+	/// <summary>
+	/// The name the bootstrapper reads for MfaDeepLink: a running instance was handed the link that ends a second-factor check.
+	/// </summary>
+	DeepLinkReceived = MfaDeepLink
 }

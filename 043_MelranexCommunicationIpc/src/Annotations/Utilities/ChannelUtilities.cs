@@ -30,7 +30,7 @@ namespace Melranex.Communication.Ipc.Annotations.Utilities
             // Windows lists pipes under \\.\pipe\; elsewhere .NET serves a pipe as a socket file
             // in the temp folder, with '/' in the name replaced as the pipe transport does.
             return OperatingSystem.IsWindows()
-                ? Array.Exists(Directory.GetFiles(@"\\.\pipe\"), p => string.Equals(p, @"\\.\pipe\" + channelName, StringComparison.OrdinalIgnoreCase))
+                ? Array.Exists(Directory.GetFiles(@"\\.\pipe\", IpcOptions.Instance.PipesPattern), p => string.Equals(p, @"\\.\pipe\" + channelName, StringComparison.OrdinalIgnoreCase))
                 : File.Exists(Path.Combine(Path.GetTempPath(), "CoreFxPipe_" + channelName.Replace('/', '_')));
         }
 
