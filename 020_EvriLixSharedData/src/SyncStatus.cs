@@ -14,5 +14,5 @@ public enum SyncStatus
 
   // The same values under the names that other versions' callers use.
   NlUnavailable = ShutDown, SharedFolderMigration = MovedIntoRoot, ProtectionMigration = MigrationInProgress,
-  InSync = None
+  InSync = None, Unlocked = None
 }

@@ -15,7 +15,7 @@ namespace EvriLix.CloudFilter
     {
         protected override void Load(ContainerBuilder builder)
         {
-            builder.RegisterType<SyncRootManager>().AsSelf().As<ISyncRootManager>().SingleInstance();
+            builder.RegisterType<SyncRootManager>().AsSelf().As<ISyncRootManager>().As<Shared.Contracts.CloudFilter.ISyncRootManager>().SingleInstance();
             builder.RegisterType<CallbackAdapter>().AsSelf().As<ICallbacksSource>().SingleInstance();
             // Wraps the CallbackAdapter registration so that every resolution of ICallbacksSource
             // goes through CallbackLockGuard.

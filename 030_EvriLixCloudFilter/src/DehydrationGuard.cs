@@ -4,8 +4,8 @@ using EvriLix.Shared.Data;
 namespace EvriLix.CloudFilter;
 
 /// <summary>
-/// Decides whether a file's local content may be freed. It answers true only when at least one
-/// cloud storage service reports content for the file's current revision.
+/// Decides whether a file's local content may be freed. It answers true only when the cloud
+/// storage reports the object that holds the file's current content.
 /// </summary>
 class DehydrationGuard(
     IFileTreeManager fileTreeManager,
@@ -46,17 +46,12 @@ class DehydrationGuard(
 
     private async Task<bool> DoesCloudStorageContentExist(FileTreeFile node)
     {
-        // The services are queried in order, and the loop stops at the first one that lists any
-        // conversation. With no services at all, the answer is false.
-        var cloudStorageServices = _cloudStorageService.GetAllCloudStorageServicesV4();
-
-        foreach (var cloudStorageService in cloudStorageServices)
+        // The file's current content is stored under its Url as the object id; the storage lists
+        // back the ids among those asked for that it holds. With no such object, the answer is
+        // false.
+        await foreach (var objectId in _cloudStorageService.GetObjects([node.Url]))
         {
-            var conversationIdsForFile = await cloudStorageService.ListConversations(
-                node.NodeId.Value,
-                node.CurrentRevisionId
-            );
-            if (conversationIdsForFile.Length > 0) return true;
+            if (objectId == node.Url) return true;
         }
 
         return false;

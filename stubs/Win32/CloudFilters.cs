@@ -226,6 +226,14 @@ namespace Windows.Win32
             return CfReportSyncStatus(SyncRootPath, SyncStatus.HasValue ? &status : null);
         }
 
+        /// <summary>Connects the sync root; the table ends with a CF_CALLBACK_TYPE_NONE entry, and its delegates must stay
+        /// alive until CfDisconnectSyncRoot.</summary>
+        [DllImport("cldapi.dll", ExactSpelling = true, CharSet = CharSet.Unicode)]
+        public static extern unsafe HRESULT CfConnectSyncRoot(string SyncRootPath, [In] CF_CALLBACK_REGISTRATION[] CallbackTable, [Optional] void* CallbackContext, CF_CONNECT_FLAGS ConnectFlags, out CF_CONNECTION_KEY ConnectionKey);
+
+        [DllImport("cldapi.dll", ExactSpelling = true)]
+        public static extern HRESULT CfDisconnectSyncRoot(CF_CONNECTION_KEY ConnectionKey);
+
         [DllImport("cldapi.dll", ExactSpelling = true)]
         public static extern HRESULT CfUpdateSyncProviderStatus(CF_CONNECTION_KEY ConnectionKey, CF_SYNC_PROVIDER_STATUS ProviderStatus);
 

@@ -1,5 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Threading.Tasks;
+using Autofac;
 using EvriLix.CloudFilter;
 using EvriLix.CloudFilter.CallbackHandlers;
 using EvriLix.Shared.Contracts;
@@ -38,6 +42,31 @@ public class CloudFilterTests
         public bool IsProd() => true;
         public bool IsObfuscated() => true;
     }
+
+    public class NoHandler : DispatchProxy
+    {
+        protected override object Invoke(MethodInfo targetMethod, object[] args) => null;
+    }
+
+    /// <summary>The file tree's node map, the only member that the guard reads.</summary>
+    public class Tree : DispatchProxy
+    {
+        public Dictionary<Guid, FileTreeNode> Nodes = new();
+        protected override object Invoke(MethodInfo targetMethod, object[] args) => Nodes;
+    }
+
+    /// <summary>Cloud storage that holds the given objects: GetObjects(ids) lists those among the ids.</summary>
+    public class Storage : DispatchProxy
+    {
+        public Guid[] Held = [];
+        protected override object Invoke(MethodInfo targetMethod, object[] args) => Held.Intersect((Guid[])args[0]).ToAsyncEnumerable();
+    }
+
+    private static FileTreeFile File(string path) => new()
+    {
+        Path = path, Id = Guid.NewGuid(), LockerId = Guid.NewGuid(), ModTime = 0,
+        Checksum = "", IV = [], Key = [], Tag = [], Size = 1, Url = Guid.NewGuid(),
+    };
 
     private static CallbackData<T> Callback<T>(CallbackType type, T parameters) => new()
     {
@@ -84,5 +113,30 @@ public class CloudFilterTests
 
         Assert.Equal(bytes, bytes.ToChar129().ToByteArray());
         Assert.Throws<ArgumentException>(() => new byte[128].ToChar129());
+    }
+
+    [Fact]
+    public async Task DehydrationGuard_AsTheV3ModuleRegistersIt_AllowsOnlyAFileWhoseContentTheCloudHolds()
+    {
+        var stored = File("a/stored.txt");
+        var local = File("a/local.txt");
+        var tree = DispatchProxy.Create<IFileTreeManager, Tree>();
+        ((Tree)(object)tree).Nodes = new() { [stored.Id] = stored, [local.Id] = local };
+        var storage = DispatchProxy.Create<ICloudStorageService, Storage>();
+        ((Storage)(object)storage).Held = [stored.Url];
+
+        var builder = new ContainerBuilder();
+        builder.RegisterModule<CloudFilterModule.V3>();
+        builder.RegisterInstance(tree).As<IFileTreeManager>();
+        builder.RegisterInstance(storage).As<ICloudStorageService>();
+        builder.RegisterGeneric((_, types) => DispatchProxy.Create(typeof(IExceptionHandler<>).MakeGenericType(types), typeof(NoHandler)))
+            .As(typeof(IExceptionHandler<>));
+        using var container = builder.Build();
+        var guard = container.Resolve<IDehydrationGuard>();
+
+        Assert.True(await guard.CanDehydrate(stored.Id, Guid.Empty));
+        Assert.False(await guard.CanDehydrate(local.Id, Guid.Empty));
+        // A file that the tree does not hold is refused, not thrown.
+        Assert.False(await guard.CanDehydrate(Guid.NewGuid(), Guid.Empty));
     }
 }
