@@ -114,22 +114,22 @@ namespace EvriLix.Core.Lockers
             NotifyLockersUpdated();
         }
 
-        protected void InvokeLockersUpdated()
+        protected virtual void InvokeLockersUpdated()
         {
             LockersUpdated?.Invoke(this, EventArgs.Empty);
         }
 
-        protected void InvokeLockerAdded(ManagedLocker locker)
+        protected virtual void InvokeLockerAdded(ManagedLocker locker)
         {
             LockerAdded?.Invoke(this, locker);
         }
 
-        protected void InvokeLockerUpdated(ManagedLocker locker)
+        protected virtual void InvokeLockerUpdated(ManagedLocker locker)
         {
             LockerUpdated?.Invoke(this, locker);
         }
 
-        protected void InvokeLockerRemoved(ManagedLocker locker)
+        protected virtual void InvokeLockerRemoved(ManagedLocker locker)
         {
             LockerRemoved?.Invoke(this, locker);
         }

@@ -20,5 +20,7 @@ public enum LockerStatus
 	UpToDate,
 	Error,
 	/// <summary>Error under the name the tray's delete service reads.</summary>
-	Error_Unknown = Error
+	Error_Unknown = Error,
+	/// <summary>Set by the tray while it deletes a locker.</summary>
+	Deleting
 }
