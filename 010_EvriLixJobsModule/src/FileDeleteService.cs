@@ -48,7 +48,7 @@ internal class FileDeleteService : IFileDeleteService
 			// progress handle is an operation that is returned from RalveRia method.
 			var ralveRiaOperation = _ralveRiaDeleteOperations.DeleteNode(
 				deleteJob.NodeReference,
-				DeletionType.Delete,
+				DeletionType.Soft,
 				deleteJob.CancellationToken
 			);
 			// The progress source has to be attached before the job is registered so that readers

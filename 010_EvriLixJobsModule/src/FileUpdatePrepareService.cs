@@ -70,7 +70,7 @@ internal class FileUpdatePrepareService : IFileUpdatePrepareService
 
                 // Hashes with the same algorithm the stored hash used so the two can be compared;
                 // with no stored hash it falls back to MD5.
-                using var hashingStream = new ContentHashingStream(currentNodeContentHash?.HashType ?? HashType.Md5);
+                using var hashingStream = new ContentHashingStream(currentNodeContentHash?.HashType ?? HashType.Sha1);
                 await fileStream.CopyToAsync(hashingStream, ct).ConfigureAwait(false);
                 newHash = hashingStream.GetHashAndReset();
 

@@ -1,5 +1,9 @@
 using Autofac;
 using EvriLix.Shared.Contracts;
+using EvriLix.JobsModule.Services;
+using EvriLix.JobsModule.Services.JobPools;
+using EvriLix.JobsModule.Services.V4.JobPools;
+using EvriLix.JobsModule.Services.V4.JobPools.Download;
 
 namespace EvriLix.JobsModule;
 

@@ -28,7 +28,7 @@ internal class ThumbnailUploadService(
         {
             var uploadProgressSubject = new Subject<long>();
             var response = await cloudStorageService.UploadPart(
-                file: uploadJob.ThumbnailUploadData.Chunk,
+                chunk: uploadJob.ThumbnailUploadData.Chunk,
                 progressObserver: uploadProgressSubject.AsObserver(),
                 cancellationToken: cancellationToken
             );

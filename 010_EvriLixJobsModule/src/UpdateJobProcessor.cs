@@ -104,7 +104,7 @@ internal class UpdateJobProcessor : IUpdateJobProcessor
                         // Records the local FileId against the updated node. A constraint
                         // violation means the local entry no longer resolves; it is logged and
                         // left to reconcile, and the job still succeeds.
-                        await _nodeOperations.MarkNode(updatedNode, localInfo: new LocalNodeInfo { FileId = updateJob.FileId })
+                        await _nodeOperations.MarkNode(updatedNode, localNodeInfo: new LocalNodeInfo { FileId = updateJob.FileId })
                             .ConfigureAwait(false);
                     }
                     catch (ConstraintViolationException ex)

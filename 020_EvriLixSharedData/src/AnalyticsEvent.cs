@@ -20,6 +20,15 @@ namespace EvriLix.Shared.Data
         View = ScreenView,
 
         // Sent once the main window first shows for a registered device (EvriLix.App's MainWindowService).
-        DeviceRegistration
+        DeviceRegistration,
+
+        // Transfers that the user cancelled, and the transfer events under the names that the jobs' analytics
+        // (EvriLix.JobsModule's JobsAnalyticsService) read.
+        downloadFilesCancelled,
+        uploadFilesCancelled,
+        downloadFilesCompleted = FileDownloadComplete,
+        downloadFilesFailed = FileDownloadFail,
+        uploadFilesCompleted = FileUploadComplete,
+        uploadFilesFailed = FileUploadFail
     }
 }

@@ -11,7 +11,7 @@ public record DownloadResult
     public required string FileSystemPath;
     public required Exception Failure;
     public required bool Success;
-    public required bool TransferCompleted;
+    public bool TransferCompleted;
 
     /// <summary>
     /// Copy constructor behind "with"; keeps all four fields, including TransferCompleted, on the

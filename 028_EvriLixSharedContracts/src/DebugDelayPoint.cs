@@ -40,5 +40,6 @@ public enum DebugDelayPoint
     BeforePlaceholderUpload = AfterUploadBeforePlaceholderUpdate,
     AfterNodeAddInvoked = BeforeJournalBatchProcessing + 1,
     BeforeFetch,
-    BeforeFinalize
+    BeforeFinalize,
+    BeforeCallbackDownload = BeforeDownloadData
 }

@@ -37,6 +37,7 @@ public enum SyncBarrierPoint
     BeforeFinalizeJob = BeforeRalveRiaForceRefresh + 1,
     AfterClosePlaceholder,
     CombinedPreferParentMatch,
+    BeforeMarkInSync,
 }
 
 /// <summary>

@@ -3,12 +3,8 @@ using R3;
 
 namespace EvriLix.JobsModule.Services;
 
-using Contracts;
-using Models.Jobs;
-using Shared.Contracts.ApplicationState;
-using Shared.Contracts.JobsModule;
-using Shared.Data.Enums;
-using Shared.Data.Messages;
+using EvriLix.Shared.Contracts;
+using EvriLix.Shared.Data;
 using ObservableCollections;
 using MediatR;
 
@@ -122,7 +118,7 @@ internal class JobManager : IJobAdder, IJobManager, IAsyncDisposable
         // Marked running before the sync state changes, so jobs added while that awaits are
         // accepted.
         Interlocked.Increment(ref _isRunning);
-        await _appStateManager.ChangeSyncState(SyncState.Syncing);
+        await _appStateManager.ChangeSyncState(SyncState.Paused, false);
     }
 
     public async Task Pause()
@@ -130,7 +126,7 @@ internal class JobManager : IJobAdder, IJobManager, IAsyncDisposable
         // The flag is cleared first so that batches arriving during the pause are cancelled, not
         // queued.
         Interlocked.Exchange(ref _isRunning, STOPPED);
-        await _appStateManager.ChangeSyncState(SyncState.Syncing, true);
+        await _appStateManager.ChangeSyncState(SyncState.Paused, true);
         // Only upload and download jobs in progress are paused; rename, delete and vault jobs keep
         // running.
         await Task.WhenAll(_uploadJobPool.JobsInProgress.Values.Concat<Job>(_downloadJobPool.JobsInProgress.Values).Select(j => j.Pause()));
@@ -139,7 +135,7 @@ internal class JobManager : IJobAdder, IJobManager, IAsyncDisposable
     public async Task PauseAndWaitForJobsToFinish()
     {
         Interlocked.Exchange(ref _isRunning, STOPPED);
-        await _appStateManager.ChangeSyncState(SyncState.Syncing, true);
+        await _appStateManager.ChangeSyncState(SyncState.Paused, true);
         await Task.WhenAll(_uploadJobPool.JobsInProgress.Values.Concat<Job>(_downloadJobPool.JobsInProgress.Values).Select(j => j.Pause()));
         // Completes once the job collection is empty, including when it is already empty at the
         // time of the call.

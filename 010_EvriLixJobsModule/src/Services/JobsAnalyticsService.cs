@@ -1,11 +1,8 @@
-using EvriLix.Shared.Contracts.Analytics;
 
 namespace EvriLix.JobsModule.Services;
 
-using Shared.Data.Analytics;
-using Shared.Data.Enums.Jobs;
-using Contracts;
-using Models.Jobs;
+using EvriLix.Shared.Contracts;
+using EvriLix.Shared.Data;
 using R3;
 
 internal class JobsAnalyticsService : IJobsAnalyticsService

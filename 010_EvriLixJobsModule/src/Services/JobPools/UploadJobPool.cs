@@ -6,17 +6,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Threading.Tasks.Dataflow;
 using Microsoft.Extensions.Logging;
-using EvriLix.JobsModule.Constants;
-using EvriLix.JobsModule.Contracts;
-using EvriLix.JobsModule.DataflowBlocks;
-using EvriLix.JobsModule.Extensions;
-using EvriLix.JobsModule.Helpers;
-using EvriLix.JobsModule.Models.Jobs;
-using EvriLix.JobsModule.Models.Jobs.Failures;
 using EvriLix.Shared.Contracts;
-using EvriLix.Shared.Contracts.CloudStorage;
-using EvriLix.Shared.Contracts.Exceptions;
-using EvriLix.Shared.Contracts.FileTreeManager;
 using EvriLix.Shared.Core.Extensions;
 using EvriLix.Shared.Data;
 
@@ -114,7 +104,7 @@ internal class UploadJobPool : JobPool<UploadJob>
                     .WithParallelism(DataflowBlockOptions.Unbounded)
                     .Create()),
         };
-        var joinChunksBlock = ChunksJoinBlock.CreateJoinChunksBlock(bucketCount: 5);
+        var joinChunksBlock = ChunksJoinBlock.CreateJoinChunksBlock(maxCapacity: 5);
 
         // Create following blocks
         var checksumComparisonBlock = new TransformBlock<UploadJob, UploadJob>(
@@ -137,7 +127,7 @@ internal class UploadJobPool : JobPool<UploadJob>
             UpdateFileTree,
             builder.WithCapacity(1).WithParallelism(1).Create());
         // Groups up to 50 jobs so the tree is persisted per batch rather than per job.
-        var notifyPathProviderBlock = BatchBlockEx.Create<UploadJob>(updateFileTreeBlock, batchSize: 50);
+        var notifyPathProviderBlock = BatchBlockEx.Create<UploadJob>(updateFileTreeBlock, capacity: 50);
         // Unbounded capacity and parallelism, so placeholder updates never hold back the
         // tree-update stage.
         var updateCFile = new TransformBlock<UploadJob, UploadJob>(
@@ -147,12 +137,12 @@ internal class UploadJobPool : JobPool<UploadJob>
                 .Create());
 
         // Create final blocks
-        var failureFormerFile = BatchBlockEx.Create<UploadJob>(batchSize: 200, JobConstants.JOB_AGGREGATE_THRESHOLD);
+        var failureFormerFile = BatchBlockEx.Create<UploadJob>(capacity: 200, JobConstants.JOB_AGGREGATE_THRESHOLD);
         var deleteFormerFile = new TransformManyBlock<UploadJob[], UploadJob>(
             DeleteFormerFile,
             builder.WithCapacity(1).WithParallelism(1).Create());
         // Failed jobs are gathered up to 200 per batch for orphan cleanup.
-        var removeOrphanBlock = BatchBlockEx.Create<UploadJob>(batchSize: 200, JobConstants.JOB_AGGREGATE_THRESHOLD);
+        var removeOrphanBlock = BatchBlockEx.Create<UploadJob>(capacity: 200, JobConstants.JOB_AGGREGATE_THRESHOLD);
         var deleteOrphanBlock = new TransformManyBlock<UploadJob[], UploadJob>(
             DeleteOrphanFiles,
             builder.WithCapacity(1).WithParallelism(1).Create());
@@ -279,8 +269,8 @@ internal class UploadJobPool : JobPool<UploadJob>
         _ = failureSink.Completion.ContinueWith(
             task => _exceptionHandler.HandleAsCritical
             (
-                task.Exception ?? new InvalidOperationException("No exception received"),
-                errorMessage: "Data Flow pipeline completed"
+                (Exception)task.Exception ?? new InvalidOperationException("No exception received"),
+                message: "Data Flow pipeline completed"
             ));
     }
 
@@ -460,7 +450,7 @@ internal class UploadJobPool : JobPool<UploadJob>
         {
             // Case where orphan files remain on object storage: we only catch the exception here so that it doesn't
             // affect the rest of the upload flow
-            _exceptionHandler.HandleAsWarning(ex, errorMessage: "Failed to delete orphan files from CloudStorage.");
+            _exceptionHandler.HandleAsWarning(ex, message: "Failed to delete orphan files from CloudStorage.");
         }
         // Jobs are forwarded to failureSink whether or not cleanup succeeded.
         return jobs; // Continue with the provided jobs
@@ -496,7 +486,7 @@ internal class UploadJobPool : JobPool<UploadJob>
         {
             // A failed deletion is logged as an error but does not fail the jobs, which are still
             // forwarded.
-            _exceptionHandler.HandleAsError(exception, errorMessage: "Failed to delete former files");
+            _exceptionHandler.HandleAsError(exception, message: "Failed to delete former files");
         }
 
         return jobs;

@@ -2,17 +2,10 @@ using System.ComponentModel;
 using System.IO;
 using System.Runtime.InteropServices;
 using Microsoft.Extensions.Logging;
-using EvriLix.JobsModule.Contracts.V4;
-using EvriLix.JobsModule.Models.Jobs.V4;
 using EvriLix.Shared.Contracts;
-using EvriLix.Shared.Contracts.CloudFilter;
-using EvriLix.Shared.Contracts.Exceptions;
-using EvriLix.Shared.Contracts.SyncEngine;
-using EvriLix.Shared.Contracts.V4;
-using EvriLix.Shared.Contracts.Wrappers.IO;
 using EvriLix.Shared.Core.Extensions.Exceptions;
 using EvriLix.Shared.Data;
-using EvriLix.Shared.Data.Models.V4;
+using EvriLix.Shared.Enums;
 using EvriLix.Shared;
 
 namespace EvriLix.JobsModule.Services.V4.JobPools;
@@ -93,7 +86,7 @@ internal class JobPlaceholderUpdaterV4(
             await _nodeOperations.MarkNode(
                     updateJob.UpdatedNode,
                     new LocalNodeInfo { FileId = updateJob.FileId },
-                    sourcePath: null)
+                    localName: null)
                 .ConfigureAwait(false);
         }
         catch (ConstraintViolationException ex)
@@ -142,7 +135,7 @@ internal class JobPlaceholderUpdaterV4(
             await _nodeOperations.MarkNode(
                     uploadJob.CreatedNode,
                     new LocalNodeInfo { FileId = uploadJob.FileId },
-                    sourcePath: null)
+                    localName: null)
                 .ConfigureAwait(false);
         }
         catch (ConstraintViolationException ex)

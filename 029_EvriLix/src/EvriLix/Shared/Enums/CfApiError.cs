@@ -43,5 +43,11 @@ public enum CfApiError : uint
     ERROR_NOT_A_CLOUD_SYNC_ROOT = 405,
     ERROR_CLOUD_FILE_REQUEST_TIMEOUT = 426,
     ERROR_CLOUD_FILE_DEHYDRATION_DISALLOWED = 434,
-    ERROR_CLOUD_FILE_US_MESSAGE_TIMEOUT = 475
+    ERROR_CLOUD_FILE_US_MESSAGE_TIMEOUT = 475,
+
+    // The codes under the names that the V4 jobs read (JobPlaceholderUpdaterV4): a placeholder that lost its
+    // cloud tag is no cloud file, and converting a file that is a placeholder already is an invalid request.
+    CLOUD_FILTER_E_NOT_UNDER_SYNC_ROOT = ERROR_CLOUD_FILE_NOT_UNDER_SYNC_ROOT,
+    CLOUD_FILTER_E_REVERT_IN_PROGRESS = ERROR_NOT_A_CLOUD_FILE,
+    CLOUD_FILTER_E_ALREADY_IN_SYNC = ERROR_CLOUD_FILE_INVALID_REQUEST
 }

@@ -1,20 +1,10 @@
 using System.Collections.Concurrent;
 using System.Runtime.InteropServices;
+using Microsoft.Extensions.Logging;
 using EvriLix.Encryption;
-using EvriLix.JobsModule.Contracts;
-using EvriLix.JobsModule.Models.Jobs.V4;
 using EvriLix.Shared.Contracts;
-using EvriLix.Shared.Contracts.CloudFilter;
-using EvriLix.Shared.Contracts.Exceptions;
-using EvriLix.Shared.Contracts.FileSystem;
-using EvriLix.Shared.Contracts.JobsModule;
-using EvriLix.Shared.Contracts.Reactive.Observable;
-using EvriLix.Shared.Contracts.SyncEngine;
-using EvriLix.Shared.Contracts.V4;
-using EvriLix.Shared.Contracts.Wrappers.IO;
 using EvriLix.Shared.Core.Extensions.Exceptions;
 using EvriLix.Shared.Core.Utility;
-using EvriLix.Shared.Data.Enums.CloudFilter;
 using EvriLix.Shared.Data;
 using EvriLix.Shared;
 using R3;
@@ -253,7 +243,7 @@ internal partial class DownloadService : IDownloadJobProcessor
                 // finally.
                 if (bytesRemaining > 0)
                 {
-                    CallbackResponder.FetchDataReportProgress(bytesProcessed, callbackData);
+                    CallbackResponder.FetchDataReportProgress(bytesProcessed, callbackData.Parameters.RequiredLength, callbackData);
                 }
             });
 
@@ -292,7 +282,7 @@ internal partial class DownloadService : IDownloadJobProcessor
                 // data has already been delivered.
                 if (job.Failure == null)
                 {
-                    CallbackResponder.FetchDataReportProgress(callbackData.Parameters.RequiredLength, callbackData);
+                    CallbackResponder.FetchDataReportProgress(callbackData.Parameters.RequiredLength, callbackData.Parameters.RequiredLength, callbackData);
                 }
             }
             catch
@@ -371,7 +361,7 @@ internal partial class DownloadService : IDownloadJobProcessor
         if (contentHash == null)
         {
             _logger.LogDebug("No content hash available from ralveria, accepting preemptive validation for `{Path}`", hashedPath);
-            CallbackResponder.PreemptiveAckData(connectionKey, transferKey, offset: 0, job.Size, noError: true);
+            CallbackResponder.PreemptiveAckData(connectionKey, transferKey, offset: 0, job.Size, valid: true);
             return;
         }
 
@@ -392,7 +382,7 @@ internal partial class DownloadService : IDownloadJobProcessor
 
         // The data is acknowledged in every case. noError carries the result of the check, so a
         // mismatch is rejected at this point.
-        CallbackResponder.PreemptiveAckData(connectionKey, transferKey, offset: 0, job.Size, noError: hashMatches);
+        CallbackResponder.PreemptiveAckData(connectionKey, transferKey, offset: 0, job.Size, valid: hashMatches);
     }
 
     /// <summary>
