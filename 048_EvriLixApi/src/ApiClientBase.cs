@@ -43,7 +43,7 @@ namespace EvriLix.Api
                 _connectionCheckTime = DateTime.Now;
                 return _connectionCheckResult;
             } catch (Exception) {
-                WelsaBexInitializer.GetInstance().Warning("Internet connection check failed");
+                MelranexLoggerInitializer.GetInstance().Warning("Internet connection check failed");
                 // The check time is left unchanged here, so the cached window still refers to the
                 // last successful probe.
                 _connectionCheckResult = false;

@@ -21,7 +21,7 @@ namespace EvriLix.Infrastructure
         /// </summary>
         public async Task<bool> IsInternetConnectionAvailable(bool forceCheck = false)
         {
-            return await _apiClient.ConnectionCheck(forceCheck: forceCheck);
+            return await _apiClient.ConnectionCheck(CancellationToken.None, forceCheck);
         }
 
         /// <summary>
@@ -29,7 +29,7 @@ namespace EvriLix.Infrastructure
         /// </summary>
         public async Task VerifyAuthenticationToken()
         {
-            await _apiClient.GetUser();
+            await _apiClient.GetUser(CancellationToken.None);
         }
     }
 }

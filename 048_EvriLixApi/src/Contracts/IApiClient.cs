@@ -11,7 +11,9 @@ using System.Threading;
 using System.Threading.Tasks;
 using EvriLix.Api.Contracts.Items;
 using EvriLix.Api.Contracts.MultiFactorAuthentication;
-using EvriLix.Api.Contracts.User.KeyChains;
+using EvriLix.Data.Tray.Models;
+using IdentityUpdateRequest = EvriLix.Infrastructure.Api.Contracts.IdentityUpdateRequest;
+using VaultIdentity = EvriLix.Infrastructure.Api.Contracts.VaultIdentity;
 using EvriLix.Data.Models;
 using EvriLix.Data.Models.Vault;
 using EvriLix.Data.Models.Vault.Keys;
@@ -47,6 +49,7 @@ namespace EvriLix.Api.Contracts {
         /// </summary>
         /// <returns>A User object that contains the data related to a logged user</returns>
         Task<EvriLix.Core.UserSession.User> GetUser(CancellationToken cancellationToken);
+        Task<UserDetails> GetCurrentUserDetails(CancellationToken cancellationToken);
 
         /// <summary>
         /// The token is optional here and defaults to default(CancellationToken), which cannot be
@@ -132,6 +135,7 @@ namespace EvriLix.Api.Contracts {
         /* Container API methods */
         Task<Result<StorageValue>> GetStorageValue(string key, CancellationToken token = default);
         Task<Result<StorageValue>> AddStorageValue(string key, string value, CancellationToken token = default);
+        Task<Result<StorageValue>> UpdateStorageValue(string key, string value, CancellationToken token = default);
         /// <summary>
         /// The count is unsigned, which matches the uint offset and limit used for paging with
         /// GetContainerGuids.

@@ -1,5 +1,6 @@
 using EvriLix.Core.Json;
 using System.Collections.Generic;
+using UserContract = EvriLix.Core.UserSession.User;
 
 namespace EvriLix.Api.Contracts
 {

@@ -8,6 +8,7 @@ namespace EvriLix.Api.DefaultValues
     {
         internal static string OAuthLogin = "v1/users/oauth/login";
         internal static string OAuthToken = "v1/users/oauth/token";
+        internal static string TokenRenew = "v1/users/tokens/renew";
         internal static string CurrentUser = "v2/users/current";
         internal static string NotificationCenterCreateToken = "v1/notifications/tokens";
         internal static string UserServices = "v1/users/services";
@@ -36,5 +37,7 @@ namespace EvriLix.Api.DefaultValues
         internal static string UserKeysByEmail = $"v2/users/identities/trust/keys?emails[]={{0}}";
         internal static string UserIdentity = "v2/users/identities";
         internal static string UserItems = "v2/users/identities/items";
+        internal static string MultiFactorAuthenticationStatus = "v1/users/mfa/status";
+        internal static string TrustedPassToken = "v1/users/mfa/trusted-pass";
     }
 }

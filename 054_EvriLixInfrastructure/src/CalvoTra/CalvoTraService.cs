@@ -24,7 +24,7 @@ namespace EvriLix.Infrastructure.CalvoTra
         }
 
         /// <summary>
-        /// Never throws: a failed response or any exception gives None, and only the exception is
+        /// Never throws: a failed response or any exception gives Unknown, and only the exception is
         /// logged.
         /// </summary>
         public async Task<MultiFactorAuthenticationStatus> GetMultiFactorAuthenticationStatus(
@@ -35,12 +35,12 @@ namespace EvriLix.Infrastructure.CalvoTra
                 var response = await _apiClient.GetMultiFactorAuthenticationStatus(cancellationToken);
                 return response.Success
                     ? response.Value.Status
-                    : MultiFactorAuthenticationStatus.None;
+                    : MultiFactorAuthenticationStatus.Unknown;
             }
             catch (Exception ex)
             {
                 _logger.Error("Failed to get MFA status", ex, MelranexLoggerScope.System);
-                return MultiFactorAuthenticationStatus.None;
+                return MultiFactorAuthenticationStatus.Unknown;
             }
         }
 

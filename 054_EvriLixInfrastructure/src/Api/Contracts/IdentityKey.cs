@@ -1,5 +1,6 @@
 using Newtonsoft.Json;
 using EvriLix.Core.Functional.Cryptography;
+using EvriLix.Data;
 using System;
 
 namespace EvriLix.Infrastructure.Api.Contracts
