@@ -28,5 +28,6 @@ public enum CfUpdateFlags
     UpdateMarkInSync = MarkInSync,
     CF_UPDATE_FLAG_NONE = None,
     CF_UPDATE_FLAG_MARK_IN_SYNC = MarkInSync,
-    CF_UPDATE_FLAG_CLEAR_IN_SYNC = ClearInSync
+    CF_UPDATE_FLAG_CLEAR_IN_SYNC = ClearInSync,
+    AlwaysFullUpdate = AlwaysFull
 }

@@ -9,7 +9,7 @@ public class PlaceholderUpdateData<T>
     public required T FileIdentity { get; init; }
     public CfUpdateFlags UpdateFlags { get; init; }
     public CfFsMetadata? FileMetadata { get; init; }
-    public bool PerformDehydration { get; init; }
+    public bool PerformDehydration { get; set; }
 }
 
 /// <summary>

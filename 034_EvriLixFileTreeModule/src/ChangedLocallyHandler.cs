@@ -57,7 +57,7 @@ internal class ChangedLocallyHandler : BaseReconcilerHandler
         var attributes = _fileOperationWrapper.GetAttributes(path);
         // The Offline attribute marks a dehydrated placeholder whose bytes are not on disk, so it
         // can be neither hashed nor uploaded.
-        var isDehydrated = (attributes & FileAttributes.Offline) != 0;
+        var isDehydrated = (attributes & FileAttributesEx.Offline) != 0;
 
         if (IsMissingFromCloudStorage)
         {

@@ -60,7 +60,7 @@ internal class ChangedRemotelyHandler : BaseReconcilerHandler
         };
 
         var attributes = _fileOperationWrapper.GetAttributes(path);
-        var isDehydrated = (attributes & FileAttributes.Offline) != 0;
+        var isDehydrated = (attributes & FileAttributesEx.Offline) != 0;
 
         // This can only mean that we are already processing this file in the background, and it hasn't been properly uploaded
         // to API via CS yet. In that case we don't mark it as Conflict because it will cause an upload with file copy and update

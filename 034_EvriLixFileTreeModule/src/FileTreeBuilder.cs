@@ -40,7 +40,7 @@ internal partial class FileTreeBuilder : IFileTreeBuilder
         var fileTreeNodes = new Dictionary<Guid, FileTreeNode>();
 
         // ordered by name before assigning path in ProcessLocker
-        var lockers = (await _lockerRetriever.GetLockers(includeLockerPaths: false))
+        var lockers = (await _lockerRetriever.GetLockers())
             .OrderBy(l => l.Name)
             .ThenBy(l => l.Id)
             .ToArray();
@@ -85,7 +85,7 @@ internal partial class FileTreeBuilder : IFileTreeBuilder
         {
             try
             {
-                using var directoryHandle = _operationWrapper.OpenHandle(directory, FileIOHelpers.ACCESS_RIGHT_LESS, FileShare.Read | FileShare.Write | FileShare.Delete, false);
+                using var directoryHandle = _operationWrapper.OpenHandle(directory, DesiredAccess.None, FileShare.Read | FileShare.Write | FileShare.Delete, false);
                 if (!_cfApi.HasCloudTag(directoryHandle))
                     continue;
                 var tagInfo = _cfApi.TryGetBasicPlaceholderInfo(directoryHandle);

@@ -167,7 +167,7 @@ internal class FileTreeReconciler : IFileTreeReconciler
         }
         catch (Exception e)
         {
-            var reconciliationException = new ReconciliationException(_pathHashConverter.GetHashedPath(item), inner: e);
+            var reconciliationException = new ReconciliationException(_pathHashConverter.GetHashedPath(item), innerException: e);
             _exceptionHandler.HandleAsError(exception: reconciliationException);
 
             return _handlerFactory.GetFor(item, ReconcilerAction.Error);
@@ -180,7 +180,7 @@ internal class FileTreeReconciler : IFileTreeReconciler
         {
             if (item.IsDirectory)
             {
-                _fileOperationWrapper.DeleteDir(item.Path, asSystem: true);
+                _fileOperationWrapper.DeleteDir(item.Path, recursive: true);
             }
             else
             {

@@ -4,7 +4,7 @@ namespace EvriLix.FileTreeModule;
 
 internal static class Mapper
 {
-    public static FileTreeNode ToNode(LockerFile file, Guid lockerId)
+    public static FileTreeNode ToNode(this LockerFile file, Guid lockerId)
     {
         // A directory with an empty or null path is the locker's own root and is keyed by the
         // locker id.
@@ -49,7 +49,7 @@ internal static class Mapper
     /// Throws if any crypto field or the URL is null, so a file node never lacks what is needed to
     /// fetch and decrypt its content.
     /// </summary>
-    public static FileTreeFile ToFileNode(LockerFile file, Guid lockerId)
+    public static FileTreeFile ToFileNode(this LockerFile file, Guid lockerId)
     {
         ArgumentNullException.ThrowIfNull(file.Checksum);
         ArgumentNullException.ThrowIfNull(file.IV);

@@ -33,7 +33,7 @@ internal class MountInfoRetriever : IMountInfoRetriever
 
         // Materialized once so that lockers, items and ids are all drawn from the same snapshot of
         // the tree.
-        FileSystemItem[] allItems = _fileTraverser.TraverseItems(rootPath, includeDirectories: true, includeFiles: true).ToArray();
+        FileSystemItem[] allItems = _fileTraverser.TraverseItems(rootPath, includeDirectories: true).ToArray();
 
         // Lockers are directories sitting directly in the root; files in the root are left out of
         // both lists.

@@ -117,7 +117,7 @@ internal class ReconciliationService : IReconciliationService, IReconciliationRe
                 stopwatch.Restart();
 
                 // File system current status
-                var mountInfo = _mountInfoRetriever.GetMountInfo(throwErrorOnMissingLocker: false);
+                var mountInfo = _mountInfoRetriever.GetMountInfo();
 
                 // Forbidden actions reconciliation
                 _forbiddenMoveActionsReconciler.Reconcile(mountInfo.LockerPaths.Concat(mountInfo.ItemPaths).ToArray());

@@ -25,7 +25,7 @@ internal sealed class ThumbnailMigrationTreeUpdater(
             // First throws InvalidOperationException when no locker matches lockerId, even though
             // the repository is asked not to throw; the finally block still releases the
             // synchronizer.
-            var locker = (await _lockersRepository.GetLockers(throwInCaseOfMissingLocker: false)).First(x => x.Id == lockerId);
+            var locker = (await _lockersRepository.GetLockers()).First(x => x.Id == lockerId);
             // Every file in the locker is sent, not only those with new metadata; files without an
             // entry go through ToNode unchanged.
             var nodes = locker.Files.Select(f =>
@@ -57,7 +57,7 @@ internal sealed class ThumbnailMigrationTreeUpdater(
 
         try
         {
-            var locker = (await _lockersRepository.GetLockers(throwInCaseOfMissingLocker: false)).First(x => x.Id == lockerId);
+            var locker = (await _lockersRepository.GetLockers()).First(x => x.Id == lockerId);
             // Passing null clears the locker's thumbnail blob metadata.
             await _itemUpdateService.UpdateThumbnailBlobMetadata(locker, null);
         }

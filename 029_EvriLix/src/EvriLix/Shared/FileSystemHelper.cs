@@ -21,7 +21,7 @@ public static class FileSystemHelper
             || FileSystemConstants.TmpFilesExtensions.Any(ext => fileName.EndsWith(ext, StringComparison.OrdinalIgnoreCase));
     }
 
-    public static long FromUnixTimeSecondsToFileTime(long time)
+    public static long FromUnixTimeSecondsToFileTime(this long time)
     {
         // Zero stays zero rather than becoming the FILETIME for 1970, so an unset time stays
         // unset.
