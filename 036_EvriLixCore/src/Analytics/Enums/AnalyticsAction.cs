@@ -183,6 +183,9 @@ namespace EvriLix.Core.Analytics.Enums
         /// New actions belong here, after the last member, to keep existing numbers stable.
         /// </summary>
         UseBiometrics,
+        Close,
+        CloseReadonlyBanner,
+        Opened,
     }
 
     /// <summary>
@@ -204,6 +207,10 @@ namespace EvriLix.Core.Analytics.Enums
         KeychainIdentityItemsMigration,
         BusinessInvite,
         LockerShare,
+        Alert,
+        FileExplorer,
+        CloudSecuredLocker,
+        LocalSecuredLocker,
     }
 
     /// <summary>
