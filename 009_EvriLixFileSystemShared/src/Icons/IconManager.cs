@@ -24,6 +24,8 @@ using Visual = System.Windows.Media.Visual;
 
 namespace EvriLix.FileSystem.Shared.Icons
 {
+	using Resources = EvriLix.SharedResources.Properties.Resources;
+
 	/// <summary>
 	/// Icons and thumbnails for files and folders; icon caches are keyed by extension and are not
 	/// synchronized, so callers must use them from one thread.

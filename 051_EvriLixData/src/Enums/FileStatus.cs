@@ -54,6 +54,22 @@ namespace EvriLix.Data.Enums
         Updated,
         Uploaded,
         Error,
-        Failed
+        Failed,
+
+        // The statuses that the hosted program's file explorer (part 046) gives its items: own
+        // values, not aliases, since the status helpers key a dictionary by every member.
+        CloudOnly,
+        LocalOnly,
+        LocalSynced,
+        Download,
+        Upload,
+        Syncing,
+        Queued,
+        Offline,
+        Updating,
+        Onloading,
+        MovedToCloud,
+        DownloadedOffloaded,
+        NotSynced
     }
 }
