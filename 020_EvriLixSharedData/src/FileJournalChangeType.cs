@@ -24,5 +24,14 @@ public enum FileJournalChangeType
 	BASIC_INFO_CHANGE = AttributeChange,
 	RENAME_OLD_NAME = Renamed,
 	RENAME_NEW_NAME = Moved,
-	SECURITY_CHANGE = 128
+	SECURITY_CHANGE = 128,
+
+	// The names that 038's journal watcher and ChangeJournalHelpers (another version) set; a reparse-point change has
+	// its own bit.
+	NoChange = None,
+	Created = Added,
+	Data = Updated,
+	AttributesChanged = AttributeChange,
+	ParentIdChange = Moved,
+	LinkChanged = 256
 }

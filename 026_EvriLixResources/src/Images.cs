@@ -1300,5 +1300,11 @@ namespace EvriLix.Resources {
                 return ((byte[])(obj));
             }
         }
+        
+        /// <summary>
+        ///   The Win32 resource id of the locked-folder icon in this assembly, which ShellIconHelper writes into a
+        ///   folder's desktop.ini (the id the other copy of ShellIconHelper writes).
+        /// </summary>
+        public const int LockedFolder = 104;
     }
 }

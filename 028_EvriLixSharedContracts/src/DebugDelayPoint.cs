@@ -40,5 +40,8 @@ public enum DebugDelayPoint
     BeforePlaceholderUpload = AfterUploadBeforePlaceholderUpdate,
     AfterNodeAddInvoked = BeforeJournalBatchProcessing + 1,
     BeforeFetch,
-    BeforeFinalize
+    BeforeFinalize,
+
+    // The journal watcher's point (FileJournalWatcher, root copy): after it reads a batch, before the batch is processed.
+    JournalWatcher = BeforeJournalBatchProcessing
 }

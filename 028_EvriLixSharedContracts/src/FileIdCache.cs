@@ -21,7 +21,10 @@ public enum FileIdState
 
     /// <summary>A surviving tombstone only: the id's last confirmed known-state was a
     /// directory handoff out of a completed, unpruned scope root.</summary>
-    MovedOutside = 2
+    MovedOutside = 2,
+
+    // The name that 038's FileIdMap (another version) sets.
+    Moved = MovedOutside
 }
 
 /// <summary>
@@ -55,5 +58,15 @@ public enum FileIdCacheGaps
 
     /// <summary>An upstream miss/gap recorded during the bounded tree instantiation — the walk
     /// continued so the remaining fallback work could still be discovered.</summary>
-    PendingSubtree = 1 << 5
+    PendingSubtree = 1 << 5,
+
+    // The same gaps under the names that 038's FileIdCache and FileIdMap (another version) set: no journal to follow,
+    // a journal recreated, records purged before the cursor, a directory that could not be enumerated, a folder renamed
+    // in from outside (its subtree is pending), a map that no build has filled yet.
+    NotTrackingChanges = JournalUnavailable,
+    JournalReset = JournalRecreated,
+    JournalOverrun = JournalTrimmed,
+    EnumerationFailed = UnreadableDirectory,
+    RenameEdge = PendingSubtree,
+    RootMissing = NotBuilt
 }

@@ -37,6 +37,9 @@ public enum SyncBarrierPoint
     BeforeFinalizeJob = BeforeRalveRiaForceRefresh + 1,
     AfterClosePlaceholder,
     CombinedPreferParentMatch,
+
+    // The journal watcher's point (FileJournalWatcher, root copy): after it reads a batch, before the batch is processed.
+    JournalWatcher = BeforeJournalBatchProcessing,
 }
 
 /// <summary>

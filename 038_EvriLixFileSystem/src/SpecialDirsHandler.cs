@@ -85,8 +85,7 @@ internal class SpecialDirsHandler : ISpecialDirsHandler
         catch (Exception ex)
         {
             _exceptionHandler.HandleAsError(
-                new SpecialDirsHandlerException("Could not setup My Files", ex),
-                rethrow: true
+                new SpecialDirsHandlerException("Could not setup My Files", ex)
             );
 
             _messageBoxWrapper.ShowErrorAndQuit(
@@ -105,8 +104,7 @@ internal class SpecialDirsHandler : ISpecialDirsHandler
         catch (Exception ex)
         {
             _exceptionHandler.HandleAsError(
-                new SpecialDirsHandlerException("Could not setup Shared with me", ex),
-                rethrow: true
+                new SpecialDirsHandlerException("Could not setup Shared with me", ex)
             );
 
             _messageBoxWrapper.ShowErrorAndQuit(
@@ -247,8 +245,8 @@ internal class SpecialDirsHandler : ISpecialDirsHandler
         // Invalid — convert non-placeholder directory at this path into one
         if (_fileOperationWrapper.GetAttributes(handle).HasFlag(FileAttributesEx.Directory))
         {
-            // replace: true overwrites any identity already on the directory with this node's.
-            _cloudFilterApi.ConvertToPlaceholder(handle, node.ToIdentity(), replace: true);
+            // The directory, which holds no other identity by now, gets this node's and is marked in sync.
+            _cloudFilterApi.ConvertToPlaceholder(handle, node.ToIdentity(), markInSync: true);
             _logger.LogInformation(
                 "`{Name}` converted to placeholder at `{Path}`",
                 node.Name,
@@ -310,8 +308,7 @@ internal class SpecialDirsHandler : ISpecialDirsHandler
                 new SpecialDirsHandlerException(
                     $"Could not move aside item occupying `{expectedPath}` (NodeId {node.NodeId})",
                     ex
-                ),
-                rethrow: true
+                )
             );
 
             _messageBoxWrapper.ShowErrorAndQuit(
@@ -338,8 +335,7 @@ internal class SpecialDirsHandler : ISpecialDirsHandler
                 new SpecialDirsHandlerException(
                     $"Could not revert invalid placeholder for `{node.Name}` (NodeId {node.NodeId})",
                     ex
-                ),
-                rethrow: true
+                )
             );
 
             _messageBoxWrapper.ShowErrorAndQuit(

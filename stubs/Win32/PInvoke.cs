@@ -192,6 +192,9 @@ namespace Windows.Win32
         [DllImport("USER32.dll", ExactSpelling = true, SetLastError = true)]
         public static extern BOOL GetCursorPos(out global::System.Drawing.Point lpPoint);
 
+        [DllImport("KERNEL32.dll", ExactSpelling = true, EntryPoint = "WritePrivateProfileStringW", CharSet = CharSet.Unicode, SetLastError = true)]
+        public static extern BOOL WritePrivateProfileString(string lpAppName, string lpKeyName, string lpString, string lpFileName);
+
         [DllImport("SHELL32.dll", ExactSpelling = true)]
         public static extern HRESULT SetCurrentProcessExplicitAppUserModelID([MarshalAs(UnmanagedType.LPWStr)] string AppID);
 

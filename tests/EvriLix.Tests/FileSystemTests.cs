@@ -62,4 +62,17 @@ public class FileSystemTests
         Assert.Equal(@"C:\root\report.txt", request.FilePath);
         Assert.Empty(aggregated.FilteredOutFileChanges);
     }
+
+    [Fact]
+    public void JournalReasons_FoldIntoTheWatchersChangeTypes()
+    {
+        // The close bit and an old-name record count for nothing; a basic-info change is an attribute change.
+        Assert.Equal(FileJournalChangeType.Renamed | FileJournalChangeType.AttributesChanged,
+            ChangeJournalHelpers.MapChangesEnum(JournalChangeReason.RenameOldName | JournalChangeReason.RenameNewName | JournalChangeReason.BasicInfoChange | JournalChangeReason.Close));
+        Assert.Equal(FileJournalChangeType.NoChange, ChangeJournalHelpers.MapChangesEnum(JournalChangeReason.RenameOldName));
+        // Any content bit left over marks a data change.
+        Assert.Equal(FileJournalChangeType.Created | FileJournalChangeType.Data,
+            ChangeJournalHelpers.MapChangesEnum(JournalChangeReason.FileCreate | JournalChangeReason.DataExtend));
+        Assert.Equal(FileJournalChangeType.LinkChanged, ChangeJournalHelpers.MapChangesEnum(JournalChangeReason.ReparsePointChange));
+    }
 }

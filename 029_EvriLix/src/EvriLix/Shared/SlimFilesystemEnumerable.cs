@@ -287,6 +287,8 @@ public unsafe ref partial struct SlimFileSystemEnumerator
     /// Moves to the next entry
     /// </summary>
     /// <returns></returns>
+    public FileSystemEntryRef Current => _current;
+
     public unsafe bool MoveNext()
     {
         if (_lastEntryFound)
