@@ -37,6 +37,7 @@ public enum SyncBarrierPoint
     BeforeFinalizeJob = BeforeRalveRiaForceRefresh + 1,
     AfterClosePlaceholder,
     CombinedPreferParentMatch,
+    BeforeMarkInSync,
 
     // The journal watcher's point (FileJournalWatcher, root copy): after it reads a batch, before the batch is processed.
     JournalWatcher = BeforeJournalBatchProcessing,
