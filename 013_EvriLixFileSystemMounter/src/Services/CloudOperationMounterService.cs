@@ -4,10 +4,8 @@ using EvriLix.Core.Contracts;
 using EvriLix.Core.Contracts.FileSystem;
 using EvriLix.Core.Functional;
 using EvriLix.Core.Models;
-using EvriLix.Core.Models.FileSystem;
 using EvriLix.Data.Contracts;
 using EvriLix.Data.Lockers;
-using EvriLix.Data.Notifications.Operations;
 using EvriLix.FileSystem.Shared.Interfaces;
 using EvriLix.FileSystem.Shared.Operations;
 using EvriLix.SystemBase.Utils;
@@ -45,7 +43,7 @@ namespace EvriLix.FileSystem.Mounter.Services
             lockerContainerResult.Value.IsActive = true;
 
             var cloudOperation = _fileSystemManager.CloudSync(lockerContainerResult.Value);
-            var response = new CloudOperationMountResponse(lockerContainerResult.Value, cloudOperation.Id, returnToInactiveState);
+            var response = new CloudOperationMountResponse(lockerContainerResult.Value, cloudOperation, returnToInactiveState);
             return Result.Ok(response);
         }
 
