@@ -27,7 +27,7 @@ namespace EvriLix.Core.Authentication
         public SecureString Password { get; }
     }
 
-    public class AuthenticationTokens
+    public class AuthenticationTokens : IAuthenticationTokens
     {
         public string AuthenticationToken { get; }
 

@@ -18,5 +18,11 @@ namespace EvriLix.Data.Enums {
         Option,
         [EnumMember(Value = "locker")]
         Locker,
+        [EnumMember(Value = "container")]
+        Container,
+        [EnumMember(Value = "secret")]
+        SECRET,
+        [EnumMember(Value = "identity")]
+        IDENTITY,
     }
 }

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using EvriLix.Core.Extensions;
 using EvriLix.Data.Models.Vault.Keys;
+using EvriLix.Data;
 using EvriLix.Data.Tray.Models;
 using EvriLix.Infrastructure.Api.Contracts;
 

@@ -10,12 +10,14 @@ using EvriLix.Data.Enums;
 using EvriLix.Data.Languages;
 using EvriLix.Data.Models.Vault;
 using EvriLix.Data.Tray.Contracts.KeyChain;
+using EvriLix.Data;
 using EvriLix.Data.Tray.Models;
 using EvriLix.Infrastructure.KeyChainMigration.Contracts;
 using EvriLix.Infrastructure.Keys;
 using EvriLix.Infrastructure.Keys.Contracts;
 using EvriLix.Infrastructure.Keys.Contracts.VaultItems;
 using EvriLix.Logging.Interfaces;
+using IKeyChainRetriever = EvriLix.Data.Tray.Contracts.KeyChain.IKeyChainRetriever;
 
 namespace EvriLix.Infrastructure.KeyChainMigration
 {

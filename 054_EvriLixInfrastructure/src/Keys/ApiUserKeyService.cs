@@ -1,5 +1,6 @@
 using EvriLix.Core.Functional;
 using EvriLix.Data.Languages;
+using EvriLix.Data;
 using EvriLix.Data.Tray.Models;
 using EvriLix.Infrastructure.Api.Contracts;
 using EvriLix.Infrastructure.Contracts;

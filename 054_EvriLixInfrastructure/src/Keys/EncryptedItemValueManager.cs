@@ -2,6 +2,7 @@ using System;
 using EvriLix.Core.Extensions;
 using EvriLix.Core.Functional;
 using EvriLix.Core.Functional.Cryptography;
+using EvriLix.Data;
 using EvriLix.Data.Tray.Models;
 using EvriLix.Infrastructure.Keys.Contracts;
 using EvriLix.Infrastructure.Models;

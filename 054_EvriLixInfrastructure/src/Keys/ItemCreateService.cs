@@ -9,12 +9,14 @@ using EvriLix.Core.Keys;
 using EvriLix.Data.Enums;
 using EvriLix.Data.Models.Vault;
 using EvriLix.Data.Tray.Contracts.KeyChain;
+using EvriLix.Data;
 using EvriLix.Data.Tray.Models;
 using EvriLix.Infrastructure.Keys.Contracts;
 using EvriLix.Infrastructure.Keys.Contracts.VaultItems;
 using EvriLix.Infrastructure.Models;
 using EvriLix.Logging.Interfaces;
 using EvriLix.SystemBase.Utils;
+using IKeyChainRetriever = EvriLix.Data.Tray.Contracts.KeyChain.IKeyChainRetriever;
 
 namespace EvriLix.Infrastructure.Keys
 {

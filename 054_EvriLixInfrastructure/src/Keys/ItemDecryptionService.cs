@@ -18,6 +18,7 @@ using EvriLix.Infrastructure.Models;
 using EvriLix.Logging.Interfaces;
 using EvriLix.SystemBase.Utils;
 using Newtonsoft.Json;
+using IKeyChainRetriever = EvriLix.Data.Tray.Contracts.KeyChain.IKeyChainRetriever;
 
 namespace EvriLix.Infrastructure.Keys
 {

@@ -7,6 +7,7 @@ using EvriLix.Data.Enums;
 using EvriLix.Data.Models.Vault;
 using EvriLix.Data.Models.Vault.Keys;
 using EvriLix.Data.Tray.Contracts.KeyChain;
+using EvriLix.Data;
 using EvriLix.Data.Tray.Models;
 using EvriLix.Infrastructure.Keys.Contracts;
 using EvriLix.Infrastructure.Models;

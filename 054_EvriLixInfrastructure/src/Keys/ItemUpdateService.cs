@@ -9,6 +9,7 @@ using EvriLix.Data.Enums;
 using EvriLix.Data.Models.Vault;
 using EvriLix.Data.Models.Vault.Keys;
 using EvriLix.Data.Tray.Contracts.KeyChain;
+using EvriLix.Data;
 using EvriLix.Data.Tray.Models;
 using EvriLix.Infrastructure.Keys.Contracts;
 using EvriLix.Infrastructure.Keys.Contracts.VaultItems;
@@ -23,6 +24,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using MediatR;
+using IKeyChainRetriever = EvriLix.Data.Tray.Contracts.KeyChain.IKeyChainRetriever;
 
 namespace EvriLix.Infrastructure.Keys
 {

@@ -6,6 +6,7 @@ using EvriLix.Core.Functional;
 using EvriLix.Core.Keys;
 using EvriLix.Core.UserSession;
 using EvriLix.Data;
+using EvriLix.Data.Tray.Models;
 using EvriLix.Data.Config;
 using EvriLix.Data.Enums;
 using EvriLix.Data.Languages;

@@ -1,6 +1,7 @@
 using EvriLix.Core.UserSession;
 using EvriLix.Data.Enums.Vault.Organization;
 using EvriLix.Data.Tray.Contracts.KeyChain;
+using EvriLix.Data;
 using EvriLix.Data.Tray.Models;
 using EvriLix.Data.Models.Vault.Keys;
 using EvriLix.Data.Models.Vault;

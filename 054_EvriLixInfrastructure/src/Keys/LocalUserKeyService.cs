@@ -6,6 +6,7 @@ using EvriLix.Api.Contracts;
 using EvriLix.Core.Functional;
 using EvriLix.Core.Keys;
 using EvriLix.Data.Languages;
+using EvriLix.Data;
 using EvriLix.Data.Tray.Models;
 using EvriLix.Infrastructure.Api.Contracts;
 using EvriLix.SystemBase;

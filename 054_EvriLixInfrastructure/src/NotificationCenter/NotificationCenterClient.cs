@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using Autofac;
 using DeviceId;
 using DeviceId.Windows;
-using DeviceId.Windows.Wmi;
 using Newtonsoft.Json;
 using EvriLix.Api.Contracts;
 using EvriLix.Core.Contracts;

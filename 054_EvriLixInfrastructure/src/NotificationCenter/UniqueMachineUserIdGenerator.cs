@@ -4,12 +4,23 @@ using System.Security.Cryptography;
 using System.Text;
 using DeviceId;
 using DeviceId.Windows;
-using DeviceId.Windows.Wmi;
 
 namespace EvriLix.Infrastructure.NotificationCenter
 {
     public static class UniqueMachineUserIdGenerator
     {
+        /// <summary>
+        /// The id under which this machine's app connects for the user: one per user and machine.
+        /// </summary>
+        public static string GetUniqueAppUserId(IUser user)
+        {
+            var machineId = new DeviceIdBuilder()
+                .AddMachineName()
+                .OnWindows(windows => windows.AddMotherboardSerialNumber())
+                .ToString();
+            return Hash($"{machineId}:{user.Id}");
+        }
+
         private static string Hash(string input)
         {
             using (var sha = new SHA1Managed())

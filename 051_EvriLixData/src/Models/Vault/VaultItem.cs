@@ -28,5 +28,10 @@ namespace EvriLix.Data.Models.Vault
         [JsonProperty("dek_info")] public string DekInfo { get; set; }
         [JsonProperty("version")] public string Version { get; set; }
         [JsonProperty("key")] public VaultItemKey NewItemKey { get; set; }
+        [JsonProperty("organization_key_uuid")] public Guid? OrganizationKeyUuid { get; set; }
+        [JsonProperty("organization_encrypted_item_private_key")] public byte[] OrganizationEncryptedItemPrivateKey { get; set; }
+        [JsonProperty("organization_item_signature")] public byte[] OrganizationItemSignature { get; set; }
+        [JsonProperty("organization_encrypted_secret_private_key")] public byte[] OrganizationEncryptedSecretPrivateKey { get; set; }
+        [JsonProperty("organization_secret_signature")] public byte[] OrganizationSecretSignature { get; set; }
     }
 }

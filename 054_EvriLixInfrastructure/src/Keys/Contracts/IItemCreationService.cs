@@ -1,5 +1,6 @@
 using EvriLix.Core.Functional;
 using EvriLix.Data;
+using EvriLix.Data.Tray.Models;
 using EvriLix.Data.Enums;
 using System;
 using System.Threading.Tasks;

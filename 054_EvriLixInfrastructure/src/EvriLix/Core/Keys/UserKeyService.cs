@@ -5,6 +5,7 @@ using EvriLix.Core.Keys;
 using EvriLix.Core.Functional;
 using EvriLix.Data.Defaults;
 using EvriLix.Data.Languages;
+using EvriLix.Data;
 using EvriLix.Data.Tray.Models;
 using EvriLix.Infrastructure.Contracts;
 using EvriLix.Logging.Interfaces;
