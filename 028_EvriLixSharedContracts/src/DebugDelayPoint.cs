@@ -41,5 +41,8 @@ public enum DebugDelayPoint
     AfterNodeAddInvoked = BeforeJournalBatchProcessing + 1,
     BeforeFetch,
     BeforeFinalize,
-    BeforeCallbackDownload = BeforeDownloadData
+    BeforeCallbackDownload = BeforeDownloadData,
+
+    // The journal watcher's point (FileJournalWatcher, root copy): after it reads a batch, before the batch is processed.
+    JournalWatcher = BeforeJournalBatchProcessing
 }
