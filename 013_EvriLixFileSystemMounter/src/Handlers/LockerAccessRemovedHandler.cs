@@ -43,7 +43,7 @@ namespace EvriLix.FileSystem.Mounter.Handlers
 
                 // Unmounting comes before deletion so the vault's files are not deleted while they
                 // are mounted.
-                await _mounterHelper.UnmountAndMountNext(locker, false);
+                await _mounterHelper.UnmountAndMountNext(locker);
                 await _mounterHelper.DeleteLocker(locker, true);
             }
             finally
