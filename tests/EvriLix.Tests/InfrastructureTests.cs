@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Collections.Generic;
 using System.IO;
 using System.Collections.Concurrent;
@@ -10,6 +11,15 @@ using EvriLix.Data.Tray.MediatorModels;
 using EvriLix.Infrastructure.Configuration;
 using EvriLix.Logging.Interfaces;
 using EvriLix.Infrastructure.MediatorConfig;
+using EvriLix.Infrastructure.NotificationCenter;
+using EvriLix.Infrastructure.NotificationCenter.EventArgs;
+using EvriLix.Infrastructure.NotificationCenter.Handlers;
+using EvriLix.Infrastructure.NotificationCenter.History;
+using EvriLix.Api.Contracts;
+using EvriLix.Core.UserSession;
+using EvriLix.Data.Enums;
+using EvriLix.Data.Models;
+using EvriLix.Data.Tray.Events.LockersShare;
 using MediatR;
 using Xunit;
 
@@ -70,6 +80,68 @@ public class InfrastructureTests
         using var twoFailing = Build(typeof(Failing), typeof(Failing));
         var error = await Record.ExceptionAsync(() => twoFailing.Resolve<IMediator>().Publish(new Posted { Text = "two", PublishStrategy = PublishStrategy.ParallelWhenAll }));
         Assert.All(Assert.IsType<AggregateException>(error).InnerExceptions, e => Assert.IsType<InvalidOperationException>(e));
+    }
+
+    public class Granted : IRequestHandler<LockerAccessGranted>
+    {
+        public readonly ConcurrentBag<Guid> Lockers = new();
+
+        public Task Handle(LockerAccessGranted request, CancellationToken cancellationToken)
+        {
+            Lockers.Add(request.LockerId);
+            return Task.CompletedTask;
+        }
+    }
+
+    private sealed class Broker : EvriLix.Infrastructure.MqttClient.Contracts.IMqttClient
+    {
+        public event EventHandler<MqttMessageReceivedEventArgs> MqttMessageReceived;
+        public readonly ConcurrentBag<string> Published = new();
+        public bool IsConnected => true;
+        public Task ConnectAsync(MqttBrokerResult brokerInfo, string appUserId, CancellationToken cancellationToken) => Task.CompletedTask;
+        public Task DisconnectAsync() => Task.CompletedTask;
+        public Task PublishAsync(string topic, object message) { Published.Add(topic); return Task.CompletedTask; }
+        public void SetSubscribeTopics(string[] topics) { }
+        public void SetReconnectHandler(Func<Task> reconnectHandler) { }
+        public void Dispose() { }
+        public void Receive(string payload) => MqttMessageReceived?.Invoke(this, new MqttMessageReceivedEventArgs("item_share", payload));
+    }
+
+    private sealed class SignedIn : ICurrentUser
+    {
+        public User User { get; } = new() { Id = 7 };
+        public bool IsAuthenticated => true;
+        public event EventHandler UserChanged;
+        public event EventHandler UserUpdated;
+        public Task SetUser(User user) => Task.CompletedTask;
+        public void SetUserPlan(UserPlan userPlan) { }
+        public void Clear(bool isUnauthenticated = true) { }
+    }
+
+    [Fact]
+    public async Task ANotificationCenterEventForThisAppUserReachesTheHandlerThatItsTypeNames()
+    {
+        var builder = new ContainerBuilder();
+        builder.RegisterModule<MediatorModule>();
+        builder.RegisterType<Granted>().AsSelf().As<IRequestHandler<LockerAccessGranted>>().SingleInstance();
+        builder.RegisterType<ItemCreateNotificationHandler>().As<IItemCreateNotificationHandler>();
+        using var container = builder.Build();
+        var broker = new Broker();
+        var user = new SignedIn();
+        var logger = SyncEngineDecisionTests.Recorder.For<IMelranexLogger>(new List<(string, object[])>());
+        var client = new NotificationCenterClient(broker, new NotificationCenterHistory(Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".json"), logger),
+            user, SyncEngineDecisionTests.Recorder.For<IApiClient>(new List<(string, object[])>()), container, logger);
+        await client.OnUserChanged();
+        var locker = Guid.NewGuid();
+        string Message(string target) => "{\"message\":{\"data\":{\"event\":{\"type\":\"item_create\",\"attributes\":{\"item_id\":\"" + locker +
+            "\"}},\"metadata\":{\"message_id\":\"m1\",\"target_uid\":\"" + target + "\"}}}}";
+
+        broker.Receive(Message("someone-else"));
+        Assert.Empty(container.Resolve<Granted>().Lockers);
+
+        broker.Receive(Message(UniqueMachineUserIdGenerator.GetUniqueAppUserId(user.User)));
+        Assert.Equal(new[] { locker }, container.Resolve<Granted>().Lockers);
+        Assert.Equal(new[] { "ack", "delivered" }, broker.Published.OrderBy(t => t));
     }
 
     [Fact]
