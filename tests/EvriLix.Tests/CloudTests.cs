@@ -1,4 +1,12 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
 using EvriLix.Cloud.RalveRia.Utils;
+using EvriLix.Cloud.Service;
+using EvriLix.Core.UserSession;
+using EvriLix.Data.Models.Cloud;
+using EvriLix.Data.Tray.Events.Cloud;
+using MediatR;
 using Xunit;
 
 namespace EvriLix.Tests;
@@ -19,5 +27,29 @@ public class CloudTests
         Assert.False(failed.Success);
         Assert.Equal(102020, failed.Error.Code);
         Assert.True(helper.IsChecksumError(failed.Error.Code));
+    }
+
+    [Fact]
+    public void Trash_bin_files_older_than_the_retention_period_are_deleted_for_good_without_notice()
+    {
+        var parentId = Guid.NewGuid();
+        var expired = new RalveRiaTreeMetadataNodeInfo { Id = Guid.NewGuid(), DeletionDate = DateTime.Now.AddDays(-31) };
+        var recent = new RalveRiaTreeMetadataNodeInfo { Id = Guid.NewGuid(), DeletionDate = DateTime.Now.AddDays(-1) };
+        var published = new List<object>();
+        AutoDeleteService ServiceFor(int retentionDays) => new AutoDeleteService(
+            SysTrayTests.Recorder.For<ICurrentUser>(new List<object>(), new Dictionary<string, object> { ["get_User"] = new User { TrashBinRetentionPeriod = retentionDays } }),
+            SysTrayTests.Recorder.For<IMediator>(published));
+
+        ServiceFor(30).CheckForAutoDeletion(new[] { expired, recent }, parentId);
+
+        var deletion = Assert.IsType<FilesHardDeleteRequired>(Assert.Single(published));
+        Assert.False(deletion.NotifyUser);
+        var request = Assert.Single(deletion.FilesToHardDelete);
+        Assert.Equal((expired.Id, parentId), (request.FileId, request.ParentId));
+
+        // A retention period of 0 keeps every file.
+        published.Clear();
+        ServiceFor(0).CheckForAutoDeletion(new[] { expired }, parentId);
+        Assert.Empty(published);
     }
 }

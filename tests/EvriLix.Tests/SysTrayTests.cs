@@ -3,7 +3,12 @@ using System.Collections.Generic;
 using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
+using EvriLix.Core.Contracts;
+using EvriLix.Core.Functional;
+using EvriLix.Data.Enums;
 using EvriLix.Data.Lockers;
+using EvriLix.Data.Tray.Events.NotificationCenter;
+using EvriLix.SysTray.Lockers.EventHandlers;
 using EvriLix.Data.Tray.Events.Lockers;
 using EvriLix.Data.Tray.MediatorMessages;
 using EvriLix.Logging.Interfaces;
@@ -20,16 +25,20 @@ public class SysTrayTests
     public class Recorder : DispatchProxy
     {
         public List<object> Calls;
+        /// <summary>What a member answers instead of null, by its name (a property's getter is get_Name).</summary>
+        public Dictionary<string, object> Returns;
 
-        public static T For<T>(List<object> calls) where T : class
+        public static T For<T>(List<object> calls, Dictionary<string, object> returns = null) where T : class
         {
             var proxy = Create<T, Recorder>();
             ((Recorder)(object)proxy).Calls = calls;
+            ((Recorder)(object)proxy).Returns = returns;
             return proxy;
         }
 
         protected override object Invoke(MethodInfo method, object[] args)
         {
+            if (Returns != null && Returns.TryGetValue(method.Name, out var answer)) return answer;
             Calls.Add(method.Name == "Publish" ? args[0] : method.Name);
             return method.ReturnType == typeof(Task) ? Task.CompletedTask : null;
         }
@@ -91,5 +100,26 @@ public class SysTrayTests
         Assert.DoesNotContain(nameof(ITrayLockerManager.RefreshLockers), calls);
         Assert.False(service.AreLockersLoaded);
         Assert.False(local.SuppressLockersSave);
+    }
+
+    [Fact]
+    public async Task ALockerDeletedInTheCloudIsUnmountedMarkedDeletingThenDeleted()
+    {
+        var calls = new List<object>();
+        var lockerService = Recorder.For<ILockerService>(calls, new Dictionary<string, object>
+        {
+            ["get_UnmountLockerAndMountNext"] = (Func<Locker, Task<Result>>)(l => { calls.Add("unmount " + l.Path); return Task.FromResult(Result.Ok()); }),
+            ["get_DeleteLocker"] = (Func<Locker, bool, Task<bool>>)((l, all) => { calls.Add($"delete {l.Path}, everywhere: {all}"); return Task.FromResult(true); }),
+        });
+        var handler = new LockerDeletedHandler(Recorder.For<ITrayLockerManager>(calls), lockerService);
+
+        // An item id that names no locker here (FindLocker answers null) deletes nothing.
+        await handler.Handle(new ItemDeleteEventReceived(Guid.NewGuid()), CancellationToken.None);
+        Assert.Equal(new object[] { nameof(ITrayLockerManager.FindLocker) }, calls);
+
+        calls.Clear();
+        var locker = new Locker(Guid.NewGuid(), LockerType.Cloud, @"C:\Lockers\Taxes", DateTime.Now, 1, 3, default(AclEnum));
+        await handler.Handle(new LockerDeleteInstructionReceived(locker), CancellationToken.None);
+        Assert.Equal(new object[] { "unmount " + locker.Path, nameof(ITrayLockerManager.UpdateLockerSyncStatus), $"delete {locker.Path}, everywhere: True" }, calls);
     }
 }

@@ -14,6 +14,7 @@ using EvriLix.FileIndex.Abstract;
 using EvriLix.FileIndex.Abstract.Factories;
 using EvriLix.FileIndex.Exceptions;
 using EvriLix.Logging.Interfaces;
+using IFileIndexManager = EvriLix.Core.FilesIndex.IFileIndexManager;
 
 namespace EvriLix.FileIndex.Services
 {

@@ -93,5 +93,10 @@ namespace EvriLix.Core.UserSession {
         /// </summary>
         [JsonIgnore]
         public bool IsAuthenticated { get; set; } = true;
+
+        /// <summary>
+        /// Gets or sets how many days deleted files stay in the trash bin; 0 keeps them.
+        /// </summary>
+        public int TrashBinRetentionPeriod { get; set; }
     }
 }

@@ -25,6 +25,7 @@ namespace EvriLix.SystemBase.Utils
             AppUsing usedBy = AppUsing.None,
             AppUsing onAction = AppUsing.None,
             AppUsing priority = AppUsing.None,
+            AppUsing app = AppUsing.None,
             bool lifetimeScope = false,
             bool loadOnAppBootstrap = false,
             bool createOnStart = false,
@@ -47,7 +48,7 @@ namespace EvriLix.SystemBase.Utils
         {
             Scope = scope == Scope.Singleton ? inheritanceLevel : scope;
             RegisterAsInterface = registerAsInterface || asInterface;
-            UsingInApp = appUsing | useType | usage | use | useCase | usedBy | onAction | priority;
+            UsingInApp = appUsing | useType | usage | use | useCase | usedBy | onAction | priority | app;
         }
 
         public AppScope(Scope scope, AppUsing appUsing)
