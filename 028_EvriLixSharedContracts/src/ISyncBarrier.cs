@@ -38,6 +38,9 @@ public enum SyncBarrierPoint
     AfterClosePlaceholder,
     CombinedPreferParentMatch,
     BeforeMarkInSync,
+
+    // The journal watcher's point (FileJournalWatcher, root copy): after it reads a batch, before the batch is processed.
+    JournalWatcher = BeforeJournalBatchProcessing,
 }
 
 /// <summary>
