@@ -1,4 +1,7 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
 using Autofac;
 using System.IO;
 using System.Security.Cryptography;
@@ -6,6 +9,8 @@ using System.Threading;
 using System.Threading.Tasks;
 using EvriLix.Encryption;
 using EvriLix.JobsModule;
+using EvriLix.JobsModule.Services;
+using MediatR;
 using EvriLix.Shared.Contracts;
 using EvriLix.Shared.Data;
 using Microsoft.Extensions.Logging.Abstractions;
@@ -50,6 +55,40 @@ public class JobsTests
         {
             File.Delete(path);
         }
+    }
+
+    /// <summary>Records each call as "Name:arg,arg" (an array as its length) and completes at once.</summary>
+    public class Recorder : DispatchProxy
+    {
+        public List<string> Calls = new();
+
+        protected override object Invoke(MethodInfo method, object[] args)
+        {
+            Calls.Add(method.Name + ":" + string.Join(",", args.Select(a => a is Array array ? array.Length.ToString() : a?.ToString())));
+            return method.ReturnType == typeof(Task) ? Task.CompletedTask : null;
+        }
+    }
+
+    [Fact]
+    public async Task JobManager_CancelsABatchWhileStopped_AndHandsItToThePoolsOnceStarted()
+    {
+        T Fake<T>() => DispatchProxy.Create<T, Recorder>();
+        var uploads = Fake<IJobPool<UploadJob>>();
+        var appState = Fake<IApplicationStateManager>();
+        var manager = new JobManager(new JobsReadWriter(), uploads, Fake<IJobPool<RenameJob>>(), Fake<IJobPool<DeleteJob>>(),
+            Fake<IJobPool<DownloadJob>>(), Fake<IJobPool<DeleteLockerJob>>(), Fake<IJobPool<CreateLockerJob>>(),
+            Fake<IJobPool<RenameLockerJob>>(), appState, Fake<IMediator>());
+        UploadJob NewUpload() => new() { FileId = Guid.NewGuid(), LockerId = Guid.NewGuid(), Path = @"C:.txt", Size = 1, ModTime = 0, IsFile = true };
+
+        var early = NewUpload();
+        await manager.AddBatch([early], [], []);
+        Assert.Equal(JobStatus.Cancelled, early.Status);
+        Assert.Empty(((Recorder)(object)uploads).Calls);
+
+        await manager.Start();
+        await manager.AddBatch([NewUpload()], [], []);
+        Assert.Equal(["ChangeSyncState:Paused,False"], ((Recorder)(object)appState).Calls);
+        Assert.Equal(["AddRange:1"], ((Recorder)(object)uploads).Calls);
     }
 
     [Fact]
