@@ -1,6 +1,12 @@
 using System;
+using System.Collections.Generic;
+using System.Reflection;
+using System.Threading.Tasks;
 using EvriLix.FileTreeModule;
+using EvriLix.Shared.Contracts;
 using EvriLix.Shared.Data;
+using Microsoft.Extensions.Logging.Abstractions;
+using Microsoft.Win32.SafeHandles;
 using Xunit;
 
 namespace EvriLix.Tests;
@@ -20,5 +26,52 @@ public class FileTreeModuleTests
         var dir = Item("Docs", LockerItemType.Directory);
         Assert.Equal(dir.Id, Mapper.ToNode(dir, lockerId).Id);
         Assert.Throws<ArgumentNullException>(() => Mapper.ToNode(Item("Docs/a.txt", LockerItemType.File), lockerId));
+    }
+
+    private static readonly LocalPath Root = LocalPath.Parse(@"C:\Lockers");
+
+    /// <summary>The lockers' store and the sync root, where the third locker's folder already stands as "Docs (old)".</summary>
+    public class SyncRoot : DispatchProxy
+    {
+        public static Locker[] Lockers;
+        public static Guid PresentLocker;
+
+        protected override object Invoke(MethodInfo method, object[] args) => method.Name switch
+        {
+            "GetLockers" => Task.FromResult(Lockers),
+            "GetRootPath" => Root,
+            "EnumerateDirectories" => new List<LocalPath> { Root.Combine("Docs (old)") },
+            "OpenHandle" => new SafeFileHandle(IntPtr.Zero, false),
+            "HasCloudTag" => true,
+            "TryGetBasicPlaceholderInfo" => new BasicPlaceholderInfo
+            {
+                PinState = default, InSyncState = default, FileId = default, SyncRootFileId = default,
+                FileIdentity = new FileIdentity { Id = PresentLocker, LockerId = PresentLocker },
+            },
+            "ToTreePath" => "Docs (old)",
+            _ => throw new NotSupportedException(method.Name),
+        };
+    }
+
+    [Fact]
+    public async Task FileTreeBuilder_NamesLockersOfOneNameApart_KeepingAFolderThatStandsAlready()
+    {
+        Locker Docs(int n) => new()
+        {
+            Id = new Guid(n, 0, 0, new byte[8]), Name = "Docs", TreeItem = null, DefinitionItem = null, RequestFolderItem = null,
+            ThumbnailsMetadata = null, FileTreeVersion = "1", LockerVersion = 1,
+            Files = [new LockerFile { Id = Guid.NewGuid(), IsDeleted = false, ModTime = 1, Path = "", Size = 0, Type = LockerItemType.Directory }],
+        };
+        SyncRoot.Lockers = [Docs(3), Docs(1), Docs(2)];
+        SyncRoot.PresentLocker = SyncRoot.Lockers[0].Id;
+        T Fake<T>() => DispatchProxy.Create<T, SyncRoot>();
+
+        var tree = await new FileTreeBuilder(Fake<ILockersRepository>(), Fake<ICloudFilterApi>(), Fake<IPathHashConverter>(),
+            Fake<ISyncRootPathProvider>(), Fake<IFileOperationWrapper>(), Fake<IExceptionHandler<FileTreeBuilder>>(),
+            NullLogger<FileTreeBuilder>.Instance).Build();
+
+        Assert.Equal("Docs/", tree[new Guid(1, 0, 0, new byte[8])].Path);
+        Assert.Equal("Docs (2)/", tree[new Guid(2, 0, 0, new byte[8])].Path);
+        Assert.Equal("Docs (old)/", tree[new Guid(3, 0, 0, new byte[8])].Path);
     }
 }
