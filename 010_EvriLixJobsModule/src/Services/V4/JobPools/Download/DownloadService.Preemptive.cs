@@ -56,13 +56,19 @@ internal partial class DownloadService
         catch (RalveRiaException ex) when (RalveRiaErrorHandler.CanHandle(ex))
         {
             await RalveRiaErrorHandler.HandleAsync(ex, job, _logger, hashedPath, "download");
-            RespondPreemptiveFetchFailure(connectionKey, transferKey, bytesProcessed, bytesRemaining, ex);
+            if (transferKey != 0)
+            {
+                RespondPreemptiveFetchFailure(connectionKey, transferKey, bytesProcessed, bytesRemaining, ex);
+            }
         }
         catch (Exception ex) when (ex.IsCancellationException(job.CancellationToken))
         {
             _logger.LogDebug("Preemptive download cancelled for `{Path}`. NodeId: {NodeId}. Sequence: `{Sequence}`", hashedPath, job.Identity.NodeId, job.Identity.Sequence);
             job.Failure = ex;
-            RespondPreemptiveFetchFailure(connectionKey, transferKey, bytesProcessed, bytesRemaining, ex);
+            if (transferKey != 0)
+            {
+                RespondPreemptiveFetchFailure(connectionKey, transferKey, bytesProcessed, bytesRemaining, ex);
+            }
         }
         catch (Exception ex)
         {
