@@ -12,6 +12,11 @@ namespace EvriLix.Data.Enums {
         SignIn,
 
         [Display(Name = "registration")]
-        SignUp
+        SignUp,
+
+        /// <summary>
+        /// The older name of None (a token check outside the sign-in and sign-up flows), the default of TokenCheckMessage.
+        /// </summary>
+        Direct = None
     }
 }
