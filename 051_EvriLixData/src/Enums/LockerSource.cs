@@ -20,6 +20,8 @@ namespace EvriLix.Data.Enums {
         OpenedFromLeftSidebar = 9,
         ConvertToLocker = 10,
         LockerUnavailable = 11,
-        SystrayMenu = 12
+        SystrayMenu = 12,
+        Other = 13,
+        DirectAccess = 14
     }
 }

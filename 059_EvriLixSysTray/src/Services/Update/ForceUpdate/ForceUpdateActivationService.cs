@@ -10,7 +10,6 @@ using EvriLix.Logging.Enums;
 using EvriLix.Logging.Interfaces;
 using EvriLix.SysTray.Utils;
 using EvriLix.SystemBase.Utils;
-using static EvriLix.Core.Constants.Update;
 
 namespace EvriLix.SysTray.Services.Update.ForceUpdate
 {
