@@ -22,6 +22,8 @@ namespace EvriLix.Data.Enums {
         LockerUnavailable = 11,
         SystrayMenu = 12,
         AutoOpen = 13,
-        Switched = 14
+        Switched = 14,
+        Other = 15,
+        DirectAccess = 16
     }
 }
