@@ -653,7 +653,7 @@ namespace EvriLix.Data.Defaults
                 Width = NameColumnWidth,
                 MinWidth = NameColumnWidth,
                 IsRemovable = false,
-                Sorting = SortingEnum.Ascending
+                Sorting = SortDirection.Ascending
             },
             new Column
             {

@@ -29,5 +29,9 @@ public enum FileSystemOperationType
 	RENAMING = Rename,
 	DELETING = Delete,
 	PERMANENTDELETING = SafeDelete,
-	UNFOLLOWING = Unfollow
+	UNFOLLOWING = Unfollow,
+
+	// The operation types that 046's collision dialog tells apart (values of their own).
+	CopyToLocker = Unfollow + 1,
+	MoveWithinLocker
 }

@@ -14,6 +14,6 @@ namespace EvriLix.Data.Models
         public double Width { get; set; }
         public double MinWidth { get; set; }
         public bool IsRemovable { get; set; } = true;
-        public SortingEnum Sorting { get; set; }
+        public SortDirection Sorting { get; set; }
     }
 }

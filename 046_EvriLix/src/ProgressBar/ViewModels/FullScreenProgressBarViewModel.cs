@@ -3,6 +3,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Caliburn.Micro;
 using EvriLix.Data.Enums;
+using EvriLix.Data.Client.Contracts.Windows;
 using EvriLix.FileSystem.Shared.Interfaces;
 using EvriLix.SystemBase.Utils;
 

@@ -23,7 +23,7 @@ namespace EvriLix.ProgressBar.ViewModels
     /// get a fresh token source.
     /// </summary>
     [AppScope(Scope.Singleton, appUsing: AppUsing.Client)]
-    public class ProgressBarDialogViewModel : ProgressBarScreen, IProgressHandlerViewModel
+    public class ProgressBarDialogViewModel : Abstract.ProgressBarScreen, IProgressHandlerViewModel
     {
         private readonly IEventAggregator _eventAggregator;
 

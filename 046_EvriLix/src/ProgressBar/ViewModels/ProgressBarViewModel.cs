@@ -21,7 +21,7 @@ namespace EvriLix.ProgressBar.ViewModels
     /// Also closes when the other progress dialog announces it has closed, so both windows go away
     /// together.
     /// </summary>
-    public class ProgressBarViewModel : ProgressBarScreen, IProgressHandlerViewModel, IManualUpdateProgressBarViewModel, IHandle<ProgressBarDialogClosed>
+    public class ProgressBarViewModel : Abstract.ProgressBarScreen, IProgressHandlerViewModel, IManualUpdateProgressBarViewModel, IHandle<ProgressBarDialogClosed>
     {
         private const int PROGRESS_MAX_VALUE = 100;
         private const int DISCOVERY_UPDATE_INTERVAL_MS = 333;

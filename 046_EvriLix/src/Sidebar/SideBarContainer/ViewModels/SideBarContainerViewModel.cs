@@ -13,6 +13,7 @@ using EvriLix.Sidebar.SearchInfo.ViewModels;
 using EvriLix.Sidebar.SelectedItemInfo.ViewModels;
 using EvriLix.SystemBase.Utils;
 using EvriLix.TrashBinUI.ViewModels;
+using AllDeselectedMessage = EvriLix.Sidebar.Messages.ViewChanges.AllDeselectedMessage;
 
 namespace EvriLix.Sidebar.SideBarContainer.ViewModels
 {
