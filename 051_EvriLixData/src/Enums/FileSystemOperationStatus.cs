@@ -14,5 +14,8 @@ public enum FileSystemOperationStatus
 	Failed,
 	Preparing,
 	InProgress,
-	Processing
+	Processing,
+
+	// The name that 046's progress dialogs read for the discovery phase, which the operations report as Preparing.
+	CalculationStarted = Preparing
 }

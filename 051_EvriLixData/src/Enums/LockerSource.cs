@@ -20,6 +20,9 @@ namespace EvriLix.Data.Enums {
         OpenedFromLeftSidebar = 9,
         ConvertToLocker = 10,
         LockerUnavailable = 11,
-        SystrayMenu = 12
+        SystrayMenu = 12,
+
+        // The name that 046's side-bar menu passes for a locker created from the left side bar.
+        LeftSideBar = CreatedFromLeftSidebar
     }
 }

@@ -6,6 +6,9 @@ namespace EvriLix.Data.Enums
 	public enum ProgressUpdateResult
 	{
 		Continue,
-		Cancel
+		Cancel,
+
+		// The name that 046's progress dialogs answer with; the operations read it as Cancel.
+		Aborted = Cancel
 	}
 }
