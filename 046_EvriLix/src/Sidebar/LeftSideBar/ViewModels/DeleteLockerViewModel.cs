@@ -1,3 +1,4 @@
+using Caliburn.Micro;
 using EvriLix.Core.Contracts;
 using EvriLix.Core.Extensions;
 using EvriLix.Core.Functional;
