@@ -24,6 +24,9 @@ namespace EvriLix.Data.Enums {
         AutoOpen = 13,
         Switched = 14,
         Other = 15,
-        DirectAccess = 16
+        DirectAccess = 16,
+
+        // The name that 046's side-bar menu passes for a locker created from the left side bar.
+        LeftSideBar = CreatedFromLeftSidebar
     }
 }
