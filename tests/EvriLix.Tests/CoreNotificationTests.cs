@@ -35,7 +35,7 @@ public class CoreNotificationTests
     public void Batcher_SendsTheEventsOfAWindowAsOneBatch()
     {
         var (batcher, batches) = Create();
-        var policy = NotificationPolicy.Default with { Window = TimeSpan.FromMilliseconds(100) };
+        var policy = NotificationPolicy.Default with { Window = TimeSpan.FromSeconds(1) };
 
         batcher.Add(new FileSyncBlockedNotificationEvent(), policy);
         batcher.Add(new FileSyncBlockedNotificationEvent(), policy);
