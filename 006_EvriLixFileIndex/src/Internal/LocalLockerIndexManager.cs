@@ -2,7 +2,7 @@ using System;
 using System.Threading;
 using System.Threading.Tasks;
 using EvriLix.Core.Functional;
-using EvriLix.Core.Models.Base;
+using EvriLix.Core.Extensions;
 using EvriLix.Data.Enums;
 using EvriLix.Data.FileIndex;
 using EvriLix.Data.Lockers;
