@@ -19,7 +19,11 @@ using EvriLix.Api.Contracts;
 using EvriLix.Core.UserSession;
 using EvriLix.Data.Enums;
 using EvriLix.Data.Models;
+using EvriLix.Data.Models.Vault;
+using EvriLix.Data.Tray.Contracts.Organizations;
 using EvriLix.Data.Tray.Events.LockersShare;
+using EvriLix.Data.Tray.Events.NotificationCenter;
+using EvriLix.Infrastructure.NotificationCenter.Models;
 using MediatR;
 using Xunit;
 
@@ -163,5 +167,31 @@ public class InfrastructureTests
         Assert.Contains("ContainerEncryptionPublicKey", json);
         Assert.Contains("ContainerConfigVersion", json);
         Assert.False(storage.Read(Directory.CreateTempSubdirectory().FullName).Success);
+    }
+
+    private sealed class Groups(params Guid[] ids) : IOrganizationGroupsManager
+    {
+        public VaultGroupItem[] UserGroups { get; } = ids.Select(id => new VaultGroupItem { Id = id }).ToArray();
+        public Task<EvriLix.Core.Functional.Result> FetchUserGroups() => throw new NotImplementedException();
+        public EvriLix.Data.Models.Organization.OrganizationGroup[] GetModifiedGroups() => throw new NotImplementedException();
+    }
+
+    [Fact]
+    public async Task AnItemUpdateOfOneOfTheUsersGroupsIsPublishedAsAGroupUpdateAndAnyOtherItemAsAnItemUpdate()
+    {
+        var calls = new List<(string, object[])>();
+        var group = Guid.NewGuid();
+        var item = Guid.NewGuid();
+        var handler = new ItemUpdateNotificationHandler(SyncEngineDecisionTests.Recorder.For<IMediator>(calls), new Groups(group));
+        Event Update(Guid id) => new() { Attributes = new Attributes { ItemId = id } };
+
+        await handler.ProcessEvent(Update(Guid.Empty));
+        Assert.Empty(calls);
+
+        await handler.ProcessEvent(Update(group));
+        await handler.ProcessEvent(Update(item));
+        Assert.Equal(group, Assert.IsType<GroupItemUpdated>(calls[0].Item2[0]).GroupId);
+        Assert.Equal(item, Assert.IsType<ItemUpdateEventReceived>(calls[1].Item2[0]).UpdatedItemId);
+        Assert.Equal(2, calls.Count);
     }
 }
