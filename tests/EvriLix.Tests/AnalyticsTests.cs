@@ -67,4 +67,25 @@ public class AnalyticsTests
 
         await Assert.ThrowsAnyAsync<Exception>(() => Api(handler).SendAnalyticsEvent(AnalyticsEvent.AppOpen, new Dictionary<string, object>(), Properties(), Guid.Empty));
     }
+
+    [Fact]
+    public void MountFailure_ReportsOnlyALocalLockerThatFailedForAnUnknownReason()
+    {
+        var fired = new List<string>();
+        EventHandler<EvriLix.Core.Analytics.AnalyticsEvent> listen = (_, e) => { if (e.Category == "Locker") fired.Add(e.Action); };
+        EvriLix.Core.Analytics.AnalyticsTriggers.EventFired += listen;
+        try
+        {
+            var service = new EvriLix.Analytics.Services.LockerMountAnalyticsService();
+            service.MountFailure(isCloudLocker: true, EvriLix.Core.LockerConfig.ContainerAccessFailReason.Unknown);
+            service.MountFailure(isCloudLocker: false, EvriLix.Core.LockerConfig.ContainerAccessFailReason.NotAMember);
+            service.MountFailure(isCloudLocker: false, EvriLix.Core.LockerConfig.ContainerAccessFailReason.Unknown);
+        }
+        finally
+        {
+            EvriLix.Core.Analytics.AnalyticsTriggers.EventFired -= listen;
+        }
+
+        Assert.Equal(new[] { "LockerStartFailOpen" }, fired);
+    }
 }

@@ -186,6 +186,20 @@ namespace EvriLix.Core.Analytics.Enums
         Close,
         CloseReadonlyBanner,
         Opened,
+
+        // Read by 016's services of another version (EvriLix.Analytics.Services); new values, not aliases,
+        // since FireEvent sends the names (ToString).
+        LockerSharedAcceptFail,
+        LockerSharedAcceptPass,
+        LockerSharedDeclineFail,
+        LockerSharedDeclinePass,
+        LockerSharedLeaveFail,
+        LockerSharedLeavePass,
+        LockerSharedOwnerRemoveFail,
+        LockerSharedOwnerRemovePass,
+        LockerSharedCreateFail,
+        LockerSharedCreatePass,
+        LockerStartFailOpen,
     }
 
     /// <summary>
@@ -211,6 +225,11 @@ namespace EvriLix.Core.Analytics.Enums
         FileExplorer,
         CloudSecuredLocker,
         LocalSecuredLocker,
+
+        // Read by 016's services of another version (EvriLix.Analytics.Services); new values, not aliases,
+        // since FireEvent sends the names (ToString).
+        Locker,
+        UserJourney,
     }
 
     /// <summary>
@@ -245,5 +264,9 @@ namespace EvriLix.Core.Analytics.Enums
         NonExisting,
         ShareList,
         IntroScreen,
+
+        // Read by 016's services of another version (EvriLix.Analytics.Services); new values, not aliases,
+        // since FireEvent sends the names (ToString).
+        OpenLockerFailedSupportClicked,
     }
 }
