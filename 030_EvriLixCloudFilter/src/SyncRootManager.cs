@@ -70,11 +70,7 @@ internal class SyncRootManager : ISyncRootManager, Shared.Contracts.CloudFilter.
         return $"{ProviderName}!{WindowsIdentity.GetCurrent().User}!{_userId}";
     }
 
-    public bool IsRegistered()
-    {
-        var id = GetSyncRootId();
-        return StorageProviderSyncRootManager.GetCurrentSyncRoots().Any(root => root.Id == id);
-    }
+    public bool IsRegistered() => GetRegisteredInfo() != null;
 
     /// <summary>
     /// A root whose registered folder is gone or is not the current sync root path is unregistered,

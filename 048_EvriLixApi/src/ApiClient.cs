@@ -202,20 +202,14 @@ namespace EvriLix.Api
                 return Result.Ok(cached);
             }
 
-            var result = await Send<StorageValue>(HttpMethod.Get, StorageValueUrl(key), null, token);
-            if (result.Success && result.Value != null)
-            {
-                _storageValues.Add(result.Value);
-            }
-
-            return result;
+            return await SendStorageValue(HttpMethod.Get, StorageValueUrl(key), null, token);
         }
 
         public Task<Result<StorageValue>> AddStorageValue(string key, string value, CancellationToken token = default)
-            => SetStorageValue(HttpMethod.Post, StorageValueUrl(string.Empty).TrimEnd('/'), new StorageValue { Key = key, Value = value }, token);
+            => SendStorageValue(HttpMethod.Post, StorageValueUrl(string.Empty).TrimEnd('/'), new StorageValue { Key = key, Value = value }, token);
 
         public Task<Result<StorageValue>> UpdateStorageValue(string key, string value, CancellationToken token = default)
-            => SetStorageValue(HttpMethod.Patch, StorageValueUrl(key), new { value }, token);
+            => SendStorageValue(HttpMethod.Patch, StorageValueUrl(key), new { value }, token);
 
         public async Task<Result<uint>> GetContainerGuidCount()
         {
@@ -247,7 +241,7 @@ namespace EvriLix.Api
 
         private static string StorageValueUrl(string key) => string.Format(ApiEndpoints.StorageValues, STORAGE_VALUES_ROOT, key);
 
-        private async Task<Result<StorageValue>> SetStorageValue(HttpMethod method, string url, object body, CancellationToken token)
+        private async Task<Result<StorageValue>> SendStorageValue(HttpMethod method, string url, object body, CancellationToken token)
         {
             var result = await Send<StorageValue>(method, url, body, token);
             if (result.Success && result.Value != null)
