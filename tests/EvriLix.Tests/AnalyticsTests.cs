@@ -88,4 +88,22 @@ public class AnalyticsTests
 
         Assert.Equal(new[] { "LockerStartFailOpen" }, fired);
     }
+    [Fact]
+    public async Task ContactSupportFromLockerLoadFail_FiresTheOpenLockerEventWithTheSupportLabel()
+    {
+        var fired = new List<EvriLix.Core.Analytics.AnalyticsEvent>();
+        EventHandler<EvriLix.Core.Analytics.AnalyticsEvent> listen = (_, e) => { if (e.Category == "UserJourney") fired.Add(e); };
+        EvriLix.Core.Analytics.AnalyticsTriggers.EventFired += listen;
+        try
+        {
+            await new EvriLix.Analytics.Services.Topics.UserJourney.UserJourneyEventsService().ContactSupportFromLockerLoadFail();
+        }
+        finally
+        {
+            EvriLix.Core.Analytics.AnalyticsTriggers.EventFired -= listen;
+        }
+
+        var sent = Assert.Single(fired);
+        Assert.Equal(("OpenLocker", "OpenLockerFailedSupportClicked"), (sent.Action, sent.Label));
+    }
 }
