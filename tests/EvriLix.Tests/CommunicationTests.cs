@@ -4,6 +4,9 @@ using EvriLix.Core.Communication;
 using EvriLix.Core.Communication.Enums;
 using EvriLix.Core.Communication.Models;
 using EvriLix.Core.Functional;
+using EvriLix.SysTray.Services;
+using EvriLix.SysTray.Services.Communication;
+using Newtonsoft.Json;
 using Xunit;
 
 namespace EvriLix.Tests;
@@ -42,25 +45,40 @@ public class CommunicationTests
         return (app, tray);
     }
 
-    [Fact]
-    public async Task TheAppAsksTheTrayOverItsChannelAndReadsTheAnswer()
+    private class Conversion : ILockerConversionService
     {
-        var (app, tray) = StartBoth();
-        using (app)
-        using (tray)
+        public Task ConvertLocker(EvriLix.Data.Lockers.Locker lockerToConvert, string destination, CommunicationService communicationService)
         {
-            tray.Answer = message => message.MessageType == (int)SystrayMessageTypeEnum.GetSystrayVersion
-                ? new VersionResponse(new Version(4, 2)).ToJson()
-                : new JsonResponse(ErrorCode.MethodNotImplemented, "unknown").ToJson();
+            communicationService.LockerTypeConversionProgress(new ConversionProgressRequest(destination.Length));
+            return Task.CompletedTask;
+        }
+    }
 
-            Assert.True(app.OtherSideActive);
+    [Fact]
+    public async Task TheTrayAnswersTheAppAndReportsAConversionBack()
+    {
+        var tray = new CommunicationService(new Lazy<ILockerConversionService>(() => new Conversion()), null);
+        var app = new Side("EvriLix-app-communication-channel", "EvriLix-systray-communication-channel");
+        var received = new TaskCompletionSource<ProxyMessage>();
+        app.Answer = message => { received.TrySetResult(message); return new JsonResponse().ToJson(); };
+        tray.Initialize();
+        app.Initialize();
+        using (tray)
+        using (app)
+        {
+            Assert.True(tray.CheckAppRunning());
             var version = await app.Send<VersionResponse>(new ProxyMessage(SystrayMessageTypeEnum.GetSystrayVersion, (string)null));
             Assert.True(version.Success);
-            Assert.Equal(new Version(4, 2), version.Value.ResponseValue);
+            Assert.Equal(ApplicationSettings.AssemblyVersion, version.Value.ResponseValue);
 
-            var unknown = await app.Send<JsonResponse>(new ProxyMessage(SystrayMessageTypeEnum.GetVersion));
-            Assert.False(unknown.Success);
-            Assert.Equal((int)ErrorCode.MethodNotImplemented, unknown.ErrorCode);
+            var convert = await app.Send<JsonResponse>(new ProxyMessage(SystrayMessageTypeEnum.ConvertLocker, new ConvertLockerRequest(null, "D:/x")));
+            Assert.True(convert.Success);
+            var progress = await received.Task.WaitAsync(TimeSpan.FromSeconds(10));
+            Assert.Equal((int)AppMessageTypeEnum.ConversionProgressUpdate, progress.MessageType);
+            Assert.Equal(4, JsonConvert.DeserializeObject<ConversionProgressRequest>(progress.Content).Progress);
+
+            var unserved = await app.Send<JsonResponse>(new ProxyMessage(SystrayMessageTypeEnum.RemoveFromRecents));
+            Assert.Equal((int)ErrorCode.MethodNotImplemented, unserved.ErrorCode);
         }
     }
 

@@ -1,0 +1,92 @@
+using System;
+using System.Threading.Tasks;
+using EvriLix.Core.Communication;
+using EvriLix.Core.Communication.Enums;
+using EvriLix.Core.Communication.Models;
+using EvriLix.Core.Contracts;
+using EvriLix.Core.Extensions;
+using EvriLix.Core.Functional;
+using EvriLix.Data.Languages;
+using EvriLix.Data.Lockers;
+using Newtonsoft.Json;
+
+namespace EvriLix.SysTray.Services.Communication
+{
+    /// <summary>
+    /// The tray's side of its messaging with the main app: answers the app's messages on the tray's
+    /// channel and sends the tray's messages over the app's channel.
+    /// </summary>
+    public class CommunicationService : CommunicationServiceBase
+    {
+        private readonly Lazy<ILockerConversionService> _lockerConversionService;
+        private readonly Lazy<IOrganizationInfoGrpcService> _organizationInfoService;
+
+        public CommunicationService(Lazy<ILockerConversionService> lockerConversionService,
+                                    Lazy<IOrganizationInfoGrpcService> organizationInfoService)
+        {
+            _lockerConversionService = lockerConversionService;
+            _organizationInfoService = organizationInfoService;
+        }
+
+        /// <summary>
+        /// The main app's CommunicationService uses the same two names the other way round.
+        /// </summary>
+        protected override string HostChannelName => "EvriLix-systray-communication-channel";
+
+        protected override string ClientChannelName => "EvriLix-app-communication-channel";
+
+        protected override bool IsSingleCallSession => false;
+
+        /// <summary>
+        /// True while the main app serves its channel.
+        /// </summary>
+        public bool CheckAppRunning() => IsClientChannelActive();
+
+        public Task<Result<JsonResponse>> CloseMainApp() => Send(AppMessageTypeEnum.CloseTheApp);
+
+        public Task<Result<JsonResponse>> UpdateAggregatedSyncStatus(bool isSyncRunning) =>
+            Send(AppMessageTypeEnum.UpdateAggregatedSyncStatus, isSyncRunning.ToString());
+
+        public void ShowErrorMessage(string message) => Send(AppMessageTypeEnum.OperationFailed, message);
+
+        public void LockerConversionFailed() => ShowErrorMessage(Strings.ConvertLockerFailedTryAgain);
+
+        public void LockerTypeConversionStart(bool isSharedLocker) =>
+            Send(AppMessageTypeEnum.ConvertLocker, JsonConvert.SerializeObject(isSharedLocker));
+
+        public void LockerTypeConversionInitializeProgress(int total) =>
+            Send(AppMessageTypeEnum.LockerPostConversion, total.ToString());
+
+        public void LockerTypeConversionProgress(ConversionProgressRequest progress) =>
+            Send(AppMessageTypeEnum.ConversionProgressUpdate, JsonConvert.SerializeObject(progress));
+
+        public void LockerTypeConverted(Locker locker) =>
+            Send(AppMessageTypeEnum.ConvertLockerSuccess, locker.ContainerNameUnextended());
+
+        private Task<Result<JsonResponse>> Send(AppMessageTypeEnum type, string content = null) =>
+            SendClientMessageWithResponse<JsonResponse>(new ProxyMessage(type, content));
+
+        /// <summary>
+        /// Answers the main app's messages; a message that the tray does not serve gets
+        /// MethodNotImplemented.
+        /// </summary>
+        protected override async Task<string> OnHostInvoked(ProxyMessage message)
+        {
+            switch ((SystrayMessageTypeEnum)message.MessageType)
+            {
+                case SystrayMessageTypeEnum.GetVersion:
+                case SystrayMessageTypeEnum.GetSystrayVersion:
+                    return new VersionResponse(ApplicationSettings.AssemblyVersion).ToJson();
+                case SystrayMessageTypeEnum.GetOrganizationInfo:
+                    return new OrganizationInfoResponse(await _organizationInfoService.Value.GetOrganizationInfo()).ToJson();
+                case SystrayMessageTypeEnum.ConvertLocker:
+                    var request = JsonConvert.DeserializeObject<ConvertLockerRequest>(message.Content);
+                    // The app does not wait: the conversion reports its progress and outcome itself.
+                    TaskRunner.Run(() => _lockerConversionService.Value.ConvertLocker(request.LockerToConvert, request.Destination, this));
+                    return new JsonResponse().ToJson();
+                default:
+                    return new JsonResponse(ErrorCode.MethodNotImplemented, ((SystrayMessageTypeEnum)message.MessageType).ToString()).ToJson();
+            }
+        }
+    }
+}
