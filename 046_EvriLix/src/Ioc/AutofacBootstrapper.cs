@@ -10,7 +10,7 @@ using Melranex.Communication.Ipc.Helpers;
 using EvriLix.Api;
 using EvriLix.Api.Contracts;
 using EvriLix.AnalyticsUI.ModuleInfra;
-using EvriLix.AppUpdateUI.Interfaces.PostUpdate;
+using EvriLix.Services.UpdaterService;
 using EvriLix.AppUpdateUI.ModuleInfra;
 using EvriLix.Application.Schedulers;
 using EvriLix.Application.Utils;
@@ -47,8 +47,7 @@ using EvriLix.FileExplorer.ViewModels;
 using EvriLix.FileSyncErrorDialog.ViewModels;
 using EvriLix.FilesInUseDialog.ViewModels;
 using EvriLix.Lockers;
-using EvriLix.Logging.ModuleInfra;
-using EvriLix.Logging.Services;
+using EvriLix.Logging;
 using EvriLix.Menubar.ViewModels;
 using EvriLix.MessageBox.Interface;
 using EvriLix.MessageBox.ViewModels;
@@ -86,6 +85,7 @@ using EvriLix.Sidebar.SelectedItemInfo.ViewModels;
 using EvriLix.SystemBase.Utils;
 using EvriLix.UIControls.Helpers;
 using EvriLix.UIControls.Interfaces;
+using IContainer = Autofac.IContainer;
 
 namespace EvriLix.Ioc
 {

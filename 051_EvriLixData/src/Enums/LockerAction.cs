@@ -7,6 +7,13 @@ namespace EvriLix.Data.Enums
 	{
 		Start,
 		OpenLocker,
-		ConvertToLocker
+		ConvertToLocker,
+		/// <summary>
+		/// The names the shell and the explorer read: a plain start opens the default locker, the others open the locker at the action's path.
+		/// </summary>
+		Default = Start,
+		OpenExisting = OpenLocker,
+		Open = OpenLocker,
+		InitializeAndOpenUnavailableLocker = OpenLocker
 	}
 }

@@ -24,7 +24,11 @@ namespace EvriLix.UpdateReleaseNotes.ViewModels
 
         public bool IsSticky => false;
 
-        public bool IsTimeoutEnabled => false;
+        public bool IsTimeoutEnabled { get; set; }
+
+        public int TimeOutInSeconds { get; set; }
+
+        public Guid LockerId => Guid.Empty;
 
         public string VersionText
         {

@@ -114,20 +114,20 @@ namespace EvriLix.UpdateReleaseNotes.ViewModels
         /// </summary>
         public void UpdateNow()
         {
-            ModalDialogResult = Windows.DialogResult.Yes;
-            TryClose(true);
+            ModalDialogResult = System.Windows.Forms.DialogResult.Yes;
+            TryCloseAsync(true);
         }
 
         public void RemindLater()
         {
-            ModalDialogResult = Windows.DialogResult.No;
-            TryClose(true);
+            ModalDialogResult = System.Windows.Forms.DialogResult.No;
+            TryCloseAsync(true);
         }
 
         public void Close()
         {
-            ModalDialogResult = Windows.DialogResult.Cancel;
-            TryClose(false);
+            ModalDialogResult = System.Windows.Forms.DialogResult.Cancel;
+            TryCloseAsync(false);
         }
     }
 }

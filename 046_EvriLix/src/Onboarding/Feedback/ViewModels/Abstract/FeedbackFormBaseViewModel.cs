@@ -14,7 +14,7 @@ namespace EvriLix.Onboarding.Feedback.ViewModels.Abstract
 
         protected Screen? Owner { get; private set; }
 
-        private new void TryClose(bool? dialogResult) => base.TryClose(dialogResult);
+        private void TryClose(bool? dialogResult) => TryCloseAsync(dialogResult);
 
         protected void TryClose(FeedbackFormAction action) => FormClose?.Invoke(this, action);
 
