@@ -58,5 +58,13 @@ namespace EvriLix.Api
             // empty or whitespace.
             return !string.IsNullOrWhiteSpace(error?.Errors?.Message) ? error?.Errors?.Message : "Error response contained no data.";
         }
+
+        /// <summary>
+        /// The server's error code, 0 when the body carries none.
+        /// </summary>
+        protected async Task<int> ParseErrorCode(HttpResponseMessage response) {
+            var error = await response.Content.ReadAsJsonAsync<BaseErrorModel>();
+            return error?.Errors?.Code ?? 0;
+        }
     }
 }

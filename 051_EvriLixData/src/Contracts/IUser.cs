@@ -1,5 +1,6 @@
 using System;
 using EvriLix.Data.Enums;
+using EvriLix.Data.Models.Organization;
 
 namespace EvriLix.Data.Contracts
 {
@@ -17,5 +18,7 @@ namespace EvriLix.Data.Contracts
         string CloudUri { get; set; }
         bool IsVerified { get; set; }
         int TestGroup { get; }
+        OrganizationUser OrganizationUser { get; set; }
+        UserOrganizationInvite[] OrganizationInvites { get; set; }
     }
 }

@@ -2,10 +2,7 @@ using System.Threading.Tasks;
 using Google.Protobuf;
 using Grpc.Core;
 using Melranex.Communication.Ipc.AutoFac;
-using Evrilix;
-using Evrilix.Models;
 using User = EvriLix.Core.UserSession.User;
-using CoreUser = EvriLix.Data.Core.Models.User;
 
 namespace EvriLix.Core.UserSession.Interface
 {

@@ -2,7 +2,6 @@ using System.Threading.Tasks;
 using Grpc.Core;
 using EvriLix.Core.Functional;
 using EvriLix.Core.UserSession;
-using EvriLix.CalvoTraClient;
 using User = EvriLix.Core.UserSession.User;
 
 namespace EvriLix.Core.UserSession.Interface
