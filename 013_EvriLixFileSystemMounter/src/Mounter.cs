@@ -7,7 +7,6 @@ using EvriLix.Core.Contracts;
 using EvriLix.Core.Contracts.FileSystem;
 using EvriLix.Core.Helpers.ProcessStartService;
 using EvriLix.Core.LockerConfig;
-using EvriLix.CryptFS;
 using EvriLix.Data.Contracts;
 using EvriLix.Data.Defaults;
 using EvriLix.Data.Enums;

@@ -1,5 +1,8 @@
 using System;
+using System.IO;
+using System.Collections.Generic;
 using System.Linq;
+using EvriLix.FileSystem.Mounter.Arbiter;
 using EvriLix.FileSystem.Mounter.Helpers.Crypto;
 using Xunit;
 
@@ -34,5 +37,26 @@ public class FileSystemMounterTests
         // A plain file that lies in the vault folder is no encrypted name: no exception, just null.
         Assert.Null(cipher.DecryptFileName("desktop.ini", Iv));
         Assert.NotEqual("a.txt", cipher.DecryptFileName(encrypted, otherIv)?.Name);
+    }
+
+    [Fact]
+    public void Arbiter_ReportsANewFileUnderTheMountPoint_AndItsCloseOnlyOnceWrittenTo()
+    {
+        var arbiter = new EvriLixFSArbiter();
+        var events = new List<string>();
+        arbiter.FileCreate += (_, e) => events.Add("create " + e.FileName);
+        arbiter.FileClose += (_, e) => events.Add("close " + e.FileName);
+        var written = new CryptFSDokanFileInfoProxy { FileHandle = 7, MountPoint = "M:" };
+        var onlyRead = new CryptFSDokanFileInfoProxy { FileHandle = 8, MountPoint = "M:" };
+        uint status = 0, count = 0;
+
+        arbiter.PostCreateFile(written, 0, "/a.txt", false, 0x2, 0, 0x1, (uint)WinNtCreateDisposition.CREATE_NEW, 0);
+        arbiter.PostCreateFile(onlyRead, 0, "/b.txt", true, 0x1, 0, 0x1, (uint)WinNtCreateDisposition.OPEN_EXISTING, 0);
+        arbiter.PreWriteFile(written, ref status, "/a.txt", 0, 10, ref count, 0);
+        arbiter.PreCloseFile(onlyRead, "/b.txt");
+        arbiter.PreCloseFile(written, "/a.txt");
+        arbiter.PreCloseFile(written, "/a.txt");
+
+        Assert.Equal(new[] { "create " + Path.Combine("M:", "a.txt"), "close " + Path.Combine("M:", "a.txt") }, events);
     }
 }

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Runtime.InteropServices;
 using Alphaleonis.Win32.Filesystem;
+using Path = Alphaleonis.Win32.Filesystem.Path;
 using EvriLix.Core.Extensions;
 using EvriLix.FileSystem.Mounter.EventArguments;
 using EvriLix.FileSystem.Mounter.Interfaces;

@@ -12,6 +12,7 @@ using EvriLix.Core.Extensions;
 using EvriLix.Core.Functional;
 using EvriLix.Core.LockerConfig;
 using EvriLix.Core.Models;
+using EvriLix.Core.TaskRunner;
 using EvriLix.Core.Topics.FileSystem.Local;
 using EvriLix.Data.Config;
 using EvriLix.Data.Contracts;

@@ -6,10 +6,8 @@ using EvriLix.Core.Contracts.FileSystem;
 using EvriLix.Core.Extensions;
 using EvriLix.Data.Contracts;
 using EvriLix.Data.Lockers;
-using EvriLix.Data.Notifications.Lockers;
 using EvriLix.Logging.Interfaces;
 using EvriLix.SystemBase.Utils;
-using EvriLix.SystemBase.Utils.Async;
 using IO = EvriLix.SystemBase.IO;
 
 namespace EvriLix.FileSystem.Mounter.Services

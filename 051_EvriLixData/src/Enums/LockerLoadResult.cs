@@ -16,6 +16,12 @@ namespace EvriLix.Data.Enums {
         MissingMounter,
         InvalidSignature,
         LockerAlreadyExists,
-        MountabilityFailure
+        MountabilityFailure,
+        KeyChainLocked,
+        Error,
+
+        // The names that the mounter of another version reads, for the same values.
+        Ok = Success,
+        NotEnoughPermission = NoPermission
     }
 }

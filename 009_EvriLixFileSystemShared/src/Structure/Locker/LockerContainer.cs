@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
 using EvriLix.Core.Communication.Models;
+using EvriLix.Core.Extensions;
 using EvriLix.Core.Functional;
 using EvriLix.Core.Settings;
 using EvriLix.Data;
