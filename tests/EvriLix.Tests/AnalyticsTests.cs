@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Net;
 using System.Net.Http;
+using System.Reflection;
 using System.Text.Json;
 using System.Threading;
 using System.Threading.Tasks;
@@ -88,6 +89,7 @@ public class AnalyticsTests
 
         Assert.Equal(new[] { "LockerStartFailOpen" }, fired);
     }
+
     [Fact]
     public async Task ContactSupportFromLockerLoadFail_FiresTheOpenLockerEventWithTheSupportLabel()
     {
@@ -105,5 +107,39 @@ public class AnalyticsTests
 
         var sent = Assert.Single(fired);
         Assert.Equal(("OpenLocker", "OpenLockerFailedSupportClicked"), (sent.Action, sent.Label));
+    }
+
+    public class Recorder : DispatchProxy
+    {
+        public string Service;
+        public List<string> Calls;
+
+        protected override object Invoke(MethodInfo targetMethod, object[] args)
+        {
+            Calls.Add(Service + "." + targetMethod.Name);
+            return Task.CompletedTask;
+        }
+    }
+
+    private static T Recording<T>(List<string> calls)
+    {
+        var proxy = DispatchProxy.Create<T, Recorder>();
+        ((Recorder)(object)proxy).Service = typeof(T).Name;
+        ((Recorder)(object)proxy).Calls = calls;
+        return proxy;
+    }
+
+    [Fact]
+    public async Task RecoveryKeyEvents_AreAuthEventsOnceAKeyChainIsSet_AndOnboardingEventsBefore()
+    {
+        var calls = new List<string>();
+        var wrapper = new EvriLix.Analytics.Services.Wrappers.RecoveryKeyEventsWrapper(
+            Recording<EvriLix.Core.Topics.Auth.IAuthEventsService>(calls),
+            Recording<EvriLix.Core.Topics.UserOnboarding.IUserOnboardingEventsService>(calls));
+
+        await wrapper.SendRecoveryKeyScreenToAnalytics(isKeyChainSet: true);
+        await wrapper.SendRecoveryKeyCopyToAnalytics(isKeyChainSet: false);
+
+        Assert.Equal(new[] { "IAuthEventsService.RecoveryKeyScreen", "IUserOnboardingEventsService.RecoveryKeyCopy" }, calls);
     }
 }

@@ -1,6 +1,6 @@
 using Autofac;
 using Melranex.Communication.Ipc.Helpers;
-using Melranex.Communication.Ipc.Routing.Client;
+using Melranex.Communication.Ipc.Chaining.Routing.Client;
 using EvriLix.AnalyticsUI.Interfaces;
 using EvriLix.AnalyticsUI.Services;
 using EvriLix.Core.Contracts;
@@ -27,7 +27,7 @@ namespace EvriLix.AnalyticsUI.ModuleInfra;
 
 public class AnalyticsModule : EvriLixModuleWithIpc
 {
-    public AnalyticsModule(MelranexGrpcClientRouter melranexGrpcClientRouter) : base(melranexGrpcClientRouter)
+    public AnalyticsModule(ChainableRoutingIpcClient melranexGrpcClientRouter) : base(melranexGrpcClientRouter)
     {
     }
 
@@ -51,7 +51,7 @@ public class AnalyticsModule : EvriLixModuleWithIpc
     {
     }
 
-    protected override void RegisterGrpcClients(ContainerBuilder builder, MelranexGrpcClientRouter melranexGrpcClientRouter)
+    protected override void RegisterGrpcClients(ContainerBuilder builder, ChainableRoutingIpcClient melranexGrpcClientRouter)
     {
         // Routes IAnalyticsTrayGrpcService calls through the router passed to the constructor.
         builder.RegisterClientOfType<IAnalyticsTrayGrpcService>(melranexGrpcClientRouter);
@@ -65,7 +65,7 @@ public class AnalyticsModule : EvriLixModuleWithIpc
     /// is missing here cannot be resolved from the container, so a new event topic needs its
     /// own line.
     /// </summary>
-    private void RegisterAnalyticsTopicServices(ContainerBuilder builder, MelranexGrpcClientRouter ipcClientRouter)
+    private void RegisterAnalyticsTopicServices(ContainerBuilder builder, ChainableRoutingIpcClient ipcClientRouter)
     {
         // Wrapper interfaces and plain event-service interfaces are registered with the same
         // call. The order of these lines carries no meaning, since each registers a distinct

@@ -230,6 +230,7 @@ namespace EvriLix.Core.Analytics.Enums
         // since FireEvent sends the names (ToString).
         Locker,
         UserJourney,
+        UserManage,
     }
 
     /// <summary>

@@ -1,5 +1,4 @@
 using System.Threading.Tasks;
-using EvriLix.Core.UserSession.Interface;
 
 namespace EvriLix.Core.Topics.Restoration
 {

@@ -1,6 +1,5 @@
 using System.Threading.Tasks;
 using EvriLix.Core.Topics.Common.RecoveryKeyEvents;
-using EvriLix.Core.UserSession.Interface;
 namespace EvriLix.Core.Topics.UserOnboarding
 {
     /// <summary>
