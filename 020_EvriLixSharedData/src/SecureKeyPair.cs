@@ -14,6 +14,12 @@ public sealed class SecureKeyPair : IDisposable
         PrivateKey = privateKey ?? throw new ArgumentNullException(nameof(privateKey));
     }
 
+    /// <summary>
+    /// Takes a generated pair over: its private key goes into a SecureValue and the source bytes are zeroed.
+    /// </summary>
+    public static SecureKeyPair CreateAndDisposeSource(Sodium.KeyPair keyPair)
+        => new SecureKeyPair(keyPair.PublicKey, SecureValue.CreateAndDisposeSource(keyPair.PrivateKey));
+
     public byte[] PublicKey { get; }
     public SecureValue PrivateKey { get; }
 

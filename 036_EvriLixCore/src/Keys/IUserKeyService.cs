@@ -2,6 +2,7 @@ using System;
 using System.Threading.Tasks;
 
 using EvriLix.Core.Functional;
+using EvriLix.Data;
 using EvriLix.Data.Tray.Models;
 
 namespace EvriLix.Core.Keys

@@ -8,6 +8,7 @@ using Melranex.SecureData;
 using EvriLix.Core.Contracts;
 using EvriLix.Core.Functional;
 using EvriLix.Core.Functional.Cryptography;
+using EvriLix.Data;
 using EvriLix.SystemBase.Utils;
 using Sodium;
 

@@ -1,7 +1,9 @@
 using Melranex.SecureData;
 using EvriLix.Core.Functional;
 using EvriLix.Core.Functional.Cryptography;
+using EvriLix.Data;
 using EvriLix.Data.Tray.Contracts.Cryptography;
+using EvriLix.Shared.Data;
 using System;
 
 namespace Melranex.Authentication.Services.Cryptography;

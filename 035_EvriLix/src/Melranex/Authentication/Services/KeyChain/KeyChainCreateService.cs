@@ -6,6 +6,7 @@ using EvriLix.Core.Functional;
 using EvriLix.Core.Keys;
 using EvriLix.Core.Topics.AccountManagement;
 using EvriLix.Core.UserSession;
+using EvriLix.Data;
 using EvriLix.Data.Contracts;
 using EvriLix.Data.Contracts.RecoveryKey;
 using EvriLix.Data.Tray.Contracts.Cryptography;
