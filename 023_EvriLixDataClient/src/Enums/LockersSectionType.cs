@@ -5,7 +5,7 @@ namespace EvriLix.Data.Client.Enums
     /// </summary>
     public enum LockersSectionType
     {
-        Main,
-        SharedWithMe
+        MainSection,
+        SharedSection
     }
 }

@@ -7,6 +7,7 @@ namespace EvriLix.Data.Client.Enums
     {
         None,
         New,
-        Old
+        Old,
+        NoNotifications = None
     }
 }

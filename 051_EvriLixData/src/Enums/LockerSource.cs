@@ -27,6 +27,7 @@ namespace EvriLix.Data.Enums {
         DirectAccess = 16,
 
         // The name that 046's side-bar menu passes for a locker created from the left side bar.
-        LeftSideBar = CreatedFromLeftSidebar
+        LeftSideBar = CreatedFromLeftSidebar,
+        Sidebar = CreatedFromLeftSidebar
     }
 }

@@ -1,3 +1,5 @@
+using EvriLix.Data.Client.Contracts.Windows;
+using EvriLix.Data.Contracts;
 using EvriLix.SystemBase.Utils;
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,5 @@
 using EvriLix.Core.Contracts;
+using EvriLix.Data.Contracts;
 
 namespace EvriLix.CloudShareWizard.Messages
 {

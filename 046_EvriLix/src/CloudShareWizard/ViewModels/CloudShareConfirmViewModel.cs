@@ -5,6 +5,7 @@ using EvriLix.CloudIntegration.Enums;
 using EvriLix.CloudIntegration.Models;
 using EvriLix.CloudShareWizard.Handlers;
 using EvriLix.CloudShareWizard.Messages;
+using EvriLix.Data.Client.Contracts.Windows;
 using EvriLix.SystemBase.Utils;
 using EvriLix.Core.Analytics;
 using EvriLix.Core.Analytics.Enums;

@@ -8,6 +8,8 @@ using EvriLix.CloudShareWizard.Messages;
 using EvriLix.Core.Analytics;
 using EvriLix.Core.Analytics.Enums;
 using EvriLix.Core.Contracts;
+using EvriLix.Data.Client.Contracts.Windows;
+using EvriLix.Data.Contracts;
 using EvriLix.Logging;
 using EvriLix.Logging.Enums;
 using EvriLix.Logging.Interfaces;

@@ -7,6 +7,7 @@ using EvriLix.CloudShareWizard.Handlers;
 using EvriLix.CloudShareWizard.Messages;
 using EvriLix.Core.Analytics;
 using EvriLix.Core.Analytics.Enums;
+using EvriLix.Data.Client.Contracts.Windows;
 using EvriLix.Logging;
 using EvriLix.Logging.Interfaces;
 using EvriLix.Services.Analytics;

@@ -1,5 +1,9 @@
 using Caliburn.Micro;
+using EvriLix.Data.Client.Contracts.Windows;
+using EvriLix.Data.Models.CollisionResolver;
 using EvriLix.FileCollisions.Models;
+using EvriLix.FileSystem.Shared.Interfaces;
+using EvriLix.FileSystem.Shared.Operations;
 using EvriLix.SystemBase.Utils;
 using EvriLix.FileSystem.Interfaces;
 using EvriLix.FileSystem.Operations;

@@ -19,7 +19,7 @@ using EvriLix.Logging.Interfaces;
 using EvriLix.Services.DragDropService;
 using EvriLix.Shell.Messages;
 using EvriLix.UIControls.Interfaces;
-using EvriLix.UIControls.Styles.Helpers;
+using EvriLix.Application.Utils;
 
 namespace EvriLix.FileExplorer.ViewModels
 {

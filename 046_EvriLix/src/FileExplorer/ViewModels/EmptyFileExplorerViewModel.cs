@@ -8,6 +8,7 @@ using EvriLix.Core.Authentication;
 using EvriLix.Core.Extensions;
 using EvriLix.Core.Settings;
 using EvriLix.Core.UserSession;
+using EvriLix.Data.Client.Contracts.Windows;
 using EvriLix.Data;
 using EvriLix.Data.Enums;
 using EvriLix.FileExplorer.Enums;

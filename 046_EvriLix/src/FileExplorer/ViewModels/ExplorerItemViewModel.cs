@@ -2,6 +2,7 @@ using Caliburn.Micro;
 using EvriLix.Core.Contracts;
 using EvriLix.Core.Extensions;
 using EvriLix.Core.Registry;
+using EvriLix.Data.Client.Contracts.DragDrop;
 using EvriLix.Data.Contracts;
 using EvriLix.Data.Enums;
 using EvriLix.Data.Models.Cloud;

@@ -67,7 +67,7 @@ using EvriLix.Sidebar.Messages.ViewChanges;
 using EvriLix.SystemBase;
 using EvriLix.SystemBase.Abstract;
 using EvriLix.UIControls.Styles.Controls;
-using EvriLix.UIControls.Styles.Helpers;
+using EvriLix.Application.Utils;
 using Constants = EvriLix.Data.Defaults.Constants;
 using Locker = EvriLix.Data.Lockers.Locker;
 using Task = System.Threading.Tasks.Task;

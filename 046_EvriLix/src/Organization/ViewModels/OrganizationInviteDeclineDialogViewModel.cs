@@ -4,6 +4,7 @@ using EvriLix.Application.Abstract;
 using EvriLix.Core.Analytics;
 using EvriLix.Core.Analytics.Enums;
 using EvriLix.Core.Contracts;
+using EvriLix.Data.Client.Contracts.Windows;
 using EvriLix.Data.Languages;
 using EvriLix.Data.Models.Organization;
 

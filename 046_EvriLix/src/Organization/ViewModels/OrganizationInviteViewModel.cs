@@ -8,6 +8,7 @@ using EvriLix.Application.Interfaces;
 using EvriLix.Core.Analytics;
 using EvriLix.Core.Analytics.Enums;
 using EvriLix.Core.Contracts;
+using EvriLix.Data.Client.Contracts.Windows;
 using EvriLix.Data.Languages;
 using EvriLix.Data.Models.Organization;
 using EvriLix.Error.Messages;

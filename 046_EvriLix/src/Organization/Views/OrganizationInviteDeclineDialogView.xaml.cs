@@ -1,6 +1,6 @@
 namespace EvriLix.Organization.Views {
 
-    public partial class OrganizationInviteDeclineDialogView : EvriLix.Styles.Controls.LockerDialogWindow {
+    public partial class OrganizationInviteDeclineDialogView : EvriLix.UIControls.Styles.Controls.LockerDialogWindow {
 
         public OrganizationInviteDeclineDialogView() {
             // The XAML root is also LockerDialogWindow; both partial parts must name one base.

@@ -1,3 +1,4 @@
+using EvriLix.Data.Client.Contracts.Windows;
 namespace EvriLix.UserAccess.Helpers
 {
     using System;

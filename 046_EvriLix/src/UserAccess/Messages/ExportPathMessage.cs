@@ -1,3 +1,4 @@
+using EvriLix.Data.Contracts;
 namespace EvriLix.UserAccess.Messages
 {
     using EvriLix.Core.Contracts;

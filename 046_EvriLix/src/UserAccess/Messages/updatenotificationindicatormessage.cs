@@ -1,3 +1,4 @@
+using EvriLix.Data.Client.Enums;
 using EvriLix.FileExplorer.Enums;
 
 namespace EvriLix.UserAccess.Messages

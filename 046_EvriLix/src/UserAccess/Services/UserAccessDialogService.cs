@@ -1,5 +1,7 @@
 using EvriLix.Application.Abstract;
 using EvriLix.Core.UserSession;
+using EvriLix.Data.Client.Contracts.Windows;
+using EvriLix.Data.Client.Contracts;
 using EvriLix.SystemBase.Utils;
 using EvriLix.UserAccess.Interfaces;
 

@@ -2,6 +2,7 @@ using EvriLix.Core.Attributes;
 using EvriLix.Core.Cache;
 using EvriLix.Core.Contracts.AllowedActions;
 using EvriLix.Core.Extensions;
+using EvriLix.Data.Client.Contracts;
 using EvriLix.Data.Defaults;
 using EvriLix.Data.Lockers;
 using EvriLix.SystemBase.Utils;

@@ -2,6 +2,7 @@ using System.Linq;
 using Caliburn.Micro;
 using EvriLix.Data.Config;
 using EvriLix.Data.Enums;
+using EvriLix.ShareUI.Enums;
 using EvriLix.UserAccess.Enums;
 using EvriLix.UserAccess.Models;
 

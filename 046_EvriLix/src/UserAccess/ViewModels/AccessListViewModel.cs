@@ -1,3 +1,5 @@
+using EvriLix.Data.Client.Contracts.Windows;
+using EvriLix.Data.Contracts;
 namespace EvriLix.UserAccess.ViewModels
 {
     using System;

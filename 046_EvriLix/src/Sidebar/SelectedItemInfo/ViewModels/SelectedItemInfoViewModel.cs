@@ -1,6 +1,7 @@
 using Caliburn.Micro;
 using Microsoft.WindowsAPICodePack.Shell;
 using Microsoft.WindowsAPICodePack.Shell.PropertySystem.ShellProperties;
+using EvriLix.Data.Client.Contracts.Windows;
 using EvriLix.SystemBase.Utils;
 using System;
 using System.Collections.Concurrent;

@@ -9,6 +9,8 @@ using Caliburn.Micro;
 using EvriLix.Application.Abstract;
 using EvriLix.Application.Utils;
 using EvriLix.Core.Contracts;
+using EvriLix.Data.Client.Contracts.Windows;
+using EvriLix.Data.Client.Messages;
 using EvriLix.Data;
 using EvriLix.Data.Contracts;
 using EvriLix.Data.Models.Cloud;

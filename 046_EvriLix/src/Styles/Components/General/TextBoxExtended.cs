@@ -1,3 +1,4 @@
+using System.Text;
 using System.Windows;
 using System.Windows.Input;
 
@@ -33,6 +34,15 @@ namespace EvriLix.Styles.Components.General
     {
       get { return (byte[])GetValue(TextSecuredProperty); }
       set { SetValue(TextSecuredProperty, value); }
+    }
+
+    /// <summary>
+    /// The box shows the secured value as its text (UTF-8); a null value empties it.
+    /// </summary>
+    private static void OnSecureTextPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+    {
+      if (d is TextBoxExtended textBox)
+        textBox.Text = e.NewValue is byte[] bytes ? Encoding.UTF8.GetString(bytes) : string.Empty;
     }
 
     static TextBoxExtended()

@@ -1,4 +1,5 @@
 using EvriLix.Core.Extensions;
+using EvriLix.ShareUI.Enums;
 using EvriLix.UserAccess.Enums;
 using System.Windows;
 using System.Windows.Controls;
