@@ -30,7 +30,7 @@ namespace EvriLix.Core.Helpers
                 ProcessStartHelper.StartProcess(path, processArguments, true);
                 return true;
             }
-            catch (Exception ex)
+            catch (System.Exception ex)
             {
                 MelranexLoggerInitializer.GetInstance()?.Error("Unable to start tray app.", ex);
                 return false;
@@ -66,7 +66,7 @@ namespace EvriLix.Core.Helpers
                 if (callResult.Success) return callResult.Value.ResponseValue;
                 return null;
             }
-            catch (Exception ex)
+            catch (System.Exception ex)
             {
                 MelranexLoggerInitializer.GetInstance().Error("Check version failed:", ex);
 
