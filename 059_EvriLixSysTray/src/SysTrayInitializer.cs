@@ -460,6 +460,15 @@ namespace EvriLix.SysTray
             _mainAppStarter.Start(locker?.Path, source);
         }
 
+        /// <summary>
+        /// The master password is reset in the main app: it is started and shows its reset screen.
+        /// </summary>
+        public async Task ResetMasterPassword(object sender, EventArgs e)
+        {
+            OpenMainApp(sender, e);
+            await _authScreenActivatorGrpcService.ActivateResetMasterPasswordScreen();
+        }
+
         public async Task<Result> OnPasswordEnteredAsync(SecureValue password)
         {
             // If the secret is already set, the password is ignored and the result is Ok.

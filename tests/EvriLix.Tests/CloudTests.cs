@@ -52,4 +52,16 @@ public class CloudTests
         ServiceFor(0).CheckForAutoDeletion(new[] { expired }, parentId);
         Assert.Empty(published);
     }
+
+    [Fact]
+    public void The_sync_tools_reply_is_read_by_its_type_name_and_an_unknown_name_reads_as_Unknown()
+    {
+        var reply = Newtonsoft.Json.JsonConvert.DeserializeObject<EvriLix.Cloud.NLSync.DataContracts.NLCloudResponse>(
+            "{\"type\":\"syncResult\",\"success\":false,\"errorMessage\":\"x\"}");
+        Assert.Equal(EvriLix.Cloud.Enums.NLCloudResponseType.SyncResult, reply.Type);
+        Assert.False(reply.Success);
+
+        var unknown = Newtonsoft.Json.JsonConvert.DeserializeObject<EvriLix.Cloud.NLSync.DataContracts.NLCloudResponse>("{\"type\":\"later\"}");
+        Assert.Equal(EvriLix.Cloud.Enums.NLCloudResponseType.Unknown, unknown.Type);
+    }
 }

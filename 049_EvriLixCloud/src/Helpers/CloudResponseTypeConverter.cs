@@ -23,7 +23,7 @@ namespace EvriLix.Cloud.Helpers
 		{
 			var read = (string)reader.Value;
 			// Names missing from the table map to unknown instead of failing deserialization.
-			return LUT.ContainsKey(read) ? LUT[read] : NLCloudResponseType.unknown;
+			return LUT.ContainsKey(read) ? LUT[read] : NLCloudResponseType.Unknown;
 		}
 
 		/// <summary>

@@ -55,6 +55,7 @@ using EvriLix.SysTray.Services.Update.ForceUpdate;
 using EvriLix.SysTray.Utils;
 
 using AlphaFS_Path = Alphaleonis.Win32.Filesystem.Path;
+using IContainer = Autofac.IContainer;
 
 namespace EvriLix.SysTray.IoC
 {
