@@ -9,6 +9,7 @@ using System.Threading.Tasks;
 using Microsoft.Extensions.Logging;
 using EvriLix.Shared.Contracts;
 using EvriLix.Shared.Core;
+using EvriLix.Shared.Core.Extensions.Synchronization;
 using EvriLix.Shared.Data;
 using R3;
 using EvriLix.Shared.Contracts.AppSettings;

@@ -75,6 +75,16 @@ public class SharedModule : Module
             .As<IFileLockInspector>()
             .SingleInstance();
 
+        // The app settings: the file store, the manager that loads and saves them, and the repository the app reads.
+        builder.RegisterType<AppSettingsStore>().As<Contracts.AppSettings.IAppSettingsStore>().SingleInstance();
+        builder.RegisterType<AppSettingsManager>()
+            .As<Contracts.AppSettings.IAppSettingsManager>()
+            .As<IAppSettingsLoader>()
+            .SingleInstance();
+        builder.RegisterType<AppSettingsRepository>().As<IAppSettingsRepository>().SingleInstance();
+        builder.RegisterType<Services.ApiServices.SettingsApiService>().As<Contracts.ApiServices.ISettingsApiService>().SingleInstance();
+        builder.RegisterType<KeyValueStorageService>().As<IKeyValueStorageService>().SingleInstance();
+
         builder.RegisterType<AppPathResolver>().As<IAppPathResolver>().SingleInstance();
         builder.RegisterType<DriveRetriever>().As<IDriveRetriever>().SingleInstance();
         builder.RegisterType<MigrationRetryService>().As<IMigrationRetryService>().SingleInstance();

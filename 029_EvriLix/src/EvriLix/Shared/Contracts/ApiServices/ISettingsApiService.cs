@@ -1,4 +1,3 @@
-using EvriLix.Shared.Models.AppSettings;
 
 namespace EvriLix.Shared.Contracts.ApiServices;
 /// <summary>

@@ -1,4 +1,3 @@
-using EvriLix.Shared.Models.AppSettings;
 
 using R3;
 
@@ -12,6 +11,11 @@ internal interface IAppSettingsManager
     /// Emits once settings have been loaded, so readers can wait for it.
     /// </summary>
     Observable<Unit> AppSettingsLoaded
+    {
+        get;
+    }
+
+    Observable<Unit> AppSettingsChanged
     {
         get;
     }

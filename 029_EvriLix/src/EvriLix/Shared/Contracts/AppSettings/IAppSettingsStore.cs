@@ -1,4 +1,3 @@
-using EvriLix.Shared.Models.AppSettings;
 
 namespace EvriLix.Shared.Contracts.AppSettings;
 /// <summary>
@@ -9,4 +8,7 @@ internal interface IAppSettingsStore
     Task<ApplicationSettings> GetSettings();
     
     Task SaveAppSettings(ApplicationSettings applicationSettings);
+
+    /// <summary>The settings file was changed from outside; handed the settings read from it.</summary>
+    event Action<ApplicationSettings> SettingsFileChanged;
 }

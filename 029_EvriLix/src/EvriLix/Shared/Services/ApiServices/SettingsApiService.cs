@@ -1,7 +1,6 @@
 using System.Net.Http.Json;
 using EvriLix.Shared.Contracts.ApiServices;
 using EvriLix.Shared.Core.Extensions;
-using EvriLix.Shared.Models.AppSettings;
 using EvriLix.Shared;
 
 namespace EvriLix.Shared.Services.ApiServices;
