@@ -68,15 +68,15 @@ namespace Melranex.SecureData
         }
 
         /// <summary>Creates the value, then zeroes the source array, also when creating fails.</summary>
-        public static SecureValue CreateAndDisposeSource(byte[] value, DataProtectionScope scope = DataProtectionScope.CurrentUser)
+        public static SecureValue CreateAndDisposeSource(byte[] sourceValue, DataProtectionScope scope = DataProtectionScope.CurrentUser)
         {
             try
             {
-                return Create(value, scope);
+                return Create(sourceValue, scope);
             }
             finally
             {
-                SecureByteArray.Zero(value);
+                SecureByteArray.Zero(sourceValue);
             }
         }
 
