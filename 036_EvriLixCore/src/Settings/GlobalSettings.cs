@@ -29,5 +29,10 @@ namespace EvriLix.Core.Settings
         /// Rolled once and kept, so a machine stays on its update channel.
         /// </summary>
         public UpdateChannel? UpdateChannel { get; set; }
+
+        /// <summary>
+        /// Unset until the tray has cleared the native core's logs of old versions once.
+        /// </summary>
+        public bool? ShouldCleanUpLogs { get; set; }
     }
 }

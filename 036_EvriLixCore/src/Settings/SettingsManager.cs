@@ -86,6 +86,25 @@ namespace EvriLix.Core.Settings
         }
 
         /// <summary>
+        /// True until the tray has cleared the old logs once.
+        /// </summary>
+        public static bool GetShouldCleanUpLogs()
+        {
+            if (_globalSettings?.ShouldCleanUpLogs is null)
+            {
+                LoadGlobalSettings();
+            }
+
+            return _globalSettings?.ShouldCleanUpLogs ?? true;
+        }
+
+        public static void SetShouldCleanUpLogs(bool value)
+        {
+            _globalSettings.ShouldCleanUpLogs = value;
+            _ = SaveGlobalSettings();
+        }
+
+        /// <summary>
         /// Each user gets a subfolder named by their numeric id, e.g. user 42 maps to the default
         /// cloud locker path plus "42".
         /// </summary>
@@ -124,14 +143,15 @@ namespace EvriLix.Core.Settings
         {
             try
             {
-                // Only these three fields reach the file, so a property added to GlobalSettings is
+                // Only these fields reach the file, so a property added to GlobalSettings is
                 // not saved unless it is copied here too.
                 Result saveResult = SaveGlobalSettingsToFile(
                     new GlobalSettings
                     {
                         CurrentAppVersion = _globalSettings.CurrentAppVersion,
                         ShouldShowAppUpdatedToast = _globalSettings.ShouldShowAppUpdatedToast,
-                        UpdateChannel = _globalSettings.UpdateChannel
+                        UpdateChannel = _globalSettings.UpdateChannel,
+                        ShouldCleanUpLogs = _globalSettings.ShouldCleanUpLogs
                     });
 
                 if (!(saveResult?.Success ?? false))
