@@ -1501,6 +1501,18 @@ namespace EvriLix.Resources {
             }
         }
 
+        public static string RalreRaLinkPrefix {
+            get {
+                return ResourceManager.GetString("RalreRaLinkPrefix", resourceCulture);
+            }
+        }
+        
+        public static string RalreRaLinkText {
+            get {
+                return ResourceManager.GetString("RalreRaLinkText", resourceCulture);
+            }
+        }
+        
         public static string RecoveryKeyLabel {
             get {
                 return ResourceManager.GetString("RecoveryKeyLabel", resourceCulture);

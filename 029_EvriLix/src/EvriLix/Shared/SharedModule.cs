@@ -85,6 +85,7 @@ public class SharedModule : Module
         builder.RegisterType<Services.ApiServices.SettingsApiService>().As<Contracts.ApiServices.ISettingsApiService>().SingleInstance();
         builder.RegisterType<KeyValueStorageService>().As<IKeyValueStorageService>().SingleInstance();
 
+        builder.RegisterType<PdfGenerator>().As<IPdfGenerator>().SingleInstance();
         builder.RegisterType<AppPathResolver>().As<IAppPathResolver>().SingleInstance();
         builder.RegisterType<DriveRetriever>().As<IDriveRetriever>().SingleInstance();
         builder.RegisterType<MigrationRetryService>().As<IMigrationRetryService>().SingleInstance();
