@@ -97,4 +97,16 @@ public class SharedTests
 
         Assert.Equal(new[] { "first:before" }, container.Resolve<Seen>().Items);
     }
+
+    [Fact]
+    public void PdfGenerator_WritesTheRecoveryKeyPdf()
+    {
+        var path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid() + ".pdf");
+
+        new PdfGenerator().GenerateRecoveryKeyPdf("ABCD-EFGH-IJKL", "user@example.org", path);
+
+        var bytes = System.IO.File.ReadAllBytes(path);
+        System.IO.File.Delete(path);
+        Assert.Equal("%PDF", System.Text.Encoding.ASCII.GetString(bytes, 0, 4));
+    }
 }
