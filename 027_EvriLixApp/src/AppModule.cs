@@ -32,6 +32,10 @@ public class AppModule : Module
         builder.RegisterType<WindowShowingService>()
             .As<IWindowShowingService>()
             .SingleInstance();
+        // Registered here, with the WPF host: SharedModule is built without WPF.
+        builder.RegisterType<EvriLix.Shared.TimeProvidersSource>()
+            .As<ITimeProvidersSource>()
+            .SingleInstance();
     }
 
     public class V3 : AppModule

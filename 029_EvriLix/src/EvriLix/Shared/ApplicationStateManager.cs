@@ -8,7 +8,7 @@ using EvriLix.Shared.Core.Extensions.Synchronization;
 using EvriLix.Shared.Data;
 
 namespace EvriLix.Shared {
-	internal class ApplicationStateManager: IApplicationStateManager, INotificationHandler<UserKeyPairUnlockedMessage>, INotificationHandler<LogoutChainStartedMessage>, INotificationHandler<UserKeyPairCreatedMessage> {
+	internal class ApplicationStateManager: IApplicationStateManager, EvriLix.Shared.Contracts.ApplicationState.IApplicationStateManager, INotificationHandler<UserKeyPairUnlockedMessage>, INotificationHandler<LogoutChainStartedMessage>, INotificationHandler<UserKeyPairCreatedMessage> {
 		public AppState CurrentState { get; private set; }
 
 		private readonly IMediator _mediator;

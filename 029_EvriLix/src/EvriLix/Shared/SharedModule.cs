@@ -71,6 +71,19 @@ public class SharedModule : Module
             .SingleInstance();
         builder.RegisterDecorator<FileOperationLogger, IFileOperationWrapper>();
 
+        // One wrapper for both copies of the JSON contract; the app settings store takes the root one.
+        builder.RegisterType<Services.Wrappers.Json.JsonSerializerWrapper>()
+            .As<Contracts.Wrappers.Json.IJsonSerializerWrapper>()
+            .As<IJsonSerializerWrapper>()
+            .SingleInstance();
+
+        // Both copies of the state contract, and the login and logout messages it follows.
+        builder.RegisterType<ApplicationStateManager>()
+            .AsImplementedInterfaces()
+            .SingleInstance();
+
+        RegisterHttpClients(builder);
+
         builder.RegisterType<FileLockInspector>()
             .As<IFileLockInspector>()
             .SingleInstance();
@@ -98,6 +111,31 @@ public class SharedModule : Module
         builder.RegisterType<Services.Firestore.FeedbackCommentFirestoreManager>()
             .As<Contracts.Feedback.IFeedbackCommentFirestoreManager>()
             .SingleInstance();
+    }
+
+    /// <summary>
+    /// The typed HttpClients are built by HttpClientFactory over one shared SocketsHttpHandler; each client
+    /// resolves its own new chain of request handlers.
+    /// </summary>
+    private static void RegisterHttpClients(ContainerBuilder builder)
+    {
+        builder.Register(_ => SocketsHttpHandlerProvider.CreateDefaultSocketsHttpHandler()).SingleInstance();
+        builder.RegisterType<Services.ApiClient.HttpClientFactory>()
+            .As<Contracts.ApiClient.IHttpClientFactory>()
+            .SingleInstance();
+
+        builder.RegisterType<Services.ApiClient.Handlers.RequestRetryHandler>();
+        builder.RegisterType<Services.ApiClient.Handlers.UnauthorizedHandler>();
+        builder.RegisterType<Services.ApiClient.Handlers.TokenHandler>();
+        builder.RegisterType<Services.ApiClient.Handlers.CertificateExpirationHandler>();
+        builder.RegisterType<Services.ApiClient.Handlers.LoggingHandler>();
+
+        builder.Register(ctx => ctx.Resolve<Contracts.ApiClient.IHttpClientFactory>().CreateDefaultBackEndHttpClient(ctx)).SingleInstance();
+        builder.Register(ctx => ctx.Resolve<Contracts.ApiClient.IHttpClientFactory>().CreateSilentBackendHttpClient(ctx)).SingleInstance();
+        builder.Register(ctx => ctx.Resolve<Contracts.ApiClient.IHttpClientFactory>().CreateTokenHttpClient(ctx)).SingleInstance();
+        builder.Register(ctx => ctx.Resolve<Contracts.ApiClient.IHttpClientFactory>().CreateCloudStorageHttpClient(ctx)).SingleInstance();
+        builder.Register(ctx => ctx.Resolve<Contracts.ApiClient.IHttpClientFactory>().CreateDefaultHttpClient(ctx)).SingleInstance();
+        builder.Register(ctx => ctx.Resolve<Contracts.ApiClient.IHttpClientFactory>().CreateAnalyticsHttpClient()).SingleInstance();
     }
 
     /// <summary>

@@ -35,7 +35,7 @@ public class TimeProvidersSource(Dispatcher? explicitDispatcher = null) : ITimeP
             // An injected dispatcher wins over Application.Current. If the throw fires, nothing is
             // cached, so a later call tries again.
             Dispatcher dispatcher = explicitDispatcher
-                ?? Application.Current?.Dispatcher
+                ?? System.Windows.Application.Current?.Dispatcher
                 ?? throw new InvalidOperationException(
                     "No dispatcher available: Application.Current is null and no dispatcher was injected. " +
                     "Non-WPF hosts must inject the dispatcher captured on their pumped main thread.");

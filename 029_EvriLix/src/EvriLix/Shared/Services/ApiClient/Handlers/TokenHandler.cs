@@ -4,7 +4,7 @@ using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Threading;
 using System.Threading.Tasks;
-using EvriLix.Shared.Contracts.Authentication;
+using EvriLix.Shared.Contracts;
 
 namespace EvriLix.Shared.Services.ApiClient.Handlers
 {

@@ -7,7 +7,7 @@ namespace EvriLix.Shared.Services.Wrappers.Json;
 /// This thin wrapper over System.Text.Json lets callers replace serialization in tests. A null
 /// options value uses the library defaults.
 /// </summary>
-public class JsonSerializerWrapper : IJsonSerializerWrapper
+public class JsonSerializerWrapper : IJsonSerializerWrapper, EvriLix.Shared.Contracts.IJsonSerializerWrapper
 {
     public Task SerializeAsync<
         T
