@@ -53,6 +53,10 @@ public class SharedModule : Module
             .As<IWindowsRegistryWrapper>()
             .SingleInstance();
 
+        builder.RegisterType<WindowsRegistryManager>()
+            .As<Contracts.IWindowsRegistryManager>()
+            .SingleInstance();
+
         builder.RegisterType<LegacyContainersService>()
             .As<ILegacyContainersService>()
             .SingleInstance();
