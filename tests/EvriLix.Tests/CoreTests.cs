@@ -5,6 +5,7 @@ using EvriLix.Core.Communication.Enums;
 using EvriLix.Core.Communication.Models;
 using EvriLix.Core.Extensions;
 using EvriLix.Core.Functional;
+using EvriLix.Core.Helpers;
 using EvriLix.Data.Enums;
 using EvriLix.Data.Lockers;
 using Newtonsoft.Json;
@@ -112,5 +113,21 @@ public class CoreTests
         Assert.Equal(2, list.RemoveAll(i => i % 2 == 0));
         Assert.Equal(new[] { 1, 3 }, list);
         Assert.Equal(new[] { "2", "4" }, new[] { 2, 4 }.SelectToArray(i => i.ToString()));
+    }
+    private static SecureString Secure(string value)
+    {
+        var secure = new SecureString();
+        foreach (var c in value) secure.AppendChar(c);
+        return secure;
+    }
+
+    [Fact]
+    public void PasswordValidation_RefusesAnEmptyPasswordOrAMismatchedConfirmation()
+    {
+        Assert.False(PasswordValidationHelper.IsPasswordEmpty(null).Success);
+        Assert.False(PasswordValidationHelper.IsPasswordValid(new SecureString(), new SecureString()).Success);
+        Assert.False(PasswordValidationHelper.IsPasswordValid(Secure("secret1"), null).Success);
+        Assert.False(PasswordValidationHelper.IsPasswordValid(Secure("secret1"), Secure("secret2")).Success);
+        Assert.True(PasswordValidationHelper.IsPasswordValid(Secure("secret1"), Secure("secret1")).Success);
     }
 }

@@ -1,6 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
+using EvriLix.Application.Utils;
 using EvriLix.Core.Extensions;
 using EvriLix.UIControls.Windows;
 

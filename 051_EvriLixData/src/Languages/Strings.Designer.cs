@@ -491,6 +491,10 @@ namespace EvriLix.Data.Languages
 
         public static string OrganizationUserLimitReached => ResourceManager.GetString("OrganizationUserLimitReached", resourceCulture);
 
+        public static string PasswordEmpty => ResourceManager.GetString("PasswordEmpty", resourceCulture);
+
+        public static string PasswordsDoNotMatch => ResourceManager.GetString("PasswordsDoNotMatch", resourceCulture);
+
         public static string PathTooLongError => ResourceManager.GetString("PathTooLongError", resourceCulture);
 
         public static string PaymentNotReceived => ResourceManager.GetString("PaymentNotReceived", resourceCulture);

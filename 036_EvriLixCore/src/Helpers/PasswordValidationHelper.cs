@@ -1,0 +1,71 @@
+using System;
+using System.Runtime.InteropServices;
+using System.Security;
+using EvriLix.Core.Functional;
+using EvriLix.Data.Languages;
+
+namespace EvriLix.Core.Helpers
+{
+    /// <summary>
+    /// Checks the master password fields before any password bytes are produced; the failure
+    /// carries the message the view shows.
+    /// </summary>
+    public static class PasswordValidationHelper
+    {
+        /// <summary>
+        /// A null password (the field was never touched) counts as empty.
+        /// </summary>
+        public static Result IsPasswordEmpty(SecureString password)
+        {
+            return password == null || password.Length == 0
+                ? Result.Fail(Strings.PasswordEmpty)
+                : Result.Ok();
+        }
+
+        /// <summary>
+        /// The password must not be empty and the confirmation must hold the same characters.
+        /// </summary>
+        public static Result IsPasswordValid(SecureString password, SecureString passwordConfirmation)
+        {
+            var isPasswordEmptyResult = IsPasswordEmpty(password);
+            if (!isPasswordEmptyResult.Success)
+            {
+                return isPasswordEmptyResult;
+            }
+
+            return AreEqual(password, passwordConfirmation)
+                ? Result.Ok()
+                : Result.Fail(Strings.PasswordsDoNotMatch);
+        }
+
+        private static bool AreEqual(SecureString first, SecureString second)
+        {
+            if (second == null || first.Length != second.Length)
+            {
+                return false;
+            }
+
+            IntPtr firstPtr = IntPtr.Zero;
+            IntPtr secondPtr = IntPtr.Zero;
+            try
+            {
+                // Both copies are unmanaged and zeroed in finally, so no plain string is made.
+                firstPtr = Marshal.SecureStringToGlobalAllocUnicode(first);
+                secondPtr = Marshal.SecureStringToGlobalAllocUnicode(second);
+                for (int i = 0; i < first.Length * 2; i += 2)
+                {
+                    if (Marshal.ReadInt16(firstPtr, i) != Marshal.ReadInt16(secondPtr, i))
+                    {
+                        return false;
+                    }
+                }
+                return true;
+            }
+            finally
+            {
+                if (firstPtr != IntPtr.Zero) Marshal.ZeroFreeGlobalAllocUnicode(firstPtr);
+                if (secondPtr != IntPtr.Zero) Marshal.ZeroFreeGlobalAllocUnicode(secondPtr);
+            }
+        }
+    }
+}
