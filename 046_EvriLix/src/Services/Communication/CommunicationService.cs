@@ -19,6 +19,7 @@ using EvriLix.Data.Models.Organization;
 using EvriLix.FileSystem.Shared.Interfaces;
 using EvriLix.Shell.Messages;
 using EvriLix.SystemBase.Utils;
+using WindowCloseRequestedMessage = EvriLix.Data.Client.Messages.WindowCloseRequestedMessage;
 
 namespace EvriLix.Services.Communication
 {
