@@ -39,4 +39,23 @@ public static class PathHelper
         return IsChildOrDescendant(parentPath, path)
                && string.Equals(GetParentPath(path), parentPath.TrimEnd(Separators), StringComparison.OrdinalIgnoreCase);
     }
+
+    /// <summary>
+    /// The path of <paramref name="filePath"/> below <paramref name="rootPath"/>; empty when it is the root itself.
+    /// </summary>
+    public static string GetFilePathInRootDirectory(string rootPath, string filePath)
+    {
+        var root = rootPath.TrimEnd(Separators);
+        return filePath.Length > root.Length + 1 ? filePath[(root.Length + 1)..] : string.Empty;
+    }
+
+    /// <summary>
+    /// The cloud path that a file of an upload goes to: <paramref name="cloudPath"/> itself when the upload is that one
+    /// file, else its path below <paramref name="uploadPath"/> joined onto <paramref name="cloudPath"/> with '/'.
+    /// </summary>
+    public static string GetFileUploadPath(string uploadPath, string filePath, string cloudPath)
+    {
+        var relativePath = GetFilePathInRootDirectory(uploadPath, filePath);
+        return relativePath.Length == 0 ? cloudPath : cloudPath.TrimEnd('/') + "/" + relativePath.Replace('\\', '/');
+    }
 }

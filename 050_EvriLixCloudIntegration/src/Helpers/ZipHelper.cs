@@ -1,7 +1,9 @@
 using System.IO;
 using System.IO.Compression;
 using EvriLix.Core.Helpers;
+using EvriLix.Shared.Core.Helpers;
 using EvriLix.SharedLib;
+using EvriLix.SystemBase;
 
 namespace EvriLix.CloudIntegration.Helpers {
     public class ZipHelper {

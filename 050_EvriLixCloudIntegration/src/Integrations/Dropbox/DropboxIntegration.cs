@@ -9,6 +9,7 @@ using EvriLix.CloudIntegration.Integrations.Dropbox.Models;
 using EvriLix.Core.Helpers;
 using EvriLix.Core.Settings;
 using EvriLix.SharedLib;
+using EvriLix.SystemBase;
 
 namespace EvriLix.CloudIntegration.Integrations.Dropbox {
     /// <summary>
