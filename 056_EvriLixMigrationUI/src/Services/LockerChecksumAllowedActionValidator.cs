@@ -21,6 +21,10 @@ namespace EvriLix.MigrationUI.Services {
             return locker != null && !_lockerChecksumFixManager.IsLockerBroken(locker.LockerId);
         }
 
+        public bool CanHandleOwnerAccess(Locker locker) {
+            return locker != null && !_lockerChecksumFixManager.IsLockerBroken(locker.LockerId);
+        }
+
         public bool CanRenameLocker(Locker locker) {
             return locker != null && !_lockerChecksumFixManager.IsLockerBroken(locker.LockerId);
         }

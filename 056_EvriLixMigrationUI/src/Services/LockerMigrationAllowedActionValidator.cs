@@ -21,6 +21,10 @@ namespace EvriLix.MigrationUI.Services {
             return IsAnyActionAllowedOnLocker();
         }
 
+        public bool CanHandleOwnerAccess(Locker locker) {
+            return IsAnyActionAllowedOnLocker();
+        }
+
         public bool CanRenameLocker(Locker locker) {
             return IsAnyActionAllowedOnLocker();
         }

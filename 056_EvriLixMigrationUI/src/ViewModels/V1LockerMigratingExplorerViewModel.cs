@@ -35,7 +35,7 @@ namespace EvriLix.MigrationUI.ViewModels {
         /// Activates only for an existing container with CloudCryptoVersion 1 that the manager
         /// reports as migrating; an unknown id gives false.
         /// </summary>
-        public bool ShouldBeActivated(int filesCount, Guid lockerId) {
+        public bool ShouldBeActivated(int filesCount, Guid lockerId, bool isInLockerRoot) {
             Locker locker = _lockerManager.FindLocker(lockerId);
 
             if (locker == null) {

@@ -31,7 +31,7 @@ namespace EvriLix.MigrationUI.ViewModels
             return Task.CompletedTask;
         }
 
-        public bool ShouldBeActivated(int filesCount, Guid lockerId)
+        public bool ShouldBeActivated(int filesCount, Guid lockerId, bool isInLockerRoot)
         {
             return _lockerMigrationManager.IsMigrationRunning();
         }
