@@ -9,6 +9,7 @@ using EvriLix.Data.Client.Contracts.MenuItems;
 using EvriLix.CloudUI.ViewModels;
 using EvriLix.CloudUI.ViewModels.MenuItems;
 using EvriLix.CloudUI.Interfaces;
+using EvriLix.UIControls.ViewModels.LeftSideBar;
 
 #endregion
 
