@@ -1,8 +1,8 @@
 using System;
-using System.Runtime.InteropServices;
 using System.Security;
 using EvriLix.Core.Functional;
 using EvriLix.Data.Languages;
+using EvriLix.Shared.Core.Utility;
 
 namespace EvriLix.Core.Helpers
 {
@@ -45,27 +45,10 @@ namespace EvriLix.Core.Helpers
                 return false;
             }
 
-            IntPtr firstPtr = IntPtr.Zero;
-            IntPtr secondPtr = IntPtr.Zero;
-            try
-            {
-                // Both copies are unmanaged and zeroed in finally, so no plain string is made.
-                firstPtr = Marshal.SecureStringToGlobalAllocUnicode(first);
-                secondPtr = Marshal.SecureStringToGlobalAllocUnicode(second);
-                for (int i = 0; i < first.Length * 2; i += 2)
-                {
-                    if (Marshal.ReadInt16(firstPtr, i) != Marshal.ReadInt16(secondPtr, i))
-                    {
-                        return false;
-                    }
-                }
-                return true;
-            }
-            finally
-            {
-                if (firstPtr != IntPtr.Zero) Marshal.ZeroFreeGlobalAllocUnicode(firstPtr);
-                if (secondPtr != IntPtr.Zero) Marshal.ZeroFreeGlobalAllocUnicode(secondPtr);
-            }
+            // Both copies are unmanaged and zeroed on dispose, so no plain string is made.
+            using var firstCharacters = new UnmanagedSecureString(first);
+            using var secondCharacters = new UnmanagedSecureString(second);
+            return firstCharacters.Value.SequenceEqual(secondCharacters.Value);
         }
     }
 }
