@@ -115,7 +115,7 @@ namespace EvriLix.FileSystem.Mounter
 
                     // Each fresh mount gets a new listener, so handlers from an earlier mount are
                     // not carried over.
-                    lockerContainer.FolderUpdateListener = new LockerFolderUpdateListener(_arbiter, _mediator, _logger, 4000);
+                    lockerContainer.FolderUpdateListener = new LockerFolderUpdateListener(_arbiter, 4000);
                     if (lockerContainer.IsCloudLocker)
                     {
                         lockerContainer.FolderUpdateListener.WatcherExceptIgnoredFilesEventFired += (s, e) =>
@@ -219,7 +219,7 @@ namespace EvriLix.FileSystem.Mounter
                         false,
                         _fsArbiterProxy);
 
-                    lockerContainer.FolderUpdateListener = new LockerFolderUpdateListener(_arbiter, _mediator, _logger, 4000);
+                    lockerContainer.FolderUpdateListener = new LockerFolderUpdateListener(_arbiter, 4000);
                     if (lockerContainer.IsCloudLocker)
                     {
                         lockerContainer.FolderUpdateListener.WatcherExceptIgnoredFilesEventFired += (s, e) =>

@@ -9,14 +9,14 @@ using System.Reflection;
 using System.Text;
 using System.Threading;
 using EvriLix.Core.Extensions;
-using EvriLix.Core.FileSystem;
 using EvriLix.Core.Functional;
+using EvriLix.Data.Contracts;
 using EvriLix.Data.Events;
-using EvriLix.FileSystem.Arbiter;
-using EvriLix.FileSystem.EventArguments;
-using EvriLix.FileSystem.Interfaces;
-using EvriLix.SharedLib.Extensions;
-using IO = EvriLix.SharedLib.IO;
+using EvriLix.FileSystem.Mounter.Arbiter;
+using EvriLix.FileSystem.Mounter.EventArguments;
+using EvriLix.FileSystem.Mounter.Interfaces;
+using IO = EvriLix.SystemBase.IO;
+using WatcherChangeTypes = EvriLix.Data.Enums.FileSystemChangeType;
 
 namespace EvriLix.FileSystem {
     /// <summary>
@@ -338,10 +338,10 @@ namespace EvriLix.FileSystem {
                 if (!FireEvent) return;
 
                 if (!_cachedAllIgnoredFiles) {
-                    WatcherExceptIgnoredFilesEventFired?.Invoke(this, new WatcherEventArgs(_watcherChangeCounts));
+                    WatcherExceptIgnoredFilesEventFired?.Invoke(this, new WatcherEventArgs(new Dictionary<WatcherChangeTypes, ulong>(_watcherChangeCounts)));
                 }
 
-                WatcherEventFired?.Invoke(this, new WatcherEventArgs(_watcherChangeCounts));
+                WatcherEventFired?.Invoke(this, new WatcherEventArgs(new Dictionary<WatcherChangeTypes, ulong>(_watcherChangeCounts)));
                 _lastFiredEventTimestamp = DateTime.Now;
                 ResetWatcherChanges();
             } finally {
@@ -383,7 +383,12 @@ namespace EvriLix.FileSystem {
 
             Type binaryObjectStateType = Type.GetType("System.Runtime.Caching.CacheExpires, " + version, true, true);
             FieldInfo fi = binaryObjectStateType.GetField("_tsPerBucket", BindingFlags.Static | BindingFlags.NonPublic);
-            fi.SetValue(null, TimeSpan.FromMilliseconds(100));
+            try {
+                fi.SetValue(null, TimeSpan.FromMilliseconds(100));
+            } catch (FieldAccessException) {
+                // .NET (not .NET Framework) keeps a static readonly field read-only once its type
+                // is initialized: the caches then keep their own bucket interval.
+            }
         }
 
         protected virtual void Dispose(bool disposing) {

@@ -1,3 +1,4 @@
+using System.Threading.Tasks;
 using EvriLix.Data.Models;
 using EvriLix.Data.Models.CollisionResolver;
 
@@ -9,8 +10,8 @@ namespace EvriLix.Core.Contracts
     /// </summary>
     public interface IFileSystemOperationCollisionResolveGrpcService
     {
-        Data.Models.FileSystemOperationCollisionDecision ResolveOperation(FileConflictData fileConflictData);
-        Data.Models.FileSystemOperationCollisionDecision ResolveFile(FileSystemOperationItemDTO fileSystemOperationItemDTO);
-        Data.Models.FileSystemOperationCollisionDecision ResolveFolder(FileSystemOperationItemDTO fileSystemOperationItemDTO);
+        Task<FileSystemOperationCollisionDecision> ResolveOperation(FileConflictData fileConflictData);
+        Task<FileSystemOperationCollisionDecision> ResolveFile(FileSystemOperationItemDTO fileSystemOperationItemDTO);
+        Task<FileSystemOperationCollisionDecision> ResolveFolder(FileSystemOperationItemDTO fileSystemOperationItemDTO);
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 
 namespace EvriLix.Core.Extensions
@@ -55,6 +56,17 @@ namespace EvriLix.Core.Extensions
             }
 
             return removed;
+        }
+
+        /// <summary>
+        /// Adds each pair whose key is not there yet; a key already there keeps its value.
+        /// </summary>
+        public static void AddRange<TKey, TValue>(this ConcurrentDictionary<TKey, TValue> dictionary, IEnumerable<KeyValuePair<TKey, TValue>> items)
+        {
+            foreach (var item in items)
+            {
+                dictionary.TryAdd(item.Key, item.Value);
+            }
         }
     }
 }
