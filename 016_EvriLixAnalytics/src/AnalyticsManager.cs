@@ -8,9 +8,11 @@ using EvriLix.Analytics.Interfaces.AnalyticsUtility;
 using EvriLix.Api.Contracts;
 using EvriLix.Api.Interface;
 using EvriLix.Core.Analytics;
+using EvriLix.Core.Analytics.Enums;
 using EvriLix.Core.Contracts;
 using EvriLix.Core.Extensions;
 using EvriLix.Core.Functional;
+using EvriLix.Core.Settings;
 using EvriLix.Data.Tray.Events;
 using EvriLix.Logging.Enums;
 using EvriLix.Logging.Interfaces;
@@ -153,6 +155,19 @@ namespace EvriLix.Analytics
             }
 
             _appId = appId;
+        }
+
+        /// <summary>
+        /// A path under the signed-in user's cloud locker folder is a cloud locker; any other path
+        /// is a local one.
+        /// </summary>
+        public AnalyticsCategory GetAnalyticsCategoryFromLockerPath(string lockerPath)
+        {
+            var cloudLockerPath = SettingsManager.CloudLockerPath;
+
+            return !string.IsNullOrEmpty(cloudLockerPath) && lockerPath.StartsWith(cloudLockerPath, StringComparison.InvariantCultureIgnoreCase)
+                ? AnalyticsCategory.CloudSecuredLocker
+                : AnalyticsCategory.LocalSecuredLocker;
         }
 
         /// <summary>

@@ -1,4 +1,9 @@
 using Autofac;
+using EvriLix.Analytics.Interfaces.AnalyticsUtility;
+using EvriLix.Analytics.Services.AnalyticsUtility;
+using EvriLix.Api;
+using EvriLix.Api.Interface;
+using EvriLix.Core.Analytics;
 using EvriLix.Shared.Contracts;
 
 namespace EvriLix.Analytics
@@ -13,10 +18,17 @@ namespace EvriLix.Analytics
             builder.RegisterType<AnalyticsApiService>().As<IAnalyticsApiService>().SingleInstance();
             builder.RegisterType<AnalyticsClientIdGenerator>().As<IAnalyticsClientIdGenerator>().SingleInstance();
             builder.RegisterType<AnalyticsUserPropertiesProvider>().As<IAnalyticsUserPropertiesProvider>().SingleInstance();
+
+            // The opt-in events that AnalyticsTriggers and IterableAnalyticsTriggers fire (the tray enables both); the
+            // manager also clears its app id on sign-out.
+            builder.RegisterType<AnalyticsManager>().AsImplementedInterfaces().SingleInstance();
+            builder.RegisterType<AnalyticsDataGenerator>().As<IAnalyticsDataGenerator>().SingleInstance();
+            builder.RegisterType<AnalyticsClient>().As<IAnalyticsClient>().SingleInstance();
+            builder.RegisterType<IterableAnalyticsManager>().As<IIterableAnalyticsManager>().SingleInstance();
         }
 
         /// <summary>
-        /// V3, V4 and Migration inherit Load unchanged, so each registers exactly these four
+        /// V3, V4 and Migration inherit Load unchanged, so each registers exactly these
         /// services.
         /// </summary>
         public class V3 : AnalyticsModule

@@ -1,16 +1,20 @@
 using System;
 using System.Collections.Generic;
 using System.Net.Http;
+using System.Net.Http.Headers;
+using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
+using EvriLix.Api.Interface;
 using EvriLix.Api.Utility;
+using EvriLix.Core.Analytics;
 using EvriLix.Data.Defaults;
 using EvriLix.SystemBase.Utils;
 
 namespace EvriLix.Api
 {
     [AppScope(Scope.SINGLETON, appUsing: AppUsing.FULL_LOCKER_NOT_USED)]
-    public class AnalyticsClient
+    public class AnalyticsClient : IAnalyticsClient
     {
         private readonly HttpClient _client;
 
@@ -50,6 +54,25 @@ namespace EvriLix.Api
                 await _client.SendAsync(request, cts.Token);
             } catch (Exception) {
                 // ignored
+            }
+        }
+
+        /// <summary>
+        /// The Moose worker's send callback: posts one body as the worker built it and answers the
+        /// HTTP status code, or 0 when no answer came.
+        /// </summary>
+        public int PostEventToMooseAnalytics(string contentType, string userAgent, string body) {
+            try {
+                var request = new HttpRequestMessage(HttpMethod.Post, AnalyticsConstants.MOOSE_PRODUCTION_ENDPOINT) {
+                    Content = new StringContent(body ?? string.Empty, Encoding.UTF8)
+                };
+                request.Content.Headers.ContentType = MediaTypeHeaderValue.Parse(contentType);
+                request.Headers.TryAddWithoutValidation("User-Agent", userAgent);
+                using var cts = new CancellationTokenSource(Constants.LongTimeoutTime);
+                using var response = _client.Send(request, cts.Token);
+                return (int)response.StatusCode;
+            } catch (Exception) {
+                return 0;
             }
         }
     }

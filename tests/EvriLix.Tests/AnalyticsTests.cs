@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Reflection;
@@ -7,6 +8,12 @@ using System.Text.Json;
 using System.Threading;
 using System.Threading.Tasks;
 using EvriLix.Analytics;
+using EvriLix.Analytics.Services.AnalyticsUtility;
+using EvriLix.Api.Contracts;
+using EvriLix.Api.Interface;
+using EvriLix.Core.Contracts;
+using EvriLix.Core.UserSession;
+using EvriLix.Logging.Interfaces;
 using EvriLix.Shared;
 using EvriLix.Shared.Data;
 using Xunit;
@@ -141,5 +148,64 @@ public class AnalyticsTests
         await wrapper.SendRecoveryKeyCopyToAnalytics(isKeyChainSet: false);
 
         Assert.Equal(new[] { "IAuthEventsService.RecoveryKeyScreen", "IUserOnboardingEventsService.RecoveryKeyCopy" }, calls);
+    }
+
+    private sealed class Client : IAnalyticsClient
+    {
+        public readonly List<List<KeyValuePair<string, string>>> Posted = new();
+
+        public Task PostEventToAnalyticsProxy(List<KeyValuePair<string, string>> eventData)
+        {
+            Posted.Add(eventData);
+            return Task.CompletedTask;
+        }
+
+        public Task PostEventToIterableProxy(StringContent eventData) => Task.CompletedTask;
+
+        public int PostEventToMooseAnalytics(string contentType, string userAgent, string body) => 0;
+    }
+
+    private static AnalyticsManager Manager(Client client, bool shareStats)
+    {
+        var currentUser = new CurrentUser(SysTrayTests.Recorder.For<IUserSettingsManager>(new List<object>()));
+        currentUser.SetUser(new EvriLix.Core.UserSession.User { Id = 42 });
+        return new AnalyticsManager(
+            SysTrayTests.Recorder.For<IApiClient>(new List<object>(), new() { ["GetCountryCode"] = Task.FromResult("DE") }),
+            SysTrayTests.Recorder.For<IUserSettingsManager>(new List<object>(), new() { ["GetShareStats"] = shareStats }),
+            new AnalyticsDataGenerator(currentUser), client, SysTrayTests.Recorder.For<IMelranexLogger>(new List<object>()));
+    }
+
+    [Fact]
+    public async Task AnEventTheCodeFires_IsSentByTheManagerWithTheFieldsTheCodeSet()
+    {
+        var fired = new List<EvriLix.Core.Analytics.AnalyticsEvent>();
+        EventHandler<EvriLix.Core.Analytics.AnalyticsEvent> listen = (_, e) => { if (e.Category == "UserJourney") fired.Add(e); };
+        EvriLix.Core.Analytics.AnalyticsTriggers.EventFired += listen;
+        try
+        {
+            await new EvriLix.Analytics.Services.Topics.UserJourney.UserJourneyEventsService().ContactSupportFromLockerLoadFail();
+        }
+        finally
+        {
+            EvriLix.Core.Analytics.AnalyticsTriggers.EventFired -= listen;
+        }
+        var client = new Client();
+
+        await Manager(client, shareStats: true).TriggerEvent(Assert.Single(fired));
+
+        var sent = Assert.Single(client.Posted).ToDictionary(p => p.Key, p => p.Value);
+        Assert.Equal(("event", "UserJourney", "OpenLocker", "OpenLockerFailedSupportClicked", "DE"), (sent["t"], sent["ec"], sent["ea"], sent["el"], sent["geoid"]));
+        Assert.True(Guid.TryParse(sent["cid"], out _));
+        Assert.False(sent.ContainsKey("ev") || sent.ContainsKey("cd2"));
+    }
+
+    [Fact]
+    public async Task TriggerEvent_SendsNothingWhileTheUserDoesNotShareStats()
+    {
+        var client = new Client();
+
+        await Manager(client, shareStats: false).TriggerEvent(new EvriLix.Core.Analytics.AnalyticsEvent("Locker", "LockerStartFailOpen", ""));
+
+        Assert.Empty(client.Posted);
     }
 }

@@ -1,3 +1,4 @@
+using System.Threading.Tasks;
 using EvriLix.Core.Analytics.Enums;
 
 namespace EvriLix.Core.Analytics
@@ -7,7 +8,7 @@ namespace EvriLix.Core.Analytics
     /// </summary>
     public interface IAnalyticsManager
     {
-        void TriggerEvent(AnalyticsEvent analyticsEvent);
+        Task TriggerEvent(AnalyticsEvent analyticsEvent);
 
         AnalyticsCategory GetAnalyticsCategoryFromLockerPath(string lockerPath);
     }

@@ -56,5 +56,10 @@ namespace EvriLix.Core.Extensions
 
             return removed;
         }
+
+        /// <summary>
+        /// ToArray that takes a null sequence as an empty one.
+        /// </summary>
+        public static T[] SafeToArray<T>(this IEnumerable<T> items) => items is null ? Array.Empty<T>() : System.Linq.Enumerable.ToArray(items);
     }
 }
