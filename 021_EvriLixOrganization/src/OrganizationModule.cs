@@ -7,6 +7,7 @@ using EvriLix.Organization.Api;
 using EvriLix.Organization.Contracts;
 using EvriLix.Organization.EventHandlers;
 using EvriLix.Organization.Services;
+using EvriLix.Organization.Services.UserEmailValidators;
 
 namespace EvriLix.Organization
 {

@@ -60,7 +60,7 @@ namespace EvriLix.Organization.EventHandlers
         {
             try
             {
-                return await _itemKeyService.ItemsOfTypeExist(ItemType.CloudLocker).ConfigureAwait(false);
+                return await _itemKeyService.ItemsOfTypeExist(ItemType.Locker).ConfigureAwait(false);
             }
             catch (Exception e)
             {

@@ -95,13 +95,13 @@ namespace EvriLix.Organization.Services
         {
             emailsValidation.EmailsBelongToOtherOrganization.ForEach(email =>
             {
-                validationMap[email].Add(new ShareValidation(ShareValidationType.EventStatus, ErrorType.Warning,
+                validationMap[email].Add(new ShareValidation(ShareValidationType.OtherOrganization, ErrorType.Warning,
                     Properties.Resources.ThisUserIsFromAnotherOrganization,
                     Properties.Resources.YouWillBeSharingOutsideOfYourOrganization));
             });
             emailsValidation.EmailsBelongToOrganization.ForEach(email =>
             {
-                validationMap[email].Add(new ShareValidation(ShareValidationType.UserStatus));
+                validationMap[email].Add(new ShareValidation(ShareValidationType.SameOrganization));
             });
         }
 
@@ -110,12 +110,12 @@ namespace EvriLix.Organization.Services
         {
             emailsValidation.EmailsBelongToOtherOrganization.ForEach(email =>
             {
-                validationMap[email].Add(new ShareValidation(ShareValidationType.EventStatus, ErrorType.Error,
+                validationMap[email].Add(new ShareValidation(ShareValidationType.OtherOrganization, ErrorType.Error,
                     Properties.Resources.SharingOutsideOrgDisabled, string.Empty));
             });
             emailsValidation.EmailsBelongToOrganization.ForEach(email =>
             {
-                validationMap[email].Add(new ShareValidation(ShareValidationType.UserStatus));
+                validationMap[email].Add(new ShareValidation(ShareValidationType.SameOrganization));
             });
         }
 
@@ -152,14 +152,14 @@ namespace EvriLix.Organization.Services
         {
             emailsValidation.EmailsB2C.ForEach(email =>
             {
-                validationMap[email].Add(new ShareValidation(ShareValidationType.LegacyB2C, ErrorType.Error,
+                validationMap[email].Add(new ShareValidation(ShareValidationType.B2CUser, ErrorType.Error,
                     Properties.Resources.CannotShare, Properties.Resources.CannotShareLegacyTooltip));
             });
         }
 
         private static ShareValidation GetNonExistingStatus()
         {
-            return new ShareValidation(ShareValidationType.NotExists, ErrorType.Error,
+            return new ShareValidation(ShareValidationType.NonExistingUser, ErrorType.Error,
                 Properties.Resources.CannotShare, Properties.Resources.CannotShareLegacyTooltip);
         }
     }

@@ -48,7 +48,7 @@ namespace EvriLix.Organization.Services
         private bool IsValid(VaultItem item)
         {
             return _currentUser.User.OrganizationKey != null &&
-                   item.OrganizationKeyUuid.IsEmpty();
+                   item.OrganizationKeyUuid.GetValueOrDefault().IsEmpty();
         }
     }
 }

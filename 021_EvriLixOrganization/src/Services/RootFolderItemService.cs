@@ -10,6 +10,7 @@ using EvriLix.Data.Tray.Models;
 using EvriLix.Infrastructure.Keys.Contracts;
 using EvriLix.Infrastructure.Keys.Contracts.VaultItems;
 using EvriLix.Infrastructure.Models;
+using IKeyChainRetriever = EvriLix.Data.Tray.Contracts.KeyChain.IKeyChainRetriever;
 
 namespace EvriLix.Organization.Services
 {

@@ -86,9 +86,9 @@ namespace EvriLix.Organization.Services.UserEmailValidators
                                         OrganizationEmailsValidationResponse emailsValidation)
         {
             // ForEach on these arrays assumes the server never leaves a list null.
-            emailsValidation.EmailsBelongToOtherOrganization.ForEach(email => { validationMap[email].Add(new ShareValidation(ShareValidationType.B2B, ErrorType.Warning, Resources.ThisUserIsFromAnotherOrganization, Resources.YouWillBeSharingOutsideOfYourOrganization)); });
-            emailsValidation.EmailsB2C.ForEach(email => { validationMap[email].Add(new ShareValidation(ShareValidationType.B2C, ErrorType.Warning, Resources.UserNotFromYourOrganization, Resources.YouWillBeSharingOutsideOfYourOrganization)); });
-            emailsValidation.EmailsBelongToOrganization.ForEach(email => { validationMap[email].Add(new ShareValidation(ShareValidationType.B2BSameOrganization)); });
+            emailsValidation.EmailsBelongToOtherOrganization.ForEach(email => { validationMap[email].Add(new ShareValidation(ShareValidationType.OtherOrganization, ErrorType.Warning, Properties.Resources.ThisUserIsFromAnotherOrganization, Properties.Resources.YouWillBeSharingOutsideOfYourOrganization)); });
+            emailsValidation.EmailsB2C.ForEach(email => { validationMap[email].Add(new ShareValidation(ShareValidationType.B2CUser, ErrorType.Warning, Properties.Resources.UserNotFromYourOrganization, Properties.Resources.YouWillBeSharingOutsideOfYourOrganization)); });
+            emailsValidation.EmailsBelongToOrganization.ForEach(email => { validationMap[email].Add(new ShareValidation(ShareValidationType.SameOrganization)); });
         }
 
         private static void ValidateOnlySameOrganization(Dictionary<string, List<ShareValidation>> validationMap,
@@ -96,9 +96,9 @@ namespace EvriLix.Organization.Services.UserEmailValidators
         {
             // The tooltip is left empty on purpose when sharing outside the organization is
             // disabled.
-            emailsValidation.EmailsBelongToOtherOrganization.ForEach(email => { validationMap[email].Add(new ShareValidation(ShareValidationType.B2B, ErrorType.Error, Resources.SharingOutsideOrgDisabled, string.Empty)); });
-            emailsValidation.EmailsB2C.ForEach(email => { validationMap[email].Add(new ShareValidation(ShareValidationType.B2C, ErrorType.Error, Resources.SharingOutsideOrgDisabled, string.Empty)); });
-            emailsValidation.EmailsBelongToOrganization.ForEach(email => { validationMap[email].Add(new ShareValidation(ShareValidationType.B2BSameOrganization)); });
+            emailsValidation.EmailsBelongToOtherOrganization.ForEach(email => { validationMap[email].Add(new ShareValidation(ShareValidationType.OtherOrganization, ErrorType.Error, Properties.Resources.SharingOutsideOrgDisabled, string.Empty)); });
+            emailsValidation.EmailsB2C.ForEach(email => { validationMap[email].Add(new ShareValidation(ShareValidationType.B2CUser, ErrorType.Error, Properties.Resources.SharingOutsideOrgDisabled, string.Empty)); });
+            emailsValidation.EmailsBelongToOrganization.ForEach(email => { validationMap[email].Add(new ShareValidation(ShareValidationType.SameOrganization)); });
         }
         
         private static void ValidateNonExisting(Dictionary<string, List<ShareValidation>> validationMap,
@@ -117,10 +117,10 @@ namespace EvriLix.Organization.Services.UserEmailValidators
         /// </summary>
         private static ShareValidation GetNonExistingStatus()
         {
-            return new ShareValidation(ShareValidationType.B2BNonExisting,
+            return new ShareValidation(ShareValidationType.NonExistingUser,
                                        ErrorType.Error,
-                                       Resources.B2BToNonExistingShare,
-                                       Resources.B2BToNonExistingShareTooltip);
+                                       Properties.Resources.B2BToNonExistingShare,
+                                       Properties.Resources.B2BToNonExistingShareTooltip);
         }
     }
 }

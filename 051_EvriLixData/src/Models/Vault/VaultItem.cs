@@ -33,5 +33,6 @@ namespace EvriLix.Data.Models.Vault
         [JsonProperty("organization_item_signature")] public byte[] OrganizationItemSignature { get; set; }
         [JsonProperty("organization_encrypted_secret_private_key")] public byte[] OrganizationEncryptedSecretPrivateKey { get; set; }
         [JsonProperty("organization_secret_signature")] public byte[] OrganizationSecretSignature { get; set; }
+        [JsonProperty("organization_key")] public VaultItemKey OrganizationKey { get; set; }
     }
 }
