@@ -68,5 +68,10 @@ namespace EvriLix.Core.Extensions
                 dictionary.TryAdd(item.Key, item.Value);
             }
         }
+
+        /// <summary>
+        /// ToArray that takes a null sequence as an empty one.
+        /// </summary>
+        public static T[] SafeToArray<T>(this IEnumerable<T> items) => items is null ? Array.Empty<T>() : System.Linq.Enumerable.ToArray(items);
     }
 }
