@@ -72,7 +72,7 @@ namespace EvriLix.Share.Services
         {
             emailsValidation.EmailsB2C.ForEach(email =>
             {
-                validationMap[email].Add(new ShareValidation(ShareValidationType.ExistsMelranex));
+                validationMap[email].Add(new ShareValidation(ShareValidationType.B2CUser));
             });
         }
 
@@ -110,10 +110,10 @@ namespace EvriLix.Share.Services
             emailsValidation.EmailsB2B.ForEach(email =>
             {
                 validationMap[email].Add(new ShareValidation(
-                    type: ShareValidationType.NotAllowed,
+                    type: ShareValidationType.OtherOrganization,
                     errorType: ErrorType.PopOver,
-                    title: Resources.UserFromAnOrganization,
-                    body: Resources.ShareWithBusinessUser
+                    title: Properties.Resources.UserFromAnOrganization,
+                    body: Properties.Resources.ShareWithBusinessUser
                 ));
             });
         }
@@ -121,10 +121,10 @@ namespace EvriLix.Share.Services
         private static ShareValidation GetNonExistingStatus()
         {
             return new ShareValidation(
-                type: ShareValidationType.BroadcastInvite,
+                type: ShareValidationType.NonExistingUser,
                 errorType: ErrorType.PopOver,
-                title: Resources.PersonDoesntUseEvriLix,
-                body: Resources.InviteToJoinEvriLix
+                title: Properties.Resources.PersonDoesntUseEvriLix,
+                body: Properties.Resources.InviteToJoinEvriLix
             );
         }
     }

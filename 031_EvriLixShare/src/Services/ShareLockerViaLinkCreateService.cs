@@ -21,6 +21,7 @@ using EvriLix.Logging.Interfaces;
 using EvriLix.Share.Contracts;
 using EvriLix.Share.Models;
 using EvriLix.Share.Models.ShareLockerViaLink;
+using EvriLix.Shared.Data;
 
 namespace EvriLix.Share.Services
 {

@@ -10,5 +10,10 @@ namespace EvriLix.Core.Contracts
         /// this computer too (cloud and locally).
         /// </summary>
         public bool OffloadNewFiles { get; set; }
+
+        /// <summary>
+        /// The locker's share-via-link data, sealed to the user's key chain, as Base64.
+        /// </summary>
+        public string ShareLockerData { get; set; }
     }
 }

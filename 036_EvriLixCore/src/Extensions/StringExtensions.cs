@@ -17,6 +17,8 @@ namespace EvriLix.Core.Extensions
         /// </summary>
         public static byte[] ToBytes(this string value) => Encoding.UTF8.GetBytes(value);
 
+        public static bool IsNullOrEmpty(this string value) => string.IsNullOrEmpty(value);
+
         public static bool EqualsIgnoringCase(this string value, string other) =>
             string.Equals(value, other, StringComparison.OrdinalIgnoreCase);
 

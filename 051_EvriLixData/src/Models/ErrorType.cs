@@ -7,6 +7,7 @@ namespace EvriLix.Data.Models
     {
         None = 0,
         Warning = 1,
-        Error = 2
+        Error = 2,
+        PopOver = 3
     }
 }

@@ -1,0 +1,88 @@
+using System.Collections.Generic;
+using System.Reflection;
+using System.Threading.Tasks;
+using EvriLix.Core.Functional;
+using EvriLix.Core.UserSession;
+using EvriLix.Data.Enums;
+using EvriLix.Data.Models;
+using EvriLix.Data.Models.Organization;
+using EvriLix.Logging.Interfaces;
+using EvriLix.Share.Contracts;
+using EvriLix.Share.Models;
+using EvriLix.Share.Services;
+using Xunit;
+
+namespace EvriLix.Tests;
+
+/// <summary>
+/// 031: the share e-mail validation that ShareModule registers for users outside an organization.
+/// </summary>
+public class ShareTests
+{
+    public class ShareApi : DispatchProxy
+    {
+        public Result<EmailsValidationResponse> Answer;
+        public int Calls;
+
+        protected override object Invoke(MethodInfo targetMethod, object[] args)
+        {
+            Calls++;
+            return Task.FromResult(Answer);
+        }
+    }
+
+    private static (B2CUserEmailValidator, ShareApi) Validator(User user, Result<EmailsValidationResponse> answer)
+    {
+        var currentUser = new CurrentUser(null);
+        currentUser.OnUserUpdated(user);
+        var api = DispatchProxy.Create<IShareApiClient, ShareApi>();
+        ((ShareApi)(object)api).Answer = answer;
+        return (new B2CUserEmailValidator(currentUser, api, DispatchProxy.Create<IMelranexLogger, JobsTests.Recorder>()), (ShareApi)(object)api);
+    }
+
+    private static Dictionary<string, List<ShareValidation>> Map(params string[] emails)
+    {
+        var map = new Dictionary<string, List<ShareValidation>>();
+        foreach (var email in emails)
+        {
+            map[email] = new List<ShareValidation>();
+        }
+
+        return map;
+    }
+
+    [Fact]
+    public async Task Recipients_are_told_apart_as_users_business_users_and_people_to_invite()
+    {
+        var (validator, _) = Validator(new User(), Result.Ok(new EmailsValidationResponse
+        {
+            EmailsB2C = ["friend@mail.com"], EmailsB2B = ["worker@corp.com"], EmailsNonUsers = ["new@mail.com"],
+            EmailsCalvoTraUsers = [], EmailsUsersNoKeyChain = ["nokeys@mail.com"],
+        }));
+        var map = Map("friend@mail.com", "worker@corp.com", "new@mail.com", "nokeys@mail.com");
+
+        Assert.True((await validator.Validate(map)).Success);
+
+        var friend = Assert.Single(map["friend@mail.com"]);
+        Assert.Equal((ShareValidationType.B2CUser, ErrorType.None), (friend.Type, friend.ErrorType));
+        var worker = Assert.Single(map["worker@corp.com"]);
+        Assert.Equal((ShareValidationType.OtherOrganization, ErrorType.PopOver), (worker.Type, worker.ErrorType));
+        Assert.Equal("This is a user from an organization.", worker.ErrorMessage);
+        Assert.All(new[] { map["new@mail.com"][0], map["nokeys@mail.com"][0] }, v => Assert.Equal(ShareValidationType.NonExistingUser, v.Type));
+        Assert.Equal("this person doesn't use EvriLix", map["new@mail.com"][0].ErrorMessage);
+    }
+
+    [Fact]
+    public async Task Organization_users_are_left_to_the_organization_and_a_failed_lookup_fails()
+    {
+        var (forOrganization, api) = Validator(new User { OrganizationKey = new UserOrganizationKey() }, null);
+        var map = Map("a@b.com");
+        Assert.True((await forOrganization.Validate(map)).Success);
+        Assert.Equal(0, api.Calls);
+        Assert.Empty(map["a@b.com"]);
+
+        var (failing, _) = Validator(new User(), Result.Fail<EmailsValidationResponse>("down"));
+        Assert.False((await failing.Validate(map)).Success);
+        Assert.Empty(map["a@b.com"]);
+    }
+}
