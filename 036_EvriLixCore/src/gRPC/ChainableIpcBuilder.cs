@@ -26,7 +26,7 @@ namespace EvriLix.Core.gRPC
         /// error logging, then transport. Payloads are therefore compressed before encryption, and
         /// each retry re-encrypts.
         /// </summary>
-        public static ChainableRoutingIpcClient BuildGrpcClientChain(ContainerBuilder containerBuilder,
+        public static ChainableRoutingIpcClient BuildGrpcClientChain(this ContainerBuilder containerBuilder,
             Func<GrpcTransportClient> grpcTransportClientFactory, bool applyAsyncInterceptor)
         {
             // The Lazy ensures that the encryption session manager and the end of the chain share
@@ -56,7 +56,7 @@ namespace EvriLix.Core.gRPC
             return builder.Build();
         }
 
-        public static void RegisterGrpcServerChain(ContainerBuilder builder, string channelName)
+        public static void RegisterGrpcServerChain(this ContainerBuilder builder, string channelName)
         {
             builder.RegisterType<ServerSessionManager>()
                 .As<IServerSessionManager>()

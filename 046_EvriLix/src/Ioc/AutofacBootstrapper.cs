@@ -58,7 +58,7 @@ using EvriLix.OnboardingUI.Services;
 using EvriLix.OrganizationUI.Interfaces;
 using EvriLix.OrganizationUI.ModuleInfra;
 using EvriLix.OrganizationUI.Services;
-using EvriLix.OrganizationUI.ViewModels;
+using EvriLix.Organization.ViewModels;
 using EvriLix.ProgressBar.ViewModels;
 using EvriLix.Onboarding.Login.Commands;
 using EvriLix.Onboarding.Login.Services;
@@ -75,6 +75,7 @@ using EvriLix.Services.LockerContents;
 using EvriLix.Services.LockerContents.Factory;
 using EvriLix.Services.LockerDialog.EventHandlers;
 using EvriLix.Services.LockerDialog.ViewModels;
+using EvriLix.Services.LockerSyncStatus.Services;
 using EvriLix.Services.Notifications;
 using EvriLix.Services.Progress;
 using EvriLix.Settings;
@@ -85,6 +86,7 @@ using EvriLix.Sidebar.SelectedItemInfo.ViewModels;
 using EvriLix.SystemBase.Utils;
 using EvriLix.UIControls.Helpers;
 using EvriLix.UIControls.Interfaces;
+using EvriLix.UIControls.ViewModels.LeftSideBar;
 using IContainer = Autofac.IContainer;
 
 namespace EvriLix.Ioc

@@ -7,6 +7,7 @@ using EvriLix.Core.Contracts;
 using EvriLix.Data.Client.Contracts.Windows;
 using EvriLix.Data.Languages;
 using EvriLix.Data.Models.Organization;
+using EvriLix.OrganizationUI.Interfaces;
 
 namespace EvriLix.Organization.ViewModels
 {
@@ -14,7 +15,7 @@ namespace EvriLix.Organization.ViewModels
     /// Confirmation dialog for declining one or more organization invitations. Show must run first,
     /// because every other member reads the stored list.
     /// </summary>
-    public class OrganizationInviteDeclineDialogViewModel : Screen
+    public class OrganizationInviteDeclineDialogViewModel : Screen, IOrganizationInviteDeclineDialogViewModel
     {
         private const string ORGANIZATION_LIST_SEPARATOR = ", ";
 

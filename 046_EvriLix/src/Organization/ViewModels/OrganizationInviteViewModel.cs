@@ -11,6 +11,7 @@ using EvriLix.Core.Contracts;
 using EvriLix.Data.Client.Contracts.Windows;
 using EvriLix.Data.Languages;
 using EvriLix.Data.Models.Organization;
+using EvriLix.OrganizationUI.Interfaces;
 using EvriLix.Error.Messages;
 using EvriLix.Shell.Messages;
 
@@ -20,7 +21,7 @@ namespace EvriLix.Organization.ViewModels
     /// Shows pending organization invitations. The user can accept one or decline all, but only
     /// after agreeing to the business terms.
     /// </summary>
-    public class OrganizationInviteViewModel : Screen
+    public class OrganizationInviteViewModel : Screen, IOrganizationInviteViewModel
     {
         private readonly IEventAggregator _eventAggregator;
         private readonly ICloudApp _cloudApp;

@@ -10,7 +10,7 @@ using EvriLix.Onboarding.Login.ViewModels;
 using EvriLix.Onboarding.MasterPassword.ViewModels;
 using EvriLix.Onboarding.Recovery.ViewModels;
 using EvriLix.OnboardingUI.ViewModels.Loading;
-using EvriLix.OrganizationUI.ViewModels;
+using EvriLix.Organization.ViewModels;
 
 namespace EvriLix.Onboarding.Login.Services;
 

@@ -1,0 +1,27 @@
+using Autofac;
+using Melranex.Communication.Ipc.Chaining.Routing.Client;
+using EvriLix.Core.Modules;
+using EvriLix.Data.Client.Contracts;
+
+namespace EvriLix.OrganizationUI.ModuleInfra
+{
+    /// <summary>
+    /// The organization UI's module: its initializer. The host registers OrganizationRequestService,
+    /// which the tray calls, with its other gRPC services.
+    /// </summary>
+    public class OrganizationModule : EvriLixModuleWithIpc
+    {
+        public OrganizationModule(ChainableRoutingIpcClient ipcClientRouter) : base(ipcClientRouter) { }
+
+        protected override void RegisterTypes(ContainerBuilder builder)
+        {
+            builder.RegisterType<OrganizationModuleInitializer>()
+                .As<IClientAppModuleInitializer>()
+                .SingleInstance();
+        }
+
+        protected override void RegisterGrpcServices(ContainerBuilder builder)
+        {
+        }
+    }
+}
