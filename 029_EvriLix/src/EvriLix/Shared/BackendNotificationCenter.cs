@@ -65,7 +65,7 @@ namespace EvriLix.Shared
             try
             {
                 NotificationCenterMessage receivedMessage = await JsonExtensions.FromJsonToObject<NotificationCenterMessage>(
-                    System.Text.Encoding.UTF8.GetString(e.ApplicationMessage.Payload));
+                    System.Buffers.BuffersExtensions.ToArray(e.ApplicationMessage.Payload));
                 string messageId = receivedMessage.Message.Data.Metadata.MessageId;
                 // Both confirmations are started without waiting, and each catches its own errors,
                 // so a failed publish never delays or stops event processing.

@@ -92,7 +92,7 @@ namespace EvriLix.Shared
         {
             var mqttMessage = new MqttApplicationMessageBuilder()
                 .WithTopic(topic)
-                .WithPayload(System.Text.Encoding.UTF8.GetBytes(JsonExtensions.FromObjectToJson(message)))
+                .WithPayload(System.Text.Encoding.UTF8.GetBytes(await JsonExtensions.FromObjectToJson(message)))
                 .WithQualityOfServiceLevel(MqttQualityOfServiceLevel.AtLeastOnce)
                 .Build();
             

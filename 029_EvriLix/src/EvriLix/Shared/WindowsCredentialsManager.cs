@@ -54,7 +54,7 @@ internal class WindowsCredentialsManager : IWindowsCredentialsManager
 
         var comment = credential->Comment.ToString();
 
-        return new Credential(credential->Type, applicationName, userName, secret, comment);
+        return new Credential((CredentialType)credential->Type, applicationName, userName, secret, comment);
     }
 
     public void WriteCredential(string applicationName, string userName, string password, CredentialPersistence persistence = CredentialPersistence.LocalMachine)
@@ -99,7 +99,7 @@ internal class WindowsCredentialsManager : IWindowsCredentialsManager
                 Comment = commentChars,
                 TargetAlias = null,
                 Type = CRED_TYPE.CRED_TYPE_GENERIC,
-                Persist = persistence,
+                Persist = (CRED_PERSIST)persistence,
                 CredentialBlobSize = (uint)passwordSize,
                 TargetName = applicationNameChars,
                 CredentialBlob = (byte*)passwordChars,

@@ -5,6 +5,10 @@ using EvriLix.Shared.Contracts.V4;
 
 namespace EvriLix.Shared.Services;
 
+// The app's EvriLix.MessageBox and EvriLix.Application namespaces would hide WPF's names here.
+using Application = System.Windows.Application;
+using MessageBox = System.Windows.MessageBox;
+
 /// <summary>
 /// Debug hooks run on unlock; both are opt-in and do nothing while their flags stay false.
 /// </summary>
