@@ -71,6 +71,13 @@ using EvriLix.SystemBase.Utils;
 using EvriLix.ToastNotifications.Interfaces;
 using EvriLix.UICommon.Extensions;
 using Scope = EvriLix.SystemBase.Utils.Scope;
+using ActivateScreenMessage = EvriLix.Data.Client.Messages.ActivateScreenMessage;
+using ApplicationCloseRequestedMessage = EvriLix.Shell.Messages.ApplicationCloseRequestedMessage;
+using BackToExplorerMessage = EvriLix.Data.Client.Messages.BackToExplorerMessage;
+using CloseEnterMpViewModelMessage = EvriLix.Data.Client.Messages.CloseEnterMpViewModelMessage;
+using CloseFeedbackContainerMessage = EvriLix.FeedbackUI.Messages.CloseFeedbackContainerMessage;
+using ContainerReadyToInitializeMessage = EvriLix.Data.Client.Messages.ContainerReadyToInitializeMessage;
+using WindowCloseRequestedMessage = EvriLix.Data.Client.Messages.WindowCloseRequestedMessage;
 
 namespace EvriLix.Shell
 {

@@ -36,6 +36,7 @@ namespace EvriLix.SystemBase.Utils
             bool isChildScope = false,
             bool isClientSide = false,
             bool isCritical = false,
+            bool isMainApp = false,
             bool isMultiInstance = false,
             bool multiConsumer = false,
             bool isTrusted = false,
