@@ -22,6 +22,7 @@ namespace EvriLix.Data.Enums {
 
         // The names that the mounter of another version reads, for the same values.
         Ok = Success,
-        NotEnoughPermission = NoPermission
+        NotEnoughPermission = NoPermission,
+        Loaded = Success
     }
 }

@@ -2,6 +2,7 @@ using System;
 using Melranex.Common.Validation.FileSigning;
 using EvriLix.Application.Abstract;
 using EvriLix.Data.Client.Contracts.Windows;
+using EvriLix.Core.Functional.Helpers;
 using EvriLix.Core.Helpers;
 using EvriLix.Core.Helpers.ProcessStartService;
 using EvriLix.Data.Languages;

@@ -6,10 +6,10 @@ namespace EvriLix.Shell.Messages
         public bool IgnoreProcesses { get; }
 
         /// <summary>
-        /// IgnoreProcesses defaults to false; SuccessfulForceUpdateViewModel sends reloadFromHost
-        /// true.
+        /// Both default to false (the updater's close requests pass neither); SuccessfulForceUpdateViewModel
+        /// sends reloadFromHost true.
         /// </summary>
-        public ApplicationCloseRequestedMessage(bool reloadFromHost, bool ignoreProcesses = false)
+        public ApplicationCloseRequestedMessage(bool reloadFromHost = false, bool ignoreProcesses = false)
         {
             ReloadFromHost = reloadFromHost;
             IgnoreProcesses = ignoreProcesses;
