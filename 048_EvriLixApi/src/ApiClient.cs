@@ -68,7 +68,7 @@ namespace EvriLix.Api
             }
 
             UpdateTokens(result.Value.Token, result.Value.RenewToken);
-            return Result.Ok();
+            return Result.Ok(result.Value);
         }
 
         public void Authenticate(string authenticationToken, string renewalToken)

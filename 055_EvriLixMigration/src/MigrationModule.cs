@@ -1,6 +1,6 @@
 using Autofac;
 using Melranex.Communication.Ipc.Helpers;
-using Melranex.Communication.Ipc.Routing.Client;
+using Melranex.Communication.Ipc.Chaining.Routing.Client;
 using EvriLix.Core.Migration;
 using EvriLix.Core.Modules;
 using EvriLix.Migration.ProcessManagers;
@@ -14,7 +14,7 @@ namespace EvriLix.Migration
     /// </summary>
     public class MigrationModule : EvriLixModuleWithIpc
     {
-        public MigrationModule(MelranexGrpcClientRouter melranexGrpcClientRouter) : base(melranexGrpcClientRouter) { }
+        public MigrationModule(ChainableRoutingIpcClient ipcClientRouter) : base(ipcClientRouter) { }
 
         protected override void RegisterTypes(ContainerBuilder builder)
         {
@@ -28,12 +28,12 @@ namespace EvriLix.Migration
         
         protected override void RegisterGrpcServices(ContainerBuilder builder)
         {
-            IpcExtensions.RegisterGrpcServiceType<LockerMigrationService>(builder);
+            ContainerBuilderExtensions.RegisterGrpcServiceType<LockerMigrationService>(builder);
         }
 
-        protected override void RegisterGrpcClients(ContainerBuilder builder, MelranexGrpcClientRouter melranexGrpcClientRouter)
+        protected override void RegisterGrpcClients(ContainerBuilder builder, ChainableRoutingIpcClient ipcClientRouter)
         {
-            IpcExtensions.RegisterClientOfType<ILockerMigrationUiService>(builder, melranexGrpcClientRouter);
+            ContainerBuilderExtensions.RegisterClientOfType<ILockerMigrationUiService>(builder, ipcClientRouter);
         }
     }
 }

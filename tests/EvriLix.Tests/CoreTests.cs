@@ -130,4 +130,25 @@ public class CoreTests
         Assert.False(PasswordValidationHelper.IsPasswordValid(Secure("secret1"), Secure("secret2")).Success);
         Assert.True(PasswordValidationHelper.IsPasswordValid(Secure("secret1"), Secure("secret1")).Success);
     }
+
+    [Fact]
+    public void SettingsManagerWrapper_MovesTheLockersAndTheCloudLockerPathWithThem()
+    {
+        var settings = new EvriLix.Core.Settings.SettingsManagerWrapper();
+        var original = settings.GetLockersLocation();
+        var moved = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid().ToString());
+        try
+        {
+            settings.SetLockersLocation(moved);
+            settings.SetCloudLockerPathForUser(42);
+
+            Assert.Equal(System.IO.Path.Combine(moved, "Lockers"), settings.GetLockersFolderPath());
+            Assert.Equal(System.IO.Path.Combine(moved, "Lockers", "CloudLockers", "42"), EvriLix.Core.Settings.SettingsManager.CloudLockerPath);
+            Assert.Equal(moved, EvriLix.Core.Settings.SettingsManager.LoadGlobalSettings().Value.LockersLocation);
+        }
+        finally
+        {
+            settings.SetLockersLocation(original);
+        }
+    }
 }

@@ -123,6 +123,25 @@ public class InfrastructureTests
     }
 
     [Fact]
+    public async Task AnMqttBrokerThatDoesNotAnswerIsLoggedNotThrownAndAPublishThenFails()
+    {
+        var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+        listener.Start();
+        var port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop();
+        var calls = new List<(string, object[])>();
+        using var client = new EvriLix.Infrastructure.MqttClient.MqttClient(SyncEngineDecisionTests.Recorder.For<IMelranexLogger>(calls));
+        using var cts = new CancellationTokenSource(TimeSpan.FromSeconds(20));
+
+        await client.ConnectAsync(new MqttBrokerResult { Endpoint = new Uri($"mqtts://localhost:{port}"), UserName = "u", Password = "p" }, "app-user", cts.Token);
+
+        Assert.False(client.IsConnected);
+        Assert.Contains(calls, c => c.Item1 == "Error" && (string)c.Item2[0] == "MQTT: fail on connect");
+        await Assert.ThrowsAnyAsync<Exception>(() => client.PublishAsync("topic", new { a = 1 }));
+        await client.DisconnectAsync();
+    }
+
+    [Fact]
     public async Task ANotificationCenterEventForThisAppUserReachesTheHandlerThatItsTypeNames()
     {
         var builder = new ContainerBuilder();

@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using EvriLix.Core.Migration;
 using EvriLix.Data.Enums;
 using EvriLix.Data.Lockers;
+using EvriLix.Data.Models;
 using EvriLix.Migration.Services;
 using Xunit;
 
@@ -80,5 +81,22 @@ public class MigrationTests
 
         await Task.Delay(200);
         Assert.False(window.Shown.Task.IsCompleted);
+    }
+
+    [Fact]
+    public async Task TheFirstLockerUpdateAfterTheMasterPasswordAsksAboutOlderLockers()
+    {
+        var window = new Window();
+        var manager = new EvriLix.Migration.ProcessManagers.UnlockProcessManager(Start(window, new Migration(false), Make(LockerType.Cloud, 1)),
+            SyncEngineDecisionTests.Recorder.For<EvriLix.FeatureToggle.Interfaces.IEvriLixFeatureConfig>(new List<(string, object[])>()));
+
+        await manager.Handle(new LockersUpdated(Array.Empty<LockerWithErrors>()), default);
+        await Task.Delay(200);
+        Assert.False(window.Shown.Task.IsCompleted);
+
+        await manager.Handle(new EvriLix.Data.Tray.Events.MasterPasswordEntered(), default);
+        await manager.Handle(new LockersUpdated(Array.Empty<LockerWithErrors>()), default);
+        var (_, type) = await window.Shown.Task.WaitAsync(TimeSpan.FromSeconds(10));
+        Assert.Equal(LockersMigrationType.V1Locked, type);
     }
 }

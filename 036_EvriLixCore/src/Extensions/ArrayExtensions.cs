@@ -40,5 +40,15 @@ namespace EvriLix.Core.Extensions
         /// The bytes read as UTF-8 text.
         /// </summary>
         public static string ToUTF8StringValue(this byte[] bytes) => Encoding.UTF8.GetString(bytes);
+
+        /// <summary>
+        /// The bytes as Base64 text, the form that Base64ToBinary reads back.
+        /// </summary>
+        public static string ToStringValue(this byte[] bytes) => System.Convert.ToBase64String(bytes);
+
+        /// <summary>
+        /// The bytes as lower-case hexadecimal text, two digits a byte.
+        /// </summary>
+        public static string ToHexStringValue(this byte[] bytes) => System.Convert.ToHexStringLower(bytes);
     }
 }

@@ -17,6 +17,11 @@ namespace EvriLix.Core.Extensions
         /// </summary>
         public static byte[] ToBytes(this string value) => Encoding.UTF8.GetBytes(value);
 
+        /// <summary>
+        /// The bytes of a Base64 text, as ToStringValue wrote them.
+        /// </summary>
+        public static byte[] Base64ToBinary(this string value) => Convert.FromBase64String(value);
+
         public static bool EqualsIgnoringCase(this string value, string other) =>
             string.Equals(value, other, StringComparison.OrdinalIgnoreCase);
 

@@ -34,5 +34,10 @@ namespace EvriLix.Core.Settings
         /// Unset until the tray has cleared the native core's logs of old versions once.
         /// </summary>
         public bool? ShouldCleanUpLogs { get; set; }
+
+        /// <summary>
+        /// Unset until the user moves the lockers; see SettingsManager.GetLockersLocation.
+        /// </summary>
+        public string LockersLocation { get; set; }
     }
 }

@@ -108,7 +108,34 @@ namespace EvriLix.Core.Settings
         /// Each user gets a subfolder named by their numeric id, e.g. user 42 maps to the default
         /// cloud locker path plus "42".
         /// </summary>
-        public static void SetCloudLockerPath(int userId) => CloudLockerPath = IO.PathCombine(PathConstants.DefaultCloudLockerPath, userId.ToString());
+        public static void SetCloudLockerPath(int userId) => CloudLockerPath = IO.PathCombine(GetLockersFolderPath(), "CloudLockers", userId.ToString());
+
+        /// <summary>
+        /// The folder that holds the Lockers folder: the parent of the default locker path until
+        /// the user moves the lockers.
+        /// </summary>
+        public static string GetLockersLocation()
+        {
+            if (_globalSettings is null)
+            {
+                LoadGlobalSettings();
+            }
+
+            return _globalSettings?.LockersLocation ?? IO.GetDirectoryName(PathConstants.DefaultLockerPath);
+        }
+
+        public static string GetLockersFolderPath() => IO.PathCombine(GetLockersLocation(), PathConstants.LockersFolder);
+
+        public static void SetLockersLocation(string lockersLocation)
+        {
+            if (_globalSettings is null)
+            {
+                LoadGlobalSettings();
+            }
+
+            _globalSettings.LockersLocation = lockersLocation;
+            _ = SaveGlobalSettings();
+        }
 
         public static Result<GlobalSettings> LoadGlobalSettings()
         {
@@ -151,7 +178,8 @@ namespace EvriLix.Core.Settings
                         CurrentAppVersion = _globalSettings.CurrentAppVersion,
                         ShouldShowAppUpdatedToast = _globalSettings.ShouldShowAppUpdatedToast,
                         UpdateChannel = _globalSettings.UpdateChannel,
-                        ShouldCleanUpLogs = _globalSettings.ShouldCleanUpLogs
+                        ShouldCleanUpLogs = _globalSettings.ShouldCleanUpLogs,
+                        LockersLocation = _globalSettings.LockersLocation
                     });
 
                 if (!(saveResult?.Success ?? false))
@@ -224,7 +252,11 @@ namespace EvriLix.Core.Settings
                 var settings = new GlobalSettings(
                         newSettings.CurrentAppVersion,
                         newSettings.ShouldShowAppUpdatedToast,
-                        newSettings.UpdateChannel);
+                        newSettings.UpdateChannel)
+                {
+                    ShouldCleanUpLogs = newSettings.ShouldCleanUpLogs,
+                    LockersLocation = newSettings.LockersLocation
+                };
 
                 serializer.Serialize(streamWriter, settings);
 

@@ -19,7 +19,7 @@ namespace EvriLix.Core.Settings
 
         public void SetCloudLockerPathForUser(int userId)
         {
-            SettingsManager.SetCloudLockerPathForUser(userId);
+            SettingsManager.SetCloudLockerPath(userId);
         }
     }
 }

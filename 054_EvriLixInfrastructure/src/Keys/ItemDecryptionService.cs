@@ -9,7 +9,7 @@ using EvriLix.Core.Keys;
 using EvriLix.Data.Enums;
 using EvriLix.Data.Models.Vault;
 using EvriLix.Data.Models.Vault.Keys;
-using EvriLix.Data.Models.Vault.Keys.Details;
+using EvriLix.Data;
 using EvriLix.Data.Tray.Contracts.KeyChain;
 using EvriLix.Data.Tray.Contracts.Organizations;
 using EvriLix.Data.Tray.Models;

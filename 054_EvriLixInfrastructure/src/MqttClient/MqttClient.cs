@@ -6,7 +6,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using MQTTnet;
 using MQTTnet.Adapter;
-using MQTTnet.Client;
 using MQTTnet.Exceptions;
 using MQTTnet.Protocol;
 using Newtonsoft.Json;
@@ -22,12 +21,12 @@ namespace EvriLix.Infrastructure.MqttClient
 {
     public partial class MqttClient : Contracts.IMqttClient, IDisposable
     {
-        private readonly MQTTnet.Client.IMqttClient _mqttClient;
+        private readonly MQTTnet.IMqttClient _mqttClient;
         private readonly IMelranexLogger     _logger;
         
         public  event EventHandler<MqttMessageReceivedEventArgs> MqttMessageReceived;
 
-        private readonly MqttFactory     _mqttFactory;
+        private readonly MqttClientFactory _mqttFactory;
         private MqttClientOptions  _mqttClientOptions;
 
         private string[] _subscribeTopics = System.Array.Empty<string>();
@@ -44,7 +43,7 @@ namespace EvriLix.Infrastructure.MqttClient
             _logger   = logger;
             _disposed = false;
 
-            _mqttFactory = new MqttFactory();
+            _mqttFactory = new MqttClientFactory();
             _mqttClient  = _mqttFactory.CreateMqttClient();
 
             SubscribeToClientEvents();
@@ -77,13 +76,12 @@ namespace EvriLix.Infrastructure.MqttClient
                 _connectResponse = null;
                 if (_mqttClient is null) return;
                 
-                await _mqttClient.ConnectAsync(_mqttClientOptions, cancellationToken);
+                // Kept so OnConnectionClosed can tell an authorization failure from other
+                // failures: MQTTnet 5 returns a refused connect's code instead of throwing.
+                _connectResponse = (await _mqttClient.ConnectAsync(_mqttClientOptions, cancellationToken)).ResultCode;
             }
             catch (MqttConnectingFailedException e)
             {
-                // Kept so OnConnectionClosed can tell an authorization failure from other
-                // failures.
-                _connectResponse = e.ResultCode;
                 _logger.Error($"MQTT: fail on connect", e);
             }
             catch (Exception e)
@@ -131,7 +129,7 @@ namespace EvriLix.Infrastructure.MqttClient
                 .WithClientId(appUserId)
                 .WithCredentials(brokerResult.UserName, brokerResult.Password)
                 .WithCleanSession()
-                .WithTls(new MqttClientOptionsBuilderTlsParameters
+                .WithTlsOptions(new MqttClientTlsOptions
                 {
                     CertificateValidationHandler = ValidateCertificates,
                     UseTls                       = true,
@@ -235,11 +233,10 @@ namespace EvriLix.Infrastructure.MqttClient
                 }
 
                 _connectResponse = null;
-                await _mqttClient.ConnectAsync(_mqttClientOptions, cancellationToken);
+                _connectResponse = (await _mqttClient.ConnectAsync(_mqttClientOptions, cancellationToken)).ResultCode;
             }
             catch (MqttConnectingFailedException e)
             {
-                _connectResponse = e.ResultCode;
                 _logger.Error($"MQTT: fail on connect", e);
             }
             catch (Exception e)
@@ -295,6 +292,21 @@ namespace EvriLix.Infrastructure.MqttClient
         ~MqttClient()
         {
             Dispose(false);
+        }
+
+        protected virtual void Dispose(bool disposing)
+        {
+            if (_disposed)
+            {
+                return;
+            }
+
+            if (disposing)
+            {
+                _mqttClient?.Dispose();
+            }
+
+            _disposed = true;
         }
 
         #endregion

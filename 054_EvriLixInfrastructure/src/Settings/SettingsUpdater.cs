@@ -12,6 +12,7 @@ using EvriLix.Core.Functional.Synchronization;
 using EvriLix.Core.Helpers;
 using EvriLix.Core.Keys;
 using EvriLix.Core.Settings;
+using EvriLix.Core.TaskRunner;
 using EvriLix.Core.UserSession;
 using EvriLix.Data;
 using EvriLix.Data.Attributes;
@@ -287,7 +288,7 @@ namespace EvriLix.Infrastructure.Settings
             // create duplicate option items.
             using (await _setingsCreateSemaphore.LockAsync())
             {
-                return await _itemKeyService.CreateItem(storageValues, _currentUser.User.Uuid, ItemType.OptionItem);
+                return await _itemKeyService.CreateItem(storageValues, _currentUser.User.Uuid, ItemType.Option);
             }
         }
 

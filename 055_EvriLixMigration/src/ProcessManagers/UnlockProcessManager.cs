@@ -7,6 +7,7 @@ using EvriLix.Data.Lockers;
 using EvriLix.Data.Tray.Events;
 using EvriLix.Data.Enums;
 using EvriLix.Data.Contracts;
+using EvriLix.FeatureToggle.Interfaces;
 
 namespace EvriLix.Migration.ProcessManagers
 {
@@ -14,20 +15,18 @@ namespace EvriLix.Migration.ProcessManagers
     /// Triggers the migration check once per unlock: the master password arms a flag and the next
     /// locker update consumes it.
     /// </summary>
-    public class UnlockProcessManager : INotificationHandler<MasterPasswordEntered>
+    public class UnlockProcessManager : INotificationHandler<MasterPasswordEntered>, INotificationHandler<LockersUpdated>
     {
         private readonly IMigrationStartService _migrationStartService;
         private readonly IEvriLixFeatureConfig _evriLixFeatureConfig;
 
         private bool _isInitialized;
 
-        public UnlockProcessManager(ITrayLockerManager trayLockerManager, IMigrationStartService migrationStartService,
+        public UnlockProcessManager(IMigrationStartService migrationStartService,
             IEvriLixFeatureConfig evriLixFeatureConfig)
         {
             _migrationStartService = migrationStartService;
             _evriLixFeatureConfig = evriLixFeatureConfig;
-            // Subscribed for the lifetime of this single instance; it is never unsubscribed.
-            trayLockerManager.LockersUpdated += OnLockersUpdated;
         }
 
         public async Task Handle(MasterPasswordEntered notification, CancellationToken cancellationToken)
@@ -42,17 +41,21 @@ namespace EvriLix.Migration.ProcessManagers
             _isInitialized = true;
         }
 
-        private void OnLockersUpdated(object sender, EventArgs e)
+        /// <summary>
+        /// The tray's locker manager publishes LockersUpdated through the mediator on every change.
+        /// </summary>
+        public Task Handle(LockersUpdated notification, CancellationToken cancellationToken)
         {
             if (!_isInitialized)
             {
-                return;
+                return Task.CompletedTask;
             }
 
             _migrationStartService.CheckLockersAndAskUser();
             // Cleared after the check so later locker updates do not prompt again until the next
             // unlock.
             _isInitialized = false;
+            return Task.CompletedTask;
         }
     }
 }

@@ -14,7 +14,7 @@ using EvriLix.Infrastructure;
 using EvriLix.Logging.Enums;
 using EvriLix.Logging.Interfaces;
 using EvriLix.SystemBase.Utils;
-using EvriLix.Data.Models.Auth;
+using EvriLix.Core.Authentication;
 using EvriLix.Data.Enums;
 using EvriLix.Data.Defaults;
 using EvriLix.Data.Languages;
@@ -87,7 +87,15 @@ namespace Authentication.Services
                 ExchangeToken = exchangeToken
             };
 
-            return await _apiClient.GetToken(tokenRequest, cancellationToken);
+            // The API client installs the tokens itself and hands the response back inside its
+            // Result.
+            var tokenResult = await _apiClient.GetToken(tokenRequest, cancellationToken);
+            if (tokenResult is not EvriLix.Core.Functional.Result<Result> { Success: true } tokenResponse)
+            {
+                throw new AuthenticationException(tokenResult.Error);
+            }
+
+            return tokenResponse.Value;
         }
 
         public async Task<EvriLix.Core.Functional.Result<EvriLix.Core.UserSession.User>> Authenticate(AuthenticationTokens authenticationTokens, System.Threading.CancellationToken cancellationToken, bool ignoreUserRetrieve = false)

@@ -7,12 +7,11 @@ namespace EvriLix.Data.Models.Vault
     /// <summary>
     /// An item of the vault that can be shared, such as a locker: its id and type, the user's own
     /// key to it, every key to it (one for each user or group it is shared with), and the key that
-    /// the client decrypts it with, once resolved.
+    /// the client decrypts it with, once resolved. Its encrypted value, secret and signatures are
+    /// those of a VaultItem.
     /// </summary>
-    public class VaultSharableItem
+    public class VaultSharableItem : VaultItem
     {
-        public Guid Id { get; set; }
-        public ItemType Type { get; set; }
         public DateTime? ItemDeletedAt { get; set; }
         public VaultSharableItemKey ItemKey { get; set; }
         public VaultSharableItemKey[] Keys { get; set; } = Array.Empty<VaultSharableItemKey>();

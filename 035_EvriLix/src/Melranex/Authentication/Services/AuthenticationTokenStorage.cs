@@ -1,6 +1,6 @@
 using Melranex.Authentication.Interfaces;
 using EvriLix.Data.Contracts.Auth;
-using EvriLix.Data.Models.Auth;
+using EvriLix.Core.Authentication;
 using EvriLix.SystemBase.Utils;
 using System.Threading.Tasks;
 
@@ -11,7 +11,7 @@ namespace Melranex.Authentication.Services
     /// this storage.
     /// </summary>
     [AppScope(Scope.Singleton, runInElevatedIfUserIsNot: true, appUsing: AppUsing.All)]
-    public class AuthenticationTokenStorage : IAuthenticationTokenStorage
+    public class AuthenticationTokenStorage : EvriLix.Data.Contracts.Auth.IAuthenticationTokenStorage, Melranex.Authentication.Interfaces.IAuthenticationTokenStorage
     {
         private const string AUTH_TOKEN_IDENTIFIER = "EvriLix/Token";
         private const string RENEWAL_TOKEN_IDENTIFIER = "EvriLix/RenewToken";

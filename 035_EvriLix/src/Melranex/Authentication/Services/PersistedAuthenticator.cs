@@ -8,6 +8,7 @@ using EvriLix.Core.Exception;
 using EvriLix.Core.Functional;
 using EvriLix.Core.UserSession;
 using EvriLix.Data.Contracts.Auth;
+using EvriLix.Data.Defaults;
 using EvriLix.Data.Enums;
 using EvriLix.Data.Languages;
 using EvriLix.Logging.Enums;
@@ -27,6 +28,11 @@ namespace Melranex.Authentication.Services
         private readonly ApiUserAuthenticator _apiUserAuthenticator;
         private readonly IAuthenticationTokenStorage _authenticationTokenStorage;
         private readonly IMelranexLogger _logger;
+
+        public event EventHandler<UserEventArgs> Unauthenticated;
+        public event EventHandler<UserEventArgs> Authenticated;
+        public event EventHandler TokensUpdated;
+        public event EventHandler UserVerified;
 
         public PersistedAuthenticator(ApiUserAuthenticator apiUserAuthenticator,
             CurrentUser currentUser,
@@ -82,6 +88,80 @@ namespace Melranex.Authentication.Services
         {
             await _apiUserAuthenticator.Unauthenticate();
             await ClearTokens();
+            UserUnauthenticated();
+        }
+
+        /// <summary>
+        /// Signs in with the tokens kept in the credential store; none stored gives a failure
+        /// with an empty message.
+        /// </summary>
+        public async Task<Result<User>> Authenticate(System.Threading.CancellationToken cancellationToken)
+        {
+            if (!_authenticationTokenStorage.LoadTokens())
+            {
+                return Result.Fail<User>(string.Empty);
+            }
+
+            var result = await _apiUserAuthenticator.Authenticate(_authenticationTokenStorage.GetAuthenticationTokens(), cancellationToken);
+            if (result.Success)
+            {
+                Authenticated?.Invoke(this, new UserEventArgs(result.Value));
+            }
+
+            return result;
+        }
+
+        /// <summary>
+        /// Trades the deep link's exchange token for a token pair, stores it and signs in with it.
+        /// </summary>
+        public async Task<Result<User>> CheckToken(string exchangeToken)
+        {
+            try
+            {
+                var tokens = await _apiUserAuthenticator.RetrieveToken(exchangeToken, System.Threading.CancellationToken.None);
+                _authenticationTokenStorage.SaveTokens(tokens.Token, tokens.RenewToken);
+                return await Authenticate(System.Threading.CancellationToken.None);
+            }
+            catch (Exception e)
+            {
+                _logger.Error("Failed to check the exchange token.", e);
+                return Result.Fail<User>(e.Message);
+            }
+        }
+
+        public void UserUnauthenticated()
+        {
+            Unauthenticated?.Invoke(this, new UserEventArgs(new User { IsAuthenticated = false }));
+        }
+
+        public void OnUserVerified()
+        {
+            UserVerified?.Invoke(this, EventArgs.Empty);
+        }
+
+        /// <summary>
+        /// Hands the stored tokens to the API client without fetching the user.
+        /// </summary>
+        public async Task<Result> UpdateTokensFromStorage()
+        {
+            try
+            {
+                if (!_authenticationTokenStorage.LoadTokens())
+                {
+                    return Result.Fail(string.Empty);
+                }
+
+                using (var cancellationTokenSource = new CancellationTokenSource(Constants.TimeoutTime))
+                {
+                    await _apiUserAuthenticator.Authenticate(_authenticationTokenStorage.GetAuthenticationTokens(), cancellationTokenSource.Token, true);
+                }
+
+                return Result.Ok();
+            }
+            catch (Exception e)
+            {
+                return Result.Fail(e.Message);
+            }
         }
 
         private async Task ClearTokens()
@@ -99,6 +179,7 @@ namespace Melranex.Authentication.Services
         private void UpdateTokens(AuthenticationTokenPair tokenPair)
         {
             _authenticationTokenStorage.SaveTokens(tokenPair.Token, tokenPair.RenewalToken);
+            TokensUpdated?.Invoke(this, EventArgs.Empty);
         }
     }
 }
