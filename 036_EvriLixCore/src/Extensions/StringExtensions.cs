@@ -22,6 +22,8 @@ namespace EvriLix.Core.Extensions
         /// </summary>
         public static byte[] Base64ToBinary(this string value) => Convert.FromBase64String(value);
 
+        public static bool IsNullOrEmpty(this string value) => string.IsNullOrEmpty(value);
+
         public static bool EqualsIgnoringCase(this string value, string other) =>
             string.Equals(value, other, StringComparison.OrdinalIgnoreCase);
 
