@@ -6,10 +6,12 @@ using EvriLix.Core.UserSession;
 using EvriLix.Data.Enums;
 using EvriLix.Data.Models;
 using EvriLix.Data.Models.Organization;
+using EvriLix.Data.Tray.Contracts;
 using EvriLix.Logging.Interfaces;
 using EvriLix.Share.Contracts;
 using EvriLix.Share.Models;
 using EvriLix.Share.Services;
+using EvriLix.Share.Services.Grpc;
 using Xunit;
 
 namespace EvriLix.Tests;
@@ -84,5 +86,35 @@ public class ShareTests
         var (failing, _) = Validator(new User(), Result.Fail<EmailsValidationResponse>("down"));
         Assert.False((await failing.Validate(map)).Success);
         Assert.Empty(map["a@b.com"]);
+    }
+
+    public class KeyValues : DispatchProxy
+    {
+        public bool? Agreed;
+
+        protected override object Invoke(MethodInfo targetMethod, object[] args)
+        {
+            if (targetMethod.Name == nameof(IApiKeyValueStorage.SetShareACopyTermsAndConditionsAgreed))
+            {
+                Agreed = true;
+                return Task.FromResult(Result.Ok());
+            }
+
+            return Task.FromResult(Agreed);
+        }
+    }
+
+    [Fact]
+    public async Task Share_via_link_terms_count_as_not_agreed_until_the_user_agrees()
+    {
+        var storage = DispatchProxy.Create<IApiKeyValueStorage, KeyValues>();
+        var status = new ShareStatusTrayGrpcService(null, null, null, new ShareTermsAndConditionsService(storage));
+
+        var before = await status.GetShareViaLinkTermsAgreementStatus();
+        Assert.True(before.Success);
+        Assert.False(before.Value);
+
+        Assert.True((await status.SetShareViaLinkTermsAgreementStatus()).Success);
+        Assert.True((await status.GetShareViaLinkTermsAgreementStatus()).Value);
     }
 }
