@@ -1,7 +1,12 @@
+using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
+using EvriLix.Core.Contracts;
+using EvriLix.Core.Contracts.Notifications;
 using EvriLix.Core.Functional;
+using EvriLix.Data.Config;
 using EvriLix.Core.UserSession;
 using EvriLix.Data.Enums;
 using EvriLix.Data.Models;
@@ -116,5 +121,42 @@ public class ShareTests
 
         Assert.True((await status.SetShareViaLinkTermsAgreementStatus()).Success);
         Assert.True((await status.GetShareViaLinkTermsAgreementStatus()).Value);
+    }
+
+    public class Calls : DispatchProxy
+    {
+        public List<(string, object[])> Made = new();
+        public object Answer;
+
+        protected override object Invoke(MethodInfo targetMethod, object[] args)
+        {
+            Made.Add((targetMethod.Name, args));
+            return targetMethod.ReturnType == typeof(Task) ? Task.CompletedTask : Answer;
+        }
+    }
+
+    [Fact]
+    public async Task Share_invitations_from_the_vault_replace_the_saved_ones_and_keep_their_seen_state()
+    {
+        ShareNotificationData Invitation(Guid itemId, bool seen = false) =>
+            new() { ItemId = itemId, ShareReceiver = "me@mail.com", Type = NotificationType.Invited, IsSeen = seen };
+        Guid kept = Guid.NewGuid(), stale = Guid.NewGuid(), added = Guid.NewGuid();
+        var savedKept = Invitation(kept, seen: true);
+        var settings = DispatchProxy.Create<IUserSettingsManager, Calls>();
+        ((Calls)(object)settings).Answer = new[] { savedKept, Invitation(stale) };
+        var statuses = DispatchProxy.Create<ILockerShareStatusService, Calls>();
+        var fromVault = new[] { Invitation(kept), Invitation(added) };
+        ((Calls)(object)statuses).Answer = Task.FromResult(fromVault);
+        var propagate = DispatchProxy.Create<INotificationPropagateGrpcService, Calls>();
+
+        await new ShareInvitationsService(propagate, statuses, settings, DispatchProxy.Create<IMelranexLogger, JobsTests.Recorder>()).StoreAndProcessInvitations();
+
+        var made = ((Calls)(object)settings).Made;
+        Assert.True(fromVault[0].IsSeen);
+        Assert.Contains(made, c => c.Item1 == "UpdateShareNotification" && c.Item2[0] == savedKept && c.Item2[1] == fromVault[0]);
+        Assert.Contains(made, c => c.Item1 == "AddShareNotification" && c.Item2[0] == fromVault[1]);
+        var removed = ((Calls)(object)propagate).Made.Select(c => ((Guid)c.Item2[0], (NotificationType)c.Item2[1])).ToArray();
+        Assert.Equal(new[] { (kept, NotificationType.PendingNewUser), (added, NotificationType.PendingNewUser), (stale, NotificationType.Invited) }, removed);
+        Assert.Equal(3, made.Count(c => c.Item1 == "RemoveShareNotifications"));
     }
 }

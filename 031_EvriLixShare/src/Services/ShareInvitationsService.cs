@@ -34,7 +34,7 @@ namespace EvriLix.Share.Services
             try
             {
                 var apiShareInvitations = await _lockerShareStatusService.GetShareInvitations();
-                var savedShareInvitations = _userSettingsManager.GetShareNotifications().Where(n => n.Type == NotificationType.Invitation).ToArray();
+                var savedShareInvitations = _userSettingsManager.GetShareNotifications().Where(n => n.Type == NotificationType.Invited).ToArray();
 
                 // Stale entries go first, then current ones are added or updated; the saved
                 // snapshot is taken before either step.
@@ -72,8 +72,8 @@ namespace EvriLix.Share.Services
 
             // Once an invitation exists for a locker, the earlier signup notice for it is no
             // longer needed and is removed.
-            await Task.WhenAll(apiInvitations.Select(i => DeleteNotifications(i.ItemId, NotificationType.Signup)));
-            await Task.WhenAll(invalidInvitations.Select(i => DeleteNotifications(i.ItemId, NotificationType.Invitation)));
+            await Task.WhenAll(apiInvitations.Select(i => DeleteNotifications(i.ItemId, NotificationType.PendingNewUser)));
+            await Task.WhenAll(invalidInvitations.Select(i => DeleteNotifications(i.ItemId, NotificationType.Invited)));
         }
 
         private async Task DeleteNotifications(Guid itemId, NotificationType type)
