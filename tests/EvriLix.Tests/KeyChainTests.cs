@@ -84,4 +84,16 @@ public class KeyChainTests
         Assert.ThrowsAny<Exception>(() => _lock.ValidateMasterPassword(Secret("wrong password"), _user, _manager.KeyChain));
         Assert.False(_manager.IsKeyChainSecretSet());
     }
+
+    [Fact]
+    public void KeychainService_ValidatesTheMasterPasswordOfAStoredKeyChain()
+    {
+        using var pair = _crypto.GenerateIdentityKeyPair();
+        var keyChain = new UserKeyChain(_user.Uuid, Guid.NewGuid(), pair.PublicKey.Copy(),
+            _crypto.EncryptKeyWithPassword(pair.PrivateKey, Secret("master password"), _user.Salt), null, _user.Salt, "", true, DateTime.UtcNow, "1.2.0");
+        var service = new Melranex.Authentication.Services.KeychainService();
+
+        Assert.True(service.ValidateMasterPassword(Secret("master password"), _user, keyChain).Success);
+        Assert.False(service.ValidateMasterPassword(Secret("wrong password"), _user, keyChain).Success);
+    }
 }

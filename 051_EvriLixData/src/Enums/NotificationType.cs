@@ -13,5 +13,10 @@ public enum NotificationType
 	RemovedGroupAccess,
 	GrantedGroupAccess,
 	GroupUserRemoved,
-	GroupUserAdded
+	GroupUserAdded,
+
+	// Another version's names (054's share accept/reject handlers): a team share's invitation, and a shared
+	// locker that its receiver rejected.
+	TeamShareInvite = Invited,
+	RejectedByAnotherUser = RejectedInvitation
 }

@@ -200,6 +200,9 @@ namespace EvriLix.Core.Analytics.Enums
         LockerSharedCreateFail,
         LockerSharedCreatePass,
         LockerStartFailOpen,
+
+        // Read by 035's KeyChainCreateService (an Iterable event once the master password is set).
+        AccountMasterPasswordSetSuccess,
     }
 
     /// <summary>

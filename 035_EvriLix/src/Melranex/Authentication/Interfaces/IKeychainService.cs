@@ -2,6 +2,7 @@ using Melranex.SecureData;
 using EvriLix.Core.Functional;
 using EvriLix.Data;
 using EvriLix.Data.Contracts;
+using EvriLix.Data.Tray.Models;
 
 namespace Melranex.Authentication.Interfaces
 {

@@ -2,7 +2,6 @@ using Melranex.Authentication.Exceptions;
 using MediatR;
 using Melranex.Authentication.Interfaces;
 using Melranex.Authentication.Interfaces.Api;
-using Melranex.Authentication.Messages;
 using Melranex.Communication.Ipc.Annotations;
 using EvriLix.Analytics.Interfaces.MooseContext.Application.CurrentState;
 using EvriLix.Analytics.Interfaces.MooseContext.User;
@@ -21,7 +20,6 @@ using EvriLix.Data.Contracts.Auth;
 using EvriLix.Data.Defaults;
 using EvriLix.Data.Enums;
 using EvriLix.Data.Languages;
-using EvriLix.Data.Models.Auth;
 using EvriLix.Data.Tray.Contracts.Communication;
 using EvriLix.Data.Tray.Contracts.Grpc;
 using EvriLix.Data.Tray.MediatorMessages;
@@ -31,6 +29,7 @@ using EvriLix.Logging.Interfaces;
 using System;
 using System.Threading;
 using System.Threading.Tasks;
+using IAuthenticationTokenStorage = Melranex.Authentication.Interfaces.IAuthenticationTokenStorage;
 
 namespace Melranex.Authentication.Services
 {
@@ -213,7 +212,7 @@ namespace Melranex.Authentication.Services
         {
             var userPlan = _currentUser.User!.UserPlan;
             _mooseUserContextSetter.SetUserFingerprint();
-            _appCurrentStateContextSetter.SetIsB2BAccountValue(userPlan == UserPlan.BusinessUser);
+            _appCurrentStateContextSetter.SetIsB2BAccountValue(userPlan == UserPlan.Business);
             
             _subscriptionEventsService.SaveUserSubscriptionStatus(userPlan);
         }

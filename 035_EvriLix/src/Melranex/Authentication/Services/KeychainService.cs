@@ -1,10 +1,11 @@
 using System;
 using Melranex.Authentication.Interfaces;
 using Melranex.SecureData;
-using EvriLix.Core.Crypto;
+using EvriLix.Core.Functional.Cryptography;
 using EvriLix.Core.Functional;
 using EvriLix.Data;
 using EvriLix.Data.Contracts;
+using EvriLix.Data.Tray.Models;
 
 namespace Melranex.Authentication.Services
 {

@@ -1,7 +1,6 @@
 using System.Threading;
 using System.Threading.Tasks;
 using EvriLix.Core.Functional;
-using EvriLix.Core.Processes;
 using EvriLix.Data.Tray.Contracts.Chain;
 using EvriLix.SystemBase.Utils;
 
