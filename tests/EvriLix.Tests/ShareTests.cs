@@ -12,6 +12,13 @@ using EvriLix.Data.Enums;
 using EvriLix.Data.Models;
 using EvriLix.Data.Models.Organization;
 using EvriLix.Data.Tray.Contracts;
+using EvriLix.Data.Tray.Events.LockersShare;
+using EvriLix.Data.Tray.Events.NotificationCenter;
+using EvriLix.Data.Models.Vault;
+using EvriLix.Data.Models.Vault.Keys;
+using EvriLix.Share.Handlers;
+using EvriLix.Core.Keys;
+using MediatR;
 using EvriLix.Logging.Interfaces;
 using EvriLix.Share.Contracts;
 using EvriLix.Share.Models;
@@ -158,5 +165,25 @@ public class ShareTests
         var removed = ((Calls)(object)propagate).Made.Select(c => ((Guid)c.Item2[0], (NotificationType)c.Item2[1])).ToArray();
         Assert.Equal(new[] { (kept, NotificationType.PendingNewUser), (added, NotificationType.PendingNewUser), (stale, NotificationType.Invited) }, removed);
         Assert.Equal(3, made.Count(c => c.Item1 == "RemoveShareNotifications"));
+    }
+
+    [Fact]
+    public async Task Joining_a_group_is_announced_and_so_are_the_group_lockers_that_become_accessible()
+    {
+        var group = Guid.NewGuid();
+        var items = DispatchProxy.Create<IItemKeyService, Calls>();
+        var mediator = DispatchProxy.Create<IMediator, Calls>();
+        var handler = new LockerAccessGrantedHandler(items, null, null, mediator, DispatchProxy.Create<IMelranexLogger, JobsTests.Recorder>(), null);
+        NotificationType[] Published() => ((Calls)(object)mediator).Made.Select(c => ((ShareNotificationReceived)c.Item2[0]).ShareNotificationData)
+            .Select(n => { Assert.Equal((group, ShareType.Group), (n.ItemId, n.ShareType)); return n.Type; }).ToArray();
+
+        ((Calls)(object)items).Answer = Task.FromResult(new[] { new VaultSharableItem { ActiveItemKey = new VaultSharableItemKey { FolderId = Guid.NewGuid() } } });
+        await handler.Handle(new IdentityAddedToGroupEventReceived(group, "admin@corp.com", "Team", DateTime.UtcNow), default);
+        Assert.Equal(new[] { NotificationType.GroupUserAdded }, Published());
+
+        ((Calls)(object)mediator).Made.Clear();
+        ((Calls)(object)items).Answer = Task.FromResult(new[] { new VaultSharableItem { ActiveItemKey = new VaultSharableItemKey { FolderId = group } } });
+        await handler.Handle(new IdentityAddedToGroupEventReceived(group, "admin@corp.com", "Team", DateTime.UtcNow), default);
+        Assert.Equal(new[] { NotificationType.GroupUserAdded, NotificationType.GrantedGroupAccess }, Published());
     }
 }

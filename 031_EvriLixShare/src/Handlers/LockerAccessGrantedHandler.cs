@@ -10,7 +10,6 @@ using EvriLix.Data.Enums;
 using EvriLix.Data.Extensions;
 using EvriLix.Data.Lockers;
 using EvriLix.Data.Models.Vault;
-using EvriLix.Data.Models.Vault.ItemGroups;
 using EvriLix.Data.Tray.Events.LockersShare;
 using EvriLix.Data.Tray.Events.NotificationCenter;
 using EvriLix.Logging.Interfaces;
@@ -67,8 +66,8 @@ namespace EvriLix.Share.Handlers
             ShareNotificationData shareNotificationData = new ShareNotificationData
             {
                 ItemId = notification.ItemId,
-                Type = NotificationType.groupShareReceived,
-                ShareType = ShareType.groupShare,
+                Type = NotificationType.GrantedGroupAccess,
+                ShareType = ShareType.Group,
                 UpdatedAt = notification.SentAt,
                 ShareReceiver = notification.GroupTitle,
                 SharerEmail = notification.SharerEmail
@@ -84,8 +83,8 @@ namespace EvriLix.Share.Handlers
             ShareNotificationData shareNotificationData = new ShareNotificationData
             {
                 ItemId = notification.GroupId,
-                Type = NotificationType.groupShareAdded,
-                ShareType = ShareType.groupShare,
+                Type = NotificationType.GroupUserAdded,
+                ShareType = ShareType.Group,
                 UpdatedAt = notification.SentAt,
                 ShareReceiver = notification.GroupName,
                 SharerEmail = notification.SharerEmail
@@ -118,8 +117,8 @@ namespace EvriLix.Share.Handlers
                 ShareNotificationData shareNotificationData = new ShareNotificationData
                 {
                     ItemId = notification.GroupId,
-                    Type = NotificationType.groupLockersShareReceived,
-                    ShareType = ShareType.groupShare,
+                    Type = NotificationType.GrantedGroupAccess,
+                    ShareType = ShareType.Group,
                     UpdatedAt = notification.SentAt,
                     ShareReceiver = notification.GroupName,
                     SharerEmail = notification.SharerEmail
@@ -173,7 +172,7 @@ namespace EvriLix.Share.Handlers
 
                 Locker locker = new Locker(
                     item.Id,
-                    LockerType.cloud,
+                    LockerType.Cloud,
                     lockerPath,
                     DateTime.Now,
                     _currentUser.User.Id,
@@ -186,7 +185,7 @@ namespace EvriLix.Share.Handlers
                 // later steps undone.
                 await _lockerDownloadCloudService.DownloadLocker(locker);
                 await _itemKeyService.UpdateItemFromApi(locker.LockerId);
-                await _notificationsPublisher.DeleteNotifications(locker.LockerId, NotificationType.lockerShareRemoved);
+                await _notificationsPublisher.DeleteNotifications(locker.LockerId, NotificationType.RemovedShare);
             }
             catch (Exception e)
             {
