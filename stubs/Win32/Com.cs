@@ -1,8 +1,9 @@
 // Stand-in for the CsWin32-generated COM surface (Microsoft.Windows.CsWin32, not served) that the first commit's
 // generated files (PROPVARIANT, IBindCtx, IEnumMoniker, the Shell interfaces of PropertiesSystem/Windows.cs) and the
 // shell thumbnail handlers name but do not hold: IShellItem, IEnumShellItems, IExtractImage, the enums they take, the
-// counted arrays of PROPVARIANT and the unmanaged interface structs that it points to. Interfaces that nothing here
-// calls (IRunningObjectTable, IMoniker, IEnumShellItems) are declared with their IID only, as opaque COM types.
+// counted arrays of PROPVARIANT and the unmanaged interface structs that it points to, and the types that the generated
+// BINDPTR_unmanaged, DISPPARAMS_unmanaged and ELEMDESC_unmanaged name (TYPEDESC, PARAMDESC_unmanaged; the rest only
+// pointed to). Interfaces that nothing here calls (IRunningObjectTable, IMoniker) are declared with their IID only.
 using System;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
@@ -43,6 +44,37 @@ namespace Windows.Win32.System.Com
     public unsafe partial struct IDispatch_unmanaged
     {
         public void** lpVtbl;
+    }
+
+    public unsafe partial struct ITypeComp_unmanaged
+    {
+        public void** lpVtbl;
+    }
+
+    /// <summary>Only pointed to (BINDPTR_unmanaged); the native struct's fields are not read or written.</summary>
+    public partial struct FUNCDESC_unmanaged
+    {
+    }
+
+    /// <summary>Only pointed to (BINDPTR_unmanaged); the native struct's fields are not read or written.</summary>
+    public partial struct VARDESC_unmanaged
+    {
+    }
+
+    /// <summary>Held by value in ELEMDESC_unmanaged: a pointer-sized union and the type tag. Nothing reads its fields.</summary>
+    public partial struct TYPEDESC
+    {
+        public _Anonymous_e__Union Anonymous;
+        public global::Windows.Win32.System.Variant.VARENUM vt;
+
+        [StructLayout(LayoutKind.Explicit)]
+        public partial struct _Anonymous_e__Union
+        {
+            [FieldOffset(0)]
+            public unsafe TYPEDESC* lptdesc;
+            [FieldOffset(0)]
+            public uint hreftype;
+        }
     }
 
     public partial struct SAFEARRAYBOUND
@@ -92,10 +124,35 @@ namespace Windows.Win32.System.Com.StructuredStorage
 
 namespace Windows.Win32.System.Variant
 {
+    /// <summary>Only pointed to (DISPPARAMS_unmanaged); the native struct's fields are not read or written.</summary>
+    public partial struct VARIANT_unmanaged
+    {
+    }
+
     public enum VARENUM : ushort
     {
         VT_EMPTY = 0,
         VT_UI4 = 19,
+    }
+}
+
+namespace Windows.Win32.System.Ole
+{
+    /// <summary>Held by value in ELEMDESC_unmanaged's union. Nothing reads its fields.</summary>
+    public unsafe partial struct PARAMDESC_unmanaged
+    {
+        public PARAMDESCEX_unmanaged* pparamdescex;
+        public PARAMFLAGS wParamFlags;
+    }
+
+    /// <summary>Only pointed to; the native struct's fields are not read or written.</summary>
+    public partial struct PARAMDESCEX_unmanaged
+    {
+    }
+
+    [Flags]
+    public enum PARAMFLAGS : ushort
+    {
     }
 }
 
@@ -146,6 +203,7 @@ namespace Windows.Win32.UI.Shell
     [InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
     public interface IEnumShellItems
     {
+        unsafe void Next(uint celt, [MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.Interface, SizeParamIndex = 0)] IShellItem[] rgelt, [Optional] uint* pceltFetched);
     }
 
     /// <summary>The IID and the method order fix the native vtable: do not reorder.</summary>

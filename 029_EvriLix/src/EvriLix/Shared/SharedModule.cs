@@ -69,6 +69,11 @@ public class SharedModule : Module
             .As<IPathHashConverter>()
             .SingleInstance();
 
+        // CoreModule's ExplorerErrorBadgeService writes the shell's error badge through it.
+        builder.RegisterType<SyncErrorBadgeWriter>()
+            .As<ISyncErrorBadgeWriter>()
+            .SingleInstance();
+
         // File operations go through FileOperationLogger, which records them in the activity log.
         builder.RegisterType<FileOperationWrapper>()
             .As<IFileOperationWrapper>()

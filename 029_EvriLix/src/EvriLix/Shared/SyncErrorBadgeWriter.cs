@@ -84,10 +84,10 @@ public sealed class SyncErrorBadgeWriter : ISyncErrorBadgeWriter
     {
         Anonymous = new PROPVARIANT._Anonymous_e__Union
         {
-            Anonymous = new PROPVARIANT._Anonymous_e__Union._Anonymous_e__Struct
+            Anonymous = new PROPVARIANT._Anonymous_e__Union._Anonymous_e__Struct_unmanaged
             {
                 vt = VARENUM.VT_UI4,
-                Anonymous = new PROPVARIANT._Anonymous_e__Union._Anonymous_e__Struct._Anonymous_e__Union
+                Anonymous = new PROPVARIANT._Anonymous_e__Union._Anonymous_e__Struct_unmanaged._Anonymous_e__Union_unmanaged
                 {
                     ulVal = value
                 }
