@@ -2,7 +2,6 @@ using System;
 using EvriLix.Analytics.Enums;
 using EvriLix.Analytics.Interfaces;
 using EvriLix.Api.Interface;
-using EvriLix.Core.Functional.Extensions;
 
 namespace EvriLix.Analytics.LibMoose
 {

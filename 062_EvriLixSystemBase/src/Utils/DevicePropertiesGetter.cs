@@ -1,5 +1,8 @@
 using System;
 using System.Runtime.InteropServices;
+using DeviceId;
+using DeviceId.Windows;
+using Microsoft.Win32;
 
 namespace EvriLix.SystemBase.Utils
 {
@@ -10,12 +13,13 @@ namespace EvriLix.SystemBase.Utils
     {
         private const int SM_CXSCREEN = 0;
         private const int SM_CYSCREEN = 1;
+        private const string BIOS_KEY = @"HKEY_LOCAL_MACHINE\HARDWARE\DESCRIPTION\System\BIOS";
 
         [DllImport("user32.dll")]
         private static extern int GetSystemMetrics(int nIndex);
 
         /// <summary>
-        /// The primary screen's size in pixels as "width x height" (e.g. "1920x1080"); empty where there is no Windows desktop.
+        /// The primary screen's size in pixels as width x height, e.g. "1920x1080"; empty where there is no Windows desktop.
         /// </summary>
         public static string MainScreenResolution()
         {
@@ -25,6 +29,33 @@ namespace EvriLix.SystemBase.Utils
             }
 
             return $"{GetSystemMetrics(SM_CXSCREEN)}x{GetSystemMetrics(SM_CYSCREEN)}";
+        }
+
+        /// <summary>
+        /// The maker of the computer as its firmware names it; empty where there is none.
+        /// </summary>
+        public static string Manufacturer() => BiosValue("SystemManufacturer");
+
+        public static string Model() => BiosValue("SystemProductName");
+
+        /// <summary>
+        /// Stays the same on one machine: its network card's MAC address and, on Windows, its motherboard serial.
+        /// </summary>
+        public static string DeviceFingerPrint()
+        {
+            return new DeviceIdBuilder()
+                .AddMacAddress()
+                .OnWindows(windows => windows.AddMotherboardSerialNumber())
+                .ToString();
+        }
+
+        public static string TimeZone() => TimeZoneInfo.Local.Id;
+
+        public static string OS() => RuntimeInformation.OSDescription;
+
+        private static string BiosValue(string name)
+        {
+            return OperatingSystem.IsWindows() ? Registry.GetValue(BIOS_KEY, name, null) as string ?? string.Empty : string.Empty;
         }
     }
 }

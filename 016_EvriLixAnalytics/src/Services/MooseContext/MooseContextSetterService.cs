@@ -1,10 +1,7 @@
-using ILogger = EvriLix.Logging.ILogger;
-
 namespace EvriLix.Analytics.Services.MooseContext
 {
 	using System;
 	using EvriLix.Analytics.Enums;
-	using EvriLix.Core.Shared;
 
 	/// <summary>
 	/// Base class for writing context fields into the native analytics library. Failures go to the

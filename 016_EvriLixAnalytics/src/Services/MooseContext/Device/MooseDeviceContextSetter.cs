@@ -29,7 +29,7 @@ namespace EvriLix.Analytics.Services.MooseContext.Device
             SetModelValue(DevicePropertiesGetter.Model());
             SetResolutionValue(DevicePropertiesGetter.MainScreenResolution());
             // The device type is always the desktop value, whatever the properties getter reports.
-            SetTypeValue(DalnerioDeviceType.DalnerioDeviceType_DEVICE_TYPE_DESKTOP);
+            SetTypeValue(DalnerioDeviceType.DalnerioDeviceTypeDesktop);
             SetTimeZoneValue(DevicePropertiesGetter.TimeZone());
             SetOsValue(DevicePropertiesGetter.OS());
         }

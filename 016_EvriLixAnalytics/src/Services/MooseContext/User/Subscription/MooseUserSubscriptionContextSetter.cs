@@ -4,9 +4,7 @@ using EvriLix.Analytics.Services.MooseContext;
 
 namespace EvriLix.Analytics.Services.MooseContext.User.Subscription
 {
-	using EvriLix.Core.Shared;
 	using EvriLix.Core.Topics.Subscription;
-	using ILogger = EvriLix.Logging.ILogger;
 
 	/// <summary>
 	/// Each private method sets or clears one subscription field of the analytics context. Setters

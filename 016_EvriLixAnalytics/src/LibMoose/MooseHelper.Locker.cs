@@ -1,0 +1,25 @@
+using EvriLix.Data.Enums;
+using EvriLix.Data.Lockers;
+
+namespace EvriLix.Analytics.LibMoose
+{
+    /// <summary>
+    /// The locker fields that the Moose events send, in this version's Dalnerio enums (MooseHelper.cs is
+    /// another version's, out of the build).
+    /// </summary>
+    public static class MooseHelper
+    {
+        public static bool IsOwner(this Locker locker)
+        {
+            return locker.Permission == AclEnum.Owner;
+        }
+
+        /// <summary>
+        /// A cloud locker syncs in full; a local one does not sync.
+        /// </summary>
+        public static DalnerioSyncType GetLockerSyncType(this LockerType type)
+        {
+            return type == LockerType.Cloud ? DalnerioSyncType.DalnerioSyncTypeFull : DalnerioSyncType.DalnerioSyncTypeNone;
+        }
+    }
+}
