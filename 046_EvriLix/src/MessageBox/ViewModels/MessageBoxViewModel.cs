@@ -191,7 +191,7 @@ namespace EvriLix.MessageBox.ViewModels
             MessageBoxImage     image,
             MessageBoxResult    defaultResult)
         {
-            var dispatcher = Application.Current.Dispatcher;
+            var dispatcher = System.Windows.Application.Current.Dispatcher;
 
             if (!dispatcher.CheckAccess())
             {
@@ -224,7 +224,7 @@ namespace EvriLix.MessageBox.ViewModels
             dynamic settings            = new System.Dynamic.ExpandoObject();
             settings.WindowStartupLocation = WindowStartupLocation.CenterOwner;
             // The dialog is owned by and centred on the main window.
-            settings.Owner                 = Application.Current.MainWindow;
+            settings.Owner                 = System.Windows.Application.Current.MainWindow;
 
             // Completes only after the dialog closes, so Result then holds the value stored by
             // Close.
@@ -285,7 +285,7 @@ namespace EvriLix.MessageBox.ViewModels
             toast.PlacementTarget      = element;
 
             dynamic settings           = new System.Dynamic.ExpandoObject();
-            settings.Owner             = Application.Current.MainWindow;
+            settings.Owner             = System.Windows.Application.Current.MainWindow;
 
             await _windowManager.ShowPopupAsync(toast, null, settings);
             

@@ -5,16 +5,11 @@ using System.Windows;
 using Caliburn.Micro;
 using Microsoft.Xaml.Behaviors;
 using EvriLix.Application.Interfaces;
-using EvriLix.Application.Services;
-using EvriLix.CommandModels;
 using EvriLix.Data;
 using EvriLix.Data.Client.Contracts.Windows;
 using EvriLix.Data.Enums;
-using EvriLix.UIControls.Styles.Common.Animations;
-using EvriLix.UIControls.Styles.Helpers;
 using EvriLix.SystemBase;
-using EvriLix.UIControls.Dummies;
-using EvriLix.UIControls.Styles.Typography.Controls;
+using Timer = System.Timers.Timer;
 
 namespace EvriLix.Toast.ViewModels {
   public class ToastViewModel : Screen, IToast {
