@@ -1,9 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using EvriLix.Cloud.Helpers;
 using EvriLix.Cloud.RalveRia.Utils;
 using EvriLix.Cloud.Service;
 using EvriLix.Core.UserSession;
+using EvriLix.Data.Enums;
+using EvriLix.Data.Lockers;
 using EvriLix.Data.Models.Cloud;
 using EvriLix.Data.Tray.Events.Cloud;
 using MediatR;
@@ -63,5 +66,21 @@ public class CloudTests
 
         var unknown = Newtonsoft.Json.JsonConvert.DeserializeObject<EvriLix.Cloud.NLSync.DataContracts.NLCloudResponse>("{\"type\":\"later\"}");
         Assert.Equal(EvriLix.Cloud.Enums.NLCloudResponseType.Unknown, unknown.Type);
+    }
+
+    [Fact]
+    public void The_tray_shows_the_most_urgent_state_of_the_cloud_lockers()
+    {
+        Locker Cloud(LockerStatus status) => new Locker(Guid.NewGuid(), LockerType.Cloud, @"C:\L", DateTime.Now, 1, 3, default(AclEnum)) { SyncStatus = status };
+        LockerStatus Aggregated(params Locker[] lockers) => AggregatedStatusHelper.GetAggregatedSyncStatus(lockers).Status;
+        var local = new Locker(Guid.NewGuid(), LockerType.Local, @"C:\M", DateTime.Now, 1, 3, default(AclEnum)) { SyncStatus = LockerStatus.Offline };
+
+        Assert.Equal(LockerStatus.Offline, Aggregated(Cloud(LockerStatus.Syncing), Cloud(LockerStatus.Offline)));
+        // A sync error shows only while nothing syncs; it is the tray icon's Warning.
+        Assert.Equal(LockerStatus.Warning, Aggregated(Cloud(LockerStatus.Error), Cloud(LockerStatus.Synced)));
+        Assert.Equal(LockerStatus.Syncing, Aggregated(Cloud(LockerStatus.Error), Cloud(LockerStatus.Syncing)));
+        // Local lockers don't count: no cloud lockers is up to date.
+        Assert.Equal(LockerStatus.Synced, Aggregated(local, null));
+        Assert.Equal(LockerStatus.NoStatus, Aggregated(Cloud(LockerStatus.Synced), Cloud(LockerStatus.Pending)));
     }
 }

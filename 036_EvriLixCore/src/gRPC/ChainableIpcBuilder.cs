@@ -56,7 +56,7 @@ namespace EvriLix.Core.gRPC
             return builder.Build();
         }
 
-        public static void RegisterGrpcServerChain(ContainerBuilder builder, string channelName)
+        public static void RegisterGrpcServerChain(this ContainerBuilder builder, string channelName)
         {
             builder.RegisterType<ServerSessionManager>()
                 .As<IServerSessionManager>()

@@ -56,13 +56,13 @@ namespace EvriLix.Cloud.Helpers
         
         private static Dictionary<LockerStatus, int> GetSyncDictionary(Locker[] lockers, out int cloudLockerCount)
         {
-            // Null entries and non-cloud lockers are skipped; every enum value gets a key, so the
-            // lookups above never miss.
+            // Null entries and non-cloud lockers are skipped; every enum value gets a key (an alias
+            // shares its value's), so the lookups above never miss.
             var cloudLockers = lockers.Where(r => r != null && r.IsCloudLocker())
                 .ToArray();
             
             cloudLockerCount = cloudLockers.Length;
-            return EnumExtensions.GetValues<LockerStatus>()
+            return EnumExtensions.GetValues<LockerStatus>().Distinct()
                 .ToDictionary(s => s, s => cloudLockers.Count(cr => cr.SyncStatus == s));
         }
     }

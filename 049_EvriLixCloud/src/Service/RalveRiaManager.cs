@@ -3,7 +3,6 @@ using MediatR;
 using EvriLix.Cloud.Queue.Commands.Abstract;
 using EvriLix.Cloud.Queue.Enums;
 using EvriLix.Cloud.Queue.Interfaces;
-using EvriLix.Cloud.Queue.Models;
 using EvriLix.Core.Migration;
 using EvriLix.Data.Contracts;
 using EvriLix.Data.Lockers;
@@ -20,18 +19,13 @@ using EvriLix.Cloud.Enums;
 using EvriLix.Cloud.EventArguments;
 using EvriLix.Cloud.RalveRia.Contracts;
 using EvriLix.Cloud.RalveRia.Handlers.Abstract;
-using EvriLix.Cloud.Queue.Exceptions;
-using EvriLix.Cloud.Utils.Exceptions;
 using EvriLix.Core.Communication.Models;
 using EvriLix.Core.Contracts;
 using EvriLix.Core.Enums;
-using EvriLix.Core.Events;
 using EvriLix.Core.Extensions;
 using EvriLix.Core.Functional;
 using EvriLix.Data.Enums;
-using EvriLix.Data.Errors;
 using EvriLix.Data.Languages;
-using EvriLix.Data.Models.Account;
 using EvriLix.Data.Models.Cloud;
 using EvriLix.Logging.Enums;
 
@@ -144,7 +138,7 @@ namespace EvriLix.Cloud.Service
                             notification.Callback(syncResult);
                         }
                     },
-                    notification.WithOffload ? EventEnum.OffloadAndSync : EventEnum.Sync
+                    notification.WithOffload ? EventEnum.SyncWithOffload : EventEnum.Sync
                 );
             }
             catch (Exception exception)
@@ -303,9 +297,7 @@ namespace EvriLix.Cloud.Service
 
                     if (!result.Success)
                     {
-                        // The error dialog task is discarded so the queue item does not wait on
-                        // the UI.
-                        _ = _messageGrpcService.ShowErrorMessage(Strings.LockerRenamedFailed);
+                        _messageGrpcService.ShowErrorMessage(Strings.LockerRenamedFailed);
                     }
                 },
                 EventEnum.Rename
@@ -337,7 +329,7 @@ namespace EvriLix.Cloud.Service
 
                     if (!result.Success)
                     {
-                        _ = _messageGrpcService.ShowErrorMessage(Strings.DeleteLockerFailedTryAgain);
+                        _messageGrpcService.ShowErrorMessage(Strings.DeleteLockerFailedTryAgain);
                     }
                     else
                     {
@@ -390,8 +382,8 @@ namespace EvriLix.Cloud.Service
             try
             {
                 // Unlike the other handlers, this does not check that the vault exists before
-                // setting the Fixing status and queueing.
-                _trayLockerManager.UpdateLockerSyncStatus(notification.LockerId, LockerStatus.Fixing);
+                // setting the FixingChecksum status and queueing.
+                _trayLockerManager.UpdateLockerSyncStatus(notification.LockerId, LockerStatus.FixingChecksum);
 
                 await _cloudQueueService.AddAction(
                     ItemPriority.Low,

@@ -22,5 +22,19 @@ public enum LockerStatus
 	/// <summary>Error under the name the tray's delete service reads.</summary>
 	Error_Unknown = Error,
 	/// <summary>Set by the tray while it deletes a locker.</summary>
-	Deleting
+	Deleting,
+	/// <summary>The tray's: the locker's folder is gone.</summary>
+	Missing,
+	Checking,
+	NotSynced,
+	Scheduled,
+	LastSynced,
+	ReadOnly,
+	/// <summary>The tray's aggregated status when the lockers' states are mixed.</summary>
+	NoStatus,
+	/// <summary>Error under the name the tray's aggregated status reads.</summary>
+	SyncError = Error,
+	/// <summary>The tray icon's names for Offline and for a sync error.</summary>
+	NotConnectedToInternet = Offline,
+	Warning = SyncError
 }

@@ -32,7 +32,7 @@ using EvriLix.Infrastructure.NotificationCenter;
 using EvriLix.Infrastructure.NotificationCenter.Contracts;
 using EvriLix.Infrastructure.NotificationCenter.History;
 using EvriLix.Infrastructure.Settings;
-using EvriLix.Logging.ModuleInfra;
+using EvriLix.Logging;
 using EvriLix.Logging.Services;
 using EvriLix.Migration;
 using EvriLix.Organization;

@@ -1,13 +1,15 @@
 using EvriLix.Data.Contracts;
 using EvriLix.Data.Enums;
+using EvriLix.SystemBase;
 
 namespace EvriLix.Data.Models.Cloud
 {
     /// <summary>
     /// The few facts about a cloud file that travel between the processes: which file it is, where
-    /// it is (and, for a move, where it goes), how it synced and its error, if any.
+    /// it is (and, for a move, where it goes), how it synced and its error, if any. It is an ICloudFile
+    /// for the tray's converter, which reads no more than these.
     /// </summary>
-    public class SimplifiedNLCloudFile
+    public class SimplifiedNLCloudFile : ICloudFile
     {
         public string Id { get; set; }
         public string Name { get; set; }
@@ -18,6 +20,9 @@ namespace EvriLix.Data.Models.Cloud
         public FileStatus Status { get; set; }
         public SyncStatus StatusCode { get; set; }
         public CloudFileError Error { get; set; }
+        public int AverageSpeed { get; set; }
+        public string IconBase64 { get; set; }
+        public string Extension => IO.GetExtension(Name);
 
         /// <summary>
         /// The sync error's code; a file without an error has the default one.
