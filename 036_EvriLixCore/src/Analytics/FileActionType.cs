@@ -9,6 +9,8 @@ namespace EvriLix.Core.Analytics
         AddingFileDragDrop,
         AddingFileAddButton,
         ConvertingToLocker,
+        // The name that the tray's locker conversion hands on.
+        Convert = ConvertingToLocker,
         DeletingFile
     }
 

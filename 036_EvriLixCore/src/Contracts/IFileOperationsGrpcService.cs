@@ -11,14 +11,14 @@ namespace EvriLix.Core.Contracts
     {
         Task<FileOperationResult> CopyFiles(FileOperationItemModel[] items, string destination);
         Task<FileOperationResult> MoveFiles(FileOperationItemModel[] items, string destination);
-        Task<FileOperationResult> DeleteFiles(FileOperationItemModel[] items, bool isCloudLocker);
+        Task<FileOperationResult> DeleteFiles(FileOperationItemModel[] items);
         /// <summary>
         /// When deleteImportedFiles is true the sources are removed after import.
         /// </summary>
-        Task<FileOperationResult> ImportFiles(FileOperationItemModel[] items, string destination, bool deleteImportedFiles, FileActionType actionType, bool isCloudLocker);
+        Task<FileOperationResult> ImportFiles(FileOperationItemModel[] items, string destination, bool deleteImportedFiles, FileActionType actionType);
         /// <summary>
         /// When deleteSourceFiles is true the source items are removed after export.
         /// </summary>
-        Task<FileOperationResult> ExportFiles(FileOperationItemModel[] items, string destination, bool deleteSourceFiles, bool isCloudLocker, AnalyticsCustomDim customDimension);
+        Task<FileOperationResult> ExportFiles(FileOperationItemModel[] items, string destination, bool deleteSourceFiles, AnalyticsCustomDim customDimension);
     }
 }

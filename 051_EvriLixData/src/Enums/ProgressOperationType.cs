@@ -8,5 +8,7 @@ public enum ProgressOperationType
 	Copy,
 	Move,
 	Delete,
-	ConvertToLocker
+	ConvertToLocker,
+	/// <summary>The tray's locker conversion reports its progress under this name.</summary>
+	Encrypting = ConvertToLocker
 }

@@ -9,6 +9,8 @@ namespace EvriLix.Data.Enums
 		Cancel,
 
 		// The name that 046's progress dialogs answer with; the operations read it as Cancel.
-		Aborted = Cancel
+		Aborted = Cancel,
+		// The name that the tray's locker conversion reads.
+		Cancelled = Cancel
 	}
 }

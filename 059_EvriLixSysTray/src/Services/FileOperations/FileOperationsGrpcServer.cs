@@ -14,6 +14,7 @@ using EvriLix.FileSystem.Shared.Operations;
 using EvriLix.FileSystem.Shared.Services.FileOperation;
 using EvriLix.FileSystem.Shared.Structure;
 using EvriLix.SystemBase;
+using File = EvriLix.FileSystem.Shared.Structure.File;
 
 namespace EvriLix.SysTray.Services.FileOperations {
     /// <summary>

@@ -122,7 +122,7 @@ namespace EvriLix.SysTray.Services.LockerCreation
                     await _fileOperationService.ImportFiles(
                         new [] { (FileStructureItem)sourceFolder },
                         creationResult.DecryptedPath,
-                        removeSourceItems: false,
+                        deleteSourceFiles: false,
                         actionType: FileActionType.Convert);
 
                 // An import failure with an exception is rethrown so its message reaches
