@@ -1,14 +1,12 @@
 using System;
 using EvriLix.Data.Update.Interfaces;
 using EvriLix.Logging.Interfaces;
-using EvriLix.SysTray.Interface;
 using System.Threading.Tasks;
 using EvriLix.Core.Contracts;
 using Melranex.Communication.Ipc.Annotations;
 using System.ServiceModel;
 using EvriLix.Logging.Enums;
 using EvriLix.Core.Configuration.Interface;
-using EvriLix.Core.Configuration;
 using EvriLix.SysTray.Services.Update.ForceUpdate;
 
 namespace EvriLix.SysTray.Services.Update.ForceUpdate
