@@ -12,7 +12,6 @@ using EvriLix.Core.Analytics;
 using EvriLix.Core.Analytics.Moose;
 using EvriLix.Core.Comparators;
 using EvriLix.Core.Contracts;
-using EvriLix.Core.Contracts.Analytics;
 using EvriLix.Core.Contracts.Cloud;
 using EvriLix.Core.Contracts.FileSystem;
 using EvriLix.Core.Enums;
@@ -22,6 +21,7 @@ using EvriLix.Core.gRPC;
 using EvriLix.Core.Helpers;
 using EvriLix.Core.Models;
 using EvriLix.Core.Settings;
+using EvriLix.Core.TaskRunner;
 using EvriLix.Core.UserSession;
 using EvriLix.Data.Contracts;
 using EvriLix.Data.Contracts.Auth;
@@ -46,7 +46,6 @@ using EvriLix.SysTray.Services.Background.Tasks;
 using EvriLix.SysTray.Services.Communication;
 using EvriLix.SysTray.Services.MainApp.Contracts;
 using UIComponents.Windows.Models;
-using UINotifications;
 
 namespace EvriLix.SysTray
 {

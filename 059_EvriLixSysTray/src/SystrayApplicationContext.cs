@@ -12,11 +12,9 @@ using EvriLix.Data.Contracts;
 using EvriLix.Data.Enums;
 using EvriLix.Data.Helpers;
 using EvriLix.Data.Languages;
-using EvriLix.Log;
 using EvriLix.Logging;
 using EvriLix.Infrastructure.CrashReporting.Interfaces;
 using EvriLix.Shared.Contracts;
-using EvriLix.SysTray.Base;
 using EvriLix.SysTray.Enums;
 using EvriLix.SysTray.IoC;
 using EvriLix.SysTray.Properties;
@@ -26,6 +24,11 @@ using UIComponents.Windows;
 
 namespace EvriLix.SysTray
 {
+    // Inside the namespace, so that they win over the namespaces EvriLix.Application/.MessageBox/.Resources.
+    using Application = System.Windows.Forms.Application;
+    using MessageBox = System.Windows.Forms.MessageBox;
+    using Resources = EvriLix.SysTray.Properties.Resources;
+
     public class SystrayApplicationContext : ApplicationContext
     {
         private const int TOAST_TIMEOUT = 3000;
@@ -58,7 +61,7 @@ namespace EvriLix.SysTray
             {
                 messageService.ShowMessage += (_, args) =>
                 {
-                    ShowMessage(args.text, args.title, args.type);
+                    ShowMessage(args.MessageStr, args.TitleStr, args.MessageEnum);
                 };
             }
             _appLifecycleEventsService = AutofacInitializer.GetInstance<IAppLifecycleEventsService>();

@@ -4,6 +4,7 @@ namespace EvriLix.SysTray
 {
     using System;
     using System.Collections.Generic;
+    using System.Globalization;
     using System.IO;
     using System.Linq;
     using System.Net;

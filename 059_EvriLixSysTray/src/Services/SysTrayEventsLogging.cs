@@ -12,6 +12,8 @@ using EvriLix.SysTray.Enums;
 
 namespace EvriLix.SysTray.Services
 {
+    using Application = System.Windows.Forms.Application;
+
     public static class SysTrayEventsLogging
     {
         /// <summary>

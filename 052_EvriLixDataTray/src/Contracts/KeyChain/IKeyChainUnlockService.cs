@@ -12,8 +12,9 @@ namespace EvriLix.Data.Tray.Contracts.KeyChain;
 public interface IKeyChainUnlockService
 {
     /// <summary>
-    /// isMainApp tells the service whether the caller is the main application.
+    /// isMainApp tells the service whether the caller is the main application; the tray's own
+    /// unlock (its menu) leaves it false.
     /// </summary>
-    Task<Result> UnlockKeyChainAsync(SecureValue password, bool isMainApp);
+    Task<Result> UnlockKeyChainAsync(SecureValue password, bool isMainApp = false);
     Task<Result> UnlockKeyChainWithSecretAsync(SecureValue userSecret);
 }
