@@ -56,6 +56,8 @@ using EvriLix.SysTray.Utils;
 
 using AlphaFS_Path = Alphaleonis.Win32.Filesystem.Path;
 using IContainer = Autofac.IContainer;
+// The copy that the tray's organization services (021) take; the app's own copy is in EvriLix.Organization.
+using IOrganizationRequestService = EvriLix.Core.Contracts.IOrganizationRequestService;
 
 namespace EvriLix.SysTray.IoC
 {
