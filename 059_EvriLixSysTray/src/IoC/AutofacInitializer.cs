@@ -32,7 +32,7 @@ using EvriLix.Infrastructure.NotificationCenter;
 using EvriLix.Infrastructure.NotificationCenter.Contracts;
 using EvriLix.Infrastructure.NotificationCenter.History;
 using EvriLix.Infrastructure.Settings;
-using EvriLix.Logging.ModuleInfra;
+using EvriLix.Logging;
 using EvriLix.Logging.Services;
 using EvriLix.Migration;
 using EvriLix.Organization;
@@ -56,6 +56,8 @@ using EvriLix.SysTray.Utils;
 
 using AlphaFS_Path = Alphaleonis.Win32.Filesystem.Path;
 using IContainer = Autofac.IContainer;
+// The copy that the tray's organization services (021) take; the app's own copy is in EvriLix.Organization.
+using IOrganizationRequestService = EvriLix.Core.Contracts.IOrganizationRequestService;
 
 namespace EvriLix.SysTray.IoC
 {
