@@ -11,6 +11,9 @@ namespace EvriLix.Data.Client.Enums
         ItemDoesNotExist,
         ItemIsInUse,
         NoUsage,
-        Failure
+        Failure,
+
+        // The name that 046's file explorer reads.
+        Fail = Failure
     }
 }

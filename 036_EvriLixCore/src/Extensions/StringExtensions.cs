@@ -8,6 +8,8 @@ namespace EvriLix.Core.Extensions
 {
     public static class StringExtensions
     {
+        private const string MiddleEllipsis = "...";
+
         private static readonly char[] InvalidFileNameChars = Path.GetInvalidFileNameChars()
             .Union(new[] { '<', '>', ':', '"', '/', '\\', '|', '?', '*' })
             .ToArray();
@@ -22,6 +24,24 @@ namespace EvriLix.Core.Extensions
 
         public static bool EqualsIgnoringCaseInvariantCulture(this string value, string other) =>
             string.Equals(value, other, StringComparison.InvariantCultureIgnoreCase);
+
+        public static bool StartsWithInvariantCultureIgnoreCase(this string value, string prefix) =>
+            value.StartsWith(prefix, StringComparison.InvariantCultureIgnoreCase);
+
+        /// <summary>
+        /// A name longer than its kept start and end and the ellipsis between them.
+        /// </summary>
+        public static bool RequiresTruncatingMiddle(this string value, int startLength, int endLength) =>
+            value != null && value.Length > startLength + endLength + MiddleEllipsis.Length;
+
+        /// <summary>
+        /// Keeps the first startLength and last endLength characters with an ellipsis between;
+        /// a name short enough is returned as it is.
+        /// </summary>
+        public static string TruncateMiddleIfNeeded(this string value, int startLength, int endLength) =>
+            value.RequiresTruncatingMiddle(startLength, endLength)
+                ? value.Substring(0, startLength) + MiddleEllipsis + value.Substring(value.Length - endLength)
+                : value;
 
         public static bool StartsWithNoCase(this string value, string prefix) =>
             value.StartsWith(prefix, StringComparison.OrdinalIgnoreCase);

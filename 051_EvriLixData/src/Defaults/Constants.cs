@@ -578,10 +578,14 @@ namespace EvriLix.Data.Defaults
         /// This is the same set as OperationsDenied plus Mixed. Use it where an item whose children
         /// are in mixed states must also be blocked.
         /// </summary>
-        public static readonly FileStatusEnum[] OperationsDeniedIncludeMixed = { FileStatusEnum.Mixed, FileStatusEnum.Offloaded, FileStatusEnum.Downloading, FileStatusEnum.Uploading };
-        public static readonly FileStatusEnum[] OperationsDenied = { FileStatusEnum.Offloaded, FileStatusEnum.Downloading, FileStatusEnum.Uploading };
-        public static readonly FileStatusEnum[] InProgressStatus = { FileStatusEnum.Downloading, FileStatusEnum.Uploading };
-        public static readonly FileStatusEnum[] ShownFileStatusInInfoPanel = { FileStatusEnum.Mixed, FileStatusEnum.Synced, FileStatusEnum.Success, FileStatusEnum.Offloaded };
+        public static readonly FileStatus[] OperationsDeniedIncludeMixed = { FileStatus.Mixed, FileStatus.Offloaded, FileStatus.Downloading, FileStatus.Uploading };
+        public static readonly FileStatus[] OperationsDenied = { FileStatus.Offloaded, FileStatus.Downloading, FileStatus.Uploading };
+        public static readonly FileStatus[] InProgressStatus = { FileStatus.Downloading, FileStatus.Uploading };
+        public static readonly FileStatus[] ShownFileStatusInInfoPanel = { FileStatus.Mixed, FileStatus.Synced, FileStatus.Success, FileStatus.Offloaded };
+        /// <summary>
+        /// A file can be shared by link once it is in the cloud: synced, uploaded, or offloaded to it.
+        /// </summary>
+        public static readonly FileStatus[] ShareFileViaLinkAllowedStatus = { FileStatus.Synced, FileStatus.Success, FileStatus.Offloaded };
         public static readonly LockerStatusEnum[] ShownLockerStatusInInfoPanel = { LockerStatusEnum.Mixed, LockerStatusEnum.Synced, LockerStatusEnum.Offloaded };
         /// <summary>
         /// Each entry is a regular expression matched against a single path component. The

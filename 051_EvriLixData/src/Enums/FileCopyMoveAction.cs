@@ -8,6 +8,9 @@ namespace EvriLix.Data.Enums
     public enum FileCopyMoveAction
     {
         [Description("copy")] Copy,
-        [Description("move")] Move
+        [Description("move")] Move,
+
+        // The clipboard's name for a move, which 046's file explorer reads.
+        Cut = Move
     }
 }

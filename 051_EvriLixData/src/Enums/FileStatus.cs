@@ -70,6 +70,7 @@ namespace EvriLix.Data.Enums
         Onloading,
         MovedToCloud,
         DownloadedOffloaded,
-        NotSynced
+        NotSynced,
+        IndexingComplete
     }
 }

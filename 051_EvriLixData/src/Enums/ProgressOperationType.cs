@@ -8,5 +8,8 @@ public enum ProgressOperationType
 	Copy,
 	Move,
 	Delete,
-	ConvertToLocker
+	ConvertToLocker,
+
+	// The name that 046's file explorer reads for a delete.
+	Remove = Delete
 }

@@ -104,7 +104,7 @@ namespace EvriLix.Data.Client.Contracts.Windows
         /// <summary>
         /// Both the locker id and the file id are needed to identify the shared file.
         /// </summary>
-        Task ShowShareFileViaLinkDialog(System.Guid lockerId, System.Guid fileId, ShareFileViaLinkData shareViaLinkData);
+        Task ShowShareFileViaLinkDialog(System.Guid lockerId, System.Guid fileId, ShareFileViaLinkData shareViaLinkData = null);
 
         Task ShowReadonlyWarning();
 

@@ -7,11 +7,13 @@ namespace EvriLix.FileExplorer.Messages
     {
         public bool IsSidebarVisible { get; }
         public bool IsSidebarActionsDisabled { get; }
+        public bool UseAnimation { get; }
 
-        public SideBarToggleMessage(bool isSidebarVisible, bool isSidebarActionsDisabled)
+        public SideBarToggleMessage(bool isSidebarVisible, bool isSidebarActionsDisabled = false, bool useAnimation = true)
         {
             IsSidebarVisible = isSidebarVisible;
             IsSidebarActionsDisabled = isSidebarActionsDisabled;
+            UseAnimation = useAnimation;
         }
     }
 }

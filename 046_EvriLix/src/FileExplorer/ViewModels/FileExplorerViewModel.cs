@@ -53,6 +53,9 @@ using EvriLix.Logging.Interfaces;
 using EvriLix.OnboardingUI.Messages;
 using EvriLix.Services;
 using IFeatureToggleService = EvriLix.Core.Contracts.IFeatureToggleService;
+using FileImportBatchFinishedMessage = EvriLix.Data.Client.Messages.FileImportBatchFinishedMessage;
+using ContainerReadyForInitializationMessage = EvriLix.Data.Client.Messages.ContainerReadyForInitializationMessage;
+using AllDeselectedMessage = EvriLix.Sidebar.Messages.ViewChanges.AllDeselectedMessage;
 using EvriLix.Services.ClipboardMonitoringService;
 using EvriLix.Services.DragDropService;
 using EvriLix.Services.GlobalMessengerService;
@@ -316,7 +319,7 @@ namespace EvriLix.FileExplorer.ViewModels
         {
             // Publishing at ApplicationIdle defers the message until layout and rendering are
             // done, so listeners see a laid-out card.
-            Application.Current.Dispatcher.BeginInvoke(new Action<ContentControl, string>((c, n) =>
+            System.Windows.Application.Current.Dispatcher.BeginInvoke(new Action<ContentControl, string>((c, n) =>
             {
                 _eventAggregator.PublishOnCurrentThreadAsync(new FilesShownMessage(FrameworkElementWrapper.Wrap(c), n));
             }), DispatcherPriority.ApplicationIdle, card, name);
@@ -659,7 +662,7 @@ namespace EvriLix.FileExplorer.ViewModels
 
         public async Task Decrypt(bool original)
         {
-            await _fileImporterService.Decrypt(SelectedItems.Select(item => item.Item).ToList(), original, AnalyticsCustomDim.Dim5DecryptionTarget);
+            await _fileImporterService.Decrypt(SelectedItems.Select(item => item.Item).ToList(), original, AnalyticsCustomDim.FileMenuSource);
         }
 
         public async Task MakeLocal()
@@ -1515,7 +1518,7 @@ namespace EvriLix.FileExplorer.ViewModels
 
         private void InitializeViewMode()
         {
-            var dispatcher = Application.Current?.Dispatcher;
+            var dispatcher = System.Windows.Application.Current?.Dispatcher;
             // ViewMode raises property-change notifications, so it is set on the UI thread. When
             // called from another thread, the call is marshalled with Invoke. With no application
             // dispatcher, nothing is set.

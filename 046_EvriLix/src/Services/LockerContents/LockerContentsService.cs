@@ -9,7 +9,7 @@ using EvriLix.Core.Exception;
 using EvriLix.Core.Extensions;
 using EvriLix.Core.FilesIndex;
 using EvriLix.Core.Functional;
-using EvriLix.Core.Functional.Synchronization;
+using EvriLix.Shared.Core.Extensions.Synchronization;
 using EvriLix.Data;
 using EvriLix.Data.Client.Messages;
 using EvriLix.Data.Enums;

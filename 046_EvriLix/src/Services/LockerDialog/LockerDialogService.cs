@@ -229,7 +229,7 @@ namespace EvriLix.Services.LockerDialog
                 .ShowDialog();
         }
 
-        public Task ShowShareFileViaLinkDialog(Guid lockerId, Guid fileId, ShareFileViaLinkData shareViaLinkData)
+        public Task ShowShareFileViaLinkDialog(Guid lockerId, Guid fileId, ShareFileViaLinkData shareViaLinkData = null)
         {
             var lockerFileId = new LockerFileIdentifier()
             {

@@ -14,6 +14,7 @@ using EvriLix.SystemBase.Utils;
 using System;
 using System.Windows.Media;
 using SysIO = EvriLix.SystemBase.IO;
+using File = EvriLix.FileSystem.Shared.Structure.File;
 
 namespace EvriLix.Services.LockerContents.Factory
 {

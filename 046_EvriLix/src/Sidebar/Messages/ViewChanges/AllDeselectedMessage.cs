@@ -6,10 +6,12 @@ namespace EvriLix.Sidebar.Messages.ViewChanges
     public class AllDeselectedMessage
     {
         public bool ClosePopup { get; set; }
+        public bool UpdateStatus { get; set; }
 
-        public AllDeselectedMessage(bool closePopup)
+        public AllDeselectedMessage(bool closePopup = true, bool updateStatus = true)
         {
             ClosePopup = closePopup;
+            UpdateStatus = updateStatus;
         }
     }
 }
