@@ -1,9 +1,10 @@
 namespace EvriLix.FileSystem.Shared.Structure;
 
 /// <summary>
-/// AlreadyExists and DoesNotExist are the only failure kinds.
+/// AlreadyExists and DoesNotExist are what the rename service reports; VolumeRemoved is the
+/// case the explorer's rename handler logs for a locker's volume that went away.
 /// </summary>
 public enum FileStructureFailureType
 {
-    AlreadyExists, DoesNotExist
+    AlreadyExists, DoesNotExist, VolumeRemoved
 }

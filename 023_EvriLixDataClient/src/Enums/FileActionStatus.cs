@@ -11,9 +11,6 @@ namespace EvriLix.Data.Client.Enums
         ItemDoesNotExist,
         ItemIsInUse,
         NoUsage,
-        Failure,
-
-        // The name that 046's file explorer reads.
-        Fail = Failure
+        Failure
     }
 }

@@ -8,6 +8,14 @@ namespace EvriLix.Data.Client.Enums
         LocalLockerItem,
         CloudLockerItem,
         InaccessibleLockerItem,
-        OutdatedLockerItem
+        OutdatedLockerItem,
+        // A locker the migration shows in the list (056).
+        Migration,
+
+        // The names the side bar's item factory and view models read.
+        Local = LocalLockerItem,
+        Cloud = CloudLockerItem,
+        Inaccessible = InaccessibleLockerItem,
+        Outdated = OutdatedLockerItem
     }
 }

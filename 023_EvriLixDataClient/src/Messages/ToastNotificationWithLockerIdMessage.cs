@@ -18,7 +18,7 @@ namespace EvriLix.Data.Client.Messages
 
         public bool WithCloseButton { get; }
 
-        public ToastNotificationWithLockerIdMessage(string text, ToastNotificationResult type, bool isCloseTimeoutEnabled, Guid lockerId, bool withCloseButton)
+        public ToastNotificationWithLockerIdMessage(string text, ToastNotificationResult type, bool isCloseTimeoutEnabled, Guid lockerId, bool withCloseButton = true)
         {
             this.Text = text;
             this.Type = type;

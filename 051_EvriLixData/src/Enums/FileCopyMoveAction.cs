@@ -8,9 +8,6 @@ namespace EvriLix.Data.Enums
     public enum FileCopyMoveAction
     {
         [Description("copy")] Copy,
-        [Description("move")] Move,
-
-        // The clipboard's name for a move, which 046's file explorer reads.
-        Cut = Move
+        [Description("move")] Move
     }
 }

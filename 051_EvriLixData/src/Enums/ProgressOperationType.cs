@@ -8,8 +8,5 @@ public enum ProgressOperationType
 	Copy,
 	Move,
 	Delete,
-	ConvertToLocker,
-
-	// The name that 046's file explorer reads for a delete.
-	Remove = Delete
+	ConvertToLocker
 }

@@ -157,7 +157,7 @@ namespace EvriLix.FileExplorer.CommandHandlers
         {
             switch (result.Type)
             {
-                case FileStructureFailureType.FileOrFolderAlreadyExists:
+                case FileStructureFailureType.AlreadyExists:
                     _logger.Error($"Failed to rename, file already exists: {explorerItem.Item.Path}");
                     _messageDialogService.ShowErrorMessage(result.Error);
                     break;

@@ -493,7 +493,7 @@ namespace EvriLix.FileExplorer.ViewModels
             ClearSelectedItems();
 
             // A failed open reloads the current folder, because the item may no longer exist.
-            if (result == FileActionStatus.Fail)
+            if (result == FileActionStatus.Failure)
             {
                 await UpdateItems((FileStructureItem)_navigator.CurrentFolder);
             }
@@ -509,7 +509,7 @@ namespace EvriLix.FileExplorer.ViewModels
             // Items are opened one by one, and every failure reloads the folder.
             foreach (var item in vms)
             {
-                if (await _explorerItemOpeningCommandHandler.OpenFile(item) == FileActionStatus.Fail)
+                if (await _explorerItemOpeningCommandHandler.OpenFile(item) == FileActionStatus.Failure)
                 {
                     await UpdateItems((FileStructureItem)_navigator.CurrentFolder);
                 }
@@ -1095,7 +1095,7 @@ namespace EvriLix.FileExplorer.ViewModels
 
         public Task HandleAsync(FilesOperationDiscoveryCompletedMessage message, CancellationToken cancellationToken)
         {
-            if (message.ProgressOperationType == ProgressOperationType.Remove)
+            if (message.ProgressOperationType == ProgressOperationType.Delete)
             {
                 SelectedItems.Clear();
             }
@@ -1166,7 +1166,7 @@ namespace EvriLix.FileExplorer.ViewModels
         // Fading moved or pasted items, which is still in clipboard
         private void UpdateItemOpacityFromClipboard()
         {
-            var fileStructureItems = _fileClipboardService.GetAllFiles(FileCopyMoveAction.Cut);
+            var fileStructureItems = _fileClipboardService.GetAllFiles(FileCopyMoveAction.Move);
 
             var clipboardFilePaths = fileStructureItems.Select(i => i.Path).ToArray();
 

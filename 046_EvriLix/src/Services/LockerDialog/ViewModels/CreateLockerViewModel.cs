@@ -24,6 +24,8 @@ using EvriLix.Services.LockerDialog.ViewModels;
 
 namespace EvriLix.Services.LockerDialog.ViewModels
 {
+    using IFeatureToggleService = EvriLix.Core.Contracts.IFeatureToggleService;
+
     /// <summary>
     /// Dialog that creates a new locker either on the device or in the cloud; LockerSource tells
     /// analytics where the request came from.
@@ -183,7 +185,7 @@ namespace EvriLix.Services.LockerDialog.ViewModels
 
                 // Opens the My Lockers section so the new locker is visible once the dialog
                 // closes.
-                await _eventAggregator.PublishOnUIThreadAsync(new ToggleLockersSectionMessage(LockersSectionType.MyLockers, true));
+                await _eventAggregator.PublishOnUIThreadAsync(new ToggleLockersSectionMessage(LockersSectionType.MainSection, true));
 
                 await Close(DialogResult.None);
             }
@@ -217,7 +219,7 @@ namespace EvriLix.Services.LockerDialog.ViewModels
             switch (CloudOrLocalOption)
             {
                 case CloudOrLocalEnum.Cloud: return LockerType.Cloud;
-                case CloudOrLocalEnum.Local: return LockerType.Device;
+                case CloudOrLocalEnum.Local: return LockerType.Local;
                 default:
                     throw new ArgumentOutOfRangeException();
             }
@@ -249,7 +251,7 @@ namespace EvriLix.Services.LockerDialog.ViewModels
 
             // Pings the API rather than only checking the local adapter, so creation stops when
             // the service is unreachable.
-            if (!await _connectivityClient.IsInternetConnectionAvailable(doApiPingToCheck: true))
+            if (!await _connectivityClient.IsInternetConnectionAvailable(forceCheck: true))
             {
                 return Strings.NoInternetConnection;
             }
