@@ -39,7 +39,7 @@ public class ConvertToLockerDialogViewModel : ModalDialogScreen
         _lockerPath = convertToLockerData.LockerPath;
         _sourcePath = convertToLockerData.SourcePath;
 
-        Icon = Resources.convert_to_locker.ToImageSource();
+        Icon = Properties.Resources.convert_to_locker.ToImageSource();
     }
 
     public ImageSource Icon { get; }

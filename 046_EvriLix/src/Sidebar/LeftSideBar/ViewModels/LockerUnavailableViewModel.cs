@@ -10,7 +10,6 @@ using System.IO;
 using EvriLix.Core.Contracts;
 using Autofac;
 using System.Linq;
-using EvriLix.Core.Utils;
 using EvriLix.Core.Settings;
 using EvriLix.Data.Languages;
 
