@@ -8,6 +8,15 @@ namespace EvriLix.Core.Extensions
 {
     public static class StringExtensions
     {
+        private const string MiddleEllipsis = "...";
+
+        private static readonly string[] ReservedFileNames =
+        {
+            "CON", "PRN", "AUX", "NUL",
+            "COM1", "COM2", "COM3", "COM4", "COM5", "COM6", "COM7", "COM8", "COM9",
+            "LPT1", "LPT2", "LPT3", "LPT4", "LPT5", "LPT6", "LPT7", "LPT8", "LPT9"
+        };
+
         private static readonly char[] InvalidFileNameChars = Path.GetInvalidFileNameChars()
             .Union(new[] { '<', '>', ':', '"', '/', '\\', '|', '?', '*' })
             .ToArray();
@@ -29,6 +38,24 @@ namespace EvriLix.Core.Extensions
 
         public static bool EqualsIgnoringCaseInvariantCulture(this string value, string other) =>
             string.Equals(value, other, StringComparison.InvariantCultureIgnoreCase);
+
+        public static bool StartsWithInvariantCultureIgnoreCase(this string value, string prefix) =>
+            value.StartsWith(prefix, StringComparison.InvariantCultureIgnoreCase);
+
+        /// <summary>
+        /// A name longer than its kept start and end and the ellipsis between them.
+        /// </summary>
+        public static bool RequiresTruncatingMiddle(this string value, int startLength, int endLength) =>
+            value != null && value.Length > startLength + endLength + MiddleEllipsis.Length;
+
+        /// <summary>
+        /// Keeps the first startLength and last endLength characters with an ellipsis between;
+        /// a name short enough is returned as it is.
+        /// </summary>
+        public static string TruncateMiddleIfNeeded(this string value, int startLength, int endLength) =>
+            value.RequiresTruncatingMiddle(startLength, endLength)
+                ? value.Substring(0, startLength) + MiddleEllipsis + value.Substring(value.Length - endLength)
+                : value;
 
         public static bool StartsWithNoCase(this string value, string prefix) =>
             value.StartsWith(prefix, StringComparison.OrdinalIgnoreCase);
@@ -54,6 +81,16 @@ namespace EvriLix.Core.Extensions
         /// True when the name holds no character that Windows forbids in a file name.
         /// </summary>
         public static bool IsValidFileNameSymbols(this string name) => name.IndexOfAny(InvalidFileNameChars) < 0;
+
+        /// <summary>
+        /// False for the device names Windows keeps for itself (CON, PRN, AUX, NUL, COM1-9, LPT1-9),
+        /// with or without an extension, in any case.
+        /// </summary>
+        public static bool IsFileNameNotReserved(this string name)
+        {
+            var baseName = name.Split('.')[0].TrimEnd();
+            return !ReservedFileNames.Contains(baseName, StringComparer.OrdinalIgnoreCase);
+        }
 
         /// <summary>
         /// Each character that Windows forbids in a file name becomes '_'.
