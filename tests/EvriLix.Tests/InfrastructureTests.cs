@@ -213,4 +213,29 @@ public class InfrastructureTests
         Assert.Equal(item, Assert.IsType<ItemUpdateEventReceived>(calls[1].Item2[0]).UpdatedItemId);
         Assert.Equal(2, calls.Count);
     }
+
+    /// <summary>The first read of a stored value loads the vault's option item, applies it to the user's settings, saves them and tells the app.</summary>
+    [Fact]
+    public async Task SettingsUpdater_FirstRead_AppliesTheVaultValuesToTheUserSettings()
+    {
+        var settings = new EvriLix.Data.UserSettings(7) { AutoLockTimeoutMinutes = 5 };
+        var calls = new List<object>();
+        var currentUser = new CurrentUser(SysTrayTests.Recorder.For<EvriLix.Core.Contracts.IUserSettingsManager>(new List<object>()));
+        currentUser.SetUser(new User { Id = 7, Uuid = Guid.NewGuid() });
+        var stored = new[] { new StorageValue { Key = "share_stats", Value = "true" }, new StorageValue { Key = "auto_lock_timeout_minutes", Value = "15" } };
+        var updater = new EvriLix.Infrastructure.Settings.SettingsUpdater(currentUser,
+            SysTrayTests.Recorder.For<EvriLix.Core.Keys.IItemKeyService>(calls, new() { ["GetOptionItem"] = Task.FromResult(EvriLix.Core.Functional.Result.Ok(stored)) }),
+            SysTrayTests.Recorder.For<EvriLix.Core.Keys.IKeyMigrationStatusService>(calls, new() { ["get_IsMigrating"] = false }),
+            SysTrayTests.Recorder.For<EvriLix.Core.Contracts.IUserSettingsManager>(calls, new() { ["GetUserSettings"] = settings }),
+            new EvriLix.Infrastructure.Settings.StorageValueManager(SysTrayTests.Recorder.For<IMelranexLogger>(new List<object>())),
+            SysTrayTests.Recorder.For<EvriLix.Data.Tray.Contracts.KeyChain.IKeyChainManager>(calls),
+            SysTrayTests.Recorder.For<IMelranexLogger>(calls));
+
+        var value = await updater.GetStorageValue("share_stats");
+
+        Assert.Equal("true", value.Value.Value);
+        Assert.True(settings.ShareStats);
+        Assert.Equal(15, settings.AutoLockTimeoutMinutes);
+        Assert.Equal(new object[] { "add_OptionItemUpdated", "Save", "UserSettingsRetrieved" }, calls);
+    }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
+using EvriLix.Data;
 using EvriLix.Data.Config;
 using EvriLix.Data.Enums;
 using EvriLix.Data.Lockers;
@@ -22,6 +23,8 @@ namespace EvriLix.Core.Contracts
         bool AreSettingsLoaded();
 
         Task Save();
+
+        UserSettings GetUserSettings();
 
         void UserSettingsRetrieved(int userId);
 
