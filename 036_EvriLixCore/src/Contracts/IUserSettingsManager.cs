@@ -26,6 +26,8 @@ namespace EvriLix.Core.Contracts
 
         UserSettings GetUserSettings();
 
+        void SetUserSettings(UserSettings userSettings);
+
         void UserSettingsRetrieved(int userId);
 
         Task<bool> IsMultiFactorAuthenticationEnabled();

@@ -1,0 +1,17 @@
+using System.Threading.Tasks;
+using EvriLix.Core.Settings;
+using EvriLix.Data;
+
+namespace EvriLix.Core.Contracts
+{
+    /// <summary>
+    /// The tray's user settings as the app reaches them over IPC: the tray loads and keeps the
+    /// settings, the app asks for them.
+    /// </summary>
+    public interface IUserSettingsTraySyncService : IUserSettingsSyncService
+    {
+        Task<UserSettings> LoadUserSettings(int userId);
+        UserSettings GetUserSettings();
+        Task<bool> IsMultiFactorAuthenticationEnabled();
+    }
+}
