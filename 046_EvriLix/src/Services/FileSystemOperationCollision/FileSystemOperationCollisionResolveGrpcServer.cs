@@ -5,6 +5,7 @@ using EvriLix.Data.Models;
 using EvriLix.Data.Models.CollisionResolver;
 using EvriLix.FileSystem.Shared.Operations;
 using EvriLix.FileSystem.Shared.Structure;
+using File = EvriLix.FileSystem.Shared.Structure.File;
 
 // ReSharper disable once CheckNamespace
 namespace EvriLix.Services.FileSystemOperationCollision

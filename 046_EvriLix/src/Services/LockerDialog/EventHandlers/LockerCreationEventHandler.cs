@@ -27,7 +27,7 @@ namespace EvriLix.Services.LockerDialog.EventHandlers
         private readonly CurrentUser _currentUser;
         private readonly ILockerManager _lockerManager;
         private readonly IFileSystemHelper _fileSystemHelper;
-        private const LockerSource LOCKER_SOURCE = LockerSource.DragAndDrop;
+        private const LockerSource LOCKER_SOURCE = LockerSource.ConvertToLocker;
 
         public LockerCreationEventHandler(IEventAggregator eventAggregator,
             ILockerInitializer lockerInitializer,
@@ -51,17 +51,17 @@ namespace EvriLix.Services.LockerDialog.EventHandlers
             var lockerPath = message.LockerPath;
             var sourcePath = message.SourcePath;
 
-            // Destinations other than InCloud and OnDevice are ignored without any report.
+            // Destinations other than Cloud and Local are ignored without any report.
             switch (message.LockerDestination)
             {
-                case LockerDestinationEnum.InCloud:
+                case LockerDestinationEnum.Cloud:
                     // A cloud locker is placed in a new hidden folder, so the given path keeps
                     // only its file name.
                     lockerPath = CreateCloudLockerDirectory(message.LockerPath);
                     await ConvertLocker(lockerPath, sourcePath, ConvertToLockerType.Cloud);
                     break;
-                case LockerDestinationEnum.OnDevice:
-                    await ConvertLocker(lockerPath, sourcePath, ConvertToLockerType.Device);
+                case LockerDestinationEnum.Local:
+                    await ConvertLocker(lockerPath, sourcePath, ConvertToLockerType.Local);
                     break;
             }
         }
@@ -73,7 +73,7 @@ namespace EvriLix.Services.LockerDialog.EventHandlers
             // drops with the same name never collide.
             var directory = PathCombine(PathConstants.DefaultCloudLockerPath, _currentUser.User.Id.ToString(), lockerId.ToString());
             _fileSystemHelper.CreateHiddenDirectory(directory);
-            return System.IO.Path.Combine(directory, lockerPath.GetFileName());
+            return System.IO.Path.Combine(directory, GetFileName(lockerPath));
         }
 
         private async Task ConvertLocker(string lockerPath, string sourcePath, ConvertToLockerType type)

@@ -117,7 +117,7 @@ namespace EvriLix.Services.LockerDialog.ViewModels
                 }
                 
                 // Keeps the locker's existing file name inside the target folder.
-                var destinationPath = lockerPath + "\\" + _lockerToConvert.GetNameFromPath();
+                var destinationPath = lockerPath + "\\" + _lockerToConvert.ContainerName();
                 // Not awaited here, so only failures raised synchronously reach the catch block
                 // below.
                 _cloudApp.ConvertLocker(_lockerToConvert, destinationPath);
@@ -152,7 +152,7 @@ namespace EvriLix.Services.LockerDialog.ViewModels
         {
             // Validates the locker's current name against the target path, using the locker's
             // current type.
-            var lockerNameValidationResult = LockerNameValidator.ValidateNewLockerName(_lockerToConvert.GetNameFromPath(), lockerPath, lockerType);
+            var lockerNameValidationResult = LockerNameValidator.ValidateNewLockerName(_lockerToConvert.ContainerName(), lockerPath, lockerType);
             if (!lockerNameValidationResult.Success)
             {
                 return lockerNameValidationResult.Error;
