@@ -448,7 +448,7 @@ namespace EvriLix.SysTray
             if (locker != null && !IO.DirectoryExists(locker.Path))
             {
                 locker.SyncStatus = LockerStatus.Missing;
-                _trayLockerManager.UpdateLockerSyncStatus(locker);
+                _trayLockerManager.UpdateLockerSyncStatus(locker, locker.SyncStatus);
                 UpdateMainMenu();
 
                 _errorMessageService.ShowErrorMessage(Strings.SelectedLockerNotFound);

@@ -310,7 +310,7 @@ namespace EvriLix.SysTray
         private void EnableCrashReporting()
         {
             _bugsnagCrashReporter = AutofacInitializer.GetInstance<IBugsnagCrashReporter>();
-            _bugsnagCrashReporter.Enable();
+            _bugsnagCrashReporter.Register();
             TaskScheduler.UnobservedTaskException += OnUnobservedTaskException;
             _bugsnagErrorLogger = AutofacInitializer.GetInstance<IBugsnagErrorLogger>();
         }

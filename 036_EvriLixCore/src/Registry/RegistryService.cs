@@ -26,6 +26,9 @@ namespace EvriLix.Core.Registry
         private const string SHELL_OPEN_COMMAND_PATH = @"\shell\open\command";
         private const string PROGRAM_ID_KEY = "ProgId";
 
+        private const string REGISTRY_PATH_TO_PERSONALIZE = @"Software\Microsoft\Windows\CurrentVersion\Themes\Personalize";
+        private const string SYSTEM_USES_LIGHT_THEME_KEY = "SystemUsesLightTheme";
+
         /// <summary>
         /// Cached after the first registry read; the setter overrides it without touching the
         /// registry.
@@ -153,6 +156,18 @@ namespace EvriLix.Core.Registry
         /// Opened writable; returns null when the Run key is absent, which every caller treats as
         /// "do nothing" or "disabled". The key is never disposed.
         /// </summary>
+        /// <summary>
+        /// True when the taskbar (where the tray icon shows) uses the light theme; false when the
+        /// value is missing, as on Windows versions whose taskbar is always dark.
+        /// </summary>
+        public static bool IsLightTheme()
+        {
+            using (RegistryKey personalizeKey = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(REGISTRY_PATH_TO_PERSONALIZE, false))
+            {
+                return personalizeKey?.GetValue(SYSTEM_USES_LIGHT_THEME_KEY) is int value && value != 0;
+            }
+        }
+
         private static RegistryKey GetAutoRunRegistryKey() => Microsoft.Win32.Registry.CurrentUser.OpenSubKey(REGISTRY_PATH_TO_AUTO_RUN, true);
 
         public static bool CheckExtensionVisibility()
