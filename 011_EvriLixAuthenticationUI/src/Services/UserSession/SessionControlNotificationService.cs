@@ -6,7 +6,7 @@ using EvriLix.Core.Helpers.ProcessStartService;
 using EvriLix.Data.Client.Contracts;
 using EvriLix.Data.Client.Contracts.Windows;
 using EvriLix.Data.Client.Messages;
-using EvriLix.Data.Client.Messages.Feedback;
+using EvriLix.FeedbackUI.Messages;
 using EvriLix.Data.Contracts.Cleanup;
 using EvriLix.Data.Languages;
 using EvriLix.FileSystem.Shared.Interfaces;
