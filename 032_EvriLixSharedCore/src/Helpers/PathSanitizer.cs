@@ -104,9 +104,18 @@ public static partial class PathSanitizer
             builder.Append(character < ' ' || ForbiddenCharacters.Contains(character) ? Replacement : character);
 
         var baseName = builder.ToString().Split('.')[0].TrimEnd(' ');
-        if (DeviceNames.Any(device => device.Equals(baseName, StringComparison.OrdinalIgnoreCase)))
+        if (IsDeviceName(baseName))
             builder.Insert(baseName.Length, Replacement);
 
         return builder.ToString();
+    }
+
+    /// <summary>
+    /// Whether the name, with or without an extension, in any case, is a device name that Windows keeps for itself.
+    /// </summary>
+    public static bool IsDeviceName(string name)
+    {
+        var baseName = name.Split('.')[0].TrimEnd(' ');
+        return DeviceNames.Any(device => device.Equals(baseName, StringComparison.OrdinalIgnoreCase));
     }
 }

@@ -10,13 +10,6 @@ namespace EvriLix.Core.Extensions
     {
         private const string MiddleEllipsis = "...";
 
-        private static readonly string[] ReservedFileNames =
-        {
-            "CON", "PRN", "AUX", "NUL",
-            "COM1", "COM2", "COM3", "COM4", "COM5", "COM6", "COM7", "COM8", "COM9",
-            "LPT1", "LPT2", "LPT3", "LPT4", "LPT5", "LPT6", "LPT7", "LPT8", "LPT9"
-        };
-
         private static readonly char[] InvalidFileNameChars = Path.GetInvalidFileNameChars()
             .Union(new[] { '<', '>', ':', '"', '/', '\\', '|', '?', '*' })
             .ToArray();
@@ -83,14 +76,10 @@ namespace EvriLix.Core.Extensions
         public static bool IsValidFileNameSymbols(this string name) => name.IndexOfAny(InvalidFileNameChars) < 0;
 
         /// <summary>
-        /// False for the device names Windows keeps for itself (CON, PRN, AUX, NUL, COM1-9, LPT1-9),
+        /// False for the device names Windows keeps for itself (CON, PRN, AUX, NUL, COM0-9, LPT0-9),
         /// with or without an extension, in any case.
         /// </summary>
-        public static bool IsFileNameNotReserved(this string name)
-        {
-            var baseName = name.Split('.')[0].TrimEnd();
-            return !ReservedFileNames.Contains(baseName, StringComparer.OrdinalIgnoreCase);
-        }
+        public static bool IsFileNameNotReserved(this string name) => !EvriLix.Shared.Core.Helpers.PathSanitizer.IsDeviceName(name);
 
         /// <summary>
         /// Each character that Windows forbids in a file name becomes '_'.
