@@ -2,15 +2,26 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
 using EvriLix.Core.Contracts;
 using EvriLix.Core.Extensions;
+using EvriLix.Core.Functional;
 using EvriLix.Core.Functional.Cryptography;
+using EvriLix.Core.Keys;
 using EvriLix.Core.UserSession;
 using EvriLix.Data;
+using EvriLix.Data.Contracts.Auth;
+using EvriLix.Data.Tray.Contracts.Chain;
+using EvriLix.Data.Tray.Contracts.Grpc;
+using EvriLix.Data.Tray.Contracts.KeyChain;
 using EvriLix.Data.Tray.Events;
+using EvriLix.Data.Tray.MediatorMessages;
 using EvriLix.Data.Tray.Models;
 using EvriLix.Logging.Interfaces;
 using MediatR;
+using Melranex.Authentication.Services.AuthChainHandlers;
+using Melranex.Authentication.Services.AuthCoR;
 using Melranex.Authentication.Services.Cryptography;
 using Melranex.Authentication.Services.KeyChain;
 using Melranex.SecureData;
@@ -95,5 +106,55 @@ public class KeyChainTests
 
         Assert.True(service.ValidateMasterPassword(Secret("master password"), _user, keyChain).Success);
         Assert.False(service.ValidateMasterPassword(Secret("wrong password"), _user, keyChain).Success);
+    }
+
+    /// <summary>Runs each request to the main app at once, as the tray does while the main app runs.</summary>
+    private sealed class MainApp : IGrpcRequestTrayWrapper
+    {
+        public void RunInBackground(Func<Task> task, CancellationToken token = default) => task();
+        public void RunInBackground<T1>(Func<T1, Task> task, T1 param1, CancellationToken token = default) => task(param1);
+    }
+
+    [Fact]
+    public async Task SignInChain_StopsAtALockedKeyChainForTheMasterPassword_ShowsARequestedResetOnce_AndPassesOnceUnlocked()
+    {
+        CreateAndLock("master password", "ABCDEFGHIJKLMNOPQRSTUVWXY");
+        var screens = new List<object>();
+        var activator = SysTrayTests.Recorder.For<IAuthScreenActivatorGrpcService>(screens);
+        var reset = new ResetMasterPasswordChainHandler(_manager, activator, new MainApp());
+        var chain = new AuthChain(new IChainHandler[]
+        {
+            new KeyChainUnlockerChainHandler(_manager, activator, new MainApp()), reset,
+            new KeyChainAccessorChainHandler(_manager, SysTrayTests.Recorder.For<IKeyChainRetrieveService>(screens))
+        });
+
+        Assert.False(chain.Execute());
+        await reset.Handle(new ResetMasterPasswordRequestedMessage(), CancellationToken.None);
+        Assert.False(chain.Execute());
+        Assert.False(chain.Execute());
+        Assert.Equal(new object[] { "ActivateEnterMasterPasswordScreen", "ActivateResetMasterPasswordScreen", "ActivateEnterMasterPasswordScreen" }, screens);
+
+        Assert.True(_lock.SetPasswordAndValidate(Secret("master password")));
+        Assert.True(chain.Execute());
+    }
+
+    [Fact]
+    public async Task RetrieveKeyChain_WithoutOneStartsCreation_AndSetsAStoredOneBeforeAskingForTheMasterPassword()
+    {
+        var screens = new List<object>();
+        var answers = new Dictionary<string, object> { ["GetActiveKeyChainId"] = Guid.Empty, ["Load"] = Task.FromResult(Result.Ok<UserKeyChain>(null)) };
+        var service = new KeyChainRetrieveService(SysTrayTests.Recorder.For<IUserKeyService>(screens, answers), null,
+            SysTrayTests.Recorder.For<IUserSettingsManager>(screens, answers), _lock, _manager, null,
+            SysTrayTests.Recorder.For<IAuthScreenActivatorGrpcService>(screens), new MainApp(), SysTrayTests.Recorder.For<IMelranexLogger>(new List<object>()), null);
+
+        await service.RetrieveKeyChainOrStartCreation();
+        Assert.False(_manager.IsKeyChainSet());
+
+        var stored = new UserKeyChain();
+        answers["Load"] = Task.FromResult(Result.Ok(stored));
+        await service.RetrieveKeyChainOrStartCreation();
+
+        Assert.Same(stored, _manager.KeyChain);
+        Assert.Equal(new object[] { "ActivateCreateMasterPasswordScreen", "ActivateEnterMasterPasswordScreen" }, screens);
     }
 }

@@ -7,12 +7,24 @@ using Authentication.Services;
 using EvriLix.Api;
 using EvriLix.Api.Contracts;
 using EvriLix.Api.HttpHandlers;
+using EvriLix.Analytics.Interfaces.MooseContext.Application.CurrentState;
+using EvriLix.Analytics.Interfaces.MooseContext.User;
 using EvriLix.Core.Helpers.ProcessStartService;
+using EvriLix.Core.Login;
+using EvriLix.Core.Topics.Auth;
+using EvriLix.Core.Topics.Subscription;
+using EvriLix.Core.UserSession;
+using EvriLix.Core.UserSession.Interface;
+using EvriLix.Data.Contracts.Auth;
+using EvriLix.Data.Tray.Contracts.Communication;
+using EvriLix.Data.Tray.Contracts.Grpc;
 using EvriLix.Infrastructure;
 using EvriLix.Logging.Interfaces;
 using Melranex.Authentication.Exceptions;
 using Melranex.Authentication.Interfaces;
+using Melranex.Authentication.Interfaces.Api;
 using Melranex.Authentication.Services;
+using MediatR;
 using Xunit;
 using Recorder = EvriLix.Tests.SyncEngineDecisionTests.Recorder;
 
@@ -89,5 +101,22 @@ public class TrayAuthenticationTests
         Assert.False(storage.SaveTokens("token", ""));
         Assert.False(storage.LoadTokens());
         Assert.Empty(store.Saved);
+    }
+
+    [Fact]
+    public async Task AutoLogin_WithoutStoredTokensOpensTheLoginScreen_AndReportsNoLogin()
+    {
+        var calls = new List<object>();
+        var answers = new Dictionary<string, object> { ["IsAppMutexLocked"] = true, ["LoadTokens"] = false };
+        T Fake<T>() where T : class => SysTrayTests.Recorder.For<T>(calls, answers);
+        var service = new AuthenticatorService(Fake<Melranex.Authentication.Interfaces.IAuthenticationTokenStorage>(), Fake<IMelranexLogger>(), Fake<ITokenHandler>(), Fake<IMediator>(),
+            Fake<IAuthScreenActivatorGrpcService>(), Fake<ISubscriptionEventsService>(), Fake<IMooseUserContextSetter>(),
+            Fake<IMooseAppCurrentStateContextSetter>(), Fake<IAuthEventsService>(), Fake<IApiUserClient>(), Fake<ICurrentUser>(),
+            Fake<IApiUserAuthenticator>(), Fake<ITokenCheckHandler>(), Fake<ICurrentUserGrpcService>(), Fake<IMainAppInfoService>(),
+            Fake<IGrpcRequestTrayWrapper>());
+
+        await service.AttemptAutoLoginWithFallbackToLoginScreen();
+        Assert.Contains("ActivateLoginScreen", calls);
+        Assert.DoesNotContain("LoginSuccessApp", calls);
     }
 }

@@ -8,6 +8,7 @@ namespace EvriLix.Data.Client.Enums.ScreenNavigation
         FileExplorer,
         MasterPasswordCreation,
         MasterPasswordEntry,
+        EncryptType,
         None
     }
 }

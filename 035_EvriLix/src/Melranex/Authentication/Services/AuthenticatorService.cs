@@ -105,9 +105,6 @@ namespace Melranex.Authentication.Services
                 return;
             }
 
-            // Runs before auto-login so the gRPC link is retried first; SetCurrentUserOnClient
-            // then depends on it.
-            await _grpcRequestTrayWrapper.MakeGrpcRequestWithRetry();
             var autoLoginSuccessful = await AttemptAutoLogin();
             if (!autoLoginSuccessful)
             {
@@ -115,9 +112,9 @@ namespace Melranex.Authentication.Services
             }
             else
             {
-                // The authentication state is only set to true after a successful auto-login; a
-                // failure just opens the login screen.
-                _authEventsService.UpdateAuthenticationState(true);
+                // Only a successful auto-login is reported, as a login the app started; a failure
+                // just opens the login screen.
+                _authEventsService.LoginSuccessApp();
             }
         }
 

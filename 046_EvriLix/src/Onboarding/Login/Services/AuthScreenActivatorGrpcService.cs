@@ -3,7 +3,7 @@ using System.Threading.Tasks;
 using Melranex.Communication.Ipc.Annotations;
 using EvriLix.Core.Functional.Helpers;
 using EvriLix.Data.Contracts.Auth;
-using EvriLix.Logging.Annotations;
+using JetBrains.Annotations;
 using EvriLix.Logging.Interfaces;
 using EvriLix.MigrationUI.ViewModels;
 using EvriLix.Onboarding.Login.ViewModels;

@@ -14,7 +14,7 @@ using EvriLix.SystemBase.Utils;
 namespace EvriLix.Core.Keys
 {
     [AppScope(Scope.PerApplicationLife)]
-    public class UserKeyService
+    public class UserKeyService : IUserKeyService
     {
         private readonly IApiUserKeyService _remoteUserKeyService;
         private readonly ILocalUserKeyService _localUserKeyService;

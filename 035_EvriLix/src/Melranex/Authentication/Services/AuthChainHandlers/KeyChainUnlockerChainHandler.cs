@@ -23,4 +23,18 @@ public class KeyChainUnlockerChainHandler : IChainHandler
     }
 
     public int OrderNo => 500;
+
+    /// <summary>
+    /// Passes once the key chain is unlocked; otherwise the main app is asked for the master password
+    /// and the chain stops until it runs again.
+    /// </summary>
+    public bool Handle()
+    {
+        if (_keyChainManager.IsKeyChainSecretSet())
+            return true;
+
+        _grpcRequestTrayWrapper.RunInBackground(_authScreenActivator.ActivateEnterMasterPasswordScreen);
+
+        return false;
+    }
 }

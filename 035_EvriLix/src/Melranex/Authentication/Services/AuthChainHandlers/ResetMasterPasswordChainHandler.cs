@@ -3,16 +3,12 @@ using System.Threading.Tasks;
 
 using MediatR;
 
-using Melranex.Logging;
-
 using EvriLix.Data.Contracts.Auth;
 using EvriLix.Data.Tray.Contracts.Chain;
 using EvriLix.Data.Tray.Contracts.Grpc;
 using EvriLix.Data.Tray.Contracts.KeyChain;
 using EvriLix.Data.Tray.Events;
 using EvriLix.Data.Tray.MediatorMessages;
-using EvriLix.Logging.Core;
-using EvriLix.Logging.Tray;
 
 namespace Melranex.Authentication.Services.AuthChainHandlers {
     /// <summary>
@@ -45,6 +41,20 @@ namespace Melranex.Authentication.Services.AuthChainHandlers {
         }
 
         public int OrderNo => 400;
+
+        /// <summary>
+        /// A pending reset request sends the reset screen to the UI once and stops the chain.
+        /// </summary>
+        public bool Handle() {
+            if (!_showResetMpScreen || !_keyChainManager.IsKeyChainSet()) {
+                return true;
+            }
+
+            _showResetMpScreen = false;
+            _grpcRequestTrayWrapper.RunInBackground(_authScreenActivator.ActivateResetMasterPasswordScreen);
+
+            return false;
+        }
 
         /// <summary>
         /// Clearing here keeps a reset requested in one session from reaching whoever signs in

@@ -57,41 +57,22 @@ public partial class KeyChainRetrieveService : IKeyChainRetrieveService
         try
         {
             _logger.Debug("Retrieve Key Chain ");
-            // The tray is asked first whether a recovery key still has to be saved; that answer
-            // picks the screen in both branches below.
-            var savedRecoveryKey =
-                await _grpcRequestTrayWrapper.SendMessageWithResponse(new NeedsRecoveryCodeSaveMessage());
-
-            // A fetched keychain is stored on the manager only when the fetch succeeds; on failure
-            // the manager keeps whatever it held before.
-            if (!(await _keyChainLockService.GetKeyChainWithKeyChainShared()).OnSuccess(kc =>
-                    _keyChainManager.KeyChain = kc).Success)
+            // The active keychain is loaded (the server's, or the local copy when the server can't
+            // be reached) and stored on the manager only when one is found.
+            var keyChain = (await _userKeyService.Load(_userSettingsManager.GetActiveKeyChainId())).Value;
+            if (keyChain == null)
             {
-                // No keychain exists here. A pending recovery key save shows its screen and
-                // creates a shared, not yet initialized keychain; otherwise the user goes to
-                // keychain creation.
-                if (savedRecoveryKey.NeedsRecoveryCodeSave)
-                {
-                    await _screenActivatorGrpcService.ShowMandatoryScreen(MandatoryScreen.RecoveryKeySaveScreen);
-                    await _keyChainManager.CreateSharedNotInitializedKeyChain();
-                }
-                else
-                {
-                    await _screenActivatorGrpcService.ShowMandatoryScreen(MandatoryScreen.KeychainCreationScreen);
-                }
+                // No keychain exists here: the user goes to keychain creation.
+                await _screenActivatorGrpcService.ActivateCreateMasterPasswordScreen();
                 return;
             }
-            
-            // A keychain exists but is unusable without a saved recovery key and a set password,
-            // so either gap sends the user back to the recovery key save screen.
-            if (savedRecoveryKey.NeedsRecoveryCodeSave || !_keyChainManager.IsPasswordSet)
-                await _screenActivatorGrpcService.ShowMandatoryScreen(MandatoryScreen.RecoveryKeySaveScreen);
-            else
-                await ShowUnlockScreen(); 
+
+            _keyChainManager.SetKeyChain(keyChain);
+            await _screenActivatorGrpcService.ActivateEnterMasterPasswordScreen();
         }
         finally
         {
-            // Released in finally so an exception from the tray call or the lock service cannot
+            // Released in finally so an exception from the key load or a screen request cannot
             // leave later callers waiting forever.
             _retrievalSemaphore.Release();
         }
