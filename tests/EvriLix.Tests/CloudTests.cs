@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using EvriLix.Cloud.Helpers;
+using EvriLix.Cloud.RalveRia.Data.Converters;
 using EvriLix.Cloud.RalveRia.Utils;
 using EvriLix.Cloud.Service;
 using EvriLix.Core.UserSession;
@@ -30,6 +31,29 @@ public class CloudTests
         Assert.False(failed.Success);
         Assert.Equal(102020, failed.Error.Code);
         Assert.True(helper.IsChecksumError(failed.Error.Code));
+    }
+
+    [Fact]
+    public void A_lockers_contents_become_the_cloud_file_list_and_one_failed_file_fails_the_sync_result()
+    {
+        var converter = new RalveRiaDataConverter(new RalveRiaErrorHelper());
+        var offloaded = new RalveRiaFileInfo { Id = Guid.NewGuid(), Path = "a.txt", FileStatus = FileStatus.Offloaded };
+        var failed = new RalveRiaFileInfo { Path = "b.txt", FileStatus = FileStatus.Failed,
+            Error = new RalveRiaError { Category = RalveRiaErrorCategory.External, Code = 1100001, Details = "refused" } };
+
+        var result = converter.ConvertSyncResultToLegacyFormat(
+            new RalveRiaCloudContentsResult { Success = false, Files = new[] { offloaded, failed } }, "L");
+
+        Assert.False(result.Success);
+        Assert.Equal(new[] { offloaded.Id.ToString(), null }, result.Value.Files.Select(f => f.Id));
+        Assert.Equal(offloaded.Id.ToString(), ((EvriLix.Core.Communication.Models.NLCloudOffloadedItem)Assert.Single(result.Value.Offloads)).Id);
+        Assert.Equal((ErrorCategoryEnum?)ErrorCategoryEnum.Api, result.Value.ErrorCategory);
+        Assert.Equal((1100001, "refused"), (result.Value.Files[1].Error.Code, result.Value.Files[1].Error.Message));
+
+        // Back in the core's form the error keeps its category; the code is not carried back.
+        var back = converter.ConvertLegacySyncResultToCloudContentsResult(result.Value);
+        Assert.Equal(RalveRiaErrorCategory.External, back.Error.Category);
+        Assert.Equal(Guid.Empty, back.Files[1].Id);
     }
 
     [Fact]

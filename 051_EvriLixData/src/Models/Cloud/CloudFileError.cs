@@ -3,12 +3,12 @@ using EvriLix.Data.Enums;
 namespace EvriLix.Data.Models.Cloud
 {
     /// <summary>
-    /// Why a cloud file failed to sync: the error's category, its code and a message to show.
+    /// Why a cloud file failed to sync: the error's category, the core's numeric code and a message to show.
     /// </summary>
     public class CloudFileError
     {
-        public RalveRiaErrorCategory Category { get; set; }
-        public SyncErrorCode Code { get; set; }
+        public ErrorCategoryEnum Category { get; set; }
+        public int Code { get; set; }
         public string Message { get; set; }
     }
 

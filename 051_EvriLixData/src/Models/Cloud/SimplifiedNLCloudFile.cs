@@ -27,7 +27,7 @@ namespace EvriLix.Data.Models.Cloud
         /// <summary>
         /// The sync error's code; a file without an error has the default one.
         /// </summary>
-        public SyncErrorCode Code => Error?.Code ?? default;
+        public int Code => Error?.Code ?? default;
 
         public SimplifiedNLCloudFile() { }
 

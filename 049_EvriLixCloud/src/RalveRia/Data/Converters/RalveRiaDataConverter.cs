@@ -52,7 +52,7 @@ namespace EvriLix.Cloud.RalveRia.Data.Converters
         public Result<NLCloudSyncResult> ConvertSyncResultToLegacyFormat(RalveRiaCloudContentsResult syncResult, string alternativeName)
         {
             var files = syncResult.Files.Select(ConvertRalveRiaFileInfoToCloudFile).ToList();
-            var offloads = files.Where(f => f.Status == FileStatus.Offload).Select(ConvertCloudFileToCloudOffloaded).ToList();
+            var offloads = files.Where(f => f.Status == FileStatus.Offloaded).Select(ConvertCloudFileToCloudOffloaded).ToList();
 
             var syncRes = new NLCloudSyncResult
             {
@@ -70,7 +70,7 @@ namespace EvriLix.Cloud.RalveRia.Data.Converters
             }
 
             syncRes.Error = _ralveRiaErrorHelper.GenerateErrorMessage(syncError.Code);
-            syncRes.ErrorCode = syncError.Code;
+            syncRes.ErrorCode = (SyncErrorCode)syncError.Code;
             // An unknown code leaves ErrorCategory unset, which GetRalveRiaErrorFromLegacySyncResult
             // later reads as no error.
             if (ErrorCodeHelper.TryGetErrorCategory(syncError.Code, out var errorCategory))
@@ -181,7 +181,7 @@ namespace EvriLix.Cloud.RalveRia.Data.Converters
             };
         }
 
-        public RalveRiaError ConvertNewCloudFileErrorToRalveRiaSyncError(NewCloudFileError newCloudFileError)
+        public RalveRiaError ConvertNewCloudFileErrorToRalveRiaSyncError(CloudFileError newCloudFileError)
         {
             if (newCloudFileError is null)
             {

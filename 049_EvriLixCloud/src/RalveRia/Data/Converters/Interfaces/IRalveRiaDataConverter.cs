@@ -15,7 +15,7 @@ namespace EvriLix.Cloud.RalveRia.Data.Converters.Interfaces
         /// Pulls the engine error out of an older-format sync result.
         /// </summary>
         RalveRiaError GetRalveRiaErrorFromLegacySyncResult(NLCloudSyncResult cloudSyncResult);
-        RalveRiaError ConvertNewCloudFileErrorToRalveRiaSyncError(NewCloudFileError newCloudFileError);
+        RalveRiaError ConvertNewCloudFileErrorToRalveRiaSyncError(CloudFileError newCloudFileError);
         NewCloudFileError ConvertRalveRiaSyncErrorToNewCloudFileError(RalveRiaError syncError);
 
         RalveRiaFileInfo ConvertICloudFileToRalveRiaFileInfo(ICloudFile cloudFile);
