@@ -12,12 +12,15 @@ using EvriLix.Core.Keys;
 using EvriLix.Core.UserSession;
 using EvriLix.Data;
 using EvriLix.Data.Contracts.Auth;
+using EvriLix.Data.Models.Vault;
+using EvriLix.Data.Models.Vault.Keys;
 using EvriLix.Data.Tray.Contracts.Chain;
 using EvriLix.Data.Tray.Contracts.Grpc;
 using EvriLix.Data.Tray.Contracts.KeyChain;
 using EvriLix.Data.Tray.Events;
 using EvriLix.Data.Tray.MediatorMessages;
 using EvriLix.Data.Tray.Models;
+using EvriLix.Infrastructure.Keys;
 using EvriLix.Logging.Interfaces;
 using MediatR;
 using Melranex.Authentication.Services.AuthChainHandlers;
@@ -156,5 +159,27 @@ public class KeyChainTests
 
         Assert.Same(stored, _manager.KeyChain);
         Assert.Equal(new object[] { "ActivateCreateMasterPasswordScreen", "ActivateEnterMasterPasswordScreen" }, screens);
+    }
+
+    [Fact]
+    public async Task ParentKeyChain_OfATopLevelItemIsTheUsers_AndOfAnItemInAFolderIsTheFolderKeyOpenedWithTheUsers()
+    {
+        CreateAndLock("master password", "ABCDEFGHIJKLMNOPQRSTUVWXY");
+        Assert.True(_lock.SetPasswordAndValidate(Secret("master password")));
+        var folderPrivateKey = MySodium.GetRandomBytes(64);
+        var folder = new VaultSharableItem
+        {
+            Id = Guid.NewGuid(), PublicKey = MySodium.GetRandomBytes(32),
+            ActiveItemKey = new VaultSharableItemKey { EncryptedItemPrivateKey = MySodium.SealCurvedEncrypt(folderPrivateKey, _manager.KeyChain.PublicKey).Value }
+        };
+        var items = SysTrayTests.Recorder.For<IItemKeyService>(new List<object>(), new Dictionary<string, object> { ["GetVaultItem"] = Task.FromResult(folder) });
+        var retriever = new KeyChainRetriever(null, items, _lock, _manager);
+
+        Assert.Same(_manager.KeyChain, await retriever.RetrieveParentItemKeyChain(new VaultSharableItem { ActiveItemKey = new VaultSharableItemKey() }));
+
+        var parent = await retriever.RetrieveParentItemKeyChain(new VaultSharableItem { ActiveItemKey = new VaultSharableItemKey { FolderId = folder.Id } });
+        Assert.Equal(folder.PublicKey, parent.PublicKey);
+        using var secret = parent.GetSecretBytes();
+        Assert.Equal(folderPrivateKey, secret.Buffer);
     }
 }

@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Reflection;
 using System.Threading.Tasks;
+using EvriLix.Cloud.Enum;
+using EvriLix.Cloud.Models;
 using EvriLix.Core.Migration;
 using EvriLix.Data.Enums;
 using EvriLix.Data.Lockers;
@@ -98,5 +100,17 @@ public class MigrationTests
         await manager.Handle(new LockersUpdated(Array.Empty<LockerWithErrors>()), default);
         var (_, type) = await window.Shown.Task.WaitAsync(TimeSpan.FromSeconds(10));
         Assert.Equal(LockersMigrationType.V1Locked, type);
+    }
+
+    [Fact]
+    public void WhileALockerMigrates_OnlyTheMigrationsOwnQueueItemsRun()
+    {
+        var answers = new Dictionary<string, object> { ["IsMigrationRunning"] = false };
+        var validator = new MigrationQueueItemValidator(SysTrayTests.Recorder.For<ILockerMigrationService>(new List<object>(), answers));
+
+        Assert.True(validator.IsValid(new QueueItem { Origin = ItemOrigin.Default }));
+        answers["IsMigrationRunning"] = true;
+        Assert.False(validator.IsValid(new QueueItem { Origin = ItemOrigin.Default }));
+        Assert.True(validator.IsValid(new QueueItem { Origin = ItemOrigin.Migration }));
     }
 }

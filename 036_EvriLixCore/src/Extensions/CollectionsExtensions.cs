@@ -69,6 +69,14 @@ namespace EvriLix.Core.Extensions
             }
         }
 
+        public static void AddRange<TKey, TValue>(this IDictionary<TKey, TValue> dictionary, IEnumerable<KeyValuePair<TKey, TValue>> items)
+        {
+            foreach (var item in items)
+            {
+                dictionary.TryAdd(item.Key, item.Value);
+            }
+        }
+
         /// <summary>
         /// ToArray that takes a null sequence as an empty one.
         /// </summary>

@@ -6,6 +6,8 @@ namespace EvriLix.Core.Extensions
     {
         public static bool IsEmpty(this Guid value) => value == Guid.Empty;
 
+        public static bool IsEmpty(this Guid? value) => value == null || value == Guid.Empty;
+
         public static bool IsNotEmpty(this Guid value) => value != Guid.Empty;
 
         public static string ToStringOrNullIfEmpty(this Guid value) => value == Guid.Empty ? null : value.ToString();

@@ -7,7 +7,7 @@ namespace EvriLix.Core.Extensions
     {
         public static bool IsFreemium(this UserPlan userPlan)
         {
-            return userPlan == UserPlan.Free;
+            return userPlan == UserPlan.Freemium;
         }
 
         /// <summary>
@@ -18,14 +18,14 @@ namespace EvriLix.Core.Extensions
         {
             switch (userPlan)
             {
-                case UserPlan.Free:
-                    return OnboardingItemVisibilityEnum.FreeOnly;
+                case UserPlan.Freemium:
+                    return OnboardingItemVisibilityEnum.Freemium;
                 case UserPlan.Premium:
-                    return OnboardingItemVisibilityEnum.PremiumOnly;
+                    return OnboardingItemVisibilityEnum.Premium;
                 case UserPlan.Business:
-                    return OnboardingItemVisibilityEnum.PremiumOnly;
+                    return OnboardingItemVisibilityEnum.Premium;
                 default:
-                    return OnboardingItemVisibilityEnum.FreeOnly;
+                    return OnboardingItemVisibilityEnum.Freemium;
             }
         }
         
@@ -37,7 +37,7 @@ namespace EvriLix.Core.Extensions
         {
             switch (userPlan)
             {
-                case UserPlan.Free:
+                case UserPlan.Freemium:
                     return AnalyticsLabel.Free;
                 case UserPlan.Premium:
                     return AnalyticsLabel.Premium;

@@ -23,6 +23,9 @@ namespace EvriLix.Data.Tray.Models
 
         public UserKeyChain() { }
 
+        public UserKeyChain(Guid identityId, Guid guid, byte[] publicKey, string dekInfo, string version)
+            : this(identityId, guid, publicKey, null, null, null, dekInfo, true, DateTime.Now, version) { }
+
         public UserKeyChain(Guid identityId, Guid guid, byte[] publicKey, EncryptedData encryptedPrivateKey, EncryptedData encryptedRecoveryKey,
             byte[] salt, string dekInfo, bool active, DateTime updatedAt, string version)
         {

@@ -21,7 +21,7 @@ using EvriLix.Data.Enums;
 using EvriLix.Api;
 using System.Threading;
 using System.Linq;
-using EvriLix.Core.Functional.Cache;
+using Melranex.Communication.Ipc.Cache;
 
 namespace EvriLix.Infrastructure.Keys
 {
@@ -324,7 +324,7 @@ namespace EvriLix.Infrastructure.Keys
                 case ItemType.Locker:
                     _clientGrpcShareEventsBroadCaster.NotifyLockerItemUpdated(item.Id);
                     break;
-                case ItemType.LocalFolder:
+                case ItemType.Folder:
                     // A local folder change is published as an update to its containing locker.
                     // With no folder id found, Guid.Empty is published.
                     var lockerId = GetFolderItemId(item);
@@ -382,7 +382,7 @@ namespace EvriLix.Infrastructure.Keys
             var request = new GetItemsRequest
             {
                 IdentityId = _keyChainManager.KeyChain.IdentityId,
-                ItemType = new[] { ItemType.Locker, ItemType.File },
+                ItemType = new[] { ItemType.Locker, ItemType.Item },
                 WithDeletedItems = Convert.ToInt32(withDeletedItems)
             };
 

@@ -166,7 +166,7 @@ namespace EvriLix.Infrastructure.Keys
                         parentItem.DekInfo,
                         parentItem.Version
                     ),
-                    privateKey: Melranex.SecureData.SecureValue.CreateAndDisposeSource(
+                    secret: Melranex.SecureData.SecureValue.CreateAndDisposeSource(
                         privateKeyBytes,
                         DataProtectionScope.CurrentUser
                     )

@@ -1,4 +1,3 @@
-using EvriLix.Cloud.Interfaces;
 using EvriLix.Cloud.Models;
 using EvriLix.Cloud.Queue.Interfaces;
 using EvriLix.Core.Migration;

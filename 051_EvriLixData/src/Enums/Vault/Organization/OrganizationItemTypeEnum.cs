@@ -9,7 +9,9 @@ namespace EvriLix.Data.Enums.Vault.Organization {
         [EnumMember(Value = "vaults")]
         Vaults,
         [EnumMember(Value = "groups")]
-        Groups
+        Groups,
+        [EnumMember(Value = "organization")]
+        Organization
     }
 
 }

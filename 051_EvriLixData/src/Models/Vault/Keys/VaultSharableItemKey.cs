@@ -5,8 +5,8 @@ namespace EvriLix.Data.Models.Vault.Keys
 {
     /// <summary>
     /// One holder's key to a shared item: the identity key or the group folder it belongs to, the
-    /// share's state and rights, the item's private keys sealed for the holder, and when it was
-    /// revoked, if it was.
+    /// share's state and rights, the item's private keys sealed for the holder, when it was
+    /// revoked, if it was, and who shared it with whom.
     /// </summary>
     public class VaultSharableItemKey
     {
@@ -17,5 +17,7 @@ namespace EvriLix.Data.Models.Vault.Keys
         public byte[] EncryptedItemPrivateKey { get; set; }
         public byte[] EncryptedSecretPrivateKey { get; set; }
         public DateTime? DeletedAt { get; set; }
+        public string SharerEmail { get; set; }
+        public string Email { get; set; }
     }
 }
