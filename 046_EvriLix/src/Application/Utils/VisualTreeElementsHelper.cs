@@ -113,7 +113,7 @@ namespace EvriLix.Application.Utils
         /// Matches by Name or by a Tag equal to the name. Non-FrameworkElement children and their
         /// subtrees are never visited.
         /// </summary>
-        public static T FindElementByName<T>(FrameworkElement element, string sChildName)
+        public static T FindElementByName<T>(this FrameworkElement element, string sChildName)
         where T : FrameworkElement
         {
             T childElement = null;

@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using Caliburn.Micro;
 using EvriLix.Core.Contracts;
 using EvriLix.Core.Functional;
-using EvriLix.Core.Localisation;
 using EvriLix.Application;
 using System.Windows.Forms;
 using EvriLix.Core.Topics.AccountSettings;

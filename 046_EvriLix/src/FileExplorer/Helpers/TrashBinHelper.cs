@@ -6,7 +6,6 @@ using EvriLix.Data.FileIndex;
 using EvriLix.Data.Models.Cloud;
 using EvriLix.FileExplorer.ViewModels;
 using EvriLix.SharedResources.Properties;
-using EvriLix.SharedResources.Utils;
 using EvriLix.SystemBase.Extensions;
 
 namespace EvriLix.FileExplorer.Helpers
@@ -35,7 +34,7 @@ namespace EvriLix.FileExplorer.Helpers
                     SizeAsString = selectedItems.Sum(x => x.SizeInBytes).FormatBytes(),
                     SelectionHeader = $"{selectedItems.Length} items",
                     SelectedItemsCount = selectedItems.Length,
-                    SelectionImage = Resources.multipleFilesIcon.ToImageSource(),
+                    SelectionImage = SharedResources.Properties.Resources.multipleFilesIcon.ToImageSource(),
                 };
             }
             
@@ -51,7 +50,7 @@ namespace EvriLix.FileExplorer.Helpers
                 SelectionSubHeader = item.PathWithLockerName,
                 SizeAsString = item.ItemSize,
                 ItemType = item.ItemType,
-                SelectionImage = item.ItemType == IndexItemType.Folder ? Resources.FolderEmptyLarge.ToImageSource() : Resources.fileIcoBig.ToImageSource(),
+                SelectionImage = item.ItemType == IndexItemType.Folder ? SharedResources.Properties.Resources.FolderEmptyLarge.ToImageSource() : SharedResources.Properties.Resources.fileIcoBig.ToImageSource(),
             };
         }
         

@@ -27,7 +27,7 @@ namespace EvriLix.Sidebar.SelectedItemInfo.ViewModels
     using Core.Extensions;
     using Core.Functional;
     using Core.Functional.Extensions;
-    using Core.Functional.Cache;
+    using Melranex.Communication.Ipc.Cache;
     using Core.Topics.FileSystem.Cloud;
     using Data.Client;
     using Data.Client.Contracts;

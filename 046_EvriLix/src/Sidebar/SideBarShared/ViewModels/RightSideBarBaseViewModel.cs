@@ -16,8 +16,7 @@ using EvriLix.Data.Lockers;
 using EvriLix.Data.Models.Cloud;
 using EvriLix.Sidebar.LockerInfo.ViewModels;
 using EvriLix.Sidebar.SideBarShared.Enums;
-using EvriLix.UIControls.Styles.Components.General;
-using EvriLix.UIControls.Styles.Helpers;
+using EvriLix.Application.Utils;
 
 namespace EvriLix.Sidebar.SideBarShared.ViewModels
 {
@@ -88,7 +87,7 @@ namespace EvriLix.Sidebar.SideBarShared.ViewModels
             {
                 CreatePopup(view);
                 dynamic settings = new ExpandoObject();
-                settings.Owner = Application.Current.MainWindow;
+                settings.Owner = System.Windows.Application.Current.MainWindow;
                 // IsOpen is set only after ShowPopupAsync completes, so a toggle during that await
                 // still sees the popup as closed.
                 await _windowManager.ShowPopupAsync(_popupStatusInfoViewModel, null, settings);
