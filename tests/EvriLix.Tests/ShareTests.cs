@@ -23,7 +23,17 @@ using EvriLix.Logging.Interfaces;
 using EvriLix.Share.Contracts;
 using EvriLix.Share.Models;
 using EvriLix.Share.Services;
+using EvriLix.Share.Helpers;
 using EvriLix.Share.Services.Grpc;
+using EvriLix.Share.Services.NotificationProcessors;
+using EvriLix.Cloud.Contracts;
+using EvriLix.Core.Topics.LockerShare;
+using EvriLix.Data;
+using EvriLix.Data.Lockers;
+using EvriLix.Data.Models.Cloud;
+using EvriLix.Data.Tray.Contracts.KeyChain;
+using EvriLix.Share.Models.ShareLockerViaLink;
+using Melranex.SecureData;
 using Xunit;
 
 namespace EvriLix.Tests;
@@ -185,5 +195,126 @@ public class ShareTests
         ((Calls)(object)items).Answer = Task.FromResult(new[] { new VaultSharableItem { ActiveItemKey = new VaultSharableItemKey { FolderId = group } } });
         await handler.Handle(new IdentityAddedToGroupEventReceived(group, "admin@corp.com", "Team", DateTime.UtcNow), default);
         Assert.Equal(new[] { NotificationType.GroupUserAdded, NotificationType.GrantedGroupAccess }, Published());
+    }
+
+    private static T Proxy<T>(object answer) where T : class
+    {
+        var proxy = DispatchProxy.Create<T, Calls>();
+        ((Calls)(object)proxy).Answer = answer;
+        return proxy;
+    }
+
+    private static List<(string, object[])> Made(object proxy) => ((Calls)proxy).Made;
+
+    private static VaultSharableItem SharedLocker(Guid group) => new()
+    {
+        Id = Guid.NewGuid(),
+        ItemKey = new VaultSharableItemKey { IdentityKeyId = Guid.NewGuid(), Email = "owner@mail.com", Status = ItemShareStatus.Accepted },
+        Keys = new[]
+        {
+            new VaultSharableItemKey { IdentityKeyId = Guid.NewGuid(), Email = "friend@mail.com", Status = ItemShareStatus.Pending },
+            new VaultSharableItemKey { IdentityKeyId = Guid.NewGuid(), FolderId = group, GroupTitle = "Team" },
+            new VaultSharableItemKey { IdentityKeyId = Guid.NewGuid(), Email = "gone@mail.com", DeletedAt = DateTime.UtcNow },
+            new VaultSharableItemKey { IdentityKeyId = Guid.NewGuid() },
+        },
+        PendingShares = new[] { new VaultPendingShare { Email = "new@mail.com" }, new VaultPendingShare { Email = "old@mail.com", DeletedAt = DateTime.UtcNow } },
+    };
+
+    [Fact]
+    public async Task The_share_list_holds_the_live_keys_groups_and_invitations_and_the_active_key_tells_a_group_share()
+    {
+        var group = Guid.NewGuid();
+        var locker = SharedLocker(group);
+        var items = Proxy<IItemKeyService>(Task.FromResult(locker));
+        var status = new LockerShareStatusService(items, null, null, new SharableItemDataConverter(items), null, null);
+
+        var list = (await status.GetSharesList(locker.Id, "Taxes")).Value;
+
+        Assert.Equal(new[] { ("owner@mail.com", ShareType.User, ItemShareStatus.Accepted), ("friend@mail.com", ShareType.User, ItemShareStatus.Pending),
+            ("Team", ShareType.Group, ItemShareStatus.Accepted), ("new@mail.com", ShareType.NonExistingUser, ItemShareStatus.Pending) },
+            list.Select(s => (s.ShareReceiver, s.Type, s.Status)));
+        Assert.Equal(group, list[2].FolderId);
+
+        Assert.Equal(ShareType.Undefined, await status.GetActiveItemKeyType(locker.Id));
+        locker.ActiveItemKey = locker.Keys[1];
+        Assert.Equal(ShareType.Group, await status.GetActiveItemKeyType(locker.Id));
+        locker.ActiveItemKey = locker.Keys[0];
+        Assert.Equal(ShareType.User, await status.GetActiveItemKeyType(locker.Id));
+    }
+
+    [Fact]
+    public async Task A_removed_share_is_signed_and_names_a_group_by_its_folder_and_an_invitee_by_address()
+    {
+        var group = Guid.NewGuid();
+        var locker = SharedLocker(group);
+        var items = Proxy<IItemKeyService>(Task.FromResult(locker));
+        var api = Proxy<IShareApiClient>(Task.FromResult(Result.Ok()));
+        var keyPair = global::Sodium.PublicKeyAuth.GenerateKeyPair();
+        var keyChain = new UnlockedKeyChain(Guid.NewGuid(), Guid.NewGuid(), keyPair.PublicKey, "", "");
+        keyChain.SetSecret(SecureValue.Create(keyPair.PrivateKey));
+        var service = new LockerShareProcessService(api, new SharableItemDataConverter(items), Proxy<IKeyChainLockService>(keyChain),
+            Proxy<IKeyChainManager>(keyChain), items, DispatchProxy.Create<IMelranexLogger, JobsTests.Recorder>());
+
+        Assert.False((await service.RemoveUserShare(locker.Id, "gone@mail.com")).Success);
+        Assert.False((await service.RemoveGroupShare(locker.Id, Guid.NewGuid())).Success);
+        Assert.Empty(Made(api));
+
+        Assert.True((await service.RemoveGroupShare(locker.Id, group)).Success);
+        Assert.True((await service.RemoveUserShare(locker.Id, "NEW@mail.com")).Success);
+        Assert.True((await service.RemoveUserShare(locker.Id, "friend@mail.com")).Success);
+
+        var removals = Made(api).Select(c => (Timestamp: (string)c.Item2[0], Request: ((VaultItemRemoveShare[])c.Item2[1]).Single())).ToArray();
+        Assert.All(removals, r => Assert.True(global::Sodium.PublicKeyAuth.VerifyDetached(r.Request.ActionSignature,
+            System.Text.Encoding.UTF8.GetBytes($"{r.Timestamp}remove{locker.Id}"), keyPair.PublicKey)));
+        Assert.All(removals, r => Assert.Equal((locker.Id, keyChain.Guid), (r.Request.ItemId, r.Request.IdentityKeyId)));
+        Assert.Equal((locker.Keys[1].IdentityKeyId, (Guid?)group), (removals[0].Request.Keys.Single().IdentityKeyId, removals[0].Request.Keys.Single().FolderId));
+        Assert.Equal("new@mail.com", removals[1].Request.Pending.Single().Email);
+        Assert.Equal(locker.Keys[0].IdentityKeyId, removals[2].Request.Keys.Single().IdentityKeyId);
+    }
+
+    [Fact]
+    public async Task A_file_link_is_announced_and_fetched_again_until_it_is_revoked()
+    {
+        var fileId = Guid.NewGuid();
+        var link = new ShareFileViaLinkData { Url = "https://share/f", SecurityCode = "123456", ExpiresOn = DateTime.UtcNow.AddDays(14), TemporaryUserId = Guid.NewGuid() };
+        var broadcaster = Proxy<IClientGrpcShareEventsBroadcaster>(null);
+        var api = Proxy<IShareApiClient>(null);
+        var service = new ShareFileViaLinkService(Proxy<INLCoreShareFileViaLinkService>(Task.FromResult(new RalveRiaShareFileViaLinkResult { ShareFileViaLinkData = link })),
+            broadcaster, Proxy<IShareFileViaLinkEventsService>(null), api, DispatchProxy.Create<IMelranexLogger, JobsTests.Recorder>());
+
+        Assert.False((await service.TryFetchGeneratedLink(Guid.Empty, fileId)).Success);
+        Assert.Same(link, (await service.ShareFileViaLink(Guid.Empty, fileId)).Value);
+        Assert.Equal(new object[] { fileId, link }, Made(broadcaster).Single().Item2);
+        Assert.Same(link, (await service.TryFetchGeneratedLink(Guid.Empty, fileId)).Value);
+
+        Assert.False((await service.InvalidateFileShareUrl(Guid.Empty)).Success);
+        Assert.Empty(Made(api));
+        Assert.True((await service.InvalidateFileShareUrl(link.TemporaryUserId)).Success);
+        Assert.Equal(link.TemporaryUserId, ((DeleteTemporaryUserRequest)Made(api).Single().Item2[0]).TemporaryUserId);
+        Assert.False((await service.TryFetchGeneratedLink(Guid.Empty, fileId)).Success);
+    }
+
+    [Fact]
+    public async Task A_removed_share_notification_is_stored_once_and_tells_whether_the_locker_is_still_accessible()
+    {
+        var stored = new List<ShareNotificationData>();
+        var settings = Proxy<IUserSettingsManager>(stored);
+        var publisher = Proxy<INotificationsPublisher>(null);
+        var notification = new ShareNotificationData { ItemId = Guid.NewGuid(), ShareReceiver = "", Type = NotificationType.RemovedShare };
+        var service = new ShareNotificationsService(settings, publisher, DispatchProxy.Create<IMelranexLogger, JobsTests.Recorder>());
+
+        await service.Handle(new ShareNotificationReceived(notification), default);
+        stored.Add(notification);
+        await service.Handle(new ShareNotificationReceived(notification), default);
+        Assert.Single(Made(settings), c => c.Item1 == "AddShareNotification");
+        Assert.Equal(2, Made(publisher).Count);
+
+        var locker = new Locker(notification.ItemId, LockerType.Cloud, @"C:\Lockers\Taxes", DateTime.Now, 1, 3, default(AclEnum));
+        var removed = new RemovedAccessNotificationProcessor(Proxy<ITrayLockerManager>(locker));
+        Assert.True(removed.ShouldProcess(notification));
+        Assert.False(removed.ShouldProcess(new ShareNotificationData { Type = NotificationType.RemovedGroupAccess }));
+        var processed = await removed.Process(notification);
+        Assert.Equal((true, "Taxes"), (processed.IsItemAccessible, processed.LockerName));
+        Assert.False((await new RemovedAccessNotificationProcessor(Proxy<ITrayLockerManager>(null)).Process(notification)).IsItemAccessible);
     }
 }

@@ -70,8 +70,8 @@ namespace EvriLix.Share.Handlers
             ShareNotificationData shareNotificationData = new ShareNotificationData
             {
                 ItemId = notification.GroupId,
-                Type = NotificationType.groupShareRemoved,
-                ShareType = ShareType.groupShare,
+                Type = NotificationType.GroupUserRemoved,
+                ShareType = ShareType.Group,
                 UpdatedAt = notification.SentAt,
                 ShareReceiver = notification.GroupName,
                 SharerEmail = notification.SharerEmail
@@ -90,8 +90,8 @@ namespace EvriLix.Share.Handlers
             {
                 ItemId = notification.ItemId,
                 ItemStatus = notification.Status,
-                Type = NotificationType.lockerShareRemoved,
-                ShareType = ShareType.userShare,
+                Type = NotificationType.RemovedShare,
+                ShareType = ShareType.User,
                 UpdatedAt = notification.SentAt,
                 ShareReceiver = string.Empty,
                 SharerEmail = notification.Email
@@ -107,8 +107,8 @@ namespace EvriLix.Share.Handlers
             ShareNotificationData shareNotificationData = new ShareNotificationData
             {
                 ItemId = notification.ItemId,
-                Type = NotificationType.lockerShareRemoved,
-                ShareType = ShareType.groupShare,
+                Type = NotificationType.RemovedShare,
+                ShareType = ShareType.Group,
                 UpdatedAt = notification.SentAt,
                 ShareReceiver = notification.GroupName,
                 SharerEmail = notification.Email
@@ -174,8 +174,8 @@ namespace EvriLix.Share.Handlers
                 ShareNotificationData shareNotificationData = new ShareNotificationData
                 {
                     ItemId = notification.GroupId,
-                    Type = NotificationType.groupLockersShareRemoved,
-                    ShareType = ShareType.groupShare,
+                    Type = NotificationType.RemovedGroupAccess,
+                    ShareType = ShareType.Group,
                     UpdatedAt = notification.SentAt,
                     ShareReceiver = notification.GroupName,
                     SharerEmail = string.Empty
@@ -236,10 +236,10 @@ namespace EvriLix.Share.Handlers
             {
                 _logger.Info($"Removing access for locker {lockerId} and making it inaccessible.");
                 // The locker is unmounted before it is flagged inaccessible, and it is then
-                // offered again as downloadAvailable rather than being deleted.
+                // offered again as DownloadAvailable rather than being deleted.
                 await _mounterHelper.ForceUnmount(lockerId);
                 _trayLockerManager.UpdateLockerAccessibility(inaccessibleLocker.LockerId, true);
-                _trayLockerManager.UpdateLockerSyncStatus(inaccessibleLocker, LockerStatus.downloadAvailable);
+                _trayLockerManager.UpdateLockerSyncStatus(inaccessibleLocker, LockerStatus.DownloadAvailable);
             }
         }
 
@@ -254,7 +254,7 @@ namespace EvriLix.Share.Handlers
 
             // A pending or otherwise non-accepted share counts as no access.
             return itemOrThrow.ActiveItemKey is not null && // Access was not removed ...
-                   itemOrThrow.ActiveItemKey.Status == ItemShareStatus.accepted; // ...and item was accepted
+                   itemOrThrow.ActiveItemKey.Status == ItemShareStatus.Accepted; // ...and item was accepted
         }
     }
 }

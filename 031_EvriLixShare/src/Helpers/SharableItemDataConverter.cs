@@ -73,8 +73,8 @@ namespace EvriLix.Share.Helpers
         }
 
         /// <summary>
-        /// A non-empty identity key id marks a user share that carries its own status; otherwise
-        /// the key belongs to a group and is always shown as Accepted.
+        /// A key without a folder marks a user share that carries its own status; a key with one
+        /// belongs to the group of that folder and is always shown as Accepted.
         /// </summary>
         private SharableItemData ConvertFromKey(VaultSharableItemKey key, Guid itemId)
         {
@@ -86,15 +86,15 @@ namespace EvriLix.Share.Helpers
                 Acls = key.ItemAcls
             };
 
-            if (!key.IdentityKeyId.IsEmpty())
+            if (!key.FolderId.HasValue)
             {
-                sharableItemData.Type = ShareType.UserShare;
+                sharableItemData.Type = ShareType.User;
                 sharableItemData.ShareReceiver = key.Email;
                 sharableItemData.Status = key.Status;
             }
             else
             {
-                sharableItemData.Type = ShareType.GroupShare;
+                sharableItemData.Type = ShareType.Group;
                 sharableItemData.ShareReceiver = key.GroupTitle;
                 sharableItemData.Status = ItemShareStatus.Accepted;
             }
@@ -103,7 +103,7 @@ namespace EvriLix.Share.Helpers
         }
 
         /// <summary>
-        /// Pending shares have no key yet, so they are always reported as Sent, with the invite
+        /// Pending shares have no key yet, so they are always reported as Pending, with the invite
         /// e-mail as receiver.
         /// </summary>
         private SharableItemData ConvertFromPendingShare(VaultPendingShare responseKey, Guid itemId)
@@ -113,8 +113,8 @@ namespace EvriLix.Share.Helpers
                 IdentityKeyId = responseKey.IdentityKeyId,
                 ItemId = itemId,
                 ShareReceiver = responseKey.Email,
-                Status = ItemShareStatus.Sent,
-                Type = ShareType.PendingShare,
+                Status = ItemShareStatus.Pending,
+                Type = ShareType.NonExistingUser,
                 Acls = responseKey.Acls
             };
         }

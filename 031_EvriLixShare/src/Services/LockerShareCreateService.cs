@@ -4,7 +4,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using MediatR;
 using ZetaLongPaths;
-using EvriLix.Core.Converters;
 using EvriLix.Core.Extensions;
 using EvriLix.Core.Functional;
 using EvriLix.Core.Keys;
@@ -69,9 +68,9 @@ namespace EvriLix.Share.Services
 
         public async Task<Result<SharableItemData[]>> Share(Locker shareLocker, string[] recipients, AclEnum permissions)
         {
-            var item = await _itemKeyService.GetApiItem(shareLocker.VaultItem.Id);
+            var item = await _itemKeyService.GetApiItem(shareLocker.LockerId);
 
-            var request = GetBaseShareRequest(shareLocker.Name, item);
+            var request = GetBaseShareRequest(shareLocker.ContainerNameUnextended(), item);
 
             // Each aggregator adds its own recipients into the shared request; the aggregators run
             // concurrently and all mutate the same request lists.
@@ -83,7 +82,7 @@ namespace EvriLix.Share.Services
             // go on.
             if (results.All(t => !t))
             {
-                return Result<SharableItemData[]>.Fail("");
+                return Result.Fail<SharableItemData[]>("");
             }
 
             // The chosen permissions are set after aggregation so that they override whatever the
@@ -91,16 +90,16 @@ namespace EvriLix.Share.Services
             request.Pending.ForEach(a => a.Permissions = permissions);
             request.Keys.ForEach(a => a.Permissions = permissions);
 
-            var result = await _apiClient.Share(request);
+            var result = await _apiClient.ShareItem(new[] { request });
 
             if (!result.Success)
             {
-                return Result<SharableItemData[]>.Fail("");
+                return Result.Fail<SharableItemData[]>("");
             }
 
             // The entries are rebuilt from a fresh fetch of the item so that they include the
             // shares just created.
-            return Result<SharableItemData[]>.Ok(await _sharableItemDataConverter.Convert(item.Id));
+            return Result.Ok(await _sharableItemDataConverter.Convert(item.Id));
         }
 
         private VaultItemShareRequest GetBaseShareRequest(string lockerName, VaultSharableItem item)
@@ -117,105 +116,45 @@ namespace EvriLix.Share.Services
         }
 
         /// <summary>
-        /// Runs in three passes over the same pending list: a pending share is re-sent for each
-        /// entry, then a key share is created for entries with a wrapped key, then every entry is
-        /// acknowledged whatever the outcome.
+        /// Completes the shares this user made to addresses without an account: the API returns
+        /// them with the public keys of the receivers who have joined since, and each gets its key
+        /// share under the receiver's matching key.
         /// </summary>
         private async Task CreateSharesForNewUsers()
         {
-            var pendingResponse = await _apiClient.GetPendingItems();
+            var pendingResponse = await _apiClient.GetPendingShares(new VaultPendingSharesWithKeys
+            {
+                Type = ItemShareStatus.Pending,
+                SharerUserId = _currentUser.User.Id,
+                IncludeKeys = true
+            });
             if (!pendingResponse.Success)
             {
                 return;
             }
 
-            // Process pending
-            foreach (var pendingShare in pendingResponse.Value)
-            {
-                // IdentityKeyId.Value and item.ItemKey are read without checks, so a pending entry
-                // without them throws and ends the whole run.
-                var item = await _itemKeyService.GetApiItem(pendingShare.ItemId);
-
-                var result = await _apiClient.Share(new VaultItemShareRequest()
-                {
-                    ItemId = pendingShare.ItemId,
-                    Pending = new List<VaultItemPendingShare>()
-                    {
-                        new VaultItemPendingShare()
-                        {
-                            Acls = pendingShare.Permissions,
-                            Email = pendingShare.Email,
-                            IdentityKeyId = pendingShare.IdentityKeyId.Value,
-                            Permissions = pendingShare.Permissions,
-                            DerivedLockerKey = item.ItemKey.DerivedLockerKey,
-                        }
-                    }
-                });
-
-                if (result.Success)
-                {
-                    await _apiClient.AckMarkPendingProcessedAsync(pendingShare.Id);
-                }
-            }
-            
-            // Process pending with keys 
-            foreach (var pendingShare in pendingResponse.Value.Where(p => p.WrappedLockerKey.HasValue))
+            foreach (var pendingShare in pendingResponse.Value.Where(p => !p.DeletedAt.HasValue && p.Keys != null))
             {
                 var item = await _itemKeyService.GetApiItem(pendingShare.ItemId);
-
-                var pubKeysResponse = await _apiClient.GetPublicKeys(pendingShare.Email);
-                if (!pubKeysResponse.Success)
-                {
-                    continue;
-                }
 
                 // Only public keys whose e-mail matches exactly are passed on, so a public key is
                 // used only by the recipient it was fetched for.
-                var keys = pubKeysResponse.Value.Where(k => k.Email == pendingShare.Email).ToList();
-                var shareKeysResult = _shareKeysRetriever.Retrieve(keys, item);
-                if (!shareKeysResult.Success)
+                var keys = pendingShare.Keys.Where(k => k.Email == pendingShare.Email).ToArray();
+                var shareKeys = await _shareKeysRetriever.GetShareKeys(item, keys);
+                if (shareKeys.Length == 0)
                 {
                     continue;
                 }
 
-                // Entries whose recipient has no usable public key are skipped, but they are still
-                // acknowledged in the last pass.
-                var wrappedLockerKey = shareKeysResult.Value.Where(x => x.PublicKey.Email == pendingShare.Email)
-                    .FirstOrDefault();
-                if (wrappedLockerKey == null)
-                {
-                    continue;
-                }
-                
-                var result = await _apiClient.Share(new VaultItemShareRequest()
-                {
-                    ItemId = pendingShare.ItemId,
-                    Keys = new List<VaultItemShareKey>()
-                    {
-                        new VaultItemShareKey()
-                        {
-                            Acls = pendingShare.Permissions,
-                            Permissions = pendingShare.Permissions,
-                            DerivedLockerKey = item.ItemKey.DerivedLockerKey,
-                            Email = pendingShare.Email,
-                            IdentityKeyId = wrappedLockerKey.PublicKey.IdentityKeyId,
-                            SenderPublicKey = item.LockerOwner.IdentityKey,
-                            SigningKey = wrappedLockerKey.SigningKey,
-                            WrappedLockerKey = pendingShare.WrappedLockerKey,
-                        }
-                    }
-                });
+                var lockerName = await _itemKeyService.DecryptItem<ItemContainerKeys>(item);
+                var request = GetBaseShareRequest(lockerName.Success ? lockerName.Value.LockerName : null, item);
+                request.Keys.AddRange(shareKeys);
 
-                if (result.Success)
+                var result = await _apiClient.ShareItem(new[] { request });
+                if (!result.Success)
                 {
-                    await _apiClient.AckMarkPendingProcessedAsync(pendingShare.Id);
+                    _logger.Error($"Failed to share locker {pendingShare.ItemId} with a new user: {result.Error}");
                 }
-            }
-
-            // Process remaining items
-            foreach (var pendingWithKeys in pendingResponse.Value)
-            {
-                await _apiClient.AckMarkPendingProcessedAsync(pendingWithKeys.Id);
             }
         }
 

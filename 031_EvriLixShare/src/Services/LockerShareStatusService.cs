@@ -66,10 +66,10 @@ namespace EvriLix.Share.Services
                     ItemId = pendingItem.Id,
                     LockerName = decryptionResult.Value.LockerName,
                     ShareReceiver = pendingItem.ItemKey.Email ?? _currentUser.User.Email,
-                    Type = NotificationType.Invitation,
+                    Type = NotificationType.Invited,
                     SharerEmail = pendingItem.ItemKey.SharerEmail,
                     UpdatedAt = pendingItem.ItemKey.UpdatedAt,
-                    ShareType = ShareType.SharedWithSpecificUser
+                    ShareType = ShareType.User
                 });
             }
 
@@ -81,14 +81,14 @@ namespace EvriLix.Share.Services
             var item = await _itemKeyService.GetVaultItem(itemId);
             if (item is null || item.ActiveItemKey is null)
             {
-                return ShareType.None;
+                return ShareType.Undefined;
             }
 
-            // A key with an empty identity id belongs to a link share rather than to a named
-            // recipient.
-            return item.ActiveItemKey.IdentityKeyId.IsEmpty()
-                ? ShareType.SharedViaLink
-                : ShareType.SharedWithSpecificUser;
+            // A key with a folder belongs to a group rather than to a named recipient (a group's
+            // key carries the group's id as its folder).
+            return item.ActiveItemKey.FolderId.HasValue
+                ? ShareType.Group
+                : ShareType.User;
         }
 
         /// <summary>
@@ -121,10 +121,10 @@ namespace EvriLix.Share.Services
                     ItemId = pendingShare.ItemId,
                     LockerName = string.Empty,
                     ShareReceiver = _currentUser.User.Email,
-                    Type = NotificationType.Signup,
+                    Type = NotificationType.PendingNewUser,
                     SharerEmail = pendingShare.SharerEmail,
                     UpdatedAt = pendingShare.CreatedAt,
-                    ShareType = ShareType.SharedWithSpecificUser
+                    ShareType = ShareType.User
                 });
             }
 

@@ -32,6 +32,8 @@ public enum LockerStatus
 	ReadOnly,
 	/// <summary>The tray's aggregated status when the lockers' states are mixed.</summary>
 	NoStatus,
+	/// <summary>The tray's: a cloud locker that is not on this machine (unmounted when its access was removed) and can be downloaded.</summary>
+	DownloadAvailable,
 	/// <summary>Error under the name the tray's aggregated status reads.</summary>
 	SyncError = Error,
 	/// <summary>The tray icon's names for Offline and for a sync error.</summary>
