@@ -11,5 +11,9 @@ public enum ActivityCallbackType : byte
     Delete = 4,
     DeleteComplete = 5,
     Dehydrate = 6,
-    CloseDeleted = 7
+    CloseDeleted = 7,
+
+    // The names that the sync engine's orchestrator logs under.
+    DeleteCompletion = DeleteComplete,
+    CancelFetchData = CancelFetch
 }

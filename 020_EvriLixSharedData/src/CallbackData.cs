@@ -53,6 +53,10 @@ public sealed record RenameCallbackParameters
         IsDir,
         SourceUnderRoot,
         TargetUnderRoot = 4,
+
+        // The names that the sync engine's rename callback reads: delete without rename semantics is a move out of the root.
+        PosixDeleteSemantics = SourceUnderRoot,
+        PosixRenameSemantics = TargetUnderRoot,
     }
 }
 
@@ -74,5 +78,8 @@ public sealed record DeleteCallbackParameters
         None,
         IsDirectory,
         IsUndelete,
+
+        // The name that the sync engine's orchestrator reads.
+        Undelete = IsUndelete,
     }
 }

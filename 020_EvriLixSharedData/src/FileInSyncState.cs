@@ -13,5 +13,9 @@ public enum FileInSyncState
     /// <summary>
     /// No in-sync state was read for the item (it has no placeholder identity).
     /// </summary>
-    Unknown
+    Unknown,
+    /// <summary>
+    /// The name that the sync engine's rename-completed callback reads for NotInSync.
+    /// </summary>
+    None = NotInSync
 }

@@ -33,5 +33,13 @@ public enum FileJournalChangeType
 	Data = Updated,
 	AttributesChanged = AttributeChange,
 	ParentIdChange = Moved,
-	LinkChanged = 256
+	LinkChanged = 256,
+
+	// The names that 018's JournalEventClassifier reads: a creation or overwrite of data is Created or Data; the
+	// watcher drops the old-name half of a rename and sets no hydration or secure-delete change, so those have own bits.
+	DataCreation = Created,
+	DataOverwrite = Data,
+	RenameOldName = 512,
+	Hydration = 1024,
+	SecureDelete = 2048
 }

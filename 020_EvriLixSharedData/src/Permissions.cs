@@ -12,5 +12,10 @@ public enum Permissions
   Dropper = 4,
 
   // The read-only role under the name that the sync engine's snapshot reads.
-  Read = Viewer
+  Read = Viewer,
+
+  // The roles under the names that the sync engine's delete and rename callbacks read.
+  Full = Owner,
+  Write = Editor,
+  ReadOnly = Viewer
 }

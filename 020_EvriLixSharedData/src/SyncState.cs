@@ -21,5 +21,8 @@ public enum SyncState
   Idle = JobsInProgress,
 
   // The init chain holds this while it repairs, scans and first reconciles the tree.
-  TREE_UPLOAD = OperationsInProgress
+  TREE_UPLOAD = OperationsInProgress,
+
+  // The sync engine's orchestrator reports its pending operations under this name.
+  SyncInProgress = OperationsInProgress
 }

@@ -14,5 +14,7 @@ public enum SyncStatus
 
   // The same values under the names that other versions' callers use.
   NlUnavailable = ShutDown, SharedFolderMigration = MovedIntoRoot, ProtectionMigration = MigrationInProgress,
-  InSync = None, Unlocked = None
+  InSync = None, Unlocked = None,
+  // The sync engine's rename callback refuses a move with it.
+  UnsuccessfulMoveOperation = MovedIntoRoot
 }

@@ -44,5 +44,8 @@ public enum DebugDelayPoint
     BeforeCallbackDownload = BeforeDownloadData,
 
     // The journal watcher's point (FileJournalWatcher, root copy): after it reads a batch, before the batch is processed.
-    JournalWatcher = BeforeJournalBatchProcessing
+    JournalWatcher = BeforeJournalBatchProcessing,
+
+    // The orchestrator's point between an operation's completion and its unregistering.
+    AfterOperationCompleted = BeforeDedupUnregister
 }

@@ -226,10 +226,10 @@ class JournalEventClassifier
             entry.FileId,
             default(DesiredAccess),
             FileShare.ReadWrite | FileShare.Delete,
-            openReparsePoint: true,
-            isDirFlags: false,
-            followJunctions: false,
-            useFullAccess: true);
+            backupSemantics: true,
+            isAsync: false,
+            throwOnError: false,
+            openReparsePoint: true);
 
         // When the handle cannot be opened the pin is skipped, yet the entry is still reported as
         // excluded.
@@ -273,10 +273,10 @@ class JournalEventClassifier
             entry.FileId,
             default(DesiredAccess),
             FileShare.Read | FileShare.Write | FileShare.Delete,
-            openReparsePoint: true,
-            isDirFlags: false,
-            followJunctions: false,
-            useFullAccess: true);
+            backupSemantics: true,
+            isAsync: false,
+            throwOnError: false,
+            openReparsePoint: true);
 
         // A file already gone or locked is treated as untracked, so it still gets reconciled.
         if (handle.IsInvalid)

@@ -38,7 +38,9 @@ using IDehydrationGuard = EvriLix.Shared.Contracts.IDehydrationGuard;
 using IFileJournalWatcher = EvriLix.Shared.Contracts.IFileJournalWatcher;
 using IRalveRiaChangesSource = EvriLix.Shared.Contracts.IRalveRiaChangesSource;
 using IRalveRiaJournalInfo = EvriLix.Shared.Contracts.IRalveRiaJournalInfo;
-using ISyncBarrier = EvriLix.Shared.Contracts.ISyncBarrier;
+using ISyncBarrier = EvriLix.Shared.Contracts.SyncEngine.ISyncBarrier;
+using SyncBarrierPoint = EvriLix.Shared.Contracts.SyncEngine.SyncBarrierPoint;
+using DebugDelayPoint = EvriLix.Shared.Contracts.DebugDelayPoint;
 using ISyncRootPathProvider = EvriLix.Shared.Contracts.ISyncRootPathProvider;
 
 namespace EvriLix.SyncEngine.Core
@@ -252,7 +254,7 @@ namespace EvriLix.SyncEngine.Core
                     // reaches the catch, which responds a second time.
                     data.RespondToCallback(new InvalidOperationException("Dehydration guard rejected"));
                     using var handle = _pathProvider.OpenHandle(data.FileId, DesiredAccess.None,
-                        FileShare.Read | FileShare.Write | FileShare.Delete, openAsPlaceholder: true);
+                        FileShare.Read | FileShare.Write | FileShare.Delete, backupSemantics: true);
                     _cfApi.RevertPlaceholder(handle);
                 }
                 else
@@ -563,7 +565,7 @@ namespace EvriLix.SyncEngine.Core
 
         private void HandleRenameCallback(CallbackData<RenameCallbackParameters> data)
         {
-            _activityLog.LogRename(data.FileId, data.Path, data.Parameters.TargetPath, data.Parameters.Flags, data.ProcessInfo?.ImagePath);
+            _activityLog.LogRename(data.FileId, data.Path.ToString(), data.Parameters.TargetPath.ToString(), data.Parameters.Flags, data.ProcessInfo?.ImagePath);
 
             RequestSpecificOperation(new RenameCallbackInput
             {
@@ -574,7 +576,7 @@ namespace EvriLix.SyncEngine.Core
 
         private void HandleRenameCompletionCallback(CallbackData<RenameCompletionCallbackParameters> data)
         {
-            _activityLog.LogRenameCompletion(data.FileId, data.Parameters.SourcePath, data.Path, data.ProcessInfo?.ImagePath);
+            _activityLog.LogRenameCompletion(data.FileId, data.Parameters.SourcePath.ToString(), data.Path.ToString(), data.ProcessInfo?.ImagePath);
 
             RequestSpecificOperation(new RenameCompletedCallbackInput()
             {

@@ -110,4 +110,8 @@ public enum SyncBarrierPoint
     ReconcileConvert,
     // Where the delete coalescer hands its batch to the dispatcher.
     DispatcherDispatch,
+    // The rename callback's name for the point after a move out of the sync root is enqueued as a delete.
+    DeleteCoalescerEnqueued = AfterMoveOutOfSyncRootEnqueue,
+    // The orchestrator's name for the point between an operation's completion and its unregistering.
+    BeforeDeduplicatorUnregister = BeforeDedupUnregister,
 }

@@ -428,6 +428,7 @@ internal static class DecisionFunction
             FileId = local.FileId,
             NodeId = node.NodeId,
             Reference = node.Reference,
+            Node = node,
             IsMove = isMove,
             IsRename = isRename,
             FullPath = local.Path,

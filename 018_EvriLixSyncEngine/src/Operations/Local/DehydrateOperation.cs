@@ -37,7 +37,7 @@ internal sealed class DehydrateOperation : Operation<DehydrateInput> {
         string path;
         // Opened with no access and shared read/write/delete so the placeholder check never blocks
         // other users of the file.
-        using (SafeHandle safeHandle = _pathProvider.OpenHandle(Input.FileId!.Value, DesiredAccess.None, FileShare.ReadWrite | FileShare.Delete, recursive: true, isPinned: false, isStandalone: true))
+        using (SafeHandle safeHandle = _pathProvider.OpenHandle(Input.FileId!.Value, DesiredAccess.None, FileShare.ReadWrite | FileShare.Delete, backupSemantics: true, isAsync: false, throwOnError: true))
         {
             BasicPlaceholderInfo<FileIdentityV4> basicPlaceholderInfo = _cloudFilterApi.GetBasicPlaceholderInfo(safeHandle);
             // A null result means the file is not a placeholder, so there is nothing to dehydrate.
@@ -61,7 +61,7 @@ internal sealed class DehydrateOperation : Operation<DehydrateInput> {
         TryStripZoneIdentifier(path);
         try
         {
-            using SafeWin32FileHandle safeWin32FileHandle = new SafeWin32FileHandle(path, DesiredAccess.GenericRead | DesiredAccess.GenericWrite, FileShare.None, overlapped: false, forProjFs: true);
+            using SafeWin32FileHandle safeWin32FileHandle = new SafeWin32FileHandle(path, DesiredAccess.GenericRead | DesiredAccess.GenericWrite, FileShare.None, overlapped: false, backupSemantics: true);
             _cloudFilterApi.DehydratePlaceholder(safeWin32FileHandle);
         }
         catch (Exception exception) when (exception is IOException || exception is UnauthorizedAccessException)
@@ -79,7 +79,7 @@ internal sealed class DehydrateOperation : Operation<DehydrateInput> {
         {
             // Names the NTFS alternate data stream that carries the downloaded-from-internet mark.
             string text = path + ":Zone.Identifier";
-            using SafeWin32FileHandle input = new SafeWin32FileHandle(text, DesiredAccess.Delete, FileShare.ReadWrite | FileShare.Delete, overlapped: false, forProjFs: true);
+            using SafeWin32FileHandle input = new SafeWin32FileHandle(text, DesiredAccess.Delete, FileShare.ReadWrite | FileShare.Delete, overlapped: false, backupSemantics: true);
             _fileOperationWrapper.Delete(input);
         }
         catch (FileNotFoundException)

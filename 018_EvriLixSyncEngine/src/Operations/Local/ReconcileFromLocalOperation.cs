@@ -14,10 +14,10 @@ using EvriLix.SyncEngine.Core.Operations;
 using SafeHandle = System.Runtime.InteropServices.SafeHandle;
 using EvriLix.Shared.Contracts;
 using ICloudFilterApiV4 = EvriLix.Shared.Contracts.ICloudFilterApiV4;
-using IDebugDelayService = EvriLix.Shared.Contracts.IDebugDelayService;
-using IFileOperationWrapper = EvriLix.Shared.Contracts.IFileOperationWrapper;
+using IDebugDelayService = EvriLix.Shared.Contracts.SyncEngine.IDebugDelayService;
+using IFileOperationWrapper = EvriLix.Shared.Contracts.Wrappers.IO.IFileOperationWrapper;
 using IRalveRiaJournalNodeOperations = EvriLix.Shared.Contracts.IRalveRiaJournalNodeOperations;
-using ISyncBarrier = EvriLix.Shared.Contracts.ISyncBarrier;
+using ISyncBarrier = EvriLix.Shared.Contracts.SyncEngine.ISyncBarrier;
 using ISyncRootPathProvider = EvriLix.Shared.Contracts.ISyncRootPathProvider;
 
 namespace EvriLix.SyncEngine.Operations.Local;
@@ -81,10 +81,10 @@ internal sealed class ReconcileFromLocalOperation : ReconcileBaseOperation<Recon
                 fileId,
                 DesiredAccess.None,
                 FileShare.ReadWrite | FileShare.Delete,
-                useBackupSemantics: true,
-                isReparsePoint: false,
-                followMountPoints: true,
-                followSymLink: false
+                backupSemantics: true,
+                isAsync: false,
+                throwOnError: true,
+                openReparsePoint: false
             );
         }
         catch (Exception ex) when (ex is FileNotFoundException or DirectoryNotFoundException)
@@ -203,8 +203,8 @@ internal sealed class ReconcileFromLocalOperation : ReconcileBaseOperation<Recon
                 // to the caller.
                 using (var revertHandle = _pathProvider.OpenHandle(
                     corrupt.FileId, DesiredAccess.GenericRead | DesiredAccess.WriteDac,
-                    FileShare.ReadWrite | FileShare.Delete, useBackupSemantics: true,
-                    isReparsePoint: false, followMountPoints: true, followSymLink: false))
+                    FileShare.ReadWrite | FileShare.Delete, backupSemantics: true,
+                    isAsync: false, throwOnError: true, openReparsePoint: false))
                 {
                     _cfApi.RevertPlaceholder(revertHandle);
                 }

@@ -68,8 +68,8 @@ internal sealed class RenameLocalOperation : Core.Operations.Operation<RenameLoc
                 currentPath,
                 DesiredAccess.GenericRead | DesiredAccess.GenericWrite | DesiredAccess.Delete,
                 FileShare.ReadWrite | FileShare.Delete,
-                useBackupSemantics: false,
-                isReparsePoint: true
+                overlapped: false,
+                backupSemantics: true
             );
 
             _fileOperationWrapper.Move(syncRootHandle, Input.TargetPath);
@@ -85,7 +85,7 @@ internal sealed class RenameLocalOperation : Core.Operations.Operation<RenameLoc
         catch (Exception ex) when (ex is IOException or UnauthorizedAccessException)
         {
             _logger.LogInformation(ex, "Rename of `{FileId}` blocked (hr=0x{HResult:X8}), will retry", Input.FileId!.Value, ex.HResult);
-            OperationResult = OperationResult.RetryLater($"Rename {Input.FileId!.Value} blocked", RetryDelay: TimeSpan.FromSeconds(2));
+            OperationResult = OperationResult.RetryLater($"Rename {Input.FileId!.Value} blocked", after: TimeSpan.FromSeconds(2));
             return;
         }
 

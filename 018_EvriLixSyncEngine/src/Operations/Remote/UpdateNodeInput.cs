@@ -20,6 +20,11 @@ internal record UpdateNodeInput : LocalOperationInput
 
     public required Guid NodeId { get; init; }
 
+    /// <summary>
+    /// The node itself, which the update request hands on to the upload job.
+    /// </summary>
+    public required Node Node { get; init; }
+
     public required Usn Usn { get; init; }
 
     /// <summary>

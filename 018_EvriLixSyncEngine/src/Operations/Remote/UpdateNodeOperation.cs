@@ -15,9 +15,9 @@ using EvriLix.SyncEngine.Core.RunState;
 using EvriLix.SyncEngine.Core.Snapshot;
 using EvriLix.Shared.Contracts;
 using ICloudFilterApiV4 = EvriLix.Shared.Contracts.ICloudFilterApiV4;
-using IFileOperationWrapper = EvriLix.Shared.Contracts.IFileOperationWrapper;
-using IJournalEntriesTracer = EvriLix.Shared.Contracts.IJournalEntriesTracer;
-using ISyncRootPathProvider = EvriLix.Shared.Contracts.ISyncRootPathProvider;
+using IFileOperationWrapper = EvriLix.Shared.Contracts.Wrappers.IO.IFileOperationWrapper;
+using IJournalEntriesTracer = EvriLix.Shared.Contracts.FileSystem.IJournalEntriesTracer;
+using ISyncRootPathProvider = EvriLix.Shared.Contracts.CloudFilter.ISyncRootPathProvider;
 using IUpdateJobProcessor = EvriLix.Shared.Contracts.IUpdateJobProcessor;
 
 namespace EvriLix.SyncEngine.Operations.Remote;
@@ -89,10 +89,9 @@ internal sealed class UpdateNodeOperation(
                 CurrentPath       = Input.FullPath,
                 FileSystemEntry   = Input.FileSystemEntry,
                 NodeDestination   = Input.NodeDestination,
-                Reference         = Input.Reference,
+                Node              = Input.Node,
                 IsMove            = Input.IsMove,
                 IsRename          = Input.IsRename,
-                NodeId            = Input.NodeId,
                 Usn               = Input.Usn,
             }, ct).ConfigureAwait(false);
 

@@ -16,7 +16,7 @@ public static class CallbackResponder
     /// and a non-null one reports a failure status derived from it.
     /// </summary>
     public static unsafe void RespondToCallback<TCallback>(
-        TCallback callbackData, Exception? exception = null, SyncStatus? syncStatus = null) where TCallback : CallbackData
+        this TCallback callbackData, Exception? exception = null, SyncStatus? syncStatus = null) where TCallback : CallbackData
     {
         // A failed fetch takes the transfer path with a null buffer, so the required range is
         // completed with the error status instead of with data.

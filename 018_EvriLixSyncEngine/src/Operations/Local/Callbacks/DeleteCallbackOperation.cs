@@ -35,7 +35,7 @@ internal sealed class DeleteCallbackOperation : Operation<DeleteCallbackInput> {
             // access rights. This lets the attributes be read without blocking other openers.
             using var handle = new SafeWin32FileHandle(driveHandle, Input.CallbackData.FileId,
                 DesiredAccess.None, FileShare.ReadWrite | FileShare.Delete,
-                isTransacted: true, isUnavailable: false, deleteExisting: false);
+                backupSemantics: true, isAsync: false, throwOnError: false);
 
             // An access-denied open lets the delete proceed instead of refusing it. Any other
             // invalid handle still falls through to GetAttributes, where a failure ends up in the
@@ -103,5 +103,5 @@ internal record DeleteCallbackInput : OperationInput, IAckRequiredInput {
 
     CallbackData IAckRequiredInput.CallbackDataToAck => CallbackData;
 
-    public override string ToString() => CallbackData.Path;
+    public override string ToString() => CallbackData.Path.ToString();
 }

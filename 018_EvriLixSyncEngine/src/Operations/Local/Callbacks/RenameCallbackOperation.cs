@@ -10,6 +10,7 @@ using EvriLix.Shared.Utility.Handles;
 using EvriLix.SyncEngine.Core.Dispatch;
 using EvriLix.SyncEngine.Core.Operations;
 using ICloudFilterApiV4 = EvriLix.Shared.Contracts.ICloudFilterApiV4;
+using IRalveRiaJournalNodeOperations = EvriLix.Shared.Contracts.IRalveRiaJournalNodeOperations;
 
 namespace EvriLix.SyncEngine.Operations.Local.Callbacks;
 /// <summary>
@@ -51,7 +52,7 @@ internal sealed class RenameCallbackOperation : Operation<RenameCallbackInput> {
                 return;
             }
 
-            var targetDirectory = Path.GetDirectoryName(Input.CallbackData.Parameters.TargetPath);
+            var targetDirectory = Path.GetDirectoryName(Input.CallbackData.Parameters.TargetPath.ToString());
 
             // GetDirectoryName returns null only for a root or otherwise unusable target. Such a
             // target would turn the item into a drive root.
@@ -82,7 +83,7 @@ internal sealed class RenameCallbackOperation : Operation<RenameCallbackInput> {
             // across the await.
             using (var destinationHandle = new SafeWin32FileHandle(targetDirectory, DesiredAccess.None,
                        FileShare.ReadWrite | FileShare.Delete,
-                       isTransacted: false, openDirectoryForMetadataOnly: true)) {
+                       overlapped: false, backupSemantics: true)) {
                 destinationIdentity = _cloudFilterApi.GetBasicPlaceholderInfo(destinationHandle);
             }
 
@@ -149,7 +150,7 @@ internal sealed class RenameCallbackOperation : Operation<RenameCallbackInput> {
 
         // The enqueue task is started before the barrier check and awaited after it. The barrier
         // point is reached while the enqueue is still pending.
-        var enqueueTask = _deleteCoalescer.Enqueue(fileNode.Reference, fileNode.NodeId, Input.CallbackData.Path,
+        var enqueueTask = _deleteCoalescer.Enqueue(fileNode.Reference, fileNode.NodeId, Input.CallbackData.Path.ToString(),
             Input.CallbackData.FileId);
         await _syncBarrier.CheckAsync(SyncBarrierPoint.DeleteCoalescerEnqueued, ct).ConfigureAwait(false);
         await enqueueTask.ConfigureAwait(false);
@@ -195,5 +196,5 @@ internal record RenameCallbackInput : OperationInput, IAckRequiredInput {
 
     CallbackData IAckRequiredInput.CallbackDataToAck => CallbackData;
 
-    public override string ToString() => CallbackData.Path;
+    public override string ToString() => CallbackData.Path.ToString();
 }

@@ -98,7 +98,7 @@ internal sealed class RenameCompletedCallbackOperation
 
                 // The parent of the new path is checked because a move into an untracked or
                 // not-in-sync folder gets no reconcile here.
-                var dir = Path.GetDirectoryName(Input.CallbackData.Path);
+                var dir = Path.GetDirectoryName(Input.CallbackData.Path.ToString());
                 if (dir == null)
                 {
                     // Only the hashed form of the path goes into the message, keeping the plain
