@@ -108,7 +108,7 @@ namespace EvriLix.SystemBase
 
         public static void DeleteFile(string path) => File.Delete(path);
 
-        public static FileStream Open(string path, FileMode mode, FileAccess access) => File.Open(path, mode, access);
+        public static FileStream Open(string path, FileMode mode = FileMode.Open, FileAccess fileAccess = FileAccess.ReadWrite) => File.Open(path, mode, fileAccess);
 
         /// <summary>
         /// Creates the file, or empties it when it exists.

@@ -5,6 +5,9 @@ namespace EvriLix.FileSystem.Shared.Operations
     /// </summary>
     public enum MoveOperationType
     {
-        CopyAndSafeDelete, MoveWithoutSafeDelete
+        CopyAndSafeDelete, MoveWithoutSafeDelete,
+
+        // Another version's name: a move within one locker (FileOperationService.MoveFiles).
+        InternalMove = MoveWithoutSafeDelete
     }
 }

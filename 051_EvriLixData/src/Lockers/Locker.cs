@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using EvriLix.Data.Enums;
 using EvriLix.Data.Models.Cloud;
+using Newtonsoft.Json;
 
 namespace EvriLix.Data.Lockers
 {
@@ -37,6 +38,7 @@ namespace EvriLix.Data.Lockers
         {
         }
 
+        [JsonConstructor]
         public Locker(Guid lockerId, Guid mappingId, LockerType type, string path, DateTime lastAccessed, int userId, int cloudCryptoVersion,
             string unitUrl, AclEnum permission, bool isNotAccessible = false, bool isShared = false)
         {

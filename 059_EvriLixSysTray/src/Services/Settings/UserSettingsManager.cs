@@ -14,6 +14,7 @@ using System;
 using System.IO;
 using System.Threading;
 using System.Threading.Tasks;
+using UserSettingsLoaded = EvriLix.Core.Settings.Notifications.UserSettingsLoaded;
 
 namespace EvriLix.SysTray.Services.Settings
 {

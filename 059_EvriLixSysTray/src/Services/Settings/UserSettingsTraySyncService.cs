@@ -37,5 +37,14 @@ namespace EvriLix.SysTray.Services.Settings
         {
             return _userSettingsManager.IsMultiFactorAuthenticationEnabled();
         }
+
+        /// <summary>
+        /// The app's settings replace the tray's, which then saves them and tells the app back.
+        /// </summary>
+        public Task UserSettingsUpdated(UserSettings userSettings)
+        {
+            _userSettingsManager.SetUserSettings(userSettings);
+            return Task.CompletedTask;
+        }
     }
 }
