@@ -10,6 +10,7 @@ using EvriLix.Core.UserSession;
 using EvriLix.Logging;
 using EvriLix.Logging.Interfaces;
 using Sodium;
+using UserSettingsUpdated = EvriLix.Data.Tray.Events.UserSettings.UserSettingsUpdated;
 
 namespace EvriLix.Analytics
 {
