@@ -12,7 +12,7 @@ namespace EvriLix.Core.Keys
         /// Returns ASCII bytes, not a string. Each position draws from 32 symbols with rejection
         /// sampling.
         /// </summary>
-        public static byte[] GnerateAlphanumericString(int length)
+        public static byte[] GnerateAlphanumericString(int length = 25)
         {
             const string ALPHABET = "ABCDEFGHJKLMNPQRSTUVWXYZ23456789"; // Shortened to remove similar looking characters: I, i, l, 1, O, 0.
             const int BYTE_SIZE = 256;

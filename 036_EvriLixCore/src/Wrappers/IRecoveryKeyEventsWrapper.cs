@@ -10,7 +10,7 @@ namespace EvriLix.Core.Wrappers
         /// <summary>
         /// Both events carry whether the key chain is set.
         /// </summary>
-        Task SendRecoveryKeyScreenToAnalytics(bool isKeyChainSet);
-        Task SendRecoveryKeyCopyToAnalytics(bool isKeyChainSet);
+        Task SendRecoveryKeyScreenToAnalytics(bool isKeyChainSet = false);
+        Task SendRecoveryKeyCopyToAnalytics(bool isKeyChainSet = false);
     }
 }

@@ -9,6 +9,8 @@ namespace EvriLix.Data.Client.Enums.ScreenNavigation
         MasterPasswordCreation,
         MasterPasswordEntry,
         EncryptType,
+        MasterPassword,
+        Logout,
         None
     }
 }

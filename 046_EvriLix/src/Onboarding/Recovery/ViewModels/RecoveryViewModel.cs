@@ -249,7 +249,7 @@ namespace EvriLix.Onboarding.Recovery.ViewModels
 
                 // The buffer is wiped before the reference is dropped, so the key bytes are
                 // cleared even if another object still holds this array.
-                RecoveryKey.Zero();
+                SecureByteArray.Zero(RecoveryKey);
 
                 RecoveryKey = null;
             }
