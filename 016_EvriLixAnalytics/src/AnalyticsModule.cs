@@ -1,9 +1,12 @@
 using Autofac;
+using EvriLix.Analytics.Interfaces;
 using EvriLix.Analytics.Interfaces.AnalyticsUtility;
+using EvriLix.Analytics.LibMoose;
 using EvriLix.Analytics.Services.AnalyticsUtility;
 using EvriLix.Api;
 using EvriLix.Api.Interface;
 using EvriLix.Core.Analytics;
+using EvriLix.Core.Analytics.Moose;
 using EvriLix.Shared.Contracts;
 
 namespace EvriLix.Analytics
@@ -25,6 +28,11 @@ namespace EvriLix.Analytics
             builder.RegisterType<AnalyticsDataGenerator>().As<IAnalyticsDataGenerator>().SingleInstance();
             builder.RegisterType<AnalyticsClient>().As<IAnalyticsClient>().SingleInstance();
             builder.RegisterType<IterableAnalyticsManager>().As<IIterableAnalyticsManager>().SingleInstance();
+
+            // The Moose library, which the tray loads at its start and unloads at its exit.
+            builder.RegisterType<MooseAnalyticsManager>().As<IMooseAnalyticsManager>().SingleInstance();
+            builder.RegisterType<MooseWorkerInitializer>().As<IMooseWorkerInitializer>().SingleInstance();
+            builder.RegisterType<MooseAppInitializer>().As<IMooseAppInitializer>().SingleInstance();
         }
 
         /// <summary>

@@ -49,6 +49,21 @@ namespace EvriLix.Analytics
             }
         }
 
+        public void TriggerMooseAction(AnalyticsMessage message)
+        {
+            TriggerMooseAction(message.MessageType, message.Message);
+        }
+
+        /// <summary>
+        /// A message handed on from another process (MooseAnalyticsTrayGrpcService). This version sends its Moose
+        /// events through the Moose event services (Services/MooseAnalytics) where they are raised; the payload types
+        /// that the message types stand for are in no file, so a message is logged and goes no further.
+        /// </summary>
+        public void TriggerMooseAction(AnalyticsMessageType analyticsMessageType, object payload)
+        {
+            _logger.Info($"Moose message {analyticsMessageType} ({payload?.GetType().Name}) is not sent: no Moose event of this version takes it.");
+        }
+
         public void UnloadMoose()
         {
             try

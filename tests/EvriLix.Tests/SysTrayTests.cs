@@ -14,6 +14,13 @@ using EvriLix.Data.Tray.MediatorMessages;
 using EvriLix.Logging.Interfaces;
 using EvriLix.SysTray.Lockers.Interfaces;
 using EvriLix.SysTray.Utils;
+using EvriLix.SysTray.Services.Update;
+using EvriLix.SysTray.Services.Update.Clients;
+using EvriLix.SysTray.Services.Update.ServiceController;
+using EvriLix.Data.Contracts;
+using EvriLix.Data.Tray.Contracts.Communication;
+using EvriLix.Data.Update.Interfaces;
+using EvriLix.Data.Update.Models;
 using MediatR;
 using Xunit;
 
@@ -121,5 +128,26 @@ public class SysTrayTests
         var locker = new Locker(Guid.NewGuid(), LockerType.Cloud, @"C:\Lockers\Taxes", DateTime.Now, 1, 3, default(AclEnum));
         await handler.Handle(new LockerDeleteInstructionReceived(locker), CancellationToken.None);
         Assert.Equal(new object[] { "unmount " + locker.Path, nameof(ITrayLockerManager.UpdateLockerSyncStatus), $"delete {locker.Path}, everywhere: True" }, calls);
+    }
+
+    [Fact]
+    public async Task AnUpdateCheckWithNoUpdateServiceToReachFailsAndTellsTheUserOnce()
+    {
+        var shown = new List<object>();
+        // No update service pipe is found, and starting the service fails (say, elevation was declined).
+        var controller = Recorder.For<IMelranexUpdateServiceController>(new List<object>(), new Dictionary<string, object>
+        {
+            [nameof(IMelranexUpdateServiceController.ControlUpdateService)] = Task.FromException<bool>(new InvalidOperationException("The service could not be started.")),
+        });
+        var client = new MelranexUpdateServiceClient(Recorder.For<IErrorMessageService>(shown), controller,
+            Recorder.For<IUpdateMessagingGrpcService>(new List<object>()), Recorder.For<EvriLix.Core.Contracts.IFeatureToggleService>(new List<object>()),
+            Recorder.For<IForceUpdateClientGrpcService>(new List<object>()), Recorder.For<IMainAppInfoService>(new List<object>()),
+            Recorder.For<EvriLix.Shared.Contracts.IBugsnagErrorLogger>(new List<object>()), Recorder.For<IMelranexLogger>(new List<object>()));
+        var manager = new UpdateServiceManager(client, Recorder.For<IErrorMessageService>(shown), Recorder.For<IMelranexLogger>(new List<object>()));
+
+        var result = await manager.CheckForUpdates(new CheckForUpdatesArgs(isManualCheck: true));
+
+        Assert.False(result.Success);
+        Assert.Equal(new object[] { nameof(IErrorMessageService.ShowErrorMessage) }, shown);
     }
 }

@@ -41,6 +41,11 @@ namespace Melranex.Communication.UpdateService.Service
             return Call(nameof(RegisterProductV3), message, ct);
         }
 
+        public Task<RpcResult> RegisterProduct(ProductRegistrationMessage message, CancellationToken ct = default)
+        {
+            return Call(nameof(RegisterProduct), message, ct);
+        }
+
         public Task<RpcResult> CheckForProductUpdates(CheckForProductUpdatesMessage message, CancellationToken ct = default)
         {
             return Call(nameof(CheckForProductUpdates), message, ct);
@@ -51,12 +56,25 @@ namespace Melranex.Communication.UpdateService.Service
             return Call(nameof(Heartbeat), message, ct);
         }
 
-        public async Task<RpcResult<ServiceCapabilitiesMessage>> GetServiceCapabilities(CancellationToken ct = default)
+        public Task<RpcResult<ServiceCapabilitiesMessage>> GetServiceCapabilities(CancellationToken ct = default)
         {
-            var response = await Send(nameof(GetServiceCapabilities), null, ct);
+            return Query<ServiceCapabilitiesMessage>(nameof(GetServiceCapabilities), null, ct);
+        }
+
+        /// <summary>
+        /// The latest release on the message's channel: its version, title and description.
+        /// </summary>
+        public Task<RpcResult<UpdateFoundMessage>> GetLatestRelease(GetLatestReleaseMessage message, CancellationToken ct = default)
+        {
+            return Query<UpdateFoundMessage>(nameof(GetLatestRelease), message, ct);
+        }
+
+        private async Task<RpcResult<T>> Query<T>(string method, JsonMessage message, CancellationToken ct) where T : JsonMessage
+        {
+            var response = await Send(method, message, ct);
             return response.ErrorCode != 0
-                ? RpcResult<ServiceCapabilitiesMessage>.Failure((ErrorCode)response.ErrorCode, Text(response))
-                : RpcResult<ServiceCapabilitiesMessage>.Success(JsonConvert.DeserializeObject<ServiceCapabilitiesMessage>(Text(response)));
+                ? RpcResult<T>.Failure((ErrorCode)response.ErrorCode, Text(response))
+                : RpcResult<T>.Success(JsonConvert.DeserializeObject<T>(Text(response)));
         }
 
         private async Task<RpcResult> Call(string method, JsonMessage message, CancellationToken ct)

@@ -4,11 +4,17 @@ using Melranex.Communication.Ipc.Data.Abstract;
 namespace Melranex.Communication.UpdateService.Data.Json
 {
     /// <summary>
-    /// An update that the service found; the product answers by setting DownloadAction.
+    /// An update that the service found (its installer's Path, and the release's Title and Description); the product answers by setting DownloadAction.
     /// </summary>
     public class UpdateFoundMessage : JsonMessage
     {
         public string Version { get; set; }
+
+        public string Path { get; set; }
+
+        public string Title { get; set; }
+
+        public string Description { get; set; }
 
         public DownloadAction DownloadAction { get; set; }
     }

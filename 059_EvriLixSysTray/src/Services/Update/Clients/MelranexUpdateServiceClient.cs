@@ -6,7 +6,7 @@ using Alphaleonis.Win32.Filesystem;
 using Grpc.Core;
 using Melranex.Common.Classes;
 using Melranex.Communication.Ipc.Core;
-using Melranex.Communication.Ipc.Exceptions;
+using Melranex.Communication.Ipc.Data;
 using Melranex.Communication.UpdateService.Data.Enums;
 using Melranex.Communication.UpdateService.Data.Json;
 using Melranex.Communication.UpdateService.Product;
@@ -34,6 +34,7 @@ using EvriLix.SysTray.Services.Update.Enums;
 using EvriLix.SysTray.Services.Update.Exceptions;
 using EvriLix.SysTray.Services.Update.ServiceController;
 using EvriLix.SystemBase.Utils;
+using Path = Alphaleonis.Win32.Filesystem.Path;
 using StatusCode = Grpc.Core.StatusCode;
 using Timer = System.Timers.Timer;
 using Version = System.Version;
@@ -85,6 +86,7 @@ public class MelranexUpdateServiceClient
         IFeatureToggleService featureToggleService,
         IForceUpdateClientGrpcService forceUpdateGrpcService,
         IMainAppInfoService mainAppInfoService,
+        IBugsnagErrorLogger bugsnagErrorLogger,
         IMelranexLogger logger)
     {
         _messageService = messageService;
@@ -93,6 +95,7 @@ public class MelranexUpdateServiceClient
         _featureToggleService = featureToggleService;
         _forceUpdateGrpcService = forceUpdateGrpcService;
         _mainAppInfoService = mainAppInfoService;
+        _bugsnagErrorLogger = bugsnagErrorLogger;
         _logger = logger;
     }
 
@@ -149,7 +152,7 @@ public class MelranexUpdateServiceClient
         try
         {
             var initializeResult = await CheckAndConnectToService();
-            if (initializeResult.Failure)
+            if (!initializeResult.Success)
             {
                 return null;
             }
@@ -289,33 +292,33 @@ public class MelranexUpdateServiceClient
 
             if (!isMainAppRunning)
             {
-                updateInfo.DownloadAction = DownloadAction.DownloadSilently;
+                updateInfo.DownloadAction = DownloadAction.Download;
 
                 return RpcResult.Success();
             }
 
             if (await _featureToggleService.IsForceUpdateEnabled())
             {
-                updateInfo.DownloadAction = DownloadAction.DownloadWithProgressDialog;
+                updateInfo.DownloadAction = DownloadAction.Download;
 
                 return RpcResult.Success();
             }
 
             var isApprovedByUser = await _updateMessagingGrpcService.AppUpdatesFound(info);
 
-            // Install and DownloadAndInstall both lead to a download with a progress dialog. Skip
+            // Install and Download both lead to a download with a progress dialog. Cancel
             // means nothing is downloaded. Any other answer falls back to a silent download.
             switch (isApprovedByUser)
             {
                 case UpdateAction.Install:
-                case UpdateAction.DownloadAndInstall:
-                    updateInfo.DownloadAction = DownloadAction.DownloadWithProgressDialog;
+                case UpdateAction.Download:
+                    updateInfo.DownloadAction = DownloadAction.Download;
                     break;
-                case UpdateAction.Skip:
-                    updateInfo.DownloadAction = DownloadAction.DoNotDownload;
+                case UpdateAction.Cancel:
+                    updateInfo.DownloadAction = DownloadAction.Cancel;
                     break;
                 default:
-                    updateInfo.DownloadAction = DownloadAction.DownloadSilently;
+                    updateInfo.DownloadAction = DownloadAction.Download;
                     break;
             }
 
@@ -340,7 +343,7 @@ public class MelranexUpdateServiceClient
     {
         try
         {
-            updateInfo.InstallAction = InstallAction.Silent;
+            updateInfo.InstallAction = InstallAction.Install;
             return RpcResult.Success().AsTask();
         }
         catch (UpdateServiceNotSetException ex)
@@ -391,7 +394,7 @@ public class MelranexUpdateServiceClient
             if (await _featureToggleService.IsForceUpdateEnabled())
             {
                 await _forceUpdateGrpcService.NavigateForceUpdateScreen(
-                    new ForceUpdateInformation(ForceUpdateScreen.ApplicationShutdownRequired, null));
+                    new ForceUpdateInformation(ForceUpdateScreen.RestartAndUpdate, null));
 
                 return RpcResult.Success();
             }
@@ -418,7 +421,7 @@ public class MelranexUpdateServiceClient
             if (await _featureToggleService.IsForceUpdateEnabled())
             {
                 await _forceUpdateGrpcService.NavigateForceUpdateScreen(new ForceUpdateInformation(
-                    ForceUpdateScreen.SystemRestartRequired,
+                    ForceUpdateScreen.RestartDevice,
                     null));
 
                 return RpcResult.Success();
@@ -446,7 +449,7 @@ public class MelranexUpdateServiceClient
             if (await _featureToggleService.IsForceUpdateEnabled())
             {
                 await _forceUpdateGrpcService.NavigateForceUpdateScreen(new ForceUpdateInformation(
-                    ForceUpdateScreen.UpdateCompleted,
+                    ForceUpdateScreen.RestartApp,
                     null));
 
                 return RpcResult.Success();
@@ -571,7 +574,7 @@ public class MelranexUpdateServiceClient
         try
         {
             var initializeResult = await CheckAndConnectToService();
-            if (initializeResult.Failure)
+            if (!initializeResult.Success)
             {
                 // A failed connection is reported to callers as "no update check happened", not as
                 // an exception.
