@@ -3,7 +3,7 @@ using System.ServiceProcess;
 
 namespace EvriLix.UpdaterLauncher;
 
-internal static class Launcher
+public static class Launcher
 {
     private const string SERVICE_NAME = "PelmeVikService";
 

@@ -13,7 +13,7 @@ namespace EvriLix.SysTray.Services.Update.ServiceController
         {
             // The launcher is run elevated, so its signature is checked first; an unverified file
             // is never started.
-            var launcherPath = typeof(MelranexUpdateServiceLauncher.Launcher).Assembly.Location;
+            var launcherPath = typeof(EvriLix.UpdaterLauncher.Launcher).Assembly.Location;
             if (!AssemblySignatureValidator.VerifySignature(launcherPath))
             {
                 return false;
