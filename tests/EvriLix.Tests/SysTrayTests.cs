@@ -150,4 +150,11 @@ public class SysTrayTests
         Assert.False(result.Success);
         Assert.Equal(new object[] { nameof(IErrorMessageService.ShowErrorMessage) }, shown);
     }
+
+    [Fact]
+    public async Task TheUpdaterLauncherIsNotRunWhenItIsNotSignedByThePublisher()
+    {
+        // The launcher built here carries no signature, so the elevated start is refused before any process runs.
+        Assert.False(await new MelranexUpdateServiceController().ControlUpdateService(EvriLix.SysTray.Services.Update.Enums.UpdateServiceAction.Start));
+    }
 }
