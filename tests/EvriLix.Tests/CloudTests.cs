@@ -57,6 +57,24 @@ public class CloudTests
     }
 
     [Fact]
+    public void A_lockers_status_follows_its_files_and_folders_do_not_count()
+    {
+        LockerStatus StatusOf(bool success, params (CloudItemType Type, FileStatus File, SyncStatus Sync)[] files) =>
+            new StatusConvertHelper().GetLockerStatus(new RalveRiaCloudContentsResult
+            {
+                Success = success,
+                Files = files.Select(f => new RalveRiaFileInfo { Type = f.Type, FileStatus = f.File, SyncStatus = f.Sync }).ToArray()
+            });
+
+        Assert.Equal(LockerStatus.Error, StatusOf(false));
+        Assert.Equal(LockerStatus.Synced, StatusOf(true, (CloudItemType.Directory, FileStatus.Failed, SyncStatus.Pushing)));
+        Assert.Equal(LockerStatus.HyperSynced, StatusOf(true, (CloudItemType.File, FileStatus.Encrypted, SyncStatus.Pushing)));
+        Assert.Equal(LockerStatus.Mixed, StatusOf(true, (CloudItemType.File, FileStatus.Encrypted, SyncStatus.Operational), (CloudItemType.File, FileStatus.Synced, SyncStatus.Offloaded)));
+        Assert.Equal(LockerStatus.Uploading, StatusOf(true, (CloudItemType.File, FileStatus.Synced, SyncStatus.Pushing), (CloudItemType.File, FileStatus.Synced, SyncStatus.Operational)));
+        Assert.Equal(LockerStatus.Error, StatusOf(true, (CloudItemType.File, FileStatus.Failed, SyncStatus.Uploaded)));
+    }
+
+    [Fact]
     public void Trash_bin_files_older_than_the_retention_period_are_deleted_for_good_without_notice()
     {
         var parentId = Guid.NewGuid();

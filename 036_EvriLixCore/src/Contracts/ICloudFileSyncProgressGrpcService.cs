@@ -5,10 +5,12 @@ using EvriLix.Core.Communication.Models;
 namespace EvriLix.Core.Contracts
 {
     /// <summary>
-    /// Reports sync status one file at a time for the given locker.
+    /// Reports the sync status of one file, or of several at once, for the given locker, with the locker's progress.
     /// </summary>
     public interface ICloudFileSyncProgressGrpcService
     {
-        Task UpdateSingleFileSyncStatus(Guid lockerId, NLCloudFile file);
+        Task UpdateSingleFileSyncStatus(Guid lockerId, double progress, NLCloudFile file);
+
+        Task UpdateMultipleFilesSyncStatus(Guid lockerId, double progress, NLCloudFile[] files);
     }
 }

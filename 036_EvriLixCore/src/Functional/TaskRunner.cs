@@ -87,7 +87,7 @@ namespace EvriLix.Core.Functional
         /// <summary>
         /// A void-returning lambda binds to the Action overload, not Func&lt;Task&gt;.
         /// </summary>
-        public static void Run<T>(Action<T> action, T param, CancellationToken token = default)
+        public static void Run<T>(this Action<T> action, T param, CancellationToken token = default)
         {
             Run(() => action(param), token);
         }

@@ -8,7 +8,7 @@ namespace ralveria_bridge
 	public class SyncResult
 	{
 		public List<FileInfo> Files { get; }
-		public bool Completed { get; }
+		public bool SyncCompleted { get; }
 		public bool SyncRepeatRequired { get; }
 		public int PendingCount { get; }
 		public string TreeEtag { get; }
@@ -19,7 +19,7 @@ namespace ralveria_bridge
 			bool iconsUpdated, ErrorInfo error)
 		{
 			Files = files;
-			Completed = completed;
+			SyncCompleted = completed;
 			SyncRepeatRequired = syncRepeatRequired;
 			PendingCount = pendingCount;
 			TreeEtag = treeEtag;

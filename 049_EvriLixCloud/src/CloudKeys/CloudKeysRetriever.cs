@@ -12,6 +12,7 @@ using EvriLix.Core.Contracts.CloudKeys;
 using EvriLix.Core.Extensions;
 using EvriLix.Core.Functional;
 using EvriLix.Core.Functional.Cryptography;
+using EvriLix.Data;
 using EvriLix.Data.Models;
 using EvriLix.Data.Tray.Models;
 using EvriLix.Logging.Interfaces;

@@ -5,7 +5,6 @@ using EvriLix.Cloud.Helpers.Abstract;
 using EvriLix.Data.Contracts;
 using EvriLix.Data.Enums;
 using EvriLix.Data.Models.Cloud;
-using EvriLix.Data.Utils;
 
 namespace EvriLix.Cloud.Helpers
 {

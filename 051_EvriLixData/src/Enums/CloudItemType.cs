@@ -7,6 +7,10 @@ namespace EvriLix.Data.Enums
     {
         File,
         Directory,
-        Folder = Directory
+        Folder = Directory,
+
+        // The kinds that 049's handlers give the core's entries: a locker, or an entry they don't tell apart.
+        Locker,
+        Unknown
     }
 }

@@ -71,6 +71,18 @@ namespace EvriLix.Data.Enums
         MovedToCloud,
         DownloadedOffloaded,
         NotSynced,
-        IndexingComplete
+        IndexingComplete,
+
+        // The statuses that 049's cloud handlers and status helpers give the core's files: own values too.
+        Encrypted,
+        TenDayEncrypted,
+        Offloading,
+        Downloaded,
+        Missing,
+        ErrorLocalSync,
+        ErrorDownload,
+        Online,
+        Locked,
+        Unlocked
     }
 }

@@ -36,5 +36,9 @@ public enum LockerStatus
 	SyncError = Error,
 	/// <summary>The tray icon's names for Offline and for a sync error.</summary>
 	NotConnectedToInternet = Offline,
-	Warning = SyncError
+	Warning = SyncError,
+
+	// The statuses that 049's status helper gives a synced locker: own values.
+	HyperSynced = NoStatus + 1,
+	Uploading
 }

@@ -6,5 +6,7 @@ namespace EvriLix.Data.Tray.Enums;
 public enum RalveRiaLockerRemoteStatus
 {
     Local = 0,
-    Remote
+    Remote,
+    // The name 049's remote-status handler gives a locker that is not on the cloud.
+    LocalOnly = Local
 }

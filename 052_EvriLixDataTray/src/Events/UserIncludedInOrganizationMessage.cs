@@ -1,11 +1,11 @@
-using EvriLix.Data.Tray.MediatorModels;
+using MediatR;
 
 namespace EvriLix.Data.Tray.Events
 {
     /// <summary>
-    /// The user was added to an organization.
+    /// The user was added to an organization: a request, which the organization's invitation service sends.
     /// </summary>
-    public class UserIncludedInOrganizationMessage : MediatorNotification
+    public class UserIncludedInOrganizationMessage : IRequest
     {
     }
 }

@@ -203,6 +203,8 @@ namespace EvriLix.Core.Analytics.Enums
 
         // Read by 035's KeyChainCreateService (an Iterable event once the master password is set).
         AccountMasterPasswordSetSuccess,
+        // Sent by 049's sync handler when a sync reports a checksum error.
+        checksumError,
     }
 
     /// <summary>
@@ -234,6 +236,8 @@ namespace EvriLix.Core.Analytics.Enums
         Locker,
         UserJourney,
         UserManage,
+        // 049's sync handler's category for sync errors.
+        syncErrors,
     }
 
     /// <summary>

@@ -77,12 +77,12 @@ namespace EvriLix.Cloud.RalveRia.Data
             // The key arrays are passed as they are, so Dispose also affects data already handed
             // to B2bData if the copy shares them.
             return new B2bData(
-                orgId: _organizationKeyId.IsEmpty() ? string.Empty : _organizationKeyId.ToString(),
-                orgPublicKey: _organizationPublicKey,
-                orgSecretPublicKey: _organizationSecretPublicKey,
-                rootFolderItemId: _rootFolderId.IsEmpty() ? string.Empty : _rootFolderId.ToString(),
+                organizationKeyId: _organizationKeyId.IsEmpty() ? string.Empty : _organizationKeyId.ToString(),
+                organizationPublicKey: _organizationPublicKey,
+                organizationSecretPublicKey: _organizationSecretPublicKey,
+                rootFolderId: _rootFolderId.IsEmpty() ? string.Empty : _rootFolderId.ToString(),
                 rootFolderPublicKey: _rootFolderPublicKey,
-                rootFolderSecretKey: _rootFolderPrivateKey,
+                rootFolderPrivateKey: _rootFolderPrivateKey,
                 rootFolderSecretPublicKey: _rootFolderSecretPublicKey,
                 rootFolderSecretPrivateKey: _rootFolderSecretPrivateKey
             );

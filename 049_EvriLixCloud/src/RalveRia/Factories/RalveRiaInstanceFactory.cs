@@ -2,7 +2,6 @@ using System;
 using System.Threading;
 using System.Threading.Tasks;
 using ralveria_bridge;
-using EvriLix.Cloud.Extensions;
 using EvriLix.Cloud.RalveRia.Contracts;
 using EvriLix.Cloud.RalveRia.Data;
 using EvriLix.Cloud.RalveRia.Exceptions;

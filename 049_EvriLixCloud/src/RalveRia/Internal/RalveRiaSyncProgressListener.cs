@@ -2,6 +2,7 @@ using System;
 using System.Runtime.CompilerServices;
 using EvriLix.Cloud.RalveRia.Utils;
 using EvriLix.Core.Enums;
+using EvriLix.Core.Extensions;
 using EvriLix.Core.Functional;
 using ralveria_bridge;
 using EvriLix.Cloud.RalveRia.Data;

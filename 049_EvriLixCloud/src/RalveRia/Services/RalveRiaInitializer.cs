@@ -16,12 +16,12 @@ using EvriLix.Core.Functional.Cryptography;
 using EvriLix.Core.Functional.Synchronization;
 using EvriLix.Core.Keys;
 using EvriLix.Core.UserSession;
+using EvriLix.Data;
 using EvriLix.Data.Contracts.Auth;
 using EvriLix.Data.Languages;
 using EvriLix.Data.Models.Organization;
 using EvriLix.Data.Models.Vault;
 using EvriLix.Data.Tray.Contracts.KeyChain;
-using EvriLix.Data.Tray.Internal.Functional;
 using EvriLix.Data.Tray.Models;
 using EvriLix.Logging.Interfaces;
 using ralveria_bridge;
@@ -130,7 +130,7 @@ public class RalveRiaInitializer : INLCoreInitializer, IDisposable
             // sign-out or a re-login of the same account.
             _lastUserId = _currentUser.User.Id;
 
-            AuthenticationTokenPair tokenPair = _authenticationTokenStorage.GetAuthenticationTokens();
+            var tokenPair = _authenticationTokenStorage.GetAuthenticationTokens();
 
             _authenticatedRalveRiaInstance = await _ralveRiaInstanceFactory.CreateWithAccountSession(tokenPair.AuthenticationToken, _cloudStorageEnvType, _evrilixAPIEnvType, _webEnvType);
         }

@@ -4,6 +4,7 @@ using EvriLix.Core.Settings;
 using ralveria_bridge;
 
 using Alphaleonis.Win32.Filesystem;
+using Path = Alphaleonis.Win32.Filesystem.Path;
 
 namespace EvriLix.Cloud.RalveRia.Utils
 {
