@@ -75,6 +75,23 @@ public class CloudTests
     }
 
     [Fact]
+    public async System.Threading.Tasks.Task A_cloud_locker_whose_path_is_too_long_is_not_made_local_and_its_name_is_reported()
+    {
+        var published = new List<object>();
+        T Fake<T>(Dictionary<string, object> returns = null) where T : class => SysTrayTests.Recorder.For<T>(new List<object>(), returns);
+        var service = new LockerDownloadCloudService(Fake<EvriLix.Core.Contracts.ILockerService>(),
+            Fake<EvriLix.Data.Contracts.IConnectivityClient>(new Dictionary<string, object> { ["IsInternetConnectionAvailable"] = System.Threading.Tasks.Task.FromResult(true) }),
+            Fake<EvriLix.Data.Contracts.IErrorMessageService>(), Fake<EvriLix.Core.Keys.IItemKeyService>(), Fake<ITrayLockerManager>(),
+            SysTrayTests.Recorder.For<IMediator>(published), Fake<EvriLix.Logging.Interfaces.IMelranexLogger>());
+        var name = new string('n', 260);
+
+        var result = await service.DownloadLocker(new Locker(Guid.NewGuid(), LockerType.Cloud, @"C:\L\" + name, DateTime.Now, 1, 3, default(AclEnum)));
+
+        Assert.False(result.Success);
+        Assert.Equal(name, Assert.IsType<InvalidLockerNameLengthFound>(Assert.Single(published)).LockerName);
+    }
+
+    [Fact]
     public void Trash_bin_files_older_than_the_retention_period_are_deleted_for_good_without_notice()
     {
         var parentId = Guid.NewGuid();

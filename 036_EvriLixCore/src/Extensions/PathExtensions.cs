@@ -162,6 +162,8 @@ namespace EvriLix.Core.Extensions
             return name.Length <= 248;
         }
 
+        public static bool LockerPathLengthValid(this string lockerPath) => lockerPath.Length < 260;
+
         public static bool LockerPathLengthValid(this string name, string path)
         {
             string lockerPath = IO.PathCombine(path, name);

@@ -61,5 +61,10 @@ namespace EvriLix.Data.Lockers
         {
             return LockerId.GetHashCode();
         }
+
+        /// <summary>
+        /// The locker's name, as the user sees it, from its path.
+        /// </summary>
+        public string GetNameFromPath() => LockerContainerPath.GetUnextendedName(Path);
     }
 }

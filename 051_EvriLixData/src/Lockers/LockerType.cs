@@ -6,6 +6,11 @@ namespace EvriLix.Data.Lockers
     public enum LockerType
     {
         Local = 0,
-        Cloud = 1
+        Cloud = 1,
+
+        // The names that 049's core handlers give a locker on the cloud and one on this machine only.
+        Remote = Cloud,
+        RemoteLocker = Cloud,
+        EvriLix = Local
     }
 }

@@ -95,15 +95,15 @@ namespace EvriLix.Cloud.RalveRia.Handlers
             // Guid.Parse and DateTime.Parse throw on bad input, so one malformed entry fails the
             // whole list.
             return new Locker(
-                id: Guid.Parse(lockerInfo.Properties.ItemId),
+                lockerId: Guid.Parse(lockerInfo.Properties.ItemId),
                 type: lockerInfo.Properties.RemoteLocker ? LockerType.RemoteLocker : LockerType.EvriLix,
-                name: LockerContainerPath.Extended(lockerInfo.Properties.Name),
-                lastModified: DateTime.Parse(lockerInfo.VaultsItem.LastUsedAt),
+                path: LockerContainerPath.Extended(lockerInfo.Properties.Name),
+                lastAccessed: DateTime.Parse(lockerInfo.VaultsItem.LastUsedAt),
                 userId: _currentUser.User.Id,
-                cryptoVersion: lockerInfo.Properties.CryptoVersion,
-                sharedLockerAcl: _ralveRiaDataConverter.ConvertRoleToAclEnum(lockerInfo.Role),
-                isSharedWithMe: false,
-                syncStatus: false); 
+                cloudCryptoVersion: lockerInfo.Properties.CryptoVersion,
+                permission: _ralveRiaDataConverter.ConvertRoleToAclEnum(lockerInfo.Role),
+                isShared: false,
+                isNotAccessible: false); 
         }
     }
 }
