@@ -25,6 +25,7 @@ namespace EvriLix.Data.Enums {
         Switched = 14,
         Other = 15,
         DirectAccess = 16,
+        MigrationIntro = 17,
 
         // The name that 046's side-bar menu passes for a locker created from the left side bar.
         LeftSideBar = CreatedFromLeftSidebar,

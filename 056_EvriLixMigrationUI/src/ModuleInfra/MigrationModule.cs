@@ -8,6 +8,7 @@ using EvriLix.MigrationUI.Services;
 using EvriLix.MigrationUI.ViewModels;
 using EvriLix.UIControls.Interfaces;
 using EvriLix.MigrationUI.Contracts;
+using ILockerMigrationManager = EvriLix.MigrationUI.Services.ILockerMigrationManager;
 
 namespace EvriLix.MigrationUI.ModuleInfra
 {

@@ -129,7 +129,9 @@ namespace EvriLix.MigrationUI.Services {
                 new ActionToastNotificationMessage(Strings.MigrationFailedToast,
                                                    RestartMigrationAndSendEvent,
                                                    Strings.TryAgain,
-                                                   ToastNotificationResult.Error));
+                                                   ToastNotificationResult.Error,
+                                                   true,
+                                                   false));
         }
 
         private void ShowFinishNotification() {

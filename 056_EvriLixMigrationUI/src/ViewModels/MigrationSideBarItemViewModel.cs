@@ -13,6 +13,8 @@ using EvriLix.Data.Lockers;
 using EvriLix.MigrationUI.Contracts;
 using EvriLix.MigrationUI.Messages;
 using EvriLix.UIControls.ViewModels.LeftSideBar;
+using LockerMigrationStartedMessage = EvriLix.MigrationUI.Messages.LockerMigrationStartedMessage;
+using LockerMigrationFinishedMessage = EvriLix.MigrationUI.Messages.LockerMigrationFinishedMessage;
 
 namespace EvriLix.MigrationUI.ViewModels
 {

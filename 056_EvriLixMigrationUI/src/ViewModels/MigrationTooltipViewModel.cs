@@ -10,6 +10,8 @@ using EvriLix.MigrationUI.Messages;
 using EvriLix.MigrationUI.Services;
 using EvriLix.MigrationUI.Views;
 using EvriLix.SystemBase.Utils;
+using LockerMigrationStartedMessage = EvriLix.MigrationUI.Messages.LockerMigrationStartedMessage;
+using ILockerMigrationManager = EvriLix.MigrationUI.Services.ILockerMigrationManager;
 
 namespace EvriLix.MigrationUI.ViewModels {
     /// <summary>
@@ -91,7 +93,7 @@ namespace EvriLix.MigrationUI.ViewModels {
             dynamic settings = new System.Dynamic.ExpandoObject();
             // Owning the popup by the main window keeps it attached to that window rather than
             // floating as its own top-level window.
-            settings.Owner = Application.Current.MainWindow;
+            settings.Owner = System.Windows.Application.Current.MainWindow;
             await _windowManager.ShowPopupAsync(this, null, settings);
             IsOpen = true;
         }

@@ -9,6 +9,7 @@ using EvriLix.Data.Lockers;
 using EvriLix.MigrationUI.Messages;
 using EvriLix.MigrationUI.Services;
 using EvriLix.UIControls.Interfaces;
+using ILockerMigrationManager = EvriLix.MigrationUI.Services.ILockerMigrationManager;
 
 namespace EvriLix.MigrationUI.ViewModels {
     /// <summary>
@@ -70,7 +71,7 @@ namespace EvriLix.MigrationUI.ViewModels {
             // container that was current when the user clicked.
             Locker currentLocker = _currentContainer.GetLocker();
 
-            Option<string> folderPath = _fileDialogService.GetFolder(Strings.ChooseFolder);
+            Option<string> folderPath = _fileDialogService.GetFolder(Strings.ChooseFolder, null);
             // Cancelling the folder dialog gives no value and starts nothing.
             if (!folderPath.HasValue) {
                 return;
@@ -98,7 +99,7 @@ namespace EvriLix.MigrationUI.ViewModels {
         /// Same rule as the migrating pane except that it asks IsMigrationLocker; an unknown id
         /// gives false.
         /// </summary>
-        public bool ShouldBeActivated(int filesCount, System.Guid lockerId) {
+        public bool ShouldBeActivated(int filesCount, System.Guid lockerId, bool isInLockerRoot) {
             Locker locker = _lockerManager.FindLocker(lockerId);
 
             if (locker == null) {

@@ -8,6 +8,7 @@ using EvriLix.Data.Lockers;
 using EvriLix.MigrationUI.Messages;
 using EvriLix.MigrationUI.Services;
 using EvriLix.UIControls.Interfaces;
+using ILockerMigrationManager = EvriLix.MigrationUI.Services.ILockerMigrationManager;
 
 namespace EvriLix.MigrationUI.ViewModels
 {
@@ -76,7 +77,7 @@ namespace EvriLix.MigrationUI.ViewModels
         /// Shown only for a known locker that is both marked for migration and still on crypto
         /// version 2; an unknown locker id gives false.
         /// </summary>
-        public bool ShouldBeActivated(int filesCount, Guid lockerId)
+        public bool ShouldBeActivated(int filesCount, Guid lockerId, bool isInLockerRoot)
         {
             var locker = _lockerManager.FindLocker(lockerId);
 
