@@ -1,3 +1,5 @@
+using System.Threading;
+using System.Threading.Tasks;
 using Caliburn.Micro;
 using EvriLix.Data.Defaults;
 using ForceUpdateScreens = EvriLix.Data.Update.Enums.ForceUpdateScreen;
@@ -21,18 +23,18 @@ namespace EvriLix.ForceUpdate.ViewModels
         {
         }
 
-        protected override void OnActivate()
+        protected override Task OnActivateAsync(CancellationToken cancellationToken)
         {
             SetCloudTimers();
-            base.OnActivate();
+            return base.OnActivateAsync(cancellationToken);
         }
 
-        protected override void OnDeactivate(bool close)
+        protected override Task OnDeactivateAsync(bool close, CancellationToken cancellationToken)
         {
             // Stopping here keeps a hidden screen from reporting a timeout; relies on OnActivate
             // having created the timer.
             _updatingTimer.Stop();
-            base.OnDeactivate(close);
+            return base.OnDeactivateAsync(close, cancellationToken);
         }
 
         /// <summary>
