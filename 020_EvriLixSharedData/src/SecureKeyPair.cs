@@ -20,6 +20,13 @@ public sealed class SecureKeyPair : IDisposable
     public static SecureKeyPair CreateAndDisposeSource(Sodium.KeyPair keyPair)
         => new SecureKeyPair(keyPair.PublicKey, SecureValue.CreateAndDisposeSource(keyPair.PrivateKey));
 
+    /// <summary>
+    /// Takes a fetched pair over: the private key goes into a SecureValue and its source is zeroed; the
+    /// public key is copied, since its caller zeroes its source too.
+    /// </summary>
+    public static SecureKeyPair CreateAndDisposeSource(byte[] publicKey, byte[] privateKey)
+        => new SecureKeyPair((byte[])publicKey.Clone(), SecureValue.CreateAndDisposeSource(privateKey));
+
     public byte[] PublicKey { get; }
     public SecureValue PrivateKey { get; }
 

@@ -1,5 +1,6 @@
 using System.Threading.Tasks;
 using EvriLix.Core.Functional.Cryptography;
+using EvriLix.Shared.Data;
 
 namespace EvriLix.Services.Index.Contracts;
 

@@ -1,4 +1,5 @@
 using EvriLix.Core.Functional.Cryptography;
+using EvriLix.Shared.Data;
 using EvriLix.Services.Index.Contracts;
 using EvriLix.SystemBase.Utils;
 using System.Threading.Tasks;
