@@ -7,5 +7,9 @@ public enum ShareLinkStatus
 {
 	Ready,
 	Pending,
-	Success
+	Success,
+	/// <summary>The share-via-link tab's: no link yet (loading or generating one), a link to show, no link to show.</summary>
+	NotCreated,
+	Valid,
+	Invalid
 }

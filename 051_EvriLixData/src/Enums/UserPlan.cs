@@ -7,6 +7,8 @@ namespace EvriLix.Data.Enums {
         Default = 0,
         Freemium = 1,
         Premium = 2,
-        Business = 3
+        Business = 3,
+        /// <summary>The share-via-link tab's name for a business (organization) plan.</summary>
+        Organization = Business
     }
 }

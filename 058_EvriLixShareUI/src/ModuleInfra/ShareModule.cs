@@ -13,6 +13,9 @@ using EvriLix.ShareUI.Models.MenuItems;
 using EvriLix.ShareUI.ViewModels.Notifications;
 using EvriLix.Data.Client.Contracts.Notifications;
 using EvriLix.ShareUI.Abstract.ViewModels;
+using EvriLix.Services.LockerDialog.ViewModels;
+using EvriLix.UIControls.ViewModels.LeftSideBar;
+using EvriLix.UserAccess.Services;
 
 namespace EvriLix.ShareUI.ModuleInfra;
 

@@ -190,5 +190,60 @@ namespace EvriLix.ShareUI.Properties
         {
             get { return ResourceManager.GetString("YourAccessToGroupRemoved", resourceCulture); }
         }
+            /// <summary>
+        ///   Looks up a localized string similar to Accept.
+        /// </summary>
+        internal static string Accept
+        {
+            get { return ResourceManager.GetString("Accept", resourceCulture); }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Decline.
+        /// </summary>
+        internal static string Decline
+        {
+            get { return ResourceManager.GetString("Decline", resourceCulture); }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to A locker was shared with you.
+        /// </summary>
+        internal static string LockerSharedWithYou
+        {
+            get { return ResourceManager.GetString("LockerSharedWithYou", resourceCulture); }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Your invitation to a locker was declined.
+        /// </summary>
+        internal static string LockerShareRejected
+        {
+            get { return ResourceManager.GetString("LockerShareRejected", resourceCulture); }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Your access to a shared locker was removed.
+        /// </summary>
+        internal static string LockerShareRemoved
+        {
+            get { return ResourceManager.GetString("LockerShareRemoved", resourceCulture); }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Your access to a locker has expired.
+        /// </summary>
+        internal static string LockerAccessExpired
+        {
+            get { return ResourceManager.GetString("LockerAccessExpired", resourceCulture); }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to A locker was shared with your group.
+        /// </summary>
+        internal static string LockerSharedWithGroup
+        {
+            get { return ResourceManager.GetString("LockerSharedWithGroup", resourceCulture); }
+        }
     }
 }

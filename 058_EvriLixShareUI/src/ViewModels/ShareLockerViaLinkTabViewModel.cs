@@ -9,7 +9,6 @@ using EvriLix.Core.Contracts;
 using EvriLix.Core.Contracts.Share;
 using EvriLix.Core.Extensions;
 using EvriLix.Core.Functional.Cryptography;
-using EvriLix.Core.Functional.Extensions;
 using EvriLix.Core.Topics.LockerShare;
 using EvriLix.Core.UserSession;
 using EvriLix.Data.Client.Contracts;
@@ -21,11 +20,12 @@ using EvriLix.Data.Lockers;
 using EvriLix.Data.Models;
 using EvriLix.ShareUI.Abstract.ViewModels;
 using EvriLix.ShareUI.Messages;
-using EvriLix.ShareUI.Properties;
 using EvriLix.UIControls.Interfaces;
 
 namespace EvriLix.ShareUI.ViewModels
 {
+    using EvriLix.ShareUI.Properties;
+
     /// <summary>
     /// Tab that fetches, creates and shows the locker's share link. It is enabled only for owner
     /// access and, on an organization plan, only when the organization allows guest sharing.

@@ -1,6 +1,5 @@
 using Caliburn.Micro;
 using EvriLix.AnalyticsUI.Interfaces;
-using EvriLix.Application.Abstract;
 using EvriLix.Core.Analytics.Enums;
 using EvriLix.Core.Contracts;
 using EvriLix.Core.Contracts.Share;
@@ -9,17 +8,17 @@ using EvriLix.Core.Functional;
 using EvriLix.Core.UserSession;
 using EvriLix.Data.Client.Contracts.Windows;
 using EvriLix.Data.Client.Contracts;
+using EvriLix.Data.Client.Messages;
 using EvriLix.Data.Config;
+using EvriLix.Data.Enums;
 using EvriLix.Data.Languages;
 using EvriLix.Data.Lockers;
 using EvriLix.Logging;
 using EvriLix.Logging.Enums;
 using EvriLix.Logging.Interfaces;
-using EvriLix.Popup.Messages;
-using EvriLix.Share.Contracts;
+using EvriLix.ShareUI.Messages;
 using EvriLix.Sidebar.Messages;
 using EvriLix.SystemBase.Utils;
-using EvriLix.UserAccess.Messages;
 using System;
 using System.Linq;
 using System.Threading.Tasks;
@@ -32,10 +31,9 @@ namespace EvriLix.UserAccess.Services
         private readonly ILockerDialogService _lockerDialogService;
         private readonly IMessageDialogService _messageDialogService;
         private readonly IEventAggregator _eventAggregator;
-        private readonly CurrentUser _currentUser;
+        private readonly ICurrentUser _currentUser;
         private readonly IUserSettingsManager _userSettingsManager;
-        private readonly ILockerShareStatusService _shareStatusService;
-        private readonly IShareProcessService _shareProcessService;
+        private readonly IShareProcessTrayGrpcService _shareProcessService;
         private readonly IAnalyticsService _analyticsService;
         private readonly IMelranexLogger _logger = MelranexLoggerInitializer.GetInstance();
 
@@ -43,10 +41,9 @@ namespace EvriLix.UserAccess.Services
             IEventAggregator eventAggregator,
             ILockerDialogService lockerDialogService,
             IMessageDialogService messageDialogService,
-            CurrentUser currentUser,
+            ICurrentUser currentUser,
             IUserSettingsManager userSettingsManager,
-            ILockerShareStatusService shareStatusService,
-            IShareProcessService shareProcessService,
+            IShareProcessTrayGrpcService shareProcessService,
             IAnalyticsService analyticsService)
         {
             _eventAggregator = eventAggregator;
@@ -54,7 +51,6 @@ namespace EvriLix.UserAccess.Services
             _messageDialogService = messageDialogService;
             _currentUser = currentUser;
             _userSettingsManager = userSettingsManager;
-            _shareStatusService = shareStatusService;
             _shareProcessService = shareProcessService;
             _analyticsService = analyticsService;
         }
@@ -64,15 +60,15 @@ namespace EvriLix.UserAccess.Services
         /// exception, including the null-locker case, is shown to the user as a warning and logged,
         /// not rethrown.
         /// </summary>
-        public void ManageAccess(Locker locker)
+        public async Task ManageAccess(Locker locker)
         {
             try
             {
-                _eventAggregator.PublishOnUIThread(new CloseActivePopupMessage());
+                await _eventAggregator.PublishOnUIThreadAsync(new CloseActivePopupMessage());
                 if (locker == null)
                     throw new Exception(Strings.LockerIsNotSelected);
 
-                _lockerDialogService.ShowLockerAccessManagementDialog(locker);
+                await _lockerDialogService.OpenLockerShareDialog(locker);
             }
             catch (Exception e)
             {
@@ -86,112 +82,69 @@ namespace EvriLix.UserAccess.Services
         /// Returns true when the email is the current user's own (case-insensitive), which means
         /// leaving the locker. Returns false when another person's access is being removed.
         /// </summary>
-        public bool RemoveAccess(Locker locker, string email)
+        /// <summary>
+        /// Removing one's own access is leaving the locker.
+        /// </summary>
+        public Task RemoveAccess(Locker locker, SharableItemData shareData)
         {
-            if (!_currentUser.User.Email.EqualsIgnoringCase(email))
+            if (!_currentUser.User.Email.EqualsIgnoringCase(shareData.ShareReceiver))
             {
-                RemovePermissions(locker, email);
-                return false;
+                return RemovePermissions(locker, shareData);
             }
 
-            LeaveLocker(locker);
-            return true;
+            return LeaveLocker(locker);
         }
 
-        /// <summary>
-        /// When the user setting skips confirmation, the user leaves at once. Otherwise
-        /// RemoveFromACL is handed to the confirmation dialog.
-        /// </summary>
-        private void LeaveLocker(Locker locker)
+        public Task LeaveLocker(Locker locker)
         {
             if (_userSettingsManager.GetNoConfirmationForLeaveLocker())
             {
-                RemoveFromACL(locker);
-                return;
+                return RemoveFromACL(locker);
             }
 
-            _lockerDialogService.ShowLeaveLockerConfirmationDialog(locker, RemoveFromACL);
+            return _lockerDialogService.ShowLeaveLockerConfirmationDialog(locker.ContainerNameUnextended(), () => RemoveFromACL(locker));
         }
 
-        /// <summary>
-        /// Same pattern as LeaveLocker: the share-removal setting decides whether the dialog is
-        /// shown first.
-        /// </summary>
-        private void RemovePermissions(Locker locker, string email)
+        private Task RemovePermissions(Locker locker, SharableItemData shareData)
         {
             if (_userSettingsManager.GetNoConfirmationForShareRemoval())
             {
-                RemoveShare(locker, email);
-                return;
+                return RemoveShare(locker, shareData);
             }
 
-            _lockerDialogService.ShowRemoveLockerAccessConfirmationDialog(locker, email, RemoveShare);
+            return _lockerDialogService.ShowRemoveLockerAccessConfirmationDialog(locker, shareData.ShareReceiver, () => RemoveShare(locker, shareData));
         }
 
         /// <summary>
-        /// Only a non-owner entry whose email matches can be removed, so an owner is never matched
-        /// here. A failed lookup or no match shows the leave warning and returns a failure with an
-        /// empty message.
+        /// A group's share is removed by its folder, a person's by address; the tray finds the key.
         /// </summary>
-        public async Task<Result> RemoveUserFromACL(Locker locker, string email)
+        public Task<Result> RemoveUserFromACL(Locker locker, SharableItemData shareData)
         {
-            var shareStatus = await _shareStatusService.GetShareList(locker.LockerId);
-            if (!shareStatus.Success)
-            {
-                _messageDialogService.ShowWarningMessage(Strings.FailedToLeaveLocker, string.Empty);
-                return Result.Fail("");
-            }
-
-            var item = shareStatus.Value
-                .Where(x => x.Email.EqualsIgnoringCase(email) && x.Acls.First() != Data.Enums.AclEnum.Owner)
-                .FirstOrDefault();
-
-            if (item is null)
-            {
-                _messageDialogService.ShowWarningMessage(Strings.FailedToLeaveLocker, string.Empty);
-                return Result.Fail("");
-            }
-
-            // Exactly one array is non-empty. Registered users are removed by identity key id, and
-            // pending invitees by email.
-            var removeResult = await _shareProcessService.RemoveShareInvitation(
-                locker.LockerId,
-                item.IsUser ? new[] { item.IdentityKeyId } : Array.Empty<Guid>(),
-                !item.IsUser ? new[] { email } : Array.Empty<string>());
-
-            return removeResult;
+            return shareData.Type == ShareType.Group
+                ? _shareProcessService.RemoveGroupShare(locker.LockerId, shareData.FolderId)
+                : _shareProcessService.RemoveUserShare(locker.LockerId, shareData.ShareReceiver);
         }
 
-        private void RemoveShare(Locker locker, string email)
+        private async Task RemoveShare(Locker locker, SharableItemData shareData)
         {
             // The list item is marked busy before the call and cleared only after the result
-            // message. The continuation runs off the UI thread, so every message goes through
-            // PublishOnUIThread.
-            _eventAggregator.PublishOnUIThread(new AccessListItemBusyChangedMessage(email, true));
-            RemoveUserFromACL(locker, email)
-                .ContinueWith(result =>
-                {
-                    SendRemoveAccessAnalytics(result.Result);
+            // message.
+            var email = shareData.ShareReceiver;
+            await _eventAggregator.PublishOnUIThreadAsync(new ShareItemBusyChangedMessage(email, true));
+            var result = await RemoveUserFromACL(locker, shareData);
 
-                    _eventAggregator.PublishOnUIThread(new LockerAccessRemoveResultMessage(result.Result, email));
-                    _eventAggregator.PublishOnUIThread(new AccessListItemBusyChangedMessage(email, false));
-                    _eventAggregator.PublishOnUIThread(new RefreshShareBadgesMessage());
-                });
+            SendRemoveAccessAnalytics(result);
+
+            await _eventAggregator.PublishOnUIThreadAsync(new LockerAccessRemoveResultMessage(result, email));
+            await _eventAggregator.PublishOnUIThreadAsync(new ShareItemBusyChangedMessage(email, false));
+            await _eventAggregator.PublishOnUIThreadAsync(new RefreshShareBadgesMessage());
         }
 
-        /// <summary>
-        /// Leave result is published without waiting on the caller's thread.
-        /// </summary>
-        private void RemoveFromACL(Locker locker)
+        private async Task RemoveFromACL(Locker locker)
         {
-            _shareProcessService.LeaveLocker(locker.LockerId)
-                .ContinueWith(result => PublishLockerLeaveResult(result.Result, locker));
+            PublishLockerLeaveResult(await _shareProcessService.LeaveLocker(locker.LockerId), locker);
         }
 
-        /// <summary>
-        /// The warning appears only on failure, but the result message is published either way, so
-        /// listeners also see failures.
-        /// </summary>
         private void PublishLockerLeaveResult(Result result, Locker locker)
         {
             if (!result.Success)

@@ -1,6 +1,3 @@
-using EvriLix.Core.Attributes;
-using EvriLix.Core.Cache;
-using EvriLix.Core.Contracts.AllowedActions;
 using EvriLix.Core.Extensions;
 using EvriLix.Data.Client.Contracts;
 using EvriLix.Data.Defaults;
@@ -9,7 +6,8 @@ using EvriLix.SystemBase.Utils;
 using System;
 using System.Linq;
 using EvriLix.Data.Enums;
-using EvriLix.UserAccess.Enums;
+using EvriLix.ShareUI.Enums;
+using Melranex.Communication.Ipc.Cache;
 
 namespace EvriLix.UserAccess.Services
 {
@@ -22,6 +20,24 @@ namespace EvriLix.UserAccess.Services
     {
         private readonly CacheDictionary<string, bool> _permissionCache =
             new CacheDictionary<string, bool>(Constants.CacheLifeTime);
+        private readonly Lazy<ICurrentContainer> _currentContainer;
+
+        public LockerPermissionManager(Lazy<ICurrentContainer> currentContainer)
+        {
+            _currentContainer = currentContainer;
+        }
+
+        /// <summary>
+        /// The parameterless checks are about the locker that is open.
+        /// </summary>
+        public bool CanEditAddDeleteFiles() => CanEditAddDeleteFiles(_currentContainer.Value.GetLocker());
+
+        public bool CanHandleOwnerAccess() => CanHandleOwnerAccess(_currentContainer.Value.GetLocker());
+
+        public bool CanHandleOwnerAccess(Locker locker)
+        {
+            return HasPermission(locker, Operation.HandleOwnerAccess);
+        }
 
         public bool CanEditAddDeleteFiles(Locker locker)
         {
@@ -57,7 +73,7 @@ namespace EvriLix.UserAccess.Services
             }
 
             // An operation without PermissionsAttribute is denied, and that denial is not cached.
-            var attribute = operation.GetAttribute<PermissionsAttribute>();
+            var attribute = operation.GetAttribute<EvriLix.ShareUI.Attributes.PermissionsAttribute>();
             if (attribute == null)
             {
                 return false;

@@ -1,0 +1,48 @@
+using System.Threading.Tasks;
+using Caliburn.Micro;
+using EvriLix.Core.Contracts;
+using EvriLix.Core.Topics.LockerShare;
+using EvriLix.Core.UserSession;
+using EvriLix.Data.Client.Contracts;
+using EvriLix.Data.Config;
+using EvriLix.Data.Enums;
+using EvriLix.Data.Lockers;
+using EvriLix.ShareUI.Abstract.ViewModels;
+
+namespace EvriLix.ShareUI.ViewModels;
+
+/// <summary>
+/// A share list row for a group, named by its folder in a role change; the row shows the new role
+/// once the tray has made it.
+/// </summary>
+public class GroupListItemViewModel : ShareListItemViewModel
+{
+    private readonly ILockerPermissionsGrpcService _lockerPermissionsGrpcService;
+    private readonly ILockerShareEventsService _lockerShareEventsService;
+
+    public GroupListItemViewModel(ILockerAccessService lockerAccessService, ILockerShareEventsService lockerShareEventsService, ICurrentUser currentUser,
+        ILockerAllowedActionService lockerAllowedActionService, IEventAggregator eventAggregator, ILockerPermissionsGrpcService lockerPermissionsGrpcService,
+        Locker locker, SharableItemData shareData, bool isRoleChangeEnabled)
+        : base(lockerAccessService, lockerShareEventsService, currentUser, lockerAllowedActionService, eventAggregator, locker, shareData, isRoleChangeEnabled)
+    {
+        _lockerPermissionsGrpcService = lockerPermissionsGrpcService;
+        _lockerShareEventsService = lockerShareEventsService;
+        UpdateReceiverDescription();
+    }
+
+    protected override async Task ChangeRoleInternal(AclEnum role)
+    {
+        var result = await _lockerPermissionsGrpcService.ChangeGroupPermissions(Locker.LockerId, ShareData.FolderId, role);
+
+        if (!result.Success)
+        {
+            await _lockerShareEventsService.PermissionChangeFail();
+            return;
+        }
+
+        await _lockerShareEventsService.PermissionChangeSuccess();
+        ShareData.Acls = new[] { role };
+        CurrentSharePermission = ConvertToSharePermission(role);
+        UpdateReceiverDescription();
+    }
+}

@@ -1,0 +1,46 @@
+using DevExpress.Mvvm;
+using EvriLix.Core.Contracts;
+using EvriLix.Data.Client.Contracts.Notifications;
+using EvriLix.Data.Config;
+using EvriLix.ShareUI.Abstract.ViewModels;
+using EvriLix.ShareUI.Models;
+using EvriLix.SystemBase.Extensions;
+using Strings = EvriLix.Data.Languages.Strings;
+
+namespace EvriLix.ShareUI.ViewModels.Notifications
+{
+    /// <summary>
+    /// A locker no longer shared with one of the user's groups.
+    /// </summary>
+    public class GroupShareRemovedNotificationViewModel : NotificationViewModelBase, INotificationViewModel
+    {
+        private readonly INotificationListService _notificationListService;
+
+        public GroupShareRemovedNotificationViewModel(
+            IUserSettingsManager userSettingsManager,
+            INotificationListService notificationListService,
+            ShareNotificationData item) : base(item, userSettingsManager)
+        {
+            _notificationListService = notificationListService;
+            InitializeProperties(item);
+        }
+
+        private void OnOkButtonClick()
+        {
+            _notificationListService.RemoveNotification(this);
+        }
+
+        private void InitializeProperties(ShareNotificationData item)
+        {
+            Header = ShareUI.Properties.Resources.LockerShareRemoved;
+            Body = string.Format(ShareUI.Properties.Resources.FromGroup, item.ShareReceiver);
+            Icon = ShareUI.Properties.Resources.LockerNotificationBadge.ToImageSource();
+
+            Actions.Add(new NotificationAction
+            {
+                Label = Strings.Ok,
+                Action = new DelegateCommand(OnOkButtonClick)
+            });
+        }
+    }
+}
