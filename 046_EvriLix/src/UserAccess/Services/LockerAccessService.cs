@@ -1,10 +1,9 @@
 using Caliburn.Micro;
-using EvriLix.AnalyticsUI.Interfaces;
-using EvriLix.Core.Analytics.Enums;
 using EvriLix.Core.Contracts;
 using EvriLix.Core.Contracts.Share;
 using EvriLix.Core.Extensions;
 using EvriLix.Core.Functional;
+using EvriLix.Core.Topics.LockerShare;
 using EvriLix.Core.UserSession;
 using EvriLix.Data.Client.Contracts.Windows;
 using EvriLix.Data.Client.Contracts;
@@ -34,7 +33,7 @@ namespace EvriLix.UserAccess.Services
         private readonly ICurrentUser _currentUser;
         private readonly IUserSettingsManager _userSettingsManager;
         private readonly IShareProcessTrayGrpcService _shareProcessService;
-        private readonly IAnalyticsService _analyticsService;
+        private readonly ILockerShareEventsService _lockerShareEventsService;
         private readonly IMelranexLogger _logger = MelranexLoggerInitializer.GetInstance();
 
         public LockerAccessService(
@@ -44,7 +43,7 @@ namespace EvriLix.UserAccess.Services
             ICurrentUser currentUser,
             IUserSettingsManager userSettingsManager,
             IShareProcessTrayGrpcService shareProcessService,
-            IAnalyticsService analyticsService)
+            ILockerShareEventsService lockerShareEventsService)
         {
             _eventAggregator = eventAggregator;
             _lockerDialogService = lockerDialogService;
@@ -52,7 +51,7 @@ namespace EvriLix.UserAccess.Services
             _currentUser = currentUser;
             _userSettingsManager = userSettingsManager;
             _shareProcessService = shareProcessService;
-            _analyticsService = analyticsService;
+            _lockerShareEventsService = lockerShareEventsService;
         }
 
         /// <summary>
@@ -157,11 +156,11 @@ namespace EvriLix.UserAccess.Services
         {
             if (!result.Success)
             {
-                _analyticsService.FireEvent(AnalyticsCategory.ManageAccess, AnalyticsAction.ManageAccessFailedToRemoveAccess);
+                _lockerShareEventsService.OwnerRemoveAccessFail();
                 return;
             }
 
-            _analyticsService.FireEvent(AnalyticsCategory.ManageAccess, AnalyticsAction.ManageAccessRemoveAccessSuccess);
+            _lockerShareEventsService.OwnerRemoveAccessSuccess();
         }
     }
 }
