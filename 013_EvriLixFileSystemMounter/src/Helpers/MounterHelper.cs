@@ -212,7 +212,7 @@ namespace EvriLix.FileSystem.Mounter.Helpers
 
         public async Task<LockerLoadResult> MountLocker(ILockerContainer lockerContainer, bool sendConfigData = false)
         {
-            var accessResult = await _configReader.Open(lockerContainer.Path, lockerContainer.EncryptedPath);
+            var accessResult = await _configReader.Open(lockerContainer.Path, lockerContainer.EncryptedPath, null);
             if (!accessResult.Success)
             {
                 _localLockerEventsService.LockerMountFailure(lockerContainer.IsCloudLocker, accessResult.FailReason);
@@ -258,7 +258,7 @@ namespace EvriLix.FileSystem.Mounter.Helpers
 
         public async Task<LockerLoadResult> UnsafeMountLocker(ILockerContainer lockerContainer)
         {
-            var accessResult = await _configReader.Open(lockerContainer.Path, lockerContainer.EncryptedPath);
+            var accessResult = await _configReader.Open(lockerContainer.Path, lockerContainer.EncryptedPath, null);
             if (!accessResult.Success)
             {
                 throw new MountException(GetContainerAccessFailMessage(accessResult.FailReason));
@@ -290,7 +290,7 @@ namespace EvriLix.FileSystem.Mounter.Helpers
                 throw new Exception("Directory 'encrypted' not found.");
             }
 
-            var result = await _configReader.Open(lockerContainer.Path, lockerContainer.EncryptedPath);
+            var result = await _configReader.Open(lockerContainer.Path, lockerContainer.EncryptedPath, null);
 
             if (!result.Success)
             {
@@ -309,7 +309,7 @@ namespace EvriLix.FileSystem.Mounter.Helpers
                 return Result.Ok();
             }
 
-            var accessResult = await _configReader.Open(lockerContainer.Path, lockerContainer.EncryptedPath);
+            var accessResult = await _configReader.Open(lockerContainer.Path, lockerContainer.EncryptedPath, null);
             if (!accessResult.Success)
             {
                 return Result.Fail(GetContainerAccessFailMessage(accessResult.FailReason));
@@ -490,7 +490,7 @@ namespace EvriLix.FileSystem.Mounter.Helpers
             // Picks the next locker of the same kind in sorted order, or the previous one when
             // this is the last. If the path is missing, the index is -1 and the first locker is
             // picked.
-            var index = lockersOfGlobalType.FindIndex(r => r.Path.EqualsIgnoringCase(locker.Path));
+            var index = Array.FindIndex(lockersOfGlobalType, r => r.Path.EqualsIgnoringCase(locker.Path));
             return index < lockersOfGlobalType.Length - 1 ? lockersOfGlobalType[index + 1] : lockersOfGlobalType[index - 1];
         }
 

@@ -28,6 +28,8 @@ namespace EvriLix.Data.Enums {
 
         // The name that 046's side-bar menu passes for a locker created from the left side bar.
         LeftSideBar = CreatedFromLeftSidebar,
-        Sidebar = CreatedFromLeftSidebar
+        Sidebar = CreatedFromLeftSidebar,
+        // The mounter opens the next locker when the active one is closed: a switch.
+        Mounter = Switched
     }
 }

@@ -30,6 +30,11 @@ namespace EvriLix.Data.Lockers
         public double SyncProgress { get; set; }
         public List<SimplifiedNLCloudFile> SyncErrorFiles { get; set; }
         public SyncErrorCode? ErrorCode { get; set; }
+        /// <summary>
+        /// Set while 013's MounterHelper restores the locker's container.
+        /// </summary>
+        [Newtonsoft.Json.JsonIgnore]
+        public bool IsRestoring { get; set; }
 
         public Locker(Guid lockerId, LockerType type, string path, DateTime lastAccessed, int userId, int cloudCryptoVersion,
             AclEnum permission, bool isNotAccessible = false, bool isShared = false)
