@@ -13,5 +13,7 @@ namespace EvriLix.Core.Analytics
         Convert = 4,
         Locker = 5,
         FolderFile = 6,
+        // The sync error dialog's export of the files it lists.
+        LockerReadOnlyDialogResolve = 7,
     }
 }

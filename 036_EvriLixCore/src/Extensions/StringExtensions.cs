@@ -91,5 +91,12 @@ namespace EvriLix.Core.Extensions
         /// The text as UTF-8 bytes in a stream at its start.
         /// </summary>
         public static Stream ToStream(this string text) => new MemoryStream(Encoding.UTF8.GetBytes(text));
+
+        /// <summary>
+        /// The upper-case first letters of the text's first count words, as an organization's
+        /// badge shows them: "Acme corp" gives "AC", a single word its first letter.
+        /// </summary>
+        public static string ToInitials(this string text, int count) =>
+            string.Concat(text.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).Take(count).Select(word => char.ToUpper(word[0], CultureInfo.CurrentCulture)));
     }
 }

@@ -52,7 +52,7 @@ namespace EvriLix.CloudUI.ViewModels.MenuItems
             _trayCloudGrpcService = trayCloudGrpcService;
             _cloudLockerEventsService = cloudLockerEventsService;
             IsVisible = true;
-            Icon = Resources.synced_2x.ToImageSource();
+            Icon = SharedResources.Properties.Resources.synced_2x.ToImageSource();
             _logger = logger;
         }
 

@@ -51,7 +51,7 @@ namespace EvriLix.CloudUI.ViewModels.MenuItems
             _messageDialogService = messageDialogService;
             _connectivityClient = connectivityClient;
             IsVisible = true;
-            Icon = Resources.OffloadedFile_2x.ToImageSource();
+            Icon = SharedResources.Properties.Resources.OffloadedFile_2x.ToImageSource();
             _logger = logger;
         }
 

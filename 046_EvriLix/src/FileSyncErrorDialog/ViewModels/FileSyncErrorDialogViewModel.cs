@@ -77,7 +77,7 @@ namespace EvriLix.FileSyncErrorDialog.ViewModels
 
             _lockerToSync = locker;
 
-            SetErrorFiles(_lockerToSync?.SyncError?.SyncErrorFiles);
+            SetErrorFiles(_lockerToSync?.SyncErrorFiles?.ToArray());
         }
 
         public string SubheaderText
@@ -146,7 +146,8 @@ namespace EvriLix.FileSyncErrorDialog.ViewModels
             // Exports only the visible rows, so entries with a blank path are never exported.
             var result = await _fileImporterService.Decrypt(
                 FileSyncErrorList.Select(f => new File(f.Path, null)).ToList<FileStructureItem>(),
-                analyticsCustomDim: AnalyticsCustomDim.LockerReadOnlyDialogResolve);
+                false,
+                AnalyticsCustomDim.LockerReadOnlyDialogResolve);
 
             if (!(recentChangeResult && result))
             {

@@ -4,6 +4,7 @@ using EvriLix.Application.Abstract;
 using EvriLix.Core.Analytics;
 using EvriLix.Core.Analytics.Enums;
 using EvriLix.Core.Contracts;
+using EvriLix.Data.Client.Contracts;
 using EvriLix.Data.Client.Contracts.Windows;
 using EvriLix.Data.Languages;
 using EvriLix.Data.Models.Organization;
@@ -19,8 +20,8 @@ namespace EvriLix.Organization.ViewModels
     {
         private const string ORGANIZATION_LIST_SEPARATOR = ", ";
 
-        private readonly ILockerDialogService _lockerDialogService;
-        private readonly ICloudApp _cloudApp;
+        private readonly IDialogService _dialogService;
+        private readonly IOrganizationInvitationDeclineService _invitationDeclineService;
 
         private OrganizationInfo[] _organizationsInfo;
         private string _title;
@@ -46,11 +47,11 @@ namespace EvriLix.Organization.ViewModels
         }
 
         public OrganizationInviteDeclineDialogViewModel(
-            ILockerDialogService lockerDialogService,
-            ICloudApp cloudApp)
+            IDialogService dialogService,
+            IOrganizationInvitationDeclineService invitationDeclineService)
         {
-            _lockerDialogService = lockerDialogService;
-            _cloudApp = cloudApp;
+            _dialogService = dialogService;
+            _invitationDeclineService = invitationDeclineService;
         }
 
         /// <summary>
@@ -62,23 +63,23 @@ namespace EvriLix.Organization.ViewModels
             IsSpinnerActive = true;
             try
             {
-                await _cloudApp.DeclineOrganizationInvitation(_organizationsInfo);
+                await _invitationDeclineService.DeclineInvitations(_organizationsInfo.Select(oi => oi.Uuid).ToArray());
             }
             finally
             {
                 IsSpinnerActive = false;
             }
-            TryClose();
+            await TryCloseAsync();
         }
 
         public void Close()
         {
             // Dismissing without declining still records an analytics click.
             AnalyticsTriggers.FireEvent(
-                AnalyticsCategory.SendActivity,
-                AnalyticsAction.DialogButtonClick,
-                AnalyticsLabel.ReminderOkButton);
-            TryClose();
+                AnalyticsCategory.BusinessInvite,
+                AnalyticsAction.DeclineInvitation,
+                AnalyticsLabel.Cancel);
+            TryCloseAsync();
         }
 
         public void Show(OrganizationInfo[] organizationsInfo)
@@ -87,13 +88,13 @@ namespace EvriLix.Organization.ViewModels
             _organizationsInfo = organizationsInfo;
 
             AnalyticsTriggers.FireEvent(
-                AnalyticsCategory.SendActivity,
-                AnalyticsAction.Dialog,
-                AnalyticsLabel.ReminderAddAccountCreation);
+                AnalyticsCategory.BusinessInvite,
+                AnalyticsAction.DeclineInvitation,
+                AnalyticsLabel.DeclineInvitation);
 
             SetTexts();
 
-            _lockerDialogService.ShowDialog(this);
+            _dialogService.ShowDialog(this);
         }
 
         private void SetTexts()

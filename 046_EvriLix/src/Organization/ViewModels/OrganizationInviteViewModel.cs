@@ -12,8 +12,7 @@ using EvriLix.Data.Client.Contracts.Windows;
 using EvriLix.Data.Languages;
 using EvriLix.Data.Models.Organization;
 using EvriLix.OrganizationUI.Interfaces;
-using EvriLix.Error.Messages;
-using EvriLix.Shell.Messages;
+using EvriLix.Data.Client.Messages;
 
 namespace EvriLix.Organization.ViewModels
 {
@@ -24,8 +23,8 @@ namespace EvriLix.Organization.ViewModels
     public class OrganizationInviteViewModel : Screen, IOrganizationInviteViewModel
     {
         private readonly IEventAggregator _eventAggregator;
-        private readonly ICloudApp _cloudApp;
-        private readonly ILockerDialogService _lockerDialogService;
+        private readonly IOrganizationInvitationAcceptService _invitationAcceptService;
+        private readonly IOrganizationInviteDeclineDialogViewModel _inviteDeclineDialogViewModel;
         private readonly ILinkOpener _linkOpener;
         
         private OrganizationInfoViewModel[] _invitations;
@@ -95,14 +94,14 @@ namespace EvriLix.Organization.ViewModels
 
         public OrganizationInviteViewModel(
             IEventAggregator eventAggregator,
-            ICloudApp cloudApp,
-            ILockerDialogService lockerDialogService,
+            IOrganizationInvitationAcceptService invitationAcceptService,
+            IOrganizationInviteDeclineDialogViewModel inviteDeclineDialogViewModel,
             ILinkOpener linkOpener
         )
         {
             _eventAggregator = eventAggregator;
-            _cloudApp = cloudApp;
-            _lockerDialogService = lockerDialogService;
+            _invitationAcceptService = invitationAcceptService;
+            _inviteDeclineDialogViewModel = inviteDeclineDialogViewModel;
             _linkOpener = linkOpener;
         }
 
@@ -116,7 +115,7 @@ namespace EvriLix.Organization.ViewModels
 
             try
             {
-                await _cloudApp.ApproveOrganizationInvitation(organizationModel.OrganizationInfo);
+                await _invitationAcceptService.AcceptInvitation(organizationModel.OrganizationInfo.Uuid);
             }
             catch
             {
@@ -131,12 +130,12 @@ namespace EvriLix.Organization.ViewModels
         /// Nothing is declined here. Every invitation's OrganizationInfo is handed to the
         /// confirmation dialog.
         /// </summary>
-        public void DeclineAll() => _lockerDialogService
-            .ShowOrganizationInvitationDeclineConfirmDialog(
+        public void DeclineAll() => _inviteDeclineDialogViewModel
+            .Show(
                 _invitations.Select(i => i.OrganizationInfo).ToArray()
             );
 
-        public void Close() => _eventAggregator.BeginPublishOnUIThread(new ReturnToLastScreenMessage());
+        public void Close() => _eventAggregator.PublishOnUIThreadAsync(new ReturnToLastScreenMessage());
 
         /// <summary>
         /// Invitations must be set before SetTitle, because the title depends on the count.
@@ -147,7 +146,7 @@ namespace EvriLix.Organization.ViewModels
         {
             Invitations = info.Select(i => new OrganizationInfoViewModel(i)).ToArray();
             SetTitle();
-            AnalyticsTriggers.FireEvent(AnalyticsCategory.Organization, AnalyticsAction.InvitedUserWasSent, Invitations.Length.ToString());
+            AnalyticsTriggers.FireEvent(AnalyticsCategory.BusinessInvite, AnalyticsAction.InviteScreen, Invitations.Length.ToString());
             await _eventAggregator.PublishOnUIThreadAsync(new ActivateScreenMessage(this));
             await _eventAggregator.PublishOnUIThreadAsync(new CloseEnterMpViewModelMessage());
         }
