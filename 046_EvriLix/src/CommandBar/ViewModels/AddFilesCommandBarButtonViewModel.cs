@@ -23,6 +23,8 @@ using EvriLix.Services;
 using EvriLix.Services.DragDropService;
 using EvriLix.SystemBase.Utils;
 using EvriLix.UIControls.Interfaces;
+using File = EvriLix.FileSystem.Shared.Structure.File;
+using FileImportBatchFinishedMessage = EvriLix.Data.Client.Messages.FileImportBatchFinishedMessage;
 
 namespace EvriLix.CommandBar.ViewModels
 {
@@ -172,7 +174,7 @@ namespace EvriLix.CommandBar.ViewModels
                 FileStructureItem[] sources = selectedFiles
                     .SelectToArray(f => new File(f, _navigator.CurrentFolder!));
 
-                await _fileImporterService.ImportFiles(_navigator.CurrentFolder!, sources, preferredEffect, FileActionType.ManualDragAndDrop);
+                await _fileImporterService.ImportFiles(_navigator.CurrentFolder!, sources, preferredEffect, FileActionType.AddingFileAddButton);
 
                 // Sent only after the import finishes without throwing, and lists the names of
                 // every selected file.

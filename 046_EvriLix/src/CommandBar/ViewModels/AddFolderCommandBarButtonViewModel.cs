@@ -163,7 +163,7 @@ namespace EvriLix.CommandBar.ViewModels
                     return;
                 }
 
-                await _fileImporterService.ImportFiles(_navigator.CurrentFolder!, folders, preferredEffect, FileActionType.ManualDragAndDrop);
+                await _fileImporterService.ImportFiles(_navigator.CurrentFolder!, folders, preferredEffect, FileActionType.AddingFileAddButton);
             }
             catch (Exception e)
             {

@@ -58,7 +58,7 @@ public interface IDragDropService
   /// <summary>
   /// Returns null as a third outcome besides true and false, so callers must handle all three.
   /// </summary>
-  Task<bool?> CheckDroppingPreference(DragDropKeyStates keyState);
+  Task<bool?> CheckDroppingPreference(DragDropKeyStates keyState = DragDropKeyStates.None);
   Task<CopyOrMoveAction> GetDroppingPreference(DragDropKeyStates keyState);
   /// <summary>
   /// Paths come from outside the locker; isCopying chooses copy over move.
