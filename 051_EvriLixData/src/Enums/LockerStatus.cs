@@ -34,8 +34,6 @@ public enum LockerStatus
 	NoStatus,
 	/// <summary>The tray's: a cloud locker that is not on this machine (unmounted when its access was removed) and can be downloaded.</summary>
 	DownloadAvailable,
-	// The locker's folder is locked: its sync settings can't be switched (the sync-settings entries read it).
-	FolderLocked,
 	/// <summary>Error under the name the tray's aggregated status reads.</summary>
 	SyncError = Error,
 	/// <summary>The tray icon's names for Offline and for a sync error.</summary>
@@ -44,5 +42,8 @@ public enum LockerStatus
 
 	// The statuses that 049's status helper gives a synced locker: own values.
 	HyperSynced = NoStatus + 1,
-	Uploading
+	Uploading,
+
+	// The locker's folder is locked: its sync settings can't be switched (the sync-settings entries read it).
+	FolderLocked
 }
