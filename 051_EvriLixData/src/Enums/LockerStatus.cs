@@ -42,5 +42,8 @@ public enum LockerStatus
 
 	// The statuses that 049's status helper gives a synced locker: own values.
 	HyperSynced = NoStatus + 1,
-	Uploading
+	Uploading,
+
+	// The locker's folder is locked: its sync settings can't be switched (the sync-settings entries read it).
+	FolderLocked
 }
