@@ -57,6 +57,41 @@ public class CloudTests
     }
 
     [Fact]
+    public void A_lockers_status_follows_its_files_and_folders_do_not_count()
+    {
+        LockerStatus StatusOf(bool success, params (CloudItemType Type, FileStatus File, SyncStatus Sync)[] files) =>
+            new StatusConvertHelper().GetLockerStatus(new RalveRiaCloudContentsResult
+            {
+                Success = success,
+                Files = files.Select(f => new RalveRiaFileInfo { Type = f.Type, FileStatus = f.File, SyncStatus = f.Sync }).ToArray()
+            });
+
+        Assert.Equal(LockerStatus.Error, StatusOf(false));
+        Assert.Equal(LockerStatus.Synced, StatusOf(true, (CloudItemType.Directory, FileStatus.Failed, SyncStatus.Pushing)));
+        Assert.Equal(LockerStatus.HyperSynced, StatusOf(true, (CloudItemType.File, FileStatus.Encrypted, SyncStatus.Pushing)));
+        Assert.Equal(LockerStatus.Mixed, StatusOf(true, (CloudItemType.File, FileStatus.Encrypted, SyncStatus.Operational), (CloudItemType.File, FileStatus.Synced, SyncStatus.Offloaded)));
+        Assert.Equal(LockerStatus.Uploading, StatusOf(true, (CloudItemType.File, FileStatus.Synced, SyncStatus.Pushing), (CloudItemType.File, FileStatus.Synced, SyncStatus.Operational)));
+        Assert.Equal(LockerStatus.Error, StatusOf(true, (CloudItemType.File, FileStatus.Failed, SyncStatus.Uploaded)));
+    }
+
+    [Fact]
+    public async System.Threading.Tasks.Task A_cloud_locker_whose_path_is_too_long_is_not_made_local_and_its_name_is_reported()
+    {
+        var published = new List<object>();
+        T Fake<T>(Dictionary<string, object> returns = null) where T : class => SysTrayTests.Recorder.For<T>(new List<object>(), returns);
+        var service = new LockerDownloadCloudService(Fake<EvriLix.Core.Contracts.ILockerService>(),
+            Fake<EvriLix.Data.Contracts.IConnectivityClient>(new Dictionary<string, object> { ["IsInternetConnectionAvailable"] = System.Threading.Tasks.Task.FromResult(true) }),
+            Fake<EvriLix.Data.Contracts.IErrorMessageService>(), Fake<EvriLix.Core.Keys.IItemKeyService>(), Fake<ITrayLockerManager>(),
+            SysTrayTests.Recorder.For<IMediator>(published), Fake<EvriLix.Logging.Interfaces.IMelranexLogger>());
+        var name = new string('n', 260);
+
+        var result = await service.DownloadLocker(new Locker(Guid.NewGuid(), LockerType.Cloud, @"C:\L\" + name, DateTime.Now, 1, 3, default(AclEnum)));
+
+        Assert.False(result.Success);
+        Assert.Equal(name, Assert.IsType<InvalidLockerNameLengthFound>(Assert.Single(published)).LockerName);
+    }
+
+    [Fact]
     public void Trash_bin_files_older_than_the_retention_period_are_deleted_for_good_without_notice()
     {
         var parentId = Guid.NewGuid();
