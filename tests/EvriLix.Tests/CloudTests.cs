@@ -142,4 +142,32 @@ public class CloudTests
         Assert.Equal(LockerStatus.Synced, Aggregated(local, null));
         Assert.Equal(LockerStatus.NoStatus, Aggregated(Cloud(LockerStatus.Synced), Cloud(LockerStatus.Pending)));
     }
+
+    [Fact]
+    public async System.Threading.Tasks.Task A_queued_legacy_locker_migration_runs_through_the_tray_cloud_service_which_reports_the_legacy_sync()
+    {
+        T Fake<T>(Dictionary<string, object> returns = null) where T : class => SysTrayTests.Recorder.For<T>(new List<object>(), returns);
+        var locker = new Locker(Guid.NewGuid(), LockerType.Cloud, @"C:\L", DateTime.Now, 1, 2, default(AclEnum));
+        var migrated = new List<Locker>();
+        var facade = Fake<EvriLix.Cloud.RalveRia.INLCoreTemporaryFacadeService>(new Dictionary<string, object>
+            { ["MigrateV2Locker"] = System.Threading.Tasks.Task.FromResult(EvriLix.Core.Functional.Result.Fail("refused")) });
+        var taskManager = new EvriLix.Core.Functional.TaskManager();
+        var cloudService = new CloudSystrayService(Fake<EvriLix.Core.Contracts.IMessageGrpcService>(), Fake<IMediator>(),
+            new LockerMigrationCloudService(facade, Fake<EvriLix.Logging.Interfaces.IMelranexLogger>()),
+            Fake<EvriLix.Cloud.RalveRia.Interfaces.INLCoreInitializer>(), taskManager, Fake<EvriLix.Logging.Interfaces.IMelranexLogger>());
+        var legacySync = new System.Threading.Tasks.TaskCompletionSource<bool>();
+        cloudService.LegacyLockerSyncCompleted += (s, success) => legacySync.TrySetResult(success);
+        var queue = new EvriLix.Cloud.Queue.Services.CloudQueueService(
+            Fake<ITrayLockerManager>(new Dictionary<string, object> { ["get_Lockers"] = new[] { locker } }),
+            Fake<EvriLix.Cloud.Contracts.IConnectivityService>(new Dictionary<string, object> { ["CheckConnection"] = System.Threading.Tasks.Task.FromResult(true) }),
+            cloudService, Fake<IMediator>(), cloudService, taskManager, null, Fake<EvriLix.Logging.Interfaces.IMelranexLogger>());
+        var callback = new System.Threading.Tasks.TaskCompletionSource<EvriLix.Core.Functional.Result<Locker>>();
+
+        await new CloudQueueHandler(queue).Handle(new EvriLix.Data.Tray.Events.QueueMigrateLegacyLocker(locker, r => callback.TrySetResult(r)), default);
+
+        // The core refused the migration: the legacy sync is reported failed and the callback gets the core's error.
+        Assert.False(await legacySync.Task.WaitAsync(TimeSpan.FromSeconds(10)));
+        var result = await callback.Task.WaitAsync(TimeSpan.FromSeconds(10));
+        Assert.Equal((false, "refused"), (result.Success, result.Error));
+    }
 }

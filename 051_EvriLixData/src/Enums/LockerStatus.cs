@@ -42,5 +42,13 @@ public enum LockerStatus
 
 	// The statuses that 049's status helper gives a synced locker: own values.
 	HyperSynced = NoStatus + 1,
-	Uploading
+	Uploading,
+
+	// The core's names that 049's sync commands use; a paused locker is an own value.
+	NLLockerStatus_Syncing = Syncing,
+	NLLockerStatus_Uptodate = UpToDate,
+	NLLockerStatus_Offloaded = Offloaded,
+	NLLockerStatus_Paused = Uploading + 1,
+	/// <summary>Error under the name 049's sync commands set when a locker cannot be mounted or synced.</summary>
+	LockError = Error
 }

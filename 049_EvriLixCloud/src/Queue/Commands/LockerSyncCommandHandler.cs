@@ -2,7 +2,6 @@ using Autofac;
 using EvriLix.Cloud.Contracts;
 using EvriLix.Cloud.Helpers.Abstract;
 using EvriLix.Cloud.RalveRia.Contracts;
-using EvriLix.Cloud.RalveRia.Converters;
 using EvriLix.Cloud.RalveRia.Data.Converters.Interfaces;
 using EvriLix.Cloud.RalveRia.Exceptions;
 using EvriLix.Cloud.RalveRia.Handlers.Abstract;
@@ -13,9 +12,7 @@ using EvriLix.Core.Contracts;
 using EvriLix.Core.Contracts.FileSystem;
 using EvriLix.Core.Extensions;
 using EvriLix.Core.Functional;
-using EvriLix.Core.Models.Events.LockerDetails;
 using EvriLix.Core.Topics.Sync;
-using EvriLix.Core.Topics.Sync.Models;
 using EvriLix.Data;
 using EvriLix.Data.Contracts;
 using EvriLix.Data.Defaults;
@@ -35,7 +32,6 @@ using EvriLix.Core.Models;
 using EvriLix.Data.Extensions;
 using EvriLix.Data.Tray;
 using EvriLix.Logging.Interfaces;
-using Constants = EvriLix.Analytics.Constants.Constants;
 
 namespace EvriLix.Cloud.Queue.Commands
 {
@@ -235,7 +231,7 @@ namespace EvriLix.Cloud.Queue.Commands
         {
             try
             {
-                await _cloudOperationMounterService.UnmountCloud(mountResult.OperationId);
+                await _cloudOperationMounterService.UnmountCloud(mountResult.Operation.Id);
             }
             catch (Exception e)
             {

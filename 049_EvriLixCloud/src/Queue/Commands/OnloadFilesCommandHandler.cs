@@ -1,7 +1,6 @@
 using EvriLix.Cloud.Contracts;
 using EvriLix.Cloud.Helpers.Abstract;
 using EvriLix.Cloud.RalveRia.Contracts;
-using EvriLix.Cloud.RalveRia.Converters;
 using EvriLix.Cloud.RalveRia.Data.Converters.Interfaces;
 using EvriLix.Cloud.RalveRia.Exceptions;
 using EvriLix.Cloud.RalveRia.Handlers.Abstract;
@@ -23,7 +22,6 @@ using System.Threading.Tasks;
 using EvriLix.Analytics;
 using EvriLix.Core.Contracts;
 using EvriLix.Logging.Interfaces;
-using Constants = EvriLix.Analytics.Constants.Constants;
 
 namespace EvriLix.Cloud.Queue.Commands
 {

@@ -52,12 +52,13 @@ namespace EvriLix.Cloud.RalveRia.Utils
                 createLockerResult.VolumeKey);
 
             // The same GUID identifies both the locker and its key record, which links the two.
+            // A new container's config versions, as 054's ConfigCreator gives them.
             ItemContainerKeys itemContainerKeys = new ItemContainerKeys(
                 createLockerResult.Name,
                 lockerGuid,
                 containerKeys,
-                EvriLix.Data.Enums.ItemType.Locker,
-                EvriLix.Data.Enums.ItemStatus.Normal,
+                "3.0.0",
+                1,
                 _currentUser.User.CloudUri);
 
             return new CreatedLocker(lockerInfo, itemContainerKeys);

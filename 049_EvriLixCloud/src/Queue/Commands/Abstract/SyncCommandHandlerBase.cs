@@ -19,6 +19,7 @@ using StringExtensions = EvriLix.Core.Extensions.StringExtensions;
 using EvriLix.Cloud.Helpers.Abstract;
 using EvriLix.Core.Contracts;
 using EvriLix.Core.Topics.Sync;
+using RalveRiaFileInfoType = EvriLix.Data.Enums.CloudItemType;
 
 namespace EvriLix.Cloud.Queue.Commands.Abstract
 {
@@ -213,6 +214,25 @@ namespace EvriLix.Cloud.Queue.Commands.Abstract
                 AlternativeName = syncResult.AlternativeName,
                 Files = files.ToArray()
             };
+        }
+
+        /// <summary>
+        /// Sets the locker status that the result adds up to (an error when the sync failed), hands
+        /// the synced files on to the file index and reports the result to the app.
+        /// </summary>
+        private void BroadcastSyncOperationResult(Locker currentLocker, RalveRiaSyncResult syncResult)
+        {
+            LockerStatus status = syncResult.Success
+                ? GetLockerStatus(currentLocker.LockerId, syncResult)
+                : LockerStatus.Error;
+            _trayLockerManager.UpdateLockerSyncStatus(currentLocker.LockerId, status);
+
+            if (syncResult.Success)
+            {
+                _mediator.Publish(new LockerContentsAvailable(currentLocker, syncResult.Files));
+            }
+
+            _clientCloudGrpcService.UpdateLockerSyncStatus(currentLocker.LockerId, syncResult);
         }
 
         private void OnFilesBatchSyncCompleted(object sender, EventArgs e)
