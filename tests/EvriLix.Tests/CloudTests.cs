@@ -163,7 +163,7 @@ public class CloudTests
             cloudService, Fake<IMediator>(), cloudService, taskManager, null, Fake<EvriLix.Logging.Interfaces.IMelranexLogger>());
         var callback = new System.Threading.Tasks.TaskCompletionSource<EvriLix.Core.Functional.Result<Locker>>();
 
-        await new CloudQueueHandler(queue).Handle(new EvriLix.Data.Tray.Events.QueueMigrateLegacyLocker(locker, r => callback.TrySetResult(r)), default);
+        await new CloudQueueHandler(queue).Handle(new EvriLix.Core.Messages.QueueMigrateLegacyLocker(locker, r => callback.TrySetResult(r)), default);
 
         // The core refused the migration: the legacy sync is reported failed and the callback gets the core's error.
         Assert.False(await legacySync.Task.WaitAsync(TimeSpan.FromSeconds(10)));

@@ -7,6 +7,8 @@ using EvriLix.Core.Communication.Models;
 using EvriLix.Cloud.Enums;
 using EvriLix.Cloud.Queue.Interfaces;
 using EvriLix.Data.Tray.Events;
+// The copy that 055's LockerV2MigrationService publishes.
+using QueueMigrateLegacyLocker = EvriLix.Core.Messages.QueueMigrateLegacyLocker;
 
 #endregion
 
