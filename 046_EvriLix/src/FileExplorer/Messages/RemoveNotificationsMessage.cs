@@ -1,5 +1,6 @@
 using EvriLix.FileExplorer.Enums;
 using System;
+using ShareNotificationType = EvriLix.Data.Enums.NotificationType;
 
 namespace EvriLix.FileExplorer.Messages
 {

@@ -8,6 +8,7 @@ using EvriLix.Data.Client.Messages;
 using EvriLix.Data.Languages;
 using EvriLix.Data.Lockers;
 using EvriLix.Services.LockerDialog.Messages;
+using CloseDialogWindowMessage = EvriLix.Services.LockerDialog.Messages.CloseDialogWindowMessage;
 
 namespace EvriLix.Services.LockerDialog.ViewModels
 {

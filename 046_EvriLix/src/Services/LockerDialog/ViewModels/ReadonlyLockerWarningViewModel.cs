@@ -1,3 +1,5 @@
+using System.Threading;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 
 using EvriLix.Application;
@@ -24,10 +26,11 @@ namespace EvriLix.Services.LockerDialog.ViewModels
             _userSettingsManager = userSettingsManager;
         }
 
-        protected override void OnActivate()
+        protected override Task OnActivateAsync(CancellationToken cancellationToken)
         {
             // Reset on every activation so the box always starts unticked.
             DoNotWarnNextTime = false;
+            return base.OnActivateAsync(cancellationToken);
         }
 
         private void SaveChoice()
@@ -38,7 +41,7 @@ namespace EvriLix.Services.LockerDialog.ViewModels
 
         public void Close()
         {
-            TryClose();
+            TryCloseAsync();
         }
 
         public void Ok()

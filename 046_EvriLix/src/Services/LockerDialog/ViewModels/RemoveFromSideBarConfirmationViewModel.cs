@@ -1,3 +1,5 @@
+using System.Threading;
+using System.Threading.Tasks;
 using Caliburn.Micro;
 using EvriLix.Core.Contracts;
 using EvriLix.Data.Client.Abstract;
@@ -6,6 +8,8 @@ using EvriLix.Data.Lockers;
 using EvriLix.FileExplorer.Enums;
 using EvriLix.FileExplorer.Messages;
 using EvriLix.Services.LockerDialog.Messages;
+using CloseDialogWindowMessage = EvriLix.Services.LockerDialog.Messages.CloseDialogWindowMessage;
+using ShareNotificationType = EvriLix.Data.Enums.NotificationType;
 using EvriLix.SystemBase.Utils;
 
 namespace EvriLix.Services.LockerDialog.ViewModels
@@ -15,24 +19,24 @@ namespace EvriLix.Services.LockerDialog.ViewModels
         IHandle<ShowRemoveFromSidebarConfirmationMessage>
     {
         private readonly IEventAggregator _eventAggregator;
-        private readonly ICloudApp _cloudApp;
+        private readonly ILockerDeleteService _lockerDeleteService;
 
         private Locker _locker;
 
-        public RemoveFromSideBarConfirmationViewModel(IEventAggregator eventAggregator, ICloudApp cloudApp)
+        public RemoveFromSideBarConfirmationViewModel(IEventAggregator eventAggregator, ILockerDeleteService lockerDeleteService)
         {
             _eventAggregator = eventAggregator;
-            this._cloudApp = cloudApp;
+            _lockerDeleteService = lockerDeleteService;
         }
 
         public void RemoveFromSideBar()
         {
             // Deletes first, then clears the locker's revoked-access notifications by its
             // LockerId.
-            _cloudApp.DeleteLocker(_locker, true);
+            _ = _lockerDeleteService.DeleteLockerLocally(_locker.LockerId);
             // The async publish is not awaited, so Close runs without waiting for notification
             // removal.
-            _eventAggregator.PublishOnUIThreadAsync(new RemoveNotificationsMessage(_locker.LockerId, ShareNotificationType.RecipientAccessRevoked));
+            _eventAggregator.PublishOnUIThreadAsync(new RemoveNotificationsMessage(_locker.LockerId, ShareNotificationType.RemovedShare));
             Close();
         }
 
@@ -41,10 +45,11 @@ namespace EvriLix.Services.LockerDialog.ViewModels
             _eventAggregator.PublishOnUIThread(new CloseDialogWindowMessage());
         }
 
-        public void Handle(ShowRemoveFromSidebarConfirmationMessage message)
+        public Task HandleAsync(ShowRemoveFromSidebarConfirmationMessage message, CancellationToken cancellationToken)
         {
             // This message must arrive before RemoveFromSideBar; until then _locker is null.
             _locker = message.Locker;
+            return Task.CompletedTask;
         }
     }
 }
