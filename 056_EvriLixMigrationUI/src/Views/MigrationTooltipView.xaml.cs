@@ -6,6 +6,9 @@ using EvriLix.MigrationUI.ViewModels;
 
 namespace EvriLix.MigrationUI.Views
 {
+    // EvriLix.Popup (046) is a namespace in this assembly too.
+    using Popup = System.Windows.Controls.Primitives.Popup;
+
     public partial class MigrationTooltipView : UserControl
     {
         public MigrationTooltipView()

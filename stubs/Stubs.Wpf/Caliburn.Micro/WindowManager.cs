@@ -17,6 +17,8 @@ namespace Caliburn.Micro
         Task ShowWindowAsync(object rootModel, object context = null, IDictionary<string, object> settings = null);
 
         Task ShowPopupAsync(object rootModel, object context = null, IDictionary<string, object> settings = null);
+
+        void ShowPopup(object rootModel, object context = null, IDictionary<string, object> settings = null);
     }
 
     public class WindowManager : IWindowManager
@@ -48,6 +50,12 @@ namespace Caliburn.Micro
             if (rootModel is IActivate activate)
                 await activate.ActivateAsync();
             window.Show();
+        }
+
+        /// <summary>The older synchronous form: the popup opens once its screen is activated.</summary>
+        public void ShowPopup(object rootModel, object context = null, IDictionary<string, object> settings = null)
+        {
+            _ = ShowPopupAsync(rootModel, context, settings);
         }
 
         public async Task ShowPopupAsync(object rootModel, object context = null, IDictionary<string, object> settings = null)

@@ -2,21 +2,23 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
 using Caliburn.Micro;
 using EvriLix.AnalyticsUI.Interfaces;
+using EvriLix.Application.Utils;
 using EvriLix.Core.Contracts;
 using EvriLix.Core.Extensions;
 using EvriLix.Core.Settings;
 using EvriLix.Core.UserSession;
+using EvriLix.Data.Client.Messages;
 using EvriLix.Data.Enums;
 using EvriLix.Data.Models;
 using EvriLix.Popup.Messages;
 using EvriLix.Popup.ViewModels;
 using EvriLix.Services.OnboardingService.Contracts;
 using EvriLix.SystemBase.Utils;
-using EvriLix.UIControls.Styles.Helpers;
 
 // ReSharper disable once CheckNamespace
 
@@ -149,7 +151,7 @@ namespace EvriLix.Services.OnboardingService
                 // ordered by Sort.
                 viewOnboardingItems = GetOnboardingItems()?.Where(item =>
                     item.ViewName.Split('|').Contains(viewName) &&
-                    (item.Visibility == OnboardingItemVisibilityEnum.All ||
+                    (item.Visibility == OnboardingItemVisibilityEnum.Both ||
                      item.Visibility == _currentUser.User.UserPlan.ToOnboardingEnum()) &&
                     (takeViewedTips || _userSettingsManager.GetViewedOnboardingTips().All(t => t.ViewName != item.ViewName || t.AppVersion != item.AppVersion))).OrderBy(item => item.Sort).ToList();
             }
@@ -169,16 +171,17 @@ namespace EvriLix.Services.OnboardingService
             return onboardingItems?.OrderBy(item => item.Sort);
         }
         
-        public void Handle(NextPopupMessage message)
+        public Task HandleAsync(NextPopupMessage message, CancellationToken cancellationToken)
         {
             ShowPopup();
+            return Task.CompletedTask;
         }
 
-        public void Handle(CloseActivePopupMessage message)
+        public async Task HandleAsync(CloseActivePopupMessage message, CancellationToken cancellationToken)
         {
             if (_lastPopupViewModel?.IsOpen == true)
             {
-                _lastPopupViewModel.Close(true);
+                await _lastPopupViewModel.Close(true);
             }
         }
     }

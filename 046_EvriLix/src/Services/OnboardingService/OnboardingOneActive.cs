@@ -1,6 +1,8 @@
+using System.Threading;
+using System.Threading.Tasks;
 using System.Windows;
 using Caliburn.Micro;
-using EvriLix.Popup.Messages;
+using EvriLix.Data.Client.Messages;
 using EvriLix.Services.OnboardingService.Contracts;
 
 // ReSharper disable once CheckNamespace
@@ -28,9 +30,9 @@ namespace EvriLix.Services.OnboardingService
             ViewMessages(view as FrameworkElement);
         }
 
-        protected override void OnDeactivate(bool close)
+        protected override async Task OnDeactivateAsync(bool close, CancellationToken cancellationToken)
         {
-            base.OnDeactivate(close);
+            await base.OnDeactivateAsync(close, cancellationToken);
             // Keeps a tip popup from staying open over a screen that is no longer active.
             _eventAggregator.PublishOnUIThread(new CloseActivePopupMessage());
         }

@@ -1,7 +1,9 @@
+using System.Threading;
+using System.Threading.Tasks;
 using System.Windows;
 using Caliburn.Micro;
 using EvriLix.Core.Settings;
-using EvriLix.Popup.Messages;
+using EvriLix.Data.Client.Messages;
 using EvriLix.Services.OnboardingService.Contracts;
 
 // ReSharper disable once CheckNamespace
@@ -29,9 +31,9 @@ namespace EvriLix.Services.OnboardingService
             CheckOnboardingMessages(view);
         }
         
-        protected override void OnDeactivate(bool close)
+        protected override async Task OnDeactivateAsync(bool close, CancellationToken cancellationToken)
         {
-            base.OnDeactivate(close);
+            await base.OnDeactivateAsync(close, cancellationToken);
             _eventAggregator.PublishOnUIThread(new CloseActivePopupMessage());
         }
 

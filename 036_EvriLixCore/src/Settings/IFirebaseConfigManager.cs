@@ -1,0 +1,17 @@
+using System;
+using System.Collections.Generic;
+using EvriLix.Data.Models;
+
+namespace EvriLix.Core.Settings
+{
+    /// <summary>
+    /// The remote config: its values are read once, on first use.
+    /// </summary>
+    public interface IFirebaseConfigManager
+    {
+        /// <summary>
+        /// The onboarding tips, or null when the remote config holds none.
+        /// </summary>
+        Lazy<IEnumerable<OnboardingItem>> OnboardingItems { get; }
+    }
+}
