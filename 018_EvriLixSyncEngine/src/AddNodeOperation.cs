@@ -3,6 +3,15 @@ using Microsoft.Extensions.Logging;
 using EvriLix.Shared.Contracts;
 using EvriLix.Shared.Core;
 using EvriLix.Shared.Data;
+using EvriLix.SyncEngine.Contracts;
+using EvriLix.SyncEngine.Core.Operations;
+using EvriLix.SyncEngine.Core.RunState;
+using EvriLix.SyncEngine.Core.Snapshot;
+using EvriLix.SyncEngine.Operations;
+using EvriLix.SyncEngine.Operations.Remote;
+using IFileOperationWrapper = EvriLix.Shared.Contracts.Wrappers.IO.IFileOperationWrapper;
+using IJournalEntriesTracer = EvriLix.Shared.Contracts.FileSystem.IJournalEntriesTracer;
+using ISyncRootPathProvider = EvriLix.Shared.Contracts.CloudFilter.ISyncRootPathProvider;
 
 namespace EvriLix.SyncEngine;
 
@@ -13,7 +22,7 @@ namespace EvriLix.SyncEngine;
 /// <param name="uploadProcessor">Submits upload/conversion request to the upload queue processor.</param>
 /// <param name="operationRequestor">Queues follow-up operations (DirectoryScan, compensating DeleteNode) and pauses on quota errors.</param>
 /// <param name="logger">Logs conversion, success, and error events.</param>
-internal sealed class AddNodeOperation : Operation<AddNodeInput>, IExclusiveItemPush
+internal sealed class AddNodeOperation : Operation<AddNodeInput>
 {
     private readonly IUploadJobProcessor _uploadProcessor;
     private readonly IOperationRequestor _operationRequestor;
@@ -82,11 +91,11 @@ internal sealed class AddNodeOperation : Operation<AddNodeInput>, IExclusiveItem
                 _exceptionHandler.HandleAsError(
                     slowDown,
                     "S3 SlowDown during AddNode upload — backend throttling",
-                    shouldFocusMessage: true);
+                    showMessage: true);
 
                 OperationResult = OperationResult.RetryLater(
                     "Backend temporarily unavailable (S3 SlowDown)",
-                    retryAfter: TimeSpan.FromSeconds(60));
+                    after: TimeSpan.FromSeconds(60));
                 return;
             }
 
@@ -100,7 +109,8 @@ internal sealed class AddNodeOperation : Operation<AddNodeInput>, IExclusiveItem
                 {
                     _operationRequestor.RequestSpecificOperation(new DeleteNodeInput
                     {
-                        Node = orphanNode,
+                        NodeReferenceToDelete = orphanNode.Reference,
+                        NodeId = orphanNode.NodeId,
                         Path = Input.FullPath,
                         FileId = Input.FileId,
                         ParentOperationId = OperationId,
@@ -125,8 +135,7 @@ internal sealed class AddNodeOperation : Operation<AddNodeInput>, IExclusiveItem
                 _placeholderService.SetExcludedPinState(Input.FileId!.Value);
 
                 OperationResult = OperationResult.Failed(
-                    "file exceeds upload size limit",
-                    FailureKind.Terminal);
+                    "file exceeds upload size limit");
 
                 return;
             }
@@ -140,7 +149,7 @@ internal sealed class AddNodeOperation : Operation<AddNodeInput>, IExclusiveItem
             // Server rejected the request but didn't throw (e.g. name conflict).
             OperationResult = OperationResult.RetryLater(
                 "AddNode failed (e.g. name conflict)",
-                retryAfter: null);
+                after: null);
             return;
         }
 
@@ -150,7 +159,7 @@ internal sealed class AddNodeOperation : Operation<AddNodeInput>, IExclusiveItem
         {
             OperationResult = OperationResult.RetryLater(
                 "Placeholder left dirty after AddNode (USN changed mid-flight)",
-                retryAfter: null);
+                after: null);
             return;
         }
 
@@ -169,40 +178,5 @@ internal sealed class AddNodeOperation : Operation<AddNodeInput>, IExclusiveItem
             FileId = Input.FileId,
             ParentOperationId = OperationId,
         });
-    }
-}
-
-/// <summary>
-/// Input for <see cref="AddNodeOperation"/>.
-/// </summary>
-internal record AddNodeInput : LocalOperationInput
-{
-    /// <summary>
-    /// Full local filesystem path of the entry to upload.
-    /// </summary>
-    public required string FullPath { get; set; }
-
-    /// <summary>
-    /// Filesystem metadata snapshot for the entry.
-    /// </summary>
-    public required FileSystemEntry FileSystemEntry { get; set; }
-
-    /// <summary>
-    /// Determines where the new node should be created (under parent file or directory).
-    /// </summary>
-    public required NodeDestination NodeDestination { get; set; }
-
-    /// <summary>
-    /// Filesystem Update Sequence Number (USN) of the local change recorded by the
-    /// USN journal at the time the operation was queued. Used, together with the
-    /// per-node <see cref="LocalOperationInput.FileId"/>, to discard stale entries
-    /// after the underlying file has since been modified.
-    /// </summary>
-    public required Usn Usn { get; set; }
-
-    /// <inheritdoc />
-    public override string ToString()
-    {
-        return FullPath;
     }
 }

@@ -5,6 +5,11 @@ using EvriLix.Shared;
 using EvriLix.Shared.Contracts;
 using EvriLix.Shared.Core;
 using EvriLix.Shared.Data;
+using EvriLix.SyncEngine.Contracts;
+using EvriLix.SyncEngine.Core.Operations;
+using EvriLix.SyncEngine.Operations.Local;
+using EvriLix.SyncEngine.Operations.Remote;
+using IFileOperationWrapper = EvriLix.Shared.Contracts.Wrappers.IO.IFileOperationWrapper;
 
 namespace EvriLix.SyncEngine;
 
@@ -57,7 +62,7 @@ internal sealed class DeleteNodeOperation : Operation<DeleteNodeInput>
         {
             // Traces the node first so a node already gone remotely ends the operation without
             // touching local state.
-            var node = await _nodeOperations.TraceNode(Input.Node, ct).Operation().ConfigureAwait(false);
+            var node = await _nodeOperations.TraceNodeRaw(Input.NodeReferenceToDelete.JournalId, Input.NodeId, ct).Operation().ConfigureAwait(false);
             var currentNode = node.Node;
             if (currentNode is null)
             {
@@ -123,8 +128,8 @@ internal sealed class DeleteNodeOperation : Operation<DeleteNodeInput>
             _logger.LogDebug("Requesting delete job");
             var deleteRequest = new DeleteNodeRequest
             {
-                NodeId = Input.Node.NodeId,
-                NodeReference = Input.Node.Reference,
+                NodeId = Input.NodeId,
+                NodeReference = Input.NodeReferenceToDelete,
                 FullPath = Input.Path,
             };
 
@@ -147,7 +152,7 @@ internal sealed class DeleteNodeOperation : Operation<DeleteNodeInput>
                 if (!delete.Success)
                 {
                     await UnmarkSubtree(currentNode, ct).ConfigureAwait(false);
-                    _requestor.RequestSpecificOperation(new ReconcileFromRemoteInput { Node = currentNode, ParentOperationId = OperationId });
+                    _requestor.RequestSpecificOperation(new ReconcileFromRemoteInput { Node = currentNode, Recurse = currentNode.NodeType == NodeType.Directory, ParentOperationId = OperationId });
                     throw new OperationAbortedException(
                         "delete cancelled by ralveria, unmarked and reconciling from remote");
                 }
@@ -255,7 +260,7 @@ internal sealed class DeleteNodeOperation : Operation<DeleteNodeInput>
             // The file id is read fresh from disk because the replacement is a different file from
             // the one in the input.
             var newFileId = _fileOperationWrapper.GetFileId(path);
-            _ = _requestor.RequestSpecificOperation(new ReconcileFromLocalInput
+            _requestor.RequestSpecificOperation(new ReconcileFromLocalInput
             {
                 FileId = newFileId,
                 Reason = "DeleteNode replacement",
@@ -278,29 +283,4 @@ internal sealed class DeleteNodeOperation : Operation<DeleteNodeInput>
                 Input.FileId);
         }
     }
-}
-
-/// <summary>
-/// Input for <see cref="DeleteNodeOperation"/>.
-/// </summary>
-internal record DeleteNodeInput : OperationInput
-{
-    /// <summary>
-    /// The remote node to delete.
-    /// </summary>
-    public required Node Node { get; set; }
-
-    /// <summary>
-    /// Full local path of the item (if known). Used to check whether a local file/directory still exists after delete.
-    /// </summary>
-    public required string Path { get; set; }
-
-    /// <inheritdoc />
-    public override string ToString()
-    {
-        return $"NodeId={this.Node.NodeId}";
-    }
-
-    /// <inheritdoc cref="OperationInput.FileId" />
-    public override FileId? FileId { get; init; }
 }

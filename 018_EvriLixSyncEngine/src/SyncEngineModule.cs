@@ -33,6 +33,9 @@ public class SyncEngineModule : Module
         builder.RegisterType<OpenedFiles>().As<IOpenedFiles>().SingleInstance();
         builder.RegisterType<PinScannerService>().AsSelf().SingleInstance();
         builder.RegisterType<SyncEngineManager>().As<ISyncEngineManager>().SingleInstance();
+        builder.RegisterType<OperationDispatcher>().As<IOperationDispatcher>().SingleInstance();
+        builder.RegisterType<JournalEventClassifier>().AsSelf().SingleInstance();
+        builder.RegisterType<SyncEngineOrchestrator>().As<ISyncEngineOrchestrator>().As<IOperationRequestor>().SingleInstance();
         builder.RegisterInstance(TimeProvider.System).As<TimeProvider>().IfNotRegistered(typeof(TimeProvider));
     }
 
