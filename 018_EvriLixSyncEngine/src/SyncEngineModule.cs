@@ -19,7 +19,8 @@ public class SyncEngineModule : Module
     protected override void Load(ContainerBuilder builder)
     {
         builder.RegisterType<OperationTracker>().As<IOperationTracker>().As<IOperationDebugSink>().SingleInstance();
-        builder.RegisterType<NullSyncBarrier>().As<ISyncBarrier>().SingleInstance();
+        builder.RegisterType<Core.NullSyncBarrier>().As<ISyncBarrier>().SingleInstance();
+        builder.RegisterType<NullSyncBarrier>().As<EvriLix.Shared.Contracts.ISyncBarrier>().SingleInstance();
         builder.RegisterType<PauseController>().As<IPauseController>().SingleInstance();
         builder.RegisterType<GetQuotaBackendProbe>().As<IBackendProbe>().SingleInstance();
         builder.RegisterType<BackendReachabilityMonitor>().As<IBackendReachabilityMonitor>().SingleInstance();

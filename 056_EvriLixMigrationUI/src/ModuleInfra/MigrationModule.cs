@@ -30,6 +30,10 @@ namespace EvriLix.MigrationUI.ModuleInfra
                 .As<ILockerMigrationManager>()
                 .SingleInstance();
 
+            builder.RegisterType<LockerMigrationStarter>()
+                .As<ILockerMigrationStarter>()
+                .SingleInstance();
+
             builder.RegisterType<LockerMigrationAllowedActionValidator>()
                 .As<IFeatureLockerActionValidator>()
                 .SingleInstance();

@@ -39,6 +39,7 @@ public class SharedModule : Module
 
         builder.RegisterType<NullDebugDelayService>()
             .As<IDebugDelayService>()
+            .As<Contracts.SyncEngine.IDebugDelayService>()
             .SingleInstance();
 
         builder.RegisterType<NoOpDebugService>()

@@ -4,7 +4,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Caliburn.Micro;
 using EvriLix.Application.Abstract;
-using EvriLix.Application.Interfaces;
+using EvriLix.UIControls.Interfaces;
 using EvriLix.Core.Analytics;
 using EvriLix.Core.Analytics.Enums;
 using EvriLix.Core.Contracts;
