@@ -1,13 +1,21 @@
 using System;
+using System.Linq;
 using System.Security;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
 using EvriLix.Core.Authentication;
 using EvriLix.Core.Communication.Enums;
 using EvriLix.Core.Communication.Models;
 using EvriLix.Core.Extensions;
 using EvriLix.Core.Functional;
 using EvriLix.Core.Helpers;
+using EvriLix.Core.Settings;
 using EvriLix.Data.Enums;
 using EvriLix.Data.Lockers;
+using EvriLix.Data.Models;
+using FeatureConfig;
+using FeatureConfig.Abstractions;
 using Newtonsoft.Json;
 using Xunit;
 
@@ -150,5 +158,35 @@ public class CoreTests
         {
             settings.SetLockersLocation(original);
         }
+    }
+
+    private sealed class ConfigFileProvider(string configs) : IFileProvider
+    {
+        public Task<byte[]> GetAsync(string fileName, CancellationToken ct) =>
+            Task.FromResult(Encoding.UTF8.GetBytes(fileName.EndsWith(".json") ? "{ \"Version\": 1, \"Configs\": [" + configs + "] }" : "1"));
+    }
+
+    private static async Task<IFeatureConfig> RemoteConfig(string configs)
+    {
+        var config = new FeatureConfigFactoryBuilder().WithFileProvider(new ConfigFileProvider(configs))
+            .WithAppEnvironment("default", Version.Parse("1.0")).Build().Create("EvriLix_PROD");
+        await config.Synchronize();
+        return config;
+    }
+
+    [Fact]
+    public async Task OnboardingTipsAreReadFromTheRemoteConfigAndAreNullWithoutThem()
+    {
+        var tips = JsonConvert.SerializeObject(JsonConvert.SerializeObject(new[]
+        {
+            new { Title = "Your lockers", ViewName = "FileExplorer|EmptyFileExplorer", ElementName = "lockersList", AppVersion = "2.0", PopupName = "yourLockers", Visibility = 2 }
+        }));
+        var withTips = new FirebaseConfigManager(await RemoteConfig("{ \"Feature\": \"ONBOARDING_ITEMS\", \"Type\": \"string\", \"Settings\": [ { \"Value\": " + tips + ", \"Weight\": 1 } ] }"));
+
+        var tip = Assert.IsType<OnboardingSettingItem>(Assert.Single(withTips.OnboardingItems.Value));
+        Assert.Equal("yourLockers", tip.PopupName);
+        Assert.Equal("lockersList", tip.ElementName);
+        Assert.Equal(OnboardingItemVisibilityEnum.Premium, tip.Visibility);
+        Assert.Null(new FirebaseConfigManager(await RemoteConfig("")).OnboardingItems.Value);
     }
 }
