@@ -17,6 +17,12 @@ namespace EvriLix.Data.Enums {
         /// <summary>
         /// The older name of None (a token check outside the sign-in and sign-up flows), the default of TokenCheckMessage.
         /// </summary>
-        Direct = None
+        Direct = None,
+
+        /// <summary>
+        /// The older name of SignIn, which the login screen passes; the same display name, whichever name the value prints as.
+        /// </summary>
+        [Display(Name = "login")]
+        Login = SignIn
     }
 }

@@ -11,6 +11,13 @@ namespace EvriLix.Data.Client.Enums.ScreenNavigation
         EncryptType,
         MasterPassword,
         Logout,
-        None
+        None,
+
+        /// <summary>
+        /// The older names that the header bar's Back reads: back to the file explorer, to master password creation and entry.
+        /// </summary>
+        ExitManagement = FileExplorer,
+        CreateMasterPassword = MasterPasswordCreation,
+        EnterMasterPassword = MasterPasswordEntry
     }
 }

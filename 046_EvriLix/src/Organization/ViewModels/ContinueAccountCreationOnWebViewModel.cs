@@ -1,9 +1,11 @@
 using System.Diagnostics;
+using System.Threading.Tasks;
 using Caliburn.Micro;
 using EvriLix.Core.Authentication;
 using EvriLix.Core.UserSession;
 using EvriLix.SystemBase.Utils;
 using EvriLix.Shell.Messages;
+using ActivateScreenMessage = EvriLix.Data.Client.Messages.ActivateScreenMessage;
 
 namespace EvriLix.Organization.ViewModels
 {
@@ -32,6 +34,11 @@ namespace EvriLix.Organization.ViewModels
         {
             get => _isQuitting;
             set => Set(ref _isQuitting, value);
+        }
+
+        public async Task Show()
+        {
+            await _eventAggregator.PublishOnUIThreadAsync(new ActivateScreenMessage(this));
         }
 
         public void ContinueOnWeb()
