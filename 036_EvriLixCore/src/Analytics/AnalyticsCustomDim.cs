@@ -15,5 +15,7 @@ namespace EvriLix.Core.Analytics
         FolderFile = 6,
         // The sync error dialog's export of the files it lists.
         LockerReadOnlyDialogResolve = 7,
+        // The selected item info panel's export of the selected items, decrypted.
+        DecryptedFolderIcon = 8,
     }
 }

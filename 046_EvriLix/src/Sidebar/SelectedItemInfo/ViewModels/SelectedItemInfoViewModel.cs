@@ -22,17 +22,14 @@ using File = EvriLix.FileSystem.Shared.Structure.File;
 namespace EvriLix.Sidebar.SelectedItemInfo.ViewModels
 {
     using SystemBase;
-    using SystemBase.Results.Types;
-    using SystemBase.Utils.Extensions;
     using Core.Extensions;
     using Core.Functional;
-    using Core.Functional.Extensions;
+    using Core.TaskRunner;
     using Melranex.Communication.Ipc.Cache;
     using Core.Topics.FileSystem.Cloud;
     using Data.Client;
     using Data.Client.Contracts;
     using Data.Client.Contracts.Windows;
-    using Data.Client.Files.Extensions;
     using Data.Client.Messages;
     using Data.Contracts;
     using Data.Defaults;
@@ -52,10 +49,9 @@ namespace EvriLix.Sidebar.SelectedItemInfo.ViewModels
     using Logging.Interfaces;
     using Services;
     using Services.LockerContents;
-    using SideBar.SideBarShared.Enums;
-    using SideBar.SideBarShared.ViewModels;
+    using Sidebar.SideBarShared.Enums;
+    using Sidebar.SideBarShared.ViewModels;
     using SystemBase.Extensions;
-    using SystemBase.Resources;
     using EvriLix.Sidebar.Messages;
     using EvriLix.Sidebar.SelectedItemInfo.Enums;
     using EvriLix.Sidebar.SelectedItemInfo.Models;
