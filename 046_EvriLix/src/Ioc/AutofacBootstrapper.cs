@@ -76,6 +76,7 @@ using EvriLix.Services.LockerContents.Factory;
 using EvriLix.Services.LockerDialog.EventHandlers;
 using EvriLix.Services.LockerDialog.ViewModels;
 using EvriLix.Services.LockerSyncStatus.Services;
+using EvriLix.Services.OnboardingService;
 using EvriLix.Services.Notifications;
 using EvriLix.Services.Progress;
 using EvriLix.Settings;
