@@ -170,4 +170,45 @@ public class CloudTests
         var result = await callback.Task.WaitAsync(TimeSpan.FromSeconds(10));
         Assert.Equal((false, "refused"), (result.Success, result.Error));
     }
+
+    [Fact]
+    public async System.Threading.Tasks.Task A_synced_lockers_files_go_to_the_file_index_and_the_app_hears_every_result()
+    {
+        T Fake<T>(Dictionary<string, object> returns = null) where T : class => SysTrayTests.Recorder.For<T>(new List<object>(), returns);
+        var locker = new Locker(Guid.NewGuid(), LockerType.Cloud, @"C:\L", DateTime.Now, 1, 3, default(AclEnum));
+        var file = new RalveRiaFileInfo { Path = "a.txt", Type = CloudItemType.File, FileStatus = FileStatus.Synced, SyncStatus = SyncStatus.Operational };
+        var mounted = new EvriLix.Core.Models.CloudOperationMountResponse(
+            Fake<EvriLix.Data.Contracts.ILockerContainer>(new Dictionary<string, object> { ["CanStartCloudSync"] = true }),
+            Fake<EvriLix.Data.Contracts.IFileCloudOperation>(new Dictionary<string, object> { ["get_Id"] = Guid.NewGuid() }), true);
+        var published = new List<object>();
+        var app = new List<object>();
+        EvriLix.Cloud.Queue.Commands.LockerSyncCommandHandler HandlerFor(RalveRiaSyncResult coreResult) => new(
+            Fake<EvriLix.Cloud.Contracts.IStatusUpdateCloudService>(),
+            Fake<ITrayLockerManager>(new Dictionary<string, object> { ["FindLocker"] = locker }),
+            Fake<EvriLix.Core.Contracts.ICloudOperationMounterService>(new Dictionary<string, object>
+                { ["MountForCloudSync"] = System.Threading.Tasks.Task.FromResult(EvriLix.Core.Functional.Result.Ok(mounted)) }),
+            Fake<EvriLix.Data.Tray.Contracts.KeyChain.IKeyChainManager>(new Dictionary<string, object> { ["IsKeyChainSecretSet"] = false }),
+            Fake<EvriLix.Cloud.Contracts.IConnectivityService>(), Fake<EvriLix.Core.Topics.Sync.ISyncEventsService>(),
+            SysTrayTests.Recorder.For<EvriLix.Data.Contracts.IClientCloudGrpcService>(app), Fake<EvriLix.Logging.Interfaces.IMelranexLogger>(),
+            Fake<EvriLix.Cloud.RalveRia.Handlers.Abstract.ISyncLockerHandler>(new Dictionary<string, object> { ["SyncLockerContents"] = System.Threading.Tasks.Task.FromResult(coreResult) }),
+            Fake<EvriLix.Cloud.RalveRia.Handlers.Abstract.IReadOnlyLockerHandler>(), Fake<EvriLix.Cloud.RalveRia.Handlers.Abstract.ILockerContentsHandler>(),
+            Fake<EvriLix.Cloud.RalveRia.Data.Converters.Interfaces.IRalveRiaDataConverter>(), SysTrayTests.Recorder.For<IMediator>(published),
+            Fake<EvriLix.Core.Contracts.IUserSettingsManager>(), Fake<EvriLix.Cloud.RalveRia.Utils.Interfaces.INLCoreErrorHelper>(),
+            new StatusConvertHelper(), Fake<EvriLix.Cloud.RalveRia.Contracts.INLCoreErrorReporter>());
+
+        var synced = await HandlerFor(new RalveRiaSyncResult { Files = new[] { file } }).SyncLockerContents(locker.LockerId);
+
+        Assert.True(synced.Success);
+        var contents = Assert.IsType<LockerContentsAvailable>(Assert.Single(published));
+        Assert.Equal((locker, file), (contents.Locker, Assert.Single(contents.Files)));
+        Assert.Equal(new object[] { "UpdateLockerSyncStatus" }, app);
+
+        // A failed sync gives the index nothing, and the app still hears of it.
+        published.Clear();
+        var failed = await HandlerFor(new RalveRiaSyncResult { Success = false, Error = new RalveRiaError { Details = "x" }, Files = new RalveRiaFileInfo[0] }).SyncLockerContents(locker.LockerId);
+
+        Assert.False(failed.Success);
+        Assert.Empty(published);
+        Assert.Equal(2, app.Count);
+    }
 }
