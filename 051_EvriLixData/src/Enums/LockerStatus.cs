@@ -41,7 +41,7 @@ public enum LockerStatus
 	Warning = SyncError,
 
 	// The statuses that 049's status helper gives a synced locker: own values.
-	HyperSynced = NoStatus + 1,
+	HyperSynced = DownloadAvailable + 1,
 	Uploading,
 
 	// The core's names that 049's sync commands use; a paused locker is an own value.
@@ -50,5 +50,8 @@ public enum LockerStatus
 	NLLockerStatus_Offloaded = Offloaded,
 	NLLockerStatus_Paused = Uploading + 1,
 	/// <summary>Error under the name 049's sync commands set when a locker cannot be mounted or synced.</summary>
-	LockError = Error
+	LockError = Error,
+
+	// The locker's folder is locked: its sync settings can't be switched (the sync-settings entries read it).
+	FolderLocked = NLLockerStatus_Paused + 1
 }
