@@ -5,7 +5,6 @@ using Autofac;
 using Caliburn.Micro;
 using Microsoft.Xaml.Behaviors;
 using EvriLix.Application;
-using EvriLix.Application.Input;
 using EvriLix.Application.Interfaces;
 using EvriLix.Application.Logging;
 using EvriLix.Application.SingleInstance;
@@ -16,7 +15,6 @@ using EvriLix.Data.Enums;
 using EvriLix.Ioc;
 using EvriLix.Infrastructure.CrashReporting.Interfaces;
 using EvriLix.Shared.Contracts;
-using EvriLix.Logging.Extensions;
 using EvriLix.Logging.Interfaces;
 using EvriLix.Services.Communication;
 

@@ -2,6 +2,8 @@ using System.Windows;
 using System.Windows.Controls;
 
 namespace EvriLix.Shell {
+    using Application = System.Windows.Application;
+
     public partial class HeaderBarView : UserControl {
         /// <summary>
         /// Mirrors the main window's state so the view's bindings and triggers can react to

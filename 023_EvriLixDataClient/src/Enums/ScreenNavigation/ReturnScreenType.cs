@@ -18,6 +18,11 @@ namespace EvriLix.Data.Client.Enums.ScreenNavigation
         /// </summary>
         ExitManagement = FileExplorer,
         CreateMasterPassword = MasterPasswordCreation,
-        EnterMasterPassword = MasterPasswordEntry
+        EnterMasterPassword = MasterPasswordEntry,
+
+        /// <summary>
+        /// The name the settings screen sets: back to the file explorer, the frame that the settings open from.
+        /// </summary>
+        Wrapper = FileExplorer
     }
 }

@@ -15,6 +15,8 @@ using EvriLix.Application;
 
 namespace EvriLix.Settings.ViewModels
 {
+    using Resources = EvriLix.Properties.Resources;
+
     /// <summary>
     /// Being a singleton, the list is cleared and rebuilt on every activation, so entries are not
     /// duplicated.

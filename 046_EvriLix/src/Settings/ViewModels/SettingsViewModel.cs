@@ -512,7 +512,7 @@ namespace EvriLix.Settings.ViewModels
                     SettingsManager.SetLockersLocation(LockersLocation);
                     // The per-user cloud locker path is set after the new lockers location is
                     // saved.
-                    SettingsManager.SetCloudLockerPathForUser(_user.User.Id);
+                    SettingsManager.SetCloudLockerPath(_user.User.Id);
                 }
                 else
                 {
