@@ -1,6 +1,10 @@
+using System;
+using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
+using EvriLix.CloudIntegration.Enums;
+using EvriLix.CloudIntegration.Extensions;
 using EvriLix.CloudIntegration.Helpers;
 using Xunit;
 
@@ -31,5 +35,18 @@ public class CloudIntegrationTests
         {
             Directory.Delete(root, true);
         }
+    }
+
+    [Fact]
+    public async System.Threading.Tasks.Task Dropbox_knows_its_sign_in_redirect_and_takes_no_empty_token()
+    {
+        var dropbox = IntegrationsEnum.Dropbox.GetIntegration();
+        var back = new Uri("evrilixauth://dropbox/?state=s1&code=c1");
+
+        Assert.True(dropbox.IsRedirectUri(back));
+        Assert.False(dropbox.IsRedirectUri(new Uri("https://www.dropbox.com/?code=c1")));
+        Assert.Equal(new Dictionary<string, string> { ["state"] = "s1", ["code"] = "c1" }, dropbox.ParseRedirectUri(back));
+        Assert.False(await dropbox.IsTokenValid(""));
+        Assert.False(await IntegrationsEnum.GoogleDrive.GetIntegration().IsTokenValid(""));
     }
 }

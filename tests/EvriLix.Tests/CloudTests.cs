@@ -211,4 +211,17 @@ public class CloudTests
         Assert.Empty(published);
         Assert.Equal(2, app.Count);
     }
+
+    [Fact]
+    public async System.Threading.Tasks.Task The_older_migration_handler_hands_its_locker_to_the_sync_client_and_returns_what_it_answers()
+    {
+        var locker = new Locker(Guid.NewGuid(), LockerType.Cloud, @"C:\L", DateTime.Now, 1, 2, default(AclEnum));
+        var client = SysTrayTests.Recorder.For<EvriLix.Cloud.NLSync.Interfaces.INLSyncClientManager>(new List<object>(), new Dictionary<string, object>
+            { ["MigrateLegacyLocker"] = System.Threading.Tasks.Task.FromResult(EvriLix.Core.Functional.Result.Fail("offline")) });
+
+        var result = await new EvriLix.Cloud.Handlers.LockerVersionMigrationHandler(null, client).Run(locker);
+
+        Assert.False(result.Success);
+        Assert.Equal("offline", result.Error);
+    }
 }

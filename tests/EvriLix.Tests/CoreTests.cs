@@ -160,6 +160,25 @@ public class CoreTests
         }
     }
 
+    [Fact]
+    public void GlobalSettings_KeepTheCloudShareAppsSettingsThroughASave()
+    {
+        SettingsManager.LoadGlobalSettings();
+        var original = SettingsManager.GlobalSettings.DropboxRedirectUrl.Value;
+        try
+        {
+            SettingsManager.GlobalSettings.DropboxRedirectUrl.Value = "http://localhost:53682/";
+            SettingsManager.SaveGlobalSettings();
+
+            Assert.Equal("http://localhost:53682/", SettingsManager.LoadGlobalSettings().Value.DropboxRedirectUrl.Value);
+        }
+        finally
+        {
+            SettingsManager.GlobalSettings.DropboxRedirectUrl.Value = original;
+            SettingsManager.SaveGlobalSettings();
+        }
+    }
+
     private sealed class ConfigFileProvider(string configs) : IFileProvider
     {
         public Task<byte[]> GetAsync(string fileName, CancellationToken ct) =>

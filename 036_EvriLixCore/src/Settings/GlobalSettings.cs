@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using EvriLix.Data.Enums;
 
 namespace EvriLix.Core.Settings
@@ -39,5 +40,26 @@ namespace EvriLix.Core.Settings
         /// Unset until the user moves the lockers; see SettingsManager.GetLockersLocation.
         /// </summary>
         public string LockersLocation { get; set; }
+
+        /// <summary>
+        /// The Dropbox and Google Drive apps that a locker is shared through: their keys and the
+        /// addresses their sign-in returns to.
+        /// </summary>
+        public GlobalSetting<string> DropboxApiKey { get; set; } = new GlobalSetting<string>();
+
+        public GlobalSetting<string> DropboxApiSecret { get; set; } = new GlobalSetting<string>();
+
+        public GlobalSetting<string> DropboxRedirectUrl { get; set; } = new GlobalSetting<string>();
+
+        public GlobalSetting<string> GoogleDriveClientId { get; set; } = new GlobalSetting<string>();
+
+        public GlobalSetting<string> GoogleDriveClientSecret { get; set; } = new GlobalSetting<string>();
+
+        public GlobalSetting<string> GoogleDriveRedirectUrl { get; set; } = new GlobalSetting<string>();
+
+        /// <summary>
+        /// Each category's extensions, without their dot; unset, every file is "other".
+        /// </summary>
+        public GlobalSetting<IDictionary<string, string[]>> ExtensionCategories { get; set; } = new GlobalSetting<IDictionary<string, string[]>>();
     }
 }

@@ -49,6 +49,8 @@ namespace EvriLix.Core.Settings
         /// </summary>
         private static GlobalSettings _globalSettings { get; set; }
 
+        public static GlobalSettings GlobalSettings => _globalSettings;
+
         /// <summary>
         /// Assigns a channel on first request and saves it, so later calls return the same one.
         /// _globalSettings is read without a null check, so LoadGlobalSettings must have run first.
@@ -179,7 +181,14 @@ namespace EvriLix.Core.Settings
                         ShouldShowAppUpdatedToast = _globalSettings.ShouldShowAppUpdatedToast,
                         UpdateChannel = _globalSettings.UpdateChannel,
                         ShouldCleanUpLogs = _globalSettings.ShouldCleanUpLogs,
-                        LockersLocation = _globalSettings.LockersLocation
+                        LockersLocation = _globalSettings.LockersLocation,
+                        DropboxApiKey = _globalSettings.DropboxApiKey,
+                        DropboxApiSecret = _globalSettings.DropboxApiSecret,
+                        DropboxRedirectUrl = _globalSettings.DropboxRedirectUrl,
+                        GoogleDriveClientId = _globalSettings.GoogleDriveClientId,
+                        GoogleDriveClientSecret = _globalSettings.GoogleDriveClientSecret,
+                        GoogleDriveRedirectUrl = _globalSettings.GoogleDriveRedirectUrl,
+                        ExtensionCategories = _globalSettings.ExtensionCategories
                     });
 
                 if (!(saveResult?.Success ?? false))
@@ -255,7 +264,14 @@ namespace EvriLix.Core.Settings
                         newSettings.UpdateChannel)
                 {
                     ShouldCleanUpLogs = newSettings.ShouldCleanUpLogs,
-                    LockersLocation = newSettings.LockersLocation
+                    LockersLocation = newSettings.LockersLocation,
+                    DropboxApiKey = newSettings.DropboxApiKey,
+                    DropboxApiSecret = newSettings.DropboxApiSecret,
+                    DropboxRedirectUrl = newSettings.DropboxRedirectUrl,
+                    GoogleDriveClientId = newSettings.GoogleDriveClientId,
+                    GoogleDriveClientSecret = newSettings.GoogleDriveClientSecret,
+                    GoogleDriveRedirectUrl = newSettings.GoogleDriveRedirectUrl,
+                    ExtensionCategories = newSettings.ExtensionCategories
                 };
 
                 serializer.Serialize(streamWriter, settings);

@@ -1,7 +1,7 @@
 using System.Threading.Tasks;
 using MediatR;
 using EvriLix.Cloud.Contracts;
-using EvriLix.Cloud.Enum;
+using EvriLix.Cloud.Enums;
 using EvriLix.Core.Contracts;
 using EvriLix.Core.Functional;
 using EvriLix.Data.Languages;

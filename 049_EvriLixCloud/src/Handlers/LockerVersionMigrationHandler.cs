@@ -5,14 +5,12 @@ using EvriLix.Core.Functional;
 using EvriLix.Cloud.NLSync.Interfaces;
 using EvriLix.Cloud.EventArguments;
 using EvriLix.Cloud.NLSync;
-using EvriLix.Data.Communication.Models;
 using EvriLix.Data.Contracts;
 using EvriLix.Data.Enums;
 using EvriLix.Data.Lockers;
 using EvriLix.Logging.Interfaces;
 using EvriLix.Logging;
 using System;
-using EvriLix.Cloud.Properties;
 
 namespace EvriLix.Cloud.Handlers
 {

@@ -16,7 +16,7 @@ using EvriLix.CloudIntegration.Models;
 using EvriLix.CloudShareWizard.Messages;
 using EvriLix.Core.Contracts;
 using EvriLix.Logging;
-using EvriLix.SharedLib.Extensions;
+using EvriLix.Core.Extensions;
 using EvriLix.CloudIntegration.Extensions;
 using EvriLix.CloudIntegration.Enums;
 using EvriLix.Core.UserSession;
@@ -203,22 +203,25 @@ namespace EvriLix.CloudShareWizard.Handlers
             }
         }
 
-        public void Handle(CloudShareIntegrationTypeMessage message)
+        public Task HandleAsync(CloudShareIntegrationTypeMessage message, CancellationToken cancellationToken)
         {
             Initialize(message.Integration);
+            return Task.CompletedTask;
         }
 
-        public void Handle(CloudShareUsersListMessage message)
+        public Task HandleAsync(CloudShareUsersListMessage message, CancellationToken cancellationToken)
         {
             sharedUsers = message.SharedUsers;
+            return Task.CompletedTask;
         }
 
-        public void Handle(RevokeCloudTokenMessage message)
+        public Task HandleAsync(RevokeCloudTokenMessage message, CancellationToken cancellationToken)
         {
             UnlinkCloudAccount();
+            return Task.CompletedTask;
         }
 
-        public async void Handle(DropboxAccountTokenMessage message)
+        public async Task HandleAsync(DropboxAccountTokenMessage message, CancellationToken cancellationToken)
         {
             Initialize(IntegrationsEnum.Dropbox);
 
@@ -267,7 +270,7 @@ namespace EvriLix.CloudShareWizard.Handlers
             _eventAggregator.PublishOnUIThread(new ShowCloudShareConfirmMessage());
         }
 
-        public async void Handle(AcceptGoogleDriveAuthorizationMessage message)
+        public async Task HandleAsync(AcceptGoogleDriveAuthorizationMessage message, CancellationToken cancellationToken)
         {
             Initialize(IntegrationsEnum.GoogleDrive);
 

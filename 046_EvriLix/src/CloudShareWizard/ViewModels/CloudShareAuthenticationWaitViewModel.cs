@@ -1,3 +1,5 @@
+using System.Threading;
+using System.Threading.Tasks;
 using System.Windows.Controls;
 using Caliburn.Micro;
 using EvriLix.CloudIntegration.Enums;
@@ -48,9 +50,10 @@ namespace EvriLix.CloudShareWizard.ViewModels
             _eventAggregator.PublishOnUIThread(new CloseCloudShareWizardRequestMessage());
         }
 
-        public void Handle(InitializeCloudShareMessage message)
+        public Task HandleAsync(InitializeCloudShareMessage message, CancellationToken cancellationToken)
         {
             Integration = message.Integration;
+            return Task.CompletedTask;
         }
     }
 }

@@ -1,3 +1,5 @@
+using System.Threading;
+using System.Threading.Tasks;
 using System;
 using Caliburn.Micro;
 using EvriLix.Application.Abstract;
@@ -59,14 +61,16 @@ namespace EvriLix.CloudShareWizard.ViewModels
             _eventAggregator.PublishOnUIThread(new CloseCloudShareWizardRequestMessage());
         }
 
-        public void Handle(ShowCloudShareSuccessScreenMessage message)
+        public Task HandleAsync(ShowCloudShareSuccessScreenMessage message, CancellationToken cancellationToken)
         {
             CancelToken();
+            return Task.CompletedTask;
         }
 
-        public void Handle(InitializeCloudShareMessage message)
+        public Task HandleAsync(InitializeCloudShareMessage message, CancellationToken cancellationToken)
         {
             Integration = message.Integration;
+            return Task.CompletedTask;
         }
     }
 }

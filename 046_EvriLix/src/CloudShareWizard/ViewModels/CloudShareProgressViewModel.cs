@@ -13,7 +13,7 @@ using EvriLix.Data.Contracts;
 using EvriLix.Logging;
 using EvriLix.Logging.Enums;
 using EvriLix.Logging.Interfaces;
-using EvriLix.SharedLib.Extensions;
+using EvriLix.Core.Extensions;
 using EvriLix.SystemBase.Utils;
 using System.Threading.Tasks;
 using System.Windows;
@@ -169,14 +169,16 @@ namespace EvriLix.CloudShareWizard.ViewModels
             }
         }
 
-        public void Handle(CloudShareProgressChangeMessage message)
+        public Task HandleAsync(CloudShareProgressChangeMessage message, CancellationToken cancellationToken)
         {
             OnProgressChanged(message.Message);
+            return Task.CompletedTask;
         }
 
-        public void Handle(ContainerToShareMessage message)
+        public Task HandleAsync(ContainerToShareMessage message, CancellationToken cancellationToken)
         {
             _lockerContainer = message.Container;
+            return Task.CompletedTask;
         }
     }
 }

@@ -1,3 +1,5 @@
+using System.Threading;
+using System.Threading.Tasks;
 using Caliburn.Micro;
 using EvriLix.Application.Utils;
 using EvriLix.CloudIntegration.Enums;
@@ -5,7 +7,7 @@ using EvriLix.CloudShareWizard.Handlers;
 using EvriLix.CloudShareWizard.Messages;
 using EvriLix.Core.Analytics;
 using EvriLix.Core.Analytics.Enums;
-using EvriLix.SharedLib.Extensions;
+using EvriLix.Core.Extensions;
 using EvriLix.SystemBase.Utils;
 using System.Windows;
 
@@ -66,9 +68,9 @@ namespace EvriLix.CloudShareWizard.ViewModels
 
         #region Protected methods
 
-        protected override void OnActivate()
+        protected override async Task OnActivateAsync(CancellationToken cancellationToken)
         {
-            base.OnActivate();
+            await base.OnActivateAsync(cancellationToken);
             LinkCopied = false;
         }
 
@@ -97,17 +99,19 @@ namespace EvriLix.CloudShareWizard.ViewModels
         /// Stores the integration for the view; the container handles the same message to start the
         /// flow.
         /// </summary>
-        public void Handle(InitializeCloudShareMessage message)
+        public Task HandleAsync(InitializeCloudShareMessage message, CancellationToken cancellationToken)
         {
             Integration = message.Integration;
+            return Task.CompletedTask;
         }
 
         /// <summary>
         /// The URL shown here is the one CopyLink puts on the clipboard.
         /// </summary>
-        public void Handle(ShowCloudShareSuccessScreenMessage message)
+        public Task HandleAsync(ShowCloudShareSuccessScreenMessage message, CancellationToken cancellationToken)
         {
             SharedLink = message.ShareUrl;
+            return Task.CompletedTask;
         }
 
         #endregion

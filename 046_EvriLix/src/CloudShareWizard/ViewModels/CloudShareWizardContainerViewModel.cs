@@ -1,6 +1,7 @@
+using System.Threading;
+using System.Threading.Tasks;
 using Caliburn.Micro;
 using EvriLix.Application.Abstract;
-using EvriLix.Application.Services.Extensions.EventAggregators;
 using EvriLix.Application.Utils;
 using EvriLix.CloudIntegration.Enums;
 using EvriLix.CloudShareWizard.Handlers;
@@ -10,9 +11,8 @@ using EvriLix.Core.Analytics.Enums;
 using EvriLix.Data.Client.Contracts.Windows;
 using EvriLix.Logging;
 using EvriLix.Logging.Interfaces;
-using EvriLix.Services.Analytics;
 using EvriLix.Services.LockerDialog.Messages;
-using EvriLix.SharedLib.Extensions;
+using EvriLix.Core.Extensions;
 using EvriLix.SystemBase.Utils;
 using System;
 
@@ -91,12 +91,12 @@ namespace EvriLix.CloudShareWizard.ViewModels
                 if (isTokenValid)
                 {
                     AnalyticsTriggers.FireEvent(AnalyticsCategory.CloudStorageIntegration, AnalyticsAction.SharedLinkedFetch, integration.ToDisplayName());
-                    ActivateItem(_cloudShareConfirmViewModel);
+                    await ActivateItemAsync(_cloudShareConfirmViewModel);
                 }
                 else
                 {
                     AnalyticsTriggers.FireEvent(AnalyticsCategory.CloudStorageIntegration, AnalyticsAction.SharedNotLinkedFetch, integration.ToDisplayName());
-                    ActivateItem(_cloudShareAuthenticationWaitViewModel);
+                    await ActivateItemAsync(_cloudShareAuthenticationWaitViewModel);
                 }
             }
             catch (Exception e)
@@ -120,42 +120,46 @@ namespace EvriLix.CloudShareWizard.ViewModels
         /// </summary>
         public virtual void CloseWizard()
         {
-            ActiveItem?.TryClose();
+            ActiveItem?.TryCloseAsync();
 
-            TryClose();
+            TryCloseAsync();
 
             // Re-checked because the closes above may already have cleared ActiveItem.
             if (ActiveItem != null)
             {
-                DeactivateItem(ActiveItem, true);
+                DeactivateItemAsync(ActiveItem, true);
             }
 
             _eventAggregator.PublishOnUIThread(new CloseDialogWindowMessage());
         }
 
-        public void Handle(ShowCloudShareSuccessScreenMessage message)
+        public Task HandleAsync(ShowCloudShareSuccessScreenMessage message, CancellationToken cancellationToken)
         {
-            ActivateItem(_cloudShareSuccessViewModel);
+            ActivateItemAsync(_cloudShareSuccessViewModel, cancellationToken);
             // Fired after the screen switch, using the handler's integration type.
             AnalyticsTriggers.FireEvent(AnalyticsCategory.CloudStorageIntegration, AnalyticsAction.SharedSuccess, _cloudShareHandler.GetIntegrationType());
+            return Task.CompletedTask;
         }
 
-        public void Handle(CloseCloudShareWizardRequestMessage message)
+        public Task HandleAsync(CloseCloudShareWizardRequestMessage message, CancellationToken cancellationToken)
         {
             CloseWizard();
+            return Task.CompletedTask;
         }
 
-        public void Handle(InitializeCloudShareMessage message)
+        public Task HandleAsync(InitializeCloudShareMessage message, CancellationToken cancellationToken)
         {
             Initialize(message.Integration);
+            return Task.CompletedTask;
         }
 
-        public void Handle(ShowCloudShareConfirmMessage message)
+        public Task HandleAsync(ShowCloudShareConfirmMessage message, CancellationToken cancellationToken)
         {
             // Records the same action as the valid-token path in Initialize, but takes the
             // integration from the handler instead of a message.
             AnalyticsTriggers.FireEvent(AnalyticsCategory.CloudStorageIntegration, AnalyticsAction.SharedLinkedFetch, _cloudShareHandler.GetIntegrationType());
-            ActivateItem(_cloudShareConfirmViewModel);
+            ActivateItemAsync(_cloudShareConfirmViewModel, cancellationToken);
+            return Task.CompletedTask;
         }
         #endregion
     }

@@ -8,9 +8,9 @@ using EvriLix.Core.Lockers;
 using EvriLix.Core.Registry;
 using EvriLix.Core.Topics.UserJourney;
 using EvriLix.Data.Client.Messages;
-using EvriLix.Data.Remote;
 using EvriLix.Shell.Messages;
 using EvriLix.SystemBase.Utils;
+using ActivateScreenMessage = EvriLix.Data.Client.Messages.ActivateScreenMessage;
 
 namespace EvriLix.ConnectionError.ViewModels
 {
