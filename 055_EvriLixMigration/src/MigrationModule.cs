@@ -3,8 +3,10 @@ using Melranex.Communication.Ipc.Helpers;
 using Melranex.Communication.Ipc.Chaining.Routing.Client;
 using EvriLix.Core.Migration;
 using EvriLix.Core.Modules;
+using EvriLix.Data.Tray.Contracts.Chain;
 using EvriLix.Migration.ProcessManagers;
 using EvriLix.Migration.Services;
+using EvriLix.Migration.Services.AuthChainHandlers;
 
 namespace EvriLix.Migration
 {
@@ -24,6 +26,8 @@ namespace EvriLix.Migration
             builder.RegisterType<LockerV2MigrationService>().As<ILockerV2MigrationService>().SingleInstance();
             builder.RegisterType<MigrationStartService>().As<IMigrationStartService>().SingleInstance();
             builder.RegisterType<UnlockProcessManager>().AsImplementedInterfaces().SingleInstance();
+            builder.RegisterType<LegacyKeysService>().AsImplementedInterfaces().SingleInstance();
+            builder.RegisterType<LegacyKeysChainHandler>().As<IChainHandler>().SingleInstance();
         }
         
         protected override void RegisterGrpcServices(ContainerBuilder builder)

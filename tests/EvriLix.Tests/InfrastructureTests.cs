@@ -238,4 +238,28 @@ public class InfrastructureTests
         Assert.Equal(15, settings.AutoLockTimeoutMinutes);
         Assert.Equal(new object[] { "add_OptionItemUpdated", "Save", "UserSettingsRetrieved" }, calls);
     }
+
+    /// <summary>UserKeyService's remote key chain is the first active identity this client can read; with only an identity of a newer major version it is the legacy key chain, marked legacy.</summary>
+    [Fact]
+    public async Task ApiUserKeys_ActiveKeyChain_IsTheFirstReadableIdentity_ElseTheLegacyKeyChain()
+    {
+        EvriLix.Infrastructure.Api.Contracts.VaultIdentity Identity(string version) =>
+            new() { Id = Guid.NewGuid(), Keys = new[] { new EvriLix.Infrastructure.Api.Contracts.IdentityKey { Id = Guid.NewGuid(), Version = version } } };
+        var legacy = new EvriLix.Infrastructure.Api.Contracts.ApiKeyChain(Guid.NewGuid(), null, null, null, "XChaCha20-Poly1305-IETF", true, DateTime.Now, "1.1.0");
+        var answers = new Dictionary<string, object>
+        {
+            ["GetUserIdentities"] = Task.FromResult(new[] { Identity("2.0.0"), Identity("1.2.0") }),
+            ["GetUserActiveKeyChains"] = Task.FromResult(new[] { legacy }),
+        };
+        var keys = new EvriLix.Infrastructure.Keys.ApiUserKeyService(SysTrayTests.Recorder.For<EvriLix.Infrastructure.Contracts.IInfraApiClient>(new List<object>(), answers));
+
+        var active = await keys.GetActive(default);
+        Assert.Equal("1.2.0", active.Value.Version);
+        Assert.False(active.Value.IsLegacy);
+
+        answers["GetUserIdentities"] = Task.FromResult(new[] { Identity("2.0.0") });
+        var fallback = await keys.GetActive(default);
+        Assert.Same(legacy, fallback.Value);
+        Assert.True(fallback.Value.IsLegacy);
+    }
 }

@@ -113,4 +113,33 @@ public class MigrationTests
         Assert.False(validator.IsValid(new QueueItem { Origin = ItemOrigin.Default }));
         Assert.True(validator.IsValid(new QueueItem { Origin = ItemOrigin.Migration }));
     }
+
+    /// <summary>The sign-in chain's legacy-keys step: a key chain older than 1.2.0 has the app show its legacy-keys screen and
+    /// stops the chain; a current one passes once checked, until sign-out.</summary>
+    [Fact]
+    public async Task LegacyKeysStep_AnOlderKeyChainShowsTheLegacyKeysScreen_ACurrentOnePassesUntilSignOut()
+    {
+        var calls = new List<object>();
+        var keyChain = new EvriLix.Data.Tray.Models.UserKeyChain { Version = "1.1.9" };
+        var service = new LegacyKeysService(SysTrayTests.Recorder.For<EvriLix.Api.Contracts.IApiClient>(calls),
+            SysTrayTests.Recorder.For<EvriLix.Core.Keys.IItemKeyService>(calls, new() { ["ItemsOfTypeExist"] = Task.FromResult(true) }),
+            SysTrayTests.Recorder.For<EvriLix.Logging.Interfaces.IMelranexLogger>(new List<object>()),
+            SysTrayTests.Recorder.For<EvriLix.Data.Contracts.Auth.IAuthScreenActivatorGrpcService>(calls),
+            SysTrayTests.Recorder.For<EvriLix.Analytics.Interfaces.MooseContext.Application.CurrentState.IMooseAppCurrentStateContextSetter>(calls),
+            SysTrayTests.Recorder.For<MediatR.IMediator>(calls),
+            SysTrayTests.Recorder.For<EvriLix.Data.Tray.Contracts.Grpc.IGrpcRequestTrayWrapper>(calls));
+        var step = new EvriLix.Migration.Services.AuthChainHandlers.LegacyKeysChainHandler(service,
+            SysTrayTests.Recorder.For<EvriLix.Data.Tray.Contracts.KeyChain.IKeyChainManager>(new List<object>(), new() { ["get_KeyChain"] = keyChain }));
+
+        Assert.False(step.Handle());
+        Assert.Equal(new object[] { "RunInBackground" }, calls);
+        Assert.False(step.Handle());
+
+        keyChain.Version = "1.10.0";
+        step.Handle();
+        Assert.True(step.Handle());
+
+        await service.Handle(new EvriLix.Data.Tray.Events.UserUnauthenticatedMessage(), default);
+        Assert.False(service.AreLegacyKeysMigrated);
+    }
 }

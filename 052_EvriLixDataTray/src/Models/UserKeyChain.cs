@@ -21,6 +21,18 @@ namespace EvriLix.Data.Tray.Models
         public DateTime UpdatedAt { get; set; }
         public string Version { get; set; }
 
+        /// <summary>
+        /// Set on a key chain of the older keychain API (ApiUserKeyService.GetLegacyUserKeychains).
+        /// </summary>
+        public bool IsLegacy { get; set; }
+
+        /// <summary>
+        /// A key chain this client can read: its version parses and is of no newer major version than
+        /// the one the client writes (Constants.UserKeychainVersion).
+        /// </summary>
+        public bool IsSupported => System.Version.TryParse(Version, out var version)
+            && version.Major <= System.Version.Parse(Defaults.Constants.UserKeychainVersion).Major;
+
         public UserKeyChain() { }
 
         public UserKeyChain(Guid identityId, Guid guid, byte[] publicKey, string dekInfo, string version)

@@ -14,7 +14,7 @@ namespace EvriLix.Infrastructure.Helpers
     /// </summary>
     public static class IdentityHelper
     {
-        public static UserKeyChain ToKeyChain(VaultIdentity identity)
+        public static UserKeyChain ToKeyChain(this VaultIdentity identity)
         {
             // Only the first key of the identity is used; any further keys are ignored.
             var key = identity.Keys.FirstOrDefault();
@@ -54,7 +54,7 @@ namespace EvriLix.Infrastructure.Helpers
         /// Each encrypted blob is signed in its Base64 form with the chain's secret bytes, so a
         /// verifier must Base64-encode the blob before checking.
         /// </summary>
-        public static VaultIdentity ToIdentity(UnlockedKeyChain keyChain)
+        public static VaultIdentity ToIdentity(this UnlockedKeyChain keyChain)
         {
             // The secret bytes are disposed when the block ends, so the signatures must be
             // computed inside it.
@@ -87,7 +87,7 @@ namespace EvriLix.Infrastructure.Helpers
         /// <summary>
         /// Same signing as ToIdentity, but the request carries no public key, salt or version.
         /// </summary>
-        public static IdentityUpdateRequest ToUpdateIdentityRequest(UnlockedKeyChain keyChain)
+        public static IdentityUpdateRequest ToUpdateIdentityRequest(this UnlockedKeyChain keyChain)
         {
             using (var publicKey = keyChain.GetSecretBytes())
             {

@@ -5,8 +5,6 @@ using System.Threading.Tasks;
 using MediatR;
 using EvriLix.Analytics.Interfaces.MooseContext.Application.CurrentState;
 using EvriLix.Api.Contracts;
-using EvriLix.Communication.Ipc.Common.Constants;
-using EvriLix.Communication.Ipc.Grpc;
 using EvriLix.Core.Functional;
 using EvriLix.Core.Keys;
 using EvriLix.Data.Contracts.Auth;
@@ -17,8 +15,6 @@ using EvriLix.Data.Tray.Contracts.LegacyKeys;
 using EvriLix.Data.Tray.Events;
 using EvriLix.Logging.Enums;
 using EvriLix.Logging.Interfaces;
-using EvriLix.Migration.Refreshing;
-using EvriLix.Migration.Traversal;
 
 namespace EvriLix.Migration.Services;
 
@@ -69,19 +65,9 @@ public class LegacyKeysService : ILegacyKeysService, INotificationHandler<UserUn
             return;
         }
 
-        // Activate reports whether the migration screen is already open, so it is not shown twice.
-        var migrationResponse =
-            await _authScreenActivator.Activate(GrpcTimeout.LongOperation, CancellationToken.None);
-
-        if (!migrationResponse.AlreadyShown)
-        {
-            _mooseAppCurrentStateContextSetter.SetScreen(nameof(MigrationTraversalWindow));
-            await _mediator.Send(new ShowScreenCommand(typeof(MigrationTraversalWindow)));
-        }
-
-        // Waits up to 15000 for the tray to respond; AreLegacyKeysMigrated stays false, so the
-        // next chain pass checks again.
-        await _grpcRequestTrayWrapper.Call(15000);
+        // The app shows its legacy-keys screen; AreLegacyKeysMigrated stays false, so the next chain
+        // pass checks again.
+        _grpcRequestTrayWrapper.RunInBackground(_authScreenActivator.ShowLegacyKeysNotMigratedScreen);
     }
 
     private async Task<Result<StorageValue>> GetStorageValue(string key) =>
@@ -103,7 +89,7 @@ public class LegacyKeysService : ILegacyKeysService, INotificationHandler<UserUn
     {
         // Existing lock items mean the container keys have already been migrated, so the API is
         // not queried.
-        if (await _itemKeyService.ItemsOfTypeExist(ItemType.Lock))
+        if (await _itemKeyService.ItemsOfTypeExist(ItemType.Locker))
         {
             return true;
         }
