@@ -37,6 +37,7 @@ public class SystemBaseTests
         Assert.False(Read<TrayService>().UsingInApp.HasFlag(AppUsing.Tray));
 
         Assert.Equal(Scope.UI, Read<UiService>().Scope);
+        Assert.True(Read<UiService>().Scope == Scope.Singleton && Read<InheritedScopeService>().Scope == Scope.SingleInstance);
         Assert.Equal(AppUsing.High, Read<UiService>().UsingInApp);
         Assert.Equal(Scope.Tray, Read<InheritedScopeService>().Scope);
 

@@ -4,7 +4,7 @@ namespace EvriLix.SystemBase.Utils
 {
     /// <summary>
     /// Marks a class for the container: each program's registration scans its assemblies and
-    /// registers the marked classes whose <see cref="Scope"/> or <see cref="UsingInApp"/> it serves,
+    /// registers the marked classes (every <see cref="Scope"/> name is the one value that its test reads),
     /// as the class itself or, with <see cref="RegisterAsInterface"/>, through its interfaces.
     /// The attribute is read with inherit false: a derived class carries its own.
     /// The other named arguments are notes of the callers; what they name as uses joins <see cref="UsingInApp"/>.
