@@ -6,6 +6,8 @@ using EvriLix.Shared.Contracts;
 using EvriLix.Shared.Data;
 using Windows.Win32.Foundation;
 using Windows.Win32.UI.Shell;
+using EvriLix.SyncEngine.Contracts;
+using EvriLix.SyncEngine.Operations.Local;
 
 namespace EvriLix.SyncEngine;
 
@@ -85,7 +87,7 @@ internal class BulkPlaceholderCreator(
             if (markedNode?.LocalNodeInfo is { } localInfo)
             {
                 // Already marked — hand it to reconciliation instead of recreating it.
-                using var handle = pathProvider.OpenHandle(localInfo.FileId, DesiredAccess.ReadAttributes,
+                using var handle = pathProvider.OpenHandle(localInfo.FileId, DesiredAccess.FileReadAttributes,
                     FileShare.Read | FileShare.Write | FileShare.Delete);
                 // An invalid handle means the marked file id no longer resolves, so the node falls
                 // through and is treated as unmarked.
@@ -96,6 +98,7 @@ internal class BulkPlaceholderCreator(
                     requestor.RequestSpecificOperation(new ReconcileFromRemoteInput
                     {
                         Node = node,
+                        Recurse = false,
                         Reason = "BulkPlaceholderCreator already-marked"
                     }, parentOperationId);
                     continue;
@@ -195,6 +198,7 @@ internal class BulkPlaceholderCreator(
                     requestor.RequestSpecificOperation(new ReconcileFromRemoteInput
                     {
                         Node = node,
+                        Recurse = false,
                         Reason = "Bulk placeholder collision"
                     }, parentOperationId);
                     continue;
@@ -213,7 +217,7 @@ internal class BulkPlaceholderCreator(
                 // places must derive it the same way.
                 if (viewOnlyByJournal[journalId])
                 {
-                    viewOnlyAcl.ApplyDeny(path, result.Node.NodeType == NodeType.Directory, recursive: true);
+                    viewOnlyAcl.ApplyDeny(path, result.Node.NodeType == NodeType.Directory, denied: true);
                     ShellChangeNotify.NotifyChange(SHCNE_ID.SHCNE_UPDATEITEM, path, null);
                 }
 
@@ -247,6 +251,7 @@ internal class BulkPlaceholderCreator(
                     requestor.RequestSpecificOperation(new ReconcileFromRemoteInput
                     {
                         Node = node,
+                        Recurse = true,
                         Reason = "BulkPlaceholderCreator directory placeholder created"
                     }, parentOperationId);
                 }

@@ -4,6 +4,10 @@ using Microsoft.Extensions.Logging;
 using EvriLix.Shared;
 using EvriLix.Shared.Contracts;
 using EvriLix.Shared.Data;
+using EvriLix.SyncEngine.Contracts;
+using EvriLix.SyncEngine.Core.Operations;
+using EvriLix.SyncEngine.Operations;
+using EvriLix.SyncEngine.Operations.Local;
 
 namespace EvriLix.SyncEngine;
 
@@ -107,6 +111,7 @@ internal sealed partial class DirectoryScanOperation : Operation<DirectoryScanIn
                     FileId = null,
                     ParentOperationId = OperationId,
                     Node = node,
+                    Recurse = false,
                     Reason = "DirScan untracked collision",
                 });
             }
@@ -119,6 +124,7 @@ internal sealed partial class DirectoryScanOperation : Operation<DirectoryScanIn
                     FileId = null,
                     ParentOperationId = OperationId,
                     Node = node,
+                    Recurse = false,
                 });
             }
             else
@@ -285,7 +291,7 @@ internal sealed partial class DirectoryScanOperation : Operation<DirectoryScanIn
 
             if (await _permissionCache.GetPermissionsAsync(governingJournalId).ConfigureAwait(false) is { } nodePermissions)
             {
-                _viewOnlyJournals[governingJournalId] = nodePermissions == Permissions.View;
+                _viewOnlyJournals[governingJournalId] = nodePermissions == Permissions.Viewer;
             }
         }
 

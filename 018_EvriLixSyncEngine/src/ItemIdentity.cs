@@ -56,6 +56,3 @@ internal readonly record struct ItemIdentity
         (FileId?.ToString())
         ?? (NodeKey is { } key ? $"node {key.NodeId} in journal {key.JournalId}" : "<empty>");
 }
-
-// A node's identity in the remote: its journal and its node id.
-internal readonly record struct RemoteNodeKey(Guid JournalId, Guid NodeId);

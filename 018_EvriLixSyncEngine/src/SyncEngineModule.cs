@@ -6,6 +6,9 @@ using EvriLix.SyncEngine.Core.Dispatch;
 using EvriLix.SyncEngine.Core.Operations;
 using EvriLix.SyncEngine.Core.RunState;
 using EvriLix.SyncEngine.Core.Services;
+using EvriLix.SyncEngine.Operations.Local;
+using EvriLix.SyncEngine.Operations.Local.Callbacks;
+using EvriLix.SyncEngine.Operations.Remote;
 using EvriLix.SyncEngine.Stubs;
 
 namespace EvriLix.SyncEngine;
@@ -36,6 +39,25 @@ public class SyncEngineModule : Module
         builder.RegisterType<SyncEngineManager>().As<ISyncEngineManager>().SingleInstance();
         builder.RegisterType<OperationDispatcher>().As<IOperationDispatcher>().SingleInstance();
         builder.RegisterType<JournalEventClassifier>().AsSelf().SingleInstance();
+        builder.RegisterType<JournalPermissionCache>().As<EvriLix.Shared.Contracts.IJournalPermissionCache>().SingleInstance();
+        builder.RegisterType<Core.Services.JournalPermissionCache>().As<EvriLix.Shared.Contracts.V4.IJournalPermissionCache>().SingleInstance();
+        builder.RegisterType<BulkPlaceholderCreator>().AsSelf();
+        builder.RegisterType<OperationFactory>().As<IOperationFactory>().SingleInstance();
+        builder.RegisterType<HydrateOperation>().AsSelf();
+        builder.RegisterType<DehydrateOperation>().AsSelf();
+        builder.RegisterType<RenameLocalOperation>().AsSelf();
+        builder.RegisterType<JournalChangeNotificationOperation>().AsSelf();
+        builder.RegisterType<RenameCallbackOperation>().AsSelf();
+        builder.RegisterType<RenameCompletedCallbackOperation>().AsSelf();
+        builder.RegisterType<DeleteCallbackOperation>().AsSelf();
+        builder.RegisterType<DeleteCompletedCallbackOperation>().AsSelf();
+        builder.RegisterType<ValidateDataOperation>().AsSelf();
+        builder.RegisterType<AddNodeOperation>().AsSelf();
+        builder.RegisterType<DeleteNodeOperation>().AsSelf();
+        builder.RegisterType<UpdateNodeOperation>().AsSelf();
+        builder.RegisterType<DirectoryScanOperation>().AsSelf();
+        builder.RegisterType<ReconcileFromLocalOperation>().AsSelf();
+        builder.RegisterType<ReconcileFromRemoteOperation>().AsSelf();
         builder.RegisterType<SyncEngineOrchestrator>().As<ISyncEngineOrchestrator>().As<IOperationRequestor>().SingleInstance();
         builder.RegisterInstance(TimeProvider.System).As<TimeProvider>().IfNotRegistered(typeof(TimeProvider));
     }

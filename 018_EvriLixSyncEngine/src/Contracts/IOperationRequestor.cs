@@ -18,4 +18,10 @@ internal interface IOperationRequestor
     /// True when a pending reconcile for the file made this one redundant.
     /// </summary>
     bool TrySuppressRedundantReconcile(FileId fileId);
+
+    /// <summary>
+    /// True when an in-flight remote reconciliation holds the node; it reconciles the node again
+    /// when it finishes.
+    /// </summary>
+    bool TryDeferToNodeHolder(RemoteNodeKey nodeKey);
 }

@@ -293,6 +293,13 @@ namespace EvriLix.SyncEngine.Core
                     }
                 }
 
+                if (request.Operation.OperationInput is ReconcileFromRemoteInput remoteInput &&
+                    _deduplicator.UnregisterNode(new RemoteNodeKey(remoteInput.Node.Reference.JournalId, remoteInput.Node.NodeId)))
+                {
+                    // A request deferred to this operation while it ran gets one rerun.
+                    RequestSpecificOperation(remoteInput with { ParentOperationId = null, Reason = "Node holder re-reconciliation" });
+                }
+
                 if (request.Operation.OperationInput is JournalChangeNotificationInput journalInput &&
                     _deduplicator.UnregisterJournal(journalInput.JournalId))
                 {
@@ -435,6 +442,9 @@ namespace EvriLix.SyncEngine.Core
         public bool TrySuppressRedundantReconcile(FileId fileId) =>
             _deduplicator.TrySuppressRedundantReconcile(fileId);
 
+        public bool TryDeferToNodeHolder(RemoteNodeKey nodeKey) =>
+            _deduplicator.TryDeferToNodeHolder(nodeKey);
+
         public void RequestSpecificOperation<TInput>(TInput input, Guid? parentOperationId = null)
             where TInput : OperationInput
         {
@@ -507,6 +517,10 @@ namespace EvriLix.SyncEngine.Core
                     return; // Already pending
                 }
             }
+
+            if (input is ReconcileFromRemoteInput remoteInput &&
+                !_deduplicator.TryRegisterNode(new RemoteNodeKey(remoteInput.Node.Reference.JournalId, remoteInput.Node.NodeId)))
+                return; // Already pending — skip
 
             var request = new QueuedOperationRequest
             {

@@ -16,6 +16,7 @@ internal sealed class OperationDeduplicator
     /// </summary>
     private readonly ConcurrentDictionary<(FileId FileId, Type OperationType), DeduplicationEntry> _active = [];
     private readonly ConcurrentDictionary<Guid, DeduplicationEntry> _activeJournals = [];
+    private readonly ConcurrentDictionary<RemoteNodeKey, DeduplicationEntry> _activeNodes = [];
     private readonly ILogger<OperationDeduplicator> _logger;
 
     public OperationDeduplicator(ILogger<OperationDeduplicator> logger)
@@ -88,6 +89,38 @@ internal sealed class OperationDeduplicator
     }
 
     /// <summary>
+    /// Like <see cref="TryRegisterJournal"/>, keyed by remote node: one remote reconciliation of a
+    /// node at a time.
+    /// </summary>
+    public bool TryRegisterNode(RemoteNodeKey nodeKey)
+    {
+        if (_activeNodes.TryAdd(nodeKey, new DeduplicationEntry()))
+            return true;
+
+        TryDeferToNodeHolder(nodeKey);
+        return false;
+    }
+
+    /// <summary>
+    /// Releases a node registration; <c>true</c> when a request for the node was deferred to it.
+    /// </summary>
+    public bool UnregisterNode(RemoteNodeKey nodeKey) =>
+        _activeNodes.TryRemove(nodeKey, out var entry) && entry.ReconcileOnFinish;
+
+    /// <summary>
+    /// Flags the registration holding the node for re-reconciliation on finish; <c>true</c> when
+    /// one holds it.
+    /// </summary>
+    public bool TryDeferToNodeHolder(RemoteNodeKey nodeKey)
+    {
+        if (!_activeNodes.TryGetValue(nodeKey, out var entry))
+            return false;
+
+        entry.ReconcileOnFinish = true;
+        return true;
+    }
+
+    /// <summary>
     /// Releases the dedup registration.
     /// Returns <c>true</c> when the caller should re-enqueue so the deferred intent is not lost.
     /// Returns <c>false</c> when the operation completed cleanly, OR <paramref name="outcome"/> is
@@ -142,6 +175,7 @@ internal sealed class OperationDeduplicator
         // false and any flagged intent is not replayed.
         _active.Clear();
         _activeJournals.Clear();
+        _activeNodes.Clear();
     }
 }
 

@@ -82,7 +82,7 @@ internal class JournalPermissionCache : IJournalPermissionCache
                 return;
             }
 
-            _cache[journalId] = users.Length > 0 ? Permissions.NotA : Permissions.Owner;
+            _cache[journalId] = users.Length > 0 ? Permissions.None : Permissions.Owner;
         }
         catch (RalveRiaException ex)
         {
