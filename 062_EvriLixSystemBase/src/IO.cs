@@ -104,6 +104,13 @@ namespace EvriLix.SystemBase
 
         public static void MoveFile(string source, string destination) => File.Move(source, destination);
 
+        /// <summary>
+        /// Moves the directory, as a copy and delete where it goes to another volume, reporting the bytes moved to
+        /// <paramref name="progress"/>.
+        /// </summary>
+        public static void MoveDirectoryCopyAllowed(string source, string destination, CopyMoveProgressRoutine progress) =>
+            Alphaleonis.Win32.Filesystem.Directory.Move(source, destination, MoveOptions.CopyAllowed, progress, null);
+
         public static void CopyFile(string source, string destination, bool overwrite = false) => File.Copy(source, destination, overwrite);
 
         public static void DeleteFile(string path) => File.Delete(path);

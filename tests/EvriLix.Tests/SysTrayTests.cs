@@ -157,4 +157,52 @@ public class SysTrayTests
         // The launcher built here carries no signature, so the elevated start is refused before any process runs.
         Assert.False(await new MelranexUpdateServiceController().ControlUpdateService(EvriLix.SysTray.Services.Update.Enums.UpdateServiceAction.Start));
     }
+
+    /// <summary>The tray's locker list: a sync error reaches the status event with its code once (the same status again is dropped),
+    /// and a local locker moved to a new path is told to the app and renamed in the user's settings.</summary>
+    [Fact]
+    public async Task TrayLockers_ASyncErrorIsPublishedOnce_AndAMovedLocalLockerIsRenamedInTheSettings()
+    {
+        var calls = new List<object>();
+        Locker Local() => new(Guid.Parse("6f1c2a44-1b9e-4f51-9c59-5b8a3f7e2d10"), LockerType.Local, "/lockers/a", DateTime.UtcNow, 1, 2, default);
+        var stored = new List<Locker> { Local() };
+        var lockers = new EvriLix.SysTray.Lockers.TrayLockerManager(Recorder.For<ILockerShareStatusManager>(calls),
+            Recorder.For<IUserSettingsManager>(calls, new() { ["GetLocalLockers"] = stored }),
+            Recorder.For<IMainAppLockerManagerGrpcService>(calls), Recorder.For<IMediator>(calls),
+            Recorder.For<EvriLix.FileSystem.Mounter.Helpers.ILockerRenameHelper>(calls), Recorder.For<IMelranexLogger>(calls));
+        var statuses = new List<EvriLix.Data.Lockers.Events.LockerSyncStatusEventArgs>();
+        lockers.LockerSyncStatusChanged += (_, e) => statuses.Add(e);
+        var locker = Local();
+        lockers.AddLocker(locker);
+
+        var error = new EvriLix.Data.Models.Cloud.CloudError { ErrorCode = SyncErrorCode.tooLarge };
+        lockers.UpdateLockerSyncStatus(locker, LockerStatus.Error, error);
+        lockers.UpdateLockerSyncStatus(locker, LockerStatus.Error, error);
+        Assert.Equal(SyncErrorCode.tooLarge, Assert.Single(statuses).ErrorCode);
+        Assert.Equal(LockerStatus.Error, lockers.FindLocker(locker.LockerId).SyncStatus);
+
+        await lockers.MoveLocker(locker, "/lockers/b.locker");
+        Assert.Equal("/lockers/b.locker", lockers.FindLocker(locker.LockerId).Path);
+        Assert.Equal("/lockers/b.locker", stored[0].Path);
+        Assert.Contains("NotifyLockerPathChanged", calls);
+        Assert.Contains("SetLocalLockers", calls);
+    }
+
+    /// <summary>A sign-in link is taken once: a sign-up action gives SignUp, else sign-in; the same exchange token again is
+    /// refused, and an error status is refused with its code's description.</summary>
+    [Fact]
+    public void DeepLink_IsTakenOnce_AndAnErrorStatusIsRefusedWithItsDescription()
+    {
+        var links = new EvriLix.SysTray.Services.DeepLink.DeepLinkService();
+
+        var signIn = links.ParseAndValidateDeepLinkArgs(new[] { "evrilix://auth?status=done&exchange_token=t1" });
+        Assert.Equal(LoginType.SignIn, signIn.Value.LoginType);
+        Assert.Equal("t1", signIn.Value.ExchangeToken);
+        Assert.False(links.ParseAndValidateDeepLinkArgs(new[] { "evrilix://auth?status=done&exchange_token=t1" }).Success);
+        Assert.Equal(LoginType.SignUp, links.ParseAndValidateDeepLinkArgs(new[] { "evrilix://auth?status=done&action=signup&exchange_token=t2" }).Value.LoginType);
+
+        var failed = links.ParseAndValidateDeepLinkArgs(new[] { "evrilix://auth?status=error&code=2045" });
+        Assert.False(failed.Success);
+        Assert.Equal(EvriLix.Core.Extensions.EnumExtensions.ToDescription(LoginErrorEnum.FailedAttempt), failed.Error);
+    }
 }

@@ -7,6 +7,7 @@ using EvriLix.Data.Enums;
 using EvriLix.Data.Lockers;
 using EvriLix.Data.Lockers.Events;
 using EvriLix.Data.Models.Cloud;
+using EvriLix.Logging.Interfaces;
 
 namespace EvriLix.Core.Lockers
 {
@@ -18,6 +19,13 @@ namespace EvriLix.Core.Lockers
     {
         // Non-thread safe
         protected readonly List<ManagedLocker> ManagedLockers = new List<ManagedLocker>();
+
+        protected readonly IMelranexLogger Logger;
+
+        protected LockerManagerBase(IMelranexLogger logger)
+        {
+            Logger = logger;
+        }
 
         /// <summary>
         /// Returns a snapshot array; later list changes do not affect it.
@@ -163,6 +171,9 @@ namespace EvriLix.Core.Lockers
 
             InvokeLockerSyncStatusChanged(locker, oldStatus, oldProgress);
         }
+
+        protected void InvokeAndUpdateLockerSyncStatusChanged(ManagedLocker locker, LockerStatus newStatus, double newProgress, CloudError cloudError) =>
+            InvokeAndUpdateLockerSyncStatusChanged(locker, newStatus, newProgress, cloudError?.SyncErrorFiles, cloudError?.ErrorCode);
 
         protected void InvokeAndUpdateLockerSyncStatusChanged(ManagedLocker locker, LockerStatus newStatus, double newProgress, SimplifiedNLCloudFile[] syncErrorFiles, SyncErrorCode? errorCode)
         {

@@ -17,7 +17,7 @@ namespace EvriLix.Data.Lockers
         public Guid LockerId { get; protected set; }
         public Guid MappingId { get; protected set; }
         public LockerType Type { get; protected set; }
-        public string Path { get; protected set; }
+        public string Path { get; set; }
         public DateTime LastAccessed { get; protected set; }
         public string NewName { get; protected set; }
         public int UserId { get; protected set; }

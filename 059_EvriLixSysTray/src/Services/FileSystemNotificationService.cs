@@ -39,11 +39,11 @@ namespace EvriLix.SysTray.Services
             // starve the others; each type allows 5 concurrent notifications.
             _changeTypeSemaphores = new Dictionary<FileSystemChangeType, SemaphoreSlim>
             {
-                { FileSystemChangeType.Create, new SemaphoreSlim(5, 5) },
-                { FileSystemChangeType.Delete, new SemaphoreSlim(5, 5) },
-                { FileSystemChangeType.Move, new SemaphoreSlim(5, 5) },
-                { FileSystemChangeType.Rename, new SemaphoreSlim(5, 5) },
-                { FileSystemChangeType.Update, new SemaphoreSlim(5, 5) },
+                { FileSystemChangeType.Created, new SemaphoreSlim(5, 5) },
+                { FileSystemChangeType.Deleted, new SemaphoreSlim(5, 5) },
+                { FileSystemChangeType.Moved, new SemaphoreSlim(5, 5) },
+                { FileSystemChangeType.Renamed, new SemaphoreSlim(5, 5) },
+                { FileSystemChangeType.Changed, new SemaphoreSlim(5, 5) },
                 { FileSystemChangeType.All, new SemaphoreSlim(5, 5) }
             };
         }

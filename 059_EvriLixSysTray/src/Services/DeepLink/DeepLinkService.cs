@@ -50,7 +50,7 @@ namespace EvriLix.SysTray.Services.DeepLink {
         private static LoginType ParseLoginType(Dictionary<string, string> query) {
             var isSignUpFlow = query.ContainsKey(OAUTH_ACTION_NAME) && query[OAUTH_ACTION_NAME] == OAUTH_SIGNUP_ACTION;
 
-            return isSignUpFlow ? LoginType.SignUp : LoginType.LogIn;
+            return isSignUpFlow ? LoginType.SignUp : LoginType.SignIn;
         }
 
         private Result ValidateDeepLink(Dictionary<string, string> query) {
@@ -59,7 +59,7 @@ namespace EvriLix.SysTray.Services.DeepLink {
             }
 
             if (query.ContainsKey(OAUTH_STATUS_NAME) && query[OAUTH_STATUS_NAME] == OAUTH_STATUS_ERROR) {
-                var errorEnum = LoginErrorEnum.UnknownErrorDetailsUnavailable;
+                var errorEnum = LoginErrorEnum.Unknown;
                 // A missing or non-numeric code falls back to the unknown-error value; numbers
                 // outside the enum are cast anyway.
                 if (query.TryGetValue(OAUTH_ERROR_CODE_NAME, out var errorCode) && int.TryParse(errorCode, out var errorEnumCode)) {
@@ -69,7 +69,7 @@ namespace EvriLix.SysTray.Services.DeepLink {
                 var errorMessage = errorEnum.ToDescription();
                 // Codes without a description also fall back to the unknown-error text.
                 if (string.IsNullOrWhiteSpace(errorMessage)) {
-                    errorMessage = LoginErrorEnum.UnknownErrorDetailsUnavailable.ToDescription();
+                    errorMessage = LoginErrorEnum.Unknown.ToDescription();
                 }
 
                 return Result.Fail(errorMessage);
