@@ -109,7 +109,7 @@ namespace EvriLix {
 
     private void EnableCrashReporting() {
       _bugsnagReporter = Container.Resolve<IBugsnagCrashReporter>();
-      _bugsnagReporter.Enable();
+      _bugsnagReporter.Register();
       _bugsnagLogger = Container.Resolve<IBugsnagErrorLogger>();
     }
 

@@ -125,7 +125,7 @@ namespace EvriLix {
         case TrayAppStatus.IncorrectVersion:
           _logger?.Error("TrayApp version is too old!");
 
-          MessageBox.Show(
+          System.Windows.MessageBox.Show(
             Errors.TrayApplicationVersionTooOldError,
             Errors.TrayApplicationVersionTooOldErrorTitle,
             MessageBoxButton.OK,
@@ -152,7 +152,7 @@ namespace EvriLix {
           var started = TrayApplicationControlHelper.OpenTrayApp(args);
 
           if (!started) {
-            MessageBox.Show(
+            System.Windows.MessageBox.Show(
               Errors.TrayApplicationNotRunningError,
               Errors.TrayApplicationNotRunningErrorTitle,
               MessageBoxButton.OK,
@@ -199,7 +199,7 @@ namespace EvriLix {
 
       try {
         if (!PathExtensions.HasWritePermissionOnDir(PathConstants.DefaultCloudLockerPath)) {
-          MessageBox.Show(
+          System.Windows.MessageBox.Show(
             "EvriLix doesn't have a permission to create folders in Documents, which is required for the application to work.",
             Strings.Error,
             MessageBoxButton.OK,
@@ -222,7 +222,7 @@ namespace EvriLix {
           _logger.Fatal(le, "Inner LoaderException");
         }
 
-        MessageBox.Show(
+        System.Windows.MessageBox.Show(
           $@"An unexpected error has forced EvriLix to close. {ex.Message}",
           Strings.Error,
           MessageBoxButton.OK,
@@ -233,7 +233,7 @@ namespace EvriLix {
       } catch (Exception e) {
         _logger.Fatal(e, "An unhandled exception occurred");
 
-        MessageBox.Show(
+        System.Windows.MessageBox.Show(
           $@"An unexpected error has forced EvriLix to close. {e.Message}",
           Strings.Error,
           MessageBoxButton.OK,
@@ -242,7 +242,7 @@ namespace EvriLix {
 
         return -2;
       } catch {
-        MessageBox.Show(@"An unknown error has forced EvriLix to close.", Strings.Error,
+        System.Windows.MessageBox.Show(@"An unknown error has forced EvriLix to close.", Strings.Error,
           MessageBoxButton.OK, MessageBoxImage.Error);
 
         return -2;

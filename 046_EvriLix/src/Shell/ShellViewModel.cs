@@ -54,6 +54,7 @@ using EvriLix.Onboarding.MasterPassword.Messages;
 using EvriLix.Onboarding.MasterPassword.ViewModels;
 using EvriLix.Onboarding.Recovery.ViewModels;
 using EvriLix.OrganizationUI.Events;
+using EvriLix.ProgressBar.Views;
 using EvriLix.Services;
 using IFeatureToggleService = EvriLix.Core.Contracts.IFeatureToggleService;
 using EvriLix.Services.GlobalMessengerService;
@@ -74,9 +75,12 @@ using CloseEnterMpViewModelMessage = EvriLix.Data.Client.Messages.CloseEnterMpVi
 using CloseFeedbackContainerMessage = EvriLix.FeedbackUI.Messages.CloseFeedbackContainerMessage;
 using ContainerReadyToInitializeMessage = EvriLix.Data.Client.Messages.ContainerReadyToInitializeMessage;
 using WindowCloseRequestedMessage = EvriLix.Data.Client.Messages.WindowCloseRequestedMessage;
+using LogoutRequestedMessage = EvriLix.Data.Client.Messages.LogoutRequestedMessage;
 
 namespace EvriLix.Shell
 {
+    using Application = System.Windows.Application;
+
     [AppScope(
         Scope.SingleInstance,
         isMainApp: false,

@@ -63,9 +63,6 @@ namespace EvriLix.Application.SingleInstance
                 catch (IOException)
                 {
                 }
-                catch (EndOfStreamException)
-                {
-                }
             }
         }
 
