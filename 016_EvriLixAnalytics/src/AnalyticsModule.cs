@@ -3,6 +3,16 @@ using EvriLix.Analytics.Interfaces;
 using EvriLix.Analytics.Interfaces.AnalyticsUtility;
 using EvriLix.Analytics.LibMoose;
 using EvriLix.Analytics.Services.AnalyticsUtility;
+using EvriLix.Analytics.Services.Topics.AccountSettings;
+using EvriLix.Analytics.Services.Topics.AppLifecycle;
+using EvriLix.Analytics.Services.Topics.BusinessInvite;
+using EvriLix.Analytics.Services.Topics.Feedback;
+using EvriLix.Analytics.Services.Topics.ForceUpdate;
+using EvriLix.Analytics.Services.Topics.KeyChainIdentityMigration;
+using EvriLix.Analytics.Services.Topics.LockerShare;
+using EvriLix.Analytics.Services.Topics.Restoration;
+using EvriLix.Analytics.Services.Topics.Subscription;
+using EvriLix.Analytics.Services.Topics.UserJourney;
 using EvriLix.Api;
 using EvriLix.Api.Interface;
 using EvriLix.Core.Analytics;
@@ -33,6 +43,20 @@ namespace EvriLix.Analytics
             builder.RegisterType<MooseAnalyticsManager>().As<IMooseAnalyticsManager>().SingleInstance();
             builder.RegisterType<MooseWorkerInitializer>().As<IMooseWorkerInitializer>().SingleInstance();
             builder.RegisterType<MooseAppInitializer>().As<IMooseAppInitializer>().SingleInstance();
+
+            // The topic services that the processes' code takes (the hosted app through its IPC clients, 047's
+            // AnalyticsModule); those that are gRPC services are served through IGrpcServiceBuilder.
+            builder.RegisterType<AccountSettingsEventsService>().AsImplementedInterfaces().SingleInstance();
+            builder.RegisterType<AppLifecycleEventsService>().AsImplementedInterfaces().SingleInstance();
+            builder.RegisterType<BusinessInviteEventsService>().AsImplementedInterfaces().SingleInstance();
+            builder.RegisterType<FeedbackEventsService>().AsImplementedInterfaces().SingleInstance();
+            builder.RegisterType<ForceUpdateEventsService>().AsImplementedInterfaces().SingleInstance();
+            builder.RegisterType<KeyChainIdentityMigrationEventsService>().AsImplementedInterfaces().SingleInstance();
+            builder.RegisterType<ShareFileViaLinkEventsService>().AsImplementedInterfaces().SingleInstance();
+            builder.RegisterType<ShareLockerViaLinkEventsService>().AsImplementedInterfaces().SingleInstance();
+            builder.RegisterType<RestorationEventsService>().AsImplementedInterfaces().SingleInstance();
+            builder.RegisterType<SubscriptionEventsService>().AsImplementedInterfaces().SingleInstance();
+            builder.RegisterType<UserJourneyEventsService>().AsImplementedInterfaces().SingleInstance();
         }
 
         /// <summary>

@@ -208,4 +208,60 @@ public class AnalyticsTests
 
         Assert.Empty(client.Posted);
     }
+
+    private static async Task<List<EvriLix.Core.Analytics.AnalyticsEvent>> Fired(string category, Func<Task> act)
+    {
+        var fired = new List<EvriLix.Core.Analytics.AnalyticsEvent>();
+        EventHandler<EvriLix.Core.Analytics.AnalyticsEvent> listen = (_, e) => { if (e.Category == category) fired.Add(e); };
+        EvriLix.Core.Analytics.AnalyticsTriggers.EventFired += listen;
+        try
+        {
+            await act();
+        }
+        finally
+        {
+            EvriLix.Core.Analytics.AnalyticsTriggers.EventFired -= listen;
+        }
+        return fired;
+    }
+
+    [Fact]
+    public async Task TopicServicesFromTheModule_FireTheirEventsWithTheFieldsTheCodeSets()
+    {
+        var builder = new Autofac.ContainerBuilder();
+        Autofac.ModuleRegistrationExtensions.RegisterModule<AnalyticsModule>(builder);
+        using var container = builder.Build();
+        T Get<T>() => Autofac.ResolutionExtensions.Resolve<T>(container);
+
+        var lifecycle = await Fired("Locker", async () =>
+        {
+            await Get<EvriLix.Core.Topics.AppLifecycle.IAppLifecycleEventsService>().OpenApp(EvriLix.Data.Enums.LockerSource.SystrayMenu);
+            await Get<EvriLix.Core.Topics.AppLifecycle.IAppLifecycleEventsService>().ApplicationCloseClient();
+        });
+        var settings = await Fired("ManageSettings", () => Get<EvriLix.Core.Topics.AccountSettings.IAccountSettingsEventsService>().AutoLockEnabled(300));
+        var feedback = await Fired("Feedback", () => Get<EvriLix.Core.Topics.Feedback.IFeedbackEventsService>().SendFeedbackSuccess(3, 5));
+        var invite = await Fired("BusinessInvite", () => Get<EvriLix.Core.Topics.BusinessInvite.IBusinessInviteEventsService>().InvitationDeclineScreenCanceled());
+        var plan = await Fired("Subscription", () => Get<EvriLix.Core.Topics.Subscription.ISubscriptionEventsService>().SaveUserSubscriptionStatus(EvriLix.Data.Enums.UserPlan.Premium));
+
+        Assert.Equal(new[] { ("OpenApp", "False", (ulong?)null), ("QuitApp", "True", 1UL) }, lifecycle.Select(e => (e.Action, e.Label, e.Value)));
+        Assert.Equal(("AutoLockAction", "On", (ulong?)300), settings.Select(e => (e.Action, e.Label, e.Value)).Single());
+        Assert.Equal(("SendFeedbackSuccess", "3", (ulong?)5), feedback.Select(e => (e.Action, e.Label, e.Value)).Single());
+        Assert.Equal(("DeclineInvitation", "Cancel"), invite.Select(e => (e.Action, e.Label)).Single());
+        Assert.Equal(("SubscriptionStatus", "Premium"), plan.Select(e => (e.Action, e.Label)).Single());
+    }
+
+    [Fact]
+    public async Task EventsTheTopicServicesDoNotTrack_AreNotHandedOn()
+    {
+        var forceUpdate = await Fired("ForceUpdate", () => new EvriLix.Analytics.Services.Topics.ForceUpdate.ForceUpdateEventsService().StartScreen());
+        var shareViaLink = await Fired("FileSharing", async () =>
+        {
+            var service = new EvriLix.Analytics.Services.Topics.LockerShare.ShareFileViaLinkEventsService();
+            await service.SendGenerateLinkButton();
+            await service.SendManageShareCopyContextMenu();
+        });
+
+        Assert.Empty(forceUpdate);
+        Assert.Equal(("ShareFileViaLinkOpenTabFromAction", "ContextMenu"), shareViaLink.Select(e => (e.Action, e.Label)).Single());
+    }
 }

@@ -25,5 +25,21 @@ namespace EvriLix.Core.Analytics
         {
             FireEvent(category, action, label.ToString());
         }
+
+        public static void FireEvent(AnalyticsCategory category, AnalyticsAction action, AnalyticsLabel label, ulong value)
+        {
+            FireEvent(category, action, label.ToString(), value);
+        }
+
+        /// <summary>
+        /// The topic services' form (016 Services/Topics): with trackEvent false the event is not handed on.
+        /// </summary>
+        public static void FireEvent(AnalyticsCategory category, AnalyticsAction action, bool trackEvent)
+        {
+            if (trackEvent)
+            {
+                FireEvent(category, action);
+            }
+        }
     }
 }

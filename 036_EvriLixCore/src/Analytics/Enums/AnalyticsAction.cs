@@ -205,6 +205,21 @@ namespace EvriLix.Core.Analytics.Enums
         AccountMasterPasswordSetSuccess,
         // Sent by 049's sync handler when a sync reports a checksum error.
         checksumError,
+
+        // Read by 016's topic services (EvriLix.Analytics.Services.Topics) where no action above is theirs.
+        ShareFileViaLinkOpenTabFromAction,
+        ShareLockerViaLinkTabOpened,
+        ShareLockerViaLinkModalGenerateLink,
+        ShareLockerViaLinkOnGenerateLinkSuccess,
+        ShareLockerViaLinkOnGenerateLinkFail,
+        ShareFileLinkScreenViewed,
+        ShareLockerViaLinkScreenClose,
+        ShareLockerViaLinkScreenDone,
+        GenerateLinkScreenDoneCopyToClipboard,
+        GenerateLinkScreenDoneCopySecurityCodeToClipboard,
+        DeleteLinkOnGenerateLink,
+        DeleteLinkOnGenerateLinkSuccess,
+        DeleteLinkOnGenerateLinkFail,
     }
 
     /// <summary>
@@ -238,6 +253,8 @@ namespace EvriLix.Core.Analytics.Enums
         UserManage,
         // 049's sync handler's category for sync errors.
         syncErrors,
+        // Read by 016's topic services (EvriLix.Analytics.Services.Topics).
+        Subscription,
     }
 
     /// <summary>

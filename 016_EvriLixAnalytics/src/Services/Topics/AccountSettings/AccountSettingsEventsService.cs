@@ -1,7 +1,6 @@
 using Autofac;
 using Melranex.Communication.Ipc.Annotations;
 using Melranex.Communication.Ipc.AutoFac;
-using Melranex.Communication.Ipc.Models;
 using EvriLix.Core.Analytics;
 using EvriLix.Core.Analytics.Enums;
 using EvriLix.Core.Topics.AccountSettings;
@@ -24,9 +23,9 @@ namespace EvriLix.Analytics.Services.Topics.AccountSettings
 		public Task AutoLockEnabled(ulong timeout)
 		{
 			AnalyticsTriggers.FireEvent(
-				AnalyticsCategory.Client,
-				AnalyticsAction.ClientSettings,
-				AnalyticsLabel.Enabled,
+				AnalyticsCategory.ManageSettings,
+				AnalyticsAction.AutoLockAction,
+				AnalyticsLabel.On,
 				timeout);
 
 			return Task.CompletedTask;
@@ -37,9 +36,9 @@ namespace EvriLix.Analytics.Services.Topics.AccountSettings
 			// Disabling sends 0 as the value, so a zero timeout on an enabled event cannot be told
 			// apart by value alone; the label has to be read.
 			AnalyticsTriggers.FireEvent(
-				AnalyticsCategory.Client,
-				AnalyticsAction.ClientSettings,
-				AnalyticsLabel.Disabled,
+				AnalyticsCategory.ManageSettings,
+				AnalyticsAction.AutoLockAction,
+				AnalyticsLabel.Off,
 				0UL);
 
 			return Task.CompletedTask;
@@ -49,9 +48,9 @@ namespace EvriLix.Analytics.Services.Topics.AccountSettings
 		public Task AnonymousDataEnabled()
 		{
 			AnalyticsTriggers.FireEvent(
-				AnalyticsCategory.Client,
-				AnalyticsAction.ClientAnonymousData,
-				AnalyticsLabel.Enabled);
+				AnalyticsCategory.ManageSettings,
+				AnalyticsAction.AnonymousData,
+				AnalyticsLabel.On);
 
 			return Task.CompletedTask;
 		}
@@ -59,9 +58,9 @@ namespace EvriLix.Analytics.Services.Topics.AccountSettings
 		public Task AnonymousDataDisabled()
 		{
 			AnalyticsTriggers.FireEvent(
-				AnalyticsCategory.Client,
-				AnalyticsAction.ClientAnonymousData,
-				AnalyticsLabel.Disabled);
+				AnalyticsCategory.ManageSettings,
+				AnalyticsAction.AnonymousData,
+				AnalyticsLabel.Off);
 
 			return Task.CompletedTask;
 		}
@@ -70,9 +69,9 @@ namespace EvriLix.Analytics.Services.Topics.AccountSettings
 		public Task UseBiometricsEnabled()
 		{
 			AnalyticsTriggers.FireEvent(
-				AnalyticsCategory.Client,
-				AnalyticsAction.ClientUserBiometrics,
-				AnalyticsLabel.Enabled);
+				AnalyticsCategory.ManageSettings,
+				AnalyticsAction.UseBiometrics,
+				AnalyticsLabel.On);
 
 			return Task.CompletedTask;
 		}
@@ -80,9 +79,9 @@ namespace EvriLix.Analytics.Services.Topics.AccountSettings
 		public Task UseBiometricsDisabled()
 		{
 			AnalyticsTriggers.FireEvent(
-				AnalyticsCategory.Client,
-				AnalyticsAction.ClientUserBiometrics,
-				AnalyticsLabel.Disabled);
+				AnalyticsCategory.ManageSettings,
+				AnalyticsAction.UseBiometrics,
+				AnalyticsLabel.Off);
 
 			return Task.CompletedTask;
 		}
@@ -91,9 +90,9 @@ namespace EvriLix.Analytics.Services.Topics.AccountSettings
 		public Task AutoStartClientEnabled()
 		{
 			AnalyticsTriggers.FireEvent(
-				AnalyticsCategory.Client,
-				AnalyticsAction.ClientAutoStart,
-				AnalyticsLabel.Enabled);
+				AnalyticsCategory.ManageSettings,
+				AnalyticsAction.LaunchAppOnStartup,
+				AnalyticsLabel.On);
 
 			return Task.CompletedTask;
 		}
@@ -101,9 +100,9 @@ namespace EvriLix.Analytics.Services.Topics.AccountSettings
 		public Task AutoStartClientDisabled()
 		{
 			AnalyticsTriggers.FireEvent(
-				AnalyticsCategory.Client,
-				AnalyticsAction.ClientAutoStart,
-				AnalyticsLabel.Disabled);
+				AnalyticsCategory.ManageSettings,
+				AnalyticsAction.LaunchAppOnStartup,
+				AnalyticsLabel.Off);
 
 			return Task.CompletedTask;
 		}
@@ -112,9 +111,9 @@ namespace EvriLix.Analytics.Services.Topics.AccountSettings
 		public Task LaunchAppMinimizedEnabled()
 		{
 			AnalyticsTriggers.FireEvent(
-				AnalyticsCategory.Client,
-				AnalyticsAction.ClientLaunchAppMinimized,
-				AnalyticsLabel.Enabled);
+				AnalyticsCategory.ManageSettings,
+				AnalyticsAction.LaunchMinimizedApp,
+				AnalyticsLabel.On);
 
 			return Task.CompletedTask;
 		}
@@ -122,9 +121,9 @@ namespace EvriLix.Analytics.Services.Topics.AccountSettings
 		public Task LaunchAppMinimizedDisabled()
 		{
 			AnalyticsTriggers.FireEvent(
-				AnalyticsCategory.Client,
-				AnalyticsAction.ClientLaunchAppMinimized,
-				AnalyticsLabel.Disabled);
+				AnalyticsCategory.ManageSettings,
+				AnalyticsAction.LaunchMinimizedApp,
+				AnalyticsLabel.Off);
 
 			return Task.CompletedTask;
 		}
@@ -133,9 +132,9 @@ namespace EvriLix.Analytics.Services.Topics.AccountSettings
 		public Task DownloadOnDoubleClickEnabled()
 		{
 			AnalyticsTriggers.FireEvent(
-				AnalyticsCategory.Client,
-				AnalyticsAction.ClientDownloadLocalFile,
-				AnalyticsLabel.Enabled);
+				AnalyticsCategory.ManageSettings,
+				AnalyticsAction.DownloadOnDoubleClick,
+				AnalyticsLabel.On);
 
 			return Task.CompletedTask;
 		}
@@ -143,9 +142,9 @@ namespace EvriLix.Analytics.Services.Topics.AccountSettings
 		public Task DownloadOnDoubleClickDisabled()
 		{
 			AnalyticsTriggers.FireEvent(
-				AnalyticsCategory.Client,
-				AnalyticsAction.ClientDownloadLocalFile,
-				AnalyticsLabel.Disabled);
+				AnalyticsCategory.ManageSettings,
+				AnalyticsAction.DownloadOnDoubleClick,
+				AnalyticsLabel.Off);
 
 			return Task.CompletedTask;
 		}
@@ -154,9 +153,9 @@ namespace EvriLix.Analytics.Services.Topics.AccountSettings
 		public Task UseMfaEnabled()
 		{
 			AnalyticsTriggers.FireEvent(
-				AnalyticsCategory.Client,
-				AnalyticsAction.ClientUserMfa,
-				AnalyticsLabel.Enabled);
+				AnalyticsCategory.ManageSettings,
+				AnalyticsAction.UseMFA,
+				AnalyticsLabel.On);
 
 			return Task.CompletedTask;
 		}
@@ -164,9 +163,9 @@ namespace EvriLix.Analytics.Services.Topics.AccountSettings
 		public Task UseMfaDisabled()
 		{
 			AnalyticsTriggers.FireEvent(
-				AnalyticsCategory.Client,
-				AnalyticsAction.ClientUserMfa,
-				AnalyticsLabel.Disabled);
+				AnalyticsCategory.ManageSettings,
+				AnalyticsAction.UseMFA,
+				AnalyticsLabel.Off);
 
 			return Task.CompletedTask;
 		}

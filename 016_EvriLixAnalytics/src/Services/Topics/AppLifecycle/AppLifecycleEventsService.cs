@@ -1,7 +1,6 @@
 using Autofac;
 using Melranex.Communication.Ipc.Annotations;
 using Melranex.Communication.Ipc.AutoFac;
-using Melranex.Communication.Ipc.Models;
 using EvriLix.Core.Analytics;
 using EvriLix.Core.Analytics.Enums;
 using EvriLix.Core.Topics.AppLifecycle;
@@ -38,12 +37,12 @@ namespace EvriLix.Analytics.Services.Topics.AppLifecycle
 		public Task OpenApp(LockerSource lockerSource)
 		{
 			// Every source other than SysTray counts as the main app.
-			var isMainApp = lockerSource != LockerSource.SysTray;
+			var isMainApp = lockerSource != LockerSource.SystrayMenu;
 
 			AnalyticsTriggers.FireEvent(
 				AnalyticsCategory.Locker,
 				AnalyticsAction.OpenApp,
-				isMainApp);
+				isMainApp.ToString());
 
 			return Task.CompletedTask;
 		}
@@ -56,9 +55,9 @@ namespace EvriLix.Analytics.Services.Topics.AppLifecycle
 		{
 			AnalyticsTriggers.FireEvent(
 				AnalyticsCategory.Locker,
-				AnalyticsAction.AppClose,
-				isMainApp,
-				isImmediatelyRun);
+				AnalyticsAction.QuitApp,
+				isMainApp.ToString(),
+				isImmediatelyRun ? 1UL : 0UL);
 		}
 	}
 }

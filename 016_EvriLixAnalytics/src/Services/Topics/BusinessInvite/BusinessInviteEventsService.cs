@@ -1,7 +1,6 @@
 using Autofac;
 using Melranex.Communication.Ipc.Annotations;
 using Melranex.Communication.Ipc.AutoFac;
-using Melranex.Communication.Ipc.Models;
 using EvriLix.Core.Analytics;
 using EvriLix.Core.Analytics.Enums;
 using EvriLix.Core.Topics.BusinessInvite;
@@ -23,7 +22,7 @@ namespace EvriLix.Analytics.Services.Topics.BusinessInvite
 		public Task InvitationAcceptanceFailed()
 		{
 			AnalyticsTriggers
-				.FireEvent(AnalyticsCategory.BusinessInvitation, AnalyticsAction.InvitationAcceptanceFailed);
+				.FireEvent(AnalyticsCategory.BusinessInvite, AnalyticsAction.InviteFailed);
 
 			return Task.CompletedTask;
 		}
@@ -31,7 +30,7 @@ namespace EvriLix.Analytics.Services.Topics.BusinessInvite
 		public Task InvitationAcceptanceSuccess()
 		{
 			AnalyticsTriggers
-				.FireEvent(AnalyticsCategory.BusinessInvitation, AnalyticsAction.InvitationAcceptanceSuccess);
+				.FireEvent(AnalyticsCategory.BusinessInvite, AnalyticsAction.InviteAcceptSuccess);
 
 			return Task.CompletedTask;
 		}
@@ -43,9 +42,9 @@ namespace EvriLix.Analytics.Services.Topics.BusinessInvite
 		public Task InvitationScreenAccepted()
 		{
 			AnalyticsTriggers.FireEvent(
-				AnalyticsCategory.BusinessInvitation,
-				AnalyticsAction.InvitationScreen,
-				AnalyticsLabel.InvitationAccepted);
+				AnalyticsCategory.BusinessInvite,
+				AnalyticsAction.InviteScreen,
+				AnalyticsLabel.Accept);
 
 			return Task.CompletedTask;
 		}
@@ -53,9 +52,9 @@ namespace EvriLix.Analytics.Services.Topics.BusinessInvite
 		public Task InvitationScreenDeclined()
 		{
 			AnalyticsTriggers.FireEvent(
-				AnalyticsCategory.BusinessInvitation,
-				AnalyticsAction.InvitationScreen,
-				AnalyticsLabel.InvitationDeclied);
+				AnalyticsCategory.BusinessInvite,
+				AnalyticsAction.InviteScreen,
+				AnalyticsLabel.Decline);
 
 			return Task.CompletedTask;
 		}
@@ -63,7 +62,7 @@ namespace EvriLix.Analytics.Services.Topics.BusinessInvite
 		public Task InvitationDeclineFailed()
 		{
 			AnalyticsTriggers
-				.FireEvent(AnalyticsCategory.BusinessInvitation, AnalyticsAction.DeclineFailed);
+				.FireEvent(AnalyticsCategory.BusinessInvite, AnalyticsAction.InviteDeclineFailed);
 
 			return Task.CompletedTask;
 		}
@@ -74,9 +73,9 @@ namespace EvriLix.Analytics.Services.Topics.BusinessInvite
 		public Task InvitationDeclineScreenAccept()
 		{
 			AnalyticsTriggers.FireEvent(
-				AnalyticsCategory.BusinessInvitation,
-				AnalyticsAction.DeclineScreen,
-				AnalyticsLabel.DeclineConfirmed);
+				AnalyticsCategory.BusinessInvite,
+				AnalyticsAction.DeclineInvitation,
+				AnalyticsLabel.DeclineInvitation);
 
 			return Task.CompletedTask;
 		}
@@ -84,9 +83,9 @@ namespace EvriLix.Analytics.Services.Topics.BusinessInvite
 		public Task InvitationDeclineScreenCanceled()
 		{
 			AnalyticsTriggers.FireEvent(
-				AnalyticsCategory.BusinessInvitation,
-				AnalyticsAction.DeclineScreen,
-				AnalyticsLabel.DeclineCancelled);
+				AnalyticsCategory.BusinessInvite,
+				AnalyticsAction.DeclineInvitation,
+				AnalyticsLabel.Cancel);
 
 			return Task.CompletedTask;
 		}
@@ -97,8 +96,8 @@ namespace EvriLix.Analytics.Services.Topics.BusinessInvite
 		public Task ShowInviteScreen(int invitationCount)
 		{
 			AnalyticsTriggers.FireEvent(
-				AnalyticsCategory.BusinessInvitation,
-				AnalyticsAction.ShowInvitationScreen,
+				AnalyticsCategory.BusinessInvite,
+				AnalyticsAction.InviteScreen,
 				invitationCount.ToString());
 
 			return Task.CompletedTask;

@@ -1,7 +1,6 @@
 using Autofac;
 using Melranex.Communication.Ipc.Annotations;
 using Melranex.Communication.Ipc.AutoFac;
-using Melranex.Communication.Ipc.Models;
 using EvriLix.Core.Analytics;
 using EvriLix.Core.Analytics.Enums;
 using EvriLix.Core.Topics.Feedback;
@@ -41,7 +40,7 @@ namespace EvriLix.Analytics.Services.Topics.Feedback
 			// The launch count goes in the label as text, while the value carries the show mode.
 			AnalyticsTriggers.FireEvent(
 				AnalyticsCategory.Feedback,
-				AnalyticsAction.ShowFeedbackForm,
+				AnalyticsAction.FeedbackScreen,
 				launchCount.ToString(),
 				AUTO_SHOW);
 
@@ -52,7 +51,7 @@ namespace EvriLix.Analytics.Services.Topics.Feedback
 		{
 			AnalyticsTriggers.FireEvent(
 				AnalyticsCategory.Feedback,
-				AnalyticsAction.ShowFeedbackForm,
+				AnalyticsAction.FeedbackScreen,
 				launchCount.ToString(),
 				MANUAL_SHOW);
 
@@ -63,7 +62,7 @@ namespace EvriLix.Analytics.Services.Topics.Feedback
 		{
 			AnalyticsTriggers.FireEvent(
 				AnalyticsCategory.Feedback,
-				AnalyticsAction.FeedbackCloseScreen,
+				AnalyticsAction.FeedbackScreenClose,
 				launchCount.ToString(),
 				AUTO_SHOW);
 
@@ -74,7 +73,7 @@ namespace EvriLix.Analytics.Services.Topics.Feedback
 		{
 			AnalyticsTriggers.FireEvent(
 				AnalyticsCategory.Feedback,
-				AnalyticsAction.FeedbackCloseScreen,
+				AnalyticsAction.FeedbackScreenClose,
 				launchCount.ToString(),
 				MANUAL_SHOW);
 
@@ -111,7 +110,7 @@ namespace EvriLix.Analytics.Services.Topics.Feedback
 		{
 			AnalyticsTriggers.FireEvent(
 				AnalyticsCategory.Feedback,
-				AnalyticsAction.SenfFeedbackFail,
+				AnalyticsAction.SendFeedbackFail,
 				label);
 
 			return Task.CompletedTask;

@@ -14,35 +14,35 @@ public class ForceUpdateEventsService : IForceUpdateEventsService
 {
     public Task QuitApp()
     {
-        AnalyticsTriggers.FireEvent(AnalyticsCategory.ForcedUpdate, AnalyticsAction.ForceUpdateContinueClose, trackEvent: false);
+        AnalyticsTriggers.FireEvent(AnalyticsCategory.ForceUpdate, AnalyticsAction.QuitApp, trackEvent: false);
 
         return Task.CompletedTask;
     }
 
     public Task StartScreen()
     {
-        AnalyticsTriggers.FireEvent(AnalyticsCategory.ForcedUpdate, AnalyticsAction.ForceUpdateStart, trackEvent: false);
+        AnalyticsTriggers.FireEvent(AnalyticsCategory.ForceUpdate, AnalyticsAction.StartScreen, trackEvent: false);
 
         return Task.CompletedTask;
     }
 
     public Task UpdatingScreen()
     {
-        AnalyticsTriggers.FireEvent(AnalyticsCategory.ForcedUpdate, AnalyticsAction.ForceUpdatePhaseUpdating, trackEvent: false);
+        AnalyticsTriggers.FireEvent(AnalyticsCategory.ForceUpdate, AnalyticsAction.UpdatingScreen, trackEvent: false);
 
         return Task.CompletedTask;
     }
 
     public Task FailedScreen()
     {
-        AnalyticsTriggers.FireEvent(AnalyticsCategory.ForcedUpdate, AnalyticsAction.ForceUpdatePhaseFailed, trackEvent: false);
+        AnalyticsTriggers.FireEvent(AnalyticsCategory.ForceUpdate, AnalyticsAction.FailedScreen, trackEvent: false);
 
         return Task.CompletedTask;
     }
 
     public Task RestartAppScreen()
     {
-        AnalyticsTriggers.FireEvent(AnalyticsCategory.ForcedUpdate, AnalyticsAction.ForceUpdatePhaseRestartTheApp, trackEvent: false);
+        AnalyticsTriggers.FireEvent(AnalyticsCategory.ForceUpdate, AnalyticsAction.RestartAppScreen, trackEvent: false);
 
         return Task.CompletedTask;
     }
@@ -52,7 +52,7 @@ public class ForceUpdateEventsService : IForceUpdateEventsService
     /// </summary>
     public Task RestartAndUpdateScreen()
     {
-        AnalyticsTriggers.FireEvent(AnalyticsCategory.ForcedUpdate, AnalyticsAction.ForceUpdatePhaseOpenManualDownload, trackEvent: false);
+        AnalyticsTriggers.FireEvent(AnalyticsCategory.ForceUpdate, AnalyticsAction.RestartAndUpdateScreen, trackEvent: false);
 
         return Task.CompletedTask;
     }
@@ -62,7 +62,7 @@ public class ForceUpdateEventsService : IForceUpdateEventsService
     /// </summary>
     public Task RestartDeviceScreen()
     {
-        AnalyticsTriggers.FireEvent(AnalyticsCategory.ForcedUpdate, AnalyticsAction.ForceUpdatePhaseInstallerRunningSkipWaiting, trackEvent: false);
+        AnalyticsTriggers.FireEvent(AnalyticsCategory.ForceUpdate, AnalyticsAction.RestartDeviceScreen, trackEvent: false);
 
         return Task.CompletedTask;
     }

@@ -13,7 +13,7 @@ public class KeyChainIdentityMigrationEventsService : IKeyChainIdentityMigration
 {
     public Task SetUpScreen()
     {
-        AnalyticsTriggers.FireEvent(AnalyticsCategory.Onboarding, AnalyticsAction.KeysChange, trackEvent: false);
+        AnalyticsTriggers.FireEvent(AnalyticsCategory.KeychainIdentityItemsMigration, AnalyticsAction.SetUpScreen, trackEvent: false);
 
         return Task.CompletedTask;
     }
@@ -23,7 +23,7 @@ public class KeyChainIdentityMigrationEventsService : IKeyChainIdentityMigration
     /// </summary>
     public Task ContactSupport()
     {
-        AnalyticsTriggers.FireEvent(AnalyticsCategory.Onboarding, AnalyticsAction.KeysChangeSupportCritical, trackEvent: false);
+        AnalyticsTriggers.FireEvent(AnalyticsCategory.KeychainIdentityItemsMigration, AnalyticsAction.ContactSupport, trackEvent: false);
 
         return Task.CompletedTask;
     }

@@ -17,28 +17,28 @@ public class ShareFileViaLinkEventsService : IShareFileViaLinkEventsService
     /// </summary>
     public Task SendManageShareCopyContextMenu()
     {
-        AnalyticsTriggers.FireEvent(AnalyticsCategory.ShareViaLink,
-            AnalyticsAction.ShareFileViaLinkOpenTabFromAction, AnalyticsLabel.LockerManageShareFromContextMenu);
+        AnalyticsTriggers.FireEvent(AnalyticsCategory.FileSharing,
+            AnalyticsAction.ShareFileViaLinkOpenTabFromAction, AnalyticsLabel.ContextMenu);
         return Task.CompletedTask;
     }
 
     public Task SendGenerateLinkButton()
     {
-        AnalyticsTriggers.FireEvent(AnalyticsCategory.ShareViaLink,
+        AnalyticsTriggers.FireEvent(AnalyticsCategory.FileSharing,
             AnalyticsAction.ShareLockerViaLinkModalGenerateLink, trackEvent: false);
         return Task.CompletedTask;
     }
 
     public Task SendGenerateLinkSuccess()
     {
-        AnalyticsTriggers.FireEvent(AnalyticsCategory.ShareViaLink,
+        AnalyticsTriggers.FireEvent(AnalyticsCategory.FileSharing,
             AnalyticsAction.ShareLockerViaLinkOnGenerateLinkSuccess, trackEvent: false);
         return Task.CompletedTask;
     }
 
     public Task SendGenerateLinkFail()
     {
-        AnalyticsTriggers.FireEvent(AnalyticsCategory.ShareViaLink,
+        AnalyticsTriggers.FireEvent(AnalyticsCategory.FileSharing,
             AnalyticsAction.ShareLockerViaLinkOnGenerateLinkFail, trackEvent: false);
         return Task.CompletedTask;
     }
@@ -49,21 +49,21 @@ public class ShareFileViaLinkEventsService : IShareFileViaLinkEventsService
     /// </summary>
     public Task SendManageShareCopyScreen()
     {
-        AnalyticsTriggers.FireEvent(AnalyticsCategory.ShareViaLink,
+        AnalyticsTriggers.FireEvent(AnalyticsCategory.FileSharing,
             AnalyticsAction.ShareFileLinkScreenViewed, trackEvent: false);
         return Task.CompletedTask;
     }
 
     public Task SendManageShareCopyScreenClose()
     {
-        AnalyticsTriggers.FireEvent(AnalyticsCategory.ShareViaLink,
+        AnalyticsTriggers.FireEvent(AnalyticsCategory.FileSharing,
             AnalyticsAction.ShareLockerViaLinkScreenClose, trackEvent: false);
         return Task.CompletedTask;
     }
 
     public Task SendManageShareCopyScreenDone()
     {
-        AnalyticsTriggers.FireEvent(AnalyticsCategory.ShareViaLink,
+        AnalyticsTriggers.FireEvent(AnalyticsCategory.FileSharing,
             AnalyticsAction.ShareLockerViaLinkScreenDone, trackEvent: false);
         return Task.CompletedTask;
     }
@@ -73,14 +73,14 @@ public class ShareFileViaLinkEventsService : IShareFileViaLinkEventsService
     /// </summary>
     public Task SendCopyLink()
     {
-        AnalyticsTriggers.FireEvent(AnalyticsCategory.ShareViaLink,
+        AnalyticsTriggers.FireEvent(AnalyticsCategory.FileSharing,
             AnalyticsAction.GenerateLinkScreenDoneCopyToClipboard, trackEvent: false);
         return Task.CompletedTask;
     }
 
     public Task SendCopySecurityCode()
     {
-        AnalyticsTriggers.FireEvent(AnalyticsCategory.ShareViaLink,
+        AnalyticsTriggers.FireEvent(AnalyticsCategory.FileSharing,
             AnalyticsAction.GenerateLinkScreenDoneCopySecurityCodeToClipboard, trackEvent: false);
         return Task.CompletedTask;
     }
@@ -91,21 +91,21 @@ public class ShareFileViaLinkEventsService : IShareFileViaLinkEventsService
     /// </summary>
     public Task DeleteLinkButton()
     {
-        AnalyticsTriggers.FireEvent(AnalyticsCategory.ShareViaLink,
+        AnalyticsTriggers.FireEvent(AnalyticsCategory.FileSharing,
             AnalyticsAction.DeleteLinkOnGenerateLink, trackEvent: false);
         return Task.CompletedTask;
     }
 
     public Task DeleteLinkSuccess()
     {
-        AnalyticsTriggers.FireEvent(AnalyticsCategory.ShareViaLink,
+        AnalyticsTriggers.FireEvent(AnalyticsCategory.FileSharing,
             AnalyticsAction.DeleteLinkOnGenerateLinkSuccess, trackEvent: false);
         return Task.CompletedTask;
     }
 
     public Task DeleteLinkFail()
     {
-        AnalyticsTriggers.FireEvent(AnalyticsCategory.ShareViaLink,
+        AnalyticsTriggers.FireEvent(AnalyticsCategory.FileSharing,
             AnalyticsAction.DeleteLinkOnGenerateLinkFail, trackEvent: false);
         return Task.CompletedTask;
     }

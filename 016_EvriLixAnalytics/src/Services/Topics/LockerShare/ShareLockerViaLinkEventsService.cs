@@ -17,13 +17,13 @@ internal class ShareLockerViaLinkEventsService : IShareLockerViaLinkEventsServic
     /// </summary>
     public Task SendCopyLink()
     {
-        AnalyticsTriggers.FireEvent(AnalyticsCategory.Sharing, AnalyticsAction.GenerateLinkScreenDoneCopyToClipboard, trackEvent: false);
+        AnalyticsTriggers.FireEvent(AnalyticsCategory.LockerShare, AnalyticsAction.GenerateLinkScreenDoneCopyToClipboard, trackEvent: false);
         return Task.CompletedTask;
     }
 
     public Task SendCopySecurityCode()
     {
-        AnalyticsTriggers.FireEvent(AnalyticsCategory.Sharing, AnalyticsAction.GenerateLinkScreenDoneCopySecurityCodeToClipboard, trackEvent: false);
+        AnalyticsTriggers.FireEvent(AnalyticsCategory.LockerShare, AnalyticsAction.GenerateLinkScreenDoneCopySecurityCodeToClipboard, trackEvent: false);
         return Task.CompletedTask;
     }
 
@@ -33,25 +33,25 @@ internal class ShareLockerViaLinkEventsService : IShareLockerViaLinkEventsServic
     /// </summary>
     public Task SendGenerateLinkButton()
     {
-        AnalyticsTriggers.FireEvent(AnalyticsCategory.Sharing, AnalyticsAction.ShareLockerViaLinkModalGenerateLink, trackEvent: false);
+        AnalyticsTriggers.FireEvent(AnalyticsCategory.LockerShare, AnalyticsAction.ShareLockerViaLinkModalGenerateLink, trackEvent: false);
         return Task.CompletedTask;
     }
 
     public Task SendGenerateLinkFail()
     {
-        AnalyticsTriggers.FireEvent(AnalyticsCategory.Sharing, AnalyticsAction.ShareLockerViaLinkOnGenerateLinkFail, trackEvent: false);
+        AnalyticsTriggers.FireEvent(AnalyticsCategory.LockerShare, AnalyticsAction.ShareLockerViaLinkOnGenerateLinkFail, trackEvent: false);
         return Task.CompletedTask;
     }
 
     public Task SendGenerateLinkSuccess()
     {
-        AnalyticsTriggers.FireEvent(AnalyticsCategory.Sharing, AnalyticsAction.ShareLockerViaLinkOnGenerateLinkSuccess, trackEvent: false);
+        AnalyticsTriggers.FireEvent(AnalyticsCategory.LockerShare, AnalyticsAction.ShareLockerViaLinkOnGenerateLinkSuccess, trackEvent: false);
         return Task.CompletedTask;
     }
 
     public Task ManageShareLockerViaLinkTabOpened()
     {
-        AnalyticsTriggers.FireEvent(AnalyticsCategory.Sharing, AnalyticsAction.ShareLockerViaLinkTabOpened, trackEvent: false);
+        AnalyticsTriggers.FireEvent(AnalyticsCategory.LockerShare, AnalyticsAction.ShareLockerViaLinkTabOpened, trackEvent: false);
         return Task.CompletedTask;
     }
 
@@ -61,19 +61,19 @@ internal class ShareLockerViaLinkEventsService : IShareLockerViaLinkEventsServic
     /// </summary>
     public Task DeleteLinkButton()
     {
-        AnalyticsTriggers.FireEvent(AnalyticsCategory.Sharing, AnalyticsAction.DeleteLinkOnGenerateLink, trackEvent: false);
+        AnalyticsTriggers.FireEvent(AnalyticsCategory.LockerShare, AnalyticsAction.DeleteLinkOnGenerateLink, trackEvent: false);
         return Task.CompletedTask;
     }
 
     public Task DeleteLinkSuccess()
     {
-        AnalyticsTriggers.FireEvent(AnalyticsCategory.Sharing, AnalyticsAction.DeleteLinkOnGenerateLinkSuccess, trackEvent: false);
+        AnalyticsTriggers.FireEvent(AnalyticsCategory.LockerShare, AnalyticsAction.DeleteLinkOnGenerateLinkSuccess, trackEvent: false);
         return Task.CompletedTask;
     }
 
     public Task DeleteLinkFail()
     {
-        AnalyticsTriggers.FireEvent(AnalyticsCategory.Sharing, AnalyticsAction.DeleteLinkOnGenerateLinkFail, trackEvent: false);
+        AnalyticsTriggers.FireEvent(AnalyticsCategory.LockerShare, AnalyticsAction.DeleteLinkOnGenerateLinkFail, trackEvent: false);
         return Task.CompletedTask;
     }
 }

@@ -16,7 +16,7 @@ public class SubscriptionEventsService : ISubscriptionEventsService
     {
         AnalyticsTriggers.FireEvent(
             category: AnalyticsCategory.Subscription,
-            action: AnalyticsAction.GetUserSubscriptionStatus,
+            action: AnalyticsAction.SubscriptionStatus,
             label: userPlan.ToAnalyticsLabel());
 
         return Task.CompletedTask;
