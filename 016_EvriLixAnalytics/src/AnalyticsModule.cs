@@ -3,7 +3,13 @@ using EvriLix.Analytics.Interfaces;
 using EvriLix.Analytics.Interfaces.AnalyticsUtility;
 using EvriLix.Analytics.LibMoose;
 using EvriLix.Analytics.Services.AnalyticsUtility;
+using EvriLix.Analytics.Interfaces.MooseAnalytics.ServiceQuality.Auth;
+using EvriLix.Analytics.Services.MooseAnalytics.ServiceQuality.Auth;
+using EvriLix.Analytics.Services.Topics.AccountManagement;
 using EvriLix.Analytics.Services.Topics.AccountSettings;
+using EvriLix.Analytics.Services.Topics.Auth;
+using EvriLix.Analytics.Services.Topics.UserOnboarding;
+using EvriLix.Analytics.Services.Wrappers;
 using EvriLix.Analytics.Services.Topics.AppLifecycle;
 using EvriLix.Analytics.Services.Topics.BusinessInvite;
 using EvriLix.Analytics.Services.Topics.Feedback;
@@ -46,6 +52,11 @@ namespace EvriLix.Analytics
 
             // The topic services that the processes' code takes (the hosted app through its IPC clients, 047's
             // AnalyticsModule); those that are gRPC services are served through IGrpcServiceBuilder.
+            builder.RegisterType<MooseAuthEventsService>().As<IMooseAuthEventsService>().SingleInstance();
+            builder.RegisterType<AccountManagementEventsService>().AsImplementedInterfaces().SingleInstance();
+            builder.RegisterType<AuthEventsService>().AsImplementedInterfaces().SingleInstance();
+            builder.RegisterType<UserOnboardingEventsService>().AsImplementedInterfaces().SingleInstance();
+            builder.RegisterType<RecoveryKeyEventsWrapper>().AsImplementedInterfaces().SingleInstance();
             builder.RegisterType<AccountSettingsEventsService>().AsImplementedInterfaces().SingleInstance();
             builder.RegisterType<AppLifecycleEventsService>().AsImplementedInterfaces().SingleInstance();
             builder.RegisterType<BusinessInviteEventsService>().AsImplementedInterfaces().SingleInstance();

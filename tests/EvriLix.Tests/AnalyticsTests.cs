@@ -242,12 +242,14 @@ public class AnalyticsTests
         var feedback = await Fired("Feedback", () => Get<EvriLix.Core.Topics.Feedback.IFeedbackEventsService>().SendFeedbackSuccess(3, 5));
         var invite = await Fired("BusinessInvite", () => Get<EvriLix.Core.Topics.BusinessInvite.IBusinessInviteEventsService>().InvitationDeclineScreenCanceled());
         var plan = await Fired("Subscription", () => Get<EvriLix.Core.Topics.Subscription.ISubscriptionEventsService>().SaveUserSubscriptionStatus(EvriLix.Data.Enums.UserPlan.Premium));
+        var onboarding = await Fired("UserOnboarding", () => Get<EvriLix.Core.Topics.UserOnboarding.IUserOnboardingEventsService>().OnboardingPopupDisplayed("addFiles", isFromWelcomeScreen: false));
 
         Assert.Equal(new[] { ("OpenApp", "False", (ulong?)null), ("QuitApp", "True", 1UL) }, lifecycle.Select(e => (e.Action, e.Label, e.Value)));
         Assert.Equal(("AutoLockAction", "On", (ulong?)300), settings.Select(e => (e.Action, e.Label, e.Value)).Single());
         Assert.Equal(("SendFeedbackSuccess", "3", (ulong?)5), feedback.Select(e => (e.Action, e.Label, e.Value)).Single());
         Assert.Equal(("DeclineInvitation", "Cancel"), invite.Select(e => (e.Action, e.Label)).Single());
         Assert.Equal(("SubscriptionStatus", "Premium"), plan.Select(e => (e.Action, e.Label)).Single());
+        Assert.Equal(("OnboardingPopupDisplayed", "OnboardingStandard", "addFiles"), onboarding.Select(e => (e.Action, e.Label, e.Cd2)).Single());
     }
 
     [Fact]
@@ -263,5 +265,36 @@ public class AnalyticsTests
 
         Assert.Empty(forceUpdate);
         Assert.Equal(("ShareFileViaLinkOpenTabFromAction", "ContextMenu"), shareViaLink.Select(e => (e.Action, e.Label)).Single());
+    }
+
+    public class MooseRecorder : DispatchProxy
+    {
+        public readonly List<string> Calls = new();
+
+        protected override object Invoke(MethodInfo targetMethod, object[] args)
+        {
+            Calls.Add($"{targetMethod.Name}({string.Join(", ", args)})");
+            return Activator.CreateInstance(targetMethod.ReturnType);
+        }
+    }
+
+    [Fact]
+    public async Task AFailedUnlock_IsTrackedWithTheMainAppFlag_AndReportedAsAUserInterruptOrAnAppFailure()
+    {
+        var moose = DispatchProxy.Create<EvriLix.Analytics.Interfaces.MooseAnalytics.ServiceQuality.Auth.IMooseAuthEventsService, MooseRecorder>();
+        var service = new EvriLix.Analytics.Services.Topics.Auth.AuthEventsService(moose);
+
+        var fired = await Fired("UserManage", async () =>
+        {
+            await service.FailedMasterPassUnlockUser(isMainApp: true);
+            await service.FailedMasterPassUnlockApp();
+        });
+
+        Assert.Equal(("MasterPassUnlockFail", "Invalid Password", (ulong?)1), fired.Select(e => (e.Action, e.Label, e.Value)).Single());
+        Assert.Equal(new[]
+        {
+            "Unlock(DalnerioEventStatusFailureDueToUserInterrupt, DalnerioEventTriggerUser)",
+            "Unlock(DalnerioEventStatusFailureDueToRuntimeException, DalnerioEventTriggerUser)",
+        }, ((MooseRecorder)(object)moose).Calls);
     }
 }

@@ -9,6 +9,19 @@ namespace EvriLix.Analytics.LibMoose
     /// </summary>
     public static class MooseHelper
     {
+        /// <summary>
+        /// An app failure is a runtime failure; a user's is an interruption.
+        /// </summary>
+        public static DalnerioEventStatus GetFailureEventStatus(bool isAppStatus)
+        {
+            return isAppStatus ? DalnerioEventStatus.DalnerioEventStatusFailureDueToRuntimeException : DalnerioEventStatus.DalnerioEventStatusFailureDueToUserInterrupt;
+        }
+
+        public static DalnerioEventTrigger GetEventTrigger(bool isAppTrigger)
+        {
+            return isAppTrigger ? DalnerioEventTrigger.DalnerioEventTriggerApp : DalnerioEventTrigger.DalnerioEventTriggerUser;
+        }
+
         public static bool IsOwner(this Locker locker)
         {
             return locker.Permission == AclEnum.Owner;

@@ -31,6 +31,11 @@ namespace EvriLix.Core.Analytics
             FireEvent(category, action, label.ToString(), value);
         }
 
+        public static void FireEvent(AnalyticsCategory category, AnalyticsAction action, AnalyticsLabel label, string customDim)
+        {
+            FireEvent(category, action, label.ToString(), cd2: customDim);
+        }
+
         /// <summary>
         /// The topic services' form (016 Services/Topics): with trackEvent false the event is not handed on.
         /// </summary>

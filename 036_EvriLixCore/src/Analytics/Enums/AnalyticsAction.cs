@@ -220,6 +220,14 @@ namespace EvriLix.Core.Analytics.Enums
         DeleteLinkOnGenerateLink,
         DeleteLinkOnGenerateLinkSuccess,
         DeleteLinkOnGenerateLinkFail,
+        WelcomeScreenDisplayed,
+        WelcomeScreenOnboardingStarted,
+        WelcomeScreenOnboardingSkipped,
+        OnboardingPopupDisplayed,
+        OnboardingPopupActionDone,
+        OnboardingPopupSkipped,
+        OnboardingClosed,
+        OnboardingDone,
     }
 
     /// <summary>
@@ -255,6 +263,8 @@ namespace EvriLix.Core.Analytics.Enums
         syncErrors,
         // Read by 016's topic services (EvriLix.Analytics.Services.Topics).
         Subscription,
+        Auth,
+        RecoveryKeyManage,
     }
 
     /// <summary>
@@ -293,5 +303,7 @@ namespace EvriLix.Core.Analytics.Enums
         // Read by 016's services of another version (EvriLix.Analytics.Services); new values, not aliases,
         // since FireEvent sends the names (ToString).
         OpenLockerFailedSupportClicked,
+        // Read by 016's UserOnboardingEventsService: an onboarding popup not started from the welcome screen.
+        OnboardingStandard,
     }
 }

@@ -26,7 +26,7 @@ namespace EvriLix.Analytics.Services.Topics.AccountManagement
         {
             AnalyticsTriggers.FireEvent(
                 AnalyticsCategory.Auth,
-                AnalyticsAction.MasterPasswordCreateScreen);
+                AnalyticsAction.MasterPassCreateScreen);
             return Task.CompletedTask;
         }
 
@@ -35,13 +35,13 @@ namespace EvriLix.Analytics.Services.Topics.AccountManagement
         /// </summary>
         public Task MasterPasswordCreationAttempt()
         {
-            _mooseAuthEventsService.MasterPasswordCreation(DalnerioEventStatus.Attempt, DalnerioEventTrigger.Manual);
+            _mooseAuthEventsService.MasterPasswordCreation(DalnerioEventStatus.DalnerioEventStatusAttempt, DalnerioEventTrigger.DalnerioEventTriggerUser);
             return Task.CompletedTask;
         }
 
         public Task MasterPasswordCreationFailureApp()
         {
-            _mooseAuthEventsService.MasterPasswordCreation(DalnerioEventStatus.Failure, DalnerioEventTrigger.Manual);
+            _mooseAuthEventsService.MasterPasswordCreation(DalnerioEventStatus.DalnerioEventStatusFailureDueToRuntimeException, DalnerioEventTrigger.DalnerioEventTriggerUser);
             return Task.CompletedTask;
         }
 
@@ -49,8 +49,8 @@ namespace EvriLix.Analytics.Services.Topics.AccountManagement
         {
             AnalyticsTriggers.FireEvent(
                 AnalyticsCategory.Auth,
-                AnalyticsAction.MasterPasswordCreationSuccess);
-            _mooseAuthEventsService.MasterPasswordCreation(DalnerioEventStatus.Success, DalnerioEventTrigger.Manual);
+                AnalyticsAction.MasterPassCreateSuccess);
+            _mooseAuthEventsService.MasterPasswordCreation(DalnerioEventStatus.DalnerioEventStatusSuccess, DalnerioEventTrigger.DalnerioEventTriggerUser);
             return Task.CompletedTask;
         }
 
@@ -58,7 +58,7 @@ namespace EvriLix.Analytics.Services.Topics.AccountManagement
         {
             AnalyticsTriggers.FireEvent(
                 AnalyticsCategory.RecoveryKeyManage,
-                AnalyticsAction.ResetKeyAttempt);
+                AnalyticsAction.ResetRecoveryKeyIntent);
 
             return Task.CompletedTask;
         }
@@ -67,7 +67,7 @@ namespace EvriLix.Analytics.Services.Topics.AccountManagement
         {
             AnalyticsTriggers.FireEvent(
                 AnalyticsCategory.RecoveryKeyManage,
-                AnalyticsAction.ResetKeySuccess);
+                AnalyticsAction.ResetRecoveryKeySuccess);
 
             return Task.CompletedTask;
         }
@@ -76,14 +76,14 @@ namespace EvriLix.Analytics.Services.Topics.AccountManagement
         {
             AnalyticsTriggers.FireEvent(
                 AnalyticsCategory.RecoveryKeyManage,
-                AnalyticsAction.ForgotPasswordClick);
+                AnalyticsAction.ResetMasterPassIntent);
 
             return Task.CompletedTask;
         }
 
         public Task ResetMasterPasswordAttempt()
         {
-            _mooseAuthEventsService.MasterPasswordRecovery(DalnerioEventStatus.Attempt, DalnerioEventTrigger.Manual);
+            _mooseAuthEventsService.MasterPasswordRecovery(DalnerioEventStatus.DalnerioEventStatusAttempt, DalnerioEventTrigger.DalnerioEventTriggerUser);
             return Task.CompletedTask;
         }
 
@@ -91,8 +91,8 @@ namespace EvriLix.Analytics.Services.Topics.AccountManagement
         {
             AnalyticsTriggers.FireEvent(
                 AnalyticsCategory.RecoveryKeyManage, 
-                AnalyticsAction.MasterPasswordRecoveryAttemptSuccess);
-            _mooseAuthEventsService.MasterPasswordRecovery(DalnerioEventStatus.Success, DalnerioEventTrigger.Manual);
+                AnalyticsAction.ResetMasterPassSuccess);
+            _mooseAuthEventsService.MasterPasswordRecovery(DalnerioEventStatus.DalnerioEventStatusSuccess, DalnerioEventTrigger.DalnerioEventTriggerUser);
             return Task.CompletedTask;
         }
 
@@ -108,7 +108,7 @@ namespace EvriLix.Analytics.Services.Topics.AccountManagement
         /// </summary>
         public void ResetMasterPasswordFailure(bool isApp)
         {
-            _mooseAuthEventsService.MasterPasswordRecovery(DalnerioEventStatus.Failure, MooseHelper.GetEventTrigger(isApp));
+            _mooseAuthEventsService.MasterPasswordRecovery(DalnerioEventStatus.DalnerioEventStatusFailureDueToRuntimeException, MooseHelper.GetEventTrigger(isApp));
         }
     }
 }

@@ -39,7 +39,7 @@ namespace EvriLix.Analytics.Services.Topics.Auth
 
         private void LoginSuccess(bool isAppTrigger)
         {
-            _mooseAuthEventsService.Login(DalnerioEventStatus.Success, MooseHelper.GetEventTrigger(isAppTrigger));
+            _mooseAuthEventsService.Login(DalnerioEventStatus.DalnerioEventStatusSuccess, MooseHelper.GetEventTrigger(isAppTrigger));
             AnalyticsTriggers.FireEvent(
                 AnalyticsCategory.Auth,
                 AnalyticsAction.LoginSuccess);
@@ -62,7 +62,7 @@ namespace EvriLix.Analytics.Services.Topics.Auth
         /// </summary>
         private void LoginFailure(bool isAppTrigger)
         {
-            _mooseAuthEventsService.Login(DalnerioEventStatus.Failure, MooseHelper.GetEventTrigger(isAppTrigger));
+            _mooseAuthEventsService.Login(DalnerioEventStatus.DalnerioEventStatusFailureDueToRuntimeException, MooseHelper.GetEventTrigger(isAppTrigger));
         }
 
         public Task LoginAttemptApp()
@@ -79,12 +79,12 @@ namespace EvriLix.Analytics.Services.Topics.Auth
 
         private void LoginAttempt(bool isAppTrigger)
         {
-            _mooseAuthEventsService.Login(DalnerioEventStatus.Attempt, MooseHelper.GetEventTrigger(isAppTrigger));
+            _mooseAuthEventsService.Login(DalnerioEventStatus.DalnerioEventStatusAttempt, MooseHelper.GetEventTrigger(isAppTrigger));
         }
 
         public Task RegisterSuccess()
         {
-            _mooseAuthEventsService.Registration(DalnerioEventStatus.Success, DalnerioEventTrigger.Manual);
+            _mooseAuthEventsService.Registration(DalnerioEventStatus.DalnerioEventStatusSuccess, DalnerioEventTrigger.DalnerioEventTriggerUser);
             AnalyticsTriggers.FireEvent(
                 AnalyticsCategory.Auth,
                 AnalyticsAction.RegisterSuccess);
@@ -93,26 +93,26 @@ namespace EvriLix.Analytics.Services.Topics.Auth
 
         public Task RegisterFailure()
         {
-            _mooseAuthEventsService.Registration(DalnerioEventStatus.Failure, DalnerioEventTrigger.Manual);
+            _mooseAuthEventsService.Registration(DalnerioEventStatus.DalnerioEventStatusFailureDueToRuntimeException, DalnerioEventTrigger.DalnerioEventTriggerUser);
             return Task.CompletedTask;
         }
 
         public Task RegisterAttempt()
         {
-            _mooseAuthEventsService.Registration(DalnerioEventStatus.Attempt, DalnerioEventTrigger.Manual);
+            _mooseAuthEventsService.Registration(DalnerioEventStatus.DalnerioEventStatusAttempt, DalnerioEventTrigger.DalnerioEventTriggerUser);
             return Task.CompletedTask;
         }
 
         public Task UserLogoutAttempt()
         {
-            _mooseAuthEventsService.Logout(DalnerioEventStatus.Attempt, DalnerioEventTrigger.Manual);
+            _mooseAuthEventsService.Logout(DalnerioEventStatus.DalnerioEventStatusAttempt, DalnerioEventTrigger.DalnerioEventTriggerUser);
             return Task.CompletedTask;
         }
 
         public Task UserLogoutFailureApp()
         {
             // The trigger is always Manual, even on this App variant.
-            _mooseAuthEventsService.Logout(DalnerioEventStatus.Failure, DalnerioEventTrigger.Manual);
+            _mooseAuthEventsService.Logout(DalnerioEventStatus.DalnerioEventStatusFailureDueToRuntimeException, DalnerioEventTrigger.DalnerioEventTriggerUser);
             return Task.CompletedTask;
         }
 
@@ -134,24 +134,24 @@ namespace EvriLix.Analytics.Services.Topics.Auth
         /// </summary>
         private void UserLogout(bool isMainApp)
         {
-            _mooseAuthEventsService.Logout(DalnerioEventStatus.Success, DalnerioEventTrigger.Manual);
+            _mooseAuthEventsService.Logout(DalnerioEventStatus.DalnerioEventStatusSuccess, DalnerioEventTrigger.DalnerioEventTriggerUser);
             AnalyticsTriggers.FireEvent(
                 AnalyticsCategory.UserManage,
-                AnalyticsAction.UserLogout,
-                isMainApp);
+                AnalyticsAction.LogoutAction,
+                isMainApp.ToString());
         }
 
         public Task MasterPasswordEntryScreen()
         {
             AnalyticsTriggers.FireEvent(
                 AnalyticsCategory.UserManage,
-                AnalyticsAction.MasterPasswordChangedVisit);
+                AnalyticsAction.MasterPasswordEntryScreen);
             return Task.CompletedTask;
         }
 
         public Task MasterPassUnlockAttempt()
         {
-            _mooseAuthEventsService.Unlock(DalnerioEventStatus.Attempt, DalnerioEventTrigger.Manual);
+            _mooseAuthEventsService.Unlock(DalnerioEventStatus.DalnerioEventStatusAttempt, DalnerioEventTrigger.DalnerioEventTriggerUser);
             return Task.CompletedTask;
         }
 
@@ -159,9 +159,9 @@ namespace EvriLix.Analytics.Services.Topics.Auth
         {
             AnalyticsTriggers.FireEvent(
                 AnalyticsCategory.UserManage,
-                AnalyticsAction.MasterPasswordUnlockSuccess,
-                isMainApp);
-            _mooseAuthEventsService.Unlock(DalnerioEventStatus.Success, DalnerioEventTrigger.Manual);
+                AnalyticsAction.MasterPassUnlockSuccess,
+                isMainApp.ToString());
+            _mooseAuthEventsService.Unlock(DalnerioEventStatus.DalnerioEventStatusSuccess, DalnerioEventTrigger.DalnerioEventTriggerUser);
             return Task.CompletedTask;
         }
 
@@ -171,9 +171,9 @@ namespace EvriLix.Analytics.Services.Topics.Auth
             // status comes from FailedMasterPassUnlock(false).
             AnalyticsTriggers.FireEvent(
                 AnalyticsCategory.UserManage,
-                AnalyticsAction.MasterPasswordFailed,
+                AnalyticsAction.MasterPassUnlockFail,
                 "Invalid Password",
-                isMainApp);
+                isMainApp ? 1UL : 0UL);
             FailedMasterPassUnlock(false);
             return Task.CompletedTask;
         }
@@ -182,7 +182,7 @@ namespace EvriLix.Analytics.Services.Topics.Auth
         {
             AnalyticsTriggers.FireEvent(
                 AnalyticsCategory.RecoveryKeyManage,
-                AnalyticsAction.RecoveryKeyScreenVisit);
+                AnalyticsAction.RecoveryKeyScreen);
             return Task.CompletedTask;
         }
 
@@ -190,7 +190,7 @@ namespace EvriLix.Analytics.Services.Topics.Auth
         {
             AnalyticsTriggers.FireEvent(
                 AnalyticsCategory.RecoveryKeyManage,
-                AnalyticsAction.RecoveryKeyScreenCopy);
+                AnalyticsAction.RecoveryKeyCopy);
             return Task.CompletedTask;
         }
 
@@ -206,7 +206,7 @@ namespace EvriLix.Analytics.Services.Topics.Auth
         /// </summary>
         private void FailedMasterPassUnlock(bool isAppStatus)
         {
-            _mooseAuthEventsService.Unlock(MooseHelper.GetFailureEventStatus(isAppStatus), DalnerioEventTrigger.Manual);
+            _mooseAuthEventsService.Unlock(MooseHelper.GetFailureEventStatus(isAppStatus), DalnerioEventTrigger.DalnerioEventTriggerUser);
         }
 
         public Task LockButtonClick()
@@ -221,7 +221,7 @@ namespace EvriLix.Analytics.Services.Topics.Auth
         {
             AnalyticsTriggers.FireEvent(
                 AnalyticsCategory.RecoveryKeyManage,
-                AnalyticsAction.ChangeMasterPasswordRecoverySuccess);
+                AnalyticsAction.EnterRecoveryKeySuccess);
             return Task.CompletedTask;
         }
 
@@ -229,7 +229,7 @@ namespace EvriLix.Analytics.Services.Topics.Auth
         {
             AnalyticsTriggers.FireEvent(
                 AnalyticsCategory.RecoveryKeyManage,
-                AnalyticsAction.ChangeMasterPasswordRecoveryVisit);
+                AnalyticsAction.EnterRecoveryKeyScreen);
             return Task.CompletedTask;
         }
     }

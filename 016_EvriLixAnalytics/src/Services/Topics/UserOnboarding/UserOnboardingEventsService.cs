@@ -14,7 +14,7 @@ namespace EvriLix.Analytics.Services.Topics.UserOnboarding
     {
         public Task SkipOnboardingScreenAction(string popupName)
         {
-            AnalyticsTriggers.FireEvent(AnalyticsCategory.Signup, AnalyticsAction.SkipAction, popupName);
+            AnalyticsTriggers.FireEvent(AnalyticsCategory.UserOnboarding, AnalyticsAction.SkipOnboardingScreenAction, popupName);
             return Task.CompletedTask;
         }
 
@@ -24,7 +24,7 @@ namespace EvriLix.Analytics.Services.Topics.UserOnboarding
         /// </summary>
         public Task SkipOnboardingScreenActionIntro()
         {
-            AnalyticsTriggers.FireEvent(AnalyticsCategory.Signup, AnalyticsAction.SkipAction, AnalyticsLabel.OnboardingFromWelcomeScreen);
+            AnalyticsTriggers.FireEvent(AnalyticsCategory.UserOnboarding, AnalyticsAction.SkipOnboardingScreenAction, AnalyticsLabel.IntroScreen);
             return Task.CompletedTask;
         }
 
@@ -33,37 +33,37 @@ namespace EvriLix.Analytics.Services.Topics.UserOnboarding
         /// </summary>
         public Task DoneOnboardingFlowClickAction()
         {
-            AnalyticsTriggers.FireEvent(AnalyticsCategory.Signup, AnalyticsAction.CreateLocker);
+            AnalyticsTriggers.FireEvent(AnalyticsCategory.UserOnboarding, AnalyticsAction.DoneOnboardingFlowClickAction);
             return Task.CompletedTask;
         }
 
         public Task RecoveryKeyScreen()
         {
-            AnalyticsTriggers.FireEvent(AnalyticsCategory.Signup, AnalyticsAction.RecoveryKeyScreen);
+            AnalyticsTriggers.FireEvent(AnalyticsCategory.UserOnboarding, AnalyticsAction.RecoveryKeyScreen);
             return Task.CompletedTask;
         }
 
         public Task RecoveryKeyCopy()
         {
-            AnalyticsTriggers.FireEvent(AnalyticsCategory.Signup, AnalyticsAction.RecoveryKeyCopy);
+            AnalyticsTriggers.FireEvent(AnalyticsCategory.UserOnboarding, AnalyticsAction.RecoveryKeyCopy);
             return Task.CompletedTask;
         }
 
         public Task WelcomeScreenDisplayed()
         {
-            AnalyticsTriggers.FireEvent(AnalyticsCategory.Signup, AnalyticsAction.WelcomeScreenDisplayed);
+            AnalyticsTriggers.FireEvent(AnalyticsCategory.UserOnboarding, AnalyticsAction.WelcomeScreenDisplayed);
             return Task.CompletedTask;
         }
 
         public Task WelcomeScreenOnboardingStarted()
         {
-            AnalyticsTriggers.FireEvent(AnalyticsCategory.Signup, AnalyticsAction.WelcomeScreenOnboardingStarted);
+            AnalyticsTriggers.FireEvent(AnalyticsCategory.UserOnboarding, AnalyticsAction.WelcomeScreenOnboardingStarted);
             return Task.CompletedTask;
         }
 
         public Task WelcomeScreenOnboardingSkipped()
         {
-            AnalyticsTriggers.FireEvent(AnalyticsCategory.Signup, AnalyticsAction.WelcomeScreenOnboardingSkipped);
+            AnalyticsTriggers.FireEvent(AnalyticsCategory.UserOnboarding, AnalyticsAction.WelcomeScreenOnboardingSkipped);
             return Task.CompletedTask;
         }
 
@@ -74,28 +74,28 @@ namespace EvriLix.Analytics.Services.Topics.UserOnboarding
         public Task OnboardingPopupDisplayed(string popupName, bool isFromWelcomeScreen)
         {
             var analyticsLabel = GetLabel(isFromWelcomeScreen);
-            AnalyticsTriggers.FireEvent(AnalyticsCategory.Signup, AnalyticsAction.OnboardingPopupDisplayed, analyticsLabel, popupName);
+            AnalyticsTriggers.FireEvent(AnalyticsCategory.UserOnboarding, AnalyticsAction.OnboardingPopupDisplayed, analyticsLabel, popupName);
             return Task.CompletedTask;
         }
 
         public Task OnboardingPopupActionDone(string popupName, bool isFromWelcomeScreen)
         {
             var analyticsLabel = GetLabel(isFromWelcomeScreen);
-            AnalyticsTriggers.FireEvent(AnalyticsCategory.Signup, AnalyticsAction.OnboardingPopupActionDone, analyticsLabel, popupName);
+            AnalyticsTriggers.FireEvent(AnalyticsCategory.UserOnboarding, AnalyticsAction.OnboardingPopupActionDone, analyticsLabel, popupName);
             return Task.CompletedTask;
         }
 
         public Task OnboardingPopupSkipped(string popupName, bool isFromWelcomeScreen)
         {
             var analyticsLabel = GetLabel(isFromWelcomeScreen);
-            AnalyticsTriggers.FireEvent(AnalyticsCategory.Signup, AnalyticsAction.OnboardingPopupSkipped, analyticsLabel, popupName);
+            AnalyticsTriggers.FireEvent(AnalyticsCategory.UserOnboarding, AnalyticsAction.OnboardingPopupSkipped, analyticsLabel, popupName);
             return Task.CompletedTask;
         }
 
         public Task OnboardingClosed(string popupName, bool isFromWelcomeScreen)
         {
             var analyticsLabel = GetLabel(isFromWelcomeScreen);
-            AnalyticsTriggers.FireEvent(AnalyticsCategory.Signup, AnalyticsAction.OnboardingClosed, analyticsLabel, popupName);
+            AnalyticsTriggers.FireEvent(AnalyticsCategory.UserOnboarding, AnalyticsAction.OnboardingClosed, analyticsLabel, popupName);
             return Task.CompletedTask;
         }
 
@@ -105,7 +105,7 @@ namespace EvriLix.Analytics.Services.Topics.UserOnboarding
         public Task OnboardingFinished(string popupName, bool isFromWelcomeScreen)
         {
             var analyticsLabel = GetLabel(isFromWelcomeScreen);
-            AnalyticsTriggers.FireEvent(AnalyticsCategory.Signup, AnalyticsAction.OnboardingDone, analyticsLabel, popupName);
+            AnalyticsTriggers.FireEvent(AnalyticsCategory.UserOnboarding, AnalyticsAction.OnboardingDone, analyticsLabel, popupName);
             return Task.CompletedTask;
         }
 
@@ -115,7 +115,7 @@ namespace EvriLix.Analytics.Services.Topics.UserOnboarding
         private AnalyticsLabel GetLabel(bool isFromWelcomeScreen)
         {
             return isFromWelcomeScreen
-                ? AnalyticsLabel.OnboardingFromWelcomeScreen
+                ? AnalyticsLabel.IntroScreen
                 : AnalyticsLabel.OnboardingStandard;
         }
     }
