@@ -3,6 +3,22 @@ using EvriLix.Analytics.Interfaces;
 using EvriLix.Analytics.Interfaces.AnalyticsUtility;
 using EvriLix.Analytics.LibMoose;
 using EvriLix.Analytics.Services.AnalyticsUtility;
+using EvriLix.Analytics.Interfaces.MooseAnalytics.ServiceQuality.Auth;
+using EvriLix.Analytics.Services.MooseAnalytics.ServiceQuality.Auth;
+using EvriLix.Analytics.Services.Topics.AccountManagement;
+using EvriLix.Analytics.Services.Topics.AccountSettings;
+using EvriLix.Analytics.Services.Topics.Auth;
+using EvriLix.Analytics.Services.Topics.UserOnboarding;
+using EvriLix.Analytics.Services.Wrappers;
+using EvriLix.Analytics.Services.Topics.AppLifecycle;
+using EvriLix.Analytics.Services.Topics.BusinessInvite;
+using EvriLix.Analytics.Services.Topics.Feedback;
+using EvriLix.Analytics.Services.Topics.ForceUpdate;
+using EvriLix.Analytics.Services.Topics.KeyChainIdentityMigration;
+using EvriLix.Analytics.Services.Topics.LockerShare;
+using EvriLix.Analytics.Services.Topics.Restoration;
+using EvriLix.Analytics.Services.Topics.Subscription;
+using EvriLix.Analytics.Services.Topics.UserJourney;
 using EvriLix.Api;
 using EvriLix.Api.Interface;
 using EvriLix.Core.Analytics;
@@ -33,6 +49,25 @@ namespace EvriLix.Analytics
             builder.RegisterType<MooseAnalyticsManager>().As<IMooseAnalyticsManager>().SingleInstance();
             builder.RegisterType<MooseWorkerInitializer>().As<IMooseWorkerInitializer>().SingleInstance();
             builder.RegisterType<MooseAppInitializer>().As<IMooseAppInitializer>().SingleInstance();
+
+            // The topic services that the processes' code takes (the hosted app through its IPC clients, 047's
+            // AnalyticsModule); those that are gRPC services are served through IGrpcServiceBuilder.
+            builder.RegisterType<MooseAuthEventsService>().As<IMooseAuthEventsService>().SingleInstance();
+            builder.RegisterType<AccountManagementEventsService>().AsImplementedInterfaces().SingleInstance();
+            builder.RegisterType<AuthEventsService>().AsImplementedInterfaces().SingleInstance();
+            builder.RegisterType<UserOnboardingEventsService>().AsImplementedInterfaces().SingleInstance();
+            builder.RegisterType<RecoveryKeyEventsWrapper>().AsImplementedInterfaces().SingleInstance();
+            builder.RegisterType<AccountSettingsEventsService>().AsImplementedInterfaces().SingleInstance();
+            builder.RegisterType<AppLifecycleEventsService>().AsImplementedInterfaces().SingleInstance();
+            builder.RegisterType<BusinessInviteEventsService>().AsImplementedInterfaces().SingleInstance();
+            builder.RegisterType<FeedbackEventsService>().AsImplementedInterfaces().SingleInstance();
+            builder.RegisterType<ForceUpdateEventsService>().AsImplementedInterfaces().SingleInstance();
+            builder.RegisterType<KeyChainIdentityMigrationEventsService>().AsImplementedInterfaces().SingleInstance();
+            builder.RegisterType<ShareFileViaLinkEventsService>().AsImplementedInterfaces().SingleInstance();
+            builder.RegisterType<ShareLockerViaLinkEventsService>().AsImplementedInterfaces().SingleInstance();
+            builder.RegisterType<RestorationEventsService>().AsImplementedInterfaces().SingleInstance();
+            builder.RegisterType<SubscriptionEventsService>().AsImplementedInterfaces().SingleInstance();
+            builder.RegisterType<UserJourneyEventsService>().AsImplementedInterfaces().SingleInstance();
         }
 
         /// <summary>
