@@ -4,6 +4,7 @@ using EvriLix.OnboardingUI.Interfaces;
 using EvriLix.OnboardingUI.Services;
 using EvriLix.OnboardingUI.Services.PopupActions;
 using EvriLix.OnboardingUI.Services.PopupEntitlements;
+using EvriLix.OnboardingUI.ViewModels;
 
 namespace EvriLix.OnboardingUI.ModuleInfra
 {
@@ -19,6 +20,7 @@ namespace EvriLix.OnboardingUI.ModuleInfra
             builder.RegisterType<PreviewLocalPopupAction>().AsSelf().InstancePerDependency();
             builder.RegisterType<PreviewPopupAction>().AsSelf().InstancePerDependency();
             builder.RegisterType<EveryoneEntitlement>().AsSelf().SingleInstance();
+            builder.RegisterType<EndOnboardingViewModel>().AsSelf().SingleInstance();
         }
     }
 }

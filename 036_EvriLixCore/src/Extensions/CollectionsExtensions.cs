@@ -59,6 +59,17 @@ namespace EvriLix.Core.Extensions
         }
 
         /// <summary>
+        /// Adds the items in their order.
+        /// </summary>
+        public static void AddRange<T>(this ICollection<T> collection, IEnumerable<T> items)
+        {
+            foreach (var item in items)
+            {
+                collection.Add(item);
+            }
+        }
+
+        /// <summary>
         /// Adds each pair whose key is not there yet; a key already there keeps its value.
         /// </summary>
         public static void AddRange<TKey, TValue>(this ConcurrentDictionary<TKey, TValue> dictionary, IEnumerable<KeyValuePair<TKey, TValue>> items)

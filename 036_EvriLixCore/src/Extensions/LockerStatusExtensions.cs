@@ -27,5 +27,18 @@ namespace EvriLix.Core.Extensions
         /// </summary>
         public static bool IsLocalSynced(this LockerStatus status) =>
             status == LockerStatus.Synced || status == LockerStatus.UpToDate;
+
+        /// <summary>
+        /// The file status that the locker info popup tells of: in sync, in the cloud only, or mixed;
+        /// any other locker status has none.
+        /// </summary>
+        public static FileStatus ToFileStatus(this LockerStatus status) =>
+            status switch
+            {
+                LockerStatus.Synced or LockerStatus.UpToDate => FileStatus.Synced,
+                LockerStatus.Offloaded => FileStatus.CloudOnly,
+                LockerStatus.Mixed => FileStatus.Mixed,
+                _ => FileStatus.None
+            };
     }
 }

@@ -9,9 +9,9 @@ namespace EvriLix.Core.Extensions
         /// Only Descending maps to descending, so every other value, including undefined ones,
         /// sorts ascending.
         /// </summary>
-        public static ListSortDirection ToDataGridSortEnum(this SortingEnum value)
+        public static ListSortDirection ToDataGridSortEnum(this SortDirection value)
         {
-            return value == SortingEnum.Descending ? ListSortDirection.Descending : ListSortDirection.Ascending;
+            return value == SortDirection.Descending ? ListSortDirection.Descending : ListSortDirection.Ascending;
         }
     }
 }

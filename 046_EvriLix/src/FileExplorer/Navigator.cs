@@ -171,7 +171,7 @@ namespace EvriLix.FileExplorer
         {
             // FolderChanged handlers always run on the UI thread; calls from other threads are
             // marshalled there synchronously.
-            var dispatcher = Application.Current.Dispatcher;
+            var dispatcher = System.Windows.Application.Current.Dispatcher;
             if (!dispatcher.CheckAccess())
             {
                 dispatcher.Invoke(RaiseFolderChanged);

@@ -586,7 +586,7 @@ namespace EvriLix.Data.Defaults
         /// A file can be shared by link once it is in the cloud: synced, uploaded, or offloaded to it.
         /// </summary>
         public static readonly FileStatus[] ShareFileViaLinkAllowedStatus = { FileStatus.Synced, FileStatus.Success, FileStatus.Offloaded };
-        public static readonly LockerStatusEnum[] ShownLockerStatusInInfoPanel = { LockerStatusEnum.Mixed, LockerStatusEnum.Synced, LockerStatusEnum.Offloaded };
+        public static readonly LockerStatus[] ShownLockerStatusInInfoPanel = { LockerStatus.Mixed, LockerStatus.Synced, LockerStatus.Offloaded };
         /// <summary>
         /// Each entry is a regular expression matched against a single path component. The
         /// character class [^\\/] stops a match at a path separator. Inside the C# strings, "\\\\"

@@ -23,6 +23,14 @@ namespace EvriLix.Data.Enums {
         // The names that the mounter of another version reads, for the same values.
         Ok = Success,
         NotEnoughPermission = NoPermission,
-        Loaded = Success
+        Loaded = Success,
+
+        // The names that 046's CurrentContainer returns: no container to load, a failed call to the tray,
+        // content that is no locker's (an own value), and the mount's two failures.
+        ErrorLock = LockerDoesNotExists,
+        ErrorGateway = Error,
+        ErrorBadLockerContent = Error + 1,
+        ErrorContainerAlreadyMounted = AlreadyMounted,
+        ErrorFileSystemOperationFailure = MountFailed
     }
 }

@@ -31,6 +31,11 @@ namespace EvriLix.Data.Enums {
         LeftSideBar = CreatedFromLeftSidebar,
         Sidebar = CreatedFromLeftSidebar,
         // The mounter opens the next locker when the active one is closed: a switch.
-        Mounter = Switched
+        Mounter = Switched,
+        // 046's names: a locker chosen in the left side bar, one converted to a locker, and lockers dropped
+        // on the side bar (an own value).
+        SidebarSelection = OpenedFromLeftSidebar,
+        Convert = ConvertToLocker,
+        Drop = MigrationIntro + 1
     }
 }

@@ -53,5 +53,8 @@ public enum LockerStatus
 	LockError = Error,
 
 	// The locker's folder is locked: its sync settings can't be switched (the sync-settings entries read it).
-	FolderLocked = NLLockerStatus_Paused + 1
+	FolderLocked = NLLockerStatus_Paused + 1,
+
+	/// <summary>Offline under the name 046's left side bar reads (it hides the aggregated status then).</summary>
+	Disconnected = Offline
 }

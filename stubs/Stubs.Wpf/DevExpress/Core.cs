@@ -1,5 +1,6 @@
 // Stand-in for DevExpress WPF's core (DevExpress.Xpf.Core; a commercial library that no registry serves): the
-// collection with batched updates, the automation-events switch and the visual-tree helpers its callers use.
+// collection with batched updates, the automation-events switch, the record drag-and-drop event arguments and the
+// visual-tree helpers its callers use.
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
@@ -67,6 +68,32 @@ namespace DevExpress.Xpf.Core
     public static class ClearAutomationEventsHelper
     {
         public static bool IsEnabled { get; set; } = true;
+    }
+
+    /// <summary>Where a dragged record goes relative to the record it is dropped on.</summary>
+    public enum DropPosition
+    {
+        Append,
+        Before,
+        After,
+        Inside
+    }
+
+    /// <summary>A record drag starts: AllowedEffects are the effects the drag offers.</summary>
+    public class StartRecordDragEventArgs : RoutedEventArgs
+    {
+        public DragDropEffects AllowedEffects { get; set; }
+    }
+
+    /// <summary>A dragged record is over another: DropPosition is where it would go.</summary>
+    public class DragRecordOverEventArgs : RoutedEventArgs
+    {
+        public DropPosition DropPosition { get; set; }
+    }
+
+    /// <summary>A dragged record is dropped.</summary>
+    public class DropRecordEventArgs : RoutedEventArgs
+    {
     }
 }
 

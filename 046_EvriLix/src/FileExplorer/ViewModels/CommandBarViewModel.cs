@@ -15,6 +15,7 @@ using EvriLix.Data;
 using EvriLix.Data.Client.Contracts;
 using EvriLix.Data.Client.Contracts.Windows;
 using EvriLix.Data.Client.Events;
+using FolderChangeNavigationEventArgs = EvriLix.Data.Client.Events.FolderChangeNavigationEventArgs;
 using EvriLix.Data.Client.Messages;
 using EvriLix.Data.Contracts;
 using EvriLix.Data.Languages;
@@ -46,7 +47,7 @@ namespace EvriLix.FileExplorer.ViewModels
         /// A new Lazy is built on every read, so each access converts the icon again instead of
         /// caching it.
         /// </summary>
-        public Lazy<ImageSource> DefaultIcon => new Lazy<ImageSource>(() => Resources.Folder_36.ToImageSource());
+        public Lazy<ImageSource> DefaultIcon => new Lazy<ImageSource>(() => Properties.Resources.Folder_36.ToImageSource());
         public BindableCollection<BreadCrumbItemViewModel> PathItems { get; } = new BindableCollection<BreadCrumbItemViewModel>();
         public BindableCollection<ICommandBarButton> Buttons { get; } = new BindableCollection<ICommandBarButton>();
         /// <summary>
@@ -101,7 +102,7 @@ namespace EvriLix.FileExplorer.ViewModels
 
                 // The filter carries the folder being viewed; with no current folder the path is
                 // empty.
-                var filter = new Services.Index.Filter {
+                var filter = new EvriLix.Services.Index.Filter {
                     FolderPath = _navigator.CurrentFolder?.Path ?? string.Empty,
                     SearchCriteria = _searchCriteria,
                     IsSearchMode = _isSearchMode

@@ -14,6 +14,7 @@ using EvriLix.Core.Settings;
 using EvriLix.Data.Client.Contracts;
 using EvriLix.Data.Client.Messages;
 using EvriLix.Data.Client.Messages.MenuBar;
+using MenuBarToggleMessage = EvriLix.Data.Client.Messages.MenuBar.MenuBarToggleMessage;
 using EvriLix.Data.Contracts;
 using EvriLix.Data.Lockers;
 using EvriLix.FileExplorer.Factories.Contracts;
@@ -187,7 +188,7 @@ namespace EvriLix.FileExplorer.ViewModels
 
             // Size info is published without awaiting, so activation and the ready message are not
             // held up by it.
-            _ = TaskRunner.Run(_lockerSizeUpdateService.PublishLockerInfo);
+            TaskRunner.Run(_lockerSizeUpdateService.PublishLockerInfo);
 
             // The menu bar is enabled while this screen is active and disabled again in
             // OnDeactivateAsync.

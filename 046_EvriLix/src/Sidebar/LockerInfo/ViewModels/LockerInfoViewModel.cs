@@ -204,13 +204,13 @@ namespace EvriLix.Sidebar.LockerInfo.ViewModels
             // rather than the normal cloud icon.
             if (IsLockerOutdated)
             {
-                return Resources.CloudLockerInactiveLarge.ToImageSource();
+                return Properties.Resources.CloudLockerInactiveLarge.ToImageSource();
             }
 
             if (!IsCloudLocker)
-                return Resources.LocalLocker2.ToImageSource();
+                return Properties.Resources.LocalLocker2.ToImageSource();
 
-            return Resources.CloudLocker2.ToImageSource();
+            return Properties.Resources.CloudLocker2.ToImageSource();
         }
 
         public Task HandleAsync(LockerInfoMessage message, CancellationToken cancellationToken)
@@ -218,7 +218,7 @@ namespace EvriLix.Sidebar.LockerInfo.ViewModels
             LockerName = message.LockerName;
             IsCloudLocker = message.IsCloudLocker;
             // A size of zero shows only the prefix, with no "0 B" suffix.
-            SubText = (IsCloudLocker ? Resources.CloudLockerSidebarPrefix : Resources.LocalLockerSiderbarPrefix)
+            SubText = (IsCloudLocker ? Properties.Resources.CloudLockerSidebarPrefix : Properties.Resources.LocalLockerSiderbarPrefix)
                       + (message.LockerSizeBytes == 0 ? Strings.Empty : message.LockerSizeBytes.FormatBytes());
 
             // Cloud lockers have no local folder, so Location is empty and the split below yields

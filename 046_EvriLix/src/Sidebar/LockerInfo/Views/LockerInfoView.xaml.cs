@@ -30,7 +30,7 @@ namespace EvriLix.Sidebar.LockerInfo.Views
                 {
                     // Passes the control that raised Loaded, not the clicked button, as the toggle
                     // argument.
-                    await viewModel.TogglePopup(sender);
+                    await viewModel.TogglePopup(sender, null);
                 };
             }
 
