@@ -43,7 +43,7 @@ namespace EvriLix.Core.Extensions
         /// <summary>
         /// Removes in place every item that the predicate matches; gives how many went.
         /// </summary>
-        public static int RemoveAll<T>(this IList<T> list, Predicate<T> predicate)
+        public static int RemoveAll<T>(this IList<T> list, Func<T, bool> predicate)
         {
             int removed = 0;
             for (int i = list.Count - 1; i >= 0; i--)
