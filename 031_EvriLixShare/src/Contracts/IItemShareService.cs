@@ -5,6 +5,8 @@ using EvriLix.Core.Functional;
 using EvriLix.Data;
 using EvriLix.Data.Config;
 using EvriLix.Share.Models;
+using ItemShareUser = EvriLix.Data.Config.NotificationItem;
+using OrganizationEmailsValidationApiResponse = EvriLix.Organization.Models.OrganizationEmailsValidationResponse;
 
 namespace EvriLix.Share.Contracts
 {

@@ -1,5 +1,5 @@
 using System.Windows.Controls;
-using EvriLix.UIControls.Styles.Helpers;
+using EvriLix.Application.Utils;
 using EvriLix.UIControls.Styles.Typography.Controls;
 
 namespace EvriLix.Menubar.Views {

@@ -1,6 +1,8 @@
 using EvriLix.Core.Comparators;
+using EvriLix.ShareUI.Enums;
 using EvriLix.UserAccess.Enums;
 using EvriLix.UserAccess.ViewModels;
+using UIShareItemType = EvriLix.ShareUI.Enums.UIShareStatus;
 
 namespace EvriLix.UserAccess.Comparators
 {

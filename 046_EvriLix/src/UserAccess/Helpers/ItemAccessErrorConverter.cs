@@ -1,6 +1,7 @@
 using EvriLix.Data.Languages;
 using EvriLix.Data.Models;
 using EvriLix.UserAccess.Models;
+using ShareStatus = EvriLix.Data.Models.ShareValidation;
 
 namespace EvriLix.UserAccess.Helpers
 {

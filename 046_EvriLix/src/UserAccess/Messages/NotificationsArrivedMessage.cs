@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using EvriLix.Data.Config;
+using ItemShareUser = EvriLix.Data.Config.NotificationItem;
 
 namespace EvriLix.UserAccess.Messages
 {

@@ -1,5 +1,5 @@
 using EvriLix.Application.Abstract;
-using EvriLix.Core.UserSession;
+using EvriLix.Core.Contracts;
 using EvriLix.Data.Client.Contracts.Windows;
 using EvriLix.Data.Client.Contracts;
 using EvriLix.SystemBase.Utils;
@@ -12,23 +12,23 @@ namespace EvriLix.UserAccess.Services
     {
         private readonly ILockerDialogService _lockerDialogService;
         private readonly ILockerPermissionManager _lockerPermissionManager;
-        private readonly CurrentUser _currentUser;
+        private readonly IUserSettingsManager _userSettingsManager;
 
         public UserAccessDialogService(
             ILockerDialogService lockerDialogService,
             ILockerPermissionManager lockerPermissionManager,
-            CurrentUser currentUser)
+            IUserSettingsManager userSettingsManager)
         {
             _lockerDialogService = lockerDialogService;
             _lockerPermissionManager = lockerPermissionManager;
-            _currentUser = currentUser;
+            _userSettingsManager = userSettingsManager;
         }
 
         public void ShowFileReadOnlyNotification()
         {
             // The warning appears only when the user cannot edit, add or delete files and has the
             // warn-before-opening setting on. In every other case nothing is shown.
-            if (_lockerPermissionManager.CanEditAddDeleteFiles() || !_currentUser.Settings.WarnBeforeOpeningReadonlyLocker)
+            if (_lockerPermissionManager.CanEditAddDeleteFiles() || !_userSettingsManager.GetWarnBeforeOpeningReadonlyLocker())
             {
                 return;
             }

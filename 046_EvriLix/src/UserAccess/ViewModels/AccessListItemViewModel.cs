@@ -5,6 +5,7 @@ using EvriLix.Data.Enums;
 using EvriLix.ShareUI.Enums;
 using EvriLix.UserAccess.Enums;
 using EvriLix.UserAccess.Models;
+using UIShareItemType = EvriLix.ShareUI.Enums.UIShareStatus;
 
 namespace EvriLix.UserAccess.ViewModels
 {
@@ -113,7 +114,7 @@ namespace EvriLix.UserAccess.ViewModels
             IsExistingUser = itemShareUser.IsUser;
             ItemType = ResolveItemType(itemShareUser);
             // The owner counts as within the ACL even if the invitation was never accepted.
-            UserWithinACL = (itemShareUser.Status == ItemShareStatusEnum.ACCEPTED) || (itemShareUser.Acls != null && itemShareUser.Acls.First() == AclEnum.OWNER);
+            UserWithinACL = (itemShareUser.Status == ItemShareStatusEnum.Accepted) || (itemShareUser.Acls != null && itemShareUser.Acls.First() == AclEnum.OWNER);
             // String == compares ordinally, so emails that differ only in letter case are not
             // matched.
             IsSelf = itemShareUser.Email == currentUserData.Email;
@@ -144,12 +145,12 @@ namespace EvriLix.UserAccess.ViewModels
         {
             // Order matters: owner or accepted wins over pending. A null Acls list gives null
             // here, not OWNER.
-            if ((itemShareUser.Acls?.First() == AclEnum.OWNER) || itemShareUser.Status == ItemShareStatusEnum.ACCEPTED)
+            if ((itemShareUser.Acls?.First() == AclEnum.OWNER) || itemShareUser.Status == ItemShareStatusEnum.Accepted)
             {
                 return UIShareItemType.AcceptedUser;
             }
 
-            if (itemShareUser.Status == ItemShareStatusEnum.PENDING && itemShareUser.IsUser)
+            if (itemShareUser.Status == ItemShareStatusEnum.Pending && itemShareUser.IsUser)
             {
                 return UIShareItemType.WaitingForUserResponse;
             }

@@ -6,7 +6,7 @@ namespace EvriLix.UIControls.Styles.Typography.Controls
     /// <summary>
     /// Small secondary text, dimmed.
     /// </summary>
-    public class DimmedSmall : TextBlock
+    public class DimmedSmall : TextBlockBase
     {
         public DimmedSmall()
         {

@@ -5,7 +5,7 @@ namespace EvriLix.UIControls.Styles.Typography.Controls
     /// <summary>
     /// Body text.
     /// </summary>
-    public class RegularBody : TextBlock
+    public class RegularBody : TextBlockBase
     {
         public RegularBody()
         {

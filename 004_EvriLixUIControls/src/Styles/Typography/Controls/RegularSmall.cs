@@ -5,7 +5,7 @@ namespace EvriLix.UIControls.Styles.Typography.Controls
     /// <summary>
     /// Small body text.
     /// </summary>
-    public class RegularSmall : TextBlock
+    public class RegularSmall : TextBlockBase
     {
         public RegularSmall()
         {
