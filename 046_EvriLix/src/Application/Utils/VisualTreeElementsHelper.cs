@@ -144,7 +144,7 @@ namespace EvriLix.Application.Utils
             return childElement;
         }
 
-        public static T FindAncestor<T>(DependencyObject current)
+        public static T FindAncestor<T>(this DependencyObject current)
             where T : DependencyObject
         {
             // Uses DevExpress's parent walk, which includes current. The nearest T wins.

@@ -5,7 +5,7 @@ using EvriLix.ShareUI.Comparators;
 using EvriLix.ShareUI.Models;
 using EvriLix.UIControls.Events;
 using EvriLix.UIControls.Styles.Controls;
-using EvriLix.UIControls.Styles.Helpers;
+using EvriLix.Application.Utils;
 using System;
 using System.Collections.ObjectModel;
 using System.Linq;
@@ -363,7 +363,7 @@ namespace EvriLix.ShareUI.Styles.Components
         IsFiltered = false;
 
         PopupContainer.IsOpen = false;
-        ItemsToRender.ForEach(x => x.IsVisible = x.ShareType == ShareType.Team);
+        ItemsToRender.ForEach(x => x.IsVisible = x.ShareType == ShareType.Group);
 
         return;
       }
