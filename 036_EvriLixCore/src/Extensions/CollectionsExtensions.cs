@@ -88,14 +88,6 @@ namespace EvriLix.Core.Extensions
             }
         }
 
-        public static void AddRange<T>(this ICollection<T> collection, IEnumerable<T> items)
-        {
-            foreach (var item in items)
-            {
-                collection.Add(item);
-            }
-        }
-
         /// <summary>
         /// ToArray that takes a null sequence as an empty one.
         /// </summary>
