@@ -11,6 +11,8 @@ namespace EvriLix.Data.Client.Enums
         ItemDoesNotExist,
         ItemIsInUse,
         NoUsage,
-        Failure
+        Failure,
+        // The name 046's drag and drop reads for a finished import.
+        Completed = Success
     }
 }

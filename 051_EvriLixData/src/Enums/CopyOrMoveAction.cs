@@ -7,6 +7,8 @@ namespace EvriLix.Data.Enums
     {
         Cancel,
         Copy,
-        Move
+        Move,
+        // The name 046's drag and drop gives the cancelled choice.
+        None = Cancel
     }
 }

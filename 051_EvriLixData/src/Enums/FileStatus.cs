@@ -83,6 +83,9 @@ namespace EvriLix.Data.Enums
         ErrorDownload,
         Online,
         Locked,
-        Unlocked
+        Unlocked,
+
+        // An item of the locker that is not on the disk (046's drag and drop copies none): an own value.
+        LockerItemMissingFromFileSystem
     }
 }

@@ -12,7 +12,7 @@ namespace EvriLix.Services.DragDropService
 	using System.Windows.Documents;
 	using System.Windows.Input;
 	using Caliburn.Micro;
-	using EvriLix.Core.Analytics.Contracts;
+	using EvriLix.Core.Analytics;
 	using EvriLix.Core.Contracts;
 	using EvriLix.Core.Extensions;
 	using EvriLix.Data;
@@ -24,7 +24,6 @@ namespace EvriLix.Services.DragDropService
 	using EvriLix.Data.Contracts;
 	using EvriLix.Data.Defaults;
 	using EvriLix.Data.Enums;
-	using EvriLix.Data.General;
 	using EvriLix.Data.Languages;
 	using EvriLix.FileExplorer.Helpers;
 	using EvriLix.FileExplorer.ViewModels;
@@ -354,7 +353,8 @@ namespace EvriLix.Services.DragDropService
 			var importFilesResult = await _fileImporterService.ImportFiles(
 				targetFolder,
 				items,
-				isCopying ? FileCopyMoveAction.Copy : FileCopyMoveAction.Move);
+				isCopying ? FileCopyMoveAction.Copy : FileCopyMoveAction.Move,
+				FileActionType.AddingFileDragDrop);
 
 			await _eventAggregator.PublishOnUIThreadAsync(new FileImportBatchFinishedMessage());
 
