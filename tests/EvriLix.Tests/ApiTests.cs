@@ -102,4 +102,19 @@ public class ApiTests
         keys.Value = "changed behind its back";
         Assert.Throws<StorageValueException>(() => values.GetAllValues());
     }
+
+    [Fact]
+    public async Task AUserActionIsPostedUnderData_ARefusalThrows()
+    {
+        string body = null;
+        var server = new Server(r => { body = r.Content.ReadAsStringAsync().Result; return Json(HttpStatusCode.OK, "{}"); }, _ => Json(HttpStatusCode.BadRequest, "{}"));
+        var client = new UserActionsApiClient(new TokenHandler(server, new Uri("https://api.test/")));
+        var actions = new[] { new EvriLix.Api.Contracts.User.UserAction { Action = EvriLix.Api.Contracts.User.UserActionType.LogInUser, Date = "2020-01-02 03:04:05.678" } };
+
+        await client.SendUserAction(actions, CancellationToken.None);
+        await Assert.ThrowsAsync<HttpRequestException>(() => client.SendUserAction(actions, CancellationToken.None));
+
+        Assert.Equal("POST /v1/users/actions", server.Seen[0].Request);
+        Assert.Equal("{\"data\":[{\"action\":\"log_in_user\",\"date\":\"2020-01-02 03:04:05.678\",\"platform\":\"win\"}]}", body);
+    }
 }

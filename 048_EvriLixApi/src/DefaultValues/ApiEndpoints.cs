@@ -13,6 +13,7 @@ namespace EvriLix.Api.DefaultValues
         internal static string NotificationCenterCreateToken = "v1/notifications/tokens";
         internal static string UserServices = "v1/users/services";
         internal static string UserInvitation = "v1/users/invite";
+        internal static string UserActions = "v1/users/actions";
         internal static string DeleteUserToken = "v1/users/oauth/logout";
         internal static string UserKeychains = "v1/users/keychains";
         internal static string UpdateUserKeychain = "v1/users/keychains/{0}";
