@@ -5,6 +5,8 @@ using EvriLix.Analytics.LibMoose;
 using EvriLix.Analytics.Services.AnalyticsUtility;
 using EvriLix.Analytics.Interfaces.MooseAnalytics.ServiceQuality.Auth;
 using EvriLix.Analytics.Services.MooseAnalytics.ServiceQuality.Auth;
+using EvriLix.Analytics.Interfaces.MooseAnalytics.ServiceQuality.CloudSync;
+using EvriLix.Analytics.Services.MooseAnalytics.ServiceQuality.CloudSync;
 using EvriLix.Analytics.Services.Topics.AccountManagement;
 using EvriLix.Analytics.Services.Topics.AccountSettings;
 using EvriLix.Analytics.Services.Topics.Auth;
@@ -18,6 +20,7 @@ using EvriLix.Analytics.Services.Topics.KeyChainIdentityMigration;
 using EvriLix.Analytics.Services.Topics.LockerShare;
 using EvriLix.Analytics.Services.Topics.Restoration;
 using EvriLix.Analytics.Services.Topics.Subscription;
+using EvriLix.Analytics.Services.Topics.Sync;
 using EvriLix.Analytics.Services.Topics.UserJourney;
 using EvriLix.Api;
 using EvriLix.Api.Interface;
@@ -68,6 +71,8 @@ namespace EvriLix.Analytics
             builder.RegisterType<RestorationEventsService>().AsImplementedInterfaces().SingleInstance();
             builder.RegisterType<SubscriptionEventsService>().AsImplementedInterfaces().SingleInstance();
             builder.RegisterType<UserJourneyEventsService>().AsImplementedInterfaces().SingleInstance();
+            builder.RegisterType<MooseCloudSyncEventsService>().As<IMooseCloudSyncEventsService>().SingleInstance();
+            builder.RegisterType<SyncEventsService>().AsImplementedInterfaces().SingleInstance();
         }
 
         /// <summary>

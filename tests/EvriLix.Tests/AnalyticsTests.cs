@@ -297,4 +297,28 @@ public class AnalyticsTests
             "Unlock(DalnerioEventStatusFailureDueToRuntimeException, DalnerioEventTriggerUser)",
         }, ((MooseRecorder)(object)moose).Calls);
     }
+
+    [Fact]
+    public async Task FailedAndSyncedFiles_AreFiredPerErrorCodeAndWithTheirCounts_AndSentToTheCloudSyncQualityService()
+    {
+        var moose = DispatchProxy.Create<EvriLix.Analytics.Interfaces.MooseAnalytics.ServiceQuality.CloudSync.IMooseCloudSyncEventsService, MooseRecorder>();
+        var service = new EvriLix.Analytics.Services.Topics.Sync.SyncEventsService(moose, SysTrayTests.Recorder.For<IMelranexLogger>(new List<object>()));
+        var locker = new EvriLix.Data.Lockers.Locker(Guid.NewGuid(), EvriLix.Data.Lockers.LockerType.Cloud, "", DateTime.UtcNow, 1, 3, EvriLix.Data.Enums.AclEnum.Owner);
+        EvriLix.Data.Models.Cloud.RalveRiaFileInfo File(EvriLix.Data.Enums.DirectionEnum direction, int code) =>
+            new() { Direction = direction, Error = new EvriLix.Data.Models.Cloud.RalveRiaError { Code = code } };
+        var files = new[] { File(EvriLix.Data.Enums.DirectionEnum.Upload, 5), File(EvriLix.Data.Enums.DirectionEnum.Upload, 5), File(EvriLix.Data.Enums.DirectionEnum.Download, 7) };
+
+        var fired = await Fired("Sync", async () =>
+        {
+            await service.SyncFileFail(files, locker);
+            await service.SyncLockerSuccess(new EvriLix.Data.Models.Cloud.RalveRiaSyncResult { Files = files }, locker);
+        });
+
+        Assert.Equal(new[] { ("SyncFileFail", "5", (int?)2, (ulong?)null), ("SyncFileFail", "7", 1, null), ("SyncLockerSuccess", null, 2, 1UL) },
+            fired.Select(e => (e.Action, e.Label, e.Cm1, e.Value)));
+        Assert.Equal(new[] { "CloudSyncUpstream(DalnerioEventStatusFailureDueToRuntimeException, DalnerioEventTriggerApp, 2, 3",
+            "CloudSyncDownstream(DalnerioEventStatusFailureDueToRuntimeException, DalnerioEventTriggerApp, 1, 3",
+            "CloudSyncUpstream(DalnerioEventStatusSuccess, DalnerioEventTriggerApp, 0, 3", "CloudSyncDownstream(DalnerioEventStatusSuccess, DalnerioEventTriggerApp, 0, 3" },
+            ((MooseRecorder)(object)moose).Calls.Select(c => string.Join(",", c.Split(',').Take(4))));
+    }
 }

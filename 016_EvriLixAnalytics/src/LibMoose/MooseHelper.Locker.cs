@@ -22,6 +22,15 @@ namespace EvriLix.Analytics.LibMoose
             return isAppTrigger ? DalnerioEventTrigger.DalnerioEventTriggerApp : DalnerioEventTrigger.DalnerioEventTriggerUser;
         }
 
+        /// <summary>
+        /// The sync events report whole sync runs; this version's DalnerioSyncTrigger names only the change
+        /// that started a sync and has no App trigger (the other version's answer), so its first value is sent.
+        /// </summary>
+        public static DalnerioSyncTrigger GetSyncTrigger()
+        {
+            return DalnerioSyncTrigger.DalnerioSyncTriggerAdd;
+        }
+
         public static bool IsOwner(this Locker locker)
         {
             return locker.Permission == AclEnum.Owner;

@@ -37,6 +37,15 @@ namespace EvriLix.Core.Analytics
         }
 
         /// <summary>
+        /// The sync success form (016 SyncEventsService): the upload count goes to cm1, the download count to the
+        /// value, and the two average speeds to cd2 and cd3.
+        /// </summary>
+        public static void FireEvent(AnalyticsCategory category, AnalyticsAction action, int cm1, ulong value, string label, ulong cd2, ulong cd3)
+        {
+            FireEvent(category, action, label, value, cm1, cd2.ToString(), cd3.ToString());
+        }
+
+        /// <summary>
         /// The topic services' form (016 Services/Topics): with trackEvent false the event is not handed on.
         /// </summary>
         public static void FireEvent(AnalyticsCategory category, AnalyticsAction action, bool trackEvent)

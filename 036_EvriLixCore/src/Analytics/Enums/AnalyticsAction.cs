@@ -265,6 +265,8 @@ namespace EvriLix.Core.Analytics.Enums
         Subscription,
         Auth,
         RecoveryKeyManage,
+        Sync,
+        ErrorEvents,
     }
 
     /// <summary>
@@ -305,5 +307,7 @@ namespace EvriLix.Core.Analytics.Enums
         OpenLockerFailedSupportClicked,
         // Read by 016's UserOnboardingEventsService: an onboarding popup not started from the welcome screen.
         OnboardingStandard,
+        // Read by 016's SyncEventsService: a sync error that came with no text.
+        Restricted,
     }
 }

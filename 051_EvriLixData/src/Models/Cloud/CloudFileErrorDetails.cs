@@ -5,5 +5,6 @@ namespace EvriLix.Data.Models.Cloud
     /// </summary>
     public class CloudFileErrorDetails
     {
+        public string Message { get; set; }
     }
 }

@@ -40,7 +40,7 @@ namespace EvriLix.Analytics.Services.Topics.Sync
         {
             AnalyticsTriggers.FireEvent(
                 AnalyticsCategory.Sync,
-                AnalyticsAction.LockerSyncStart);
+                AnalyticsAction.SyncLockerStart);
             return Task.CompletedTask;
         }
 
@@ -52,7 +52,7 @@ namespace EvriLix.Analytics.Services.Topics.Sync
 
             AnalyticsTriggers.FireEvent(
                 AnalyticsCategory.Sync,
-                AnalyticsAction.LockerSyncFail,
+                AnalyticsAction.SyncLockerFail,
                 errorLabel,
                 errorCode);
 
@@ -69,7 +69,7 @@ namespace EvriLix.Analytics.Services.Topics.Sync
 
             AnalyticsTriggers.FireEvent(
                 AnalyticsCategory.Sync,
-                AnalyticsAction.LockerSyncFail,
+                AnalyticsAction.SyncLockerFail,
                 errorLabel,
                 errorCode);
 
@@ -126,7 +126,7 @@ namespace EvriLix.Analytics.Services.Topics.Sync
             {
                 AnalyticsTriggers.FireEvent(
                     AnalyticsCategory.Sync,
-                    AnalyticsAction.FileSyncFail,
+                    AnalyticsAction.SyncFileFail,
                     failkey.Key.ToString(),
                     null,
                     failkey.Value);
@@ -146,8 +146,8 @@ namespace EvriLix.Analytics.Services.Topics.Sync
             if (upFailedFilesCount > 0)
             {
                 _mooseCloudSyncEventsService.CloudSyncUpstream(
-                    DalnerioEventStatus.Failure,
-                    DalnerioEventTrigger.Automatic,
+                    DalnerioEventStatus.DalnerioEventStatusFailureDueToRuntimeException,
+                    DalnerioEventTrigger.DalnerioEventTriggerApp,
                     upFailedFilesCount,
                     batchSize,
                     locker,
@@ -156,8 +156,8 @@ namespace EvriLix.Analytics.Services.Topics.Sync
             if (downFailedFilesCount > 0)
             {
                 _mooseCloudSyncEventsService.CloudSyncDownstream(
-                    DalnerioEventStatus.Failure,
-                    DalnerioEventTrigger.Automatic,
+                    DalnerioEventStatus.DalnerioEventStatusFailureDueToRuntimeException,
+                    DalnerioEventTrigger.DalnerioEventTriggerApp,
                     downFailedFilesCount,
                     batchSize,
                     locker,
@@ -234,7 +234,7 @@ namespace EvriLix.Analytics.Services.Topics.Sync
         {
             AnalyticsTriggers.FireEvent(
                    AnalyticsCategory.Sync,
-                   AnalyticsAction.LockerSyncSuccess);
+                   AnalyticsAction.SyncLockerSuccess);
         }
 
         private void DoSyncLockerSuccess(int batchSize, int upFilesCount, ulong upFileAverage, 
@@ -244,7 +244,7 @@ namespace EvriLix.Analytics.Services.Topics.Sync
             // to different parameters of FireEvent. Keep those types as they are.
             AnalyticsTriggers.FireEvent(
                 AnalyticsCategory.Sync,
-                AnalyticsAction.LockerSyncSuccess,
+                AnalyticsAction.SyncLockerSuccess,
                 upFilesCount,
                 (ulong)downFilesCount,
                 null,
@@ -258,10 +258,10 @@ namespace EvriLix.Analytics.Services.Topics.Sync
 
             // Both upstream and downstream successes are reported with 0 failed files, even when
             // one direction moved no files.
-            _mooseCloudSyncEventsService.CloudSyncUpstream(DalnerioEventStatus.Success, DalnerioEventTrigger.Automatic, 0, batchSize, locker,
+            _mooseCloudSyncEventsService.CloudSyncUpstream(DalnerioEventStatus.DalnerioEventStatusSuccess, DalnerioEventTrigger.DalnerioEventTriggerApp, 0, batchSize, locker,
                 MooseHelper.GetSyncTrigger());
 
-            _mooseCloudSyncEventsService.CloudSyncDownstream(DalnerioEventStatus.Success, DalnerioEventTrigger.Automatic, 0, batchSize, locker,
+            _mooseCloudSyncEventsService.CloudSyncDownstream(DalnerioEventStatus.DalnerioEventStatusSuccess, DalnerioEventTrigger.DalnerioEventTriggerApp, 0, batchSize, locker,
                 MooseHelper.GetSyncTrigger());
         }
 
@@ -294,7 +294,7 @@ namespace EvriLix.Analytics.Services.Topics.Sync
             errorCode = null;
 
             // Codes of 0 and 1 are not kept as errors, and neither is a null result.
-            if (result != null && result.ErrorCode > 1)
+            if (result != null && (int?)result.ErrorCode > 1)
             {
                 errorCode = (ulong)result.ErrorCode;
             }
