@@ -1,4 +1,6 @@
 using System;
+using System.Threading;
+using System.Threading.Tasks;
 using Caliburn.Micro;
 using EvriLix.MigrationUI.Messages;
 
@@ -35,10 +37,10 @@ public class LockerMigrationStatusViewModel : Screen,
         set => Set(ref _migrationIsRunning, value);
     }
 
-    protected override void OnDeactivate(bool close)
+    protected override Task OnDeactivateAsync(bool close, CancellationToken cancellationToken)
     {
         _eventAggregator.Unsubscribe(this);
-        base.OnDeactivate(close);
+        return base.OnDeactivateAsync(close, cancellationToken);
     }
 
     public LockerMigrationStatusViewModel(
@@ -53,7 +55,7 @@ public class LockerMigrationStatusViewModel : Screen,
         _eventAggregator.Subscribe(this);
     }
 
-    public void Handle(SingleLockerMigrationProgressChangedMessage message)
+    public Task HandleAsync(SingleLockerMigrationProgressChangedMessage message, CancellationToken cancellationToken)
     {
         // Progress for any locker marks the migration as running. This happens before the locker
         // id check.
@@ -61,22 +63,25 @@ public class LockerMigrationStatusViewModel : Screen,
 
         if (message.LockerId != _lockerId)
         {
-            return;
+            return Task.CompletedTask;
         }
 
         // Only progress for this view's own locker moves its bar.
         MigrationProgress = message
             .Progress;
+        return Task.CompletedTask;
     }
 
-    public void Handle(LockerMigrationStartedMessage message)
+    public Task HandleAsync(LockerMigrationStartedMessage message, CancellationToken cancellationToken)
     {
         MigrationIsRunning = true;
+        return Task.CompletedTask;
     }
 
-    public void Handle(LockerMigrationFinishedMessage message)
+    public Task HandleAsync(LockerMigrationFinishedMessage message, CancellationToken cancellationToken)
     {
         // The running flag clears whether or not the migration succeeded.
         MigrationIsRunning = false;
+        return Task.CompletedTask;
     }
 }
