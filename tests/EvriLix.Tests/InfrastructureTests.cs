@@ -262,4 +262,22 @@ public class InfrastructureTests
         Assert.Same(legacy, fallback.Value);
         Assert.True(fallback.Value.IsLegacy);
     }
+
+    /// <summary>An item's value is sealed with its own volume key (which only the item's key pair opens), and the value and editor
+    /// signatures cover the Base64 text that the API is sent.</summary>
+    [Fact]
+    public void ItemValue_IsSealedWithItsVolumeKey_AndSignedOverItsBase64Text()
+    {
+        var user = Sodium.PublicKeyAuth.GenerateKeyPair();
+        var chain = new EvriLix.Data.UnlockedKeyChain(new EvriLix.Data.Tray.Models.UserKeyChain { PublicKey = user.PublicKey },
+            Melranex.SecureData.SecureValue.Create(user.PrivateKey));
+
+        using var model = new EvriLix.Infrastructure.Keys.EncryptedItemValueManager().GetEncryptedValue(new { share_stats = true }, chain, chain);
+
+        var base64 = Convert.ToBase64String(model.EncryptedValue);
+        Assert.True(Sodium.PublicKeyAuth.VerifyDetached(model.ValueSignature, System.Text.Encoding.UTF8.GetBytes(base64), model.KeyPair.PublicKey));
+        Assert.True(Sodium.PublicKeyAuth.VerifyDetached(model.EditorSignature, System.Text.Encoding.UTF8.GetBytes(base64), user.PublicKey));
+        var value = EvriLix.Core.Functional.Cryptography.MySodium.SecretDecrypt(new EvriLix.Data.EncryptedData(model.EncryptedValue), model.VolumeKey.Buffer);
+        Assert.Equal("{\"share_stats\":true}", System.Text.Encoding.UTF8.GetString(value));
+    }
 }

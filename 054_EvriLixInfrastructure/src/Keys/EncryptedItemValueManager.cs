@@ -47,10 +47,10 @@ namespace EvriLix.Infrastructure.Keys
                 // The value is serialized to JSON, encrypted with the volume key, and stored as
                 // Base64; both signatures below are made over that Base64 text.
                 var encryptedValue =
-                    MySodium.SecretEncrypt(JsonConvert.SerializeObject(value).ToUTF8Bytes(), model.VolumeKey.Buffer)
+                    MySodium.SecretEncrypt(JsonConvert.SerializeObject(value).ToBytes(), model.VolumeKey.Buffer)
                         .GetBytes().ToBase64();
 
-                model.EncryptedValue = encryptedValue;
+                model.EncryptedValue = Convert.FromBase64String(encryptedValue);
                 // Two signatures cover the same ciphertext: one with the item's own key, and one
                 // proving which editor wrote it.
                 model.ValueSignature = MySodium.SignData(encryptedValue, model.KeyPair.PrivateKey);
