@@ -18,16 +18,16 @@ namespace EvriLix.SysTray.Services.FileOperations {
             _collisionResolverGrpcService = collisionResolverGrpcService;
         }
 
-        public Task<EvriLix.Data.Models.FileSystemOperationCollisionDecision> ResolveOperation(FileConflictData fileConflictData) {
+        public Task<FileSystemOperationCollisionDecision> ResolveOperation(FileConflictData fileConflictData) {
             return _collisionResolverGrpcService.ResolveOperation(fileConflictData);
         }
 
-        public Task<EvriLix.Data.Models.FileSystemOperationCollisionDecision> ResolveFile(FileSystemOperationItem fileSystemOperationItem) {
+        public Task<FileSystemOperationCollisionDecision> ResolveFile(FileSystemOperationItem fileSystemOperationItem) {
             var fileSystemOperationItemDTO = GetFileSystemOperationItemDTO(fileSystemOperationItem);
             return _collisionResolverGrpcService.ResolveFile(fileSystemOperationItemDTO);
         }
 
-        public Task<EvriLix.Data.Models.FileSystemOperationCollisionDecision> ResolveFolder(FileSystemOperationItem fileSystemOperationItem) {
+        public Task<FileSystemOperationCollisionDecision> ResolveFolder(FileSystemOperationItem fileSystemOperationItem) {
             var fileSystemOperationItemDTO = GetFileSystemOperationItemDTO(fileSystemOperationItem);
             return _collisionResolverGrpcService.ResolveFolder(fileSystemOperationItemDTO);
         }
