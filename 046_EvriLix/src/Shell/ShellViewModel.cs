@@ -13,14 +13,11 @@ using System.Windows.Threading;
 using Caliburn.Micro;
 using Microsoft.Win32;
 using EvriLix.AnalyticsUI.Services;
-using EvriLix.AnalyticsUI.Services.AppAnalytics;
 using EvriLix.AppUpdateUI.Interfaces.ForceUpdate;
 using EvriLix.AppUpdateUI.Messages;
 using EvriLix.AppUpdateUI.ViewModels.ForceUpdate;
-using EvriLix.AuthenticationUI.Interfaces.Login;
 using EvriLix.AuthenticationUI.Interfaces.UserSession;
 using EvriLix.Cloud;
-using EvriLix.CloudUI.ViewModels.CloudPickerView;
 using EvriLix.Core.Contracts;
 using EvriLix.Core.Contracts.Authentication;
 using EvriLix.Core.Functional.Helpers;
@@ -60,10 +57,10 @@ using EvriLix.OrganizationUI.Events;
 using EvriLix.ProgressBar.Views;
 using EvriLix.Services;
 using IFeatureToggleService = EvriLix.Core.Contracts.IFeatureToggleService;
-using EvriLix.Services.CustomDialogs;
 using EvriLix.Services.GlobalMessengerService;
 using EvriLix.Services.IPC;
 using EvriLix.Services.LockerLoader;
+using EvriLix.Services.UpdaterService;
 using EvriLix.Settings.ViewModels;
 using EvriLix.Shell.Messages;
 using EvriLix.SystemBase;
@@ -78,9 +75,12 @@ using CloseEnterMpViewModelMessage = EvriLix.Data.Client.Messages.CloseEnterMpVi
 using CloseFeedbackContainerMessage = EvriLix.FeedbackUI.Messages.CloseFeedbackContainerMessage;
 using ContainerReadyToInitializeMessage = EvriLix.Data.Client.Messages.ContainerReadyToInitializeMessage;
 using WindowCloseRequestedMessage = EvriLix.Data.Client.Messages.WindowCloseRequestedMessage;
+using LogoutRequestedMessage = EvriLix.Data.Client.Messages.LogoutRequestedMessage;
 
 namespace EvriLix.Shell
 {
+    using Application = System.Windows.Application;
+
     [AppScope(
         Scope.SingleInstance,
         isMainApp: false,
