@@ -45,5 +45,8 @@ public enum DesiredAccess : uint
     WriteAttributes = 0x00000100,
 
     // None under the name that the V3 cloud filter API uses.
-    Empty = None
+    Empty = None,
+
+    // Read under the Win32 name that the migration's placeholder converter uses.
+    GENERIC_READ = Read
 }

@@ -16,5 +16,7 @@ public enum MigrationState
 
   // The same values under the names that other versions' callers use.
   NotNeeded = Unqualified, Required = Qualified, MigrationCompleted = Migrated, RootNeedsMigration = Skipped,
-  InProgress = VersionTooLowBeforeMigration
+  InProgress = VersionTooLowBeforeMigration,
+  // The root MigrationService's names: remote migration allowed, app too old to migrate, and not qualified (back to V3).
+  Allowed = Qualified, AppOutdated = VersionTooLowBeforeMigration, RecoveryOnlyMode = Unqualified
 }

@@ -12,5 +12,7 @@ public enum MigrationStep
   LocalMigrationError,
 
   // The same steps under the names that other versions' callers read.
-  Remote = RemoteMigration, Local = LocalMigration, RemoteError = Error, LocalError = LocalMigrationError
+  Remote = RemoteMigration, Local = LocalMigration, RemoteError = Error, LocalError = LocalMigrationError,
+  // The root MigrationService's names: a local run that left items unconverted needs a retry.
+  Finished = Completed, Failed = Error, RetryNeeded = LocalMigrationError
 }

@@ -47,5 +47,10 @@ public enum DebugDelayPoint
     JournalWatcher = BeforeJournalBatchProcessing,
 
     // The orchestrator's point between an operation's completion and its unregistering.
-    AfterOperationCompleted = BeforeDedupUnregister
+    AfterOperationCompleted = BeforeDedupUnregister,
+
+    // The migration's points under the names that the root MigrationService and PlaceholderConverter use.
+    MigrationBeforeRemoteMigration = BeforeRemoteMigration,
+    DuringPlaceholderLookup = MigrationBeforeConvertItem,
+    AfterUpdatePlaceholder = MigrationBeforeMarkNode
 }

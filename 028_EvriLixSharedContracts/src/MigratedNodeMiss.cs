@@ -21,4 +21,5 @@ public enum MigratedNodeMiss
 
     // The same values under the names that other versions' callers use.
     LockerUnknown = LockerMissing, NodeInV3Tree = NodeNotInTree, MigratedNodeAbsent = RalveRiaReturnedNull,
+    NeverScanned = LockerMissing,
 }

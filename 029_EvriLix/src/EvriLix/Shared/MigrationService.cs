@@ -185,7 +185,7 @@ public class MigrationService : IMigrationService, IAsyncDisposable
                     _logger.LogInformation("Locking down the sync root");
                     // The sync root is locked down while the server migrates; the finally below
                     // always restores access, even on failure or cancellation.
-                    AclHelper.ModifySecurityForMigration(_pathProvider.GetRootPath(), isMigration: true);
+                    AclHelper.ModifySecurityForMigration(_pathProvider.GetRootPath(), addRule: true);
 
                     var remoteSw = System.Diagnostics.Stopwatch.StartNew();
                     try
@@ -210,7 +210,7 @@ public class MigrationService : IMigrationService, IAsyncDisposable
             finally
             {
                 _logger.LogInformation("Unlocking sync root");
-                AclHelper.ModifySecurityForMigration(_pathProvider.GetRootPath(), isMigration: false);
+                AclHelper.ModifySecurityForMigration(_pathProvider.GetRootPath(), addRule: false);
             }
 
             if (needsLocalMigration)

@@ -175,7 +175,7 @@ public class PlaceholderConverter
                         $"Enumerator surfaced `{entry.Name}` FileId={entry.FileId} " +
                         $"ParentDirFileId={parentFrame.DirFileId} Attrs=0x{(uint)entry.Attributes:X8} " +
                         $"ReparseTag=0x{entry.ReparsePointTag:X8}"),
-                    fatal: true);
+                    critical: true);
                 return false;
         }
 

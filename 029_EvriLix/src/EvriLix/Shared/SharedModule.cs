@@ -200,6 +200,11 @@ public class SharedModule : Module
             base.Load(builder);
             // Same as V3.
             builder.RegisterType<NoOpServerTimeService>().As<IServerTimeServiceV4>().SingleInstance();
+            builder.RegisterType<MigratedNodeLookupService>().As<IMigratedNodeLookupService>().SingleInstance();
+            builder.RegisterType<PlaceholderConverter>().AsSelf().SingleInstance();
+            builder.RegisterType<ReservedNameDeconflicter>().AsSelf().SingleInstance();
+            builder.RegisterType<RootItemMover>().AsSelf().SingleInstance();
+            builder.RegisterType<MigrationService>().As<IMigrationService>().SingleInstance();
         }
     }
 }

@@ -62,6 +62,20 @@ public readonly ref struct SlimFileSystemEnumerable
     /// </summary>
     /// <returns>The enumerator of the current instance</returns>
     public SlimFileSystemEnumerator GetEnumerator() => _enumerator;
+
+    /// <summary>
+    /// Copies the entries out of the native buffer, so they outlive the enumeration and its handle.
+    /// </summary>
+    public List<FileSystemEntry> ToList()
+    {
+        var entries = new List<FileSystemEntry>();
+        foreach (var entry in this)
+        {
+            entries.Add(new FileSystemEntry { Name = entry.Name.ToString(), Attributes = entry.Attributes, Length = entry.Length, FileId = (FileId)entry.FileId, ReparsePointTag = entry.ReparsePointTag });
+        }
+
+        return entries;
+    }
 }
 
 /// <summary>
