@@ -25,6 +25,7 @@ public class SyncEngineModule : Module
         builder.RegisterType<Core.NullSyncBarrier>().As<ISyncBarrier>().SingleInstance();
         builder.RegisterType<NullSyncBarrier>().As<EvriLix.Shared.Contracts.ISyncBarrier>().SingleInstance();
         builder.RegisterType<PauseController>().As<IPauseController>().SingleInstance();
+        builder.RegisterType<PowerStateMonitor>().As<IPowerStateMonitor>().SingleInstance();
         builder.RegisterType<GetQuotaBackendProbe>().As<IBackendProbe>().SingleInstance();
         builder.RegisterType<BackendReachabilityMonitor>().As<IBackendReachabilityMonitor>().SingleInstance();
         builder.RegisterType<SyncEngineGate>().As<ISyncEngineGate>().SingleInstance();
