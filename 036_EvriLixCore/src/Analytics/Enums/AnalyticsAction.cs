@@ -205,6 +205,29 @@ namespace EvriLix.Core.Analytics.Enums
         AccountMasterPasswordSetSuccess,
         // Sent by 049's sync handler when a sync reports a checksum error.
         checksumError,
+
+        // Read by 016's topic services (EvriLix.Analytics.Services.Topics) where no action above is theirs.
+        ShareFileViaLinkOpenTabFromAction,
+        ShareLockerViaLinkTabOpened,
+        ShareLockerViaLinkModalGenerateLink,
+        ShareLockerViaLinkOnGenerateLinkSuccess,
+        ShareLockerViaLinkOnGenerateLinkFail,
+        ShareFileLinkScreenViewed,
+        ShareLockerViaLinkScreenClose,
+        ShareLockerViaLinkScreenDone,
+        GenerateLinkScreenDoneCopyToClipboard,
+        GenerateLinkScreenDoneCopySecurityCodeToClipboard,
+        DeleteLinkOnGenerateLink,
+        DeleteLinkOnGenerateLinkSuccess,
+        DeleteLinkOnGenerateLinkFail,
+        WelcomeScreenDisplayed,
+        WelcomeScreenOnboardingStarted,
+        WelcomeScreenOnboardingSkipped,
+        OnboardingPopupDisplayed,
+        OnboardingPopupActionDone,
+        OnboardingPopupSkipped,
+        OnboardingClosed,
+        OnboardingDone,
     }
 
     /// <summary>
@@ -238,6 +261,10 @@ namespace EvriLix.Core.Analytics.Enums
         UserManage,
         // 049's sync handler's category for sync errors.
         syncErrors,
+        // Read by 016's topic services (EvriLix.Analytics.Services.Topics).
+        Subscription,
+        Auth,
+        RecoveryKeyManage,
     }
 
     /// <summary>
@@ -276,5 +303,7 @@ namespace EvriLix.Core.Analytics.Enums
         // Read by 016's services of another version (EvriLix.Analytics.Services); new values, not aliases,
         // since FireEvent sends the names (ToString).
         OpenLockerFailedSupportClicked,
+        // Read by 016's UserOnboardingEventsService: an onboarding popup not started from the welcome screen.
+        OnboardingStandard,
     }
 }
