@@ -107,13 +107,13 @@ namespace EvriLix.FeatureToggle
 
 			switch (user.UserPlan)
 			{
-				case UserPlan.Unknown or UserPlan.Free:
+				case UserPlan.Default or UserPlan.Freemium:
 					return 0;
 
 				case UserPlan.Premium:
 					return 1;
 
-				case UserPlan.Family:
+				case UserPlan.Business:
 					return 2;
 
 				default:

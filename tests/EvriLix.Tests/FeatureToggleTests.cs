@@ -1,8 +1,16 @@
 using System;
+using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
+using DevCycle.SDK.Server.Common.Model;
+using DevCycle.SDK.Server.Common.Model.Cloud;
+using EvriLix.Core.Contracts;
+using EvriLix.Core.UserSession;
+using EvriLix.Data.Enums;
 using EvriLix.FeatureToggle;
+using EvriLix.Logging.Interfaces;
 using EvriLix.FeatureToggle.Models;
 using EvriLix.Services;
 using FeatureConfig;
@@ -50,5 +58,32 @@ public class FeatureToggleTests
         Assert.True(await toggles.IsCloudShareEnabled());
         Assert.False(await toggles.IsWindowsHelloEnabled());
         Assert.False(await toggles.IsCloudToLocalConvertEnabled());
+    }
+
+    /// <summary>Hands out the signed-in user, and for a flag records the DevCycle user it was asked for and fails.</summary>
+    public class DevCycleFakes : DispatchProxy
+    {
+        public static User SignedIn;
+        public static DevCycleUser Asked;
+
+        protected override object Invoke(MethodInfo method, object[] args)
+        {
+            if (method.Name == "get_User") return SignedIn;
+            if (method.Name != "GetFeatureFlagValue") return null;
+            Asked = (DevCycleUser)args[1];
+            throw new InvalidOperationException("offline");
+        }
+    }
+
+    [Fact]
+    public async Task DevCycleService_RanksTheUsersPlanForTargeting_AndFallsBackToTheDefaultWhenTheClientFails()
+    {
+        DevCycleFakes.SignedIn = (User)RuntimeHelpers.GetUninitializedObject(typeof(User));
+        DevCycleFakes.SignedIn.UserPlan = UserPlan.Premium;
+        var service = new DevCycleService(DispatchProxy.Create<IMelranexLogger, DevCycleFakes>(),
+            DispatchProxy.Create<ICurrentUser, DevCycleFakes>(), DispatchProxy.Create<IDevCycleClientWrapper, DevCycleFakes>());
+
+        Assert.True(await service.GetFeatureFlag("cloud-share", true));
+        Assert.Equal(1, DevCycleFakes.Asked.CustomData["userType"]);
     }
 }
