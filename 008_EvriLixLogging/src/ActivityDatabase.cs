@@ -17,7 +17,7 @@ namespace EvriLix.Logging;
 /// connection and writes them in batched transactions. Start must be called, or nothing is ever
 /// written.
 /// </summary>
-public sealed class ActivityDatabase : IActivityLog, IDisposable
+public sealed class ActivityDatabase : IActivityLog, IDisposable, EvriLix.Shared.Contracts.Logging.IActivityLog
 {
     /// <summary>
     /// BatchSize is the number of events committed per transaction. TrimEveryNEvents is the number

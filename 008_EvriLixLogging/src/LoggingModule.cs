@@ -14,7 +14,7 @@ namespace EvriLix.Logging;
 public class LoggingModule : Module {
     protected override void Load(ContainerBuilder builder) {
         base.Load(builder);
-        builder.RegisterType<ActivityDatabase>().As<IActivityLog>().SingleInstance();
+        builder.RegisterType<ActivityDatabase>().As<IActivityLog>().As<EvriLix.Shared.Contracts.Logging.IActivityLog>().SingleInstance();
         builder.RegisterType<LogMerger.LogMerger>().As<ILogMerger>().SingleInstance();
         builder.RegisterType<LogCleanupService>().SingleInstance();
 

@@ -82,7 +82,7 @@ public class JobsAutofacModule : Module
 
             // One instance serves both IJobsWriter and IJobsReader, so reads see the same state
             // that writes change.
-            builder.RegisterType<JobsReadWriter>().As<IJobsWriter>().As<IJobsReader>().SingleInstance();
+            builder.RegisterType<JobsReadWriter>().As<IJobsWriter>().As<IJobsReader>().As<EvriLix.Shared.Contracts.JobsModule.IJobsReader>().SingleInstance();
 
             RegisterPools(builder);
         }
@@ -124,7 +124,7 @@ public class JobsAutofacModule : Module
 
             // V4 provides IJobsReader through the V4 read-writer; the reader interface is shared
             // with V3 while the writer interface differs.
-            builder.RegisterType<JobsReadWriterV4>().As<IJobsWriterV4>().As<IJobsReader>().SingleInstance();
+            builder.RegisterType<JobsReadWriterV4>().As<IJobsWriterV4>().As<IJobsReader>().As<EvriLix.Shared.Contracts.JobsModule.IJobsReader>().SingleInstance();
             // AutoActivate starts the failed-job watcher when the container is built.
             builder.RegisterType<FailedJobsWatcher>().AutoActivate().SingleInstance();
             builder.RegisterType<JobClearerV4>().As<IJobClearer>().SingleInstance();
@@ -212,7 +212,7 @@ public class JobsAutofacModule : Module
             builder.RegisterType<FailureJobPool>().AsImplementedInterfaces().SingleInstance();
 
             builder.RegisterType<DownloadRequestHandler>().As<IDownloadRequestHandler>().SingleInstance();
-            builder.RegisterType<JobsReadWriter>().As<IJobsWriter>().As<IJobsReader>().SingleInstance();
+            builder.RegisterType<JobsReadWriter>().As<IJobsWriter>().As<IJobsReader>().As<EvriLix.Shared.Contracts.JobsModule.IJobsReader>().SingleInstance();
             builder.RegisterType<JobsAnalyticsService>().AsImplementedInterfaces().SingleInstance();
 
             // AutoActivate builds the migration creator at startup.

@@ -16,7 +16,7 @@ namespace EvriLix.V4;
 /// Turns engine callbacks into observables and keeps the storage-updating sync state in step with
 /// running cache updates.
 /// </summary>
-public class RalveRiaEventReceiver : IRalveRiaEventReceiver, IRalveRiaChangesSource
+public class RalveRiaEventReceiver : IRalveRiaEventReceiver, IRalveRiaChangesSource, EvriLix.Shared.Contracts.Sharing.IRalveRiaChangesSource
 {
     private readonly ITokenRenewService _tokenRenewService;
     private readonly IMediator _mediator;

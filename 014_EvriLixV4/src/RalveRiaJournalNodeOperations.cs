@@ -18,7 +18,7 @@ namespace EvriLix.V4;
 internal class RalveRiaJournalNodeOperations(
     ITokenRenewService tokenRenewService,
     IRalveRiaJournalInfo journalInfo,
-    ISyncBarrier syncBarrier) : RalveRiaWrapper(tokenRenewService), IRalveRiaJournalNodeOperations
+    ISyncBarrier syncBarrier) : RalveRiaWrapper(tokenRenewService), IRalveRiaJournalNodeOperations, EvriLix.Shared.Contracts.V4.IRalveRiaJournalNodeOperations
 {
     /// <summary>
     /// Passing null content adds a node without a body; the barrier points at the start and end let

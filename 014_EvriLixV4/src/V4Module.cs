@@ -12,7 +12,7 @@ public class V4Module : Module
 
         builder.RegisterType<RalveRiaSessionManager>().As<IRalveRiaSessionManager>().SingleInstance();
         
-        builder.RegisterType<RalveRiaJournalNodeOperations>().As<IRalveRiaJournalNodeOperations>().SingleInstance();
+        builder.RegisterType<RalveRiaJournalNodeOperations>().As<IRalveRiaJournalNodeOperations>().As<EvriLix.Shared.Contracts.V4.IRalveRiaJournalNodeOperations>().SingleInstance();
         // Resolving the interface returns this logger wrapped around the single real instance.
         builder.RegisterDecorator<RalveRiaJournalNodeOperationsLogger, IRalveRiaJournalNodeOperations>();
         
@@ -27,7 +27,7 @@ public class V4Module : Module
         builder.RegisterType<RalveRiaShareLinkOperations>().As<IRalveRiaShareLinkOperations>().SingleInstance();
         
         // One registration, so one shared instance serves both interfaces.
-        builder.RegisterType<RalveRiaEventReceiver>().As<IRalveRiaEventReceiver>().As<IRalveRiaChangesSource>().SingleInstance();
+        builder.RegisterType<RalveRiaEventReceiver>().As<IRalveRiaEventReceiver>().As<IRalveRiaChangesSource>().As<EvriLix.Shared.Contracts.Sharing.IRalveRiaChangesSource>().SingleInstance();
         builder.RegisterType<EventReceiverAdapter>().SingleInstance();
 
         builder.RegisterType<RalveRiaLoggerManager>().As<IRalveRiaLoggerManager>().SingleInstance();
@@ -47,7 +47,7 @@ public class V4Module : Module
         protected override void Load(ContainerBuilder builder)
         {
             builder.RegisterType<RalveRiaMigrationManager>().As<IRalveRiaMigrationManager>().SingleInstance();
-            builder.RegisterType<RalveRiaJournalInfo>().As<IRalveRiaJournalInfo>().SingleInstance();
+            builder.RegisterType<RalveRiaJournalInfo>().As<IRalveRiaJournalInfo>().As<EvriLix.Shared.Contracts.V4.IRalveRiaJournalInfo>().SingleInstance();
 
             builder.RegisterType<RalveRiaTokenSetter>().As<IRalveRiaTokenSetter>().SingleInstance();
 

@@ -35,6 +35,7 @@ public class AppModule : Module
         // Registered here, with the WPF host: SharedModule is built without WPF.
         builder.RegisterType<EvriLix.Shared.TimeProvidersSource>()
             .As<ITimeProvidersSource>()
+            .As<EvriLix.Shared.Contracts.Reactive.ITimeProvidersSource>()
             .SingleInstance();
     }
 

@@ -44,7 +44,7 @@ public class FileTreeAutofacModule : Module
             builder.RegisterType<ReconciledFileInfo>();
             builder.RegisterType<ReconciledLockerInfo>();
             builder.RegisterType<MountInfoRetriever>().As<IMountInfoRetriever>().SingleInstance();
-            builder.RegisterType<FileTreeExporter>().As<IFileTreeExporter>().SingleInstance();
+            builder.RegisterType<FileTreeExporter>().As<IFileTreeExporter>().As<EvriLix.Shared.Contracts.FileTreeManager.IFileTreeExporter>().SingleInstance();
             builder.RegisterType<FileTreeVersionManager>().AsImplementedInterfaces().SingleInstance();
             builder.RegisterType<LockerInformationLogger>().As<ILockerInformationLogger>().SingleInstance();
             builder.RegisterType<CloudStorageCleaner>().As<ICloudStorageCleaner>().SingleInstance();
@@ -104,7 +104,7 @@ public class FileTreeAutofacModule : Module
                 .As<IReconciliationServiceV4>()
                 .As<IReconciliationService>()
                 .SingleInstance();
-            builder.RegisterType<FileTreeExporterV4>().As<IFileTreeExporter>().SingleInstance();
+            builder.RegisterType<FileTreeExporterV4>().As<IFileTreeExporter>().As<EvriLix.Shared.Contracts.FileTreeManager.IFileTreeExporter>().SingleInstance();
             builder.RegisterType<MountInfoRetriever>().As<IMountInfoRetriever>().SingleInstance();
             // A new stats object is created for each resolve, so counts are never shared between
             // consumers.

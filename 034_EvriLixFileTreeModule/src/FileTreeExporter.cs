@@ -11,7 +11,7 @@ using EvriLix.Shared.Core.JsonConverters;
 using EvriLix.Shared.Data;
 using System.Threading.Tasks;
 
-public class FileTreeExporter : IFileTreeExporter
+public class FileTreeExporter : IFileTreeExporter, EvriLix.Shared.Contracts.FileTreeManager.IFileTreeExporter
 {
     private readonly IFileTreeManager _fileTreeManager;
     public FileTreeExporter(IFileTreeManager fileTreeManager)

@@ -13,7 +13,7 @@ namespace EvriLix.FileTreeModule;
 /// Exports the own root and the shared root as a two-element JSON array, own root first, each
 /// holding its full subtree.
 /// </summary>
-internal class FileTreeExporterV4 : IFileTreeExporter
+internal class FileTreeExporterV4 : IFileTreeExporter, EvriLix.Shared.Contracts.FileTreeManager.IFileTreeExporter
 {
     private readonly IRalveRiaJournalInfo _journalInfo;
     private readonly IRalveRiaJournalNodeOperations _nodeOperations;

@@ -10,7 +10,7 @@ namespace EvriLix.Core;
 /// Turns network-change events, manual requests and a periodic poll into a verified online state
 /// and pushes changes into the sync state.
 /// </summary>
-internal sealed class ConnectivityManager : IConnectivityManager, IDisposable
+internal sealed class ConnectivityManager : IConnectivityManager, IDisposable, EvriLix.Shared.Contracts.Core.IConnectivityManager
 {
     /// <summary>
     /// Seconds between safety-net polls, 300 being five minutes.

@@ -16,6 +16,7 @@ public class CoreModule : Module
         // the container, even if nothing resolves it.
         builder.RegisterType<ConnectivityManager>()
             .As<IConnectivityManager>()
+            .As<EvriLix.Shared.Contracts.Core.IConnectivityManager>()
             .SingleInstance()
             .AutoActivate();
 

@@ -66,7 +66,7 @@ public class FileSystemModule : Module
             builder.RegisterType<SpecialDirsHandler>().As<ISpecialDirsHandler>().SingleInstance();
             builder.RegisterType<FileIdCache>().As<IFileIdCache>().SingleInstance();
             builder.RegisterType<FileJournalWatcher>().As<IFileJournalWatcher>().SingleInstance();
-            builder.RegisterType<JournalEntriesTracer>().As<IJournalEntriesTracer>().SingleInstance();
+            builder.RegisterType<JournalEntriesTracer>().As<IJournalEntriesTracer>().As<EvriLix.Shared.Contracts.FileSystem.IJournalEntriesTracer>().SingleInstance();
             builder.RegisterType<JournalFileIdLookup>().As<IJournalFileIdLookup>().SingleInstance();
             builder.RegisterType<FileSystemExporterV4>().As<IFileSystemExporter>().SingleInstance();
         }

@@ -14,7 +14,7 @@ namespace EvriLix.FileSystem;
 /// Keeps the last seen journal ID and a USN floor between calls, so results depend on earlier
 /// TraceChanges and ForgetChanges calls.
 /// </summary>
-public class JournalEntriesTracer : IJournalEntriesTracer
+public class JournalEntriesTracer : IJournalEntriesTracer, EvriLix.Shared.Contracts.FileSystem.IJournalEntriesTracer
 {
     private readonly ISyncRootPathProvider _pathProvider;
     private Usn _minUsn;

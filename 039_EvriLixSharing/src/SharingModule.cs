@@ -21,7 +21,7 @@ public class SharingModule : Module
         protected override void Load(ContainerBuilder builder)
         {
             base.Load(builder);
-            builder.RegisterType<NoOpSharingInvitationsService>().As<ISharingInvitationsService>().SingleInstance();
+            builder.RegisterType<NoOpSharingInvitationsService>().As<ISharingInvitationsService>().As<EvriLix.Shared.Contracts.ISharingInvitationsService>().SingleInstance();
         }
     }
 
@@ -30,7 +30,7 @@ public class SharingModule : Module
         protected override void Load(ContainerBuilder builder)
         {
             base.Load(builder);
-            builder.RegisterType<SharingInvitationsService>().As<ISharingInvitationsService>().SingleInstance();
+            builder.RegisterType<SharingInvitationsService>().As<ISharingInvitationsService>().As<EvriLix.Shared.Contracts.ISharingInvitationsService>().SingleInstance();
         }
     }
 
@@ -39,7 +39,7 @@ public class SharingModule : Module
         protected override void Load(ContainerBuilder builder)
         {
             base.Load(builder);
-            builder.RegisterType<NoOpSharingInvitationsService>().As<ISharingInvitationsService>().SingleInstance();
+            builder.RegisterType<NoOpSharingInvitationsService>().As<ISharingInvitationsService>().As<EvriLix.Shared.Contracts.ISharingInvitationsService>().SingleInstance();
         }
     }
 }

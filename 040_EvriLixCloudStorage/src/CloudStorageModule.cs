@@ -14,6 +14,7 @@ public class CloudStorageModule : Module
 
         builder.RegisterType<CloudStorageService>()
             .As<Shared.Contracts.CloudStorage.ICloudStorageService>()
+            .As<Shared.Contracts.ICloudStorageService>()
             .SingleInstance();
 
         builder.RegisterType<CloudStorageQuotaProvider>()

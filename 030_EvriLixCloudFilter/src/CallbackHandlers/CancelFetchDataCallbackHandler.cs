@@ -8,7 +8,7 @@ using Windows.Win32.Storage.CloudFilters;
 
 namespace EvriLix.CloudFilter.CallbackHandlers;
 
-internal class CancelFetchDataCallbackHandler : ICancelFetchDataCallbackHandler, ICancelFetchDataObservableSource
+internal class CancelFetchDataCallbackHandler : ICancelFetchDataCallbackHandler, ICancelFetchDataObservableSource, EvriLix.Shared.Contracts.ICancelFetchDataObservableSource
 {
     private readonly Shared.Contracts.IExceptionHandler<CancelFetchDataCallbackHandler> _exceptionHandler;
     private readonly ILogger<CancelFetchDataCallbackHandler> _logger;

@@ -17,7 +17,7 @@ internal class FetchDataCallbackHandler(
     IUserKeyPairManager keyPairManager,
     Shared.Contracts.IExceptionHandler<FetchDataCallbackHandler> exceptionHandler,
     ILogger<FetchDataCallbackHandler> logger,
-    ISyncProviderStateService syncProviderStateService) : IFetchDataCallbackHandler, IFileDownloadRequestSource
+    ISyncProviderStateService syncProviderStateService) : IFetchDataCallbackHandler, IFileDownloadRequestSource, EvriLix.Shared.Contracts.IFileDownloadRequestSource
 {
     private readonly Subject<FileDownloadOperationRequest> _downloadOperationSubject = new();
 

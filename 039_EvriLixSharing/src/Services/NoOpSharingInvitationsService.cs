@@ -8,7 +8,7 @@ namespace EvriLix.Sharing.Services;
 /// <summary>
 /// A No-Op implementation of ISharingInvitationsService that never emits invitations and treats every email as valid.
 /// </summary>
-internal class NoOpSharingInvitationsService : ISharingInvitationsService {
+internal class NoOpSharingInvitationsService : ISharingInvitationsService, EvriLix.Shared.Contracts.ISharingInvitationsService {
 	/// <summary>
 	/// Never emits and never completes, so subscribers stay subscribed and see no invitations.
 	/// </summary>

@@ -14,7 +14,7 @@ using ISharingInvitationsService = EvriLix.Shared.Contracts.Sharing.ISharingInvi
 
 namespace EvriLix.Sharing.Services;
 
-internal class SharingInvitationsService : ISharingInvitationsService
+internal class SharingInvitationsService : ISharingInvitationsService, EvriLix.Shared.Contracts.ISharingInvitationsService
 {
     private readonly IRalveRiaChangesSource _ralveRiaChangesSource;
     private readonly IRalveRiaShareOperations _shareOperations;

@@ -14,7 +14,7 @@ namespace EvriLix.CloudStorage.Services;
 internal partial class CloudStorageService(
     ICloudStorageApiService cloudStorageApiService,
     CloudStorageHttpClient cloudStorageHttpClient
-) : ICloudStorageService
+) : ICloudStorageService, EvriLix.Shared.Contracts.ICloudStorageService
 {
     private readonly ICloudStorageApiService _cloudStorageApiService = cloudStorageApiService;
     private readonly CloudStorageHttpClient _cloudStorageHttpClient = cloudStorageHttpClient;

@@ -20,7 +20,7 @@ namespace EvriLix.Shared;
 /// where <c>Application.Current</c> is unavailable. <br/>
 /// The dispatcher must be captured on the host's pumped main thread.
 /// </param>
-public class TimeProvidersSource(Dispatcher? explicitDispatcher = null) : ITimeProvidersSource
+public class TimeProvidersSource(Dispatcher? explicitDispatcher = null) : ITimeProvidersSource, EvriLix.Shared.Contracts.Reactive.ITimeProvidersSource
 {
     public TimeProvider Default => TimeProvider.System;
 

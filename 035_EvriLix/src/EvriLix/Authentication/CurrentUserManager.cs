@@ -11,7 +11,7 @@ internal class CurrentUserManager(
         IUserSubscriptionService userSubscriptionService,
         IConnectivityChecker connectivityChecker,
         ILogger<CurrentUserManager> logger)
-    : ICurrentUserManager, ICurrentUserProvider
+    : ICurrentUserManager, ICurrentUserProvider, EvriLix.Shared.Contracts.Users.ICurrentUserProvider
 {
     public User? User { get; private set; }
 

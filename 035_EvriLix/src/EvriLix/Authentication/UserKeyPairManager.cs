@@ -17,7 +17,7 @@ internal class UserKeyPairManager(
     IUserKeyPairLoadService userKeyPairLoadService,
     ILogger<UserKeyPairManager> logger,
     ISodium sodium)
-    : IUserKeyPairManager
+    : IUserKeyPairManager, EvriLix.Shared.Contracts.Authentication.IUserKeyPairManager
 {
     public UserKeyPair? KeyPair { get; private set; }
 
