@@ -205,4 +205,35 @@ public class SysTrayTests
         Assert.False(failed.Success);
         Assert.Equal(EvriLix.Core.Extensions.EnumExtensions.ToDescription(LoginErrorEnum.FailedAttempt), failed.Error);
     }
+
+    private sealed class DeepLinkSignIn : Melranex.Authentication.Interfaces.IAuthenticatorService
+    {
+        public List<object> Calls;
+        public Task AttemptAutoLoginWithFallbackToLoginScreen() => Task.CompletedTask;
+        public Task<Result> RegisterPostDeepLink(string exchangeToken) { Calls.Add($"register {exchangeToken}"); return Task.FromResult(Result.Fail("refused")); }
+        public Task<Result> LoginPostDeepLink(string exchangeToken) { Calls.Add($"login {exchangeToken}"); return Task.FromResult(Result.Ok()); }
+    }
+
+    private sealed class DeepLinkApp : EvriLix.Data.Contracts.DeepLink.IDeepLinkClientGrpcService
+    {
+        public List<object> Calls;
+        public Task NotifyDeepLinkFailure(string errorMessage) { Calls.Add($"failure: {errorMessage}"); return Task.CompletedTask; }
+        public Task AuthenticationRequestReceivedWithDeepLink() { Calls.Add("received"); return Task.CompletedTask; }
+    }
+
+    /// <summary>A link that the app hands on: a valid one signs in with its exchange token (a sign-up link registers); a refused
+    /// sign-in or an invalid link is reported to the app as a failure.</summary>
+    [Fact]
+    public async Task DeepLinkHandedOn_SignsIn_AndReportsFailures()
+    {
+        var calls = new List<object>();
+        var service = new EvriLix.SysTray.Services.DeepLink.DeepLinkTrayGrpcService(
+            new EvriLix.SysTray.Services.DeepLink.DeepLinkService(), new DeepLinkSignIn { Calls = calls }, new DeepLinkApp { Calls = calls });
+
+        await service.HandleDeepLink(new[] { "evrilix://auth?status=done&exchange_token=t1" });
+        await service.HandleDeepLink(new[] { "evrilix://auth?status=done&action=signup&exchange_token=t2" });
+        await service.HandleDeepLink(new[] { "evrilix://auth?status=done" });
+
+        Assert.Equal(new object[] { "received", "login t1", "received", "register t2", "failure: refused", "failure: " }, calls);
+    }
 }

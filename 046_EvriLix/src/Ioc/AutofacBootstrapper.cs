@@ -208,7 +208,7 @@ namespace EvriLix.Ioc
             this.GetInstanceOf<OnboardingMessageService>();
         }
 
-        private static GrpcTransportClient GetGrpcClient()
+        internal static GrpcTransportClient GetGrpcClient()
         {
             // The main app calls the tray on this endpoint and listens on its own
             // "evrilix-app/routing-ipc" endpoint in RegisterGrpcServices. Both processes must use

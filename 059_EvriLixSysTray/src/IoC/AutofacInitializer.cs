@@ -332,6 +332,7 @@ namespace EvriLix.SysTray.IoC
 			builder.RegisterGrpcServiceType<NpsManagementGrpcService>();
 			builder.RegisterGrpcServiceType<DataCleanupService>();
 			builder.RegisterGrpcServiceType<TrashBinGrpcService>();
+			builder.RegisterGrpcServiceType<Services.DeepLink.DeepLinkTrayGrpcService>();
 
 			// Added after all service types are registered, so the server chain is built over the
 			// full set.
