@@ -12,7 +12,10 @@ namespace EvriLix.Data.Client.Enums
         ItemIsInUse,
         NoUsage,
         Failure,
-        // The name 046's drag and drop reads for a finished import.
-        Completed = Success
+        // 046's file importer: the import did not run (the destination's volume check failed).
+        Cancelled,
+        // The names 046's drag and drop and file importer read for a finished or failed import.
+        Completed = Success,
+        Failed = Failure
     }
 }

@@ -2,7 +2,6 @@ using Caliburn.Micro;
 using EvriLix.Core.Analytics;
 using EvriLix.Core.Contracts;
 using EvriLix.Core.Extensions;
-using EvriLix.Core.FileSystem;
 using EvriLix.Core.Helpers;
 using EvriLix.Data.Client.Enums;
 using EvriLix.Data.Enums;
@@ -54,7 +53,7 @@ namespace EvriLix.Services
         }
 
         /// <summary>
-        /// Copies (Add) or moves (Move) sources into a folder of the open container. Returns
+        /// Copies (Copy) or moves (Move) sources into a folder of the open container. Returns
         /// Cancelled only when the destination's volume check fails, and Failed for an unknown
         /// operation or any unsuccessful result.
         /// </summary>
@@ -73,7 +72,7 @@ namespace EvriLix.Services
             FileOperationResult result;
             switch (operation)
             {
-                case FileCopyMoveAction.Add:
+                case FileCopyMoveAction.Copy:
                     result = await _fileOperationService.ImportFiles(sources, destination, false, actionType);
                     break;
                 case FileCopyMoveAction.Move:
@@ -144,7 +143,7 @@ namespace EvriLix.Services
 
             // Maps the "original" flag onto the import enum: true moves the files out, false
             // copies them.
-            FileCopyMoveAction operation = original ? FileCopyMoveAction.Move : FileCopyMoveAction.Add;
+            FileCopyMoveAction operation = original ? FileCopyMoveAction.Move : FileCopyMoveAction.Copy;
             Folder destination = new Folder(selectedFolderPath.Value);
 
             try
@@ -154,7 +153,7 @@ namespace EvriLix.Services
 
                 switch (operation)
                 {
-                    case FileCopyMoveAction.Add:
+                    case FileCopyMoveAction.Copy:
                         result = await _fileOperationService.ExportFiles(selectedItems, destination, false, customDimension);
                         break;
                     case FileCopyMoveAction.Move:
