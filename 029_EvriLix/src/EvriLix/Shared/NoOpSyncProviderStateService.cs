@@ -6,7 +6,7 @@ using System.Threading.Tasks;
 
 namespace EvriLix.Shared;
 
-public class NoOpSyncProviderStateService : ISyncProviderStateService
+public class NoOpSyncProviderStateService : ISyncProviderStateService, Contracts.V4.ISyncProviderStateService
 {
     public SyncProviderState State => SyncProviderState.Idle;
 

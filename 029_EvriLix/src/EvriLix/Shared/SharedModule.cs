@@ -181,6 +181,7 @@ public class SharedModule : Module
             base.Load(builder);
             // The startup chain asks every mode for the V4 server time; V3 has none to report.
             builder.RegisterType<NoOpServerTimeService>().As<IServerTimeServiceV4>().SingleInstance();
+            builder.RegisterType<NoOpSyncProviderStateService>().As<ISyncProviderStateService>().As<Contracts.V4.ISyncProviderStateService>().SingleInstance();
         }
     }
 
@@ -190,6 +191,7 @@ public class SharedModule : Module
         {
             base.Load(builder);
             builder.RegisterType<ServerTimeServiceV4>().As<IServerTimeServiceV4>().SingleInstance();
+            builder.RegisterType<SyncProviderStateService>().As<ISyncProviderStateService>().As<Contracts.V4.ISyncProviderStateService>().SingleInstance();
         }
     }
 
@@ -200,6 +202,7 @@ public class SharedModule : Module
             base.Load(builder);
             // Same as V3.
             builder.RegisterType<NoOpServerTimeService>().As<IServerTimeServiceV4>().SingleInstance();
+            builder.RegisterType<NoOpSyncProviderStateService>().As<ISyncProviderStateService>().As<Contracts.V4.ISyncProviderStateService>().SingleInstance();
             builder.RegisterType<MigratedNodeLookupService>().As<IMigratedNodeLookupService>().SingleInstance();
             builder.RegisterType<PlaceholderConverter>().AsSelf().SingleInstance();
             builder.RegisterType<ReservedNameDeconflicter>().AsSelf().SingleInstance();

@@ -10,7 +10,7 @@ namespace EvriLix.Shared;
 /// Tracks whether the sync provider has started and hands out a token that is cancelled when it
 /// stops.
 /// </summary>
-public class SyncProviderStateService : ISyncProviderStateService
+public class SyncProviderStateService : ISyncProviderStateService, Contracts.V4.ISyncProviderStateService
 {
     private readonly SemaphoreSlim _semaphore = new(1, 1);
 
