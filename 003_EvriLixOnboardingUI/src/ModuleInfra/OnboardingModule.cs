@@ -5,6 +5,7 @@ using EvriLix.OnboardingUI.Services;
 using EvriLix.OnboardingUI.Services.PopupActions;
 using EvriLix.OnboardingUI.Services.PopupEntitlements;
 using EvriLix.OnboardingUI.ViewModels;
+using EvriLix.OnboardingUI.ViewModels.Loading;
 
 namespace EvriLix.OnboardingUI.ModuleInfra
 {
@@ -21,6 +22,8 @@ namespace EvriLix.OnboardingUI.ModuleInfra
             builder.RegisterType<PreviewPopupAction>().AsSelf().InstancePerDependency();
             builder.RegisterType<EveryoneEntitlement>().AsSelf().SingleInstance();
             builder.RegisterType<EndOnboardingViewModel>().AsSelf().SingleInstance();
+            builder.RegisterType<LoadingViewModel>().AsSelf().SingleInstance();
+            builder.RegisterType<OnboardingOverlayViewModel>().AsSelf().SingleInstance();
         }
     }
 }

@@ -4,6 +4,7 @@ using Melranex.Communication.Ipc.Chaining.Routing.Client;
 using Melranex.Communication.Ipc.Helpers;
 using EvriLix.AuthenticationUI.Interfaces;
 using EvriLix.AuthenticationUI.Interfaces.AuthChain;
+using EvriLix.AuthenticationUI.Interfaces.UserSession;
 using EvriLix.AuthenticationUI.Services;
 using EvriLix.AuthenticationUI.Services.AuthChain;
 using EvriLix.AuthenticationUI.Services.DeepLink;
@@ -30,6 +31,7 @@ namespace EvriLix.AuthenticationUI.ModuleInfra
             builder.RegisterType<AuthenticationDialogService>().As<IAuthenticationDialogService>().SingleInstance();
 
             builder.RegisterType<AuthChainPreProcessor>().As<IAuthChainPreProcessor>().SingleInstance();
+            builder.RegisterType<SessionControlService>().As<ISessionControlService>().SingleInstance();
 
             // Auto-activated so the service is created at startup and can handle logout requests
             // without anyone resolving it first.

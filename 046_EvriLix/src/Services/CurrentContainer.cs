@@ -29,7 +29,7 @@ namespace EvriLix.Services
     /// <summary>
     /// Holds the one open vault for the whole app and decides when its mount can be released.
     /// </summary>
-    [AppScope(Scope.SingleInstance)]
+    [AppScope(Scope.SingleInstance, true)]
     public class CurrentContainer : ICurrentContainer,
         IHandle<UnauthenticatedMessage>,
         IHandle<LockBeginMessage>

@@ -9,7 +9,7 @@ using EvriLix.SystemBase.Utils;
 
 namespace EvriLix.Services
 {
-    [AppScope(Scope.SingleInstance)]
+    [AppScope(Scope.SingleInstance, true)]
     public class MessageDialogService : IMessageDialogService, IErrorMessageService
     {
         /// <summary>

@@ -5,7 +5,7 @@ using EvriLix.SystemBase.Utils;
 
 namespace EvriLix.Infrastructure.CrashReporting;
 
-[AppScope(Scope.Singleton)]
+[AppScope(Scope.Singleton, true)]
 public class BugsnagCrashReporter : IBugsnagCrashReporter
 {
     /// <summary>

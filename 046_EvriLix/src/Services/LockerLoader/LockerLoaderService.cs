@@ -26,7 +26,7 @@ namespace EvriLix.Services.LockerLoader {
 	/// Picks a container when needed, loads the vault, reports analytics and shows an error screen
 	/// or warning when loading fails.
 	/// </summary>
-	[AppScope(scope: Scope.ApplicationComposition, onAction: AppUsing.Composition | AppUsing.Model)]
+	[AppScope(scope: Scope.ApplicationComposition, registerAsInterface: true, onAction: AppUsing.Composition | AppUsing.Model)]
 	public class LockerLoaderService : ILockerLoaderService,
 		IHandle<LockerInitializedFromSourceMessage>,
 		IHandle<ContainerReadyForInitializationMessage>,

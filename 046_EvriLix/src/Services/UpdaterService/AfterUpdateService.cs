@@ -14,7 +14,7 @@ using EvriLix.UpdateReleaseNotes.ViewModels;
 
 namespace EvriLix.Services.UpdaterService
 {
-    [AppScope(Scope.Child, isUiScreen: true, appUsing: AppUsing.AutoFac)]
+    [AppScope(Scope.Child, registerAsInterface: true, isUiScreen: true, appUsing: AppUsing.AutoFac)]
     public class AfterUpdateService : IAfterUpdateService
     {
         private readonly IMelranexLogger _logger = MelranexLoggerInitializer.GetInstance();
