@@ -5,7 +5,7 @@ using EvriLix.SystemBase.Utils;
 
 namespace EvriLix.Infrastructure
 {
-    [AppScope(Scope.PerApplicationLife, loadOnAppBootstrap: true)]
+    [AppScope(Scope.PerApplicationLife, registerAsInterface: true, loadOnAppBootstrap: true)]
     public class ConnectivityClient : IConnectivityClient
     {
         private readonly IApiClient _apiClient;

@@ -9,7 +9,7 @@ namespace EvriLix.Core.Functional
 	/// A new instance is created per dependency. All work goes through TaskRunner, so failures are
 	/// logged and never reach the caller.
 	/// </summary>
-	[AppScope(Scope.InstancePerDependency)]
+	[AppScope(Scope.InstancePerDependency, true)]
 	public class TaskManager : ITaskManager
 	{
 		public void RunInBackground(Action action, CancellationToken token = default)

@@ -8,7 +8,7 @@ namespace EvriLix.Core.Wrappers.Services
     /// Registered as a singleton so every consumer reads the same clock source; swap it in tests to
     /// fix the time.
     /// </summary>
-    [AppScope(Scope.Singleton)]
+    [AppScope(Scope.Singleton, true)]
     public class DateTimeProvider : IDateTimeProvider
     {
         public DateTime Now => DateTime.Now;

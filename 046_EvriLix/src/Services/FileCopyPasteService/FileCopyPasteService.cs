@@ -21,7 +21,7 @@ using EvriLix.Services.Messages;
 using EvriLix.SystemBase.Utils;
 
 namespace EvriLix.Services.FileCopyPasteService {
-    [AppScope(Scope.Shared)]
+    [AppScope(Scope.Shared, true)]
     public class FileCopyPasteService : IFileCopyPasteService {
         private readonly IFileClipboardService _fileClipboardService;
         private readonly IMessageDialogService _messageDialogService;

@@ -21,7 +21,7 @@ namespace EvriLix.Services.UpdaterService
     /// Shared by all callers; it runs the signature-checked installer and then asks the application
     /// to close.
     /// </summary>
-    [AppScope(Scope.Global)]
+    [AppScope(Scope.Global, true)]
     public class UpdateInstallationService : IUpdateInstallationService
     {
         private readonly IMessageDialogService _messageDialogService;

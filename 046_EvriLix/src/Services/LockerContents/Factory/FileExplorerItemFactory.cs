@@ -18,7 +18,7 @@ using File = EvriLix.FileSystem.Shared.Structure.File;
 
 namespace EvriLix.Services.LockerContents.Factory
 {
-    [AppScope(Scope.Instance)]
+    [AppScope(Scope.Instance, true)]
     public class FileExplorerItemFactory : IFileExplorerItemFactory
     {
         private const int TRUNCATED_NAME_END_LENGTH = 19;
