@@ -1,6 +1,8 @@
 using Autofac;
 using Melranex.Communication.Ipc.Helpers;
 using Melranex.Communication.Ipc.Chaining.Routing.Client;
+using EvriLix.Cloud.NLSync;
+using EvriLix.Cloud.NLSync.Interfaces;
 using EvriLix.Core.Migration;
 using EvriLix.Core.Modules;
 using EvriLix.Data.Tray.Contracts.Chain;
@@ -23,6 +25,7 @@ namespace EvriLix.Migration
             // All services are single instances, so LockerMigrationService's running flag is
             // shared by every caller that asks whether a migration is in progress.
             builder.RegisterType<LockerV1MigrationService>().As<ILockerV1MigrationService>().SingleInstance();
+            builder.RegisterType<NLSyncClientManager>().As<INLSyncClientManager>().SingleInstance();
             builder.RegisterType<LockerV2MigrationService>().As<ILockerV2MigrationService>().SingleInstance();
             builder.RegisterType<MigrationStartService>().As<IMigrationStartService>().SingleInstance();
             builder.RegisterType<UnlockProcessManager>().AsImplementedInterfaces().SingleInstance();

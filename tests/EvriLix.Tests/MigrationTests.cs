@@ -4,6 +4,8 @@ using System.Reflection;
 using System.Threading.Tasks;
 using EvriLix.Cloud.Enum;
 using EvriLix.Cloud.Models;
+using EvriLix.Core.Functional;
+using EvriLix.Core.Messages;
 using EvriLix.Core.Migration;
 using EvriLix.Data.Enums;
 using EvriLix.Data.Lockers;
@@ -34,7 +36,22 @@ public class MigrationTests
         public Task HandleMigrationFinished(bool success) => Task.CompletedTask;
         public Task HandleSingleLockerMigrationStarted(Guid lockerId) => Task.CompletedTask;
         public Task HandleSingleLockerMigrationFinished(Guid lockerId) => Task.CompletedTask;
-        public Task UpdateSingleLockerMigrationProgress(Guid lockerId, int progress) => Task.CompletedTask;
+        public readonly List<int> Progress = new();
+        public Task UpdateSingleLockerMigrationProgress(Guid lockerId, int progress) { Progress.Add(progress); return Task.CompletedTask; }
+    }
+
+    public class Answering : DispatchProxy
+    {
+        public Func<object[], object> Answer;
+
+        public static T For<T>(Func<object[], object> answer) where T : class
+        {
+            var proxy = Create<T, Answering>();
+            ((Answering)(object)proxy).Answer = answer;
+            return proxy;
+        }
+
+        protected override object Invoke(MethodInfo method, object[] args) => Answer(args);
     }
 
     private sealed class Migration(bool running) : ILockerMigrationService
@@ -72,6 +89,37 @@ public class MigrationTests
         Assert.Equal(expected, type);
         // The window's start button starts the migration, not the prompt.
         Assert.Empty(migration.Started);
+    }
+
+    /// <summary>A v1 locker's migration: its download's progress, as the sync client manager hands it on from the core's sync,
+    /// fills the first 60% of the bar; the remote delete, both version updates and the reconcile move it on to 100.</summary>
+    [Fact]
+    public async Task AV1LockersDownloadProgressReachesTheWindowThroughTheSyncClientManager()
+    {
+        var locker = Make(LockerType.Cloud, 1);
+        var manager = new EvriLix.Cloud.NLSync.NLSyncClientManager(Answering.For<EvriLix.Cloud.RalveRia.INLCoreTemporaryFacadeService>(args =>
+        {
+            ((Action<EvriLix.Cloud.RalveRia.Data.RalveRiaLockerSyncStatusReportUnit>)args[1])(new(locker.LockerId, 50,
+                new EvriLix.Cloud.RalveRia.Data.RalveRiaSyncFileStatusReportUnit { Path = "a.txt", FileSize = 1, ProgressPercent = 100 }));
+            return Task.FromResult(Result.Ok(new EvriLix.Core.Communication.Models.NLCloudSyncResult()));
+        }));
+        var mediator = Answering.For<MediatR.IMediator>(args =>
+        {
+            switch (args[0])
+            {
+                case QueueSyncLockerWithCallback sync: return manager.SyncFolder(null, sync.Locker).ContinueWith(_ => sync.Callback(Result.Ok(sync.Locker)));
+                case QueueConvertLocker convert: convert.Callback(Result.Ok(convert.Locker)); break;
+                case QueueReconcile reconcile: reconcile.Callback(Result.Ok()); break;
+            }
+            return Task.CompletedTask;
+        });
+        var configuration = SysTrayTests.Recorder.For<EvriLix.Infrastructure.Configuration.Interfaces.IConfigurationManager>(new List<object>(),
+            new Dictionary<string, object> { ["UpdateCryptoVersion"] = Task.FromResult(Result.Ok()) });
+        var window = new Window();
+
+        await new LockerV1MigrationService(configuration, manager, window, mediator).MigrateV1Locker(locker);
+
+        Assert.Equal(new[] { 30, 70, 80, 90, 100 }, window.Progress);
     }
 
     [Fact]
