@@ -1,6 +1,7 @@
 using System;
 using System.Runtime.InteropServices;
 using EvriLix.Application.InputSimulation;
+using EvriLix.SystemBase.WinApi;
 
 namespace EvriLix.Services
 {
@@ -15,7 +16,7 @@ namespace EvriLix.Services
 
         public static void CloseDialog()
         {
-            GetWindowThreadProcessId(GetForegroundWindow(), out var processId);
+            NativeMethods.GetWindowThreadProcessId(NativeMethods.GetForegroundWindow(), out var processId);
             if (processId != Environment.ProcessId)
             {
                 return;
@@ -30,12 +31,6 @@ namespace EvriLix.Services
             Type = INPUT_KEYBOARD,
             Data = new MOUSEKEYBDHARDWAREINPUT { Keyboard = new KEYBDINPUT { KeyCode = VK_ESCAPE, Flags = (uint)keyEvent } }
         };
-
-        [DllImport("user32.dll")]
-        private static extern IntPtr GetForegroundWindow();
-
-        [DllImport("user32.dll")]
-        private static extern uint GetWindowThreadProcessId(IntPtr hWnd, out int processId);
 
         [DllImport("user32.dll", SetLastError = true)]
         private static extern uint SendInput(uint numberOfInputs, INPUT[] inputs, int sizeOfInputStructure);
