@@ -6,6 +6,7 @@ using EvriLix.Data.FileIndex;
 using EvriLix.FileIndex.Index.Factories;
 using EvriLix.FileIndex.Index.Services;
 using EvriLix.FileSystem.Shared;
+using EvriLix.FileSystem.Shared.Services.FileClipboard;
 using File = System.IO.File;
 using Xunit;
 using Folder = EvriLix.FileSystem.Shared.Structure.Folder;
@@ -79,5 +80,22 @@ public sealed class FileSystemSharedTests : IDisposable
         Assert.IsType<Folder>(contents.Single(c => c.Path.EndsWith("sub")));
         Assert.IsType<EvriLix.FileSystem.Shared.Structure.File>(contents.Single(c => c.Path.EndsWith("f.bin")));
         Assert.Empty(new Folder(Path.Combine(_root, "missing")).Contents());
+    }
+
+    [Fact]
+    public void FileClipboardService_HoldsAPathOncePerAction_AndTellsItsLocker()
+    {
+        var clipboard = new FileClipboardService();
+        var file = new EvriLix.FileSystem.Shared.Structure.File(Path.Combine(_root, "a.txt"));
+
+        clipboard.Add(new[] { file, file }, FileCopyMoveAction.Move, null);
+        clipboard.Add(file, FileCopyMoveAction.Copy, null);
+
+        Assert.Single(clipboard.GetAllFiles(FileCopyMoveAction.Move));
+        Assert.Single(clipboard.GetAllFiles(FileCopyMoveAction.Copy));
+        Assert.True(clipboard.HasItemsFromLocker(_root));
+        Assert.False(clipboard.HasItemsFromLocker(_root + "-other"));
+        clipboard.RemoveAll();
+        Assert.False(clipboard.HasItems());
     }
 }

@@ -16,6 +16,11 @@ namespace EvriLix.Data.Client.Enums
         Cancelled,
         // The names 046's drag and drop and file importer read for a finished or failed import.
         Completed = Success,
-        Failed = Failure
+        Failed = Failure,
+        // The names 046's explorer opening handler returns.
+        NotFound = ItemDoesNotExist,
+        BlockedByMissingVolume = VolumeDoesNotExist,
+        InsufficientRights = ItemIsInUse,
+        Error = Failure
     }
 }

@@ -3,7 +3,6 @@ using EvriLix.Core.Extensions;
 using EvriLix.Core.Functional;
 using EvriLix.Data.Client.Contracts.Windows;
 using EvriLix.Data.Languages;
-using EvriLix.Services.CustomDialogs;
 using EvriLix.SystemBase;
 using EvriLix.SystemBase.Utils;
 using System;

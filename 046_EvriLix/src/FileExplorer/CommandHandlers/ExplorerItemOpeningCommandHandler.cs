@@ -102,6 +102,14 @@ namespace EvriLix.FileExplorer.CommandHandlers
       return OpenFile(explorerItem, false);
     }
 
+    public Task OpenFileWith(FileExplorerItem explorerItem)
+    {
+      if (explorerItem?.Item == null)
+        return Task.CompletedTask;
+
+      return OpenFile(explorerItem, true);
+    }
+
     public async Task ShowInFolder(FileExplorerItem explorerItem)
     {
       // Without a parent there is nowhere to navigate, so nothing happens.
@@ -154,7 +162,7 @@ namespace EvriLix.FileExplorer.CommandHandlers
 
       var result = explorerItem.Item.IsContainer
         ? await NavigateTo((Folder)explorerItem.Item)
-        : Open(explorerItem.Item.Path);
+        : Open(explorerItem.Item.Path, isOpenWith);
 
       return HandleOpenResult(result, fileStructureItem, currentLocker);
     }
@@ -188,8 +196,7 @@ namespace EvriLix.FileExplorer.CommandHandlers
           {
             Id = explorerItem.CloudId.ToStringOrNullIfEmpty(),
             Path = explorerItem.Item.Path,
-            Name = IO.PathCombine(explorerItem.RelativePath, explorerItem.NameWithExtension),
-            Extension = explorerItem.Item.Extension
+            Name = IO.PathCombine(explorerItem.RelativePath, explorerItem.NameWithExtension)
           }
       };
 
@@ -236,13 +243,17 @@ namespace EvriLix.FileExplorer.CommandHandlers
       return FileActionStatus.Error;
     }
 
-    private Result Open(string path)
+    private Result Open(string path, bool isOpenWith)
     {
       try
       {
         // Launches the file with the decrypted locker root as working directory; any exception
         // becomes an error dialog and a failed Result.
-        _processStartService.StartProcess(path, _currentContainer.Value.DecryptedPath, "", true);
+        // Open-with asks the shell for its program chooser instead of the default program.
+        if (isOpenWith)
+          _processStartService.StartProcess("rundll32.exe", _currentContainer.Value.DecryptedPath, $"shell32.dll,OpenAs_RunDLL {path}", true);
+        else
+          _processStartService.StartProcess(path, _currentContainer.Value.DecryptedPath, "", true);
         return Result.Ok();
       }
       catch (Exception e)
