@@ -8,6 +8,7 @@ using EvriLix.Core.Authentication;
 using EvriLix.Core.Communication.Enums;
 using EvriLix.Core.Communication.Models;
 using EvriLix.Core.Extensions;
+using EvriLix.Core.FileSystem;
 using EvriLix.Core.Functional;
 using EvriLix.Core.Helpers;
 using EvriLix.Core.Settings;
@@ -207,5 +208,12 @@ public class CoreTests
         Assert.Equal("lockersList", tip.ElementName);
         Assert.Equal(OnboardingItemVisibilityEnum.Premium, tip.Visibility);
         Assert.Null(new FirebaseConfigManager(await RemoteConfig("")).OnboardingItems.Value);
+    }
+
+    [Fact]
+    public void LockerContainerValidation_RefusesAPathThatIsNotFullyQualified()
+    {
+        Assert.Equal(PathValidationResult.InvalidPath, LockerContainerValidation.PathValidForOpening("lockers/a.locker"));
+        Assert.Equal(PathValidationResult.InvalidPath, LockerContainerValidation.PathValidForLockerCreation(" "));
     }
 }

@@ -22,6 +22,7 @@ using EvriLix.SystemBase.Utils;
 using System;
 using System.Threading.Tasks;
 using ILockerCreationService = EvriLix.Data.Client.Contracts.ILockerCreationService;
+using OpenLockerMessage = EvriLix.Data.Client.Messages.OpenLockerMessage;
 
 namespace EvriLix.Services
 {

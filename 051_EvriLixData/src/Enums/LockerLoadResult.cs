@@ -31,6 +31,17 @@ namespace EvriLix.Data.Enums {
         ErrorGateway = Error,
         ErrorBadLockerContent = Error + 1,
         ErrorContainerAlreadyMounted = AlreadyMounted,
-        ErrorFileSystemOperationFailure = MountFailed
+        ErrorFileSystemOperationFailure = MountFailed,
+
+        // The names that 046's LockerLoaderService reads: a locked key chain asks for the master password,
+        // a missing locker, the mount's failures, and two of its own (own values).
+        MasterPasswordLost = KeyChainLocked,
+        FolderNotFound = LockerDoesNotExists,
+        DeviceIsMissingAccess = NoPermission,
+        MountPointCreationFailure = MountFailed,
+        MountingNotSupportedOnFileSystem = MountabilityFailure,
+        CantMountTwice = AlreadyMounted,
+        InvalidParentFolder = ErrorBadLockerContent + 1,
+        FreshInstallWithoutLockerFile = InvalidParentFolder + 1
     }
 }

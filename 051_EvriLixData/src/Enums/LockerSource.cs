@@ -36,6 +36,10 @@ namespace EvriLix.Data.Enums {
         // on the side bar (an own value).
         SidebarSelection = OpenedFromLeftSidebar,
         Convert = ConvertToLocker,
-        Drop = MigrationIntro + 1
+        Drop = MigrationIntro + 1,
+        // 046's LockerInitializer: a locker chosen through the open-locker menu, and one opened on promotion
+        // from an older version (own values).
+        Menu = Drop + 1,
+        OlderVersionPromotion = Menu + 1
     }
 }

@@ -56,5 +56,13 @@ public enum LockerStatus
 	FolderLocked = NLLockerStatus_Paused + 1,
 
 	/// <summary>Offline under the name 046's left side bar reads (it hides the aggregated status then).</summary>
-	Disconnected = Offline
+	Disconnected = Offline,
+
+	// 046's names: a locker whose folder can't be reached (the tray's Missing), one whose sync needs the user
+	// (an error: the sync-failed dialogs), one being deleted, and one being transferred (an own value).
+	Unavailable = Missing,
+	LockerNotAvailable = Missing,
+	RequiresManualAction = Error,
+	Shredding = Deleting,
+	Transferring = FolderLocked + 1
 }

@@ -8,6 +8,8 @@ namespace EvriLix.Data.Enums
 		Unexpected,
 		Valid,
 		SystemFolder,
-		InvalidPath
+		InvalidPath,
+		// The locker's folder can't be reached (046's LockerInitializer shows the locker-unavailable dialog).
+		Unavailable
 	}
 }

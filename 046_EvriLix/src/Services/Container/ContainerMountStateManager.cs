@@ -11,7 +11,6 @@ using EvriLix.Data.Lockers;
 using EvriLix.Data.Lockers.Events;
 using EvriLix.Logging.Enums;
 using EvriLix.Logging.Interfaces;
-using EvriLix.SystemBase.Data.Contracts;
 using EvriLix.SystemBase.Utils;
 using IContainer = EvriLix.Data.Contracts.IContainer;
 

@@ -4,7 +4,7 @@ using System.Windows;
 using System.Windows.Forms;
 using Autofac;
 using Caliburn.Micro;
-using EvriLix.AppUpdateUI.ViewModels.PostUpdate;
+using EvriLix.UpdateReleaseNotes.ViewModels;
 using EvriLix.Cloud.ViewModels;
 using EvriLix.Core.Communication.Models;
 using EvriLix.Core.Contracts;

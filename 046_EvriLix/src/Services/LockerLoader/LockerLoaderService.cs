@@ -20,6 +20,7 @@ using EvriLix.FileSystem.Shared.Structure.Locker;
 using EvriLix.Onboarding.MasterPassword.Messages;
 using EvriLix.Shell.Messages;
 using EvriLix.SystemBase.Utils;
+using BackToExplorerMessage = EvriLix.Data.Client.Messages.BackToExplorerMessage;
 
 namespace EvriLix.Services.LockerLoader {
 	/// <summary>
