@@ -13,7 +13,7 @@ using EvriLix.SystemBase.Utils;
 
 namespace EvriLix.Api
 {
-    [AppScope(Scope.SINGLETON, appUsing: AppUsing.FULL_LOCKER_NOT_USED)]
+    [AppScope(Scope.SINGLETON, false, appUsing: AppUsing.FULL_LOCKER_NOT_USED)]
     public class AnalyticsClient : IAnalyticsClient
     {
         private readonly HttpClient _client;

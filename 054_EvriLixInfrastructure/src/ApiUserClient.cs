@@ -8,7 +8,7 @@ using EvriLix.SystemBase.Utils;
 
 namespace EvriLix.Infrastructure
 {
-    [AppScope(Scope.PerApplicationLife)]
+    [AppScope(Scope.PerApplicationLife, false)]
     public class ApiUserClient
     {
         private readonly IApiClient _apiClient;

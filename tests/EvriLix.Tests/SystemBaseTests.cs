@@ -27,6 +27,9 @@ public class SystemBaseTests
     [AppScope(Scope.SINGLETON, true, AppUsing.Main | AppUsing.Tray)]
     private class MainService { }
 
+    [AppScope(Scope.Single, false, AppUsing.Yes)]
+    private class ConcreteService { }
+
     private static AppScope Read<T>() => (AppScope)Attribute.GetCustomAttribute(typeof(T), typeof(AppScope), false);
 
     [Fact]
@@ -35,6 +38,8 @@ public class SystemBaseTests
         Assert.Equal(Scope.Singleton, Read<TrayService>().Scope);
         Assert.True(Read<TrayService>().UsingInApp.HasFlag(AppUsing.SysTray));
         Assert.False(Read<TrayService>().UsingInApp.HasFlag(AppUsing.Tray));
+        Assert.True(Read<TrayService>().RegisterAsInterface);
+        Assert.False(Read<ConcreteService>().RegisterAsInterface);
 
         Assert.Equal(Scope.UI, Read<UiService>().Scope);
         Assert.True(Read<UiService>().Scope == Scope.Singleton && Read<InheritedScopeService>().Scope == Scope.SingleInstance);

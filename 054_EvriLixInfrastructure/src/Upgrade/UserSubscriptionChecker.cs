@@ -7,7 +7,7 @@ using EvriLix.SystemBase.Utils;
 
 namespace EvriLix.Infrastructure.Upgrade
 {
-    [AppScope(Scope.PerApplicationLife)]
+    [AppScope(Scope.PerApplicationLife, false)]
     public class UserSubscriptionChecker
     {
         private readonly IApiClient _apiClient;

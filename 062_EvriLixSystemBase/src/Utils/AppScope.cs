@@ -5,7 +5,8 @@ namespace EvriLix.SystemBase.Utils
     /// <summary>
     /// Marks a class for the container: each program's registration scans its assemblies and
     /// registers the marked classes (every <see cref="Scope"/> name is the one value that its test reads),
-    /// as the class itself or, with <see cref="RegisterAsInterface"/>, through its interfaces.
+    /// through its interfaces (<see cref="RegisterAsInterface"/>, unless a mark passes false: the marks write false
+    /// on the classes that their callers take as the class itself).
     /// The attribute is read with inherit false: a derived class carries its own.
     /// The other named arguments are notes of the callers; what they name as uses joins <see cref="UsingInApp"/>.
     /// </summary>
@@ -14,7 +15,7 @@ namespace EvriLix.SystemBase.Utils
     {
         public AppScope(
             Scope scope = Scope.Singleton,
-            bool registerAsInterface = false,
+            bool registerAsInterface = true,
             AppUsing appUsing = AppUsing.None,
             bool asInterface = false,
             Scope inheritanceLevel = Scope.Singleton,
@@ -76,6 +77,6 @@ namespace EvriLix.SystemBase.Utils
             set => UsingInApp = value;
         }
 
-        public bool RegisterAsInterface { get; set; }
+        public bool RegisterAsInterface { get; set; } = true;
     }
 }

@@ -8,7 +8,7 @@ namespace EvriLix.SysTray.Services.Background
     /// <summary>
     /// Starts every registered periodical task with the tray and stops them when it is disposed.
     /// </summary>
-    [AppScope(Scope.SingleInstance)]
+    [AppScope(Scope.SingleInstance, false)]
     public class BackgroundTasksService : IDisposable
     {
         private readonly IEnumerable<IPeriodicalTask> _tasks;

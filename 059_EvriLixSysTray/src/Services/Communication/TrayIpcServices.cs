@@ -9,7 +9,7 @@ namespace EvriLix.SysTray.Services.Communication
     /// Serves the tray's gRPC services (the server chain that the container registers) while the
     /// tray runs, as the main app's AppIpcServices does.
     /// </summary>
-    [AppScope(Scope.SingleInstance)]
+    [AppScope(Scope.SingleInstance, false)]
     public sealed class TrayIpcServices : IDisposable
     {
         private readonly ChainableRoutingIpcServer _routingServer;

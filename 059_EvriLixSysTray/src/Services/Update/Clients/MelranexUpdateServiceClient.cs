@@ -41,7 +41,7 @@ using Version = System.Version;
 
 namespace EvriLix.SysTray.Services.Update.Clients;
 
-[AppScope(Scope.Tray)]
+[AppScope(Scope.Tray, false)]
 public class MelranexUpdateServiceClient
 {
     /// <summary>
