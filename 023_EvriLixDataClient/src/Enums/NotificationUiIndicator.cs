@@ -8,6 +8,10 @@ namespace EvriLix.Data.Client.Enums
         None,
         New,
         Old,
-        NoNotifications = None
+        NoNotifications = None,
+
+        // Another version's names (046's NotificationsListService): unseen notifications are new, seen but unread ones old.
+        NotSeen = New,
+        NotRead = Old
     }
 }

@@ -12,6 +12,8 @@ namespace EvriLix.Data.Enums
 		[EnumMember(Value = "pending")] Pending,
 		[EnumMember(Value = "accepted")] Accepted,
 		[EnumMember(Value = "removed")] Removed,
+		// Access that ended by itself (046's NotificationViewModelFactory shows it as expired access).
+		[EnumMember(Value = "expired")] Expired,
 
 		// Another version's names (the share list).
 		unconfirmed = Pending,

@@ -14,9 +14,22 @@ public enum NotificationType
 	GrantedGroupAccess,
 	GroupUserRemoved,
 	GroupUserAdded,
+	// 046's NotificationViewModelFactory: a locker shared with the user or one of the user's groups (this version's
+	// tray sends a group's as GrantedGroupAccess).
+	LockerSharedWithGroup,
 
 	// Another version's names (054's share accept/reject handlers): a team share's invitation, and a shared
 	// locker that its receiver rejected.
 	TeamShareInvite = Invited,
-	RejectedByAnotherUser = RejectedInvitation
+	RejectedByAnotherUser = RejectedInvitation,
+
+	// Another version's names (046's NotificationViewModelFactory).
+	LockerFirstTimeShared = PendingNewUser,
+	LockerShared = Invited,
+	OwnerRejectedLockerAccess = RejectedInvitation,
+	GroupAccessRemoved = RemovedShare,
+	UserGroupAccessRemoved = RemovedGroupAccess,
+	UserGroupAccessGranted = GrantedGroupAccess,
+	UserRemovedFromGroup = GroupUserRemoved,
+	UserAddedToGroup = GroupUserAdded
 }

@@ -8,6 +8,8 @@ namespace EvriLix.Data.Enums
 		Success,
 		Busy,
 		Failed,
-		Failure = Failed
+		Failure = Failed,
+		// The name that 046's OperationProgressService answers a repeated start with.
+		Duplicate = Busy
 	}
 }

@@ -11,6 +11,8 @@ namespace EvriLix.Data.Enums
 		// The name that 046's progress dialogs answer with; the operations read it as Cancel.
 		Aborted = Cancel,
 		// The name that the tray's locker conversion reads.
-		Cancelled = Cancel
+		Cancelled = Cancel,
+		// The name that 046's OperationProgressService answers with once the update is shown.
+		Updated = Continue
 	}
 }

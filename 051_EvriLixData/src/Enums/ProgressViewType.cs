@@ -6,6 +6,9 @@ namespace EvriLix.Data.Enums
 	public enum ProgressViewType
 	{
 		ProgressBarDialog,
-		ProgressBar
+		ProgressBar,
+		// Another version's names (046's OperationProgressService): the shared dialog, and an operation's own bar.
+		Secondary = ProgressBarDialog,
+		Primary = ProgressBar
 	}
 }

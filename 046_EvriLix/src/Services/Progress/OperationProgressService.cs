@@ -7,7 +7,6 @@ namespace EvriLix.Services.Progress
 	using System.Linq;
 	using System.Threading.Tasks;
 	using EvriLix.Data.Client.Contracts.Windows;
-	using EvriLix.Data.Client.ProgressViewModels;
 	using EvriLix.Data.Enums;
 	using EvriLix.Data.Models;
 	using EvriLix.FileExplorer.Messages;
@@ -129,12 +128,12 @@ namespace EvriLix.Services.Progress
 		{
 			switch (operationType)
 			{
-				case ProgressOperationType.CreateLocker:
-				case ProgressOperationType.SyncLocker:
-				case ProgressOperationType.RemoveItem:
+				case ProgressOperationType.Copy:
+				case ProgressOperationType.Move:
+				case ProgressOperationType.Delete:
 					return ProgressViewType.Primary;
 
-				case ProgressOperationType.InstallSyncClient:
+				case ProgressOperationType.ConvertToLocker:
 					return ProgressViewType.Secondary;
 			}
 

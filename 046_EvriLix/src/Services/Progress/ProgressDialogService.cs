@@ -75,7 +75,7 @@ namespace EvriLix.Services.Progress {
 			_progressBarDialogViewModel.ProgressMessage = GetProgressMessage(operationType);
 			_progressBarDialogViewModel.Icon = GetIcon(operationType);
 
-			ExpandoObject settings = _windowSettingsService.GetSettings(isDialog: true);
+			ExpandoObject settings = _windowSettingsService.GetSettings(isLocationCenterOwner: true);
 			await _windowManager.ShowWindowAsync(_progressBarDialogViewModel, settings: settings);
 
 			return _progressBarDialogViewModel;
@@ -90,7 +90,7 @@ namespace EvriLix.Services.Progress {
 			// open at once, unlike the shared dialog.
 			ProgressBarViewModel model = _progressBarViewModelFactory();
 
-			ExpandoObject settings = _windowSettingsService.GetSettings(isDialog: true);
+			ExpandoObject settings = _windowSettingsService.GetSettings(isLocationCenterOwner: true);
 			await _windowManager.ShowWindowAsync(model, settings: settings);
 
 			return model;
@@ -106,7 +106,7 @@ namespace EvriLix.Services.Progress {
 
 		private ImageSource GetIcon(ProgressOperationType operationType) {
 			return operationType switch {
-				ProgressOperationType.ConvertToLocker => Resources.convert_to_locker.ToImageSource(),
+				ProgressOperationType.ConvertToLocker => Properties.Resources.convert_to_locker.ToImageSource(),
 
 				_ => null
 			};
@@ -156,7 +156,7 @@ namespace EvriLix.Services.Progress {
 
 			_progressBarDialogViewModel.MaxValue = PROGRESS_MAX_VALUE;
 			_progressBarDialogViewModel.ProgressMessage = convertToCloud ? Strings.ConvertingToCloudLocker : Strings.ConvertingToLocalLocker;
-			_progressBarDialogViewModel.Icon = (convertToCloud ? Resources.ConverToCloud : Resources.ConvertToLocal).ToImageSource();
+			_progressBarDialogViewModel.Icon = (convertToCloud ? Properties.Resources.ConverToCloud : Properties.Resources.ConvertToLocal).ToImageSource();
 
 			// Unlike ShowProgressBarDialog, this uses no dialog window settings and makes no
 			// dispatcher check.

@@ -1,9 +1,10 @@
+using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Forms;
 using Caliburn.Micro;
 using Melranex.Common.Classes;
-using EvriLix.Application.Abstract;
+using EvriLix.Data.Client.Contracts.Windows;
 using EvriLix.Data.Languages;
 using EvriLix.Data.Models;
 using EvriLix.Data.Update.Enums;
@@ -74,7 +75,7 @@ namespace EvriLix.Services.UpdaterService
                 Description = updateInfo.Description
             };
 
-            var updateVersionDialogResult = _lockerDialogService.ShowUpdateReleaseNotesDialog(releaseInfo);
+            var updateVersionDialogResult = _lockerDialogService.ShowUpdateReleaseNotesDialog(releaseInfo).Result;
             if (updateVersionDialogResult == DialogResult.Yes)
             {
                 return UpdateAction.Download;
@@ -102,7 +103,7 @@ namespace EvriLix.Services.UpdaterService
             // The default button is Yes, so accepting the default means restarting now.
             var result = _messageDialogService.ConfirmMessage(
                 Strings.AfterUpdateRestartPrompt, 
-                Strings.UpdateInstalled, MessageBoxResult.Yes);
+                Strings.UpdateInstalled, MessageBoxResult.Yes).Result;
             // RestartDeferred is true when the user declines the restart prompt.
             _globalMessengerService.PostGlobalMessage(new UpdateInstalledMessage(!result));
 
@@ -122,7 +123,7 @@ namespace EvriLix.Services.UpdaterService
             var confirm = _messageDialogService.ConfirmMessage(
                 Strings.UpdateRequiresAppShutdownMessage,
                 Strings.UpdateRequiresAppShutdownHeader,
-                MessageBoxResult.Yes);
+                MessageBoxResult.Yes).Result;
 
             if (!confirm)
             {
@@ -156,10 +157,9 @@ namespace EvriLix.Services.UpdaterService
         }
 
         /// <summary>
-        /// async void because IHandle requires a void Handle; the flag changes once the await
-        /// completes.
+        /// The flag changes once the await completes.
         /// </summary>
-        public async void Handle(ApplicationReadyMessage message)
+        public async Task HandleAsync(ApplicationReadyMessage message, CancellationToken cancellationToken)
         {
             IsForceUpdateEnabled = await _featureToggleService.IsForceUpdateEnabled();
         }

@@ -10,5 +10,7 @@ namespace EvriLix.Data.Update.Enums
         Download = 2,
         Install = 3,
         PostponeUntilRestart = 4,
+        // The name that 046's UpdateMessagingService answers a declined update with.
+        Ignore = Cancel,
     }
 }
