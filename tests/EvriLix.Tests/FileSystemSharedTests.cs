@@ -1,12 +1,17 @@
 using System;
 using System.IO;
+using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
 using EvriLix.Data.Enums;
 using EvriLix.Data.FileIndex;
 using EvriLix.FileIndex.Index.Factories;
 using EvriLix.FileIndex.Index.Services;
 using EvriLix.FileSystem.Shared;
+using EvriLix.FileSystem.Shared.LockerCreation;
 using EvriLix.FileSystem.Shared.Services.FileClipboard;
+using EvriLix.Infrastructure.Configuration.Interfaces;
+using EvriLix.Logging.Interfaces;
 using File = System.IO.File;
 using Xunit;
 using Folder = EvriLix.FileSystem.Shared.Structure.Folder;
@@ -97,5 +102,27 @@ public sealed class FileSystemSharedTests : IDisposable
         Assert.False(clipboard.HasItemsFromLocker(_root + "-other"));
         clipboard.RemoveAll();
         Assert.False(clipboard.HasItems());
+    }
+
+    [Fact]
+    public async Task LockerContainerCreator_Create_WithoutInternet_FailsBeforeWritingAnything()
+    {
+        var calls = new List<(string, object[])>();
+        var creator = new LockerContainerCreator(null, new Offline(), null,
+            SyncEngineDecisionTests.Recorder.For<IConfigCreator>(calls), SyncEngineDecisionTests.Recorder.For<IMelranexLogger>(calls));
+
+        var result = await creator.Create(new Folder(Path.Combine(_root, "new")));
+
+        Assert.False(result.Success);
+        Assert.Equal("No internet access", result.Error);
+        Assert.Empty(Directory.GetFileSystemEntries(_root));
+        Assert.DoesNotContain(calls, call => call.Item1 == nameof(IConfigCreator.Create));
+    }
+
+    private sealed class Offline : EvriLix.Data.Contracts.IConnectivityClient
+    {
+        public Task<bool> IsInternetConnectionAvailable(bool forceCheck = false) => Task.FromResult(false);
+
+        public Task VerifyAuthenticationToken() => Task.CompletedTask;
     }
 }

@@ -16,7 +16,6 @@ using EvriLix.Infrastructure.Configuration;
 using EvriLix.Infrastructure.Configuration.Interfaces;
 using EvriLix.Logging.Enums;
 using EvriLix.Logging.Interfaces;
-using EvriLix.SystemBase.Enums;
 using EvriLix.SystemBase.Utils;
 using EvriLix.SystemBase.WinApi;
 using IO = EvriLix.SystemBase.IO;
@@ -88,7 +87,7 @@ namespace EvriLix.FileSystem.Shared.LockerCreation
 
 				// Under the cloud lockers path only the name part can be shortened, so the error
 				// names the name rather than the whole path.
-				return lockerPath.StartsWith(SettingsManager.GetCloudLockersPath()) ? 
+				return lockerPath.StartsWith(SettingsManager.CloudLockerPath) ? 
 					Result.Fail<LockerCreateResult>(Strings.NameTooLongError) : 
 					Result.Fail<LockerCreateResult>(Strings.PathTooLongError);
 			}

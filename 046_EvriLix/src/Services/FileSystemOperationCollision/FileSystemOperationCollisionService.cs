@@ -86,7 +86,7 @@ namespace EvriLix.Services.FileSystemOperationCollision
             return new FileSystemOperationCollisionDecision
             {
                 Action = viewModel.ConflictChoice,
-                RememberSelection = viewModel.RememberSelection && viewModel.ConflictChoice != Melranex.CollisionResolver.FolderConflictChoice.Cancel,
+                RememberSelection = viewModel.RememberSelection && viewModel.ConflictChoice != EvriLix.Data.Enums.FileSystemOperationCollisionDecisionAction.Cancel,
             };
         }
     }
