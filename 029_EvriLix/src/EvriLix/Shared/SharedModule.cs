@@ -121,6 +121,19 @@ public class SharedModule : Module
         builder.RegisterType<Services.Firestore.FeedbackCommentFirestoreManager>()
             .As<Contracts.Feedback.IFeedbackCommentFirestoreManager>()
             .SingleInstance();
+        builder.RegisterType<Services.Firestore.FirestoreApiService>().As<Contracts.Firestore.IFirestoreApiService>().SingleInstance();
+        builder.RegisterType<Services.ApiServices.LegacyApiService>().As<Contracts.ApiServices.ILegacyApiService>().SingleInstance();
+        builder.RegisterType<Services.ApiServices.MiscellaneousApiService>().As<Contracts.ApiServices.IMiscellaneousApiService>().SingleInstance();
+
+        // The services that the authentication, vault, updater, file tree and sync parts take from this part.
+        builder.RegisterType<ServerTimeService>().As<IServerTimeService>().SingleInstance();
+        builder.RegisterType<JsonValidator>().As<IJsonValidator>().SingleInstance();
+        builder.RegisterType<WindowsCredentialsManager>().As<IWindowsCredentialsManager>().SingleInstance();
+        builder.RegisterType<MigrationModeResolver>().As<IMigrationModeResolver>().SingleInstance();
+        builder.RegisterType<RunOnceManager>().As<IRunOnceManager>().SingleInstance();
+        builder.RegisterType<ViewOnlyAcl>().As<IViewOnlyAcl>().SingleInstance();
+        // One lock for the whole process, as its name says: the tree updaters take it in turn.
+        builder.RegisterType<TreeUpdateSynchronizer>().AsSelf().SingleInstance();
     }
 
     /// <summary>
