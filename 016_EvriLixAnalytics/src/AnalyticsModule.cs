@@ -7,6 +7,16 @@ using EvriLix.Analytics.Interfaces.MooseAnalytics.ServiceQuality.Auth;
 using EvriLix.Analytics.Services.MooseAnalytics.ServiceQuality.Auth;
 using EvriLix.Analytics.Interfaces.MooseAnalytics.ServiceQuality.CloudSync;
 using EvriLix.Analytics.Services.MooseAnalytics.ServiceQuality.CloudSync;
+using EvriLix.Analytics.Interfaces.MooseAnalytics.ServiceQuality.ContentManagement;
+using EvriLix.Analytics.Services.MooseAnalytics.ServiceQuality.ContentManagement;
+using EvriLix.Analytics.Interfaces.MooseAnalytics.ServiceQuality.LockerManagement;
+using EvriLix.Analytics.Services.MooseAnalytics.ServiceQuality.LockerManagement;
+using EvriLix.Analytics.Services.FileSystem.Cloud;
+using EvriLix.Analytics.Services.FileSystem.Local;
+using EvriLix.Analytics.Services.Topics.Diriv;
+using EvriLix.Analytics.Services.Topics.FileSystem.Cloud;
+using EvriLix.Analytics.Services.Topics.FileSystem.Local;
+using EvriLix.Analytics.Services.Topics.LockerMigration;
 using EvriLix.Analytics.Services.Topics.AccountManagement;
 using EvriLix.Analytics.Services.Topics.AccountSettings;
 using EvriLix.Analytics.Services.Topics.Auth;
@@ -73,6 +83,17 @@ namespace EvriLix.Analytics
             builder.RegisterType<UserJourneyEventsService>().AsImplementedInterfaces().SingleInstance();
             builder.RegisterType<MooseCloudSyncEventsService>().As<IMooseCloudSyncEventsService>().SingleInstance();
             builder.RegisterType<SyncEventsService>().AsImplementedInterfaces().SingleInstance();
+            builder.RegisterType<MooseLockerManagementEventsService>().As<IMooseLockerManagementEventsService>().SingleInstance();
+            builder.RegisterType<MooseContentManagementEventsService>().As<IMooseContentManagementEventsService>().SingleInstance();
+            builder.RegisterType<LocalLockerEventsService>().AsImplementedInterfaces().SingleInstance();
+            builder.RegisterType<CloudLockerEventsService>().AsImplementedInterfaces().SingleInstance();
+            builder.RegisterType<LockerEventsWrapper>().AsImplementedInterfaces().SingleInstance();
+            builder.RegisterType<FileEventsService>().AsImplementedInterfaces().SingleInstance();
+            builder.RegisterType<CloudFileEventsService>().AsImplementedInterfaces().SingleInstance();
+            builder.RegisterType<FileEventsWrapper>().AsImplementedInterfaces().SingleInstance();
+            builder.RegisterType<LockerShareEventsService>().AsImplementedInterfaces().SingleInstance();
+            builder.RegisterType<LockerMigrationEventsService>().AsImplementedInterfaces().SingleInstance();
+            builder.RegisterType<DirivEventsService>().AsImplementedInterfaces().SingleInstance();
         }
 
         /// <summary>

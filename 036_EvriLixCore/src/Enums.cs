@@ -45,13 +45,24 @@ public enum DalnerioFileType
     DalnerioFileTypeScientific,
     DalnerioFileTypeSecurity,
     DalnerioFileTypeTechnology,
-    DalnerioFileTypeVideo
+    DalnerioFileTypeVideo,
+
+    // 016's file events' names for a folder or an item with no extension.
+    DalnerioFileTypeUnknown = DalnerioFileTypeOther,
+    Folder = DalnerioFileTypeOther
 }
 
 public enum DalnerioEventTrigger
 {
     DalnerioEventTriggerUser,
-    DalnerioEventTriggerApp
+    DalnerioEventTriggerApp,
+
+    // The names that 016's topic services (another version) give a trigger the user started.
+    DalnerioEventTriggerManual = DalnerioEventTriggerUser,
+    Click = DalnerioEventTriggerUser,
+    UserInterface = DalnerioEventTriggerUser,
+    Explicit = DalnerioEventTriggerUser,
+    UserAction = DalnerioEventTriggerUser
 }
 
 public enum DalnerioLogLevel
@@ -89,7 +100,21 @@ public enum DalnerioEventStatus
     DalnerioEventStatusAttempt,
     DalnerioEventStatusSuccess,
     DalnerioEventStatusFailureDueToUserInterrupt,
-    DalnerioEventStatusFailureDueToRuntimeException
+    DalnerioEventStatusFailureDueToRuntimeException,
+
+    // The names that 016's topic services (another version) give these outcomes: an app failure is a runtime
+    // failure, a user's an interruption (as MooseHelper.GetFailureEventStatus maps them).
+    Attempt = DalnerioEventStatusAttempt,
+    Success = DalnerioEventStatusSuccess,
+    Failure = DalnerioEventStatusFailureDueToRuntimeException,
+    FailApp = DalnerioEventStatusFailureDueToRuntimeException,
+    DalnerioEventStatusAppFailure = DalnerioEventStatusFailureDueToRuntimeException,
+    FailUser = DalnerioEventStatusFailureDueToUserInterrupt,
+    DalnerioEventStatusUserFailure = DalnerioEventStatusFailureDueToUserInterrupt,
+    EventAttempt = DalnerioEventStatusAttempt,
+    EventSuccess = DalnerioEventStatusSuccess,
+    EventAppFailure = DalnerioEventStatusFailureDueToRuntimeException,
+    EventUserFailure = DalnerioEventStatusFailureDueToUserInterrupt
 }
 
 public enum DalnerioAddingDocumentsPreference

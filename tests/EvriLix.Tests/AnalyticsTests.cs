@@ -253,6 +253,40 @@ public class AnalyticsTests
     }
 
     [Fact]
+    public async Task LockerFileShareMigrationAndDirivEventsFromTheModule_GoToTheTrackerOfTheLockersType()
+    {
+        var builder = new Autofac.ContainerBuilder();
+        Autofac.ModuleRegistrationExtensions.RegisterModule<AnalyticsModule>(builder);
+        var none = new List<object>();
+        Autofac.RegistrationExtensions.RegisterInstance(builder, SysTrayTests.Recorder.For<IUserSettingsManager>(none, new() { ["GetShareStats"] = false }));
+        Autofac.RegistrationExtensions.RegisterInstance(builder, SysTrayTests.Recorder.For<EvriLix.Analytics.Interfaces.IFileAnalyticsService>(none));
+        Autofac.RegistrationExtensions.RegisterInstance(builder, SysTrayTests.Recorder.For<IMelranexLogger>(none));
+        using var container = builder.Build();
+        T Get<T>() => Autofac.ResolutionExtensions.Resolve<T>(container);
+        EvriLix.Data.Lockers.Locker Locker(EvriLix.Data.Lockers.LockerType type) =>
+            new(Guid.NewGuid(), type, @"C:\lockers\a", DateTime.UtcNow, 1, 3, EvriLix.Data.Enums.AclEnum.Owner);
+
+        var local = await Fired("Local", () => Get<EvriLix.Core.Wrappers.ILockerEventsWrapper>().SendLockerDeleteSuccessToAnalytics(Locker(EvriLix.Data.Lockers.LockerType.Local)));
+        var cloud = await Fired("FileSystem", () => Get<EvriLix.Core.Wrappers.ILockerEventsWrapper>().SendLockerDeleteSuccessToAnalytics(Locker(EvriLix.Data.Lockers.LockerType.Cloud)));
+        var folder = await Fired("LockerFolderViewTap", () => Get<EvriLix.Core.Wrappers.IFileEventsWrapper>().SendCreateFolderSuccessToAnalytics(Locker(EvriLix.Data.Lockers.LockerType.Local)));
+        var share = await Fired("Sharing", () => Get<EvriLix.Core.Topics.LockerShare.ILockerShareEventsService>().SendValidationResult(EvriLix.Data.Enums.ShareValidationType.Duplicated));
+        var migration = await Fired("V1Migration", async () =>
+        {
+            await Get<EvriLix.Core.Topics.LockerMigration.ILockerMigrationEventsService>().SuccessfulV1Delete();
+            await Get<EvriLix.Core.Topics.LockerMigration.ILockerMigrationEventsService>().SendLockersOutdatedV1();
+        });
+        var diriv = await Fired("Locker", () => Get<EvriLix.Core.Topics.Diriv.IDirivEventsService>().LockerDirivFixStart());
+
+        Assert.Equal("DeleteLockerSuccess", Assert.Single(local).Action);
+        Assert.Equal("DeleteLockerSuccess", Assert.Single(cloud).Action);
+        Assert.Equal("LockerCreateNewFolderSuccess", Assert.Single(folder).Action);
+        Assert.Equal(("ShareInviteUserClicked", "ManageShareDuplicatedEmail"), share.Select(e => (e.Action, e.Label)).Single());
+        Assert.Equal("LockersOutdatedV1", Assert.Single(migration).Action);
+        Assert.Equal("DirivServiceStart", Assert.Single(diriv).Action);
+        Assert.Empty(none);
+    }
+
+    [Fact]
     public async Task EventsTheTopicServicesDoNotTrack_AreNotHandedOn()
     {
         var forceUpdate = await Fired("ForceUpdate", () => new EvriLix.Analytics.Services.Topics.ForceUpdate.ForceUpdateEventsService().StartScreen());

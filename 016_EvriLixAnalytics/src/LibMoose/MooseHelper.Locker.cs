@@ -1,3 +1,4 @@
+using System;
 using EvriLix.Data.Enums;
 using EvriLix.Data.Lockers;
 
@@ -42,6 +43,46 @@ namespace EvriLix.Analytics.LibMoose
         public static DalnerioSyncType GetLockerSyncType(this LockerType type)
         {
             return type == LockerType.Cloud ? DalnerioSyncType.DalnerioSyncTypeFull : DalnerioSyncType.DalnerioSyncTypeNone;
+        }
+
+        /// <summary>
+        /// The placeholder locker of the events sent before a locker exists (a create attempt or failure): empty id
+        /// and name, Owner permission, so IsOwner is true for it.
+        /// </summary>
+        public static Locker GetHardcodedLocker()
+        {
+            return new Locker(Guid.Empty, LockerType.Local, string.Empty, DateTime.UtcNow, int.MinValue, 3, AclEnum.Owner, false, false);
+        }
+
+        /// <summary>
+        /// This version's LockerSource names no source that the OS starts (a guide or a file association), so every
+        /// open counts as from the app.
+        /// </summary>
+        public static DalnerioEventTrigger GetEventTriggerForOpenLockerEvent(LockerSource openSource)
+        {
+            return DalnerioEventTrigger.DalnerioEventTriggerApp;
+        }
+
+        /// <summary>
+        /// Matching is exact and case-sensitive; null, unknown or differently cased categories fall to Other.
+        /// </summary>
+        public static DalnerioFileType GetMooseFileType(this string fileCategory)
+        {
+            return fileCategory switch
+            {
+                "image" => DalnerioFileType.DalnerioFileTypeImage,
+                "audio" => DalnerioFileType.DalnerioFileTypeAudio,
+                "document" => DalnerioFileType.DalnerioFileTypeDocument,
+                "video" => DalnerioFileType.DalnerioFileTypeVideo,
+                "executable" => DalnerioFileType.DalnerioFileTypeExecutable,
+                "financial" => DalnerioFileType.DalnerioFileTypeFinancial,
+                "scientific" => DalnerioFileType.DalnerioFileTypeScientific,
+                "database" => DalnerioFileType.DalnerioFileTypeDatabase,
+                "security" => DalnerioFileType.DalnerioFileTypeSecurity,
+                "compressed" => DalnerioFileType.DalnerioFileTypeCompressed,
+                "technology" => DalnerioFileType.DalnerioFileTypeTechnology,
+                _ => DalnerioFileType.DalnerioFileTypeOther
+            };
         }
     }
 }

@@ -17,5 +17,15 @@ namespace EvriLix.Core.Analytics
         LockerReadOnlyDialogResolve = 7,
         // The selected item info panel's export of the selected items, decrypted.
         DecryptedFolderIcon = 8,
+        // Read by 016's CloudLockerEventsService and CloudFileEventsService.
+        Dimension5 = 9,
+        FullyCloud = 10,
+        AddFileManually = 11,
+        AddFileDragandDrop = 12,
+        AddFileBackupCleanuponExit = 13,
+        // Read by 016's FileEventsService.
+        AddFile = 14,
+        MoveFile = 15,
+        CopyFile = 16,
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using EvriLix.Core.Analytics.Enums;
 
 namespace EvriLix.Core.Analytics
@@ -43,6 +44,23 @@ namespace EvriLix.Core.Analytics
         public static void FireEvent(AnalyticsCategory category, AnalyticsAction action, int cm1, ulong value, string label, ulong cd2, ulong cd3)
         {
             FireEvent(category, action, label, value, cm1, cd2.ToString(), cd3.ToString());
+        }
+
+        /// <summary>
+        /// The file forms (016 CloudFileEventsService): one event per file group, labelled with the group's category,
+        /// with its size in bytes as the value, its file count in cm1 and the custom dimension, if any, in cd2.
+        /// </summary>
+        public static void FireEvent(AnalyticsCategory category, AnalyticsAction action, IEnumerable<AnalyticsFileData> data)
+        {
+            FireEvent(category, action, (AnalyticsCustomDim?)null, data);
+        }
+
+        public static void FireEvent(AnalyticsCategory category, AnalyticsAction action, AnalyticsCustomDim? customDim, IEnumerable<AnalyticsFileData> data)
+        {
+            foreach (var file in data)
+            {
+                FireEvent(category, action, file.Extension, file.Size, file.Count, customDim?.ToString() ?? string.Empty);
+            }
         }
 
         /// <summary>

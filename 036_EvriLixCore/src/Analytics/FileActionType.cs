@@ -11,7 +11,16 @@ namespace EvriLix.Core.Analytics
         ConvertingToLocker,
         // The name that the tray's locker conversion hands on.
         Convert = ConvertingToLocker,
-        DeletingFile
+        DeletingFile,
+        // 016's CloudFileEventsService's names: files added by hand (the add button), by drag and drop, and by
+        // the backup clean-up on exit (an own value).
+        Manual = AddingFileAddButton,
+        Drag = AddingFileDragDrop,
+        BackupCleanup = DeletingFile + 1,
+        // 016's FileEventsService's names: files added, moved or copied into a local locker (own values).
+        Add,
+        Move,
+        Copy
     }
 
 }

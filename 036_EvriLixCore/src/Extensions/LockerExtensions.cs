@@ -1,4 +1,5 @@
 using System.Linq;
+using EvriLix.Core.Analytics.Enums;
 using EvriLix.Data;
 using EvriLix.Data.Lockers;
 using EvriLix.SystemBase;
@@ -11,6 +12,11 @@ namespace EvriLix.Core.Extensions
     public static class LockerExtensions
     {
         public static bool IsCloudLocker(this Locker locker) => locker.Type == LockerType.Cloud;
+
+        /// <summary>
+        /// The analytics tracker that 016's wrappers route a locker's events to.
+        /// </summary>
+        public static AnalyticsCategory GetAnalyticsCategory(this Locker locker) => locker.IsCloudLocker() ? AnalyticsCategory.Cloud : AnalyticsCategory.Local;
 
         /// <summary>
         /// Lockers of crypto version 3 and later have the newest container.

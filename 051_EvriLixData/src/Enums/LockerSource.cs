@@ -36,6 +36,10 @@ namespace EvriLix.Data.Enums {
         // on the side bar (an own value).
         SidebarSelection = OpenedFromLeftSidebar,
         Convert = ConvertToLocker,
-        Drop = MigrationIntro + 1
+        Drop = MigrationIntro + 1,
+        // 016's locker events (another version): a locker converted from a local container, and the locker
+        // that is already open (an own value).
+        LocalContainerConvert = ConvertToLocker,
+        ActiveLocker = Drop + 1
     }
 }

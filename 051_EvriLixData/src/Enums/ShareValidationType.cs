@@ -10,5 +10,11 @@ public enum ShareValidationType
 	SameOrganization,
 	B2CUser,
 	NonExistingUser,
-	Group
+	Group,
+	// The outcomes that 016's LockerShareEventsService (another version) reports for a typed address.
+	Duplicated,
+	Existing,
+	LockerKeyPassed,
+	RemovedContact,
+	Success
 }

@@ -228,6 +228,23 @@ namespace EvriLix.Core.Analytics.Enums
         OnboardingPopupSkipped,
         OnboardingClosed,
         OnboardingDone,
+        // Read by 016's locker, file and share topic services (EvriLix.Analytics.Services.FileSystem, .Topics).
+        AddFile, AddFileDialog, ChangeSyncSettings, CloudLockerVersion, ConvertLocalToCloudIntent, ConvertLocalToCloudSuccess,
+        ConvertSyncSettings, CopyOut, CountSharedLockersAccessible, Create, CreateLockerAttempt, CreateLockerFailure, DeleteFile,
+        DeleteLockerAttempt, DeleteShareEmail, ExportDecrypted, FileListSearchAction, GetSharedUsersCount, ImportFolder,
+        MountLockerFailure, Open, OpenLockerSuccess, PermissionChangeFail, PermissionChangeSuccessful, ShareAcceptInvite,
+        ShareAcceptInviteFromTray, ShareCloseReadOnlyNotification, ShareDeclineInvite, ShareDeclineInviteFromTray,
+        ShareInviteUserClicked, ShareLockerFailed, ShareLockerLeave, ShareLockerLeaveFailed, ShareLockerLeaveSucceeded,
+        ShareLockerResult, ShareManagementClose, ShareRemoveConfirmation, ShareRemoveConfirmationSucceeded, ShareRemoveFromSideBar,
+        ShareRemoveFromSideBarFromTray, ShareScreenViewed, SyncIgnore, TabActionOpened,
+        // Read by 016's DirivEventsService and LockerMigrationEventsService.
+        DirivService, DirivServiceStart, DirivServiceSuccess, V1LockerAutoDeleteImprovements, V1LockerAutoDeleteFilesLeft,
+        LockersOutdatedV1, LockersOutdatedV2, LockersOutdatedV2V1, UpdateLockers, UpdateLockersToolTip, UpdateLockersAfterFail,
+        LockersUpdating, SingleLockerMigrationSuccess, MigrationFailure, MigrationTryAgain, DownloadV1Locker, SuccessfulV1Download,
+        FailedV1Download,
+        // Read by 016's FileEventsService (local lockers' file events).
+        FilePreviewOpenFile, ItemsExport, ItemsExportSuccess, LockerAddFile, LockerAddFileSuccess, LockerAddFileTap, LockerCopyTap,
+        LockerCreateNewFolderSuccess, LockerDeleteLocationTap, LockerDeleteLocationTapConfirm, LockerImportFolderTap,
     }
 
     /// <summary>
@@ -267,6 +284,8 @@ namespace EvriLix.Core.Analytics.Enums
         RecoveryKeyManage,
         Sync,
         ErrorEvents,
+        // Read by 016's locker, file, share and migration topic services.
+        Sharing, Local, Files, FileSystem, Cloud, V1Migration, LockerFolderViewTap,
     }
 
     /// <summary>
@@ -309,5 +328,10 @@ namespace EvriLix.Core.Analytics.Enums
         OnboardingStandard,
         // Read by 016's SyncEventsService: a sync error that came with no text.
         Restricted,
+        // Read by 016's locker, file and share topic services.
+        ButtonClick, ChangeSyncSettingCloudLocally, ChangeSyncSettingsCloudOnly, LocalAndCloud, LockerLeaveFromShareList,
+        LockerManageShareFromContextMenu, LockerManageShareFromPreviewPanel, LockerManageShareFromTopMenu, ManageShareDuplicatedEmail,
+        ManageShareExistingEmail, ManageShareLockerKey, ManageShareRemovedContact, ManageShareSuccess, MoveButtonClick,
+        Owner, Editor, Viewer, Move,
     }
 }

@@ -1,7 +1,6 @@
 using EvriLix.Core.Analytics;
 using EvriLix.Core.Analytics.Enums;
 using EvriLix.Core.Topics.Diriv;
-using EvriLix.SystemBase.DirivService.Enums;
 using System.Threading.Tasks;
 
 #pragma warning disable CS1591

@@ -25,13 +25,13 @@ public class LockerShareEventsService : ILockerShareEventsService
 
     public Task SendSharedUsersCount(ulong count)
     {
-        AnalyticsTriggers.FireEvent(AnalyticsCategory.Sharing, AnalyticsAction.GetSharedUsersCount, count: count);
+        AnalyticsTriggers.FireEvent(AnalyticsCategory.Sharing, AnalyticsAction.GetSharedUsersCount, value: count);
         return Task.CompletedTask;
     }
 
     public Task SendAccessibleSharedLockersCount(ulong count)
     {
-        AnalyticsTriggers.FireEvent(AnalyticsCategory.Sharing, AnalyticsAction.CountSharedLockersAccessible, count: count);
+        AnalyticsTriggers.FireEvent(AnalyticsCategory.Sharing, AnalyticsAction.CountSharedLockersAccessible, value: count);
         return Task.CompletedTask;
     }
 

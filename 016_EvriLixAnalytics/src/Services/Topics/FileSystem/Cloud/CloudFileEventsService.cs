@@ -629,7 +629,7 @@ public class CloudFileEventsService : IGrpcService<ICloudFileEventsService>, ICl
 
         foreach (var file in files)
         {
-            foreach (var regex in Constants.SyncIgnoreRegexList)
+            foreach (var regex in EvriLix.Data.Defaults.Constants.SyncIgnoreRegexList)
             {
                 if (System.Text.RegularExpressions.Regex.IsMatch(file.Name, regex))
                 {

@@ -216,7 +216,7 @@ namespace EvriLix.Analytics.Services.Topics.FileSystem.Local
 
                 _mooseContentManagementEventsService.Open(DalnerioEventStatus.EventSuccess,
                     DalnerioEventTrigger.UserAction,
-                    1, fileStructureItem.Size, mooseFileType, true, locker);
+                    1, (long) fileStructureItem.Size, mooseFileType, true, locker);
             }
             else
             {
@@ -228,7 +228,7 @@ namespace EvriLix.Analytics.Services.Topics.FileSystem.Local
                 // The folder is reported with its item size, following the single-item path
                 // instead of the -1 used for folder groups.
                 _mooseContentManagementEventsService.Open(DalnerioEventStatus.EventSuccess,
-                    DalnerioEventTrigger.UserAction, 1, fileStructureItem.Size,
+                    DalnerioEventTrigger.UserAction, 1, (long) fileStructureItem.Size,
                     DalnerioFileType.Folder, false, locker);
             }
         }
@@ -328,7 +328,7 @@ namespace EvriLix.Analytics.Services.Topics.FileSystem.Local
                         _mooseContentManagementEventsService.Delete(
                             DalnerioEventStatus.EventAttempt,
                             DalnerioEventTrigger.UserAction,
-                            fileAnalyticsSplitData.Count, fileAnalyticsSplitData.Size,
+                            fileAnalyticsSplitData.Count, (long) fileAnalyticsSplitData.Size,
                             MooseHelper.GetMooseFileType(fileAnalyticsSplitData.Extension), true, locker);
                     }
                 }
@@ -369,7 +369,7 @@ namespace EvriLix.Analytics.Services.Topics.FileSystem.Local
                         _mooseContentManagementEventsService.Delete(
                             DalnerioEventStatus.EventSuccess,
                             DalnerioEventTrigger.UserAction,
-                            fileAnalyticsSplitData.Count, fileAnalyticsSplitData.Size,
+                            fileAnalyticsSplitData.Count, (long) fileAnalyticsSplitData.Size,
                             MooseHelper.GetMooseFileType(fileAnalyticsSplitData.Extension), true, locker);
                     }
                 }
@@ -411,7 +411,7 @@ namespace EvriLix.Analytics.Services.Topics.FileSystem.Local
                         _mooseContentManagementEventsService.Add(
                             DalnerioEventStatus.EventAttempt,
                             DalnerioEventTrigger.UserAction,
-                            fileAnalyticsSplitData.Count, fileAnalyticsSplitData.Size,
+                            fileAnalyticsSplitData.Count, (long) fileAnalyticsSplitData.Size,
                             MooseHelper.GetMooseFileType(fileAnalyticsSplitData.Extension), true, locker);
                     }
                 }
@@ -451,7 +451,7 @@ namespace EvriLix.Analytics.Services.Topics.FileSystem.Local
                         _mooseContentManagementEventsService.Add(
                             DalnerioEventStatus.EventSuccess,
                             DalnerioEventTrigger.UserAction,
-                            fileAnalyticsSplitData.Count, fileAnalyticsSplitData.Size,
+                            fileAnalyticsSplitData.Count, (long) fileAnalyticsSplitData.Size,
                             MooseHelper.GetMooseFileType(fileAnalyticsSplitData.Extension), true, locker);
                     }
                 }
@@ -611,7 +611,7 @@ namespace EvriLix.Analytics.Services.Topics.FileSystem.Local
                 mooseFunction.Invoke(eventStatus,
                     DalnerioEventTrigger.UserAction,
                     1,
-                    fileStructureItem.Size,
+                    (long) fileStructureItem.Size,
                     mooseFileCategory,
                     true, locker);
             }
@@ -620,7 +620,7 @@ namespace EvriLix.Analytics.Services.Topics.FileSystem.Local
                 mooseFunction.Invoke(eventStatus,
                     DalnerioEventTrigger.UserAction,
                     1,
-                    fileStructureItem.Size,
+                    (long) fileStructureItem.Size,
                     DalnerioFileType.Folder,
                     false, locker);
             }
@@ -648,7 +648,7 @@ namespace EvriLix.Analytics.Services.Topics.FileSystem.Local
                     mooseFunction.Invoke(eventStatus,
                         DalnerioEventTrigger.UserAction,
                         data.Count,
-                        data.Size,
+                        (long) data.Size,
                         MooseHelper.GetMooseFileType(data.Extension),
                         true, locker);
                 }
