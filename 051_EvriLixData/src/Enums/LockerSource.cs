@@ -37,9 +37,13 @@ namespace EvriLix.Data.Enums {
         SidebarSelection = OpenedFromLeftSidebar,
         Convert = ConvertToLocker,
         Drop = MigrationIntro + 1,
+        // 046's LockerInitializer: a locker chosen through the open-locker menu, and one opened on promotion
+        // from an older version (own values).
+        Menu = Drop + 1,
+        OlderVersionPromotion = Menu + 1,
         // 016's locker events (another version): a locker converted from a local container, and the locker
         // that is already open (an own value).
         LocalContainerConvert = ConvertToLocker,
-        ActiveLocker = Drop + 1
+        ActiveLocker = OlderVersionPromotion + 1
     }
 }
