@@ -287,6 +287,31 @@ public class AnalyticsTests
     }
 
     [Fact]
+    public async Task FileCategories_ComeFromTheRemoteConfig_AndAnExtensionItDoesNotListIsOther()
+    {
+        var files = new FileAnalyticsService(new EvriLix.Core.Settings.ExtensionsCategoriesService(SysTrayTests.Recorder.For<FeatureConfig.Abstractions.IFeatureConfig>(
+            new List<object>(), new() { ["GetValue"] = Task.FromResult("{\"docs\":[\"pdf\"]}") })));
+
+        Assert.Equal(("docs", "other"), (await files.GetFileCategory(".PDF"), await files.GetFileCategory(".xyz")));
+    }
+
+    [Fact]
+    public async Task OnboardingPopupEventsOfTheScreens_CarryWhetherTheWelcomeScreenStartedTheOnboarding()
+    {
+        var wrapper = new EvriLix.AnalyticsUI.Services.UserOnboardingEventsServiceWrapper(new EvriLix.Analytics.Services.Topics.UserOnboarding.UserOnboardingEventsService());
+
+        var fired = await Fired("UserOnboarding", async () =>
+        {
+            await wrapper.OnboardingPopupActionDone("Upload");
+            await wrapper.WelcomeScreenOnboardingStarted();
+            await wrapper.OnboardingShareActionDone();
+        });
+
+        Assert.Equal(new[] { ("OnboardingStandard", "Upload"), ("IntroScreen", "shareLockers") },
+            fired.Where(e => e.Action == "OnboardingPopupActionDone").Select(e => (e.Label, e.Cd2)));
+    }
+
+    [Fact]
     public async Task EventsTheTopicServicesDoNotTrack_AreNotHandedOn()
     {
         var forceUpdate = await Fired("ForceUpdate", () => new EvriLix.Analytics.Services.Topics.ForceUpdate.ForceUpdateEventsService().StartScreen());
