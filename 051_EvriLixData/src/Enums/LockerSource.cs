@@ -40,6 +40,10 @@ namespace EvriLix.Data.Enums {
         // 046's LockerInitializer: a locker chosen through the open-locker menu, and one opened on promotion
         // from an older version (own values).
         Menu = Drop + 1,
-        OlderVersionPromotion = Menu + 1
+        OlderVersionPromotion = Menu + 1,
+        // 016's locker events (another version): a locker converted from a local container, and the locker
+        // that is already open (an own value).
+        LocalContainerConvert = ConvertToLocker,
+        ActiveLocker = OlderVersionPromotion + 1
     }
 }
