@@ -354,6 +354,7 @@ namespace EvriLix.SysTray.IoC
 			builder.RegisterClientOfType<IWindowsSettingsGrpcService>(clientRouter);
 			builder.RegisterClientOfType<IMainAppLockerManagerGrpcService>(clientRouter);
 			builder.RegisterClientOfType<EvriLix.Data.Contracts.IClientCloudGrpcService>(clientRouter);
+			builder.RegisterClientOfType<EvriLix.Core.Contracts.ICloudFileSyncProgressGrpcService>(clientRouter);
 			builder.RegisterClientOfType<IForceUpdateClientGrpcService>(clientRouter);
 			builder.RegisterClientOfType<Core.Contracts.FileSystem.IFileSystemEventIpcService>(clientRouter);
 			builder.RegisterClientOfType<EvriLix.Core.Contracts.IMessageGrpcService>(clientRouter);
