@@ -14,6 +14,9 @@ namespace EvriLix.Logging;
 public class LoggingModule : Module {
     protected override void Load(ContainerBuilder builder) {
         base.Load(builder);
+        // The App's SharedModule registers these before this module; the tray and the hosted UI have no SharedModule.
+        builder.RegisterType<EvriLix.Shared.RuntimeInformation>().As<IRuntimeInformation>().SingleInstance().IfNotRegistered(typeof(IRuntimeInformation));
+        builder.RegisterType<EvriLix.Shared.PathHashConverter>().As<IPathHashConverter>().SingleInstance().IfNotRegistered(typeof(IPathHashConverter));
         builder.RegisterType<ActivityDatabase>().As<IActivityLog>().As<EvriLix.Shared.Contracts.Logging.IActivityLog>().SingleInstance();
         builder.RegisterType<LogMerger.LogMerger>().As<ILogMerger>().SingleInstance();
         builder.RegisterType<LogCleanupService>().SingleInstance();

@@ -280,6 +280,13 @@ namespace EvriLix.SysTray.IoC
 			// Each periodical task is registered as IPeriodicalTask so all of them can be resolved
 			// as one collection.
 			RegisterPeriodicalTasks(builder);
+
+			// As the App's AppModule registers it (the logging module's error logger takes it); created
+			// here with no explicit dispatcher.
+			builder.Register(_ => new EvriLix.Shared.TimeProvidersSource())
+				.As<EvriLix.Shared.Contracts.ITimeProvidersSource>()
+				.As<EvriLix.Shared.Contracts.Reactive.ITimeProvidersSource>()
+				.SingleInstance();
 		}
 		
 		private static void RegisterPeriodicalTasks(ContainerBuilder builder)
