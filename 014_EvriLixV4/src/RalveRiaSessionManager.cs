@@ -12,7 +12,7 @@ using UnlockResult = EvriLix.Shared.Data.UnlockResult;
 
 namespace EvriLix.V4;
 
-internal class RalveRiaSessionManager : RalveRiaWrapper, IRalveRiaSessionManager
+internal class RalveRiaSessionManager : RalveRiaWrapper, IRalveRiaSessionManager, EvriLix.Shared.Contracts.V4.IRalveRiaSessionManager
 {
     private const int LogEveryNthFailedAttempt = 10;
 
@@ -279,5 +279,15 @@ internal class RalveRiaSessionManager : RalveRiaWrapper, IRalveRiaSessionManager
 
                 return result.GetValue().ToShareLinkUnlockResult();
             });
+    }
+
+    async Task<EvriLix.Shared.Data.Models.V4.LinkshareUnlockResult> EvriLix.Shared.Contracts.V4.IRalveRiaSessionManager.UnlockLinkshare(
+        Guid linkshareId,
+        SecureValue linkSecret,
+        SecureValue secureCode,
+        CancellationToken cancellationToken)
+    {
+        var result = await UnlockShareLink(linkshareId, linkSecret, secureCode, cancellationToken).ConfigureAwait(false);
+        return new EvriLix.Shared.Data.Models.V4.LinkshareUnlockResult { JournalId = result.JournalId };
     }
 }

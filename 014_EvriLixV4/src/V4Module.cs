@@ -10,7 +10,7 @@ public class V4Module : Module
         // The full module includes every MigrationOnly registration.
         builder.RegisterModule<MigrationOnly>();
 
-        builder.RegisterType<RalveRiaSessionManager>().As<IRalveRiaSessionManager>().SingleInstance();
+        builder.RegisterType<RalveRiaSessionManager>().As<IRalveRiaSessionManager>().As<EvriLix.Shared.Contracts.V4.IRalveRiaSessionManager>().SingleInstance();
         
         builder.RegisterType<RalveRiaJournalNodeOperations>().As<IRalveRiaJournalNodeOperations>().As<EvriLix.Shared.Contracts.V4.IRalveRiaJournalNodeOperations>().SingleInstance();
         // Resolving the interface returns this logger wrapped around the single real instance.

@@ -37,8 +37,11 @@ public class SyncEngineModule : Module
         builder.RegisterType<HydrateFailureThrottle>().AsSelf().SingleInstance();
         builder.RegisterType<OpenedFiles>().As<IOpenedFiles>().SingleInstance();
         builder.RegisterType<PinScannerService>().AsSelf().SingleInstance();
-        builder.RegisterType<SyncEngineManager>().As<ISyncEngineManager>().SingleInstance();
+        builder.RegisterType<SyncEngineManager>().As<ISyncEngineManager>().As<EvriLix.Shared.Contracts.ISyncEngineManager>().SingleInstance();
         builder.RegisterType<OperationDispatcher>().As<IOperationDispatcher>().SingleInstance();
+        builder.RegisterType<UnsyncableFileRegistry>().As<EvriLix.Shared.Contracts.IUnsyncableFileRegistry>().As<IUnsyncableFileTracker>().SingleInstance();
+        builder.RegisterType<BlockedDeleteRegistry>().As<EvriLix.Shared.Contracts.IBlockedDeleteRegistry>().As<IBlockedDeleteHolder>().SingleInstance();
+        builder.RegisterType<DeleteConsentRegistry>().As<EvriLix.Shared.Contracts.IDeleteConsentRegistry>().As<IDeleteConsentHolder>().SingleInstance();
         builder.RegisterType<JournalEventClassifier>().AsSelf().SingleInstance();
         builder.RegisterType<JournalPermissionCache>().As<EvriLix.Shared.Contracts.IJournalPermissionCache>().SingleInstance();
         builder.RegisterType<Core.Services.JournalPermissionCache>().As<EvriLix.Shared.Contracts.V4.IJournalPermissionCache>().SingleInstance();
@@ -67,7 +70,7 @@ public class SyncEngineModule : Module
     {
         protected override void Load(ContainerBuilder builder)
         {
-            builder.RegisterType<StubSyncEngineManager>().As<ISyncEngineManager>().SingleInstance();
+            builder.RegisterType<StubSyncEngineManager>().As<ISyncEngineManager>().As<EvriLix.Shared.Contracts.ISyncEngineManager>().SingleInstance();
             builder.RegisterType<StubOperationTracker>().As<IOperationTracker>().As<IOperationDebugSink>().SingleInstance();
         }
     }

@@ -101,14 +101,13 @@ internal sealed class UnsyncableFileRegistry : IUnsyncableFileRegistry, IUnsynca
             // Opened without following the reparse point.
             using var handle = _pathProvider.OpenHandle(
                 fileId,
-                DesiredAccess.FILE_READ_ATTRIBUTES,
+                DesiredAccess.FileReadAttributes,
                 FileShare.ReadWrite | FileShare.Delete,
-                writeThroughIntermediateBuffering: true,
-                followReparsePoint: false,
-                throwError: false);
+                throwOnError: false,
+                openReparsePoint: true);
 
             // A failed open comes back as an invalid handle and not as an exception, because
-            // throwError is false.
+            // throwOnError is false.
             if (handle.IsInvalid)
             {
                 return ("unknown", "unreadable");
@@ -182,11 +181,10 @@ internal sealed class UnsyncableFileRegistry : IUnsyncableFileRegistry, IUnsynca
             // Opened without following the reparse point.
             using var handle = _pathProvider.OpenHandle(
                 fileId,
-                DesiredAccess.FILE_READ_ATTRIBUTES,
+                DesiredAccess.FileReadAttributes,
                 FileShare.ReadWrite | FileShare.Delete,
-                writeThroughIntermediateBuffering: true,
-                followReparsePoint: false,
-                throwError: false);
+                throwOnError: false,
+                openReparsePoint: true);
 
             if (handle.IsInvalid)
             {

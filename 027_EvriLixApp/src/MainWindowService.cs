@@ -15,6 +15,7 @@ namespace EvriLix.App
 {
 	internal sealed class MainWindowService : IDisposable,
 		IMainWindowService,
+		EvriLix.Shared.Contracts.UI.IMainWindowService,
 		INotificationHandler<CloseApplicationMessage>,
 		INotificationHandler<ShowMainWindowMessage>,
 		INotificationHandler<ShowLogoutConfirmationDialog>,

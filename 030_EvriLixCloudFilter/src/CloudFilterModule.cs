@@ -20,6 +20,9 @@ namespace EvriLix.CloudFilter
             // Wraps the CallbackAdapter registration so that every resolution of ICallbacksSource
             // goes through CallbackLockGuard.
             builder.RegisterDecorator<CallbackLockGuard, ICallbacksSource>();
+            // The sync engine's copy of the contract resolves to the same guarded instance.
+            builder.Register(c => (Shared.Contracts.Reactive.Observable.ICallbacksSource)c.Resolve<ICallbacksSource>())
+                .As<Shared.Contracts.Reactive.Observable.ICallbacksSource>();
             builder.RegisterType<SyncRootRegistrar>().AsImplementedInterfaces().SingleInstance();
             builder.RegisterType<FetchDataCallbackHandler>().AsImplementedInterfaces().SingleInstance();
             builder.RegisterType<CancelFetchDataCallbackHandler>().AsImplementedInterfaces().SingleInstance();

@@ -19,7 +19,7 @@ namespace EvriLix.CloudFilter;
 /// Holds the per-user sync root location and its open handles; every getter throws until a
 /// CurrentUserSetMessage has run InitSyncRootInfo.
 /// </summary>
-internal class SyncRootPathProvider : ISyncRootPathProvider, INotificationHandler<CurrentUserSetMessage>
+internal class SyncRootPathProvider : ISyncRootPathProvider, Shared.Contracts.CloudFilter.ISyncRootPathProvider, INotificationHandler<CurrentUserSetMessage>
 {
     // Must be redefined because CloudFilter depends on Host.
     // It is the same in Host.SyncRootPathProvider
@@ -439,6 +439,25 @@ internal class SyncRootPathProvider : ISyncRootPathProvider, INotificationHandle
 
         return (directoryHandle, _fileOperationWrapper.GetFileId(directoryHandle));
     }
+
+    // The sync engine's copy of the contract takes and returns paths as strings.
+    string Shared.Contracts.CloudFilter.ISyncRootPathProvider.GetRootPath() => GetRootPath().ToString();
+
+    string Shared.Contracts.CloudFilter.ISyncRootPathProvider.ToTreePath(string path) => ToTreePath(LocalPath.Parse(path));
+
+    string Shared.Contracts.CloudFilter.ISyncRootPathProvider.FromTreePath(string path) => FromTreePath(path).ToString();
+
+    string Shared.Contracts.CloudFilter.ISyncRootPathProvider.FromAncestors(Node[] ancestors) => FromAncestors(ancestors).ToString();
+
+    bool Shared.Contracts.CloudFilter.ISyncRootPathProvider.IsInRoot(string path) => IsInRoot(LocalPath.Parse(path));
+
+    string Shared.Contracts.CloudFilter.ISyncRootPathProvider.GetLockerPathFromAbsoluteFilePath(string path) =>
+        GetLockerPathFromAbsoluteFilePath(LocalPath.Parse(path)).ToString();
+
+    string Shared.Contracts.CloudFilter.ISyncRootPathProvider.GetLockerNameFromAbsolutePath(string path) =>
+        GetLockerNameFromAbsolutePath(LocalPath.Parse(path));
+
+    string Shared.Contracts.CloudFilter.ISyncRootPathProvider.GetTrashBinPath() => GetTrashBinPath().ToString();
 
     public async Task Handle(CurrentUserSetMessage notification, CancellationToken cancellationToken)
     {

@@ -7,7 +7,7 @@ using R3;
 
 namespace EvriLix.FileSystem;
 
-internal sealed class FileSystemChangeWatcher : IFileSystemChangeWatcher
+internal sealed class FileSystemChangeWatcher : IFileSystemChangeWatcher, IFileSystemChangeSource
 {
     /// <summary>
     /// Enlarges the watcher's internal buffer so that bursts of notifications are less likely to

@@ -63,7 +63,7 @@ public class FileSystemModule : Module
         protected override void Load(ContainerBuilder builder)
         {
             base.Load(builder);
-            builder.RegisterType<SpecialDirsHandler>().As<ISpecialDirsHandler>().SingleInstance();
+            builder.RegisterType<SpecialDirsHandler>().As<ISpecialDirsHandler>().As<EvriLix.Shared.Contracts.FileSystem.ISpecialDirsHandler>().SingleInstance();
             builder.RegisterType<FileIdCache>().As<IFileIdCache>().SingleInstance();
             builder.RegisterType<FileJournalWatcher>().As<IFileJournalWatcher>().SingleInstance();
             builder.RegisterType<JournalEntriesTracer>().As<IJournalEntriesTracer>().As<EvriLix.Shared.Contracts.FileSystem.IJournalEntriesTracer>().SingleInstance();
@@ -86,7 +86,7 @@ public class FileSystemModule : Module
                 .SingleInstance()
                 .AutoActivate();
             builder.RegisterType<FilePinStateHandler>().As<IFilePinStateHandler>().SingleInstance().AutoActivate();
-            builder.RegisterType<SpecialDirsHandler>().As<ISpecialDirsHandler>().SingleInstance();
+            builder.RegisterType<SpecialDirsHandler>().As<ISpecialDirsHandler>().As<EvriLix.Shared.Contracts.FileSystem.ISpecialDirsHandler>().SingleInstance();
         }
     }
 }

@@ -12,7 +12,7 @@ namespace EvriLix.FileSystem;
 /// Creates, repairs and locks the two top-level folders, My Files and Shared with me, inside the
 /// sync root.
 /// </summary>
-internal class SpecialDirsHandler : ISpecialDirsHandler
+internal class SpecialDirsHandler : ISpecialDirsHandler, EvriLix.Shared.Contracts.FileSystem.ISpecialDirsHandler
 {
     private const int SLOW_ROOT_LOCK_MS = 1000;
 
@@ -52,6 +52,10 @@ internal class SpecialDirsHandler : ISpecialDirsHandler
     public LocalPath MyFilesDir => _rootPathProvider.GetRootPath().Combine("My Files");
 
     public LocalPath SharedWithMeDir => _rootPathProvider.GetRootPath().Combine("Shared with me (Coming soon)");
+
+    string EvriLix.Shared.Contracts.FileSystem.ISpecialDirsHandler.MyFilesDir => MyFilesDir.ToString();
+
+    string EvriLix.Shared.Contracts.FileSystem.ISpecialDirsHandler.SharedWithMeDir => SharedWithMeDir.ToString();
 
     /// <summary>
     /// Order matters: the Shared with me lock is lifted before that folder is repaired and applied

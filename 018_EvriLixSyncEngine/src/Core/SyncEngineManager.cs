@@ -34,7 +34,7 @@ using ISyncRootPathProvider = EvriLix.Shared.Contracts.ISyncRootPathProvider;
 
 namespace EvriLix.SyncEngine.Core;
 
-class SyncEngineManager : ISyncEngineManager, IJobManager, IDisposable
+class SyncEngineManager : ISyncEngineManager, EvriLix.Shared.Contracts.ISyncEngineManager, IJobManager, IDisposable
 {
 	private readonly ISpecialDirsHandler _specialDirsHandler;
 	private readonly IFileOperationWrapper _fileOperationWrapper;
@@ -394,6 +394,23 @@ class SyncEngineManager : ISyncEngineManager, IJobManager, IDisposable
 		{
 			_logger.LogDebug(e, "Could not log sync root legend");
 		}
+	}
+
+	/// <summary>
+	/// Held across a change made outside the engine (a sync root update); disposing it requests a
+	/// full scan, so the changes made meanwhile are picked up.
+	/// </summary>
+	public IAsyncDisposable RescanAfterExternalChanges(string reason)
+	{
+		_logger.LogInformation("Rescan after external changes requested: {Reason}", reason);
+		return new RescanScope(this);
+	}
+
+	public void Shutdown() => Dispose();
+
+	private sealed class RescanScope(SyncEngineManager manager) : IAsyncDisposable
+	{
+		public async ValueTask DisposeAsync() => await manager.TriggerFullScan().ConfigureAwait(false);
 	}
 
 	public void Dispose()

@@ -12,7 +12,7 @@ namespace EvriLix.SyncEngine.Stubs;
 /// Stands in for the engine when synchronisation is off. Every call completes at once and changes
 /// nothing.
 /// </summary>
-internal class StubSyncEngineManager : ISyncEngineManager
+internal class StubSyncEngineManager : ISyncEngineManager, EvriLix.Shared.Contracts.ISyncEngineManager
 {
     /// <summary>
     /// Completes without emitting, so subscribers never receive a status value.
@@ -31,4 +31,12 @@ internal class StubSyncEngineManager : ISyncEngineManager
     /// </summary>
     public Task WaitForFinish(CancellationToken ct) { return Task.CompletedTask; }
     public Task Init() { return Task.CompletedTask; }
+    public System.IAsyncDisposable RescanAfterExternalChanges(string reason) { return NoopScope.Instance; }
+    public void Shutdown() { }
+
+    private sealed class NoopScope : System.IAsyncDisposable
+    {
+        public static readonly NoopScope Instance = new();
+        public ValueTask DisposeAsync() { return ValueTask.CompletedTask; }
+    }
 }

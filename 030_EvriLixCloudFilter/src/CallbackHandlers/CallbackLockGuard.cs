@@ -15,7 +15,7 @@ public class CallbackLockGuard(
     ICallbacksSource inner,
     IRalveRiaJournalInfo journalInfo,
     IRuntimeInformation runtimeInformation,
-    ILogger<CallbackLockGuard> logger) : ICallbacksSource
+    ILogger<CallbackLockGuard> logger) : ICallbacksSource, EvriLix.Shared.Contracts.Reactive.Observable.ICallbacksSource
 {
     public Observable<CallbackData<FetchDataCallbackParameters>> FetchDataSource =>
         inner.FetchDataSource.Where(HandleLocked);
@@ -31,6 +31,9 @@ public class CallbackLockGuard(
 
     public Observable<CallbackData<CloseCompletionCallbackParameters>> CloseSource =>
         inner.CloseSource;
+
+    Observable<CallbackData> EvriLix.Shared.Contracts.Reactive.Observable.ICallbacksSource.CloseSource =>
+        inner.CloseSource.Select(callback => (CallbackData)callback);
 
     public Observable<CallbackData<DeleteCallbackParameters>> DeleteSource =>
         inner.DeleteSource.Where(HandleLocked);

@@ -9,7 +9,7 @@ using EvriLix.Shared.Data.Models.V4;
 using R3;
 using IIdentitiesMappingService = EvriLix.Shared.Contracts.Sharing.IIdentitiesMappingService;
 using IRalveRiaChangesSource = EvriLix.Shared.Contracts.Sharing.IRalveRiaChangesSource;
-using IRalveRiaShareOperations = EvriLix.Shared.Contracts.V4.IRalveRiaShareOperations;
+using IRalveRiaShareOperations = EvriLix.Shared.Contracts.IRalveRiaShareOperations;
 using ISharingInvitationsService = EvriLix.Shared.Contracts.Sharing.ISharingInvitationsService;
 
 namespace EvriLix.Sharing.Services;

@@ -27,7 +27,7 @@ namespace EvriLix.Shared;
 
 [ExcludeFromCodeCoverage]
 [ExcludeFromCallstackInBugsnag]
-public partial class FileOperationWrapper : IFileOperationWrapper
+public partial class FileOperationWrapper : IFileOperationWrapper, Contracts.Wrappers.IO.IFileOperationWrapper
 {
     private const string ScratchFileSuffix = ".new";
     private const int DefaultStreamBufferSize = 4096;
@@ -404,6 +404,10 @@ public partial class FileOperationWrapper : IFileOperationWrapper
         var path = new string(span.Slice(0, (int)len));
         return LocalPath.Parse(path);
     }
+
+    // The sync engine's copy of the contract takes the path as a string.
+    string Contracts.Wrappers.IO.IFileOperationWrapper.GetFilePathByHandle(SafeHandle handle) =>
+        GetFilePathByHandle(handle).ToString();
 
     public unsafe void Move(SafeHandle handle, LocalPath destination)
     {

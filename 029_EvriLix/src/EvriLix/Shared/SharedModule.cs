@@ -75,9 +75,11 @@ public class SharedModule : Module
             .As<ISyncErrorBadgeWriter>()
             .SingleInstance();
 
-        // File operations go through FileOperationLogger, which records them in the activity log.
+        // File operations go through FileOperationLogger, which records them in the activity log (the
+        // root contract's; the sync engine's string copy takes the wrapper itself).
         builder.RegisterType<FileOperationWrapper>()
             .As<IFileOperationWrapper>()
+            .As<Contracts.Wrappers.IO.IFileOperationWrapper>()
             .SingleInstance();
         builder.RegisterDecorator<FileOperationLogger, IFileOperationWrapper>();
 
@@ -93,6 +95,17 @@ public class SharedModule : Module
             .SingleInstance();
 
         RegisterHttpClients(builder);
+
+        // The push channel: it connects once the current user is set and hands item updates to the
+        // file tree's reconciliation.
+        builder.RegisterType<Services.ApiServices.NotificationCenterApiService>()
+            .As<Contracts.ApiServices.INotificationCenterApiService>()
+            .As<Contracts.Mqtt.INotificationCenterApiService>()
+            .SingleInstance();
+        builder.Register(_ => new MQTTnet.MqttClientFactory().CreateMqttClient()).As<MQTTnet.IMqttClient>();
+        builder.RegisterType<PersistentMqttClient>().As<Contracts.Mqtt.IPersistentMqttClient>();
+        builder.RegisterType<ItemUpdateMqttMessageHandler>().AsImplementedInterfaces().SingleInstance();
+        builder.RegisterType<BackendNotificationCenter>().AsImplementedInterfaces().SingleInstance();
 
         builder.RegisterType<FileLockInspector>()
             .As<IFileLockInspector>()

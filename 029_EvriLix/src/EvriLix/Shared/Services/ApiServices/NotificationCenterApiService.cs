@@ -5,7 +5,7 @@ using EvriLix.Shared;
 
 namespace EvriLix.Shared.Services.ApiServices;
 
-internal class NotificationCenterApiService : INotificationCenterApiService
+internal class NotificationCenterApiService : INotificationCenterApiService, Contracts.Mqtt.INotificationCenterApiService
 {
     private readonly BackendHttpClient _httpClient;
 
