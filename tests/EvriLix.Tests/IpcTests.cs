@@ -85,6 +85,8 @@ public class IpcTests
         using var serverContainer = serverBuilder.Build();
         using var transportServer = serverContainer.Resolve<GrpcTransportServer>();
         transportServer.Start();
+        // The process's own classes take the served instance through its service interface.
+        Assert.Same(serverContainer.Resolve<EchoService>(), serverContainer.Resolve<IEchoService>());
 
         var clientBuilder = new ContainerBuilder();
         var router = ChainableIpcBuilder.BuildGrpcClientChain(clientBuilder, () => new GrpcTransportClient(channel), true);

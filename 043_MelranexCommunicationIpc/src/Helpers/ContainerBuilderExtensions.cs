@@ -8,15 +8,12 @@ namespace Melranex.Communication.Ipc.Helpers
     {
         /// <summary>
         /// Registers a service that this process serves over IPC: one instance, which the routing
-        /// server receives among the <see cref="IGrpcServiceBuilder"/>s.
+        /// server receives among the <see cref="IGrpcServiceBuilder"/>s and which this process's own
+        /// classes take through the service interfaces it implements.
         /// </summary>
         public static void RegisterGrpcServiceType<T>(this ContainerBuilder builder)
         {
-            var registration = builder.RegisterType<T>().AsSelf().SingleInstance();
-            if (typeof(IGrpcServiceBuilder).IsAssignableFrom(typeof(T)))
-            {
-                registration.As<IGrpcServiceBuilder>();
-            }
+            builder.RegisterType<T>().AsSelf().AsImplementedInterfaces().SingleInstance();
         }
 
         /// <summary>
