@@ -8,8 +8,8 @@ namespace Melranex.Communication.Ipc.Helpers
     {
         /// <summary>
         /// Registers a service that this process serves over IPC: one instance, which the routing
-        /// server receives among the <see cref="IGrpcServiceBuilder"/>s, and which the process's own
-        /// classes take by its interfaces.
+        /// server receives among the <see cref="IGrpcServiceBuilder"/>s and which this process's own
+        /// classes take through the service interfaces it implements.
         /// </summary>
         public static void RegisterGrpcServiceType<T>(this ContainerBuilder builder)
         {
