@@ -4,6 +4,7 @@ using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
 using EvriLix.Api;
+using EvriLix.Api.Contracts;
 using EvriLix.Core.Exception;
 using EvriLix.Core.Extensions;
 using EvriLix.Core.Sharing;
@@ -15,9 +16,9 @@ namespace EvriLix.Infrastructure {
 	/// </summary>
 	[AppScope(SystemBase.Utils.Scope.SingleInstance, true, AppUsing.Main)]
 	public class ApiUserInviteSender : IApiUserInviteSender {
-		private readonly ApiClient _apiClient;
+		private readonly IApiClient _apiClient;
 
-		public ApiUserInviteSender(ApiClient apiClient) {
+		public ApiUserInviteSender(IApiClient apiClient) {
 			_apiClient = apiClient;
 		}
 
