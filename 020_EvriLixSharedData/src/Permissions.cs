@@ -10,6 +10,7 @@ public enum Permissions
   Editor = 2,
   Viewer = 3,
   Dropper = 4,
+  Admin = 5,
 
   // The read-only role under the name that the sync engine's snapshot reads.
   Read = Viewer,

@@ -9,6 +9,7 @@ public enum ShareAccess
   Owner = 1,
   Editor = 2,
   Viewer = 3,
+  Admin = 4,
 
   // The same value under the name that other versions' callers read.
   NoAccess = None

@@ -7,13 +7,13 @@ namespace EvriLix.Sharing;
 /// <summary>
 /// Registers the sharing services. The identities mapping serves every shell; the invitations
 /// through the V4 journals only V4, while V3 and Migration get the no-op invitations service that
-/// the invitations list still takes.
+/// the invitations list still takes. The sharing data access, which the share dialogs take, reads the V4 journals: V4 only.
 /// </summary>
 public class SharingModule : Module
 {
     protected override void Load(ContainerBuilder builder)
     {
-        builder.RegisterType<IdentitiesMappingService>().As<IIdentitiesMappingService>().SingleInstance();
+        builder.RegisterType<IdentitiesMappingService>().As<IIdentitiesMappingService>().As<EvriLix.Shared.Contracts.IIdentitiesMappingService>().SingleInstance();
     }
 
     public class V3 : SharingModule
@@ -31,6 +31,7 @@ public class SharingModule : Module
         {
             base.Load(builder);
             builder.RegisterType<SharingInvitationsService>().As<ISharingInvitationsService>().As<EvriLix.Shared.Contracts.ISharingInvitationsService>().SingleInstance();
+            builder.RegisterType<SharingDataAccess>().As<EvriLix.Shared.Contracts.ISharingDataAccess>().SingleInstance();
         }
     }
 

@@ -10,7 +10,7 @@ namespace EvriLix.Sharing.Services;
 
 internal class IdentitiesMappingService(
 	BackendHttpClient httpClient
-) : IIdentitiesMappingService {
+) : IIdentitiesMappingService, EvriLix.Shared.Contracts.IIdentitiesMappingService {
 	private readonly BackendHttpClient _httpClient = httpClient;
 
 	/// <returns>Total User Identities mapped to Email</returns>

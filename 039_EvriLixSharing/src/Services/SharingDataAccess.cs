@@ -7,9 +7,7 @@ using EvriLix.Shared.Data.Models.Sharing;
 using EvriLix.Shared.Data.Models.V4;
 using EvriLix.Shared.Contracts.Exceptions;
 using EvriLix.Shared.Contracts.CloudFilter;
-using EvriLix.Shared.Contracts.Sharing;
-using EvriLix.Shared.Contracts.Users;
-using EvriLix.Shared.Contracts.V4;
+using EvriLix.Shared.Contracts;
 using EvriLix.Shared;
 using EvriLix.Shared.Utility.Handles;
 using R3;
@@ -26,7 +24,7 @@ public class SharingDataAccess : ISharingDataAccess
 	private readonly ICurrentUserProvider _userProvider;
 	private readonly IIdentitiesMappingService _identitiesMapping;
 	private readonly IRalveRiaChangesSource _ralveRiaChanges;
-	private readonly IRalveRiaLinkshareOperations _linkshareOperations;
+	private readonly IRalveRiaShareLinkOperations _linkshareOperations;
 	private readonly IExceptionHandler<SharingDataAccess> _exceptionHandler;
 
 
@@ -37,7 +35,7 @@ public class SharingDataAccess : ISharingDataAccess
 		ICurrentUserProvider userProvider,
 		IIdentitiesMappingService identitiesMapping,
 		IRalveRiaChangesSource ralveRiaChanges,
-		IRalveRiaLinkshareOperations linkshareOperations,
+		IRalveRiaShareLinkOperations linkshareOperations,
 		ILogger<SharingDataAccess> logger,
 		IExceptionHandler<SharingDataAccess> exceptionHandler
 	)
@@ -151,8 +149,8 @@ public class SharingDataAccess : ISharingDataAccess
 				IsShared = usersData.Length > 1,
 				Owner = ownerData,
 				UsersWithAccess = usersData,
-				Linkshare = linkshareInfo,
-				LinkshareUser = linkshareData.FirstOrDefault()
+				ShareLink = linkshareInfo,
+				ShareLinkUser = linkshareData.FirstOrDefault()
 			};
 		}
 		catch (Exception ex)
@@ -263,7 +261,7 @@ public class SharingDataAccess : ISharingDataAccess
 		await _shareOperations.ChangeAccess(node.Reference, node.MountedRoot, user.Identity, MapPermissions(newAccess), ct).Operation();
 	}
 
-	public async Task<LinkshareData> CreateLinkshare(string path, DateTimeOffset expirationDate, CancellationToken ct)
+	public async Task<ShareLinkData> CreateShareLink(string path, DateTimeOffset expirationDate, CancellationToken ct)
 	{
 		var node = await GetNode(path, ct);
 
@@ -274,15 +272,15 @@ public class SharingDataAccess : ISharingDataAccess
 
 		// The null-forgiving operator relies on GetNode always returning a node with a mounted
 		// root.
-		var result = await _linkshareOperations.Create(node.MountedRoot!.JournalId, new LinkshareSpec
+		var result = await _linkshareOperations.Create(node.MountedRoot!.JournalId, new ShareLinkSpec
 		{
 			ExpirationDate = expirationDate,
 			SecureCode = secureCode
 		}, ct).Operation();
 
-		return new LinkshareData
+		return new ShareLinkData
 		{
-			LinkshareId = result.LinkshareId,
+			ShareLinkId = result.ShareLinkId,
 			LinkSecret = Convert.ToBase64String(result.LinkSecret),
 			ExpirationDate = expirationDate,
 			SecureCode = Convert.ToBase64String(secureCode)
