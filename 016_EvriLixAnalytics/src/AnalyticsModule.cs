@@ -51,6 +51,13 @@ namespace EvriLix.Analytics
             builder.RegisterType<AnalyticsClientIdGenerator>().As<IAnalyticsClientIdGenerator>().SingleInstance();
             builder.RegisterType<AnalyticsUserPropertiesProvider>().As<IAnalyticsUserPropertiesProvider>().SingleInstance();
 
+            // The App's variants (V3, V4, Migration) register only the four services above. The rest is the tray's, which
+            // registers this module itself: its classes take the tray's user settings, API client and session.
+            if (GetType() != typeof(AnalyticsModule))
+            {
+                return;
+            }
+
             // The opt-in events that AnalyticsTriggers and IterableAnalyticsTriggers fire (the tray enables both); the
             // manager also clears its app id on sign-out.
             builder.RegisterType<AnalyticsManager>().AsImplementedInterfaces().SingleInstance();
@@ -97,7 +104,7 @@ namespace EvriLix.Analytics
         }
 
         /// <summary>
-        /// V3, V4 and Migration inherit Load unchanged, so each registers exactly these
+        /// V3, V4 and Migration inherit Load unchanged, so each registers exactly these four
         /// services.
         /// </summary>
         public class V3 : AnalyticsModule

@@ -31,7 +31,8 @@ public class SyncEngineModule : Module
         builder.RegisterType<SyncEngineGate>().As<ISyncEngineGate>().SingleInstance();
         builder.RegisterType<ReconciliationScanScheduler>().As<IReconciliationScanScheduler>().SingleInstance();
         builder.RegisterType<OperationDeduplicator>().AsSelf().SingleInstance();
-        builder.RegisterType<OperationSpinDetector>().As<IOperationSpinDetector>().SingleInstance();
+        builder.RegisterType<OperationSpinDetector>().As<IOperationSpinDetector>().AsSelf().SingleInstance();
+        builder.RegisterType<DeleteCoalescer>().AsSelf().SingleInstance();
         builder.RegisterType<RetryQueue>().AsSelf().SingleInstance();
         builder.RegisterType<DuplicateNameCache>().As<IDuplicateNameCache>().SingleInstance();
         builder.RegisterType<HydrateFailureThrottle>().AsSelf().SingleInstance();
@@ -77,6 +78,14 @@ public class SyncEngineModule : Module
 
     public class V4 : SyncEngineModule
     {
+        protected override void Load(ContainerBuilder builder)
+        {
+            base.Load(builder);
+
+            // V4's jobs module registers no IJobManager: the engine's manager pauses and resumes the work (Migration keeps
+            // its MigrationJobManager).
+            builder.Register(c => (EvriLix.Shared.Contracts.IJobManager)c.Resolve<EvriLix.Shared.Contracts.ISyncEngineManager>()).SingleInstance();
+        }
     }
 
     public class Migration : SyncEngineModule

@@ -1,5 +1,6 @@
 using Autofac;
 using EvriLix.Shared.Contracts;
+using Melranex.Common.Validation.FileSigning;
 
 namespace EvriLix.Updater
 {
@@ -33,6 +34,11 @@ namespace EvriLix.Updater
                 .RegisterType<ProductHost>()
                 .AsSelf()
                 .InstancePerDependency();
+
+            builder
+                .RegisterType<FileSigningValidator>()
+                .As<IFileSigningValidator>()
+                .SingleInstance();
 
             builder
                 .RegisterType<InteractiveUpdateLauncher>()
