@@ -9,7 +9,7 @@ using EvriLix.SystemBase.Utils;
 namespace EvriLix.Infrastructure
 {
     [AppScope(Scope.PerApplicationLife)]
-    public class ApiUserClient
+    public class ApiUserClient : IApiUserClient
     {
         private readonly IApiClient _apiClient;
         private readonly UserSubscriptionChecker _userSubscriptionChecker;

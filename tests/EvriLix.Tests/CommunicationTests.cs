@@ -57,7 +57,7 @@ public class CommunicationTests
     [Fact]
     public async Task TheTrayAnswersTheAppAndReportsAConversionBack()
     {
-        var tray = new CommunicationService(new Lazy<ILockerConversionService>(() => new Conversion()), null);
+        var tray = new CommunicationService(new Lazy<ILockerConversionService>(() => new Conversion()), null, null);
         var app = new Side("EvriLix-app-communication-channel", "EvriLix-systray-communication-channel");
         var received = new TaskCompletionSource<ProxyMessage>();
         app.Answer = message => { received.TrySetResult(message); return new JsonResponse().ToJson(); };

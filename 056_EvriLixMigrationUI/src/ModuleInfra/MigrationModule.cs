@@ -28,6 +28,7 @@ namespace EvriLix.MigrationUI.ModuleInfra
             // one shared state.
             builder.RegisterType<LockerMigrationManager>()
                 .As<ILockerMigrationManager>()
+                .As<EvriLix.Data.Client.Contracts.ILockerMigrationManager>()
                 .SingleInstance();
 
             builder.RegisterType<LockerMigrationStarter>()

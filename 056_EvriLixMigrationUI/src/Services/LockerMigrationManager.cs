@@ -17,7 +17,7 @@ namespace EvriLix.MigrationUI.Services
     /// Per-vault state: a key means the vault still needs migrating, and the value is true while it
     /// is downloading or migrating.
     /// </summary>
-    public class LockerMigrationManager : ILockerMigrationManager, IHandle<LogoutRequestedMessage>
+    public class LockerMigrationManager : ILockerMigrationManager, EvriLix.Data.Client.Contracts.ILockerMigrationManager, IHandle<LogoutRequestedMessage>
     {
         private readonly IEventAggregator _eventAggregator;
         private bool _isMigrationRunning = false;

@@ -4,8 +4,10 @@ using EvriLix.Core.Communication;
 using EvriLix.Core.Communication.Enums;
 using EvriLix.Core.Communication.Models;
 using EvriLix.Core.Contracts;
+using EvriLix.Core.Contracts.FileSystem;
 using EvriLix.Core.Extensions;
 using EvriLix.Core.Functional;
+using EvriLix.Data.Events;
 using EvriLix.Data.Languages;
 using EvriLix.Data.Lockers;
 using Newtonsoft.Json;
@@ -16,16 +18,19 @@ namespace EvriLix.SysTray.Services.Communication
     /// The tray's side of its messaging with the main app: answers the app's messages on the tray's
     /// channel and sends the tray's messages over the app's channel.
     /// </summary>
-    public class CommunicationService : CommunicationServiceBase
+    public class CommunicationService : CommunicationServiceBase, ICommunicationService
     {
         private readonly Lazy<ILockerConversionService> _lockerConversionService;
         private readonly Lazy<IOrganizationInfoGrpcService> _organizationInfoService;
+        private readonly Lazy<IFileSystemNotificationService> _fileSystemNotificationService;
 
         public CommunicationService(Lazy<ILockerConversionService> lockerConversionService,
-                                    Lazy<IOrganizationInfoGrpcService> organizationInfoService)
+                                    Lazy<IOrganizationInfoGrpcService> organizationInfoService,
+                                    Lazy<IFileSystemNotificationService> fileSystemNotificationService)
         {
             _lockerConversionService = lockerConversionService;
             _organizationInfoService = organizationInfoService;
+            _fileSystemNotificationService = fileSystemNotificationService;
         }
 
         /// <summary>
@@ -41,6 +46,15 @@ namespace EvriLix.SysTray.Services.Communication
         /// True while the main app serves its channel.
         /// </summary>
         public bool CheckAppRunning() => IsClientChannelActive();
+
+        public Task<Result<JsonResponse>> SendMessage(ProxyMessage message) =>
+            SendClientMessageWithResponse<JsonResponse>(message);
+
+        /// <summary>
+        /// Relays a file system change to the main app.
+        /// </summary>
+        public void OnFileSystemChanged(object sender, FileSystemChangeArgs e) =>
+            _fileSystemNotificationService.Value.NotifyFileSystemChanged(e);
 
         public Task<Result<JsonResponse>> CloseMainApp() => Send(AppMessageTypeEnum.CloseTheApp);
 
