@@ -280,4 +280,43 @@ public class InfrastructureTests
         var value = EvriLix.Core.Functional.Cryptography.MySodium.SecretDecrypt(new EvriLix.Data.EncryptedData(model.EncryptedValue), model.VolumeKey.Buffer);
         Assert.Equal("{\"share_stats\":true}", System.Text.Encoding.UTF8.GetString(value));
     }
+
+    private static (ConfigurationManager Manager, ItemContainerKeys Item, List<object> Calls) NewConfigurationManager(Result upload)
+    {
+        var calls = new List<object>();
+        var item = new ItemContainerKeys { ConfigVersion = "2.0.0" };
+        var items = SysTrayTests.Recorder.For<EvriLix.Core.Keys.IItemKeyService>(calls, new Dictionary<string, object>
+        {
+            ["GetItem"] = Task.FromResult(EvriLix.Core.Functional.Result.Ok(item)),
+            ["UpdateItem"] = Task.FromResult(upload),
+        });
+        var manager = new ConfigurationManager(SysTrayTests.Recorder.For<EvriLix.Core.LockerConfig.ILocalConfigurationStorage>(calls),
+            SysTrayTests.Recorder.For<IApiClient>(calls), SysTrayTests.Recorder.For<ICurrentUser>(calls), items,
+            SysTrayTests.Recorder.For<EvriLix.Data.Lockers.ITrayLockerManager>(calls),
+            SysTrayTests.Recorder.For<EvriLix.Infrastructure.Configuration.Interfaces.IConfigDataDecryptor>(calls),
+            SysTrayTests.Recorder.For<IMelranexLogger>(new List<object>()));
+        return (manager, item, calls);
+    }
+
+    [Fact]
+    public async Task ACryptoVersionUpdateRaisesTheServerItemThenReplacesTheTraysLocker()
+    {
+        var (manager, item, calls) = NewConfigurationManager(EvriLix.Core.Functional.Result.Ok());
+        var locker = new EvriLix.Data.Lockers.Locker(Guid.NewGuid(), LockerType.Cloud, @"C:\L", DateTime.Now, 1, 2, default(AclEnum));
+
+        Assert.True((await manager.UpdateCryptoVersion(locker)).Success);
+
+        Assert.Equal("3.0.0", item.ConfigVersion);
+        Assert.Equal(new object[] { "UpdateLocker", "RemoveLocker", "AddLocker" }, calls);
+    }
+
+    [Fact]
+    public async Task AFailedUploadLeavesTheTraysLockerAsItWas()
+    {
+        var (manager, _, calls) = NewConfigurationManager(EvriLix.Core.Functional.Result.Fail("offline"));
+        var locker = new EvriLix.Data.Lockers.Locker(Guid.NewGuid(), LockerType.Cloud, @"C:\L", DateTime.Now, 1, 2, default(AclEnum));
+
+        Assert.Equal("offline", (await manager.UpdateCryptoVersion(locker)).Error);
+        Assert.Empty(calls);
+    }
 }

@@ -50,5 +50,12 @@ namespace EvriLix.Core.Extensions
         /// The bytes as lower-case hexadecimal text, two digits a byte.
         /// </summary>
         public static string ToHexStringValue(this byte[] bytes) => System.Convert.ToHexStringLower(bytes);
+
+        /// <summary>
+        /// The bytes read as UTF-8 JSON into a <typeparamref name="T"/>, with the property names that the resolver maps.
+        /// </summary>
+        public static T Deserialize<T>(this byte[] bytes, Newtonsoft.Json.Serialization.IContractResolver resolver) =>
+            Newtonsoft.Json.JsonConvert.DeserializeObject<T>(Encoding.UTF8.GetString(bytes),
+                new Newtonsoft.Json.JsonSerializerSettings { ContractResolver = resolver });
     }
 }

@@ -14,6 +14,10 @@ namespace EvriLix.Data.Config
         public string ConfigVersion { get; set; }
         public int CryptoConfigVersion { get; set; }
         public string ShardUrl { get; set; }
+        /// <summary>
+        /// Set on a locker whose deletion is pending: the tray neither requests nor restores it.
+        /// </summary>
+        public bool MarkedForDeletion { get; set; }
 
         public ItemContainerKeys() { }
 

@@ -61,7 +61,7 @@ namespace EvriLix.Infrastructure.Configuration
                         cloudUri = _currentUser.User.CloudUri;
                     }
 
-                    return Result.Ok(new ItemContainerKeys(locker?.ContainerNameUnextended() ?? string.Empty, guids.Guid, containerKeyResult.Value, remoteConfigData.ContainerConfigVersion, remoteConfigData.CryptoConfigVersions, cloudUri));
+                    return Result.Ok(new ItemContainerKeys(locker?.ContainerNameUnextended() ?? string.Empty, guids.Guid, containerKeyResult.Value, remoteConfigData.ContainerConfigVersion.ToString(), remoteConfigData.CryptoConfigVersions, cloudUri));
                 }
             }
             catch (Exception ex)

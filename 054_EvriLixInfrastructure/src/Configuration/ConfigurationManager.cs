@@ -184,7 +184,7 @@ namespace EvriLix.Infrastructure.Configuration
             {
                 // Any exception while listing container items is logged and mapped to one fixed
                 // API error.
-                return Result.Ok((await _itemService.GetItems(ItemType.Container)).SelectToArray(i => i.Id));
+                return Result.Ok((await _itemService.GetItems(new[] { ItemType.Container })).SelectToArray(i => i.Id));
             }
             catch (Exception exception)
             {
@@ -208,12 +208,11 @@ namespace EvriLix.Infrastructure.Configuration
         /// </summary>
         private async Task<Result<ContainerConfigAndShareListItems>> GetRemoteContainerConfig(ContainerGuids containerGuids)
         {
-            var filter = new ContainerFilter
-            {
-                ContainerLocalUserId = containerGuids.MappingId.ToString(),
-                ContainerGuid = containerGuids.Guid.ToString(),
-                Salt = containerGuids.Salt
-            };
+            var filter = new ContainerFilter(new Filters(
+                containerGuids.MappingId.ToString(),
+                containerGuids.Guid.ToString(),
+                containerGuids.Salt
+            ));
             return await _client.GetContainerConfigurationAndShareListItems(filter);
         }
     }

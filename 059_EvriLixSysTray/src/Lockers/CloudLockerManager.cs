@@ -145,7 +145,7 @@ namespace EvriLix.SysTray.Lockers
 
                     // Fire and forget, so renames and version fixes do not hold up the loop over
                     // the remaining containers.
-                    _ = TaskRunner.Run(PostProcessLocker, createdLocker, localConfig, apiConfig);
+                    TaskRunner.Run(PostProcessLocker, createdLocker, localConfig, apiConfig);
                 }
                 catch (Exception) { }
             }
@@ -220,14 +220,12 @@ namespace EvriLix.SysTray.Lockers
                 // Shared means at least one key is not deleted and there are two or more keys in
                 // total, deleted ones included.
                 isShared = item.Keys.Any(x => !x.DeletedAt.HasValue) && item.Keys.Count() > 1;
-
-                var newItemId = apiConfig.NewItemId;
             }
 
             return new(lockerId, LockerType.Cloud, lockerPath, DateTime.UtcNow, _currentUser.User.Id, cryptoVersion, accessType,
                 needsAccessRequest, isShared)
             {
-                SyncStatus = needsAccessRequest ? LockerStatus.Synced : LockerStatus.ReadyToSync,
+                SyncStatus = needsAccessRequest ? LockerStatus.Synced : LockerStatus.WaitingForSync,
             };
         }
 
@@ -276,7 +274,7 @@ namespace EvriLix.SysTray.Lockers
                 {
                     // For cloud paths the parent folder is removed instead of the container folder
                     // itself. The call passes false as its second argument.
-                    CustomIO.DeleteDirectory(PathHelper.IsCloudPath(path) ? CustomIO.GetParent(path) : path, false);
+                    CustomIO.DeleteDirectory(path.IsCloudLockerPath(_currentUser.User.Id) ? CustomIO.GetParent(path) : path, false);
                     return true;
                 }
             }

@@ -12,6 +12,7 @@ using EvriLix.Data.Enums;
 using EvriLix.Data.Languages;
 using EvriLix.Data.Lockers;
 using EvriLix.Data.Tray.Events;
+using EvriLix.Data.Tray.Events.Cloud;
 using EvriLix.FileSystem.Shared.Structure.Locker;
 using EvriLix.Infrastructure.Configuration.Interfaces;
 using EvriLix.Logging;
@@ -208,15 +209,15 @@ namespace EvriLix.SysTray.Services
             communicationService.LockerTypeConversionProgress(new ConversionProgressRequest(100));
 
             // After converting to cloud, the cloud record is created before the sync is queued; a
-            // locker made local is only marked Normal and the tray refreshed.
+            // locker made local is only marked LocalOnly and the tray refreshed.
             if (convertToCloud)
             {
                 await _mediator.Publish(new QueueCreateCloudLocker(lockerToConvert));
-                await _mediator.Publish(new QueueSyncLocker(lockerToConvert));
+                await _mediator.Publish(new LockerSyncRequired(lockerToConvert.LockerId));
             }
             else
             {
-                _trayLockerManager.UpdateLockerSyncStatus(lockerToConvert, LockerStatus.Normal);
+                _trayLockerManager.UpdateLockerSyncStatus(lockerToConvert, LockerStatus.LocalOnly);
                 _trayLockerManager.NotifyLockersUpdated();
             }
 
@@ -225,17 +226,17 @@ namespace EvriLix.SysTray.Services
 
         /// <summary>
         /// The category names the starting type: a local locker made cloud goes under
-        /// LockerSettings, a cloud locker made local under CloudLockerSettings.
+        /// LocalSecuredLocker, a cloud locker made local under CloudSecuredLocker.
         /// </summary>
         private static void SendAnalytics(bool convertToCloud)
         {
             var analyticsCategory = convertToCloud
-                                        ? AnalyticsCategory.LockerSettings
-                                        : AnalyticsCategory.CloudLockerSettings;
+                                        ? AnalyticsCategory.LocalSecuredLocker
+                                        : AnalyticsCategory.CloudSecuredLocker;
 
             var analyticsAction = convertToCloud
-                                     ? AnalyticsAction.ConvertToCloudSuccess
-                                     : AnalyticsAction.ConvertFromCloudSuccess;
+                                     ? AnalyticsAction.ConvertToCloudLockerSuccess
+                                     : AnalyticsAction.ConvertToLocalLockerSuccess;
 
             AnalyticsTriggers.FireEvent(analyticsCategory, analyticsAction);
         }
@@ -244,7 +245,7 @@ namespace EvriLix.SysTray.Services
         {
             // Any false result from Unmount aborts the conversion with a message and an exception,
             // which the caller's catch logs.
-            var unmountedSource = await _mounterHelper.Unmount(source, true);
+            var unmountedSource = await _mounterHelper.ForceUnmount(source);
             if (!unmountedSource)
             {
                 communicationService.ShowErrorMessage(Strings.ConvertLockerFailedTryAgain);
