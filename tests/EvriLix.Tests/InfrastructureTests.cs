@@ -281,7 +281,7 @@ public class InfrastructureTests
         Assert.Equal("{\"share_stats\":true}", System.Text.Encoding.UTF8.GetString(value));
     }
 
-    private static (ConfigurationManager Manager, ItemContainerKeys Item, List<object> Calls) NewConfigurationManager(Result upload)
+    private static (ConfigurationManager Manager, ItemContainerKeys Item, List<object> Calls) NewConfigurationManager(EvriLix.Core.Functional.Result upload)
     {
         var calls = new List<object>();
         var item = new ItemContainerKeys { ConfigVersion = "2.0.0" };
@@ -302,7 +302,7 @@ public class InfrastructureTests
     public async Task ACryptoVersionUpdateRaisesTheServerItemThenReplacesTheTraysLocker()
     {
         var (manager, item, calls) = NewConfigurationManager(EvriLix.Core.Functional.Result.Ok());
-        var locker = new EvriLix.Data.Lockers.Locker(Guid.NewGuid(), LockerType.Cloud, @"C:\L", DateTime.Now, 1, 2, default(AclEnum));
+        var locker = new EvriLix.Data.Lockers.Locker(Guid.NewGuid(), EvriLix.Data.Lockers.LockerType.Cloud, @"C:\L", DateTime.Now, 1, 2, default(AclEnum));
 
         Assert.True((await manager.UpdateCryptoVersion(locker)).Success);
 
@@ -314,7 +314,7 @@ public class InfrastructureTests
     public async Task AFailedUploadLeavesTheTraysLockerAsItWas()
     {
         var (manager, _, calls) = NewConfigurationManager(EvriLix.Core.Functional.Result.Fail("offline"));
-        var locker = new EvriLix.Data.Lockers.Locker(Guid.NewGuid(), LockerType.Cloud, @"C:\L", DateTime.Now, 1, 2, default(AclEnum));
+        var locker = new EvriLix.Data.Lockers.Locker(Guid.NewGuid(), EvriLix.Data.Lockers.LockerType.Cloud, @"C:\L", DateTime.Now, 1, 2, default(AclEnum));
 
         Assert.Equal("offline", (await manager.UpdateCryptoVersion(locker)).Error);
         Assert.Empty(calls);
