@@ -12,9 +12,9 @@ namespace EvriLix.Infrastructure.Upgrade
     [AppScope(Scope.PerApplicationLife, loadOnAppBootstrap: true)]
     public class ApiUpgrader : IApiUpgrader
     {
-        private readonly ApiUserClient _apiUserClient;
+        private readonly IApiUserClient _apiUserClient;
 
-        public ApiUpgrader(ApiUserClient apiUserClient)
+        public ApiUpgrader(IApiUserClient apiUserClient)
         {
             _apiUserClient = apiUserClient;
         }
