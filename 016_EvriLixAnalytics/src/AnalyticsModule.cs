@@ -69,6 +69,7 @@ namespace EvriLix.Analytics
             builder.RegisterType<AccountManagementEventsService>().AsImplementedInterfaces().SingleInstance();
             builder.RegisterType<AuthEventsService>().AsImplementedInterfaces().SingleInstance();
             builder.RegisterType<UserOnboardingEventsService>().AsImplementedInterfaces().SingleInstance();
+            builder.RegisterType<UserOnboardingLockerEventsService>().AsImplementedInterfaces().SingleInstance();
             builder.RegisterType<RecoveryKeyEventsWrapper>().AsImplementedInterfaces().SingleInstance();
             builder.RegisterType<AccountSettingsEventsService>().AsImplementedInterfaces().SingleInstance();
             builder.RegisterType<AppLifecycleEventsService>().AsImplementedInterfaces().SingleInstance();

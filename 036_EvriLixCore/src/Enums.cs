@@ -62,7 +62,8 @@ public enum DalnerioEventTrigger
     Click = DalnerioEventTriggerUser,
     UserInterface = DalnerioEventTriggerUser,
     Explicit = DalnerioEventTriggerUser,
-    UserAction = DalnerioEventTriggerUser
+    UserAction = DalnerioEventTriggerUser,
+    UserOnboarding = DalnerioEventTriggerUser
 }
 
 public enum DalnerioLogLevel

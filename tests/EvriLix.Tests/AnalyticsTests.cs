@@ -276,6 +276,7 @@ public class AnalyticsTests
             await Get<EvriLix.Core.Topics.LockerMigration.ILockerMigrationEventsService>().SendLockersOutdatedV1();
         });
         var diriv = await Fired("Locker", () => Get<EvriLix.Core.Topics.Diriv.IDirivEventsService>().LockerDirivFixStart());
+        var signup = await Fired("Signup", () => Get<EvriLix.Core.Topics.UserOnboarding.IUserOnboardingLockerEventsService>().CreateLockerAttempt(EvriLix.Data.Enums.LockerSource.CreatedFromOnboarding));
 
         Assert.Equal("DeleteLockerSuccess", Assert.Single(local).Action);
         Assert.Equal("DeleteLockerSuccess", Assert.Single(cloud).Action);
@@ -283,6 +284,7 @@ public class AnalyticsTests
         Assert.Equal(("ShareInviteUserClicked", "ManageShareDuplicatedEmail"), share.Select(e => (e.Action, e.Label)).Single());
         Assert.Equal("LockersOutdatedV1", Assert.Single(migration).Action);
         Assert.Equal("DirivServiceStart", Assert.Single(diriv).Action);
+        Assert.Equal(("CreateLockerAttempt", "createFromOnboarding"), signup.Select(e => (e.Action, e.Label)).Single());
         Assert.Empty(none);
     }
 

@@ -285,7 +285,7 @@ namespace EvriLix.Core.Analytics.Enums
         Sync,
         ErrorEvents,
         // Read by 016's locker, file, share and migration topic services.
-        Sharing, Local, Files, FileSystem, Cloud, V1Migration, LockerFolderViewTap,
+        Sharing, Local, Files, FileSystem, Cloud, V1Migration, LockerFolderViewTap, Signup,
     }
 
     /// <summary>
