@@ -1,4 +1,4 @@
-using FileActionStatus = EvriLix.Services.FileActionStatus;
+using FileActionStatus = EvriLix.Data.Client.Enums.FileActionStatus;
 using System.Collections.Generic;
 using EvriLix.FileSystem.Shared.Structure;
 
