@@ -13,5 +13,7 @@ public enum TraceResolution
   LostAccess,
   NotFound,
   ConnectivityRequired,
-  Restored
+  Restored,
+  // Read by 030's RalveRiaDehydrationGuard; no resolution of the native core maps to it.
+  NotInSync
 }

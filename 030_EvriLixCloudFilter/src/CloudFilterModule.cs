@@ -53,15 +53,14 @@ namespace EvriLix.CloudFilter
             }
         }
 
-        /// <summary>Cloud Filter V4 shell: registers the <see cref="ISyncRootIdentityProvider"/>;
-        /// no <see cref="IDehydrationGuard"/> is registered.</summary>
+        /// <summary>Cloud Filter V4 shell: registers the <see cref="ISyncRootIdentityProvider"/> and
+        /// the journal's <see cref="IDehydrationGuard"/>.</summary>
         public class V4 : CloudFilterModule
         {
             protected override void Load(ContainerBuilder builder)
             {
                 base.Load(builder);
-                // With no IDehydrationGuard registered here, anything that requires one fails to
-                // resolve under V4.
+                builder.RegisterType<RalveRiaDehydrationGuard>().As<IDehydrationGuard>().As<Shared.Contracts.CloudFilter.IDehydrationGuard>().SingleInstance();
                 builder.RegisterType<SyncRootIdentityProvider>().As<ISyncRootIdentityProvider>().SingleInstance();
             }
         }

@@ -1,6 +1,6 @@
 // Stand-in for the CsWin32-generated Windows.Win32 surface (Microsoft.Windows.CsWin32, not served) that
 // SlimFilesystemEnumerable and FileOperationWrapper call: OpenFileById, FindFirstFile, GetFileSizeEx,
-// GetFileInformationByHandle, GetFinalPathNameByHandle, MoveFile, SetFileInformationByHandle (KERNEL32),
+// GetFileInformationByHandle, GetFinalPathNameByHandle, MoveFile, SetFileAttributes, SetFileInformationByHandle (KERNEL32),
 // RtlNtStatusToDosError (ntdll), FILE_ID_EXTD_DIR_INFO and FILE_FLAGS_AND_ATTRIBUTES, as plain DllImport declarations
 // with the generator's SafeHandle and Span overloads.
 using System;
@@ -43,6 +43,9 @@ namespace Windows.Win32
 
         [DllImport("KERNEL32.dll", EntryPoint = "MoveFileW", ExactSpelling = true, SetLastError = true, CharSet = CharSet.Unicode)]
         public static extern BOOL MoveFile(string lpExistingFileName, string lpNewFileName);
+
+        [DllImport("KERNEL32.dll", EntryPoint = "SetFileAttributesW", ExactSpelling = true, SetLastError = true, CharSet = CharSet.Unicode)]
+        public static extern BOOL SetFileAttributes(string lpFileName, FILE_FLAGS_AND_ATTRIBUTES dwFileAttributes);
 
         [DllImport("KERNEL32.dll", ExactSpelling = true, SetLastError = true)]
         public static extern BOOL GetFileSizeEx(SafeHandle hFile, out long lpFileSize);

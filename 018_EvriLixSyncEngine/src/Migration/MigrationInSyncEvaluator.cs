@@ -3,6 +3,7 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using EvriLix.Shared.Contracts.Migration;
 using MigrationItemContext = EvriLix.Shared.Contracts.MigrationItemContext;
+using IRalveRiaJournalNodeOperations = EvriLix.Shared.Contracts.IRalveRiaJournalNodeOperations;
 using EvriLix.Shared.Contracts.V4;
 using EvriLix.Shared.Contracts.Wrappers.IO;
 using EvriLix.Shared.Data;
@@ -24,7 +25,7 @@ internal class MigrationInSyncEvaluator(
     IRalveRiaJournalNodeOperations ralveRia,
     IFileOperationWrapper fileOps,
     ILogger<MigrationInSyncEvaluator> logger)
-    : IMigrationInSyncEvaluator
+    : IMigrationInSyncEvaluator, EvriLix.Shared.Contracts.IMigrationInSyncEvaluator
 {
     public async Task<bool> ShouldSetInSync(
         MigrationItemContext ctx, SafeHandle handle,
@@ -72,11 +73,11 @@ internal class MigrationInSyncEvaluator(
         try
         {
             var localHashBytes = await fileOps.GetHashAsync(handle, ct).ConfigureAwait(false);
-            // The local hash is always labelled Blake3, so the match holds only if ralveria also
-            // returns a Blake3 hash.
+            // The local hash is labelled Sha1, the algorithm the file wrapper hashes with, so the
+            // match holds only if ralveria also returns a Sha1 hash.
             var localHash = new ContentHash
             {
-                HashType = HashType.Blake3,
+                HashType = HashType.Sha1,
                 Value = localHashBytes,
             };
             var coreHash = await ralveRia.GetContentHash(ctx.V4Node).ConfigureAwait(false);
@@ -105,7 +106,7 @@ internal class MigrationInSyncEvaluator(
             return true;
         }
         // A recursive local listing that only dispatches directory scans is accepted as in sync.
-        if (decision.Outcome == DecisionOutcome.RecursiveListLocal
+        if (decision.Outcome == DecisionOutcome.Success
             && decision.DispatchedOperations.All(op => op is DirectoryScanInput))
         {
             return true;

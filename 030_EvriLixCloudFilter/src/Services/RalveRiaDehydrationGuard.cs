@@ -12,7 +12,7 @@ namespace EvriLix.CloudFilter.Services;
 /// <summary>
 /// Allows dehydration only when the journal does not report the node as out of sync.
 /// </summary>
-public class RalveRiaDehydrationGuard : IDehydrationGuard
+public class RalveRiaDehydrationGuard : IDehydrationGuard, EvriLix.Shared.Contracts.IDehydrationGuard
 {
     private readonly IRalveRiaJournalNodeOperations _journalNodeOperations;
     private readonly ILogger<RalveRiaDehydrationGuard> _logger;

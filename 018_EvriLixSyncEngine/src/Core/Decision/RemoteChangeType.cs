@@ -19,4 +19,5 @@ internal enum RemoteChangeType
     /// </summary>
     SequenceChanged  = 1 << 4,  // folder only — different child count
     JournalChanged   = 1 << 5,  // folder only — sub-folder structure or child metadata changed
+    MarkRemoved      = 1 << 6,  // no node and no mark, but the local item still carries an identity
 }

@@ -4,7 +4,7 @@ using Microsoft.Win32.SafeHandles;
 using EvriLix.Shared.Contracts.CloudFilter;
 using EvriLix.Shared.Contracts.Wrappers.IO;
 using EvriLix.Shared.Data;
-using EvriLix.Shared.Services.IO;
+using EvriLix.Shared;
 using EvriLix.Shared.Utility.Handles;
 using EvriLix.SyncEngine.Contracts;
 using Windows.Win32;
@@ -45,7 +45,7 @@ internal sealed partial class FileOperationService(
         }
 
         var attributes = fileOps.GetAttributes(fullFilePath);
-        if ((attributes & System.IO.FileAttributes.Directory) != 0)
+        if ((attributes & FileAttributesEx.Directory) != 0)
         {
             DeleteDirectoryRecursive(fullFilePath, true);
         }
@@ -83,7 +83,7 @@ internal sealed partial class FileOperationService(
             DesiredAccess.Delete | DesiredAccess.Read | DesiredAccess.Write,
             FileShare.Read | FileShare.Write | FileShare.Delete,
             false,
-            attributes: true);
+            backupSemantics: true);
 
         fileOps.Move(sourceHandle, newPath);
 
@@ -140,7 +140,7 @@ internal sealed partial class FileOperationService(
                 DesiredAccess.Read,
                 FileShare.Read | FileShare.Write | FileShare.Delete,
                 false,
-                attributes: true);
+                backupSemantics: true);
 
             PInvoke.CfRevertPlaceholder(placeholderFileHandle, CF_REVERT_FLAGS.CF_REVERT_FLAG_NONE).ThrowOnFailure();
             ShellChangeNotify.NotifyChange(SHCNE_ID.SHCNE_UPDATEITEM,
@@ -165,7 +165,7 @@ internal sealed partial class FileOperationService(
             DesiredAccess.Read,
             FileShare.Read,
             false,
-            attributes: true);
+            backupSemantics: true);
 
         if (cloudFilterApi.HasCloudTag(dir))
         {

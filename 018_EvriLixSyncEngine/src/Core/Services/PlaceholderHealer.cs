@@ -48,7 +48,7 @@ internal sealed class PlaceholderHealer(
         var traced = await nodeOperations.TraceNode(identity, cancellationToken: ct).Operation().ConfigureAwait(false);
         // Only a node that still resolves can be compared; anything else means there is nothing to
         // heal.
-        if (traced.Resolution is not (TraceResolution.Live or TraceResolution.Dereferenced) || traced.Node is not { } node)
+        if (traced.Resolution is not (TraceResolution.InPlace or TraceResolution.Moved) || traced.Node is not { } node)
         {
             return HealPlan.None;
         }
@@ -85,9 +85,9 @@ internal sealed class PlaceholderHealer(
                 fileId,
                 DesiredAccess.None,
                 Read | Write | Delete,
-                returnReparsePointData: true,
-                isDirectory: false,
-                allowAttributeOnly: true);
+                backupSemantics: true,
+                isAsync: false,
+                throwOnError: true);
 
             var info = cloudFilterApi.GetBasicPlaceholderInfo(handle);
             // Only in-sync placeholders are judged; a file with pending local changes is left
@@ -157,18 +157,17 @@ internal sealed class PlaceholderHealer(
                    fileId,
                    DesiredAccess.None,
                    Read | Write | Delete,
-                   returnReparsePointData: true,
-                   isDirectory: false,
-                   allowAttributeOnly: true))
+                   backupSemantics: true,
+                   isAsync: false,
+                   throwOnError: true))
         {
-            path = fileOps.GetFilePathByHandle(probe);
+            path = fileOps.GetFilePathByHandle(probe).ToString();
         }
 
         using (var handle = fileOps.OpenHandle(
                    path,
                    DesiredAccess.Delete,
-                   Read,
-                   forceOverwrite: false))
+                   Read))
         {
             // The path may now name a different file if it was renamed or replaced between the two
             // opens.

@@ -80,7 +80,7 @@ internal sealed class PlaceholderService : IPlaceholderService
 		var fullPath = Path.Combine(parentPath, node.Name);
 		// One node in, one result out; First is safe only because the batch holds exactly this
 		// node.
-		var result = _cloudFilterApi.CreatePlaceholdersV4([node], parentPath).First();
+		var result = _cloudFilterApi.CreatePlaceholdersV4([node], LocalPath.Parse(parentPath)).First();
 
 		// An item already occupying the slot is either this node's own placeholder or a
 		// colliding item that must be moved aside before the placeholder is re-created.
@@ -103,9 +103,9 @@ internal sealed class PlaceholderService : IPlaceholderService
 					existingFileId,
 					DesiredAccess.WriteAttributes,
 					FileShare.ReadWrite | FileShare.Delete,
-					allowReparsePoint: true,
-					requireDirectory: false,
-					openForAttributeOnlyWrite: true);
+					backupSemantics: true,
+					isAsync: false,
+					throwOnError: true);
 
 				// Updating in place keeps local content and pin state that a re-create would lose;
 				// the node's size is written so the placeholder reports the server length.
@@ -134,7 +134,7 @@ internal sealed class PlaceholderService : IPlaceholderService
 			_fileOps.Move(fullPath, deconflicted);
 			// A second failure here, of any kind including another ERROR_ALREADY_EXISTS, is not
 			// retried and falls through to the throw below.
-			result = _cloudFilterApi.CreatePlaceholdersV4([node], parentPath).First();
+			result = _cloudFilterApi.CreatePlaceholdersV4([node], LocalPath.Parse(parentPath)).First();
 		}
 
 		// Errors from the batch call come back inside the result rather than being thrown, so they
@@ -160,7 +160,7 @@ internal sealed class PlaceholderService : IPlaceholderService
 		// A dehydrating update needs an exclusive open; clear the READONLY attribute first
 		// so that open succeeds.
 		var writeAccess = dehydrate
-			? DesiredAccess.ReadData | DesiredAccess.WriteAttributes
+			? DesiredAccess.Read | DesiredAccess.WriteAttributes
 			: DesiredAccess.WriteAttributes;
 		// FileShare.None makes the open fail while any other process holds the file, which keeps
 		// content from being dropped under an open reader.
@@ -178,9 +178,9 @@ internal sealed class PlaceholderService : IPlaceholderService
 				fileId,
 				DesiredAccess.None,
 				FileShare.ReadWrite | FileShare.Delete,
-				allowReparsePoint: true,
-				requireDirectory: false,
-				openForAttributeOnlyWrite: true);
+				backupSemantics: true,
+				isAsync: false,
+				throwOnError: true);
 			if (_fileOps.GetAttributes(probeHandle).HasFlag(FileAttributesEx.ReadOnly))
 			{
 				_fileOps.ClearReadOnlyAttribute(_fileOps.GetFilePathByHandle(probeHandle));
@@ -194,9 +194,9 @@ internal sealed class PlaceholderService : IPlaceholderService
 			fileId,
 			writeAccess,
 			shareMode,
-			allowReparsePoint: true,
-			requireDirectory: false,
-			openForAttributeOnlyWrite: true);
+			backupSemantics: true,
+			isAsync: false,
+			throwOnError: true);
 
 		// Skip marking in sync when the on-disk content changed since the expected USN was read.
 		var usnMatches = clearedReadOnly
@@ -215,7 +215,7 @@ internal sealed class PlaceholderService : IPlaceholderService
 
 		// Metadata is written only for items whose content is off-premises; for a hydrated file
 		// the local size and times stay authoritative.
-		var hasOffPremAttributes = handle.GetFileAttributes().HasFlag(FileAttributesEx.OffPremAttributes);
+		var hasOffPremAttributes = _fileOps.GetAttributes(handle).HasFlag(FileAttributesEx.Offline);
 		var shouldWriteMetadata = shouldUpdate && hasOffPremAttributes;
 		_cloudFilterApi.UpdatePlaceholder(
 			handle,
@@ -241,9 +241,9 @@ internal sealed class PlaceholderService : IPlaceholderService
 			fileId,
 			DesiredAccess.WriteAttributes,
 			FileShare.Read,
-			allowReparsePoint: true,
-			requireDirectory: false,
-			openForAttributeOnlyWrite: true);
+			backupSemantics: true,
+			isAsync: false,
+			throwOnError: true);
 
 		_cloudFilterApi.ConvertToPlaceholder(handle, identity, markInSync);
 		return Task.CompletedTask;
@@ -256,12 +256,12 @@ internal sealed class PlaceholderService : IPlaceholderService
 			fileId,
 			DesiredAccess.WriteAttributes,
 			FileShare.ReadWrite | FileShare.Delete,
-			allowReparsePoint: true,
-			requireDirectory: false,
-			openForAttributeOnlyWrite: true);
+			backupSemantics: true,
+			isAsync: false,
+			throwOnError: true);
 
 		// Only revert items that are actually placeholders.
-		if (_cloudFilterApi.GetBasicPlaceholderInfo<FileIdentityV4>(handle) is not null)
+		if (_cloudFilterApi.GetBasicPlaceholderInfo(handle) is not null)
 		{
 			// Reverting an item that is not a placeholder would fail, hence the check above.
 			CfRevertPlaceholder(handle, CF_REVERT_FLAGS.CF_REVERT_FLAG_NONE)
@@ -278,9 +278,9 @@ internal sealed class PlaceholderService : IPlaceholderService
 			fileId,
 			DesiredAccess.None,
 			FileShare.ReadWrite | FileShare.Delete,
-			allowReparsePoint: true,
-			requireDirectory: false,
-			openForAttributeOnlyWrite: true);
+			backupSemantics: true,
+			isAsync: false,
+			throwOnError: true);
 
 		// Recursion applies the exclusion to every descendant of a directory, not just the item
 		// itself.
@@ -297,9 +297,9 @@ internal sealed class PlaceholderService : IPlaceholderService
 			fileId,
 			DesiredAccess.None,
 			FileShare.ReadWrite | FileShare.Delete,
-			allowReparsePoint: true,
-			requireDirectory: false,
-			openForAttributeOnlyWrite: true);
+			backupSemantics: true,
+			isAsync: false,
+			throwOnError: true);
 
 		CfSetPinState(handle, CF_PIN_STATE.CF_PIN_STATE_INHERIT, CF_SET_PIN_FLAGS.CF_SET_PIN_FLAG_NONE);
 		// The USN is read after the pin change so callers can recognise this change in the journal
@@ -314,11 +314,11 @@ internal sealed class PlaceholderService : IPlaceholderService
 			fileId,
 			DesiredAccess.None,
 			FileShare.ReadWrite | FileShare.Delete,
-			allowReparsePoint: true,
-			requireDirectory: false,
-			openForAttributeOnlyWrite: true);
+			backupSemantics: true,
+			isAsync: false,
+			throwOnError: true);
 
-		_cloudFilterApi.SetPinState(handle, pinState);
+		_cloudFilterApi.SetPinState(handle, pinState, FilePinFlags.None);
 	}
 
 	/// <summary>
@@ -342,10 +342,10 @@ internal sealed class PlaceholderService : IPlaceholderService
 				existingFileId,
 				DesiredAccess.None,
 				FileShare.ReadWrite | FileShare.Delete,
-				allowReparsePoint: true,
-				requireDirectory: false,
-				openForAttributeOnlyWrite: true);
-			var placeholderInfo = _cloudFilterApi.GetBasicPlaceholderInfo<FileIdentityV4>(existingHandle);
+				backupSemantics: true,
+				isAsync: false,
+				throwOnError: true);
+			var placeholderInfo = _cloudFilterApi.GetBasicPlaceholderInfo(existingHandle);
 			// Matching is by node ID only; a placeholder for another node at this path is treated
 			// as a collider.
 			return placeholderInfo is not null && placeholderInfo.FileIdentity.NodeId == nodeId;

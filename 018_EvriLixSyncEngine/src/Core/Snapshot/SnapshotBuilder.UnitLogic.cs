@@ -33,9 +33,9 @@ internal sealed partial class SnapshotBuilder
                                     parentFileId,
                                     DesiredAccess.None,
                                     FileShare.ReadWrite | FileShare.Delete,
-                                    write: true,
-                                    isDirectory: false,
-                                    followReparse: true);
+                                    backupSemantics: true,
+                                    isAsync: false,
+                                    throwOnError: true);
             var basic = _cfApi.TryGetBasicPlaceholderInfo(handle);
 
             return basic?.FileIdentity;
@@ -85,9 +85,9 @@ internal sealed partial class SnapshotBuilder
                 fileId,
                 DesiredAccess.GenericRead,
                 FileShare.Read,
-                write: true,
-                isDirectory: false,
-                followReparse: true
+                backupSemantics: true,
+                isAsync: false,
+                throwOnError: true
             );
 
             // ownsHandle is false because the outer using disposes the handle. Without it, the

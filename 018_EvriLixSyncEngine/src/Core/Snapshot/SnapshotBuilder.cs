@@ -20,6 +20,7 @@ using EvriLix.SyncEngine.Core.Decision;
 using EvriLix.SyncEngine.Core.Services;
 using Usn = EvriLix.Shared.Data.Usn;
 using ICloudFilterApiV4 = EvriLix.Shared.Contracts.ICloudFilterApiV4;
+using IRalveRiaJournalNodeOperations = EvriLix.Shared.Contracts.IRalveRiaJournalNodeOperations;
 
 namespace EvriLix.SyncEngine.Core.Snapshot;
 
@@ -89,10 +90,10 @@ internal sealed partial class SnapshotBuilder : ISnapshotBuilder
                 colliderFileId.Value,
                 DesiredAccess.None,
                 FileShare.ReadWrite | FileShare.Delete,
-                write: true,
-                isDirectory: false,
-                followReparse: true,
-                writeWithFileBuffering: true);
+                backupSemantics: true,
+                isAsync: false,
+                throwOnError: true,
+                openReparsePoint: true);
 
             var path = _fileOps.GetFilePathByHandle(colliderHandle);
 
@@ -144,10 +145,10 @@ internal sealed partial class SnapshotBuilder : ISnapshotBuilder
                 colliderFileId,
                 DesiredAccess.None,
                 FileShare.ReadWrite | FileShare.Delete,
-                write: true,
-                isDirectory: false,
-                followReparse: true,
-                writeWithFileBuffering: true);
+                backupSemantics: true,
+                isAsync: false,
+                throwOnError: true,
+                openReparsePoint: true);
 
             return await BuildCollisionInfoAsync(
                     colliderHandle,
@@ -438,9 +439,9 @@ internal sealed partial class SnapshotBuilder : ISnapshotBuilder
                 markedLocalInfo.FileId,
                 DesiredAccess.None,
                 FileShare.ReadWrite | FileShare.Delete,
-                write: true,
-                isDirectory: false,
-                followReparse: false);
+                backupSemantics: true,
+                isAsync: false,
+                throwOnError: false);
 
             return !handle.IsInvalid;
         });
@@ -537,9 +538,9 @@ internal sealed partial class SnapshotBuilder : ISnapshotBuilder
                         locNode.FileId,
                         DesiredAccess.None,
                         FileShare.ReadWrite | FileShare.Delete,
-                        write: true,
-                        isDirectory: false,
-                        followReparse: false);
+                        backupSemantics: true,
+                        isAsync: false,
+                        throwOnError: false);
 
         return handle.IsInvalid;
     }
@@ -719,9 +720,9 @@ internal sealed partial class SnapshotBuilder : ISnapshotBuilder
                         pathCollision.ColliderFileId,
                         DesiredAccess.None,
                         FileShare.ReadWrite | FileShare.Delete,
-                        write: true,
-                        isDirectory: false,
-                        followReparse: true);
+                        backupSemantics: true,
+                        isAsync: false,
+                        throwOnError: true);
 
                     var selfState = BuildLocalFileFromHandle(selfHandle, pathCollision.ColliderFileId, ct);
                     localState = selfState;
@@ -870,9 +871,9 @@ internal sealed partial class SnapshotBuilder : ISnapshotBuilder
                 fileId,
                 DesiredAccess.None,
                 FileShare.ReadWrite | FileShare.Delete,
-                write: true,
-                isDirectory: false,
-                followReparse: true);
+                backupSemantics: true,
+                isAsync: false,
+                throwOnError: true);
         }
         catch (Exception ex) when (ex is FileNotFoundException or DirectoryNotFoundException or IOException)
         {
@@ -939,16 +940,16 @@ internal sealed partial class SnapshotBuilder : ISnapshotBuilder
         Node? parentNode = null;
         // This is the default when nothing is resolved, which happens when there is neither an
         // identity nor a local file.
-        Permissions permissions = Permissions.CanManageFiles;
+        Permissions permissions = Permissions.Write;
         var isUnregisteredIdGone = false;
 
         if (identity is { } ident)
         {
             var tracedNode = await _ralveRia.TraceNode(ident, ct).Operation.Invoke().ConfigureAwait(false);
             currentNode = tracedNode.Node;
-            // IdentityNotRegistered is distinguished from other null results. The caller skips
+            // NotFound is distinguished from other null results. The caller skips
             // only for this one.
-            isUnregisteredIdGone = tracedNode.Resolution == TraceResolution.IdentityNotRegistered;
+            isUnregisteredIdGone = tracedNode.Resolution == TraceResolution.NotFound;
 
             if (currentNode is null)
             {
@@ -1060,9 +1061,9 @@ internal sealed partial class SnapshotBuilder : ISnapshotBuilder
                 parentFileId,
                 DesiredAccess.None,
                 FileShare.ReadWrite | FileShare.Delete,
-                write: true,
-                isDirectory: false,
-                followReparse: true);
+                backupSemantics: true,
+                isAsync: false,
+                throwOnError: true);
 
             var parentPlaceholder = _cfApi.GetBasicPlaceholderInfo(parentHandle);
 
