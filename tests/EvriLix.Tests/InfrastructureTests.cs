@@ -280,4 +280,23 @@ public class InfrastructureTests
         var value = EvriLix.Core.Functional.Cryptography.MySodium.SecretDecrypt(new EvriLix.Data.EncryptedData(model.EncryptedValue), model.VolumeKey.Buffer);
         Assert.Equal("{\"share_stats\":true}", System.Text.Encoding.UTF8.GetString(value));
     }
+
+    /// <summary>Without the service account's key a star rating and an NPS score (after the user's organisation lookup) both fail, logged and not thrown.</summary>
+    [Fact]
+    public async Task FeedbackToFirestore_WithoutServiceAccountKey_FailsAndLogs()
+    {
+        var calls = new List<object>();
+        var currentUser = new CurrentUser(SysTrayTests.Recorder.For<EvriLix.Core.Contracts.IUserSettingsManager>(new List<object>()));
+        var organizations = SysTrayTests.Recorder.For<EvriLix.Core.Contracts.IOrganizationInfoGrpcService>(calls,
+            new() { ["GetOrganizationInfo"] = Task.FromResult<EvriLix.Data.Models.Organization.OrganizationInfo>(null) });
+        var feedback = new EvriLix.Infrastructure.Feedback.FeedbackToFirestore(SysTrayTests.Recorder.For<IMelranexLogger>(calls), organizations, currentUser);
+
+        var sent = await feedback.SubmitFeedback(5, "fine");
+        var nps = await feedback.SubmitNps(9, null);
+
+        Assert.False(sent.Success);
+        Assert.False(nps.Success);
+        Assert.NotEmpty(nps.Error);
+        Assert.Equal(new object[] { "Error", "Error" }, calls);
+    }
 }
