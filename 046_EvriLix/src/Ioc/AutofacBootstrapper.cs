@@ -79,6 +79,7 @@ using EvriLix.Services.LockerSyncStatus.Services;
 using EvriLix.Services.OnboardingService;
 using EvriLix.Services.Notifications;
 using EvriLix.Services.Progress;
+using EvriLix.Services.Authentication;
 using EvriLix.Settings;
 using EvriLix.ShareUI.ModuleInfra;
 using EvriLix.Sidebar.LeftSideBar.Interfaces;
@@ -557,6 +558,9 @@ namespace EvriLix.Ioc
 
             builder
                 .RegisterGrpcServiceType<FileIndexEventGrpcService>();
+
+            builder
+                .RegisterGrpcServiceType<AuthenticationClientGrpcService>();
 
             // This is registered after all the service types above, and the server listens on the
             // main app's own endpoint. The tray reaches the main app through it.

@@ -3,7 +3,6 @@ using Melranex.Communication.Ipc.Annotations;
 using EvriLix.Core.Contracts.Authentication;
 using EvriLix.Core.UserSession;
 using EvriLix.Data.Client.Messages;
-using EvriLix.Onboarding.Login.Messages;
 using System.Threading.Tasks;
 
 namespace EvriLix.Services.Authentication
@@ -13,10 +12,10 @@ namespace EvriLix.Services.Authentication
     /// </summary>
     public class AuthenticationClientGrpcService : IGrpcService<IAuthenticationClientGrpcService>, IAuthenticationClientGrpcService
     {
-        private readonly IUserAuthenticator _userAuthenticator;
+        private readonly Services.IUserAuthenticator _userAuthenticator;
         private readonly IEventAggregator _eventAggregator;
 
-        public AuthenticationClientGrpcService(IUserAuthenticator userAuthenticator, IEventAggregator eventAggregator)
+        public AuthenticationClientGrpcService(Services.IUserAuthenticator userAuthenticator, IEventAggregator eventAggregator)
         {
             _userAuthenticator = userAuthenticator;
             _eventAggregator = eventAggregator;
