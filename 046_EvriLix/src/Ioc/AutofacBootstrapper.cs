@@ -396,6 +396,9 @@ namespace EvriLix.Ioc
             builder.RegisterType<DownloadFilesViewModel>().InstancePerDependency();
             builder.RegisterType<LockerUnavailableViewModel>().InstancePerDependency();
             builder.RegisterType<SyncFailedViewModel>().InstancePerDependency();
+            builder.RegisterType<LockerNameSyncErrorViewModel>().InstancePerDependency();
+            builder.RegisterType<CopyOrMoveAlertViewModel>().InstancePerDependency();
+            builder.RegisterType<OnboardingUI.ViewModels.WelcomeViewModel>().InstancePerDependency();
             builder.RegisterType<FileSyncErrorDialogViewModel>().InstancePerDependency();
             builder.RegisterType<ProgressBarViewModel>().InstancePerDependency();
         }

@@ -1,4 +1,5 @@
 using System;
+using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Forms;
@@ -26,6 +27,7 @@ using EvriLix.FileSystem.Shared.Interfaces;
 using EvriLix.OnboardingUI.ViewModels;
 using EvriLix.ProgressBar.ViewModels;
 using EvriLix.ProgressBar.Views;
+using EvriLix.Services.LockerDialog.Messages;
 using EvriLix.Services.LockerDialog.Models;
 using EvriLix.Services.LockerDialog.ViewModels;
 using EvriLix.Services.LockerDialog.Views;
@@ -137,10 +139,12 @@ namespace EvriLix.Services.LockerDialog
             return _componentContext.Resolve<ConfirmCloseWhileEncryptingViewModel>().ShowDialog();
         }
 
-        public Task ShowRemoveFromSidebarConfirmation(Locker locker)
+        public async Task ShowRemoveFromSidebarConfirmation(Locker locker)
         {
             var viewModel = _componentContext.Resolve<RemoveFromSideBarConfirmationViewModel>(TypedParameter.From(locker));
-            return viewModel.ShowDialog();
+            // The confirmation takes its locker from the message it handles, and shows as a window.
+            await viewModel.HandleAsync(new ShowRemoveFromSidebarConfirmationMessage(locker), CancellationToken.None);
+            await _windowManager.ShowDialogAsync(viewModel);
         }
 
         public Task<DialogResult> ShowUpdateReleaseNotesDialog(ReleaseInfo releaseInfo, bool showReleaseNotesOnly)
@@ -198,8 +202,11 @@ namespace EvriLix.Services.LockerDialog
                     TypedParameter.From(lockerName),
                     TypedParameter.From(leaveLockerTask)
                 );
+            // The confirmation shows its header and runs its leave action, both set from this call's arguments.
+            leaveLockerConfirmationViewModel.HeaderText = string.Format(Strings.LeaveLockerConfirmationHeader, lockerName);
+            leaveLockerConfirmationViewModel.LeaveLockerAction = _ => leaveLockerTask();
 
-            return leaveLockerConfirmationViewModel.ShowDialog();
+            return _windowManager.ShowDialogAsync(leaveLockerConfirmationViewModel);
         }
 
         /// <summary>
@@ -212,8 +219,10 @@ namespace EvriLix.Services.LockerDialog
                 TypedParameter.From(receiver),
                 TypedParameter.From(removeAccessTask)
             );
+            removeDialog.RemoveAccessAction = (_, _) => removeAccessTask();
+            removeDialog.Show(locker, receiver);
 
-            return removeDialog.ShowDialog();
+            return _windowManager.ShowDialogAsync(removeDialog);
         }
 
         public Task OpenLockerShareDialog(Locker locker)
@@ -255,7 +264,7 @@ namespace EvriLix.Services.LockerDialog
 
                     // A null SyncError, a null file list or an empty file list all fall through to
                     // the generic sync-failed dialog.
-                    if (locker.SyncError?.SyncErrorFiles != null && locker.SyncError.SyncErrorFiles.Length > 0)
+                    if (locker.SyncErrorFiles != null && locker.SyncErrorFiles.Count > 0)
                     {
                         return ShowFileSyncErrorDialog(locker);
                     }

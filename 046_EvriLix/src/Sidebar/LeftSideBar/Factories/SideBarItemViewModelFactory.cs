@@ -54,7 +54,7 @@ namespace EvriLix.Sidebar.LeftSideBar.Factories
                 LockerListItemType.Local => typeof(LocalLockerSideBarItemViewModel),
                 LockerListItemType.Cloud => typeof(CloudLockerSideBarItemViewModel),
                 LockerListItemType.Inaccessible => typeof(InaccessibleLockerSideBarItemViewModel),
-                LockerListItemType.Outdated => typeof(OutdatedLockerSideBarItemViewModel),
+                LockerListItemType.Outdated => typeof(MigrationSideBarItemViewModel),
                 _ => throw new ArgumentOutOfRangeException("viewModelTypeEnum", "Specified locker list item type does not exist!"),
             };
             

@@ -1,8 +1,6 @@
 using EvriLix.Core.Extensions;
 using EvriLix.Core.Settings;
 using EvriLix.UIControls.Windows;
-using EvriLix.UIControls.Windows.Settings;
-using EvriLix.Util;
 
 namespace EvriLix.Sidebar.LeftSideBar.Views
 {

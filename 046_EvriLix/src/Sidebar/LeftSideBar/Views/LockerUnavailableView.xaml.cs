@@ -2,7 +2,6 @@ using System.Windows;
 using EvriLix.Core.Extensions;
 using EvriLix.Services;
 using EvriLix.UIControls.Windows;
-using EvriLix.UIControls.Windows.Settings;
 
 namespace EvriLix.Sidebar.LeftSideBar.Views
 {
