@@ -31,5 +31,10 @@ namespace EvriLix.Core.Extensions
             LockerContainerPath.Unextended(string.IsNullOrWhiteSpace(locker.NewName) ? locker.ContainerName() : locker.NewName);
 
         public static string EncryptedPath(this Locker locker) => IO.PathCombine(locker.Path, "encrypted");
+
+        /// <summary>
+        /// The name that the side bar sorts its lockers by: the one it shows.
+        /// </summary>
+        public static string SortName(this Locker locker) => locker.NameUnextended();
     }
 }
