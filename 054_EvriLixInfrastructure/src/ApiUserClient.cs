@@ -8,8 +8,8 @@ using EvriLix.SystemBase.Utils;
 
 namespace EvriLix.Infrastructure
 {
-    [AppScope(Scope.PerApplicationLife, false)]
-    public class ApiUserClient
+    [AppScope(Scope.PerApplicationLife)]
+    public class ApiUserClient : IApiUserClient
     {
         private readonly IApiClient _apiClient;
         private readonly UserSubscriptionChecker _userSubscriptionChecker;
