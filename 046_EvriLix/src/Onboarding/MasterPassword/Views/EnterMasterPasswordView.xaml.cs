@@ -4,6 +4,7 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
 using EvriLix.Data.Defaults;
+using EvriLix.Application.Utils;
 using EvriLix.Core.Extensions;
 using EvriLix.Onboarding.MasterPassword.ViewModels;
 

@@ -1,5 +1,7 @@
+using System.Threading.Tasks;
 using System.Windows;
 using Caliburn.Micro;
+using EvriLix.Application.Utils;
 using EvriLix.Core.Extensions;
 using EvriLix.Onboarding.MasterPassword.ViewModels;
 
@@ -19,7 +21,11 @@ namespace EvriLix.Onboarding.MasterPassword.Views
         private void HookEvents(object sender, RoutedEventArgs args)
         {
             ((EnterMpToResetRecoveryKeyViewModel) DataContext).Activated +=
-                (s, e) => Dispatcher.InvokeIfNeeded(ClearPassword);
+                (s, e) =>
+                {
+                    Dispatcher.InvokeIfNeeded(ClearPassword);
+                    return Task.CompletedTask;
+                };
 
             Loaded -= HookEvents;
         }

@@ -4,20 +4,27 @@ using System.Windows.Controls;
 
 namespace EvriLix.Onboarding.Recovery.Views
 {
-	/// <summary>
-	/// The recovery key as RecoveryView shows it: a read-only text box (InputField) holding the key's characters, which the
-	/// view model selects and copies and the view clears when it unloads.
-	/// </summary>
 	public class RecoveryKeyField : ContentControl
 	{
 		public static readonly DependencyProperty RecoveryKeyProperty = DependencyProperty.Register(
 			nameof(RecoveryKey), typeof(byte[]), typeof(RecoveryKeyField),
-			new PropertyMetadata(null, (d, e) => ((RecoveryKeyField)d).InputField.Text =
-				e.NewValue is byte[] key ? Encoding.ASCII.GetString(key) : string.Empty));
+			new PropertyMetadata(null, (d, e) => ((RecoveryKeyField)d).ShowKey(e.NewValue as byte[])));
+
+		// RecoveryView shows a generated key; EnterRecoveryKeyView sets it false so the typed key becomes RecoveryKey.
+		public static readonly DependencyProperty IsReadOnlyProperty = DependencyProperty.Register(
+			nameof(IsReadOnly), typeof(bool), typeof(RecoveryKeyField),
+			new PropertyMetadata(true, (d, e) => ((RecoveryKeyField)d).InputField.IsReadOnly = (bool)e.NewValue));
 
 		public RecoveryKeyField()
 		{
 			InputField = new TextBox { IsReadOnly = true };
+			InputField.TextChanged += (s, e) =>
+			{
+				if (!InputField.IsReadOnly && InputField.Text != KeyText(RecoveryKey))
+				{
+					RecoveryKey = InputField.Text.Length == 0 ? null : Encoding.ASCII.GetBytes(InputField.Text);
+				}
+			};
 			Content = InputField;
 		}
 
@@ -27,6 +34,25 @@ namespace EvriLix.Onboarding.Recovery.Views
 			set => SetValue(RecoveryKeyProperty, value);
 		}
 
+		public bool IsReadOnly
+		{
+			get => (bool)GetValue(IsReadOnlyProperty);
+			set => SetValue(IsReadOnlyProperty, value);
+		}
+
 		public TextBox InputField { get; }
+
+		public void Clear() => InputField.Clear();
+
+		private void ShowKey(byte[] key)
+		{
+			var text = KeyText(key);
+			if (InputField.Text != text)
+			{
+				InputField.Text = text;
+			}
+		}
+
+		private static string KeyText(byte[] key) => key is null ? string.Empty : Encoding.ASCII.GetString(key);
 	}
 }
