@@ -287,6 +287,12 @@ namespace EvriLix.SysTray.IoC
 				.As<EvriLix.Shared.Contracts.ITimeProvidersSource>()
 				.As<EvriLix.Shared.Contracts.Reactive.ITimeProvidersSource>()
 				.SingleInstance();
+
+			// The logging module's NLog provider asks the container for the host's configuration, and the
+			// tray's mediator service provider (the container's IServiceProvider here) throws where there is
+			// none: the tray has no configuration of its own, so it gets an empty one.
+			builder.RegisterInstance(new Microsoft.Extensions.Configuration.ConfigurationBuilder().Build())
+				.As<Microsoft.Extensions.Configuration.IConfiguration>();
 		}
 		
 		private static void RegisterPeriodicalTasks(ContainerBuilder builder)
