@@ -17,7 +17,7 @@ namespace EvriLix.SyncEngine;
 
 /// <summary>
 /// Registers the sync engine. V3 has no engine of its own: it gets the stand-ins of Stubs/, which
-/// complete every call at once. V4 and Migration get the engine's services.
+/// complete every call at once. V4 gets the engine's services, Migration the stand-ins and its evaluator.
 /// </summary>
 public class SyncEngineModule : Module
 {
@@ -95,7 +95,20 @@ public class SyncEngineModule : Module
         }
     }
 
-    public class Migration : SyncEngineModule
+    /// <summary>
+    /// Migration converts the V3 placeholders and then restarts the app; the engine does not run (its file system and jobs
+    /// modules register no journal watcher and no V4 job processors), so it gets V3's stand-ins, the null barrier that
+    /// the V4 journal operations take, and the in-sync evaluator that the placeholder conversion takes.
+    /// </summary>
+    public class Migration : V3
     {
+        protected override void Load(ContainerBuilder builder)
+        {
+            base.Load(builder);
+            builder.RegisterType<NullSyncBarrier>().As<EvriLix.Shared.Contracts.ISyncBarrier>().SingleInstance();
+            builder.RegisterType<Core.Services.JournalPermissionCache>().As<EvriLix.Shared.Contracts.V4.IJournalPermissionCache>().SingleInstance();
+            builder.RegisterType<SnapshotBuilder>().As<ISnapshotBuilder>().AsSelf().SingleInstance();
+            builder.RegisterType<MigrationInSyncEvaluator>().As<EvriLix.Shared.Contracts.Migration.IMigrationInSyncEvaluator>().As<EvriLix.Shared.Contracts.IMigrationInSyncEvaluator>().SingleInstance();
+        }
     }
 }
