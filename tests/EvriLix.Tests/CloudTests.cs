@@ -172,6 +172,33 @@ public class CloudTests
     }
 
     [Fact]
+    public async System.Threading.Tasks.Task A_locker_sync_with_a_callback_runs_through_the_cloud_queue_and_its_callback_gets_the_locker()
+    {
+        T Fake<T>(Dictionary<string, object> returns = null) where T : class => SysTrayTests.Recorder.For<T>(new List<object>(), returns);
+        var locker = new Locker(Guid.NewGuid(), LockerType.Cloud, @"C:\L", DateTime.Now, 1, 3, default(AclEnum));
+        var lockers = Fake<ITrayLockerManager>(new Dictionary<string, object> { ["FindLocker"] = locker });
+        var queue = new EvriLix.Cloud.Queue.Services.CloudQueueService(lockers,
+            Fake<EvriLix.Cloud.Contracts.IConnectivityService>(new Dictionary<string, object> { ["CheckConnection"] = System.Threading.Tasks.Task.FromResult(true) }),
+            Fake<EvriLix.Cloud.Contracts.ICloudRunService>(), Fake<IMediator>(), Fake<EvriLix.Core.Contracts.ICloudService>(),
+            new EvriLix.Core.Functional.TaskManager(), null, Fake<EvriLix.Logging.Interfaces.IMelranexLogger>());
+        var manager = new RalveRiaManager(queue, lockers, Fake<EvriLix.Core.Migration.ILockerMigrationService>(), Fake<IMediator>(),
+            Fake<EvriLix.Logging.Interfaces.IMelranexLogger>(), Fake<EvriLix.Cloud.RalveRia.Contracts.INLCoreErrorReporter>(),
+            Fake<EvriLix.Cloud.Queue.Commands.Abstract.ILockerSyncCommandHandler>(new Dictionary<string, object>
+                { ["SyncLockerContents"] = System.Threading.Tasks.Task.FromResult(new RalveRiaSyncResult()) }),
+            Fake<EvriLix.Cloud.Queue.Commands.Abstract.IOnloadFilesCommandHandler>(), Fake<EvriLix.Cloud.Queue.Commands.Abstract.IOffloadFilesCommandHandler>(),
+            Fake<EvriLix.Cloud.Queue.Commands.Abstract.ILockerCloudRenameCommandHandler>(), Fake<EvriLix.Core.Contracts.IMessageGrpcService>(),
+            Fake<EvriLix.Cloud.Queue.Commands.Abstract.ILockerDeleteCommandHandler>(), Fake<EvriLix.Cloud.Contracts.INLCoreQuotaService>(),
+            Fake<EvriLix.Core.Contracts.IQuotaGrpcService>(), Fake<EvriLix.Analytics.Interfaces.MooseContext.Application.CurrentState.IMooseAppCurrentStateContextSetter>(),
+            Fake<EvriLix.Cloud.RalveRia.Handlers.Abstract.IFixLockerChecksumHandler>());
+        var callback = new System.Threading.Tasks.TaskCompletionSource<EvriLix.Core.Functional.Result<Locker>>();
+
+        await manager.Handle(new EvriLix.Core.Messages.QueueSyncLockerWithCallback(locker, r => callback.TrySetResult(r)), default);
+
+        var result = await callback.Task.WaitAsync(TimeSpan.FromSeconds(10));
+        Assert.Equal((true, locker), (result.Success, result.Value));
+    }
+
+    [Fact]
     public async System.Threading.Tasks.Task A_synced_lockers_files_go_to_the_file_index_and_the_app_hears_every_result()
     {
         T Fake<T>(Dictionary<string, object> returns = null) where T : class => SysTrayTests.Recorder.For<T>(new List<object>(), returns);

@@ -7,6 +7,7 @@ using EvriLix.Core.Communication.Models;
 using EvriLix.Cloud.Enums;
 using EvriLix.Cloud.Queue.Interfaces;
 using EvriLix.Data.Tray.Events;
+using EvriLix.Core.Messages;
 // The copy that 055's LockerV2MigrationService publishes.
 using QueueMigrateLegacyLocker = EvriLix.Core.Messages.QueueMigrateLegacyLocker;
 
@@ -16,7 +17,8 @@ namespace EvriLix.Cloud.Service
 {
 	// Interprets app events into queue events(callbacks).
 
-	public class CloudQueueHandler : INotificationHandler<QueueDeleteFiles>, INotificationHandler<QueueMigrateLegacyLocker>
+	public class CloudQueueHandler : INotificationHandler<QueueDeleteFiles>, INotificationHandler<QueueMigrateLegacyLocker>,
+		INotificationHandler<QueueConvertLocker>
 	{
 		#region Fields
 
@@ -45,6 +47,12 @@ namespace EvriLix.Cloud.Service
 			// Migration carries no file list, so null is passed, and the notification's callback
 			// is handed to the queue service.
 			await _cloudQueueService.AddMigrationEvent(EventEnum.MigrateLegacyLocker, notification.Locker, null, notification.Callback);
+		}
+
+		public async Task Handle(QueueConvertLocker notification, CancellationToken cancellationToken)
+		{
+			// The queue's run service reports the event's outcome through the callback.
+			await _cloudQueueService.AddEventWithCallback(EventEnum.Convert, notification.Locker, notification.Callback);
 		}
 		#endregion
 	}

@@ -24,6 +24,7 @@ using EvriLix.Core.Contracts;
 using EvriLix.Core.Enums;
 using EvriLix.Core.Extensions;
 using EvriLix.Core.Functional;
+using EvriLix.Core.Messages;
 using EvriLix.Data.Enums;
 using EvriLix.Data.Languages;
 using EvriLix.Data.Models.Cloud;
@@ -44,7 +45,8 @@ namespace EvriLix.Cloud.Service
         INotificationHandler<LockerCloudRenameRequired>,
         INotificationHandler<LockerDeleteRequired>,
         INotificationHandler<CloudQuotaUpdateRequired>,
-        INotificationHandler<LockerChecksumFixRequired>
+        INotificationHandler<LockerChecksumFixRequired>,
+        INotificationHandler<QueueSyncLockerWithCallback>
     {
         private readonly ICloudQueueService _cloudQueueService;
         private readonly ITrayLockerManager _trayLockerManager;
@@ -146,6 +148,17 @@ namespace EvriLix.Cloud.Service
                 _logger.Error("Unable to handle LockerSyncRequired message", exception);
                 _ralveRiaErrorReporter.ReportError(exception);
             }
+        }
+
+        /// <summary>
+        /// The locker's sync is queued as LockerSyncRequired's; the callback gets the locker, or the
+        /// sync's error.
+        /// </summary>
+        public Task Handle(QueueSyncLockerWithCallback notification, CancellationToken cancellationToken)
+        {
+            return Handle(new LockerSyncRequired(notification.Locker.LockerId, syncResult => notification.Callback(syncResult.Success
+                ? Result.Ok(notification.Locker)
+                : Result.Fail<Locker>(syncResult.Error?.Details))), cancellationToken);
         }
 
         public async Task Handle(LockerItemUpdated notification, CancellationToken cancellationToken)
