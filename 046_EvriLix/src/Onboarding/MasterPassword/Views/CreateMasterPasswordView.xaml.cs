@@ -1,4 +1,5 @@
 using Caliburn.Micro;
+using EvriLix.Application.Utils;
 using EvriLix.Core.Extensions;
 using EvriLix.Onboarding.MasterPassword.ViewModels;
 using System.Threading.Tasks;
