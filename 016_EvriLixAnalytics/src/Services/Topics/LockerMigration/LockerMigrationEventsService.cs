@@ -32,100 +32,24 @@ public class LockerMigrationEventsService : ILockerMigrationEventsService
     /// <summary>
     /// The migration screens' steps (056's MigrationUI), each sent under its own action.
     /// </summary>
-    public Task SendLockersOutdatedV1()
+    public Task SendLockersOutdatedV1() => SendStep(AnalyticsAction.LockersOutdatedV1);
+    public Task SendLockersOutdatedV2() => SendStep(AnalyticsAction.LockersOutdatedV2);
+    public Task SendLockersOutdatedV2V1() => SendStep(AnalyticsAction.LockersOutdatedV2V1);
+    public Task SendUpdateLockers() => SendStep(AnalyticsAction.UpdateLockers);
+    public Task SendUpdateLockersToolTip() => SendStep(AnalyticsAction.UpdateLockersToolTip);
+    public Task UpdateLockersAfterFail() => SendStep(AnalyticsAction.UpdateLockersAfterFail);
+    public Task SendLockersUpdating() => SendStep(AnalyticsAction.LockersUpdating);
+    public Task SendSingleLockerMigrationSuccess() => SendStep(AnalyticsAction.SingleLockerMigrationSuccess);
+    public Task SendMigrationSuccess() => SendStep(AnalyticsAction.MigrationSuccess);
+    public Task SendMigrationFailure() => SendStep(AnalyticsAction.MigrationFailure);
+    public Task SendMigrationTryAgain() => SendStep(AnalyticsAction.MigrationTryAgain);
+    public Task DownloadV1Locker() => SendStep(AnalyticsAction.DownloadV1Locker);
+    public Task SuccessfulV1Download() => SendStep(AnalyticsAction.SuccessfulV1Download);
+    public Task FailedV1Download() => SendStep(AnalyticsAction.FailedV1Download);
+
+    private static Task SendStep(AnalyticsAction action)
     {
-        AnalyticsTriggers.FireEvent(AnalyticsCategory.V1Migration, AnalyticsAction.LockersOutdatedV1);
-
-        return Task.CompletedTask;
-    }
-
-    public Task SendLockersOutdatedV2()
-    {
-        AnalyticsTriggers.FireEvent(AnalyticsCategory.V1Migration, AnalyticsAction.LockersOutdatedV2);
-
-        return Task.CompletedTask;
-    }
-
-    public Task SendLockersOutdatedV2V1()
-    {
-        AnalyticsTriggers.FireEvent(AnalyticsCategory.V1Migration, AnalyticsAction.LockersOutdatedV2V1);
-
-        return Task.CompletedTask;
-    }
-
-    public Task SendUpdateLockers()
-    {
-        AnalyticsTriggers.FireEvent(AnalyticsCategory.V1Migration, AnalyticsAction.UpdateLockers);
-
-        return Task.CompletedTask;
-    }
-
-    public Task SendUpdateLockersToolTip()
-    {
-        AnalyticsTriggers.FireEvent(AnalyticsCategory.V1Migration, AnalyticsAction.UpdateLockersToolTip);
-
-        return Task.CompletedTask;
-    }
-
-    public Task UpdateLockersAfterFail()
-    {
-        AnalyticsTriggers.FireEvent(AnalyticsCategory.V1Migration, AnalyticsAction.UpdateLockersAfterFail);
-
-        return Task.CompletedTask;
-    }
-
-    public Task SendLockersUpdating()
-    {
-        AnalyticsTriggers.FireEvent(AnalyticsCategory.V1Migration, AnalyticsAction.LockersUpdating);
-
-        return Task.CompletedTask;
-    }
-
-    public Task SendSingleLockerMigrationSuccess()
-    {
-        AnalyticsTriggers.FireEvent(AnalyticsCategory.V1Migration, AnalyticsAction.SingleLockerMigrationSuccess);
-
-        return Task.CompletedTask;
-    }
-
-    public Task SendMigrationSuccess()
-    {
-        AnalyticsTriggers.FireEvent(AnalyticsCategory.V1Migration, AnalyticsAction.MigrationSuccess);
-
-        return Task.CompletedTask;
-    }
-
-    public Task SendMigrationFailure()
-    {
-        AnalyticsTriggers.FireEvent(AnalyticsCategory.V1Migration, AnalyticsAction.MigrationFailure);
-
-        return Task.CompletedTask;
-    }
-
-    public Task SendMigrationTryAgain()
-    {
-        AnalyticsTriggers.FireEvent(AnalyticsCategory.V1Migration, AnalyticsAction.MigrationTryAgain);
-
-        return Task.CompletedTask;
-    }
-
-    public Task DownloadV1Locker()
-    {
-        AnalyticsTriggers.FireEvent(AnalyticsCategory.V1Migration, AnalyticsAction.DownloadV1Locker);
-
-        return Task.CompletedTask;
-    }
-
-    public Task SuccessfulV1Download()
-    {
-        AnalyticsTriggers.FireEvent(AnalyticsCategory.V1Migration, AnalyticsAction.SuccessfulV1Download);
-
-        return Task.CompletedTask;
-    }
-
-    public Task FailedV1Download()
-    {
-        AnalyticsTriggers.FireEvent(AnalyticsCategory.V1Migration, AnalyticsAction.FailedV1Download);
+        AnalyticsTriggers.FireEvent(AnalyticsCategory.V1Migration, action);
 
         return Task.CompletedTask;
     }
