@@ -57,7 +57,7 @@ public class CommunicationTests
     [Fact]
     public async Task TheTrayAnswersTheAppAndReportsAConversionBack()
     {
-        var tray = new CommunicationService(new Lazy<ILockerConversionService>(() => new Conversion()), null, null);
+        var tray = new CommunicationService(new Lazy<ILockerConversionService>(() => new Conversion()), null, null, null, null);
         var app = new Side("EvriLix-app-communication-channel", "EvriLix-systray-communication-channel");
         var received = new TaskCompletionSource<ProxyMessage>();
         app.Answer = message => { received.TrySetResult(message); return new JsonResponse().ToJson(); };
@@ -79,6 +79,34 @@ public class CommunicationTests
 
             var unserved = await app.Send<JsonResponse>(new ProxyMessage(SystrayMessageTypeEnum.RemoveFromRecents));
             Assert.Equal((int)ErrorCode.MethodNotImplemented, unserved.ErrorCode);
+        }
+    }
+
+    /// <summary>Opening a locker in the app mounts it in the tray, which answers the mount's outcome; a locker's config is
+    /// restored through the tray's locker creator.</summary>
+    [Fact]
+    public async Task TheTrayMountsALockerAndRestoresALockerConfigForTheApp()
+    {
+        var calls = new System.Collections.Generic.List<object>();
+        var mounter = SysTrayTests.Recorder.For<EvriLix.Core.Contracts.FileSystem.IMounterHelper>(calls, new()
+            { ["MountLocker"] = Task.FromResult(EvriLix.Data.Enums.LockerLoadResult.KeyChainLocked) });
+        var creator = SysTrayTests.Recorder.For<EvriLix.FileSystem.Shared.LockerCreation.ILockerContainerCreator>(calls, new()
+            { ["Restore"] = Task.FromResult(Result.Ok(new LockerCreateResult("/lockers/a", "/mnt/a", null))) });
+        var tray = new CommunicationService(null, null, null, new Lazy<EvriLix.Core.Contracts.FileSystem.IMounterHelper>(mounter),
+            new Lazy<EvriLix.FileSystem.Shared.LockerCreation.ILockerContainerCreator>(creator));
+        var app = new Side("EvriLix-app-communication-channel", "EvriLix-systray-communication-channel");
+        tray.Initialize();
+        app.Initialize();
+        using (tray)
+        using (app)
+        {
+            var load = await app.Send<TryLoadLockerResult>(new ProxyMessage(SystrayMessageTypeEnum.TryLoadLocker, "/lockers/a"));
+            Assert.Equal(EvriLix.Data.Enums.LockerLoadResult.KeyChainLocked, load.Value.LoadResult);
+
+            var locker = new EvriLix.Data.Lockers.Locker(Guid.NewGuid(), EvriLix.Data.Lockers.LockerType.Local, "/lockers/a", DateTime.Now, 1, 3, default);
+            var restore = await app.Send<LockerCreateResult>(new ProxyMessage(SystrayMessageTypeEnum.RestoreLockerConfig,
+                new LockerConfigRestoreRequest(locker, locker.LockerId, true)));
+            Assert.Equal((true, "/mnt/a"), (restore.Success, restore.Value.DecryptedPath));
         }
     }
 

@@ -7,9 +7,13 @@ using EvriLix.Core.Contracts;
 using EvriLix.Core.Contracts.FileSystem;
 using EvriLix.Core.Extensions;
 using EvriLix.Core.Functional;
+using EvriLix.Data.Enums;
 using EvriLix.Data.Events;
+using EvriLix.Data.Exceptions;
 using EvriLix.Data.Languages;
 using EvriLix.Data.Lockers;
+using EvriLix.FileSystem.Shared.LockerCreation;
+using EvriLix.FileSystem.Shared.Structure.Locker;
 using Newtonsoft.Json;
 
 namespace EvriLix.SysTray.Services.Communication
@@ -23,14 +27,20 @@ namespace EvriLix.SysTray.Services.Communication
         private readonly Lazy<ILockerConversionService> _lockerConversionService;
         private readonly Lazy<IOrganizationInfoGrpcService> _organizationInfoService;
         private readonly Lazy<IFileSystemNotificationService> _fileSystemNotificationService;
+        private readonly Lazy<IMounterHelper> _mounterHelper;
+        private readonly Lazy<ILockerContainerCreator> _lockerContainerCreator;
 
         public CommunicationService(Lazy<ILockerConversionService> lockerConversionService,
                                     Lazy<IOrganizationInfoGrpcService> organizationInfoService,
-                                    Lazy<IFileSystemNotificationService> fileSystemNotificationService)
+                                    Lazy<IFileSystemNotificationService> fileSystemNotificationService,
+                                    Lazy<IMounterHelper> mounterHelper,
+                                    Lazy<ILockerContainerCreator> lockerContainerCreator)
         {
             _lockerConversionService = lockerConversionService;
             _organizationInfoService = organizationInfoService;
             _fileSystemNotificationService = fileSystemNotificationService;
+            _mounterHelper = mounterHelper;
+            _lockerContainerCreator = lockerContainerCreator;
         }
 
         /// <summary>
@@ -98,8 +108,42 @@ namespace EvriLix.SysTray.Services.Communication
                     // The app does not wait: the conversion reports its progress and outcome itself.
                     TaskRunner.Run(() => _lockerConversionService.Value.ConvertLocker(request.LockerToConvert, request.Destination, this));
                     return new JsonResponse().ToJson();
+                case SystrayMessageTypeEnum.TryLoadLocker:
+                case SystrayMessageTypeEnum.TryLoadLockerUnsafe:
+                    return (await TryLoadLocker(message.Content, (SystrayMessageTypeEnum)message.MessageType == SystrayMessageTypeEnum.TryLoadLockerUnsafe)).ToJson();
+                case SystrayMessageTypeEnum.RestoreLockerConfig:
+                    var restoreRequest = JsonConvert.DeserializeObject<LockerConfigRestoreRequest>(message.Content);
+                    var restored = await _lockerContainerCreator.Value.Restore(restoreRequest.Locker, restoreRequest.ContainerGuid, restoreRequest.Overwrite);
+                    return (restored.Success ? restored.Value : new LockerCreateResult(ErrorCode.FailedToRestoreLockerConfig, restored.Error)).ToJson();
                 default:
                     return new JsonResponse(ErrorCode.MethodNotImplemented, ((SystrayMessageTypeEnum)message.MessageType).ToString()).ToJson();
+            }
+        }
+
+        /// <summary>
+        /// Mounts the locker at the path; the app reads a failure from LoadResult and opens the
+        /// decrypted path of a mounted one.
+        /// </summary>
+        private async Task<TryLoadLockerResult> TryLoadLocker(string path, bool unsafeMount)
+        {
+            var container = new LockerContainer(path);
+            try
+            {
+                var loadResult = unsafeMount
+                    ? await _mounterHelper.Value.UnsafeMountLocker(container)
+                    : await _mounterHelper.Value.MountLocker(container);
+                if (loadResult != LockerLoadResult.Success)
+                {
+                    return new TryLoadLockerResult(loadResult);
+                }
+
+                return _mounterHelper.Value.IsMounted(path, out var mounted)
+                    ? new TryLoadLockerResult(loadResult, decryptedPath: mounted.DecryptedPath)
+                    : new TryLoadLockerResult(LockerLoadResult.MountFailed, Strings.FailedToMount);
+            }
+            catch (MountException e)
+            {
+                return new TryLoadLockerResult(LockerLoadResult.MountFailed, e.Message);
             }
         }
     }
