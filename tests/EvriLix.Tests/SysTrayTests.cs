@@ -109,6 +109,20 @@ public class SysTrayTests
         Assert.False(local.SuppressLockersSave);
     }
 
+    /// <summary>A reconcile (the V1 migration's last step) reloads the lockers and tells its callback the reload's outcome.</summary>
+    [Fact]
+    public async Task AReconcileReloadsTheLockersAndTellsItsCallbackTheOutcome()
+    {
+        var (service, _, cloud, calls) = NewLoadService();
+        cloud.Failure = new InvalidOperationException("offline");
+        Result reported = null;
+
+        await service.Handle(new EvriLix.Core.Messages.QueueReconcile(r => reported = r), CancellationToken.None);
+
+        Assert.Equal(new object[] { "local, save suppressed: True", "cloud" }, calls.GetRange(0, 2));
+        Assert.Equal((false, "offline"), (reported.Success, reported.Error));
+    }
+
     [Fact]
     public async Task ALockerDeletedInTheCloudIsUnmountedMarkedDeletingThenDeleted()
     {

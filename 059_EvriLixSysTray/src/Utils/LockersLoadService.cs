@@ -1,3 +1,5 @@
+using EvriLix.Core.Functional;
+using EvriLix.Core.Messages;
 using EvriLix.Data.Lockers;
 using EvriLix.Data.Tray.Contracts;
 using EvriLix.Data.Tray.Events;
@@ -12,7 +14,7 @@ using EvriLix.SystemBase.Utils;
 namespace EvriLix.SysTray.Utils
 {
     [AppScope(Scope.AppClient, true, AppUsing.SysTray)]
-    public class LockersLoadService : ILockersLoadService, INotificationHandler<UserKeyChainCreated>, INotificationHandler<AccessTokenDeletedMessage>
+    public class LockersLoadService : ILockersLoadService, INotificationHandler<UserKeyChainCreated>, INotificationHandler<AccessTokenDeletedMessage>, INotificationHandler<QueueReconcile>
     {
         private readonly ICloudLockerManager _cloudLockerManager;
         private readonly ILocalLockerManager _localLockerManager;
@@ -37,6 +39,11 @@ namespace EvriLix.SysTray.Utils
         /// </summary>
         public async Task LoadLockers()
         {
+            await ReloadLockers();
+        }
+
+        private async Task<Result> ReloadLockers()
+        {
             try
             {
                 // Saving is suppressed while loading so that partially loaded state is not written
@@ -50,11 +57,13 @@ namespace EvriLix.SysTray.Utils
                 AreLockersLoaded = true;
 
                 await _mediator.Publish(new LockersLoaded());
+                return Result.Ok();
             }
             catch (System.Exception ex)
             {
                 _logger.Error("Failed to load lockers:", ex);
                 await _mediator.Publish(new LockerLoadFailed());
+                return Result.Fail(ex.Message);
             }
             finally
             {
@@ -80,6 +89,15 @@ namespace EvriLix.SysTray.Utils
             // vaults again.
             ClearStatus();
             return Task.CompletedTask;
+        }
+
+        /// <summary>
+        /// A reconcile reloads the lockers; the callback gets the reload's outcome.
+        /// </summary>
+        public async Task Handle(QueueReconcile notification, System.Threading.CancellationToken cancellationToken)
+        {
+            var result = await ReloadLockers();
+            notification.Callback?.Invoke(result);
         }
     }
 }
