@@ -154,7 +154,9 @@ public class CloudTests
         var taskManager = new EvriLix.Core.Functional.TaskManager();
         var cloudService = new CloudSystrayService(Fake<EvriLix.Core.Contracts.IMessageGrpcService>(), Fake<IMediator>(),
             new LockerMigrationCloudService(facade, Fake<EvriLix.Logging.Interfaces.IMelranexLogger>()),
-            Fake<EvriLix.Cloud.RalveRia.Interfaces.INLCoreInitializer>(), taskManager, Fake<EvriLix.Logging.Interfaces.IMelranexLogger>());
+            Fake<EvriLix.Cloud.RalveRia.Interfaces.INLCoreInitializer>(), taskManager, Fake<ITrayLockerManager>(),
+            Fake<EvriLix.Cloud.Queue.Commands.Abstract.ILockerDeleteCommandHandler>(), Fake<EvriLix.Cloud.RalveRia.Handlers.Abstract.ICreateLockerHandler>(),
+            Fake<EvriLix.Core.Keys.IItemKeyService>(), Fake<EvriLix.Logging.Interfaces.IMelranexLogger>());
         var legacySync = new System.Threading.Tasks.TaskCompletionSource<bool>();
         cloudService.LegacyLockerSyncCompleted += (s, success) => legacySync.TrySetResult(success);
         var queue = new EvriLix.Cloud.Queue.Services.CloudQueueService(
@@ -169,6 +171,82 @@ public class CloudTests
         Assert.False(await legacySync.Task.WaitAsync(TimeSpan.FromSeconds(10)));
         var result = await callback.Task.WaitAsync(TimeSpan.FromSeconds(10));
         Assert.Equal((false, "refused"), (result.Success, result.Error));
+    }
+
+    /// <summary>The tray's cloud queue as its container joins it: CloudQueueHandler, CloudQueueService and CloudSystrayService
+    /// over the tray's locker list, which holds one cloud locker.</summary>
+    private static (CloudQueueHandler Handler, EvriLix.SysTray.Lockers.TrayLockerManager Lockers, Locker Locker) TrayCloudQueue(bool online, Dictionary<string, object> returns)
+    {
+        returns["CheckConnection"] = System.Threading.Tasks.Task.FromResult(online);
+        returns["GetLocalLockers"] = new List<Locker>();
+        T Fake<T>() where T : class => SysTrayTests.Recorder.For<T>(new List<object>(), returns);
+        var lockers = new EvriLix.SysTray.Lockers.TrayLockerManager(Fake<EvriLix.SysTray.Lockers.Interfaces.ILockerShareStatusManager>(),
+            Fake<EvriLix.Core.Contracts.IUserSettingsManager>(), Fake<EvriLix.Core.Contracts.IMainAppLockerManagerGrpcService>(), Fake<IMediator>(),
+            Fake<EvriLix.FileSystem.Mounter.Helpers.ILockerRenameHelper>(), Fake<EvriLix.Logging.Interfaces.IMelranexLogger>());
+        var locker = new Locker(Guid.NewGuid(), LockerType.Cloud, "/cloud/a", DateTime.Now, 1, 3, default(AclEnum));
+        lockers.AddLocker(locker);
+        var taskManager = new EvriLix.Core.Functional.TaskManager();
+        var cloudService = new CloudSystrayService(Fake<EvriLix.Core.Contracts.IMessageGrpcService>(), Fake<IMediator>(),
+            Fake<EvriLix.Cloud.Contracts.ILockerMigrationCloudService>(), Fake<EvriLix.Cloud.RalveRia.Interfaces.INLCoreInitializer>(), taskManager, lockers,
+            Fake<EvriLix.Cloud.Queue.Commands.Abstract.ILockerDeleteCommandHandler>(), Fake<EvriLix.Cloud.RalveRia.Handlers.Abstract.ICreateLockerHandler>(),
+            Fake<EvriLix.Core.Keys.IItemKeyService>(), Fake<EvriLix.Logging.Interfaces.IMelranexLogger>());
+        var queue = new EvriLix.Cloud.Queue.Services.CloudQueueService(lockers, Fake<EvriLix.Cloud.Contracts.IConnectivityService>(),
+            cloudService, Fake<IMediator>(), cloudService, taskManager, null, Fake<EvriLix.Logging.Interfaces.IMelranexLogger>());
+        return (new CloudQueueHandler(queue), lockers, locker);
+    }
+
+    [Fact]
+    public async System.Threading.Tasks.Task A_cloud_locker_made_local_has_its_cloud_copy_deleted_and_its_status_and_callback_get_the_outcome()
+    {
+        var (handler, lockers, locker) = TrayCloudQueue(true, new() { ["DeleteLocker"] = System.Threading.Tasks.Task.FromResult(EvriLix.Core.Functional.Result.Ok()) });
+        var callback = new System.Threading.Tasks.TaskCompletionSource<EvriLix.Core.Functional.Result<Locker>>();
+
+        await handler.Handle(new EvriLix.Core.Messages.QueueConvertLocker(locker, r => callback.TrySetResult(r)), default);
+
+        var result = await callback.Task.WaitAsync(TimeSpan.FromSeconds(10));
+        Assert.Equal((true, locker), (result.Success, result.Value));
+        Assert.Equal(LockerStatus.UpToDate, lockers.FindLocker(locker.LockerId).SyncStatus);
+
+        // Offline, the queue drops the event unrun and its callback gets the failure.
+        var (offline, _, offlineLocker) = TrayCloudQueue(false, new());
+        var dropped = new System.Threading.Tasks.TaskCompletionSource<EvriLix.Core.Functional.Result<Locker>>();
+        await offline.Handle(new EvriLix.Core.Messages.QueueConvertLocker(offlineLocker, r => dropped.TrySetResult(r)), default);
+        Assert.False((await dropped.Task.WaitAsync(TimeSpan.FromSeconds(10))).Success);
+    }
+
+    [Fact]
+    public async System.Threading.Tasks.Task The_cloud_copy_of_a_locker_made_cloud_is_created_from_its_keys_and_a_refusal_reaches_the_callback()
+    {
+        var (handler, lockers, locker) = TrayCloudQueue(true, new()
+        {
+            ["GetItem"] = System.Threading.Tasks.Task.FromResult(EvriLix.Core.Functional.Result.Ok(new EvriLix.Data.Config.ItemContainerKeys { Keys = new EvriLix.Data.Config.ContainerKeys() })),
+            ["CreateCloudLocker"] = System.Threading.Tasks.Task.FromResult(new RalveRiaCreateLockerResult { Success = false, Error = new RalveRiaError { Details = "quota" } })
+        });
+        var callback = new System.Threading.Tasks.TaskCompletionSource<EvriLix.Core.Functional.Result<Locker>>();
+
+        await handler.Handle(new EvriLix.Core.Messages.QueueCreateCloudLocker(locker, r => callback.TrySetResult(r)), default);
+
+        var result = await callback.Task.WaitAsync(TimeSpan.FromSeconds(10));
+        Assert.Equal((false, "Failed create locker: quota"), (result.Success, result.Error));
+        Assert.Equal(LockerStatus.Error, lockers.FindLocker(locker.LockerId).SyncStatus);
+    }
+
+    [Fact]
+    public async System.Threading.Tasks.Task A_lock_resets_the_core_user_data()
+    {
+        var factoryCalls = new List<object>();
+        T Fake<T>() where T : class => SysTrayTests.Recorder.For<T>(new List<object>());
+        var initializer = new EvriLix.Cloud.RalveRia.Services.RalveRiaInitializer(
+            SysTrayTests.Recorder.For<EvriLix.Cloud.RalveRia.Contracts.INLCoreInstanceFactory>(factoryCalls),
+            Fake<EvriLix.Cloud.RalveRia.Contracts.INLCoreLoggerInitializer>(), Fake<EvriLix.Data.Contracts.Auth.IAuthenticationTokenStorage>(),
+            Fake<EvriLix.Data.Tray.Contracts.KeyChain.IKeyChainLockService>(), Fake<ICurrentUser>(), Fake<EvriLix.Core.Keys.IItemKeyService>(),
+            Fake<EvriLix.Api.ITokenHandler>(), Fake<EvriLix.Logging.Interfaces.IMelranexLogger>(),
+            Fake<EvriLix.Cloud.RalveRia.Contracts.INLCoreErrorReporter>());
+
+        await new EvriLix.Cloud.RalveRia.Services.RalveRiaInitializerMessageHandler(initializer)
+            .Handle(new EvriLix.Data.Tray.MediatorMessages.RalveRiaInitializeAccountMessage(), default);
+
+        Assert.Equal(new object[] { "ResetUserData" }, factoryCalls);
     }
 
     [Fact]

@@ -21,6 +21,10 @@ namespace EvriLix.Cloud.Models
         public Func<QueueItem, Task> Action { get; set; }
         public ItemOrigin Origin { get; set; }
         /// <summary>
+        /// The caller's callback of a locker event, told when the item is dropped unrun.
+        /// </summary>
+        public Action<Functional.Result<Locker>> Callback { get; set; }
+        /// <summary>
         /// Defaults to None unless the producer sets a priority.
         /// </summary>
         public ItemPriority Priority { get; set; } = ItemPriority.None;

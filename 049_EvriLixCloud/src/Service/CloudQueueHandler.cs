@@ -18,7 +18,7 @@ namespace EvriLix.Cloud.Service
 	// Interprets app events into queue events(callbacks).
 
 	public class CloudQueueHandler : INotificationHandler<QueueDeleteFiles>, INotificationHandler<QueueMigrateLegacyLocker>,
-		INotificationHandler<QueueConvertLocker>
+		INotificationHandler<QueueConvertLocker>, INotificationHandler<QueueCreateCloudLocker>
 	{
 		#region Fields
 
@@ -53,6 +53,12 @@ namespace EvriLix.Cloud.Service
 		{
 			// The queue's run service reports the event's outcome through the callback.
 			await _cloudQueueService.AddEventWithCallback(EventEnum.Convert, notification.Locker, notification.Callback);
+		}
+
+		public async Task Handle(QueueCreateCloudLocker notification, CancellationToken cancellationToken)
+		{
+			// The cloud copy is created before the locker's queued sync, which has a lower priority.
+			await _cloudQueueService.AddEventWithCallback(EventEnum.Create, notification.Locker, notification.Callback);
 		}
 		#endregion
 	}

@@ -4,11 +4,17 @@ using System.Threading.Tasks;
 using MediatR;
 using EvriLix.Cloud.Contracts;
 using EvriLix.Cloud.Enums;
+using EvriLix.Cloud.Queue.Commands.Abstract;
+using EvriLix.Cloud.RalveRia.Handlers.Abstract;
 using EvriLix.Cloud.RalveRia.Interfaces;
 using EvriLix.Core.Contracts;
 using EvriLix.Core.Functional;
+using EvriLix.Core.Keys;
+using EvriLix.Data.Config;
 using EvriLix.Data.Contracts;
+using EvriLix.Data.Enums;
 using EvriLix.Data.Events;
+using EvriLix.Data.Languages;
 using EvriLix.Data.Lockers;
 using EvriLix.Data.Models.Cloud;
 using EvriLix.Data.Tray.Events.Cloud;
@@ -18,7 +24,7 @@ namespace EvriLix.Cloud.Service
 {
     /// <summary>
     /// The tray's cloud service: shows cloud errors in the app, turns file system changes in a
-    /// mounted cloud locker into a sync, runs the queued legacy locker events and stops the core.
+    /// mounted cloud locker into a sync, runs the queued locker events and stops the core.
     /// </summary>
     public class CloudSystrayService : ICloudService, ICloudRunService
     {
@@ -27,6 +33,10 @@ namespace EvriLix.Cloud.Service
         private readonly ILockerMigrationCloudService _lockerMigrationCloudService;
         private readonly INLCoreInitializer _coreInitializer;
         private readonly ITaskManager _taskManager;
+        private readonly ITrayLockerManager _trayLockerManager;
+        private readonly ILockerDeleteCommandHandler _lockerDeleteCommandHandler;
+        private readonly ICreateLockerHandler _createLockerHandler;
+        private readonly IItemKeyService _itemKeyService;
         private readonly IMelranexLogger _logger;
 
         public event EventHandler<bool> LegacyLockerSyncCompleted;
@@ -37,6 +47,10 @@ namespace EvriLix.Cloud.Service
             ILockerMigrationCloudService lockerMigrationCloudService,
             INLCoreInitializer coreInitializer,
             ITaskManager taskManager,
+            ITrayLockerManager trayLockerManager,
+            ILockerDeleteCommandHandler lockerDeleteCommandHandler,
+            ICreateLockerHandler createLockerHandler,
+            IItemKeyService itemKeyService,
             IMelranexLogger logger)
         {
             _messageGrpcService = messageGrpcService;
@@ -44,6 +58,10 @@ namespace EvriLix.Cloud.Service
             _lockerMigrationCloudService = lockerMigrationCloudService;
             _coreInitializer = coreInitializer;
             _taskManager = taskManager;
+            _trayLockerManager = trayLockerManager;
+            _lockerDeleteCommandHandler = lockerDeleteCommandHandler;
+            _createLockerHandler = createLockerHandler;
+            _itemKeyService = itemKeyService;
             _logger = logger;
         }
 
@@ -89,19 +107,51 @@ namespace EvriLix.Cloud.Service
             return Run(type, locker, callback, null);
         }
 
+        /// <summary>
+        /// Converting a cloud locker removes its cloud copy; creating one makes the cloud copy of a
+        /// local locker. The locker's status and the callback get the outcome, a thrown error too.
+        /// </summary>
         public async Task Run(EventEnum type, Locker locker, Action<Result<Locker>> callback,
             IEnumerable<SimplifiedNLCloudFile> files)
         {
-            Result result = type == EventEnum.MigrateLegacyLocker
-                ? await MigrateLegacyLocker(locker)
-                : Result.Fail($"No cloud run for the event `{type}`");
+            Result result;
+            try
+            {
+                result = type switch
+                {
+                    EventEnum.MigrateLegacyLocker => await MigrateLegacyLocker(locker),
+                    EventEnum.Convert => await _lockerDeleteCommandHandler.DeleteLocker(locker),
+                    EventEnum.Create => await CreateCloudLocker(locker),
+                    _ => Result.Fail($"No cloud run for the event `{type}`")
+                };
+            }
+            catch (Exception ex)
+            {
+                _logger.Error($"Cloud event `{type}` threw", ex);
+                result = Result.Fail(ex.Message);
+            }
 
             if (!result.Success)
             {
                 _logger.Warning($"Cloud event `{type}` failed: {result.Error}");
             }
 
+            _trayLockerManager.UpdateLockerSyncStatus(locker, result.Success ? LockerStatus.UpToDate : LockerStatus.Error);
             callback?.Invoke(result.Success ? Result.Ok(locker) : Result.Fail<Locker>(result));
+        }
+
+        private async Task<Result> CreateCloudLocker(Locker locker)
+        {
+            var keys = await _itemKeyService.GetItem<ItemContainerKeys>(locker.LockerId);
+            if (keys?.Success != true || keys.Value == null)
+            {
+                return Result.Fail(Strings.FailedToCreateLocker);
+            }
+
+            var created = await _createLockerHandler.CreateCloudLocker(locker, keys.Value.Keys);
+            return created.Error is null
+                ? Result.Ok()
+                : Result.Fail(string.Format(Strings.FailedCreateLocker, created.Error.Details));
         }
 
         private async Task<Result> MigrateLegacyLocker(Locker locker)

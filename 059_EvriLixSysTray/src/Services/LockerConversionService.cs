@@ -208,12 +208,24 @@ namespace EvriLix.SysTray.Services
         {
             communicationService.LockerTypeConversionProgress(new ConversionProgressRequest(100));
 
-            // After converting to cloud, the cloud record is created before the sync is queued; a
-            // locker made local is only marked LocalOnly and the tray refreshed.
+            // After converting to cloud, the cloud record is created before the sync is queued, and
+            // the conversion is reported from its callback; a locker made local is only marked
+            // LocalOnly and the tray refreshed.
             if (convertToCloud)
             {
-                await _mediator.Publish(new QueueCreateCloudLocker(lockerToConvert));
+                await _mediator.Publish(new QueueCreateCloudLocker(lockerToConvert, created =>
+                {
+                    if (!created.Success)
+                    {
+                        _logger.Error("Failed to create the cloud locker: " + created.Error);
+                        communicationService.LockerConversionFailed();
+                        return;
+                    }
+
+                    communicationService.LockerTypeConverted(lockerToConvert);
+                }));
                 await _mediator.Publish(new LockerSyncRequired(lockerToConvert.LockerId));
+                return;
             }
             else
             {

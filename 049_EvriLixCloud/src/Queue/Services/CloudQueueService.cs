@@ -20,6 +20,7 @@ using EvriLix.Core.Extensions;
 using EvriLix.Core.Functional;
 using EvriLix.Core.Functional.Synchronization;
 using EvriLix.Data.Enums;
+using EvriLix.Data.Languages;
 using EvriLix.Data.Lockers;
 using EvriLix.Data.Models.Cloud;
 using EvriLix.Data.Tray.Events;
@@ -117,6 +118,7 @@ namespace EvriLix.Cloud.Queue.Services
                     Item = item,
                     Type = type,
                     Action = qi => _cloudRunService.Run(type, locker, callback, files),
+                    Callback = callback,
                     Origin = ItemOrigin.Migration
                 });
             }
@@ -160,7 +162,8 @@ namespace EvriLix.Cloud.Queue.Services
                 {
                     Item = item,
                     Type = type,
-                    Action = qi => _cloudRunService.Run(type, locker, callback, files)
+                    Action = qi => _cloudRunService.Run(type, locker, callback, files),
+                    Callback = callback
                 });
             }
             catch (Exception ex)
@@ -223,12 +226,12 @@ namespace EvriLix.Cloud.Queue.Services
                 // while this one waited.
                 if (IsQueueEmpty) return;
 
-                // With no connection, every pending item is dropped without invoking its action,
-                // so callbacks passed with those items are never called.
+                // With no connection, every pending item is dropped without invoking its action;
+                // the callbacks passed with those items get the failure.
                 if (!await _connectivityService.CheckConnection(true))
                 {
                     _logger.Info("Internet connection problems detected while executing queue operations, clearing the cloud queue.");
-                    _queue.Clear();
+                    DropQueuedItems();
                     return;
                 }
 
@@ -327,9 +330,27 @@ namespace EvriLix.Cloud.Queue.Services
             // Cancels the running loop before clearing, so it stops at the next item instead of
             // finding an emptied queue mid-step.
             _queueCancellationTokenSource?.Cancel();
-            _queue.Clear();
+            DropQueuedItems();
             _logger.Info("Internet connection was lost, clearing the queue.");
             return Task.CompletedTask;
+        }
+
+        /// <summary>
+        /// Empties the queue in one step; the callback of each dropped item gets the failure.
+        /// </summary>
+        private void DropQueuedItems()
+        {
+            QueueItem[] dropped;
+            lock (_queue.SyncRoot)
+            {
+                dropped = _queue.ToArray();
+                _queue.Clear();
+            }
+
+            foreach (var item in dropped)
+            {
+                item.Callback?.Invoke(Result.Fail<Locker>(Strings.NoInternetConnection));
+            }
         }
 
         public Task Handle(StopCloudQueue notification, CancellationToken cancellationToken)

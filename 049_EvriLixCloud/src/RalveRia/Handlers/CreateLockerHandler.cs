@@ -9,6 +9,8 @@ using EvriLix.Cloud.RalveRia.Interfaces;
 using EvriLix.Cloud.RalveRia.Utils.Interfaces;
 using EvriLix.Core.Extensions;
 using EvriLix.Data;
+using EvriLix.Data.Config;
+using EvriLix.Data.Lockers;
 using EvriLix.Data.Models.Cloud;
 using EvriLix.Logging.Enums;
 using EvriLix.Logging.Interfaces;
@@ -85,6 +87,24 @@ namespace EvriLix.Cloud.RalveRia.Handlers
             // The cloud path is built from the response before MapResponse checks its Error, so it
             // relies on Locker being usable even when creation failed.
             return MapResponse(ralveRiaResponse, _cloudPathHelper.CreateCloudLockerPath(ralveRiaResponse.Locker));
+        }
+
+        public async Task<RalveRiaCreateLockerResult> CreateCloudLocker(Locker locker, ContainerKeys keys)
+        {
+            if (this._ralveRiaInitializer.UnlockedInstance == null)
+            {
+                throw new RalveRiaNotInitializedException();
+            }
+
+            var lockerName = locker.GetNameFromPath();
+            this._logger.Info($"[ralveria] Creating cloud locker `{lockerName}` from locker `{locker.LockerId}`.");
+
+            var properties = new LockerProperties(locker.LockerId.ToString(), lockerName, true, locker.CloudCryptoVersion,
+                keys.EncryptionSecretKey, keys.SigningSecretKey, keys.VolumeKey);
+            var ralveRiaResponse = await Task.Run(() =>
+                this._ralveRiaInitializer.UnlockedInstance.LockerCreateFromProperties(properties));
+
+            return MapResponse(ralveRiaResponse, locker.Path);
         }
 
         #endregion

@@ -3,15 +3,17 @@ using System.Threading.Tasks;
 using MediatR;
 using EvriLix.Cloud.RalveRia.Interfaces;
 using EvriLix.Data.Tray.Events;
+using EvriLix.Data.Tray.MediatorMessages;
 
 namespace EvriLix.Cloud.RalveRia.Services;
 
 /// <summary>
 /// Connects keychain and organization events to the initializer. Keychain creation and keychain
-/// unlock both lead to the same unlock step.
+/// unlock both lead to the same unlock step; a lock releases the instances.
 /// </summary>
 public class RalveRiaInitializerMessageHandler : INotificationHandler<UserKeyChainCreated>,
                                                INotificationHandler<UserKeyChainUnlocked>,
+                                               INotificationHandler<RalveRiaInitializeAccountMessage>,
                                                IRequestHandler<UserIncludedInOrganizationMessage>
 {
     private readonly INLCoreInitializer _inlCoreInitializer;
@@ -29,6 +31,11 @@ public class RalveRiaInitializerMessageHandler : INotificationHandler<UserKeyCha
     public Task Handle(UserKeyChainUnlocked notification, CancellationToken cancellationToken)
     {
         return _inlCoreInitializer.InitializeUnlocked();
+    }
+
+    public Task Handle(RalveRiaInitializeAccountMessage notification, CancellationToken cancellationToken)
+    {
+        return _inlCoreInitializer.DeInitialize();
     }
 
     /// <summary>
