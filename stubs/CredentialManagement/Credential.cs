@@ -8,8 +8,7 @@ namespace CredentialManagement;
 
 public enum CredentialType
 {
-    Generic = 1,
-    DomainPassword = 2
+    Generic = 1
 }
 
 public enum PersistanceType
@@ -59,8 +58,15 @@ public class Credential : IDisposable
 
     public bool Save()
     {
-        CredentialManager.WriteCredential(Target, Username ?? string.Empty, Password, (CredentialPersistence)PersistanceType);
-        return true;
+        try
+        {
+            CredentialManager.WriteCredential(Target, Username ?? string.Empty, Password, (CredentialPersistence)PersistanceType);
+            return true;
+        }
+        catch (System.ComponentModel.Win32Exception)
+        {
+            return false;
+        }
     }
 
     public bool Delete()

@@ -9,30 +9,19 @@ using Grpc.Core;
 
 namespace GrpcDotNetNamedPipes
 {
-    public class NamedPipeChannelOptions
-    {
-        /// <summary>
-        /// How long a call waits for the server's pipe, in milliseconds.
-        /// </summary>
-        public int ConnectionTimeout { get; set; } = 3000;
-    }
-
     public class NamedPipeChannel : CallInvoker
     {
         private readonly string _serverName;
         private readonly string _pipeName;
-        private readonly NamedPipeChannelOptions _options;
+        /// <summary>
+        /// How long a call waits for the server's pipe, in milliseconds.
+        /// </summary>
+        private const int ConnectionTimeout = 3000;
 
         public NamedPipeChannel(string serverName, string pipeName)
-            : this(serverName, pipeName, new NamedPipeChannelOptions())
-        {
-        }
-
-        public NamedPipeChannel(string serverName, string pipeName, NamedPipeChannelOptions options)
         {
             _serverName = serverName;
             _pipeName = pipeName;
-            _options = options;
         }
 
         public override TResponse BlockingUnaryCall<TRequest, TResponse>(Method<TRequest, TResponse> method, string host, CallOptions options, TRequest request)
@@ -65,7 +54,7 @@ namespace GrpcDotNetNamedPipes
             {
                 try
                 {
-                    await pipe.ConnectAsync(_options.ConnectionTimeout, token);
+                    await pipe.ConnectAsync(ConnectionTimeout, token);
                 }
                 catch (Exception ex) when (ex is TimeoutException || ex is IOException)
                 {

@@ -49,8 +49,6 @@ namespace GrpcDotNetNamedPipes
             Task.Run(() => AcceptLoop(first));
         }
 
-        public void Kill() => Dispose();
-
         public void Dispose()
         {
             if (!_cts.IsCancellationRequested)

@@ -2,7 +2,7 @@
 // are linked against: the exported functions that the built binding files call, by the names they call them.
 // The core is a native sync and crypto engine that is not in this repository: this stand-in holds no native
 // objects, so it never hands one out, and each of its entry points (NativeCore, below, which the static methods of
-// ralveria.Session, Journal, ShareLink, Migration and Utils call) ends at once with a PlatformError that says so;
+// ralveria.Session, Journal, ShareLink, Migration and Utils (the files beside this one) call) ends at once with a PlatformError that says so;
 // only the logger keeps the sink it is given. Copies of opaque native values are plain byte copies of their layout,
 // destructors release nothing, and the native allocator is the process heap.
 // Compiled into EvriLix.Library (build/parts/019_melranex.props), since Module1 is the bindings' own class.

@@ -82,7 +82,6 @@ namespace Windows.Win32.Foundation
         public static readonly HRESULT S_OK = (HRESULT)0;
         public static readonly HRESULT S_FALSE = (HRESULT)1;
         public static readonly HRESULT E_FAIL = (HRESULT)unchecked((int)0x80004005);
-        public static readonly HRESULT E_NOTIMPL = (HRESULT)unchecked((int)0x80004001);
         public static readonly HRESULT E_INVALIDARG = (HRESULT)unchecked((int)0x80070057);
         public static implicit operator int(HRESULT value) => value.Value;
         public static explicit operator HRESULT(int value) => new HRESULT(value);
@@ -117,8 +116,6 @@ namespace Windows.Win32.Foundation
         public bool Equals(NTSTATUS other) => this.Value == other.Value;
         public override bool Equals(object obj) => obj is NTSTATUS other && this.Equals(other);
         public override int GetHashCode() => this.Value.GetHashCode();
-        public Severity SeverityCode => (Severity)(((uint)this.Value & 0xc0000000) >> 30);
-        public enum Severity { Success, Informational, Warning, Error }
     }
 
     [DebuggerDisplay("{Value}")]
@@ -190,12 +187,6 @@ namespace Windows.Win32.Foundation
         public int cx;
         public int cy;
         public SIZE(int cx, int cy) { this.cx = cx; this.cy = cy; }
-    }
-
-    public partial struct POINT
-    {
-        public int x;
-        public int y;
     }
 
     public partial struct DECIMAL

@@ -148,15 +148,8 @@ namespace ralveria
         }
     }
 
-    public abstract class ShareLink
+    public abstract partial class ShareLink
     {
-        // The share link operations, each a call into the native core.
-        public static ShareLinkCreationTransaction Create(Uuid journalId, ShareLinkSpec spec) => new NativeCore.UnavailableShareLinkCreationTransaction();
-        public static ShareLinkInfoTransaction GetInfo(Uuid shareLinkId) => new NativeCore.UnavailableShareLinkInfoTransaction();
-        public static ProtectionTransaction GetProtection(Uuid shareLinkId, Environment environment) => new NativeCore.UnavailableProtectionTransaction();
-        public static Transaction Revoke(Uuid shareLinkId) => new NativeCore.UnavailableTransaction();
-        public static Transaction Update(Uuid journalId, ShareLinkSpec spec) => new NativeCore.UnavailableTransaction();
-
         /// <summary>
         /// Returns null when the first word of the native reference is zero. Otherwise the wrapper
         /// is built by the native side.

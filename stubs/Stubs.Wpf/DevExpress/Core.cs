@@ -73,10 +73,7 @@ namespace DevExpress.Xpf.Core
     /// <summary>Where a dragged record goes relative to the record it is dropped on.</summary>
     public enum DropPosition
     {
-        Append,
-        Before,
-        After,
-        Inside
+        Append
     }
 
     /// <summary>A record drag starts: AllowedEffects are the effects the drag offers.</summary>

@@ -1,5 +1,6 @@
-// Stand-in for Microsoft.Xaml.Behaviors (the XAML behaviors library; no registry serves it here): behaviors
-// attached to an element through Interaction.GetBehaviors, written from the callers' use of it.
+// Stand-in for Microsoft.Xaml.Behaviors (the XAML behaviors library; no registry serves it here): the behavior base
+// classes that the project's behaviors derive from, and the triggers attached to an element through
+// Interaction.GetTriggers, written from the callers' use of them.
 using System;
 using System.Collections.ObjectModel;
 using System.Windows;
@@ -106,13 +107,6 @@ namespace Microsoft.Xaml.Behaviors
         }
     }
 
-    public sealed class BehaviorCollection : AttachedCollection<Behavior>
-    {
-        internal BehaviorCollection(DependencyObject owner) : base(owner, (b, o) => b.Attach(o), b => b.Detach())
-        {
-        }
-    }
-
     public sealed class TriggerCollection : AttachedCollection<TriggerBase>
     {
         internal TriggerCollection(DependencyObject owner) : base(owner, (t, o) => t.Attach(o), t => t.Detach())
@@ -120,24 +114,11 @@ namespace Microsoft.Xaml.Behaviors
         }
     }
 
-    /// <summary>The behaviors and triggers of an element, created on first use.</summary>
+    /// <summary>The triggers of an element, created on first use.</summary>
     public static class Interaction
     {
-        private static readonly DependencyProperty BehaviorsProperty =
-            DependencyProperty.RegisterAttached("ShadowBehaviors", typeof(BehaviorCollection), typeof(Interaction));
-
         private static readonly DependencyProperty TriggersProperty =
             DependencyProperty.RegisterAttached("ShadowTriggers", typeof(TriggerCollection), typeof(Interaction));
-
-        public static BehaviorCollection GetBehaviors(DependencyObject obj)
-        {
-            if (obj.GetValue(BehaviorsProperty) is not BehaviorCollection behaviors)
-            {
-                behaviors = new BehaviorCollection(obj);
-                obj.SetValue(BehaviorsProperty, behaviors);
-            }
-            return behaviors;
-        }
 
         public static TriggerCollection GetTriggers(DependencyObject obj)
         {

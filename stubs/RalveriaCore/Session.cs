@@ -1,3 +1,7 @@
+// Stand-in for the native core (ralveria): the session's static entry points (unlock, device registration, the
+// access token, remote observation, the event receiver), which the bindings hand to the core; the core is not in
+// this repository, so each ends at once through NativeCore (Module1.cs beside this file) with a failed result or an
+// unavailable transaction.
 using System.Threading.Tasks;
 
 namespace ralveria

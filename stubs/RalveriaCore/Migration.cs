@@ -1,3 +1,6 @@
+// Stand-in for the native core (ralveria): the core's migration of a user's data from the older storage (its state,
+// skipping it, running it, finding a migrated item); the core is not in this repository, so each call ends at once
+// through NativeCore (Module1.cs beside this file) with a failed result or an unavailable transaction.
 using System.Threading.Tasks;
 
 namespace ralveria

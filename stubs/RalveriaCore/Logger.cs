@@ -1,3 +1,5 @@
+// Stand-in for the native core (ralveria): the core's logger set-up; the core is not in this repository, so
+// NativeCore (Module1.cs beside this file) only keeps the sink it is given until Shutdown.
 namespace ralveria
 {
 /// <summary>
