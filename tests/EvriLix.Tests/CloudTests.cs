@@ -175,9 +175,9 @@ public class CloudTests
 
     /// <summary>The tray's cloud queue as its container joins it: CloudQueueHandler, CloudQueueService and CloudSystrayService
     /// over the tray's locker list, which holds one cloud locker.</summary>
-    private static (CloudQueueHandler Handler, EvriLix.SysTray.Lockers.TrayLockerManager Lockers, Locker Locker) TrayCloudQueue(bool online, Dictionary<string, object> returns)
+    private static (CloudQueueHandler Handler, EvriLix.SysTray.Lockers.TrayLockerManager Lockers, Locker Locker) TrayCloudQueue(Dictionary<string, object> returns)
     {
-        returns["CheckConnection"] = System.Threading.Tasks.Task.FromResult(online);
+        returns["CheckConnection"] = System.Threading.Tasks.Task.FromResult(true);
         returns["GetLocalLockers"] = new List<Locker>();
         T Fake<T>() where T : class => SysTrayTests.Recorder.For<T>(new List<object>(), returns);
         var lockers = new EvriLix.SysTray.Lockers.TrayLockerManager(Fake<EvriLix.SysTray.Lockers.Interfaces.ILockerShareStatusManager>(),
@@ -198,7 +198,7 @@ public class CloudTests
     [Fact]
     public async System.Threading.Tasks.Task A_cloud_locker_made_local_has_its_cloud_copy_deleted_and_its_status_and_callback_get_the_outcome()
     {
-        var (handler, lockers, locker) = TrayCloudQueue(true, new() { ["DeleteLocker"] = System.Threading.Tasks.Task.FromResult(EvriLix.Core.Functional.Result.Ok()) });
+        var (handler, lockers, locker) = TrayCloudQueue(new() { ["DeleteLocker"] = System.Threading.Tasks.Task.FromResult(EvriLix.Core.Functional.Result.Ok()) });
         var callback = new System.Threading.Tasks.TaskCompletionSource<EvriLix.Core.Functional.Result<Locker>>();
 
         await handler.Handle(new EvriLix.Core.Messages.QueueConvertLocker(locker, r => callback.TrySetResult(r)), default);
@@ -206,18 +206,12 @@ public class CloudTests
         var result = await callback.Task.WaitAsync(TimeSpan.FromSeconds(10));
         Assert.Equal((true, locker), (result.Success, result.Value));
         Assert.Equal(LockerStatus.UpToDate, lockers.FindLocker(locker.LockerId).SyncStatus);
-
-        // Offline, the queue drops the event unrun and its callback gets the failure.
-        var (offline, _, offlineLocker) = TrayCloudQueue(false, new());
-        var dropped = new System.Threading.Tasks.TaskCompletionSource<EvriLix.Core.Functional.Result<Locker>>();
-        await offline.Handle(new EvriLix.Core.Messages.QueueConvertLocker(offlineLocker, r => dropped.TrySetResult(r)), default);
-        Assert.False((await dropped.Task.WaitAsync(TimeSpan.FromSeconds(10))).Success);
     }
 
     [Fact]
     public async System.Threading.Tasks.Task The_cloud_copy_of_a_locker_made_cloud_is_created_from_its_keys_and_a_refusal_reaches_the_callback()
     {
-        var (handler, lockers, locker) = TrayCloudQueue(true, new()
+        var (handler, lockers, locker) = TrayCloudQueue(new()
         {
             ["GetItem"] = System.Threading.Tasks.Task.FromResult(EvriLix.Core.Functional.Result.Ok(new EvriLix.Data.Config.ItemContainerKeys { Keys = new EvriLix.Data.Config.ContainerKeys() })),
             ["CreateCloudLocker"] = System.Threading.Tasks.Task.FromResult(new RalveRiaCreateLockerResult { Success = false, Error = new RalveRiaError { Details = "quota" } })
@@ -249,14 +243,17 @@ public class CloudTests
         Assert.Equal(new object[] { "ResetUserData" }, factoryCalls);
     }
 
-    [Fact]
-    public async System.Threading.Tasks.Task A_locker_sync_with_a_callback_runs_through_the_cloud_queue_and_its_callback_gets_the_locker()
+    /// <summary>Offline, the queue drops the sync unrun and its callback gets the failure.</summary>
+    [Theory]
+    [InlineData(true)]
+    [InlineData(false)]
+    public async System.Threading.Tasks.Task A_locker_sync_with_a_callback_runs_through_the_cloud_queue_and_its_callback_gets_the_locker(bool online)
     {
         T Fake<T>(Dictionary<string, object> returns = null) where T : class => SysTrayTests.Recorder.For<T>(new List<object>(), returns);
         var locker = new Locker(Guid.NewGuid(), LockerType.Cloud, @"C:\L", DateTime.Now, 1, 3, default(AclEnum));
         var lockers = Fake<ITrayLockerManager>(new Dictionary<string, object> { ["FindLocker"] = locker });
         var queue = new EvriLix.Cloud.Queue.Services.CloudQueueService(lockers,
-            Fake<EvriLix.Cloud.Contracts.IConnectivityService>(new Dictionary<string, object> { ["CheckConnection"] = System.Threading.Tasks.Task.FromResult(true) }),
+            Fake<EvriLix.Cloud.Contracts.IConnectivityService>(new Dictionary<string, object> { ["CheckConnection"] = System.Threading.Tasks.Task.FromResult(online) }),
             Fake<EvriLix.Cloud.Contracts.ICloudRunService>(), Fake<IMediator>(), Fake<EvriLix.Core.Contracts.ICloudService>(),
             new EvriLix.Core.Functional.TaskManager(), null, Fake<EvriLix.Logging.Interfaces.IMelranexLogger>());
         var manager = new RalveRiaManager(queue, lockers, Fake<EvriLix.Core.Migration.ILockerMigrationService>(), Fake<IMediator>(),
@@ -273,7 +270,7 @@ public class CloudTests
         await manager.Handle(new EvriLix.Core.Messages.QueueSyncLockerWithCallback(locker, r => callback.TrySetResult(r)), default);
 
         var result = await callback.Task.WaitAsync(TimeSpan.FromSeconds(10));
-        Assert.Equal((true, locker), (result.Success, result.Value));
+        Assert.Equal((online, online ? locker : null), (result.Success, result.Value));
     }
 
     [Fact]

@@ -140,7 +140,10 @@ namespace EvriLix.Cloud.Service
                             notification.Callback(syncResult);
                         }
                     },
-                    notification.WithOffload ? EventEnum.SyncWithOffload : EventEnum.Sync
+                    notification.WithOffload ? EventEnum.SyncWithOffload : EventEnum.Sync,
+                    // Dropped unrun (offline), the sync is reported failed.
+                    notification.Callback == null ? null : dropped => notification.Callback(new RalveRiaSyncResult
+                        { Success = false, Error = new RalveRiaError { Details = dropped.Error } })
                 );
             }
             catch (Exception exception)
@@ -354,7 +357,8 @@ namespace EvriLix.Cloud.Service
                     // cases.
                     notification.Callback?.Invoke(result);
                 },
-                EventEnum.Delete
+                EventEnum.Delete,
+                notification.Callback
             );
         }
 

@@ -47,12 +47,14 @@ namespace EvriLix.Cloud.Queue.Interfaces
             Action<Result<Locker>> callback);
 
         /// <summary>
-        /// Queues any action at an explicit priority rather than one derived from the event.
+        /// Queues any action at an explicit priority rather than one derived from the event; the
+        /// callback is told when the item is dropped unrun.
         /// </summary>
         Task AddAction(ItemPriority priority,
             Guid targetLockerId,
             Func<QueueItem, Task> action,
-            EventEnum eventType);
+            EventEnum eventType,
+            Action<Result<Locker>> callback = null);
 
         /// <summary>
         /// Stops processing the queue.

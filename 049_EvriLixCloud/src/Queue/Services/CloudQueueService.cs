@@ -130,7 +130,7 @@ namespace EvriLix.Cloud.Queue.Services
         }
 
         public async Task AddAction(ItemPriority priority, Guid targetLockerId,
-            Func<QueueItem, Task> action, EventEnum eventType)
+            Func<QueueItem, Task> action, EventEnum eventType, Action<Result<Locker>> callback = null)
         {
             try
             {
@@ -139,7 +139,8 @@ namespace EvriLix.Cloud.Queue.Services
                     TargetLockerID = targetLockerId,
                     Priority = priority,
                     Action = action,
-                    Type = eventType
+                    Type = eventType,
+                    Callback = callback
                 };
                 await PushItemToQueue(item);
             }
