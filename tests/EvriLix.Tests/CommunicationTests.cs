@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Threading.Tasks;
 using EvriLix.Core.Communication;
 using EvriLix.Core.Communication.Enums;
@@ -107,6 +108,35 @@ public class CommunicationTests
             var restore = await app.Send<LockerCreateResult>(new ProxyMessage(SystrayMessageTypeEnum.RestoreLockerConfig,
                 new LockerConfigRestoreRequest(locker, locker.LockerId, true)));
             Assert.Equal((true, "/mnt/a"), (restore.Success, restore.Value.DecryptedPath));
+        }
+    }
+
+    /// <summary>A local locker made cloud is reported to the app once its cloud copy's creation has run: a refused creation
+    /// is reported as a failed conversion.</summary>
+    [Fact]
+    public async Task ALockerMadeCloudIsReportedFromItsCloudCopysCreation()
+    {
+        var calls = new System.Collections.Generic.List<object>();
+        T Fake<T>(System.Collections.Generic.Dictionary<string, object> returns = null) where T : class => SysTrayTests.Recorder.For<T>(calls, returns);
+        var conversion = new LockerConversionService(Fake<EvriLix.Core.Contracts.FileSystem.IMounterHelper>(new()
+            { ["ForceUnmount"] = Task.FromResult(true), ["MountLocker"] = Task.FromResult(EvriLix.Data.Enums.LockerLoadResult.Success) }),
+            Fake<EvriLix.SysTray.Repositories.ILockerConversionRepository>(), Fake<EvriLix.Infrastructure.Configuration.Interfaces.IConfigurationManager>(new()
+            { ["UpdateCryptoVersion"] = Task.FromResult(Result.Ok()) }), Fake<EvriLix.Data.Lockers.ITrayLockerManager>(), Fake<MediatR.IMediator>());
+        var tray = new CommunicationService(null, null, null, null, null);
+        var app = new Side("EvriLix-app-communication-channel", "EvriLix-systray-communication-channel");
+        var failed = new TaskCompletionSource<ProxyMessage>();
+        app.Answer = message => { if (message.MessageType == (int)AppMessageTypeEnum.OperationFailed) failed.TrySetResult(message); return new JsonResponse().ToJson(); };
+        tray.Initialize();
+        app.Initialize();
+        using (tray)
+        using (app)
+        {
+            var locker = new EvriLix.Data.Lockers.Locker(Guid.NewGuid(), EvriLix.Data.Lockers.LockerType.Local, "/lockers/a", DateTime.Now, 1, 3, default);
+            await conversion.ConvertLocker(locker, "/cloud/a", tray);
+
+            var create = Assert.Single(calls.OfType<EvriLix.Core.Messages.QueueCreateCloudLocker>());
+            create.Callback(Result.Fail<EvriLix.Data.Lockers.Locker>("quota"));
+            Assert.Equal(EvriLix.Data.Languages.Strings.ConvertLockerFailedTryAgain, (await failed.Task.WaitAsync(TimeSpan.FromSeconds(10))).Content);
         }
     }
 
