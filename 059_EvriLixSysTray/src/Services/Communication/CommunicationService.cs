@@ -137,9 +137,14 @@ namespace EvriLix.SysTray.Services.Communication
                     return new TryLoadLockerResult(loadResult);
                 }
 
-                return _mounterHelper.Value.IsMounted(path, out var mounted)
-                    ? new TryLoadLockerResult(loadResult, decryptedPath: mounted.DecryptedPath)
-                    : new TryLoadLockerResult(LockerLoadResult.MountFailed, Strings.FailedToMount);
+                if (!_mounterHelper.Value.IsMounted(path, out var mounted))
+                {
+                    return new TryLoadLockerResult(LockerLoadResult.MountFailed, Strings.FailedToMount);
+                }
+
+                // The locker the app opens is its active one, which unmounting the inactive lockers keeps.
+                mounted.IsActive = true;
+                return new TryLoadLockerResult(loadResult, decryptedPath: mounted.DecryptedPath);
             }
             catch (MountException e)
             {
