@@ -42,6 +42,10 @@ public class CoreModule : Module
             .As<IAppRestarter>()
             .SingleInstance();
 
+        builder.RegisterType<Services.RestartService>()
+            .AsImplementedInterfaces()
+            .SingleInstance();
+
         RegisterWindowsToastComponents(builder);
 
         // Built eagerly through the registrar rather than by type, so the feature configuration is

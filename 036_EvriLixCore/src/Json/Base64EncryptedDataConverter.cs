@@ -3,7 +3,7 @@ using EvriLix.Core.Json.Abstract;
 
 namespace EvriLix.Core.Json
 {
-	public class Base64EncryptedDataConverter : EncryptedDataConverter
+	public class Base64EncryptedDataConverter : Abstract.EncryptedDataConverter
 	{
 		protected override byte[] StringToBinary(string data)
 		{

@@ -3,7 +3,7 @@ using EvriLix.SystemBase.Converters;
 
 namespace EvriLix.Core.Json
 {
-	public class Base64UrlEncryptedDataConverter : EncryptedDataConverter
+	public class Base64UrlEncryptedDataConverter : Abstract.EncryptedDataConverter
 	{
 		protected override byte[] StringToBinary(string data)
 		{

@@ -41,7 +41,7 @@ namespace EvriLix.Core.Services {
                         if (_settings.GetRestartCount() > 0) {
                             _settings.ResetRestartCount();
                         }
-                    } catch (Exception e) {
+                    } catch (System.Exception e) {
                         _logger.LogWarning(e, "Could not reset restart counter");
                     }
                 });
@@ -74,7 +74,7 @@ namespace EvriLix.Core.Services {
                 } else {
                     Exit();
                 }
-            } catch (Exception e) {
+            } catch (System.Exception e) {
                 // Any failure falls back to a plain exit without starting a new instance.
                 _logger.LogInformation(e, "Exception caught during restart, exiting");
                 Exit();

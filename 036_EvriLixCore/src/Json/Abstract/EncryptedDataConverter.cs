@@ -1,6 +1,7 @@
 using System;
 using Newtonsoft.Json;
 using EvriLix.Core.Functional.Cryptography;
+using EvriLix.Data;
 
 namespace EvriLix.Core.Json.Abstract
 {

@@ -1,4 +1,4 @@
-using EvriLix.Authentication.Models.ReturnTypes;
+using EvriLix.Shared.Data;
 
 namespace EvriLix.Authentication.Contracts.Handlers;
 
