@@ -166,7 +166,7 @@ namespace EvriLix.Data.Defaults
         /// Uses the root of the system directory's drive, so on a system installed to C: this gives
         /// C:\$Recycle.Bin. It reflects where Windows is installed, not the user's profile.
         /// </summary>
-        public static readonly String DefaultRecycleBinPath = IO.PathCombine(System.IO.Path.GetPathRoot(Environment.SystemDirectory), "$Recycle.Bin");
+        public static readonly String DefaultRecycleBinPath = IO.PathCombine(System.IO.Path.GetPathRoot(Environment.SystemDirectory) ?? string.Empty, "$Recycle.Bin");
         public static readonly String SystemDrivePath = System.IO.Path.GetPathRoot(Environment.SystemDirectory);
         public static readonly String WindowsDirectoryPath = Environment.GetFolderPath(Environment.SpecialFolder.Windows);
 

@@ -208,9 +208,8 @@ namespace EvriLix.SysTray.IoC
 				.AutoActivate()
 				.SingleInstance();
 
-			builder.RegisterType<SettingsUpdater>()
-				.AutoActivate()
-				.SingleInstance();
+			// SettingsUpdater is registered once, by its AppScope mark (RegisterSingleInstance); it starts with the container.
+			builder.RegisterBuildCallback(container => container.Resolve<ISettingsUpdater>());
 
 			builder.RegisterType<NotificationCenterClient>()
 				.As<INotificationCenterClient>()
@@ -275,6 +274,15 @@ namespace EvriLix.SysTray.IoC
 
 			builder.RegisterType<SettingsManagerWrapper>()
 				.As<ISettingsManagerWrapper>()
+				.SingleInstance();
+
+			// Built in EvriLix.Wpf, which the scan leaves to the hosted app.
+			builder.RegisterType<Services.Message.MessageService>()
+				.As<Data.Contracts.IErrorMessageService>()
+				.SingleInstance();
+
+			builder.RegisterType<EvriLix.FileSystem.Shared.Icons.ThumbnailService>()
+				.As<EvriLix.FileSystem.Shared.Interfaces.IThumbnailService>()
 				.SingleInstance();
 
 			// Each periodical task is registered as IPeriodicalTask so all of them can be resolved
@@ -381,7 +389,9 @@ namespace EvriLix.SysTray.IoC
 		/// </summary>
 		private static void RegisterSingleInstance(ContainerBuilder builder)
 		{
-			var assemblies = AssemblyLoader.LoadMissingAssemblies();
+			// The tray's classes are its own and the Library's: EvriLix.Wpf, .UIControls and .UI.Core hold the hosted app's.
+			var assemblies = AssemblyLoader.LoadMissingAssemblies()
+				.Where(assembly => assembly == typeof(AutofacInitializer).Assembly || assembly == typeof(AssemblyLoader).Assembly);
 			foreach (var assembly in assemblies)
 			{
 				RegisterAssemblySingleInstances(builder, assembly);

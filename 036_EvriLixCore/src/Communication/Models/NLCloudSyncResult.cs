@@ -94,6 +94,6 @@ namespace EvriLix.Core.Communication.Models
         public string Type { get; set; }
 
         [JsonProperty("shareeList")]
-        public IEnumerable<NLCloudSharee> Sharees { get; set; }
+        public List<NLCloudSharee> Sharees { get; set; }
     }
 }
