@@ -345,7 +345,15 @@ namespace EvriLix.SysTray
                 // its own locker.
                 menuItem.AddMenuItem(locker.ContainerNameUnextended(), () =>
                 {
-                    OpenLocker(this, locker);
+                    // As OpenMainApp: a main app that cannot be started is logged, not thrown out of the click.
+                    try
+                    {
+                        OpenLocker(this, locker);
+                    }
+                    catch (Exception ex)
+                    {
+                        _logger.Error("Could not open locker", ex);
+                    }
                 });
             }
         }

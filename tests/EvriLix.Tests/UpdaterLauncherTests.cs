@@ -8,7 +8,7 @@ public class UpdaterLauncherTests
 {
     private static int RunLauncher(params string[] args)
     {
-        var dll = Path.Combine(Path.GetDirectoryName(typeof(UpdaterLauncherTests).Assembly.Location)!, "EvriLix.UpdaterLauncher.dll");
+        var dll = Path.Combine(Path.GetDirectoryName(typeof(UpdaterLauncherTests).Assembly.Location)!, "PelmeVikServiceLauncher.dll");
         var start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true };
         start.ArgumentList.Add(dll);
         foreach (var a in args) start.ArgumentList.Add(a);

@@ -135,7 +135,15 @@ namespace UIComponents.Windows
             Result result;
             using (var password = SecureValue.Create(_passwordView.Password))
             {
-                result = await _onPasswordEntered(password);
+                try
+                {
+                    result = await _onPasswordEntered(password);
+                }
+                catch (Exception ex)
+                {
+                    // An unlock that throws (no signed-in user has a salt) is shown as a failed one.
+                    result = Result.Fail(ex);
+                }
             }
 
             if (result.Success)

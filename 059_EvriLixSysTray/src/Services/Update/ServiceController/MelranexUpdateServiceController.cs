@@ -13,7 +13,7 @@ namespace EvriLix.SysTray.Services.Update.ServiceController
         {
             // The launcher is run elevated, so its signature is checked first; an unverified file
             // is never started.
-            var launcherPath = typeof(EvriLix.UpdaterLauncher.Launcher).Assembly.Location;
+            var launcherPath = System.IO.Path.ChangeExtension(typeof(EvriLix.UpdaterLauncher.Launcher).Assembly.Location, ".exe");
             if (!AssemblySignatureValidator.VerifySignature(launcherPath))
             {
                 return false;
