@@ -5,6 +5,7 @@ using Autofac;
 using Autofac.Core;
 using Caliburn.Micro;
 using Melranex.Communication.Ipc.Chaining.Routing.Client;
+using Melranex.Communication.Ipc.Annotations;
 using Melranex.Communication.Ipc.Chaining.Transport;
 using Melranex.Communication.Ipc.Helpers;
 using EvriLix.Api;
@@ -292,6 +293,17 @@ namespace EvriLix.Ioc
             builder.RegisterType<UserChangeNotifier>()
                 .AutoActivate()
                 .SingleInstance();
+            // The sink that UserChangeNotifier and UserChangeEventsResolvingMiddleware share; the time
+            // providers that the error logger takes, as 027's AppModule registers them; the feature config
+            // that FirebaseConfigManager reads, through 012's module as the tray takes it (its feature toggle
+            // service is replaced by the tray's client below).
+            builder.RegisterType<UserChangedEventsSink>()
+                .SingleInstance();
+            builder.RegisterType<EvriLix.Shared.TimeProvidersSource>()
+                .As<EvriLix.Shared.Contracts.ITimeProvidersSource>()
+                .As<EvriLix.Shared.Contracts.Reactive.ITimeProvidersSource>()
+                .SingleInstance();
+            builder.RegisterModule<EvriLix.FeatureToggle.FeatureConfigModule>();
             // One CurrentUser instance serves all four services, so listeners registered through
             // IListenUserChanged and IListenUserUpdated see the same object that ICurrentUser
             // returns.
@@ -442,6 +454,15 @@ namespace EvriLix.Ioc
                 {
                     AppScope appScope = type.GetCustomAttribute(typeof(AppScope), false) as AppScope;
                     if (appScope == null)
+                    {
+                        continue;
+                    }
+
+                    // Both programs scan the same EvriLix.Library and EvriLix.Wpf: the tray's own classes
+                    // (its EvriLix.SysTray namespace) stay in the tray, and a gRPC service is registered by
+                    // the program that serves it (this app's in RegisterGrpcServices; the tray's are reached
+                    // through the clients in RegisterGrpcClients).
+                    if (type.Namespace?.StartsWith("EvriLix.SysTray") == true || typeof(IGrpcServiceBuilder).IsAssignableFrom(type))
                     {
                         continue;
                     }

@@ -13,7 +13,7 @@ namespace EvriLix.Ioc
         private ILifetimeScope _scope;
 
         /// <inheritdoc />
-        public PipelinePhase Phase { get; } = PipelinePhase.Sharing;
+        public PipelinePhase Phase { get; } = PipelinePhase.Activation;
 
         /// <inheritdoc />
         public void Execute(ResolveRequestContext context, Action<ResolveRequestContext> next)

@@ -7,7 +7,7 @@ using EvriLix.Core.Topics.LockerShare;
 
 namespace EvriLix.ShareUI.MenuItems;
 
-public class LeaveLockerMenuItemViewModel : LockerListMenuItemViewModel
+public class LeaveLockerMenuItemViewModel : LockerListMenuItemViewModel, ICloudLockerMenuItemViewModel
 {
     private readonly ILockerAccessService _lockerAccessService;
     private readonly IFeatureToggleService _featureToggleService;

@@ -12,7 +12,7 @@ namespace EvriLix.ShareUI.MenuItems;
 /// <summary>
 /// Recomputes its state when a locker fix starts or finishes, or a broken checksum is found.
 /// </summary>
-public class ShareLockerMenuItemViewModel : LockerListMenuItemViewModel,
+public class ShareLockerMenuItemViewModel : LockerListMenuItemViewModel, ICloudLockerMenuItemViewModel,
     IHandle<LockerFixStartedMessage>, IHandle<LockerFixFinishedMessage>, IHandle<BrokenChecksumDetectedMessage>
 {
     private readonly IFeatureToggleService _featureToggleService;

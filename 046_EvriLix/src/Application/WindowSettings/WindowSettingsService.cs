@@ -23,12 +23,13 @@ public class WindowSettingsService : IGrpcService<IWindowsSettingsGrpcService>, 
     return settings;
   }
 
-  void IWindowsSettingsGrpcService.SetForegroundWindow(IntPtr hWnd)
+  // Public, as the routing server serves only the public members of a service's interface.
+  public void SetForegroundWindow(IntPtr hWnd)
   {
-    SetForegroundWindow(hWnd);
+    NativeSetForegroundWindow(hWnd);
   }
 
-  [DllImport("user32.dll")]
+  [DllImport("user32.dll", EntryPoint = "SetForegroundWindow")]
   [return: MarshalAs(UnmanagedType.Bool)]
-  private static extern bool SetForegroundWindow(IntPtr hWnd);
+  private static extern bool NativeSetForegroundWindow(IntPtr hWnd);
 }

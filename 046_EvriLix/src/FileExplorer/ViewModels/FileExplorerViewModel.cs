@@ -70,6 +70,7 @@ using EvriLix.Sidebar.Messages.ViewChanges;
 using EvriLix.SystemBase;
 using EvriLix.SystemBase.Abstract;
 using EvriLix.UIControls.Styles.Controls;
+using EvriLix.UIControls.Interfaces;
 using EvriLix.Application.Utils;
 using Constants = EvriLix.Data.Defaults.Constants;
 using Locker = EvriLix.Data.Lockers.Locker;
@@ -78,6 +79,7 @@ using Task = System.Threading.Tasks.Task;
 namespace EvriLix.FileExplorer.ViewModels
 {
     public class FileExplorerViewModel : BaseFileExplorerViewModel,
+        IFileExplorerContainer,
         IHandle<FilesAddedMessage>, IHandle<RenameRequestedMessage>, IHandle<DeleteRequestedMessage>,
         IHandle<SortingMessage>, IHandle<ViewAsMessage>,
         IHandle<ClipboardCutActionMessage>, IHandle<ClipboardCopyActionMessage>, IHandle<ClipboardPasteActionMessage>, IHandle<ClipboardContentChangedMessage>,

@@ -5,7 +5,7 @@ using EvriLix.Core.Contracts;
 
 namespace EvriLix.ShareUI.Models.MenuItems;
 
-public class ShareSeparatorMenuItemViewModel : LockerListMenuItemViewModel, ISeparatorMenuItemViewModel
+public class ShareSeparatorMenuItemViewModel : LockerListMenuItemViewModel, ISeparatorMenuItemViewModel, ICloudLockerMenuItemViewModel
 {
     private readonly IFeatureToggleService _featureToggleService;
 
