@@ -458,9 +458,9 @@ namespace EvriLix.Ioc
                         continue;
                     }
 
-                    // Both programs scan the same EvriLix.Library and EvriLix.Wpf: the tray's own classes
-                    // (its EvriLix.SysTray namespace) stay in the tray, and a gRPC service is registered by
-                    // the program that serves it (this app's in RegisterGrpcServices; the tray's are reached
+                    // The tray's classes compile into the EvriLix.Library and EvriLix.Wpf read here: its own
+                    // classes (its EvriLix.SysTray namespace) stay in the tray, and a gRPC service is registered
+                    // by the program that serves it (this app's in RegisterGrpcServices; the tray's are reached
                     // through the clients in RegisterGrpcClients).
                     if (type.Namespace?.StartsWith("EvriLix.SysTray") == true || typeof(IGrpcServiceBuilder).IsAssignableFrom(type))
                     {

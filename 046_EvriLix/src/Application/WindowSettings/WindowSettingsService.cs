@@ -23,7 +23,6 @@ public class WindowSettingsService : IGrpcService<IWindowsSettingsGrpcService>, 
     return settings;
   }
 
-  // Public, as the routing server serves only the public members of a service's interface.
   public void SetForegroundWindow(IntPtr hWnd)
   {
     NativeSetForegroundWindow(hWnd);
