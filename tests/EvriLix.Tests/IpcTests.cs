@@ -40,6 +40,14 @@ public class EchoService : IGrpcService<IEchoService>, IEchoService
     public Task Fail(string reason) => throw new InvalidOperationException(reason);
 }
 
+/// <summary>A served class as most of the programs' are: its service interface alone, no IGrpcService.</summary>
+public class PlainEchoService : IEchoService
+{
+    public Task<string> Echo(string text, int times) => Task.FromResult(string.Concat(System.Linq.Enumerable.Repeat(text, times)));
+
+    public Task Fail(string reason) => throw new InvalidOperationException(reason);
+}
+
 public class IpcTests
 {
     private static string NewChannel() => "evrilix-test/" + Guid.NewGuid().ToString("N");
@@ -80,13 +88,13 @@ public class IpcTests
         // container, the client chain and the service clients in the other.
         var channel = NewChannel();
         var serverBuilder = new ContainerBuilder();
-        serverBuilder.RegisterGrpcServiceType<EchoService>();
+        serverBuilder.RegisterGrpcServiceType<PlainEchoService>();
         ChainableIpcBuilder.RegisterGrpcServerChain(serverBuilder, channel);
         using var serverContainer = serverBuilder.Build();
         using var transportServer = serverContainer.Resolve<GrpcTransportServer>();
         transportServer.Start();
         // The process's own classes take the served instance through its service interface.
-        Assert.Same(serverContainer.Resolve<EchoService>(), serverContainer.Resolve<IEchoService>());
+        Assert.Same(serverContainer.Resolve<PlainEchoService>(), serverContainer.Resolve<IEchoService>());
 
         var clientBuilder = new ContainerBuilder();
         var router = ChainableIpcBuilder.BuildGrpcClientChain(clientBuilder, () => new GrpcTransportClient(channel), true);

@@ -1,6 +1,7 @@
 using Autofac;
 using Melranex.Communication.Ipc.Annotations;
 using Melranex.Communication.Ipc.Chaining.Routing.Client;
+using Melranex.Communication.Ipc.Chaining.Routing.Server;
 
 namespace Melranex.Communication.Ipc.Helpers
 {
@@ -8,12 +9,14 @@ namespace Melranex.Communication.Ipc.Helpers
     {
         /// <summary>
         /// Registers a service that this process serves over IPC: one instance, which the routing
-        /// server receives among the <see cref="IGrpcServiceBuilder"/>s and which this process's own
-        /// classes take through the service interfaces it implements.
+        /// server receives among the <see cref="IGrpcServiceBuilder"/>s (as a <see cref="ServedType"/>,
+        /// routed by the service interfaces it implements) and which this process's own classes
+        /// take through those interfaces.
         /// </summary>
         public static void RegisterGrpcServiceType<T>(this ContainerBuilder builder)
         {
             builder.RegisterType<T>().AsSelf().AsImplementedInterfaces().SingleInstance();
+            builder.Register(context => new ServedType(context.Resolve<T>())).As<IGrpcServiceBuilder>().SingleInstance();
         }
 
         /// <summary>

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using System.Text;
 using System.Threading.Tasks;
@@ -34,6 +35,21 @@ namespace Melranex.Communication.Ipc.Chaining.Routing.Server
                         var serviceType = interfaceType.GetGenericArguments()[0];
                         GrpcRoutedValidators.IsCompatibleGrpcServerImplementation(serviceType, builder);
                         _implementors[serviceType.FullName] = new CachedImplementor(builder);
+                    }
+                }
+            }
+
+            // A class registered as a served type is routed by each service interface it
+            // implements, as MelranexGrpcServerRouter.RegisterService<TInterface> routes one; an
+            // IGrpcService<T> above keeps its route.
+            foreach (var served in builders.OfType<ServedType>())
+            {
+                var implementor = new CachedImplementor(served.Instance);
+                foreach (var interfaceType in served.Instance.GetType().GetInterfaces())
+                {
+                    if (!typeof(IGrpcServiceBuilder).IsAssignableFrom(interfaceType))
+                    {
+                        _implementors.TryAdd(interfaceType.FullName, implementor);
                     }
                 }
             }
@@ -78,5 +94,19 @@ namespace Melranex.Communication.Ipc.Chaining.Routing.Server
                 };
             }
         }
+    }
+
+    /// <summary>
+    /// What the routing server is handed for a class registered with RegisterGrpcServiceType:
+    /// the process's one instance of it.
+    /// </summary>
+    public sealed class ServedType : IGrpcServiceBuilder
+    {
+        public ServedType(object instance)
+        {
+            Instance = instance;
+        }
+
+        public object Instance { get; }
     }
 }
