@@ -1,4 +1,5 @@
 using Autofac;
+using Melranex.Communication.Ipc.Helpers;
 using EvriLix.Analytics.Interfaces;
 using EvriLix.Analytics.Interfaces.AnalyticsUtility;
 using EvriLix.Analytics.LibMoose;
@@ -76,36 +77,37 @@ namespace EvriLix.Analytics
             builder.RegisterType<MooseUserContextSetter>().AsImplementedInterfaces().SingleInstance();
 
             // The topic services that the processes' code takes (the hosted app through its IPC clients, 047's
-            // AnalyticsModule); those that are gRPC services are served through IGrpcServiceBuilder.
+            // AnalyticsModule); those that the app calls are served: as IGrpcService builders, or registered as
+            // served types.
             builder.RegisterType<MooseAuthEventsService>().As<IMooseAuthEventsService>().SingleInstance();
             builder.RegisterType<AccountManagementEventsService>().AsImplementedInterfaces().SingleInstance();
             builder.RegisterType<AuthEventsService>().AsImplementedInterfaces().SingleInstance();
-            builder.RegisterType<UserOnboardingEventsService>().AsImplementedInterfaces().SingleInstance();
-            builder.RegisterType<UserOnboardingLockerEventsService>().AsImplementedInterfaces().SingleInstance();
-            builder.RegisterType<RecoveryKeyEventsWrapper>().AsImplementedInterfaces().SingleInstance();
+            builder.RegisterGrpcServiceType<UserOnboardingEventsService>();
+            builder.RegisterGrpcServiceType<UserOnboardingLockerEventsService>();
+            builder.RegisterGrpcServiceType<RecoveryKeyEventsWrapper>();
             builder.RegisterType<AccountSettingsEventsService>().AsImplementedInterfaces().SingleInstance();
             builder.RegisterType<AppLifecycleEventsService>().AsImplementedInterfaces().SingleInstance();
             builder.RegisterType<BusinessInviteEventsService>().AsImplementedInterfaces().SingleInstance();
             builder.RegisterType<FeedbackEventsService>().AsImplementedInterfaces().SingleInstance();
-            builder.RegisterType<ForceUpdateEventsService>().AsImplementedInterfaces().SingleInstance();
-            builder.RegisterType<KeyChainIdentityMigrationEventsService>().AsImplementedInterfaces().SingleInstance();
-            builder.RegisterType<ShareFileViaLinkEventsService>().AsImplementedInterfaces().SingleInstance();
-            builder.RegisterType<ShareLockerViaLinkEventsService>().AsImplementedInterfaces().SingleInstance();
+            builder.RegisterGrpcServiceType<ForceUpdateEventsService>();
+            builder.RegisterGrpcServiceType<KeyChainIdentityMigrationEventsService>();
+            builder.RegisterGrpcServiceType<ShareFileViaLinkEventsService>();
+            builder.RegisterGrpcServiceType<ShareLockerViaLinkEventsService>();
             builder.RegisterType<RestorationEventsService>().AsImplementedInterfaces().SingleInstance();
             builder.RegisterType<SubscriptionEventsService>().AsImplementedInterfaces().SingleInstance();
-            builder.RegisterType<UserJourneyEventsService>().AsImplementedInterfaces().SingleInstance();
+            builder.RegisterGrpcServiceType<UserJourneyEventsService>();
             builder.RegisterType<MooseCloudSyncEventsService>().As<IMooseCloudSyncEventsService>().SingleInstance();
             builder.RegisterType<SyncEventsService>().AsImplementedInterfaces().SingleInstance();
             builder.RegisterType<MooseLockerManagementEventsService>().As<IMooseLockerManagementEventsService>().SingleInstance();
             builder.RegisterType<MooseContentManagementEventsService>().As<IMooseContentManagementEventsService>().SingleInstance();
             builder.RegisterType<LocalLockerEventsService>().AsImplementedInterfaces().SingleInstance();
-            builder.RegisterType<CloudLockerEventsService>().AsImplementedInterfaces().SingleInstance();
-            builder.RegisterType<LockerEventsWrapper>().AsImplementedInterfaces().SingleInstance();
+            builder.RegisterGrpcServiceType<CloudLockerEventsService>();
+            builder.RegisterGrpcServiceType<LockerEventsWrapper>();
             builder.RegisterType<FileEventsService>().AsImplementedInterfaces().SingleInstance();
             builder.RegisterType<CloudFileEventsService>().AsImplementedInterfaces().SingleInstance();
             builder.RegisterType<FileEventsWrapper>().AsImplementedInterfaces().SingleInstance();
-            builder.RegisterType<LockerShareEventsService>().AsImplementedInterfaces().SingleInstance();
-            builder.RegisterType<LockerMigrationEventsService>().AsImplementedInterfaces().SingleInstance();
+            builder.RegisterGrpcServiceType<LockerShareEventsService>();
+            builder.RegisterGrpcServiceType<LockerMigrationEventsService>();
             builder.RegisterType<DirivEventsService>().AsImplementedInterfaces().SingleInstance();
         }
 

@@ -25,6 +25,7 @@ namespace EvriLix.OrganizationUI.ModuleInfra
 
         protected override void RegisterGrpcServices(ContainerBuilder builder)
         {
+            builder.RegisterGrpcServiceType<Services.ClientGrpcOrganizationEventsBroadcaster>();
         }
 
         protected override void RegisterGrpcClients(ContainerBuilder builder, ChainableRoutingIpcClient ipcClientRouter)

@@ -565,6 +565,12 @@ namespace EvriLix.Ioc
             builder
                 .RegisterGrpcServiceType<AuthenticationClientGrpcService>();
 
+            builder
+                .RegisterGrpcServiceType<LockerSyncStatusService>();
+
+            builder
+                .RegisterGrpcServiceType<Services.FileSystemEventIpcService>();
+
             // This is registered after all the service types above, and the server listens on the
             // main app's own endpoint. The tray reaches the main app through it.
             builder.RegisterGrpcServerChain("evrilix-app/routing-ipc");
