@@ -31,8 +31,9 @@ namespace EvriLix.Data.Client.Abstract
 
         protected virtual void OnClose(DialogResult dialogResult)
         {
-            // Raised only when someone subscribed; with no handlers closing does nothing further.
+            // Subscribers hear the result first; then the screen closes, and with it the window that shows it.
             Closed?.Invoke(this, GetCloseDialogEventArgs(dialogResult));
+            TryCloseAsync();
         }
 
         protected virtual DialogWindowClosedEventArgs GetCloseDialogEventArgs(DialogResult dialogResult)

@@ -41,6 +41,14 @@ namespace EvriLix.Data.Enums {
         [PopupArrowPosition(3, 4, 90)]
         LeftBottom,
 
+        // The onboarding popup's placements along one edge of its target, which PopupView shifts by its size.
+        AlignedTopLeft,
+        AlignedTopRight,
+        AlignedTop,
+        AlignedBottomLeft,
+        AlignedBottomRight,
+        AlignedBottom,
+
         // The onboarding popups' names for the middle of each side.
         Top = TopCenter,
         Right = RightMiddle,

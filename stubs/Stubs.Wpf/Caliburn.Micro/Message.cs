@@ -62,6 +62,9 @@ namespace Caliburn.Micro
                 var actionText = (parts.Length > 1 ? parts[1] : parts[0]).Replace("[", string.Empty).Replace("]", string.Empty).Trim();
                 if (actionText.StartsWith("Action ", StringComparison.Ordinal))
                     actionText = actionText.Substring("Action ".Length).Trim();
+                // "Name($source, $eventArgs)": the parameters are matched by ActionMessage, so only the name is kept.
+                if (actionText.IndexOf('(') is var open and >= 0)
+                    actionText = actionText.Substring(0, open).Trim();
 
                 var trigger = CreateTrigger(target, triggerText);
                 trigger.Actions.Add(new ActionMessage { MethodName = actionText });

@@ -1,4 +1,4 @@
-using EvriLix.Core.WinApi;
+using EvriLix.SystemBase.WinApi;
 using EvriLix.Data.Enums;
 using EvriLix.Popup.ViewModels;
 using System;
@@ -6,9 +6,9 @@ using System.Windows;
 using System.Windows.Interop;
 using DependencyObject = System.Windows.DependencyObject;
 using DependencyPropertyChangedEventArgs = System.Windows.DependencyPropertyChangedEventArgs;
-using NativeMethods = EvriLix.Core.WinApi.NativeMethods;
+using NativeMethods = EvriLix.SystemBase.WinApi.NativeMethods;
 using Point = System.Windows.Point;
-using RECT = EvriLix.Core.WinApi.RECT;
+using RECT = EvriLix.SystemBase.WinApi.RECT;
 using SizeChangedEventArgs = System.Windows.SizeChangedEventArgs;
 using StackPanel = System.Windows.Controls.StackPanel;
 using UIElement = System.Windows.UIElement;
@@ -113,8 +113,7 @@ namespace EvriLix.Popup.Views
         private void UpdateWindow()
         {
             var handle = ((HwndSource)PresentationSource.FromVisual((UIElement)Child)).Handle;
-            RECT rect = default;
-            if (NativeMethods.GetWindowRect(handle, ref rect))
+            if (NativeMethods.GetWindowRect(handle, out RECT rect))
             {
                 NativeMethods.SetWindowPos(
                     handle,

@@ -149,7 +149,11 @@ namespace EvriLix.Services.LockerDialog
 
         public Task<DialogResult> ShowUpdateReleaseNotesDialog(ReleaseInfo releaseInfo, bool showReleaseNotesOnly)
         {
-            return _componentContext.Resolve<UpdateReleaseNotesDialogViewModel>(TypedParameter.From(releaseInfo), TypedParameter.From(showReleaseNotesOnly)).ShowDialog();
+            var releaseNotesDialog = _componentContext.Resolve<UpdateReleaseNotesDialogViewModel>();
+            // ShowReleaseNotesOnly first: setting ReleaseInformation builds the texts from it.
+            releaseNotesDialog.ShowReleaseNotesOnly = showReleaseNotesOnly;
+            releaseNotesDialog.ReleaseInformation = releaseInfo;
+            return releaseNotesDialog.ShowDialog();
         }
 
         public async Task ShowCreateNewLockerDialog(LockerSource lockerSource)

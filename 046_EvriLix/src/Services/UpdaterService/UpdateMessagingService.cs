@@ -14,6 +14,7 @@ using EvriLix.ForceUpdate.Messages;
 using EvriLix.Services.GlobalMessengerService;
 using EvriLix.SystemBase.Utils;
 using EvriLix.Shell.Messages;
+using IFeatureToggleService = EvriLix.Core.Contracts.IFeatureToggleService;
 
 // ReSharper disable once CheckNamespace
 

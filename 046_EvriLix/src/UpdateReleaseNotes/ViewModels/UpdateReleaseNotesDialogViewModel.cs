@@ -1,6 +1,7 @@
 using Caliburn.Micro;
 using Newtonsoft.Json;
 using EvriLix.Application;
+using EvriLix.Data.Client.Contracts;
 using EvriLix.Data.Enums;
 using EvriLix.Data.Languages;
 using EvriLix.Data.Models;
@@ -61,7 +62,7 @@ namespace EvriLix.UpdateReleaseNotes.ViewModels
             set => Set(ref _releaseNotes, value);
         }
 
-        public UpdateReleaseNotesDialogViewModel()
+        public UpdateReleaseNotesDialogViewModel(IDialogService dialogService) : base(dialogService)
         {
         }
 

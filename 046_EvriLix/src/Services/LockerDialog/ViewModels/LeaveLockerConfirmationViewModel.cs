@@ -61,8 +61,9 @@ namespace EvriLix.Services.LockerDialog.ViewModels
 
         public override void Close()
         {
-            // Closing goes through the aggregator so the window's container does the closing.
+            // A container that hosts the dialog hears the message; the base close closes the screen and its window.
             _eventAggregator.PublishOnUIThread(new CloseDialogWindowMessage());
+            base.Close();
         }
 
         /// <summary>

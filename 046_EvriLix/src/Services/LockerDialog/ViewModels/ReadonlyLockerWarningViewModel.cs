@@ -4,6 +4,7 @@ using System.Windows.Forms;
 
 using EvriLix.Application;
 using EvriLix.Core.Contracts;
+using EvriLix.Data.Client.Contracts;
 using EvriLix.SystemBase.Utils;
 
 namespace EvriLix.Services.LockerDialog.ViewModels
@@ -21,7 +22,7 @@ namespace EvriLix.Services.LockerDialog.ViewModels
         }
 
         public ReadonlyLockerWarningViewModel(
-            IUserSettingsManager userSettingsManager)
+            IUserSettingsManager userSettingsManager, IDialogService dialogService) : base(dialogService)
         {
             _userSettingsManager = userSettingsManager;
         }

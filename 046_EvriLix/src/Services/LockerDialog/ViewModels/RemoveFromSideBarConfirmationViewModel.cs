@@ -43,6 +43,7 @@ namespace EvriLix.Services.LockerDialog.ViewModels
         public override void Close()
         {
             _eventAggregator.PublishOnUIThread(new CloseDialogWindowMessage());
+            base.Close();
         }
 
         public Task HandleAsync(ShowRemoveFromSidebarConfirmationMessage message, CancellationToken cancellationToken)

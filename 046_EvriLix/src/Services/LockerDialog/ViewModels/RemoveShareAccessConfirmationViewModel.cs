@@ -70,9 +70,10 @@ namespace EvriLix.Services.LockerDialog.ViewModels
 
         public override void Close()
         {
-            // Pairs with the sub-dialog open: closes the sub-dialog container, not the main dialog
-            // window.
+            // Pairs with the sub-dialog open: a sub-dialog container hears the message; the base
+            // close closes the screen and the window that shows it.
             _eventAggregator.PublishOnUIThread(new CloseSubDialogWindowMessage());
+            base.Close();
         }
     }
 }
