@@ -60,7 +60,7 @@ namespace EvriLix.FileCollisions.ViewModels
 
         #region Implementation
         /// <summary>
-        /// Fills the dialog from one conflict summary and preselects Overwrite, so a plain proceed
+        /// Fills the dialog from one conflict summary and preselects Replace, so a plain proceed
         /// keeps that choice unless the view binds a different one.
         /// </summary>
         public void Setup(FileConflictData data)
@@ -70,7 +70,7 @@ namespace EvriLix.FileCollisions.ViewModels
             // Only the parent folder's own name is shown, e.g. "C:\a\b\f.txt" gives "b".
             Destination = GetFileName(GetDirectoryName(data.Destination));
             Location = GetFileName(GetDirectoryName(data.Location));
-            ConflictChoice = FileSystemOperationCollisionDecisionAction.Overwrite;
+            ConflictChoice = FileSystemOperationCollisionDecisionAction.Replace;
         }
 
         /// <summary>
@@ -107,7 +107,7 @@ namespace EvriLix.FileCollisions.ViewModels
 
         /// <summary>
         /// Every other way of closing the dialog reports Cancel, so dismissing it can never be read
-        /// as the preselected Overwrite.
+        /// as the preselected Replace.
         /// </summary>
         public override async Task Close(DialogResult dialogResult = DialogResult.None)
         {

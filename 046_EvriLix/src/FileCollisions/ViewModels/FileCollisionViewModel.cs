@@ -91,9 +91,9 @@ namespace EvriLix.FileCollisions.ViewModels
         {
             var origin = Folder.Create(data.DestinationPath, null);
 
-            // Overwrite is the default decision until the user picks something else or closes the
+            // Replace is the default decision until the user picks something else or closes the
             // dialog.
-            ConflictChoice = FileSystemOperationCollisionDecisionAction.Overwrite;
+            ConflictChoice = FileSystemOperationCollisionDecisionAction.Replace;
             ConflictImage = GetItemThumbnail(data.Item);
             OriginImage = GetItemThumbnail(origin);
             // Offers the name the item would get under rename, taken from a unique path next to

@@ -66,7 +66,7 @@ namespace EvriLix.FileCollisions.ViewModels
 
         #region Implementation
         /// <summary>
-        /// Folder clashes default to ProceedWithExisting rather than Overwrite.
+        /// Folder clashes default to ProceedWithExisting rather than Replace.
         /// </summary>
         public void Setup(FileSystemOperationItem data)
         {
@@ -93,16 +93,16 @@ namespace EvriLix.FileCollisions.ViewModels
         
         public async Task Overwrite()
         {
-            ConflictChoice = FileSystemOperationCollisionDecisionAction.Overwrite;
+            ConflictChoice = FileSystemOperationCollisionDecisionAction.Replace;
             await base.Close(DialogResult.None);
         }
 
         /// <summary>
-        /// Rename is recorded as Merge; the mapping lives here rather than in the view.
+        /// Rename is recorded as KeepBoth; the mapping lives here rather than in the view.
         /// </summary>
         public async Task Rename()
         {
-            ConflictChoice = FileSystemOperationCollisionDecisionAction.Merge;
+            ConflictChoice = FileSystemOperationCollisionDecisionAction.KeepBoth;
             await base.Close(DialogResult.None);
         }
 
