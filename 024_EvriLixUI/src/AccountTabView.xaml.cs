@@ -9,4 +9,9 @@ public partial class AccountTabView : UserControl
         // Loads the XAML-defined account tab layout.
         InitializeComponent();
     }
+
+    private void OnLoaded(object sender, System.Windows.RoutedEventArgs e)
+    {
+        ((AccountTabViewModel)DataContext).LoadedCommand.Execute(null);
+    }
 }

@@ -26,9 +26,11 @@ public partial class ResetMasterKeyDialogView : Window
 
     private void OnPasswordChanged(object sender, RoutedEventArgs e)
     {
-        // The secure string is passed through directly; editing clears any stale validation error.
+        // The secure string is passed through directly; editing clears any stale validation error and
+        // resolves the new strength.
         _viewModel.NewMasterKey = ((PasswordInput)sender).SecurePassword;
         _viewModel.NewMasterKeyError = string.Empty;
+        _viewModel.MasterPasswordChangedCommand.Execute(null);
     }
 
     private void OnRecoveryKeyChanged(object sender, RoutedEventArgs e)

@@ -16,4 +16,13 @@ public partial class SetUpWindow: Window
     {
         InitializeComponent();
     }
+
+    private SetUpWindowViewModel ViewModel => (SetUpWindowViewModel)DataContext;
+
+    private void OnContentRendered(object sender, System.EventArgs e) => ViewModel.ContentRenderedCommand.Execute(null);
+
+    private void OnClosed(object sender, System.EventArgs e) => ViewModel.ClosedCommand.Execute(null);
+
+    private void OnPasswordChanged(object sender, RoutedEventArgs e) =>
+        ViewModel.PasswordChangedCommand.Execute(((EvriLix.UI.Core.Controls.PasswordInput)sender).SecurePassword);
 }

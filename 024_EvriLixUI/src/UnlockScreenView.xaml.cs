@@ -20,9 +20,15 @@ public partial class UnlockScreenView : UserControl
     /// </summary>
     public EvriLixKeyViewModel ViewModel => ((UnlockScreenViewModel)DataContext).EvriLixKeyViewModel;
 
+    private void OnLoaded(object sender, RoutedEventArgs e)
+    {
+        ((UnlockScreenViewModel)DataContext).LoadedCommand.Execute(null);
+    }
+
     private void OnPasswordChanged(object sender, RoutedEventArgs e)
     {
         // Replaces the key on every keystroke with the input's current SecurePassword.
         ViewModel.MasterKey = ((PasswordInput)sender).SecurePassword;
+        ViewModel.OnPasswordChanged();
     }
 }

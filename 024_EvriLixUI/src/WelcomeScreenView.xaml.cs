@@ -13,4 +13,9 @@ public partial class WelcomeScreenView: UserControl
     {
         InitializeComponent();
     }
+
+    private void OnLoaded(object sender, System.Windows.RoutedEventArgs e)
+    {
+        ((WelcomeScreenViewModel)DataContext).LoadedCommand.Execute(null);
+    }
 }
