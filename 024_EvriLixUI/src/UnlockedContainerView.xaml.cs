@@ -29,6 +29,11 @@ public partial class UnlockedContainerView : UserControl
             newVm.PropertyChanged += OnViewModelPropertyChanged;
     }
 
+    private void OnLoaded(object sender, RoutedEventArgs e)
+    {
+        ((UnlockedContainerViewModel)DataContext).LoadedCommand.Execute(null);
+    }
+
     private void OnViewModelPropertyChanged(object? sender, PropertyChangedEventArgs e)
     {
         // A text change alone is not announced. Raising the live-region event makes screen readers
