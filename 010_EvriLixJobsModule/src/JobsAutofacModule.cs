@@ -1,6 +1,9 @@
 using Autofac;
 using EvriLix.Shared.Contracts;
+using EvriLix.Shared.Contracts.V4;
+using EvriLix.JobsModule.Contracts.V4;
 using EvriLix.JobsModule.Services;
+using EvriLix.JobsModule.Services.V4;
 using EvriLix.JobsModule.Services.JobPools;
 using EvriLix.JobsModule.Services.V4.JobPools;
 using EvriLix.JobsModule.Services.V4.JobPools.Download;
@@ -129,6 +132,9 @@ public class JobsAutofacModule : Module
             builder.RegisterType<FailedJobsWatcher>().AutoActivate().SingleInstance();
             builder.RegisterType<JobClearerV4>().As<IJobClearer>().SingleInstance();
             builder.RegisterType<JobPlaceholderUpdaterV4>().As<IJobPlaceholderUpdaterV4>().InstancePerLifetimeScope();
+            // At most MAX_SIZE sync-root file handles are rented at once.
+            builder.RegisterType<HandleHolderFactory>().As<IHandleHolderFactory>().SingleInstance();
+            builder.RegisterType<FileHandleRentPool>().As<IFileHandleRentPool>().SingleInstance();
 
             // Open generic registration: IFinalizeJobService<T> for any T resolves to
             // JobFinalizeService<T>.

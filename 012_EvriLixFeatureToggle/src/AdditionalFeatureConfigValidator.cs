@@ -49,8 +49,8 @@ namespace EvriLix.FeatureToggle
         private static bool EvaluateEnvironment(AdditionalData additional)
         {
             // With no environment listed the flag passes; otherwise the list must mention the
-            // Release build type's description.
-            return !EnvironmentExists(additional) || EnvironmentMatchFound(additional, ApplicationBuildType.Release);
+            // PROD build type's description.
+            return !EnvironmentExists(additional) || EnvironmentMatchFound(additional, ApplicationBuildType.PROD);
         }
 
         private static bool EnvironmentMatchFound(AdditionalData additional, ApplicationBuildType buildType)

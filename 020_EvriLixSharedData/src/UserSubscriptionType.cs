@@ -6,5 +6,6 @@ namespace EvriLix.Shared.Data;
 public enum UserSubscriptionType
 {
   Freemium,
-  Premium
+  Premium,
+  SubscriptionTrial
 }

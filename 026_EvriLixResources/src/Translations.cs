@@ -1210,6 +1210,24 @@ namespace EvriLix.Resources {
             }
         }
 
+        public static string NpsToastButtonLabel {
+            get {
+                return ResourceManager.GetString("NpsToastButtonLabel", resourceCulture);
+            }
+        }
+        
+        public static string NpsToastDescription {
+            get {
+                return ResourceManager.GetString("NpsToastDescription", resourceCulture);
+            }
+        }
+        
+        public static string NpsToastTitle {
+            get {
+                return ResourceManager.GetString("NpsToastTitle", resourceCulture);
+            }
+        }
+        
         public static string OfflineHeader {
             get {
                 return ResourceManager.GetString("OfflineHeader", resourceCulture);

@@ -1,7 +1,7 @@
 namespace EvriLix.Shared.Contracts;
 
 /// <summary>
-/// One method per update, crash or memory toast.
+/// One method per update, crash, memory or survey toast.
 /// </summary>
 public interface IWindowsToastNotifier
 {
@@ -22,4 +22,6 @@ public interface IWindowsToastNotifier
     public void ShowAppCrashed();
 
     public void ShowAppOutOfMemory();
+
+    public void ShowNpsToast();
 }

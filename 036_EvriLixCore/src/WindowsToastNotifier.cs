@@ -159,6 +159,28 @@ internal class WindowsToastNotifier(IWindowsToastSender toastSender) : IWindowsT
 		this.TryShow(toast);
 	}
 
+	/// <summary>
+	/// The body and the button send the same action, so either one opens the survey form.
+	/// </summary>
+	public void ShowNpsToast()
+	{
+		ToastNotification toast = new ToastNotification(new ToastContentBuilder()
+			.AddText(Resources.Translations.NpsToastTitle)
+			.AddText(Resources.Translations.NpsToastDescription)
+			.AddArgument("action", "open_nps_form")
+			.AddButton(new ToastButton()
+				.SetContent(Resources.Translations.NpsToastButtonLabel)
+				.AddArgument("action", "open_nps_form"))
+			.GetToastContent()
+			.GetXml())
+		{
+			ExpiresOnReboot = false,
+			Tag = WindowsToastConstants.FEEDBACK_TAG
+		};
+
+		this.TryShow(toast);
+	}
+
 	public void ShowAppCrashed()
 	{
 		this.ShowRestartedAfterCrash(Resources.Translations.CrashToastHeader, Resources.Translations.CrashToastDescription);

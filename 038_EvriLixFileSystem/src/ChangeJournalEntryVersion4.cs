@@ -21,7 +21,7 @@ public sealed class ChangeJournalEntryVersion4 : ChangeJournalEntry
         this.ParentReferenceNumber = (FileId)nativeEntry.ParentFileReferenceNumber.Identifier.AsReadOnlySpan();
         this.UniqueSequenceNumber = (Usn)nativeEntry.Usn;
         this.Reason = (ChangeReason)nativeEntry.Reason;
-        this.Source = nativeEntry.SourceInfo;
+        this.Source = (SourceInformation)nativeEntry.SourceInfo;
         // Number of extents that are not in this record.
         this.RemainingExtents = nativeEntry.RemainingExtents;
         this.Extents = extents;

@@ -6,10 +6,11 @@ using System.Threading.Tasks;
 using Newtonsoft.Json;
 using EvriLix.Data.Defaults;
 using EvriLix.FileSystem.FileScanner.Interfaces;
-using EvriLix.FileSystem.Structure;
+using EvriLix.FileSystem.Shared.Structure;
 using EvriLix.SharedLib;
 using EvriLix.SystemBase.Utils;
-using File = EvriLix.FileSystem.Structure.File;
+using File = EvriLix.FileSystem.Shared.Structure.File;
+using IO = EvriLix.SystemBase.IO;
 
 namespace EvriLix.FileSystem.FileScanner
 {
@@ -75,7 +76,7 @@ namespace EvriLix.FileSystem.FileScanner
             if (extensionsWhitelist != null)
             {
                 files = files.Where(file => extensionsWhitelist.Any(ext =>
-                    file.Extension.Equals("." + ext,
+                    System.IO.Path.GetExtension(file.FullName).Equals("." + ext,
                         StringComparison.CurrentCultureIgnoreCase))).ToArray();
             }
 

@@ -1,4 +1,6 @@
 using Autofac;
+using EvriLix.Authentication.Services;
+using EvriLix.Authentication.Services.UserValidators;
 using EvriLix.Shared.Contracts;
 
 namespace EvriLix.Authentication;
@@ -21,12 +23,16 @@ public class AuthenticationModule : Module
     }
 
     /// <summary>
-    /// Virtual so that a derived module can drop the identity migration validator. V4 and Migration
+    /// Virtual so that a derived module can drop the user validators. V4 and Migration
     /// override it with an empty body.
     /// </summary>
     protected virtual void RegisterUserValidators (ContainerBuilder builder)
     {
         builder.RegisterType <IdentityMigrationValidator> ()
+            .As <IUserValidator> ()
+            .SingleInstance ();
+
+        builder.RegisterType <BusinessUserValidator> ()
             .As <IUserValidator> ()
             .SingleInstance ();
     }
@@ -47,6 +53,10 @@ public class AuthenticationModule : Module
 
         builder.RegisterType <TokenRenewService> ()
             .As <ITokenRenewService> ()
+            .SingleInstance ();
+
+        builder.RegisterType <LocalLogoutService> ()
+            .As <EvriLix.Shared.Contracts.Authentication.ILocalLogoutService> ()
             .SingleInstance ();
 
         builder.RegisterType <TokenManager> ()

@@ -19,7 +19,7 @@ namespace EvriLix.Core.Services.NPS;
 /// five days until a submit timestamp is stored, and is withdrawn on sign-out.
 /// </summary>
 internal class NpsToastManager(
-    IExceptionHandler<NpsToastManager> exceptionHandler,
+    EvriLix.Shared.Contracts.IExceptionHandler<NpsToastManager> exceptionHandler,
     IKeyValueStorageService keyValueStorageService,
     ITimeProvidersSource timeProviderSource,
     IWindowsToastNotifier toastNotifier,
@@ -75,7 +75,7 @@ internal class NpsToastManager(
             // schedule after a restart.
             await keyValueStorageService.SetValue("nps_win_toast_timestamp", expirationTimestampString, CancellationToken.None);
         }
-        catch (Exception e)
+        catch (System.Exception e)
         {
             exceptionHandler.HandleAsWarning(e, "Showing NPS toast after registration failed.");
         }
@@ -121,7 +121,7 @@ internal class NpsToastManager(
             // key.
             await ShowNpsToast(expirationTimestampValue != null);
         }
-        catch (Exception e)
+        catch (System.Exception e)
         {
             exceptionHandler.HandleAsWarning(e, "Showing NPS toast after unlocking failed.");
         }
@@ -194,7 +194,7 @@ internal class NpsToastManager(
         {
             Microsoft.Toolkit.Uwp.Notifications.ToastNotificationManagerCompat.History.Remove("evrilix_feedback_tag");
         }
-        catch (Exception e)
+        catch (System.Exception e)
         {
             exceptionHandler.HandleAsWarning(e, "Failed to remove nps toast from history");
         }

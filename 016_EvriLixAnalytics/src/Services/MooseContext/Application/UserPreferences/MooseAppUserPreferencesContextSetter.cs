@@ -3,6 +3,7 @@ using EvriLix.Analytics.Enums;
 using EvriLix.Analytics.Interfaces.MooseContext.Application.UserPreferences;
 using EvriLix.Core.Contracts;
 using EvriLix.Core.Registry;
+using UserSettingsLoaded = EvriLix.Core.Settings.Notifications.UserSettingsLoaded;
 using EvriLix.Data.Enums;
 using EvriLix.Data.Tray.Events.UserSettings;
 using EvriLix.Data.Tray.Events;
@@ -72,7 +73,7 @@ namespace EvriLix.Analytics.Services.MooseContext.Application.UserPreferences
             // manager, so they reflect what is stored there at the time of the call.
             SetLaunchOnStartupValue(RegistryService.EvriLixAutoStartEnabled());
             // The UI language is always reported as English, whatever the user's setting is.
-            SetUiLanguageValue(DalnerioUiLanguage.DalnerioUiLanguage_UI_LANGUAGE_ENGLISH);
+            SetUiLanguageValue(DalnerioUiLanguage.DalnerioUiLanguageEnglish);
             SetConvertedLockerLocationValue(_userSettingsManager.GetLockerDestinationOption());
             SetDoubleClickDownloadEnabledValue(_userSettingsManager.GetDownloadOffloadedInstantly());
             SetLaunchMinimizedEnabledValue(RegistryService.SystrayAutoStartEnabled());
@@ -240,33 +241,32 @@ namespace EvriLix.Analytics.Services.MooseContext.Application.UserPreferences
             switch (action)
             {
                 case CopyOrMoveEnum.MOVE:
-                    return DalnerioAddingDocumentsPreference.DalnerioAddingDocumentsPreference_ADDING_DOCUMENTS_MOVE;
+                    return DalnerioAddingDocumentsPreference.DalnerioAddingDocumentsPreferenceMove;
 
                 case CopyOrMoveEnum.ASK_ALWAYS:
-                    return DalnerioAddingDocumentsPreference.DalnerioAddingDocumentsPreference_ADDING_DOCUMENTS_ASK_EVERY_TIME;
+                    return DalnerioAddingDocumentsPreference.DalnerioAddingDocumentsPreferenceAskMeEverytime;
 
                 default:
-                    return DalnerioAddingDocumentsPreference.DalnerioAddingDocumentsPreference_ADDING_DOCUMENTS_COPY;
+                    return DalnerioAddingDocumentsPreference.DalnerioAddingDocumentsPreferenceCopy;
             }
         }
 
         /// <summary>
-        /// Maps the original location and the desktop to their own values, and anything else to
-        /// CUSTOM, so a new LockerDestinationEnum member is reported as custom until it is added
-        /// here.
+        /// Maps the cloud and the PC to their own values, and anything else to ask-every-time, so a
+        /// new LockerDestinationEnum member is reported as ask until it is added here.
         /// </summary>
         private DalnerioConvertedLockerLocation GetConvertedLockerLocation(LockerDestinationEnum destination)
         {
             switch (destination)
             {
-                case LockerDestinationEnum.DOCUMENT_ORIGINAL_LOCATION:
-                    return DalnerioConvertedLockerLocation.DalnerioConvertedLockerLocation_CONVERTED_LOCKER_LOCATION_ORIGINAL;
+                case LockerDestinationEnum.Cloud:
+                    return DalnerioConvertedLockerLocation.DalnerioConvertedLockerLocationCloud;
 
-                case LockerDestinationEnum.DESKTOP:
-                    return DalnerioConvertedLockerLocation.DalnerioConvertedLockerLocation_CONVERTED_LOCKER_LOCATION_DESKTOP;
+                case LockerDestinationEnum.Local:
+                    return DalnerioConvertedLockerLocation.DalnerioConvertedLockerLocationPc;
 
                 default:
-                    return DalnerioConvertedLockerLocation.DalnerioConvertedLockerLocation_CONVERTED_LOCKER_LOCATION_CUSTOM;
+                    return DalnerioConvertedLockerLocation.DalnerioConvertedLockerLocationAskMeEverytime;
             }
         }
     }

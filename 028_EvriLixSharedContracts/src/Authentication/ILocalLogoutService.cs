@@ -1,0 +1,8 @@
+using System.Threading.Tasks;
+
+namespace EvriLix.Shared.Contracts.Authentication;
+
+public interface ILocalLogoutService
+{
+    Task LogoutLocally();
+}
