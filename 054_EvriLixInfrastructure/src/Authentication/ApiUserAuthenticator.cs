@@ -4,6 +4,7 @@ using EvriLix.Api.Contracts.OAuth;
 using EvriLix.Core.Authentication;
 using EvriLix.Core.Functional;
 using EvriLix.Core.Extensions;
+using EvriLix.Core.UserSession;
 using EvriLix.Data;
 using EvriLix.Data.Defaults;
 using EvriLix.Data.Enums;

@@ -1,4 +1,4 @@
-using EvriLix.Authentication.Models.Identity;
+using EvriLix.Shared.Data;
 using OneOf;
 
 namespace EvriLix.Authentication.Models.ReturnTypes;

@@ -1,5 +1,6 @@
 using OneOf;
 using OneOf.Types;
+using EvriLix.Shared.Data;
 
 namespace EvriLix.Authentication.Models.ReturnTypes;
 
