@@ -5,6 +5,7 @@ using System.Linq;
 using EvriLix.Analytics.Interfaces;
 using EvriLix.Core.Analytics;
 using EvriLix.Core.Analytics.Enums;
+using EvriLix.Core.Analytics.Moose;
 using EvriLix.Core.Analytics.Moose.Enums;
 using EvriLix.Core.Extensions;
 using EvriLix.Core.Functional;
@@ -24,7 +25,7 @@ namespace EvriLix.Analytics
     {
         private const string DEFAULT_FILE_DATA_GROUP = "other";
         private readonly IFirebaseConfigManager _firebaseConfigManager;
-        private readonly IMooseAnalyticsService _mooseAnalyticsService;
+        private readonly IMooseAnalyticsManager _mooseAnalyticsService;
         /// <summary>
         /// Files from intent imports are held here until a later non-intent import claims them by
         /// path. Keys are prefix plus a fresh Guid, so one path can be held more than once.
@@ -32,7 +33,7 @@ namespace EvriLix.Analytics
         private readonly ConcurrentDictionary<string, AnalyticsFile> _fileSizes = new ConcurrentDictionary<string, AnalyticsFile>();
         private readonly IMelranexLogger _logger = MelranexLoggerInitializer.GetInstance();
 
-        public GoogleAnalyticsService(IFirebaseConfigManager firebaseConfigManager, IMooseAnalyticsService mooseAnalyticsService)
+        public GoogleAnalyticsService(IFirebaseConfigManager firebaseConfigManager, IMooseAnalyticsManager mooseAnalyticsService)
         {
             _firebaseConfigManager = firebaseConfigManager;
             _mooseAnalyticsService = mooseAnalyticsService;
@@ -54,15 +55,15 @@ namespace EvriLix.Analytics
                 //saving new files for later to track extension category
                 files = GetSizesFromCache(files, keyPrefix).ToList();
                 //send only for regular imports
-                if (fileActionType != FileActionType.Delete)
+                if (fileActionType != FileActionType.DeletingFile)
                 {
                     FireSyncIgnoreFileEvents(files);
                 }
             }
 
             var analyticsCategory = isCloudLocker
-                ? AnalyticsCategory.Locker_Cloud
-                : AnalyticsCategory.Locker_Local;
+                ? AnalyticsCategory.FileSystem
+                : AnalyticsCategory.Local;
 
             // For non-intent calls, files now holds only cached entries matching by path. A file
             // that was never cached is not reported, and a path cached twice is reported twice.
@@ -106,7 +107,7 @@ namespace EvriLix.Analytics
 
                 foreach (var fileCat in fileCatList)
                 {
-                    _mooseAnalyticsService.FireFileEvent(MooseFileEventType.Custom_Event, isIntent ? DalnerioEventStatus.Failed : DalnerioEventStatus.Success, DalnerioEventTrigger.Drop_And_Drop, fileCat.Count, (int)fileCat.Size, fileCat.DalnerioFileType);
+                    _mooseAnalyticsService.TriggerMooseAction(AnalyticsMessageType.FileEvent, fileCat);
                 }
             }
             catch (Exception)
@@ -120,13 +121,13 @@ namespace EvriLix.Analytics
             // Locker version as a Key. Locker Count with this version as a Value.
             foreach (var version in lockerVersions)
             {
-                AnalyticsTriggers.FireEvent(AnalyticsCategory.Locker_Cloud, AnalyticsAction.Locker_Cloud_Version, version.Key, (ulong)version.Value);
+                AnalyticsTriggers.FireEvent(AnalyticsCategory.FileSystem, AnalyticsAction.CloudLockerVersion, version.Key, (ulong)version.Value);
             }
         }
 
         public void FireSharedLockersCount(int count)
         {
-            AnalyticsTriggers.FireEvent(AnalyticsCategory.System, AnalyticsAction.System_SharedLockersToShow, string.Empty, (ulong)count);
+            AnalyticsTriggers.FireEvent(AnalyticsCategory.Sharing, AnalyticsAction.CountSharedLockersAccessible, string.Empty, (ulong)count);
         }
 
         /// <summary>
@@ -193,23 +194,23 @@ namespace EvriLix.Analytics
             AnalyticsCustomDim dim;
             switch (fileActionType)
             {
-                case FileActionType.Encrypt:
-                    dim = AnalyticsCustomDim.Encrypt_Action;
+                case FileActionType.Add:
+                    dim = AnalyticsCustomDim.AddFile;
                     break;
                 case FileActionType.Decrypt:
-                    dim = AnalyticsCustomDim.Decrypt_Action;
+                    dim = AnalyticsCustomDim.DecryptFile;
                     break;
                 case FileActionType.Export:
-                    dim = AnalyticsCustomDim.Export_Action;
+                    dim = AnalyticsCustomDim.ExportFile;
                     break;
-                case FileActionType.Delete:
+                case FileActionType.DeletingFile:
                     DeleteFileEvent(data, analyticsCategory, isIntent);
                     return;
                 default:
                     return;
             }
 
-            AnalyticsTriggers.FireEvent(analyticsCategory, isIntent ? AnalyticsAction.Event_Import : AnalyticsAction.Event_Add, dim, data);
+            AnalyticsTriggers.FireEvent(analyticsCategory, isIntent ? AnalyticsAction.AddFileIntent : AnalyticsAction.AddFileSuccess, dim, data);
         }
 
         private void DeleteFileEvent(IEnumerable<AnalyticsFileData> analyticsData,
@@ -217,7 +218,7 @@ namespace EvriLix.Analytics
         {
             // A deletion during an intent import is reported as a sync-ignore deletion, not as a
             // removal.
-            AnalyticsTriggers.FireEvent(analyticsCategory, isIntent ? AnalyticsAction.System_SyncIgnoreDeletion : AnalyticsAction.Event_Remove, analyticsData);
+            AnalyticsTriggers.FireEvent(analyticsCategory, isIntent ? AnalyticsAction.SyncIgnore : AnalyticsAction.DeleteFileSuccess, analyticsData);
         }
 
         /// <summary>
@@ -232,7 +233,7 @@ namespace EvriLix.Analytics
 
             // One event is sent per distinct code, with the file count as the value. Codes [5,5,7]
             // give label "5" with 2 and label "7" with 1.
-            var errorCodes = new Dictionary<SyncErrorCode, int>();
+            var errorCodes = new Dictionary<int, int>();
             foreach (var file in files.ToList())
             {
                 if (errorCodes.ContainsKey(file.Code))
@@ -247,7 +248,7 @@ namespace EvriLix.Analytics
 
             foreach (var errorCode in errorCodes)
             {
-                AnalyticsTriggers.FireEvent(AnalyticsCategory.Locker_Cloud, AnalyticsAction.Locker_Cloud_FileSyncFailed, ((int)errorCode.Key).ToString(), null, errorCode.Value);
+                AnalyticsTriggers.FireEvent(AnalyticsCategory.Sync, AnalyticsAction.SyncFileFail, ((int)errorCode.Key).ToString(), null, errorCode.Value);
                 _logger.Warning($"File Sync Failed. File count: {errorCode.Value} with error code: {errorCode.Key}");
             }
         }
@@ -261,9 +262,9 @@ namespace EvriLix.Analytics
             // Label precedence is Details.Message, then Error if not blank, then the
             // unexpected-error label. A null result gives a null error code and the fallback
             // label.
-            var label = result?.Details?.Message ?? (string.IsNullOrWhiteSpace(result?.Error) ? AnalyticsLabel.Unexpected_Error.ToLowerFirstChar().ToString() : result.Error);
+            var label = result?.Details?.Message ?? (string.IsNullOrWhiteSpace(result?.Error) ? AnalyticsLabel.UnknownError.ToLowerFirstChar().ToString() : result.Error);
 
-            AnalyticsTriggers.FireEvent(AnalyticsCategory.Locker_Cloud, AnalyticsAction.Locker_Cloud_SyncFailed, label, errorCode);
+            AnalyticsTriggers.FireEvent(AnalyticsCategory.Sync, AnalyticsAction.SyncLockerFail, label, errorCode);
             _logger.Warning($"Locker sync failed with error code {errorCode ?? 0}");
         }
 
@@ -278,7 +279,7 @@ namespace EvriLix.Analytics
             // without counts or speeds.
             if (result.Files.Count == 0)
             {
-                AnalyticsTriggers.FireEvent(AnalyticsCategory.Locker_Cloud, AnalyticsAction.Locker_Cloud_SyncSuccess, (bool?)null);
+                AnalyticsTriggers.FireEvent(AnalyticsCategory.Sync, AnalyticsAction.SyncLockerSuccess);
                 return;
             }
 
@@ -303,7 +304,7 @@ namespace EvriLix.Analytics
             {
                 // When files are present but none has a non-zero speed, explicit zeros are sent
                 // instead of the no-value event.
-                AnalyticsTriggers.FireEvent(AnalyticsCategory.Locker_Cloud, AnalyticsAction.Locker_Cloud_SyncSuccess, 0, 0, null, 0, 0);
+                AnalyticsTriggers.FireEvent(AnalyticsCategory.Sync, AnalyticsAction.SyncLockerSuccess, 0, 0, null, 0, 0);
                 return;
             }
 
@@ -312,15 +313,15 @@ namespace EvriLix.Analytics
             var avgDownSpeed = (ulong)(downloadSpeeds.Count != 0 ? downloadSpeeds.Average() : 0);
             var avgUpSpeed = (ulong)(uploadSpeeds.Count != 0 ? uploadSpeeds.Average() : 0);
 
-            AnalyticsTriggers.FireEvent(AnalyticsCategory.Locker_Cloud, AnalyticsAction.Locker_Cloud_SyncSuccess, downloadSpeeds.Count, (ulong)uploadSpeeds.Count, null, avgDownSpeed, avgUpSpeed);
+            AnalyticsTriggers.FireEvent(AnalyticsCategory.Sync, AnalyticsAction.SyncLockerSuccess, downloadSpeeds.Count, (ulong)uploadSpeeds.Count, null, avgDownSpeed, avgUpSpeed);
         }
 
         public void FireViewModeAnalytics(bool cloudLocker, ViewEnum viewMode)
         {
-            var category = cloudLocker ? AnalyticsCategory.Locker_Cloud : AnalyticsCategory.Locker_Local;
+            var category = cloudLocker ? AnalyticsCategory.FileSystem : AnalyticsCategory.Local;
             var name = viewMode.ToLowerFirstChar();
 
-            AnalyticsTriggers.FireEvent(category, AnalyticsAction.System_Set_View, name, (bool?)null);
+            AnalyticsTriggers.FireEvent(category, AnalyticsAction.ViewModeSelection, name);
         }
 
         public void FireSyncIgnoreFileEvents(IEnumerable<AnalyticsFile> files)
@@ -340,7 +341,7 @@ namespace EvriLix.Analytics
             {
                 foreach (var evt in eventData)
                 {
-                    AnalyticsTriggers.FireEvent(AnalyticsCategory.Locker_Cloud, AnalyticsAction.Locker_Cloud_SyncIgnoreFileFail, evt.Key, (ulong)evt.Value);
+                    AnalyticsTriggers.FireEvent(AnalyticsCategory.Files, AnalyticsAction.SyncIgnore, evt.Key, (ulong)evt.Value);
                 }
             }
             catch
@@ -360,7 +361,7 @@ namespace EvriLix.Analytics
 
             foreach (var file in files)
             {
-                foreach (var regex in Constants.SyncIgnoreRegexList)
+                foreach (var regex in EvriLix.Data.Defaults.Constants.SyncIgnoreRegexList)
                 {
                     if (!System.Text.RegularExpressions.Regex.IsMatch(file.Name, regex))
                     {

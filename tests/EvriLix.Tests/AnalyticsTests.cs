@@ -298,6 +298,19 @@ public class AnalyticsTests
     }
 
     [Fact]
+    public async Task TheTrayAnswersTheAppsAnalyticsCalls_AFileCategoryFromTheRemoteConfig_AViewModeAsAnEvent()
+    {
+        var config = SysTrayTests.Recorder.For<FeatureConfig.Abstractions.IFeatureConfig>(new List<object>(), new() { ["GetValue"] = Task.FromResult("{\"docs\":[\"pdf\"]}") });
+        var tray = new EvriLix.Analytics.Services.AnalyticsTrayGrpcService(
+            new GoogleAnalyticsService(new EvriLix.Core.Settings.FirebaseConfigManager(config), SysTrayTests.Recorder.For<EvriLix.Core.Analytics.Moose.IMooseAnalyticsManager>(new List<object>())),
+            SysTrayTests.Recorder.For<EvriLix.Core.Analytics.IAnalyticsManager>(new List<object>()));
+
+        Assert.Equal(("docs", "other"), (tray.GetFileCategory(".PDF"), tray.GetFileCategory(".xyz")));
+        var fired = await Fired("Local", () => tray.FireViewModeAnalytics(false, EvriLix.Data.Enums.ViewEnum.LargeIcons));
+        Assert.Equal(("ViewModeSelection", "largeIcons"), fired.Select(e => (e.Action, e.Label)).Single());
+    }
+
+    [Fact]
     public async Task OnboardingPopupEventsOfTheScreens_CarryWhetherTheWelcomeScreenStartedTheOnboarding()
     {
         var wrapper = new EvriLix.AnalyticsUI.Services.UserOnboardingEventsServiceWrapper(new EvriLix.Analytics.Services.Topics.UserOnboarding.UserOnboardingEventsService());

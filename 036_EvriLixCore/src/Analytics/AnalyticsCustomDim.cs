@@ -27,5 +27,8 @@ namespace EvriLix.Core.Analytics
         AddFile = 14,
         MoveFile = 15,
         CopyFile = 16,
+        // Read by 016's GoogleAnalyticsService (files decrypted, exported out of a locker).
+        DecryptFile = 17,
+        ExportFile = 18,
     }
 }

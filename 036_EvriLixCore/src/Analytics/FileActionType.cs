@@ -20,7 +20,10 @@ namespace EvriLix.Core.Analytics
         // 016's FileEventsService's names: files added, moved or copied into a local locker (own values).
         Add,
         Move,
-        Copy
+        Copy,
+        // 016's GoogleAnalyticsService's names: files decrypted or exported out of a locker (own values).
+        Decrypt,
+        Export
     }
 
 }

@@ -23,9 +23,12 @@ namespace EvriLix.Core.Settings
         {
             _featureConfig = featureConfig;
             OnboardingItems = new Lazy<IEnumerable<OnboardingItem>>(() => Read<List<OnboardingSettingItem>>(Constants.ONBOARDING_ITEMS));
+            ExtensionCategories = new Lazy<Dictionary<string, string[]>>(() => Read<Dictionary<string, string[]>>(Constants.EXTENSION_CATEGORIES));
         }
 
         public Lazy<IEnumerable<OnboardingItem>> OnboardingItems { get; }
+
+        public Lazy<Dictionary<string, string[]>> ExtensionCategories { get; }
 
         /// <summary>
         /// Runs off the caller's thread, so a UI-thread reader does not deadlock on the config's

@@ -13,5 +13,11 @@ namespace EvriLix.Core.Settings
         /// The onboarding tips, or null when the remote config holds none.
         /// </summary>
         Lazy<IEnumerable<OnboardingItem>> OnboardingItems { get; }
+
+        /// <summary>
+        /// The file categories of the analytics events (category to extensions, without the dot), or
+        /// null when the remote config holds none.
+        /// </summary>
+        Lazy<Dictionary<string, string[]>> ExtensionCategories { get; }
     }
 }

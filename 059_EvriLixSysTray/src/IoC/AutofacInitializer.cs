@@ -346,6 +346,7 @@ namespace EvriLix.SysTray.IoC
 			builder.RegisterGrpcServiceType<DataCleanupService>();
 			builder.RegisterGrpcServiceType<TrashBinGrpcService>();
 			builder.RegisterGrpcServiceType<Services.DeepLink.DeepLinkTrayGrpcService>();
+			builder.RegisterGrpcServiceType<Analytics.Services.AnalyticsTrayGrpcService>();
 
 			// Added after all service types are registered, so the server chain is built over the
 			// full set.
