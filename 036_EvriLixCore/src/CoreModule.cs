@@ -42,6 +42,10 @@ public class CoreModule : Module
             .As<IAppRestarter>()
             .SingleInstance();
 
+        builder.RegisterType<Services.RestartService>()
+            .AsImplementedInterfaces()
+            .SingleInstance();
+
         RegisterWindowsToastComponents(builder);
 
         // Built eagerly through the registrar rather than by type, so the feature configuration is
@@ -83,6 +87,15 @@ public class CoreModule : Module
 
         builder.RegisterType<OpenAppToastHandler>()
             .As<IWindowsToastHandler>()
+            .SingleInstance();
+
+        builder.RegisterType<EvriLix.Core.Services.NPS.NpsToastHandler>()
+            .As<IWindowsToastHandler>()
+            .SingleInstance();
+
+        // Schedules the survey toast on the key pair messages and withdraws it on sign-out.
+        builder.RegisterType<EvriLix.Core.Services.NPS.NpsToastManager>()
+            .AsImplementedInterfaces()
             .SingleInstance();
     }
 
