@@ -67,8 +67,6 @@ namespace EvriLix.Analytics
             builder.RegisterType<AnalyticsDataGenerator>().As<IAnalyticsDataGenerator>().SingleInstance();
             builder.RegisterType<AnalyticsClient>().As<IAnalyticsClient>().SingleInstance();
             builder.RegisterType<IterableAnalyticsManager>().As<IIterableAnalyticsManager>().SingleInstance();
-            // The file categories and view-mode events that the app asks the tray for (AnalyticsTrayGrpcService).
-            builder.RegisterType<GoogleAnalyticsService>().As<IGoogleAnalyticsService>().SingleInstance();
 
             // The Moose library, which the tray loads at its start and unloads at its exit.
             builder.RegisterType<MooseAnalyticsManager>().As<IMooseAnalyticsManager>().SingleInstance();
