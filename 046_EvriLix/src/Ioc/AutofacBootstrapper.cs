@@ -592,6 +592,10 @@ namespace EvriLix.Ioc
             builder
                 .RegisterGrpcServiceType<Services.FileSystemEventIpcService>();
 
+            builder
+                .RegisterGrpcServiceType<FileSyncStatusService>();
+            builder.RegisterType<Services.Index.FilesIndex>().AsSelf().As<Services.Index.IFilesIndex>().SingleInstance();
+
             // This is registered after all the service types above, and the server listens on the
             // main app's own endpoint. The tray reaches the main app through it.
             builder.RegisterGrpcServerChain("evrilix-app/routing-ipc");

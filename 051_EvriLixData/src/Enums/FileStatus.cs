@@ -86,6 +86,9 @@ namespace EvriLix.Data.Enums
         Unlocked,
 
         // An item of the locker that is not on the disk (046's drag and drop copies none): an own value.
-        LockerItemMissingFromFileSystem
+        LockerItemMissingFromFileSystem,
+
+        // 046's FileSyncStatusService: a folder of a locker whose files still wait to be encrypted (an own value).
+        Encryption
     }
 }

@@ -64,5 +64,8 @@ public enum LockerStatus
 	LockerNotAvailable = Missing,
 	RequiresManualAction = Error,
 	Shredding = Deleting,
-	Transferring = FolderLocked + 1
+	Transferring = FolderLocked + 1,
+
+	// 046's FileSyncStatusService: a locker whose files still wait to be encrypted (an own value).
+	EncryptionRequired = Transferring + 1
 }

@@ -43,6 +43,18 @@ namespace EvriLix.FileExplorer.ViewModels
             DateModified = Item.GetFileModifiedDate();
         }
 
+        /// <summary>
+        /// A file listed before its content reached the disk has no size yet: it is read from the disk
+        /// once the sync brings the file down.
+        /// </summary>
+        public void SetItemSizeIfUnset()
+        {
+            if (SizeInBytes == 0 && !IsFolder && Item.Exists())
+            {
+                SizeInBytes = Item.GetItemSize();
+            }
+        }
+
         public void UpdateNameTruncation()
         {
             // Raising a change for Name makes the view measure and cut the name again, with no

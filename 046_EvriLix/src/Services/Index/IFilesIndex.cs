@@ -36,7 +36,7 @@ namespace EvriLix.Services.Index
         /// <summary>
         /// Creates an index entry for an item that is not on disk, with the status given.
         /// </summary>
-        FileExplorerItem CreateOffloadedItem(string path, bool isFile, Guid cloudId, FileStatus defaultStatus = FileStatus.NotSyncing);
+        FileExplorerItem CreateOffloadedItem(string path, bool isFile, Guid cloudId, FileStatus defaultStatus = FileStatus.Offloaded);
 
         Task PerformFilesUpdate(Action<string> filesUpdateAction);
 

@@ -42,6 +42,7 @@ namespace EvriLix.Services.LockerContents
         private readonly IEventAggregator _eventAggregator;
         private readonly ITaskManager _taskManager;
         private readonly IMelranexLogger _logger;
+        private readonly Index.FilesIndex _filesIndex;
 
         private readonly ConcurrentDictionary<string, LockerContentsSubscription> _contentSubscriptions
             = new ConcurrentDictionary<string, LockerContentsSubscription>();
@@ -54,7 +55,8 @@ namespace EvriLix.Services.LockerContents
             ITrashBinItemFactory trashBinItemFactory,
             IEventAggregator eventAggregator,
             ITaskManager taskManager,
-            IMelranexLogger logger)
+            IMelranexLogger logger,
+            Index.FilesIndex filesIndex)
         {
             _lockerContentsGrpcService = lockerContentsGrpcService;
             _fileExplorerItemFactory = fileExplorerItemFactory;
@@ -62,6 +64,7 @@ namespace EvriLix.Services.LockerContents
             _eventAggregator = eventAggregator;
             _taskManager = taskManager;
             _logger = logger;
+            _filesIndex = filesIndex;
         }
 
         public async Task<Result<LockerContentsCollection>> ObserveLockerPath(
@@ -233,6 +236,7 @@ namespace EvriLix.Services.LockerContents
                 // subscription for the same locker and path is returned to its caller but never
                 // receives live changes.
                 _contentSubscriptions.TryAdd(key, subscription);
+                _filesIndex.Track(lockerId, mountPath, subscription.Collection);
             }
 
             // The initial contents are loaded after the semaphore is released, so other subscribe
@@ -353,6 +357,7 @@ namespace EvriLix.Services.LockerContents
             _logger.Debug($"Unsubscribing from path `{subscription.SubscribedPath}` of locker `{subscription.LockerId}`", MelranexLoggerScope.Locker);
 
             RemoveCollection(subscription);
+            _filesIndex.Untrack(subscription.Collection);
             _taskManager.RunInBackground(UnsubscribeFromPathUpdates, subscription.LockerId, subscription.SubscribedPath);
         }
 

@@ -77,10 +77,10 @@ public class FileSyncStatusService :IFileSyncStatusService, ICloudFileSyncProgre
         string filePath = GetFilePath(cloudFile, rootFolder);
         // An active cloud file with nothing on disk at the path is downgraded to not syncing
         // before it is compared with the local item.
-        if (cloudFile.StatusCode == SyncStatus.Active && !cloudFile.Exists(filePath))
+        if (cloudFile.StatusCode == SyncStatus.Synced && !cloudFile.Exists(filePath))
         {
-            cloudFile.StatusCode = SyncStatus.NotSyncing;
-            cloudFile.Status     = FileStatus.NotSyncing;
+            cloudFile.StatusCode = SyncStatus.Offloaded;
+            cloudFile.Status     = FileStatus.Offloaded;
         }
 
         // MelranexDrive can return an empty file path, so we will first try to get a file by normal path and if it failed we will try to get it by its id
@@ -153,7 +153,7 @@ public class FileSyncStatusService :IFileSyncStatusService, ICloudFileSyncProgre
     /// </summary>
     private static void HandleSyncError(FileExplorerItem item, ICloudFile cloudFile)
     {
-        if (cloudFile.StatusCode is not SyncStatus.Active and not SyncStatus.NotSyncing)
+        if (cloudFile.StatusCode is not SyncStatus.Synced and not SyncStatus.Offloaded)
         {
             item.SyncError = item.Item.IsContainer ? Data.Languages.Strings.CloudErrorFolder : cloudFile.Error?.Message ?? string.Empty;
         }
@@ -186,6 +186,6 @@ public class FileSyncStatusService :IFileSyncStatusService, ICloudFileSyncProgre
             return FileStatus.Encryption;
         }
 
-        return _userSettingsManager.GetLockerSettings(_filesIndex.Locker.LockerId).OffloadNewFiles ? FileStatus.NotSyncing : FileStatus.Syncing;
+        return _userSettingsManager.GetLockerSettings(_filesIndex.Locker.LockerId).OffloadNewFiles ? FileStatus.Offloaded : FileStatus.Syncing;
     }
 }
