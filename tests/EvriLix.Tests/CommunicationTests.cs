@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Threading.Tasks;
 using EvriLix.Core.Communication;
 using EvriLix.Core.Communication.Enums;
@@ -57,7 +58,7 @@ public class CommunicationTests
     [Fact]
     public async Task TheTrayAnswersTheAppAndReportsAConversionBack()
     {
-        var tray = new CommunicationService(new Lazy<ILockerConversionService>(() => new Conversion()), null, null);
+        var tray = new CommunicationService(new Lazy<ILockerConversionService>(() => new Conversion()), null, null, null, null);
         var app = new Side("EvriLix-app-communication-channel", "EvriLix-systray-communication-channel");
         var received = new TaskCompletionSource<ProxyMessage>();
         app.Answer = message => { received.TrySetResult(message); return new JsonResponse().ToJson(); };
@@ -79,6 +80,63 @@ public class CommunicationTests
 
             var unserved = await app.Send<JsonResponse>(new ProxyMessage(SystrayMessageTypeEnum.RemoveFromRecents));
             Assert.Equal((int)ErrorCode.MethodNotImplemented, unserved.ErrorCode);
+        }
+    }
+
+    /// <summary>Opening a locker in the app mounts it in the tray, which answers the mount's outcome; a locker's config is
+    /// restored through the tray's locker creator.</summary>
+    [Fact]
+    public async Task TheTrayMountsALockerAndRestoresALockerConfigForTheApp()
+    {
+        var calls = new System.Collections.Generic.List<object>();
+        var mounter = SysTrayTests.Recorder.For<EvriLix.Core.Contracts.FileSystem.IMounterHelper>(calls, new()
+            { ["MountLocker"] = Task.FromResult(EvriLix.Data.Enums.LockerLoadResult.KeyChainLocked) });
+        var creator = SysTrayTests.Recorder.For<EvriLix.FileSystem.Shared.LockerCreation.ILockerContainerCreator>(calls, new()
+            { ["Restore"] = Task.FromResult(Result.Ok(new LockerCreateResult("/lockers/a", "/mnt/a", null))) });
+        var tray = new CommunicationService(null, null, null, new Lazy<EvriLix.Core.Contracts.FileSystem.IMounterHelper>(mounter),
+            new Lazy<EvriLix.FileSystem.Shared.LockerCreation.ILockerContainerCreator>(creator));
+        var app = new Side("EvriLix-app-communication-channel", "EvriLix-systray-communication-channel");
+        tray.Initialize();
+        app.Initialize();
+        using (tray)
+        using (app)
+        {
+            var load = await app.Send<TryLoadLockerResult>(new ProxyMessage(SystrayMessageTypeEnum.TryLoadLocker, "/lockers/a"));
+            Assert.Equal(EvriLix.Data.Enums.LockerLoadResult.KeyChainLocked, load.Value.LoadResult);
+
+            var locker = new EvriLix.Data.Lockers.Locker(Guid.NewGuid(), EvriLix.Data.Lockers.LockerType.Local, "/lockers/a", DateTime.Now, 1, 3, default);
+            var restore = await app.Send<LockerCreateResult>(new ProxyMessage(SystrayMessageTypeEnum.RestoreLockerConfig,
+                new LockerConfigRestoreRequest(locker, locker.LockerId, true)));
+            Assert.Equal((true, "/mnt/a"), (restore.Success, restore.Value.DecryptedPath));
+        }
+    }
+
+    /// <summary>A local locker made cloud is reported to the app once its cloud copy's creation has run: a refused creation
+    /// is reported as a failed conversion.</summary>
+    [Fact]
+    public async Task ALockerMadeCloudIsReportedFromItsCloudCopysCreation()
+    {
+        var calls = new System.Collections.Generic.List<object>();
+        T Fake<T>(System.Collections.Generic.Dictionary<string, object> returns = null) where T : class => SysTrayTests.Recorder.For<T>(calls, returns);
+        var conversion = new LockerConversionService(Fake<EvriLix.Core.Contracts.FileSystem.IMounterHelper>(new()
+            { ["ForceUnmount"] = Task.FromResult(true), ["MountLocker"] = Task.FromResult(EvriLix.Data.Enums.LockerLoadResult.Success) }),
+            Fake<EvriLix.SysTray.Repositories.ILockerConversionRepository>(), Fake<EvriLix.Infrastructure.Configuration.Interfaces.IConfigurationManager>(new()
+            { ["UpdateCryptoVersion"] = Task.FromResult(Result.Ok()) }), Fake<EvriLix.Data.Lockers.ITrayLockerManager>(), Fake<MediatR.IMediator>());
+        var tray = new CommunicationService(null, null, null, null, null);
+        var app = new Side("EvriLix-app-communication-channel", "EvriLix-systray-communication-channel");
+        var failed = new TaskCompletionSource<ProxyMessage>();
+        app.Answer = message => { if (message.MessageType == (int)AppMessageTypeEnum.OperationFailed) failed.TrySetResult(message); return new JsonResponse().ToJson(); };
+        tray.Initialize();
+        app.Initialize();
+        using (tray)
+        using (app)
+        {
+            var locker = new EvriLix.Data.Lockers.Locker(Guid.NewGuid(), EvriLix.Data.Lockers.LockerType.Local, "/lockers/a", DateTime.Now, 1, 3, default);
+            await conversion.ConvertLocker(locker, "/cloud/a", tray);
+
+            var create = Assert.Single(calls.OfType<EvriLix.Core.Messages.QueueCreateCloudLocker>());
+            create.Callback(Result.Fail<EvriLix.Data.Lockers.Locker>("quota"));
+            Assert.Equal(EvriLix.Data.Languages.Strings.ConvertLockerFailedTryAgain, (await failed.Task.WaitAsync(TimeSpan.FromSeconds(10))).Content);
         }
     }
 
