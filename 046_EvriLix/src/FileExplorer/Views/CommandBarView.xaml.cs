@@ -32,5 +32,17 @@ namespace EvriLix.FileExplorer.Views
         {
             _ = SearchCriteriaTextBox.Focus();
         }
+
+        /// <summary>
+        /// A picked path item opens its folder; the pick is cleared so the same item can be picked again.
+        /// </summary>
+        private void PathItems_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            if (PathItems.SelectedItem is { } item)
+            {
+                PathItems.SelectedItem = null;
+                ((CommandBarViewModel)DataContext).OpenBreadCrumbPath(item);
+            }
+        }
     }
 }
