@@ -626,10 +626,6 @@ namespace EvriLix.Ioc
             builder
                .RegisterClientOfType<IFeatureToggleService>(clientRouter);
 
-            // The tray serves 012's FeatureToggleService under this older contract too (UpdateMessagingService takes it).
-            builder
-               .RegisterClientOfType<Services.IFeatureToggleService>(clientRouter);
-
             builder
                .RegisterClientOfType<IMounterService>(clientRouter);
 
