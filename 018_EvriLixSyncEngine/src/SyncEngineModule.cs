@@ -80,6 +80,10 @@ public class SyncEngineModule : Module
         {
             builder.RegisterType<StubSyncEngineManager>().As<ISyncEngineManager>().As<EvriLix.Shared.Contracts.ISyncEngineManager>().SingleInstance();
             builder.RegisterType<StubOperationTracker>().As<IOperationTracker>().As<IOperationDebugSink>().SingleInstance();
+            // The activity list's rows read both registries; with no engine in V3 nothing reports to them.
+            builder.RegisterType<UnsyncableFileRegistry>().As<EvriLix.Shared.Contracts.IUnsyncableFileRegistry>().As<IUnsyncableFileTracker>().SingleInstance();
+            builder.RegisterType<BlockedDeleteRegistry>().As<EvriLix.Shared.Contracts.IBlockedDeleteRegistry>().As<IBlockedDeleteHolder>().SingleInstance();
+            builder.RegisterInstance(TimeProvider.System).As<TimeProvider>().IfNotRegistered(typeof(TimeProvider));
         }
     }
 

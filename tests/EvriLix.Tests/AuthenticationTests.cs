@@ -1,4 +1,7 @@
 using System;
+using System.Collections.Generic;
+using System.Net;
+using System.Net.Http;
 using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
@@ -6,9 +9,12 @@ using System.Threading.Tasks;
 using Autofac;
 using EvriLix.Authentication;
 using EvriLix.Encryption;
+using EvriLix.Shared;
+using EvriLix.Shared.Services.ApiClient.Handlers;
 using EvriLix.Shared.Contracts;
 using EvriLix.Shared.Data;
 using Melranex.SecureData;
+using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Logging.Abstractions;
 using Xunit;
 
@@ -116,5 +122,41 @@ public class AuthenticationTests
         Assert.False(reloaded.VerifyMasterKey(Secret("master-password")));
         reloaded.UnlockKeyPair(Secret("new-password"));
         Assert.True(reloaded.IsKeyPairUnlocked());
+    }
+
+    private sealed class Answer(HttpStatusCode status) : HttpMessageHandler
+    {
+        protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken) =>
+            Task.FromResult(new HttpResponseMessage(status));
+    }
+
+    [Fact]
+    public async Task V3_AnUnauthorizedAnswer_LogsTheUserOutAndAsksForARestart()
+    {
+        var builder = new ContainerBuilder();
+        builder.RegisterModule<SharedModule.V3>();
+        builder.RegisterModule<AuthenticationModule.V3>();
+        builder.RegisterInstance(NullLoggerFactory.Instance).As<ILoggerFactory>();
+        builder.RegisterGeneric(typeof(Logger<>)).As(typeof(ILogger<>));
+        // What the logout chain clears, recorded in order.
+        var calls = new List<object>();
+        T Fake<T>() where T : class => SysTrayTests.Recorder.For<T>(calls);
+        builder.RegisterInstance(Fake<IUserKeyPairManager>());
+        builder.RegisterInstance(Fake<ITokenManager>());
+        builder.RegisterInstance(Fake<ICurrentUserManager>());
+        builder.RegisterInstance(Fake<ISyncRootRegistrar>());
+        builder.RegisterInstance(Fake<IFileTreeVersionManager>());
+        builder.RegisterInstance(Fake<IJobClearer>());
+        builder.RegisterInstance(Fake<IUserNotificationService>());
+        builder.RegisterInstance(Fake<IAppRestarter>());
+        builder.RegisterInstance(Fake<IExceptionHandler<LogoutChain>>());
+        using var container = builder.Build();
+        var handler = container.Resolve<UnauthorizedHandler>();
+        handler.InnerHandler = new Answer(HttpStatusCode.Unauthorized);
+
+        using var client = new HttpClient(handler);
+        await client.GetAsync("http://localhost/user");
+
+        Assert.Equal(new object[] { "ClearKeyPair", "DeleteTokens", "ClearCurrentUser", "Disconnect", "Cleanup", "ClearFinished", "Suspend", "RequestRestart" }, calls);
     }
 }

@@ -208,6 +208,8 @@ public class SharedModule : Module
             // The startup chain asks every mode for the V4 server time; V3 has none to report.
             builder.RegisterType<NoOpServerTimeService>().As<IServerTimeServiceV4>().SingleInstance();
             builder.RegisterType<NoOpSyncProviderStateService>().As<ISyncProviderStateService>().As<Contracts.V4.ISyncProviderStateService>().SingleInstance();
+            // V3's init chain starts the periodic check for a switch to another mode.
+            builder.RegisterType<MigrationModeBackgroundChecker>().As<IMigrationModeBackgroundChecker>().SingleInstance();
         }
     }
 

@@ -158,7 +158,7 @@ public class AuthenticationModule : Module
                 .SingleInstance ();
 
             builder.RegisterType <LogoutChain> ()
-                .As <ILogoutChain> ()
+                .AsImplementedInterfaces ()
                 .SingleInstance ();
 
             builder.RegisterType <NoOpRalveRiaUnlocker> ()
@@ -184,8 +184,8 @@ public class AuthenticationModule : Module
                 .As <ILoginChain> ()
                 .SingleInstance ();
 
-            // Registered through all interfaces, unlike LogoutChain in V3, so any notification
-            // handler it implements is also exposed.
+            // Registered through all interfaces, so any notification handler it implements is
+            // also exposed.
             builder.RegisterType <LogoutChainV4> ()
                 .AsImplementedInterfaces ()
                 .SingleInstance ();
