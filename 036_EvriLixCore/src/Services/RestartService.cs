@@ -23,11 +23,11 @@ namespace EvriLix.Core.Services {
 
         private static readonly TimeSpan _resetTime = TimeSpan.FromMinutes(1);
 
-        private readonly IAppSettingsRepository _settings;
+        private readonly EvriLix.Shared.Contracts.IAppSettingsRepository _settings;
         private readonly ILogger<RestartService> _logger;
 
         public RestartService(
-            IAppSettingsRepository settings,
+            EvriLix.Shared.Contracts.IAppSettingsRepository settings,
             ILogger<RestartService> logger
         ) {
             _settings = settings;

@@ -10,7 +10,7 @@ namespace EvriLix.Core.Services.NPS;
 internal class NpsToastHandler(
     IMediator mediator,
     ICurrentUserProvider currentUserProvider)
-    : IWindowsToastHandler
+    : IWindowsToastHandler, EvriLix.Shared.Contracts.IWindowsToastHandler
 {
     public bool CanHandle(string actionLabel)
     {
@@ -23,4 +23,9 @@ internal class NpsToastHandler(
         // session opens nothing.
         return currentUserProvider.User == null ? Task.CompletedTask : mediator.Publish(new NpsFormRequested());
     }
+
+    /// <summary>
+    /// WindowsToastManager hands every handler the toast's arguments; the survey toast needs none.
+    /// </summary>
+    public Task Handle(System.Collections.Generic.IReadOnlyDictionary<string, string> args) => Handle();
 }
