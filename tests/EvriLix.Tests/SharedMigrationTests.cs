@@ -5,10 +5,12 @@ using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Threading.Tasks;
+using Autofac;
 using EvriLix.Shared;
 using EvriLix.Shared.Contracts;
 using EvriLix.Shared.Contracts.UI;
 using EvriLix.Shared.Data;
+using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Logging.Abstractions;
 using Xunit;
 using IMigrationWarningService = EvriLix.Shared.Contracts.IMigrationWarningService;
@@ -16,8 +18,8 @@ using IMigrationWarningService = EvriLix.Shared.Contracts.IMigrationWarningServi
 namespace EvriLix.Tests;
 
 /// <summary>
-/// 029: the migration of the sync root to V4: the state check that decides whether it runs, and the
-/// move of the items under the root.
+/// 029: the migration of the sync root to V4: the state check that decides whether it runs, the
+/// move of the items under the root, and V3's periodic check for a switch into it.
 /// </summary>
 public class SharedMigrationTests
 {
@@ -91,5 +93,59 @@ public class SharedMigrationTests
         Assert.Equal(AppRuntimeMode.Legacy, legacy.Args[0]);
         Assert.Contains(calls, c => c.Name == "RequestRestart");
         Assert.DoesNotContain(calls, c => c.Name is "Disable" or "GetRootPath");
+    }
+
+    /// <summary>A clock whose timers fire only when the test says so.</summary>
+    private sealed class ManualTimers : TimeProvider, ITimeProvidersSource, ITimer
+    {
+        public readonly List<(TimerCallback Callback, object State)> Timers = new();
+
+        public TimeProvider Default => this;
+
+        public TimeProvider Dispatcher => this;
+
+        public override ITimer CreateTimer(TimerCallback callback, object state, TimeSpan dueTime, TimeSpan period)
+        {
+            Timers.Add((callback, state));
+            return this;
+        }
+
+        public bool Change(TimeSpan dueTime, TimeSpan period) => true;
+
+        public void Dispose() { }
+
+        public ValueTask DisposeAsync() => ValueTask.CompletedTask;
+    }
+
+    [Fact]
+    public async Task V3_BackgroundChecker_OnASwitchToMigration_StopsTheWork_AndRestartsOnceNoJobIsLeft()
+    {
+        var calls = new List<(string Name, object[] Args)>();
+        T Fake<T>(Func<string, object[], object> reply = null) where T : class => Answering.For<T>(calls, reply ?? ((_, _) => null));
+        var time = new ManualTimers();
+        var builder = new ContainerBuilder();
+        builder.RegisterModule<SharedModule.V3>();
+        builder.RegisterInstance(NullLoggerFactory.Instance).As<ILoggerFactory>();
+        builder.RegisterGeneric(typeof(Logger<>)).As(typeof(ILogger<>));
+        builder.RegisterInstance(time).As<ITimeProvidersSource>();
+        builder.RegisterInstance(Fake<IMigrationModeResolver>((name, _) => name switch
+        {
+            "CheckForModeSwitch" => Task.FromResult<AppRuntimeMode?>(AppRuntimeMode.Migration),
+            "ResolveModeAndRestartIfNeeded" => Task.FromResult(true),
+            _ => null,
+        }));
+        builder.RegisterInstance(Fake<IJobManager>());
+        builder.RegisterInstance(Fake<IReconcileInitiator>());
+        builder.RegisterInstance(Fake<IAppSettingsRepository>());
+        builder.RegisterInstance(Fake<IExceptionHandler<MigrationModeBackgroundChecker>>());
+        using var container = builder.Build();
+
+        container.Resolve<IMigrationModeBackgroundChecker>().Start();
+        var (tick, state) = Assert.Single(time.Timers);
+        tick(state);
+        for (var i = 0; i < 100 && !calls.Any(c => c.Name == "ResolveModeAndRestartIfNeeded"); i++) await Task.Delay(20);
+
+        Assert.Equal(new[] { "IsMigrationDisabled", "CheckForModeSwitch", "Disable", "Pause", "Disable", "get_JobsCount", "ResolveModeAndRestartIfNeeded" },
+            calls.Select(c => c.Name));
     }
 }
