@@ -4,6 +4,7 @@ using EvriLix.Analytics.Interfaces.AnalyticsUtility;
 using EvriLix.Analytics.LibMoose;
 using EvriLix.Analytics.Services.AnalyticsUtility;
 using EvriLix.Analytics.Services.MooseContext.Application.CurrentState;
+using EvriLix.Analytics.Services.MooseContext.Application.UserPreferences;
 using EvriLix.Analytics.Services.MooseContext.User;
 using EvriLix.Analytics.Interfaces.MooseAnalytics.ServiceQuality.Auth;
 using EvriLix.Analytics.Services.MooseAnalytics.ServiceQuality.Auth;
@@ -71,9 +72,10 @@ namespace EvriLix.Analytics
             builder.RegisterType<MooseAnalyticsManager>().As<IMooseAnalyticsManager>().SingleInstance();
             builder.RegisterType<MooseWorkerInitializer>().As<IMooseWorkerInitializer>().SingleInstance();
             builder.RegisterType<MooseAppInitializer>().As<IMooseAppInitializer>().SingleInstance();
-            // The context that the sign-in, key chain and cloud services set for the events; each clears its own on sign-out.
+            // The context that the sign-in, key chain, cloud services and user settings set for the events; each clears its own on sign-out.
             builder.RegisterType<MooseAppCurrentStateContextSetter>().AsImplementedInterfaces().SingleInstance();
             builder.RegisterType<MooseUserContextSetter>().AsImplementedInterfaces().SingleInstance();
+            builder.RegisterType<MooseAppUserPreferencesContextSetter>().AsImplementedInterfaces().SingleInstance();
 
             // The topic services that the processes' code takes (the hosted app through its IPC clients, 047's
             // AnalyticsModule); those that are gRPC services are served through IGrpcServiceBuilder.

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
@@ -20,7 +21,7 @@ namespace EvriLix.Tests;
 /// </summary>
 public class AuthenticationTests
 {
-    private sealed class SignedInUser : ICurrentUserProvider
+    private sealed class SignedInUser(UserSubscriptionType subscription = UserSubscriptionType.Freemium) : ICurrentUserProvider, EvriLix.Shared.Contracts.Users.ICurrentUserProvider
     {
         public User User { get; } = new()
         {
@@ -31,7 +32,7 @@ public class AuthenticationTests
             Uuid = Guid.NewGuid(),
             Email = "user@example.com",
             CloudUri = "https://example.com",
-            Subscription = new UserSubscription { Type = UserSubscriptionType.Freemium, TerminatesAt = null, CanBeUpgraded = true },
+            Subscription = new UserSubscription { Type = subscription, TerminatesAt = null, CanBeUpgraded = true },
         };
     }
 
@@ -116,5 +117,21 @@ public class AuthenticationTests
         Assert.False(reloaded.VerifyMasterKey(Secret("master-password")));
         reloaded.UnlockKeyPair(Secret("new-password"));
         Assert.True(reloaded.IsKeyPairUnlocked());
+    }
+
+    [Fact]
+    public async Task V3LoginChecks_RefuseATrialSubscription_AsABusinessUser()
+    {
+        var builder = new ContainerBuilder();
+        builder.RegisterModule<AuthenticationModule.V3>();
+        var validators = builder.Build().ComponentRegistry
+            .RegistrationsFor(new Autofac.Core.TypedService(typeof(IUserValidator)))
+            .Select(registration => registration.Activator.LimitType);
+        Assert.Contains(typeof(EvriLix.Authentication.Services.UserValidators.BusinessUserValidator), validators);
+
+        Assert.True(await new EvriLix.Authentication.Services.UserValidators.BusinessUserValidator(new SignedInUser()).Validate());
+        var trial = new EvriLix.Authentication.Services.UserValidators.BusinessUserValidator(new SignedInUser(UserSubscriptionType.SubscriptionTrial));
+        Assert.False(await trial.Validate());
+        Assert.Equal(AppState.Business, trial.AssociatedAppState);
     }
 }
