@@ -70,7 +70,7 @@ internal sealed class FeedbackTrigger : IFeedbackTrigger, IDisposable
         // The view tracks only running uploads; its count going from zero to nonzero and back
         // marks one batch.
         _activeUploads = _jobsReader.Jobs.CreateView(j => j);
-        _activeUploads.AttachFilter(j => j is UploadJobInfo && j.Status == JobStatus.Running);
+        _activeUploads.AttachFilter(j => j is UploadJobInfo && j.Status == JobStatus.InProgress);
         
         // DistinctUntilChanged turns count changes into edges, so 1→3 running does not restart the
         // batch.

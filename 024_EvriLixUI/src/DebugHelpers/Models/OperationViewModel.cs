@@ -84,7 +84,7 @@ public class OperationViewModel : IDisposable, IEquatable<OperationViewModel>
             {
                 OperationStatus.Waiting   => _waitingBrush,
                 OperationStatus.Running   => _runningBrush,
-                OperationStatus.Success   => _successBrush,
+                OperationStatus.Successful  => _successBrush,
                 OperationStatus.Failed    => _failedBrush,
                 OperationStatus.Cancelled => _cancelledBrush,
                 OperationStatus.Aborted   => _abortedBrush,
@@ -119,7 +119,7 @@ public class OperationViewModel : IDisposable, IEquatable<OperationViewModel>
                             .CombineLatest(Observable.Timer(TimeSpan.Zero, TimeSpan.FromMilliseconds(100)).Prepend(Unit.Default), (status, _) => status)
                             .TakeUntil(status => status is
                                 OperationStatus.Failed
-                                or OperationStatus.Success
+                                or OperationStatus.Successful
                                 or OperationStatus.Cancelled
                                 or OperationStatus.Aborted)
                             .Append(default(OperationStatus)))

@@ -3,6 +3,7 @@ using System.Diagnostics.CodeAnalysis;
 using System.Text.Json;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
+using EvriLix.Shared;
 using EvriLix.Shared.Services.ExportedTreeCompare;
 using EvriLix.UI.Core;
 

@@ -153,7 +153,7 @@ public partial class CorruptPlaceholderViewModel : BaseViewModel
         };
         // A WinRT picker in a desktop app needs an owner window handle from InitializeWithWindow
         // before it is shown.
-        var hwnd = new System.Windows.Interop.WindowInteropHelper(Application.Current.MainWindow).Handle;
+        var hwnd = new System.Windows.Interop.WindowInteropHelper(System.Windows.Application.Current.MainWindow).Handle;
         InitializeWithWindow.Initialize(picker, hwnd);
         var file = await picker.PickSingleFileAsync();
         // Null means the user cancelled, and the current path is then kept.
@@ -170,7 +170,7 @@ public partial class CorruptPlaceholderViewModel : BaseViewModel
             SuggestedStartLocation = PickerLocationId.DocumentsLibrary,
             FileTypeFilter = { "*" }
         };
-        var hwnd = new System.Windows.Interop.WindowInteropHelper(Application.Current.MainWindow).Handle;
+        var hwnd = new System.Windows.Interop.WindowInteropHelper(System.Windows.Application.Current.MainWindow).Handle;
         InitializeWithWindow.Initialize(picker, hwnd);
         var file = await picker.PickSingleFileAsync();
         if (file != null)
@@ -184,7 +184,7 @@ public partial class CorruptPlaceholderViewModel : BaseViewModel
         {
             SuggestedStartLocation = PickerLocationId.DocumentsLibrary
         };
-        var hwnd = new System.Windows.Interop.WindowInteropHelper(Application.Current.MainWindow).Handle;
+        var hwnd = new System.Windows.Interop.WindowInteropHelper(System.Windows.Application.Current.MainWindow).Handle;
         InitializeWithWindow.Initialize(picker, hwnd);
         var folder = await picker.PickSingleFolderAsync();
         if (folder != null)
@@ -211,7 +211,7 @@ public partial class CorruptPlaceholderViewModel : BaseViewModel
             // The short message goes to the status line, and the full exception, including its
             // stack trace, goes to the dialog.
             StatusText = $"Error: {ex.Message}";
-            MessageBox.Show(ex.ToString(), "Corruption failed", MessageBoxButton.OK, MessageBoxImage.Error);
+            System.Windows.MessageBox.Show(ex.ToString(), "Corruption failed", MessageBoxButton.OK, MessageBoxImage.Error);
         }
         return Task.CompletedTask;
     }
@@ -227,7 +227,7 @@ public partial class CorruptPlaceholderViewModel : BaseViewModel
         var fileId = _fileOps.GetFileId(FilePath);
         using var handle = _pathProvider.OpenHandle(
             fileId,
-            DesiredAccess.GENERIC_WRITE,
+            DesiredAccess.GenericWrite,
             FileShare.Read | FileShare.Write | FileShare.Delete,
             true, false, true, false);
 

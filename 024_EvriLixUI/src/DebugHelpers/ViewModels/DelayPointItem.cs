@@ -70,7 +70,7 @@ public partial class DelayPointItem : ObservableObject
         OnPropertyChanged(nameof(EditableDelay));
     }
 
-    public void HandleDelayEvent(DebugDelayEvent evt)
+    public void HandleDelayEvent(EvriLix.Shared.Contracts.DebugDelayEvent evt)
     {
         if (evt.IsStarting)
         {

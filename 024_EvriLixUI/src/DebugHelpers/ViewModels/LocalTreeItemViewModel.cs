@@ -29,6 +29,6 @@ public sealed class LocalTreeItemViewModel
     /// Read from the entry captured at build time, so it can be stale when the details view uses a
     /// fresh entry.
     /// </summary>
-    public bool IsDirectory => this.Entry.Attributes.HasFlag(Shared.Data.Enums.FileSystem.FileAttributesEx.Directory);
+    public bool IsDirectory => this.Entry.Attributes.HasFlag(FileAttributesEx.Directory);
     public Exception? Failure { get; }
 }

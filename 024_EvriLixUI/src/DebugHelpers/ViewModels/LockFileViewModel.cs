@@ -65,7 +65,7 @@ public partial class LockFileViewModel(ISyncRootPathProvider pathProvider) : Bas
             FileTypeFilter = { "*" }
         };
 
-        nint windowHandle = new System.Windows.Interop.WindowInteropHelper(Application.Current.MainWindow).Handle;
+        nint windowHandle = new System.Windows.Interop.WindowInteropHelper(System.Windows.Application.Current.MainWindow).Handle;
         InitializeWithWindow.Initialize(picker, windowHandle);
 
         var files = await picker.PickMultipleFilesAsync();
@@ -103,7 +103,7 @@ public partial class LockFileViewModel(ISyncRootPathProvider pathProvider) : Bas
                 {
                     // Output is redirected only so that a child that has already ended can show
                     // why it failed.
-                    MessageBox.Show(ps.StandardOutput.ReadToEnd(), "Failed to lock", MessageBoxButton.OK,
+                    System.Windows.MessageBox.Show(ps.StandardOutput.ReadToEnd(), "Failed to lock", MessageBoxButton.OK,
                         MessageBoxImage.Error);
                 }
                 else
@@ -122,7 +122,7 @@ public partial class LockFileViewModel(ISyncRootPathProvider pathProvider) : Bas
         }
         catch (Exception e)
         {
-            MessageBox.Show(e.ToString(), "Failed to lock", MessageBoxButton.OK, MessageBoxImage.Error);
+            System.Windows.MessageBox.Show(e.ToString(), "Failed to lock", MessageBoxButton.OK, MessageBoxImage.Error);
         }
     }
 
@@ -143,7 +143,7 @@ public partial class LockFileViewModel(ISyncRootPathProvider pathProvider) : Bas
         }
         catch (Exception e)
         {
-            MessageBox.Show(e.ToString(), "Failed to unlock all", MessageBoxButton.OK, MessageBoxImage.Error);
+            System.Windows.MessageBox.Show(e.ToString(), "Failed to unlock all", MessageBoxButton.OK, MessageBoxImage.Error);
         }
     }
 
@@ -160,7 +160,7 @@ public partial class LockFileViewModel(ISyncRootPathProvider pathProvider) : Bas
         }
         catch (Exception e)
         {
-            MessageBox.Show(e.ToString(), "Failed to unlock", MessageBoxButton.OK, MessageBoxImage.Error);
+            System.Windows.MessageBox.Show(e.ToString(), "Failed to unlock", MessageBoxButton.OK, MessageBoxImage.Error);
         }
     }
 }

@@ -12,7 +12,7 @@ public abstract record StorageExplorerDetail(
     string Title,
     IReadOnlyList<StorageExplorerProperty> Properties)
 {
-    public static LocalItemDetail CreateForLocal(LocalTreeItemViewModel item, StandardPlaceholderInfo<FileIdentityV4>? placeholder, Shared.Data.Models.FileSystem.FileSystemEntry? freshEntry)
+    public static LocalItemDetail CreateForLocal(LocalTreeItemViewModel item, StandardPlaceholderInfo<FileIdentityV4>? placeholder, FileSystemEntry? freshEntry)
     {
         // Fresh values take precedence per field, falling back to the values captured when the
         // tree was built.
@@ -58,7 +58,7 @@ public abstract record StorageExplorerDetail(
         var node = viewModel.Node;
         // Lists every public instance property of Node by reflection, so a property added to Node
         // appears here automatically. Case-insensitive sorting keeps names in a stable order.
-        var properties = typeof(Shared.Data.Models.V4.Node)
+        var properties = typeof(Node)
             .GetProperties(BindingFlags.Instance | BindingFlags.Public)
             .OrderBy(p => p.Name, StringComparer.OrdinalIgnoreCase)
             .Select(
@@ -88,7 +88,7 @@ public abstract record StorageExplorerDetail(
         {
             null => "null",
             string text => text,
-            Shared.Data.Models.V4.LocalNodeInfo info => FormatNamedValues(
+            LocalNodeInfo info => FormatNamedValues(
                 ("FileId", info.FileId)),
             FileIdentity identity => FormatNamedValues(
                 ("Id", identity.Id),
@@ -100,7 +100,7 @@ public abstract record StorageExplorerDetail(
                 ("Sequence", identity.Sequence),
                 ("MountedRootJournalId", identity.MountedRootJournalId),
                 ("MountedRootSequence", identity.MountedRootSequence)),
-            Shared.Data.Models.V4.NodeReference reference => FormatNamedValues(
+            NodeReference reference => FormatNamedValues(
                 ("JournalId", reference.JournalId),
                 ("Sequence", reference.Sequence)),
             IEnumerable enumerable => string.Join(", ", enumerable.Cast<object?>().Select(FormatValue)),

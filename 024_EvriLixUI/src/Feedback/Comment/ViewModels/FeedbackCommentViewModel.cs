@@ -33,7 +33,7 @@ public partial class FeedbackCommentViewModel : BaseViewModel
 
     private readonly FeedbackOption _rating;
     private readonly IFeedbackCommentFirestoreManager _firestoreManager;
-    private readonly IExceptionHandler<FeedbackCommentViewModel> _exceptionHandler;
+    private readonly EvriLix.Shared.Contracts.IExceptionHandler<FeedbackCommentViewModel> _exceptionHandler;
 
     [ObservableProperty]
     [NotifyPropertyChangedFor(nameof(CharacterCount))]
@@ -52,7 +52,7 @@ public partial class FeedbackCommentViewModel : BaseViewModel
     public FeedbackCommentViewModel(
         FeedbackOption rating,
         IFeedbackCommentFirestoreManager firestoreManager,
-        IExceptionHandler<FeedbackCommentViewModel> exceptionHandler)
+        EvriLix.Shared.Contracts.IExceptionHandler<FeedbackCommentViewModel> exceptionHandler)
     {
         _rating = rating;
         _firestoreManager = firestoreManager;
