@@ -5,6 +5,7 @@ using Autofac;
 using Autofac.Core;
 using Caliburn.Micro;
 using Melranex.Communication.Ipc.Chaining.Routing.Client;
+using Melranex.Communication.Ipc.Annotations;
 using Melranex.Communication.Ipc.Chaining.Transport;
 using Melranex.Communication.Ipc.Helpers;
 using EvriLix.Api;
@@ -292,6 +293,17 @@ namespace EvriLix.Ioc
             builder.RegisterType<UserChangeNotifier>()
                 .AutoActivate()
                 .SingleInstance();
+            // The sink that UserChangeNotifier and UserChangeEventsResolvingMiddleware share; the time
+            // providers that the error logger takes, as 027's AppModule registers them; the feature config
+            // that FirebaseConfigManager reads, through 012's module as the tray takes it (its feature toggle
+            // service is replaced by the tray's client below).
+            builder.RegisterType<UserChangedEventsSink>()
+                .SingleInstance();
+            builder.RegisterType<EvriLix.Shared.TimeProvidersSource>()
+                .As<EvriLix.Shared.Contracts.ITimeProvidersSource>()
+                .As<EvriLix.Shared.Contracts.Reactive.ITimeProvidersSource>()
+                .SingleInstance();
+            builder.RegisterModule<EvriLix.FeatureToggle.FeatureConfigModule>();
             // One CurrentUser instance serves all four services, so listeners registered through
             // IListenUserChanged and IListenUserUpdated see the same object that ICurrentUser
             // returns.
@@ -446,6 +458,15 @@ namespace EvriLix.Ioc
                         continue;
                     }
 
+                    // The tray's classes compile into the EvriLix.Library and EvriLix.Wpf read here: its own
+                    // classes (its EvriLix.SysTray namespace) stay in the tray, and a gRPC service is registered
+                    // by the program that serves it (this app's in RegisterGrpcServices; the tray's are reached
+                    // through the clients in RegisterGrpcClients).
+                    if (type.Namespace?.StartsWith("EvriLix.SysTray") == true || typeof(IGrpcServiceBuilder).IsAssignableFrom(type))
+                    {
+                        continue;
+                    }
+
                     if (appScope.Scope != Scope.Singleton
                         && !appScope.UsingInApp.HasFlag(AppUsing.Main)
                         && !appScope.UsingInApp.HasFlag(AppUsing.Tray))
@@ -564,6 +585,12 @@ namespace EvriLix.Ioc
 
             builder
                 .RegisterGrpcServiceType<AuthenticationClientGrpcService>();
+
+            builder
+                .RegisterGrpcServiceType<LockerSyncStatusService>();
+
+            builder
+                .RegisterGrpcServiceType<Services.FileSystemEventIpcService>();
 
             // This is registered after all the service types above, and the server listens on the
             // main app's own endpoint. The tray reaches the main app through it.
