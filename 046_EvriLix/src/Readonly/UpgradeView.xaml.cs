@@ -1,6 +1,5 @@
 using System.Windows;
-using EvriLix.Styles.Controls;
-using EvriLix.ViewModels.Readonly;
+using EvriLix.UIControls.Styles.Controls;
 
 namespace EvriLix.Readonly
 {

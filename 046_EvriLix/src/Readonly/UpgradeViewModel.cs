@@ -2,10 +2,10 @@ namespace EvriLix.Readonly
 {
     using System;
     using System.Threading;
+    using System.Threading.Tasks;
 
     using Caliburn.Micro;
 
-    using EvriLix.Account;
     using EvriLix.Application.Abstract;
     using EvriLix.Data.Client.Contracts.Windows;
     using EvriLix.Core.Analytics;
@@ -13,7 +13,6 @@ namespace EvriLix.Readonly
     using EvriLix.Core.Exception;
     using EvriLix.Core.Upgrade;
     using EvriLix.Data.Languages;
-    using EvriLix.Extensions;
     using EvriLix.Logging;
     using EvriLix.Logging.Interfaces;
     using EvriLix.Services.PlanUpgradeService;
@@ -79,7 +78,7 @@ namespace EvriLix.Readonly
                         _eventAggregator.PublishOnUIThread(new RemoveFreemiumStatusMessage());
 
                         // Close this screen once the upgrade is confirmed
-                        TryClose();
+                        await TryCloseAsync();
                     }
                     else
                     {
@@ -113,16 +112,17 @@ namespace EvriLix.Readonly
             }
         }
 
-        protected override void OnActivate()
+        protected override Task OnActivateAsync(CancellationToken cancellationToken)
         {
             AnalyticsTriggers.FireEvent(AnalyticsCategory.Freemium, AnalyticsAction.FreemiumPopupOpened);
             // Reset so the analytics label reads "Success" unless a check in this activation sets
             // an error.
             _error = string.Empty;
 
-            base.OnActivate();
+            var activated = base.OnActivateAsync(cancellationToken);
 
             _triedGoingPremium = false;
+            return activated;
         }
 
         public async void Close()
@@ -130,7 +130,7 @@ namespace EvriLix.Readonly
             // Closing without having opened the upgrade page skips the server call entirely.
             if (!_triedGoingPremium)
             {
-                TryClose();
+                await TryCloseAsync();
                 return;
             }
 
@@ -149,7 +149,7 @@ namespace EvriLix.Readonly
                 _logger.Error("Failed checking user status", e);
             }
 
-            TryClose();
+            await TryCloseAsync();
         }
     }
 }

@@ -245,6 +245,8 @@ namespace EvriLix.Core.Analytics.Enums
         // Read by 016's FileEventsService (local lockers' file events).
         FilePreviewOpenFile, ItemsExport, ItemsExportSuccess, LockerAddFile, LockerAddFileSuccess, LockerAddFileTap, LockerCopyTap,
         LockerCreateNewFolderSuccess, LockerDeleteLocationTap, LockerDeleteLocationTapConfirm, LockerImportFolderTap,
+        // Read by 046's UpgradeViewModel (the upgrade prompt of a free user).
+        FreemiumPopupOpened, AfterServerCheck,
     }
 
     /// <summary>
@@ -286,6 +288,8 @@ namespace EvriLix.Core.Analytics.Enums
         ErrorEvents,
         // Read by 016's locker, file, share and migration topic services.
         Sharing, Local, Files, FileSystem, Cloud, V1Migration, LockerFolderViewTap, Signup,
+        // Read by 046's UpgradeViewModel.
+        Freemium,
     }
 
     /// <summary>

@@ -7,6 +7,7 @@ namespace EvriLix.FileExplorer.Enums
         /// </summary>
         Success,
         Error,
-        Warning
+        Warning,
+        Info
     }
 }

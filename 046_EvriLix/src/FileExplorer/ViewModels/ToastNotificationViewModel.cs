@@ -1,6 +1,7 @@
 using System.Windows.Media;
 using EvriLix.FileExplorer.Enums;
 using EvriLix.Properties;
+using EvriLix.SystemBase.Extensions;
 using Resources = EvriLix.Properties.Resources;
 
 namespace EvriLix.FileExplorer.ViewModels
@@ -26,14 +27,14 @@ namespace EvriLix.FileExplorer.ViewModels
             switch (notificationType)
             {
                 case ToastNotificationType.Info:
-                    return IconManager.ToImageSource(Resources.synced_2x);
+                    return EvriLix.SharedResources.Properties.Resources.synced_2x.ToImageSource();
                 case ToastNotificationType.Success:
                 case ToastNotificationType.Error:
-                    return IconManager.ToImageSource(Resources.RoundError);
+                    return EvriLix.Properties.Resources.RoundError.ToImageSource();
             }
 
             // Values not listed in the switch fall back to the round error icon.
-            return IconManager.ToImageSource(Resources.RoundError);
+            return EvriLix.Properties.Resources.RoundError.ToImageSource();
         }
     }
 }

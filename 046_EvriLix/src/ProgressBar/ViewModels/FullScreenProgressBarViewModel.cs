@@ -74,7 +74,7 @@ namespace EvriLix.ProgressBar.ViewModels
         {
             // Any other status leaves the bar determinate with an empty label until the next
             // progress update.
-            if (status == FileSystemOperationStatus.CALCULATING)
+            if (status == FileSystemOperationStatus.CalculationStarted)
             {
                 IsIndeterminate = true;
                 Percentage = Data.Languages.Strings.Calculating;
@@ -117,8 +117,9 @@ namespace EvriLix.ProgressBar.ViewModels
         {
         }
 
-        public void OperationCompleted(Data.Models.FileOperationResult result)
+        public Task OperationCompleted(Data.Models.FileOperationResult result)
         {
+            return Task.CompletedTask;
         }
     }
 }

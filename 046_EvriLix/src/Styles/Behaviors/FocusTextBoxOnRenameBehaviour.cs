@@ -5,6 +5,7 @@ using Microsoft.Xaml.Behaviors;
 using EvriLix.Core.Registry;
 using EvriLix.FileExplorer.ViewModels;
 using EvriLix.SharedLib;
+using EvriLix.SystemBase;
 
 namespace EvriLix.Styles.Behaviors
 {
@@ -34,7 +35,7 @@ namespace EvriLix.Styles.Behaviors
             var textbox = (TextBox)AssociatedObject;
             // Null whenever any step of the chain does not match, and then the whole text is
             // selected.
-            var isFile = (((textbox.DataContext as DevExpress.Xpf.Grid.CardData)?.Row as ExplorerItemViewModel)?.Item as EvriLix.FileSystem.File)?.IsContainer;
+            var isFile = (((textbox.DataContext as DevExpress.Xpf.Grid.CardData)?.Row as FileExplorerItem)?.Item as EvriLix.FileSystem.Shared.Structure.File)?.IsContainer;
             var textToSelect = RegistryService.ExtensionsOn && isFile == false ? IO.GetFileNameWithoutExtension(textbox.Text) : textbox.Text;
             // Selection always starts at 0. Only a non-container file with extensions shown gets
             // the shorter GetFileNameWithoutExtension length.

@@ -1,3 +1,5 @@
+using System.Threading;
+using System.Threading.Tasks;
 using Caliburn.Micro;
 using EvriLix.Data.Client.Enums;
 using EvriLix.Services.LockerDialog.Messages;
@@ -18,29 +20,29 @@ namespace EvriLix.Services.LockerDialog.ViewModels
             _eventAggregator = eventAggregator;
         }
 
-        public void Handle(ActivateDialogWindowMessage message)
+        public Task HandleAsync(ActivateDialogWindowMessage message, CancellationToken cancellationToken)
         {
             // Only hosted sub-dialogs are taken; top-level dialogs are left to other handlers.
             if (!message.IsSubdialog || message.Dialog != Dialogs.DialogScreen)
             {
-                return;
+                return Task.CompletedTask;
             }
 
-            ActivateItem(message.DialogScreen);
+            return ActivateItemAsync(message.DialogScreen, cancellationToken);
         }
 
-        public void Handle(CloseSubDialogWindowMessage message)
+        public async Task HandleAsync(CloseSubDialogWindowMessage message, CancellationToken cancellationToken)
         {
             // Closes the hosted screen before the container itself.
-            ActiveItem?.TryClose();
-            TryClose();
+            await (ActiveItem?.TryCloseAsync() ?? Task.CompletedTask);
+            await TryCloseAsync();
         }
 
         public void Close()
         {
             // Publishes instead of closing directly, so every listener, this container's handler
             // included, reacts.
-            _eventAggregator.PublishOnUIThread(new CloseSubDialogWindowMessage());
+            _eventAggregator.PublishOnUIThreadAsync(new CloseSubDialogWindowMessage());
         }
     }
 }

@@ -1,4 +1,6 @@
 using System;
+using System.Threading;
+using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Forms;
 
@@ -20,16 +22,16 @@ namespace EvriLix.Services.LockerDialog.ViewModels
         /// Subscribes before activating, so a close raised during activation or OnShown still
         /// reaches this container.
         /// </summary>
-        public override void ActivateItem(LockerDialogBaseViewModel dialog)
+        public override async Task ActivateItemAsync(LockerDialogBaseViewModel dialog, CancellationToken cancellationToken = default)
         {
             dialog.Closed += OnHostedDialogClosed;
-            base.ActivateItem(dialog);
+            await base.ActivateItemAsync(dialog, cancellationToken);
             dialog.OnShown();
         }
 
-        public void Handle(ShowModalDialogWindowMessage message)
+        public Task HandleAsync(ShowModalDialogWindowMessage message, CancellationToken cancellationToken)
         {
-            ActivateItem(message.Dialog);
+            return ActivateItemAsync(message.Dialog, cancellationToken);
         }
 
         public void Close()
@@ -46,10 +48,10 @@ namespace EvriLix.Services.LockerDialog.ViewModels
         /// Closes the hosted dialog, then this container, then forwards the dialog's own event args
         /// so listeners see its result.
         /// </summary>
-        private void OnHostedDialogClosed(object sender, DialogWindowClosedEventArgs e)
+        private async void OnHostedDialogClosed(object sender, DialogWindowClosedEventArgs e)
         {
-            ActiveItem?.TryClose();
-            TryClose();
+            await (ActiveItem?.TryCloseAsync() ?? Task.CompletedTask);
+            await TryCloseAsync();
             OnClose(e);
         }
     }

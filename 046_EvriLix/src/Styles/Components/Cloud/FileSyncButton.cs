@@ -24,7 +24,7 @@ namespace EvriLix.Styles.Components.Cloud
       "ViewType",
       typeof(ViewEnum),
       typeof(FileSyncButton),
-      new UIPropertyMetadata(ViewEnum.Unknown));
+      new UIPropertyMetadata(default(ViewEnum)));
 
     public static readonly DependencyProperty ErrorProperty = DependencyProperty.Register(
       "Error",

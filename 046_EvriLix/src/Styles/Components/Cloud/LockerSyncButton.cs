@@ -48,7 +48,7 @@ namespace EvriLix.Styles.Components.Cloud
 		public bool ShowSyncing {
 			// True for both Syncing and Queued, so a queued locker counts as syncing.
 			get {
-				return ((LockerStatusEnum)GetValue(TypeProperty) == LockerStatusEnum.Syncing || (LockerStatusEnum)GetValue(TypeProperty) == LockerStatusEnum.Queued);
+				return ((LockerStatusEnum)GetValue(TypeProperty) == LockerStatusEnum.Syncing || (LockerStatusEnum)GetValue(TypeProperty) == LockerStatusEnum.WaitingForSync);
 			}
 		}
 

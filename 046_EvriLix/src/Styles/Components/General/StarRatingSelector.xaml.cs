@@ -1,7 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
-using EvriLix.Styles.Commands;
-using EvriLix.Styles.Typography.Controls;
+using CommunityToolkit.Mvvm.Input;
+using EvriLix.UIControls.Styles.Typography.Controls;
 
 namespace EvriLix.Styles.Components.General
 {
@@ -48,7 +48,7 @@ namespace EvriLix.Styles.Components.General
 
             // The star MouseBindings in the XAML reach this command through ElementName=Root and
             // pass the clicked star as the parameter.
-            StarClickedCommand = new DelegateCommand(StarClicked);
+            StarClickedCommand = new RelayCommand<object>(StarClicked);
         }
 
         /// <summary>
@@ -97,7 +97,7 @@ namespace EvriLix.Styles.Components.General
             set { SetValue(InvalidInputProperty, value); }
         }
 
-        public DelegateCommand StarClickedCommand { get; }
+        public RelayCommand<object> StarClickedCommand { get; }
 
         /// <summary>
         /// Turns the clicked star's Tag, which is "1" to "5" in the XAML, into the new rating. A
