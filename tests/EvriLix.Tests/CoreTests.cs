@@ -216,4 +216,52 @@ public class CoreTests
         Assert.Equal(PathValidationResult.InvalidPath, LockerContainerValidation.PathValidForOpening("lockers/a.locker"));
         Assert.Equal(PathValidationResult.InvalidPath, LockerContainerValidation.PathValidForLockerCreation(" "));
     }
+
+    private sealed class KeyValues : EvriLix.Shared.Contracts.IKeyValueStorageService
+    {
+        public readonly System.Collections.Concurrent.ConcurrentDictionary<string, string> Values = new();
+
+        public Task<T> GetValue<T>(string key, CancellationToken cancellationToken = default) =>
+            Task.FromResult(Values.TryGetValue(key, out var value) ? (T)(object)long.Parse(value) : default);
+
+        public Task SetValue(string key, string value, CancellationToken cancellationToken = default) => UpdateValue(key, value, cancellationToken);
+
+        public Task UpdateValue(string key, string value, CancellationToken cancellationToken = default)
+        {
+            Values[key] = value;
+            return Task.CompletedTask;
+        }
+    }
+
+    private sealed class SystemTimes : EvriLix.Shared.Contracts.Reactive.ITimeProvidersSource
+    {
+        public TimeProvider Default => TimeProvider.System;
+        public TimeProvider Dispatcher => TimeProvider.System;
+    }
+
+    [Fact]
+    public async Task NpsToast_DueAtUnlock_IsShownAndRescheduled_UnlessTheSurveyWasAnswered()
+    {
+        var config = await RemoteConfig("{ \"Feature\": \"NpsEnabled\", \"Type\": \"bool\", \"Settings\": [ { \"Value\": true, \"Weight\": 1 } ] }");
+        var calls = new System.Collections.Generic.List<object>();
+        var storage = new KeyValues();
+        var past = DateTimeOffset.UtcNow.AddDays(-1).ToUnixTimeMilliseconds().ToString();
+        storage.Values["nps_win_toast_timestamp"] = past;
+        var manager = new EvriLix.Core.Services.NPS.NpsToastManager(
+            SysTrayTests.Recorder.For<EvriLix.Shared.Contracts.IExceptionHandler<EvriLix.Core.Services.NPS.NpsToastManager>>(calls),
+            storage, new SystemTimes(), SysTrayTests.Recorder.For<EvriLix.Shared.Contracts.IWindowsToastNotifier>(calls), config);
+
+        await manager.Handle(new EvriLix.Shared.Data.UserKeyPairUnlockedMessage(), CancellationToken.None);
+        for (var i = 0; i < 100 && storage.Values["nps_win_toast_timestamp"] == past; i++) await Task.Delay(50);
+
+        Assert.Equal(new object[] { "ShowNpsToast" }, calls);
+        Assert.True(long.Parse(storage.Values["nps_win_toast_timestamp"]) > DateTimeOffset.UtcNow.AddDays(4).ToUnixTimeMilliseconds());
+
+        storage.Values["nps_win_toast_timestamp"] = past;
+        storage.Values["nps_win_submit_timestamp"] = past;
+        await manager.Handle(new EvriLix.Shared.Data.UserKeyPairUnlockedMessage(), CancellationToken.None);
+        await Task.Delay(300);
+        Assert.Single(calls);
+        manager.Dispose();
+    }
 }

@@ -20,9 +20,9 @@ namespace EvriLix.Core.Services.NPS;
 /// </summary>
 internal class NpsToastManager(
     EvriLix.Shared.Contracts.IExceptionHandler<NpsToastManager> exceptionHandler,
-    IKeyValueStorageService keyValueStorageService,
+    EvriLix.Shared.Contracts.IKeyValueStorageService keyValueStorageService,
     ITimeProvidersSource timeProviderSource,
-    IWindowsToastNotifier toastNotifier,
+    EvriLix.Shared.Contracts.IWindowsToastNotifier toastNotifier,
     IFeatureConfig featureConfig)
     : INotificationHandler<UserKeyPairUnlockedMessage>,
         INotificationHandler<UserUnauthenticatedMessage>,
