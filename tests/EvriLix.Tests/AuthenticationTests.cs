@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Net;
 using System.Net.Http;
+using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
@@ -26,7 +27,7 @@ namespace EvriLix.Tests;
 /// </summary>
 public class AuthenticationTests
 {
-    private sealed class SignedInUser : ICurrentUserProvider
+    private sealed class SignedInUser(UserSubscriptionType subscription = UserSubscriptionType.Freemium) : ICurrentUserProvider, EvriLix.Shared.Contracts.Users.ICurrentUserProvider
     {
         public User User { get; } = new()
         {
@@ -37,7 +38,7 @@ public class AuthenticationTests
             Uuid = Guid.NewGuid(),
             Email = "user@example.com",
             CloudUri = "https://example.com",
-            Subscription = new UserSubscription { Type = UserSubscriptionType.Freemium, TerminatesAt = null, CanBeUpgraded = true },
+            Subscription = new UserSubscription { Type = subscription, TerminatesAt = null, CanBeUpgraded = true },
         };
     }
 
@@ -158,5 +159,21 @@ public class AuthenticationTests
         await client.GetAsync("http://localhost/user");
 
         Assert.Equal(new object[] { "ClearKeyPair", "DeleteTokens", "ClearCurrentUser", "Disconnect", "Cleanup", "ClearFinished", "Suspend", "RequestRestart" }, calls);
+    }
+
+    [Fact]
+    public async Task V3LoginChecks_RefuseATrialSubscription_AsABusinessUser()
+    {
+        var builder = new ContainerBuilder();
+        builder.RegisterModule<AuthenticationModule.V3>();
+        var validators = builder.Build().ComponentRegistry
+            .RegistrationsFor(new Autofac.Core.TypedService(typeof(IUserValidator)))
+            .Select(registration => registration.Activator.LimitType);
+        Assert.Contains(typeof(EvriLix.Authentication.Services.UserValidators.BusinessUserValidator), validators);
+
+        Assert.True(await new EvriLix.Authentication.Services.UserValidators.BusinessUserValidator(new SignedInUser()).Validate());
+        var trial = new EvriLix.Authentication.Services.UserValidators.BusinessUserValidator(new SignedInUser(UserSubscriptionType.SubscriptionTrial));
+        Assert.False(await trial.Validate());
+        Assert.Equal(AppState.Business, trial.AssociatedAppState);
     }
 }
