@@ -89,6 +89,10 @@ public class CoreModule : Module
             .As<IWindowsToastHandler>()
             .SingleInstance();
 
+        builder.RegisterType<EvriLix.Core.Services.NPS.NpsToastHandler>()
+            .As<IWindowsToastHandler>()
+            .SingleInstance();
+
         // Schedules the survey toast on the key pair messages and withdraws it on sign-out.
         builder.RegisterType<EvriLix.Core.Services.NPS.NpsToastManager>()
             .AsImplementedInterfaces()
