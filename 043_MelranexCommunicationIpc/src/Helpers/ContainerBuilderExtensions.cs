@@ -11,11 +11,12 @@ namespace Melranex.Communication.Ipc.Helpers
         /// Registers a service that this process serves over IPC: one instance, which the routing
         /// server receives among the <see cref="IGrpcServiceBuilder"/>s (as a <see cref="ServedType"/>,
         /// routed by the service interfaces it implements) and which this process's own classes
-        /// take through those interfaces.
+        /// take through those interfaces. A class that the process has already registered as itself (a
+        /// program's scan of its marked classes) keeps that registration, and that instance is served.
         /// </summary>
         public static void RegisterGrpcServiceType<T>(this ContainerBuilder builder)
         {
-            builder.RegisterType<T>().AsSelf().AsImplementedInterfaces().SingleInstance();
+            builder.RegisterType<T>().AsSelf().AsImplementedInterfaces().SingleInstance().IfNotRegistered(typeof(T));
             builder.Register(context => new ServedType(context.Resolve<T>())).As<IGrpcServiceBuilder>().SingleInstance();
         }
 
