@@ -14,12 +14,14 @@ using EvriLix.ForceUpdate.Messages;
 using EvriLix.Services.GlobalMessengerService;
 using EvriLix.SystemBase.Utils;
 using EvriLix.Shell.Messages;
-using IFeatureToggleService = EvriLix.Core.Contracts.IFeatureToggleService;
 
 // ReSharper disable once CheckNamespace
 
 namespace EvriLix.Services.UpdaterService
 {
+    // Inside the namespace, so that it is found before EvriLix.Services' own IFeatureToggleService.
+    using IFeatureToggleService = EvriLix.Core.Contracts.IFeatureToggleService;
+
     /// <summary>
     /// Turns updater events into dialogs, or into force-update screens when that feature is on. It
     /// handles ApplicationReadyMessage to load the toggle.
