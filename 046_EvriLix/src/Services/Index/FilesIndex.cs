@@ -34,8 +34,6 @@ namespace EvriLix.Services.Index
         private readonly Dictionary<LockerContentsCollection, (Guid LockerId, string MountPath, FileExplorerItem[] Items)> _folders =
             new Dictionary<LockerContentsCollection, (Guid, string, FileExplorerItem[])>();
 
-        private Filter _filter = new Filter();
-
         public FilesIndex(Lazy<ICurrentContainer> currentContainer, IFileExplorerItemFactory fileExplorerItemFactory)
         {
             _currentContainer = currentContainer;
@@ -221,10 +219,10 @@ namespace EvriLix.Services.Index
         /// </summary>
         public Task UpdateFilters(Filter filter)
         {
-            _filter = filter ?? new Filter();
-            var items = Files.Values.Where(item => item.Item != null && (_filter.IsSearchMode
-                ? item.Item.Name.IndexOf(_filter.SearchCriteria ?? string.Empty, StringComparison.OrdinalIgnoreCase) >= 0
-                : (System.IO.Path.GetDirectoryName(item.Item.Path) ?? string.Empty).EqualsIgnoringCase(_filter.FolderPath ?? string.Empty)));
+            filter ??= new Filter();
+            var items = Files.Values.Where(item => item.Item != null && (filter.IsSearchMode
+                ? item.Item.Name.IndexOf(filter.SearchCriteria ?? string.Empty, StringComparison.OrdinalIgnoreCase) >= 0
+                : (System.IO.Path.GetDirectoryName(item.Item.Path) ?? string.Empty).EqualsIgnoringCase(filter.FolderPath ?? string.Empty)));
 
             FilteredFiles.Clear();
             FilteredFiles.AddRange(items.ToArray());
