@@ -1,4 +1,4 @@
-using EvriLix.Shared.Data;
+using EvriLix.Authentication.Models.ReturnTypes;
 
 namespace EvriLix.Authentication.Contracts.Handlers;
 
