@@ -86,7 +86,7 @@ internal class FileOperationRequestHandlerFactory : IFileOperationRequestHandler
             // under that type.
             return request.OperationType switch
             {
-                FileOperation.CREATE or FileOperation.DIR_CREATE => _uploadFileOperationHandler,
+                FileOperation.CREATE or FileOperation.DIR_CREATE or FileOperation.Update => _uploadFileOperationHandler,
                 FileOperation.DELETE => _deleteFileOperationHandler,
                 FileOperation.RENAME or FileOperation.METADATA_UPDATE => ResolveHandlerForRenameOperation(
                     request,

@@ -91,6 +91,24 @@ public class JobsTests
         Assert.Equal(["AddRange:1"], ((Recorder)(object)uploads).Calls);
     }
 
+    /// <summary>A changed file outside the root, whose read handle opens.</summary>
+    public class ChangedFile : DispatchProxy
+    {
+        protected override object Invoke(MethodInfo method, object[] args) => method.Name == "IsInRoot" ? false : null;
+    }
+
+    [Fact]
+    public void FileOperationRequestHandlerFactory_SendsAFileChangedOnDisk_ToTheUploadHandler()
+    {
+        var upload = new UploadFileOperationHandler(null, null, null, null, null, null, null, null);
+        var factory = new FileOperationRequestHandlerFactory(DispatchProxy.Create<ISyncRootPathProvider, ChangedFile>(), null, null,
+            NullLogger<FileOperationRequestHandlerFactory>.Instance, null, DispatchProxy.Create<IFileOperationWrapper, ChangedFile>(),
+            upload, null, null, null, null, new NullOperationHandler(), null);
+
+        var path = @"C:\Lockers\Docs\a.txt";
+        Assert.Same(upload, factory.ResolveRequestHandler(new FileOperationRequest(FileOperation.UpdateContents, path, path)));
+    }
+
     [Fact]
     public void JobsReadWriter_ListsAFailedJobAsFailed_UntilAnUploadOfTheSameFileSucceeds()
     {
