@@ -36,7 +36,7 @@ internal class ReconcilerPlaceholderCreator : IReconcilerPlaceholderCreator
         // placeholder pass would re-create them at their stale snapshot
         // positions and orphan the on-disk file.
         var renamesOldNames = requests
-            .Where(r => r.OperationType == FileOperation.Rename)
+            .Where(r => r.OperationType is FileOperation.Rename or FileOperation.ChangeFileTreePath)
             .Select(r => r.OldFilePath)
             .ToHashSet();
 

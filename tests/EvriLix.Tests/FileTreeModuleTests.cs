@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
 using EvriLix.FileTreeModule;
@@ -51,6 +52,50 @@ public class FileTreeModuleTests
             "ToTreePath" => "Docs (old)",
             _ => throw new NotSupportedException(method.Name),
         };
+    }
+
+    /// <summary>The sync root once "Docs/Old" was renamed on disk: nothing stands under the old path, nor at "Docs/Gone".</summary>
+    public class RenamedFolder : DispatchProxy
+    {
+        public static Dictionary<Guid, FileTreeNode> Nodes;
+        public static List<string> Placeholders = new();
+
+        protected override object Invoke(MethodInfo method, object[] args)
+        {
+            if (method.Name == "CreatePlaceholders")
+            {
+                Placeholders.AddRange(((FileTreeNode[])args[0]).Select(n => n.Path));
+                return Array.Empty<FailedPlaceholderCreate>();
+            }
+
+            return method.Name switch
+            {
+                "get_FileTreeNodes" => Nodes,
+                "FromTreePath" => Root.Join((string)args[0]),
+                "FileExists" => false,
+                "DirectoryExists" => !args[0].ToString().Contains("Old") && !args[0].ToString().Contains("Gone"),
+                _ => throw new NotSupportedException(method.Name),
+            };
+        }
+    }
+
+    [Fact]
+    public void ReconcilerPlaceholderCreator_GivesNoPlaceholderUnderTheOldPathOfAFolderRenamedOnDisk()
+    {
+        var root = FileTreeBuilder.GetRoot();
+        FileTreeNode Dir(string path, FileTreeNode parent) =>
+            new FileTreeDirectory { Path = path, Parent = parent, Id = Guid.NewGuid(), LockerId = root.Id, ModTime = 1 };
+        var docs = Dir("Docs/", root);
+        var old = Dir("Docs/Old/", docs);
+        RenamedFolder.Nodes = new[] { root, docs, old, Dir("Docs/Old/Sub/", old), Dir("Docs/Gone/", docs) }.ToDictionary(n => n.Id);
+        T Fake<T>() => DispatchProxy.Create<T, RenamedFolder>();
+
+        // The request ChangedAndRenamedHandler makes for the folder: its new local path, and its old one from the tree.
+        var rename = new FileOperationRequest(FileOperation.ChangeFileTreePath, Root.Join("Docs", "New").ToString(), Root.Join(old.Path).ToString());
+        new ReconcilerPlaceholderCreator(NullLogger<ReconcilerPlaceholderCreator>.Instance, Fake<IFileOperationWrapper>(),
+            Fake<ISyncRootPathProvider>(), Fake<IFileTreeManager>(), Fake<ICloudFilterApi>()).CreateMissingPlaceholders([rename], []);
+
+        Assert.Equal(["Docs/Gone/"], RenamedFolder.Placeholders);
     }
 
     [Fact]
