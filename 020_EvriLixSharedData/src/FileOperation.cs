@@ -12,12 +12,10 @@ public enum FileOperation
     Move,          // File or directory moved to different directory
 
     // The same operations under the names that other versions' callers read and set.
-    Create = Add, CREATE = Add, CreateFile = Add, CreateFolder = Add, CreatePlaceholder = Add, Upload = Add,
-    NewFile = Add, NewFolder = Add, DIR_CREATE = Add, AddFile = Add, Added = Add, RenameToLocker = Add,
-    Hydrate = Add, RemoveCloudFilter = Add,
-    RENAME = Rename, Renamed = Rename, RenameFile = Rename, Write = Rename, ConvertToPlaceholder = Rename,
-    DELETE = Delete, Deleted = Delete, DeleteFile = Delete, DeleteDir = Delete, Dispose = Delete,
+    Create = Add, CREATE = Add, CreateFile = Add, DIR_CREATE = Add, AddFile = Add, RenameToLocker = Add,
+    Hydrate = Add,
+    RENAME = Rename, Renamed = Rename, RenameFile = Rename,
+    DELETE = Delete, Deleted = Delete, DeleteFile = Delete, DeleteDir = Delete,
     UpdateContents = Update, Changed = Update, UploadFile = Update,
-    METADATA_UPDATE = Move, MoveFile = Move, Moved = Move, Move_replace_existing = Move, NonAtomicSave = Move,
-    ChangeFileTreePath = Move
+    METADATA_UPDATE = Move, MoveFile = Move, ChangeFileTreePath = Move
 }
