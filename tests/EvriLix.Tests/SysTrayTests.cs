@@ -21,6 +21,9 @@ using EvriLix.Data.Contracts;
 using EvriLix.Data.Tray.Contracts.Communication;
 using EvriLix.Data.Update.Interfaces;
 using EvriLix.Data.Update.Models;
+using EvriLix.Data.Update.Enums;
+using Melranex.Communication.UpdateService.Data.Enums;
+using Melranex.Communication.UpdateService.Data.Json;
 using MediatR;
 using Xunit;
 
@@ -163,6 +166,26 @@ public class SysTrayTests
 
         Assert.False(result.Success);
         Assert.Equal(new object[] { nameof(IErrorMessageService.ShowErrorMessage) }, shown);
+    }
+
+    /// <summary>The user's answer to an update that the service found goes back to the service as its own download choice.</summary>
+    [Theory]
+    [InlineData(UpdateAction.Download, DownloadAction.DownloadWithProgressDialog)]
+    [InlineData(UpdateAction.Cancel, DownloadAction.DoNotDownload)]
+    [InlineData(UpdateAction.PostponeUntilRestart, DownloadAction.DownloadSilently)]
+    public async Task AnUpdateFoundIsDownloadedAsTheUserAnswered(UpdateAction answer, DownloadAction expected)
+    {
+        var client = new MelranexUpdateServiceClient(Recorder.For<IErrorMessageService>(new List<object>()), Recorder.For<IMelranexUpdateServiceController>(new List<object>()),
+            Recorder.For<IUpdateMessagingGrpcService>(new List<object>(), new() { ["AppUpdatesFound"] = Task.FromResult(answer) }),
+            Recorder.For<EvriLix.Core.Contracts.IFeatureToggleService>(new List<object>(), new() { ["IsForceUpdateEnabled"] = Task.FromResult(false) }),
+            Recorder.For<IForceUpdateClientGrpcService>(new List<object>()), Recorder.For<IMainAppInfoService>(new List<object>(), new() { ["IsAppRunning"] = true }),
+            Recorder.For<EvriLix.Shared.Contracts.IBugsnagErrorLogger>(new List<object>()), Recorder.For<IMelranexLogger>(new List<object>()));
+        var found = new UpdateFoundMessage { Version = "2.0" };
+
+        // The service's callback, as InitializeSession hands it to the product's server.
+        await (Task)typeof(MelranexUpdateServiceClient).GetMethod("OnUpdatesFound", BindingFlags.NonPublic | BindingFlags.Instance)!.Invoke(client, new object[] { found });
+
+        Assert.Equal(expected, found.DownloadAction);
     }
 
     [Fact]

@@ -10,5 +10,10 @@ namespace Melranex.Communication.UpdateService.Data.Enums
     {
         Download,
         Cancel,
+
+        // The tray's choices: a download with no window, one that shows its progress, or none.
+        DownloadSilently,
+        DownloadWithProgressDialog,
+        DoNotDownload,
     }
 }

@@ -10,5 +10,8 @@ namespace Melranex.Communication.UpdateService.Data.Enums
     {
         Install,
         Cancel,
+
+        // The tray's choice: an install with no window.
+        Silent,
     }
 }

@@ -292,14 +292,14 @@ public class MelranexUpdateServiceClient
 
             if (!isMainAppRunning)
             {
-                updateInfo.DownloadAction = DownloadAction.Download;
+                updateInfo.DownloadAction = DownloadAction.DownloadSilently;
 
                 return RpcResult.Success();
             }
 
             if (await _featureToggleService.IsForceUpdateEnabled())
             {
-                updateInfo.DownloadAction = DownloadAction.Download;
+                updateInfo.DownloadAction = DownloadAction.DownloadWithProgressDialog;
 
                 return RpcResult.Success();
             }
@@ -312,13 +312,13 @@ public class MelranexUpdateServiceClient
             {
                 case UpdateAction.Install:
                 case UpdateAction.Download:
-                    updateInfo.DownloadAction = DownloadAction.Download;
+                    updateInfo.DownloadAction = DownloadAction.DownloadWithProgressDialog;
                     break;
                 case UpdateAction.Cancel:
-                    updateInfo.DownloadAction = DownloadAction.Cancel;
+                    updateInfo.DownloadAction = DownloadAction.DoNotDownload;
                     break;
                 default:
-                    updateInfo.DownloadAction = DownloadAction.Download;
+                    updateInfo.DownloadAction = DownloadAction.DownloadSilently;
                     break;
             }
 
@@ -343,7 +343,7 @@ public class MelranexUpdateServiceClient
     {
         try
         {
-            updateInfo.InstallAction = InstallAction.Install;
+            updateInfo.InstallAction = InstallAction.Silent;
             return RpcResult.Success().AsTask();
         }
         catch (UpdateServiceNotSetException ex)
