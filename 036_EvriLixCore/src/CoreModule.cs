@@ -97,6 +97,11 @@ public class CoreModule : Module
         builder.RegisterType<EvriLix.Core.Services.NPS.NpsToastManager>()
             .AsImplementedInterfaces()
             .SingleInstance();
+
+        // The survey form: the handler of the NpsFormRequested that a click on the survey toast publishes, a fresh
+        // form for each click.
+        builder.RegisterType<EvriLix.UI.NPS.ViewModels.NpsFeedbackFromDialogViewModel>()
+            .As<INotificationHandler<EvriLix.Shared.Data.Messages.NpsFormRequested>>();
     }
 
     /// <summary>

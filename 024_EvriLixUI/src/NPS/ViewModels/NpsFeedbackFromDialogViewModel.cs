@@ -6,14 +6,11 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using MediatR;
 using EvriLix.Resources;
-using EvriLix.Shared.Contracts.AppSettings;
-using EvriLix.Shared.Contracts.Exceptions;
+using EvriLix.Shared.Contracts;
 using EvriLix.Shared.Contracts.Feedback;
-using EvriLix.Shared.Contracts.Reactive;
 using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Messages;
 using EvriLix.UI.Core;
-using EvriLix.UI.Interfaces;
 using EvriLix.UI.NPS.Views;
 using OneOf.Types;
 using Application = System.Windows.Application;
@@ -51,7 +48,7 @@ public partial class NpsFeedbackFromDialogViewModel : BaseViewModel, INotificati
 			{
 				// The dialog is modal and owned by the main window, with this view model as its
 				// data context.
-				new NpsFeedbackFormDialogView { DataContext = this, Owner = Application.Current.MainWindow }
+				new NpsFeedbackFormDialogView { DataContext = this, Owner = System.Windows.Application.Current.MainWindow }
 					.ShowDialog();
 			}
 		);
@@ -134,7 +131,7 @@ public partial class NpsFeedbackFromDialogViewModel : BaseViewModel, INotificati
 	/// </summary>
 	partial void OnTextBoxTextChanged(string value) =>
 		TextBoxErrorText = value.Length >= MAX_CHARACTER_LENGTH
-			? LanguageTranslations.Translations.NpsTextBoxMaxCharacterError
+			? EvriLix.Resources.LanguageTranslations.Translations.NpsTextBoxMaxCharacterError
 			: string.Empty;
 
 	[ObservableProperty]
