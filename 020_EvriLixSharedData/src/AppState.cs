@@ -24,12 +24,13 @@ namespace EvriLix.Shared.Data
         DownwardSyncSuspended, //15
         BackupError, //16
         Processing, //17
+        IdentityMigrationRequired, //18
 
         // The same states under the names that other versions' callers read and set.
         UserLoggedOut = LoggedOut, Unauthenticated = LoggedOut, UnauthenticatedShown = LoggedOut,
         LoginScreen = LoggedOut, Uninitialized = LoggedOut,
         LoggedInNotUnlocked = CreateIdentity, SignedInAndIdentityMissing = CreateIdentity,
-        IdentityMigrationRequired = CreateIdentity, Loading = CreateIdentity, NoUsers = CreateIdentity,
+        Loading = CreateIdentity, NoUsers = CreateIdentity,
         AccountDeleted = InvalidUser, Business = InvalidUser, ProlongedAuthenticationError = InvalidUser,
         LockPasswordAttemptsExceeded = InvalidUser,
         LockUsedByOtherComputer = OldAccount, OldLockersState = OldAccount, CannotDecryptLockers = OldAccount,

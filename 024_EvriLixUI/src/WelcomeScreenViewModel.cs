@@ -76,8 +76,9 @@ namespace EvriLix.UI
 
         public Task Handle(ApplicationStateChanged notification, CancellationToken cancellationToken)
         {
-            // Only the Unauthenticated state activates this screen; all other states are ignored.
-            if (notification.NewState != AppState.Unauthenticated)
+            // Only a signed-in user without a key pair (LoggedInNotUnlocked) gets this set-up screen;
+            // all other states are ignored.
+            if (notification.NewState != AppState.LoggedInNotUnlocked)
             {
                 return Task.CompletedTask;
             }

@@ -176,4 +176,46 @@ public class AuthenticationTests
         Assert.False(await trial.Validate());
         Assert.Equal(AppState.Business, trial.AssociatedAppState);
     }
+
+    private sealed class States : IApplicationStateManager
+    {
+        public AppState CurrentState { get; private set; }
+        public Task ChangeStateWhenAll(AppState appState) => Task.FromResult(CurrentState = appState);
+        public Task ChangeSyncState(SyncState syncState, bool isActive) => Task.CompletedTask;
+    }
+
+    /// <summary>
+    /// The welcome (set-up) screen answers LoggedInNotUnlocked: a new user without a key pair gets it, a legacy user
+    /// whose keys are not migrated yet does not.
+    /// </summary>
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public async Task V3SignIn_WithoutAKeyPair_IsTheSetUpState_UnlessLegacyKeysAwaitMigration(bool legacyUser)
+    {
+        var builder = new ContainerBuilder();
+        builder.RegisterModule<AuthenticationModule.V3>();
+        builder.RegisterInstance(NullLoggerFactory.Instance).As<ILoggerFactory>();
+        builder.RegisterGeneric(typeof(Logger<>)).As(typeof(ILogger<>));
+        var calls = new List<object>();
+        T Fake<T>(params (string, object)[] returns) where T : class =>
+            SysTrayTests.Recorder.For<T>(calls, returns.ToDictionary(r => r.Item1, r => r.Item2));
+        builder.RegisterInstance(Fake<ITokenManager>(("RetrieveTokens", (OneOf.OneOf<OneOf.Types.Success, OneOf.Types.NotFound>)new OneOf.Types.Success())));
+        builder.RegisterInstance(Fake<ICurrentUserManager>(("LoadUser", Task.FromResult<SuccessOrUnauthorized>(new OneOf.Types.Success()))));
+        builder.RegisterInstance(Fake<IUserKeyPairManager>(("LoadKeyPair", Task.FromResult(KeyPairLoadResult.GetNoIdentity())), ("IsKeyPairInitialized", false)));
+        builder.RegisterInstance(Fake<ILegacyContainersService>(("LegacyKeychainExists", Task.FromResult(legacyUser))));
+        builder.RegisterInstance(Fake<MediatR.IMediator>());
+        builder.RegisterInstance(Fake<ILoginChain>());
+        builder.RegisterInstance(Fake<IMigrationModeResolver>());
+        builder.RegisterInstance(Fake<IKeyValueStorageService>());
+        builder.RegisterInstance(Fake<IItemsRepository>());
+        builder.RegisterInstance(new SignedInUser()).AsImplementedInterfaces();
+        var states = new States();
+        builder.RegisterInstance(states).As<IApplicationStateManager>();
+        using var container = builder.Build();
+
+        await container.Resolve<IAuthHandler>().Authenticate();
+
+        Assert.Equal(!legacyUser, states.CurrentState == AppState.LoggedInNotUnlocked);
+    }
 }
