@@ -25,6 +25,7 @@ namespace EvriLix.Shared.Data
         BackupError, //16
         Processing, //17
         IdentityMigrationRequired, //18
+        SYNC_MIGRATING, //19
 
         // The same states under the names that other versions' callers read and set.
         UserLoggedOut = LoggedOut, Unauthenticated = LoggedOut, UnauthenticatedShown = LoggedOut,
@@ -47,7 +48,6 @@ namespace EvriLix.Shared.Data
         OutdatedApp = ForcedUpdate, ForceUpdateState = ForcedUpdate,
         WrongSystemTime = MachineTimeOutOfSync, TimeOutOfSync = MachineTimeOutOfSync,
         DateTimeOutOfSync = MachineTimeOutOfSync,
-        SYNC_MIGRATING = Migration,
         CertificateExpiredState = CertificateExpired, ConnectionError = CertificateExpired,
         LockedSyncEngineConnected = ResourcesReconciledAndLocked, AppSynced = ResourcesReconciledAndLocked
     }
