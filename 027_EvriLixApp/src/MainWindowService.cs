@@ -196,13 +196,16 @@ namespace EvriLix.App
 		public Task Handle(ShowLogoutConfirmationDialog notification, CancellationToken cancellationToken)
 		{
 			_logoutConfirmationViewModel.Initialize(notification.LogoutFromAllDevices);
-			_activeModal = new LogOutConfirmationDialogView
+			System.Windows.Application.Current.Dispatcher.Invoke(() =>
 			{
-				DataContext = _logoutConfirmationViewModel,
-				Owner = _mainWindow
-			};
-			System.Windows.Forms.Integration.ElementHost.EnableModelessKeyboardInterop(_activeModal);
-			_activeModal.Show();
+				_activeModal = new LogOutConfirmationDialogView
+				{
+					DataContext = _logoutConfirmationViewModel,
+					Owner = _mainWindow
+				};
+				System.Windows.Forms.Integration.ElementHost.EnableModelessKeyboardInterop(_activeModal);
+				_activeModal.Show();
+			});
 			return Task.CompletedTask;
 		}
 
@@ -216,7 +219,7 @@ namespace EvriLix.App
 
 		public Task Handle(LogoutChainStartedMessage notification, CancellationToken cancellationToken)
 		{
-			_activeModal?.Close();
+			System.Windows.Application.Current.Dispatcher.Invoke(() => _activeModal?.Close());
 			return Task.CompletedTask;
 		}
 
