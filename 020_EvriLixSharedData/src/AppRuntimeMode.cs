@@ -11,9 +11,8 @@ public enum AppRuntimeMode
     Simulator,
 
     // The same modes under the names that other versions' callers read and set.
-    Production = V3, Prod = V3, RC = V3, Installed = V3, Normal = V3, NormalMode = V3, Legacy = V3, Version3 = V3,
-    Free = V3, Standalone = V3,
-    Version4 = V4, V4MainApp = V4, NlFileProvider = V4, User = V4, TrustedLocations = V4, Real = V4,
-    MigrationMode = Migration, StandaloneFileEncryption = Migration,
-    V4Installer = Simulator, Test = Simulator, CloudSafe = Simulator, Desktop = Simulator, MSIX = Simulator
+    Production = V3, Prod = V3, NormalMode = V3, Legacy = V3, Version3 = V3, Standalone = V3,
+    Version4 = V4, V4MainApp = V4, NlFileProvider = V4, User = V4, TrustedLocations = V4,
+    MigrationMode = Migration,
+    V4Installer = Simulator, CloudSafe = Simulator, MSIX = Simulator
 }

@@ -28,27 +28,22 @@ namespace EvriLix.Shared.Data
         SYNC_MIGRATING, //19
 
         // The same states under the names that other versions' callers read and set.
-        UserLoggedOut = LoggedOut, Unauthenticated = LoggedOut, UnauthenticatedShown = LoggedOut,
-        LoginScreen = LoggedOut, Uninitialized = LoggedOut,
-        LoggedInNotUnlocked = CreateIdentity, SignedInAndIdentityMissing = CreateIdentity,
-        Loading = CreateIdentity, NoUsers = CreateIdentity,
-        AccountDeleted = InvalidUser, Business = InvalidUser, ProlongedAuthenticationError = InvalidUser,
-        LockPasswordAttemptsExceeded = InvalidUser,
-        LockUsedByOtherComputer = OldAccount, OldLockersState = OldAccount, CannotDecryptLockers = OldAccount,
+        UserLoggedOut = LoggedOut, Unauthenticated = LoggedOut, Uninitialized = LoggedOut,
+        LoggedInNotUnlocked = CreateIdentity, NoUsers = CreateIdentity,
+        Business = InvalidUser, ProlongedAuthenticationError = InvalidUser, LockPasswordAttemptsExceeded = InvalidUser,
+        LockUsedByOtherComputer = OldAccount, OldLockersState = OldAccount,
         MainRequested = OldAccount, ModalsClosed = OldAccount,
-        LoggedIn = Locked, SignedIn = Locked, MountDriveAndLock = Locked, Authenticated = Locked, Ready = Locked,
+        LoggedIn = Locked, MountDriveAndLock = Locked, Authenticated = Locked,
         SyncEngineConnecting = Locked, Unlock = Locked,
         ResourcesReconciledAndUnlocked = Idle, Synced = Idle, Online = Idle, UnlockedSyncEngineConnected = Idle,
         SyncPause = Paused, SyncResume = Paused, SyncPausedNetworkMeteredOff = Paused,
         SyncPausedBatterySaverOn = Paused, SyncPausedNetworkOffline = Paused,
         SyncInProgress = Syncing, UnlockedSyncInProgress = Syncing, Unlocked = Syncing, SYNC_URGENT = Syncing,
-        ConnectionLost = NoNetwork, Offline = NoNetwork, NoConnection = NoNetwork, UnlockedSyncOffline = NoNetwork,
-        QueueFailure = SyncError, Malfunctioned = SyncError,
-        UpdateInstalling = ForcedUpdate, BlockingError = ForcedUpdate, UpdateIsForced = ForcedUpdate,
-        OutdatedApp = ForcedUpdate, ForceUpdateState = ForcedUpdate,
-        WrongSystemTime = MachineTimeOutOfSync, TimeOutOfSync = MachineTimeOutOfSync,
-        DateTimeOutOfSync = MachineTimeOutOfSync,
-        CertificateExpiredState = CertificateExpired, ConnectionError = CertificateExpired,
+        ConnectionLost = NoNetwork, Offline = NoNetwork, UnlockedSyncOffline = NoNetwork,
+        Malfunctioned = SyncError,
+        UpdateInstalling = ForcedUpdate, OutdatedApp = ForcedUpdate, ForceUpdateState = ForcedUpdate,
+        WrongSystemTime = MachineTimeOutOfSync, DateTimeOutOfSync = MachineTimeOutOfSync,
+        CertificateExpiredState = CertificateExpired,
         LockedSyncEngineConnected = ResourcesReconciledAndLocked, AppSynced = ResourcesReconciledAndLocked
     }
 }
