@@ -4,8 +4,8 @@ using EvriLix.Shared.Contracts;
 namespace EvriLix.COM;
 
 /// <summary>
-/// The app's shell objects for the connected sync root. The first commit holds no shell handler
-/// class of the app's own to serve (the thumbnail factory only asks the shell for its handlers), so
+/// The app's shell objects for the connected sync root. No file holds a shell handler class of
+/// the app's own to serve (the thumbnail factory only asks the shell for its handlers), so
 /// there are no class objects or registry entries to create: this keeps only the revoke state
 /// under the lock that activation and revocation take.
 /// </summary>

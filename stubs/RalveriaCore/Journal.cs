@@ -1,6 +1,6 @@
 // Stand-in for the native core (ralveria): the journal's static operations, which the bindings hand to the core;
 // the core is not in this repository, so each ends at once through NativeCore (Module1.cs beside this file) with an
-// unavailable transaction or a failed result. The rest of Journal is the first commit's (019_melranex/src/ralveria/journal.cs).
+// unavailable transaction or a failed result. The rest of Journal is in 019_melranex/src/ralveria/journal.cs.
 using System.Collections.Generic;
 using System.Threading.Tasks;
 

@@ -1,6 +1,6 @@
 // Stand-in for the native core (ralveria): the share link's static operations, which the bindings hand to the core;
 // the core is not in this repository, so each ends at once through NativeCore (Module1.cs beside this file) with an
-// unavailable transaction. The rest of ShareLink is the first commit's (019_melranex/src/ralveria/ralveria.cs).
+// unavailable transaction. The rest of ShareLink is in 019_melranex/src/ralveria/ralveria.cs.
 namespace ralveria
 {
     public abstract partial class ShareLink

@@ -1,6 +1,6 @@
 // Stand-in for the native core (ralveria): Utils' call that makes the core crash, to try the crash reporting; the
 // core is not in this repository, so it ends at once through NativeCore (Module1.cs beside this file) with a failed
-// task. The rest of Utils is the first commit's (019_melranex/src/ralveria/Utils.cs).
+// task. The rest of Utils is in 019_melranex/src/ralveria/Utils.cs.
 namespace ralveria
 {
     public abstract partial class Utils

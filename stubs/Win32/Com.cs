@@ -1,4 +1,4 @@
-// Stand-in for the CsWin32-generated COM surface (Microsoft.Windows.CsWin32, not served) that the first commit's
+// Stand-in for the CsWin32-generated COM surface (Microsoft.Windows.CsWin32, not served) that 029's
 // generated files (PROPVARIANT, IBindCtx, IEnumMoniker, the Shell interfaces of PropertiesSystem/Windows.cs) and the
 // shell thumbnail handlers name but do not hold: IShellItem, IEnumShellItems, IExtractImage, the enums they take, the
 // counted arrays of PROPVARIANT and the unmanaged interface structs that it points to, and the types that the generated

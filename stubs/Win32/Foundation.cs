@@ -1,5 +1,5 @@
 // Stand-in for the CsWin32-generated Windows.Win32.Foundation surface (Microsoft.Windows.CsWin32, not served):
-// the handle, string, result and inline-array typedefs that the first commit's generated files and their callers use,
+// the handle, string, result and inline-array typedefs that 029's generated files and their callers use,
 // in the generator's shape. Compiled into EvriLix.Library beside 029's generated files (build/parts/029_EvriLix.props).
 using System;
 using System.Diagnostics;

@@ -1,5 +1,5 @@
-// Stand-in for the part of the CsWin32-generated Windows.Win32 surface (Microsoft.Windows.CsWin32, not served) that the
-// first commit's generated files name but do not hold: plain enums and structs in the generator's shape.
+// Stand-in for the part of the CsWin32-generated Windows.Win32 surface (Microsoft.Windows.CsWin32, not served) that
+// 029's generated files name but do not hold: plain enums and structs in the generator's shape.
 namespace Windows.Win32.Storage.CloudFilters
 {
     public enum CF_OPERATION_TYPE : int

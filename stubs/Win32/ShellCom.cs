@@ -1,5 +1,5 @@
-// Stand-in for the CsWin32-generated COM and P/Invoke surface (Microsoft.Windows.CsWin32, not served) that the first
-// commit's generated NativeMethods.cs (the friendly-overload extension classes) and SyncErrorBadgeWriter call but do not
+// Stand-in for the CsWin32-generated COM and P/Invoke surface (Microsoft.Windows.CsWin32, not served) that 029's
+// generated NativeMethods.cs (the friendly-overload extension classes) and SyncErrorBadgeWriter call but do not
 // hold: IPropertyStore, IExplorerCommand, IEnumExplorerCommand, IShellIconOverlayIdentifier (UI.Shell), ISearchRoot,
 // ISearchViewChangedSink (System.Search), IInspectable (System.WinRT), DeleteObjectSafeHandle, and the DllImports of
 // DeleteObject, PSGetPropertyKeyFromName and SHCreateItemFromParsingName, as plain declarations in the generator's shape.
