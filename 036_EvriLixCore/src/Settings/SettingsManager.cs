@@ -107,8 +107,8 @@ namespace EvriLix.Core.Settings
         }
 
         /// <summary>
-        /// Each user gets a subfolder named by their numeric id, e.g. user 42 maps to the default
-        /// cloud locker path plus "42".
+        /// Each user gets a subfolder named by their numeric id, e.g. user 42 maps to
+        /// CloudLockers\42 in the lockers folder.
         /// </summary>
         public static void SetCloudLockerPath(int userId) => CloudLockerPath = IO.PathCombine(GetLockersFolderPath(), "CloudLockers", userId.ToString());
 

@@ -78,10 +78,6 @@ namespace EvriLix.UserAccess.Services
         }
 
         /// <summary>
-        /// Returns true when the email is the current user's own (case-insensitive), which means
-        /// leaving the locker. Returns false when another person's access is being removed.
-        /// </summary>
-        /// <summary>
         /// Removing one's own access is leaving the locker.
         /// </summary>
         public Task RemoveAccess(Locker locker, SharableItemData shareData)
