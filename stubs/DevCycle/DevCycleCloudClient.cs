@@ -33,23 +33,9 @@ namespace DevCycle.SDK.Server.Common.Model.Cloud
         public DevCycleUser(string userId, string email, string name, string language, string country,
             string appVersion, double appBuild, Dictionary<string, object> customData)
         {
-            UserId = userId;
-            Email = email;
-            Name = name;
-            Language = language;
-            Country = country;
-            AppVersion = appVersion;
-            AppBuild = appBuild;
             CustomData = customData;
         }
 
-        public string UserId { get; }
-        public string Email { get; }
-        public string Name { get; }
-        public string Language { get; }
-        public string Country { get; }
-        public string AppVersion { get; }
-        public double AppBuild { get; }
         public Dictionary<string, object> CustomData { get; }
     }
 }
@@ -60,11 +46,8 @@ namespace DevCycle.SDK.Server.Cloud.Api
     {
         internal DevCycleCloudClient(string sdkKey, ILoggerFactory loggerFactory)
         {
-            SdkKey = sdkKey;
             LoggerFactory = loggerFactory;
         }
-
-        internal string SdkKey { get; }
 
         internal ILoggerFactory LoggerFactory { get; }
 
