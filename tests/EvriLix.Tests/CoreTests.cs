@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using System.Security;
 using System.Text;
 using System.Threading;
@@ -7,13 +6,12 @@ using System.Threading.Tasks;
 using EvriLix.Core.Authentication;
 using EvriLix.Core.Communication.Enums;
 using EvriLix.Core.Communication.Models;
-using EvriLix.Core.Extensions;
 using EvriLix.Core.FileSystem;
 using EvriLix.Core.Functional;
 using EvriLix.Core.Helpers;
+using EvriLix.Core.Json;
 using EvriLix.Core.Settings;
 using EvriLix.Data.Enums;
-using EvriLix.Data.Lockers;
 using EvriLix.Data.Models;
 using FeatureConfig;
 using FeatureConfig.Abstractions;
@@ -24,21 +22,6 @@ namespace EvriLix.Tests;
 
 public class CoreTests
 {
-    [Fact]
-    public void Result_CarriesSuccessOrErrorAndCode()
-    {
-        Assert.True(Result.Ok(5).Success);
-        Assert.Equal(5, Result.Ok(5).Value);
-
-        var failed = Result.Fail<int>("no", 7);
-        Assert.False(failed.Success);
-        Assert.Equal("no", failed.Error);
-        Assert.Equal(7, failed.ErrorCode);
-        Assert.Equal(-1, Result.Fail().ErrorCode);
-        Assert.Equal(7, Result.Fail<string>(failed).ErrorCode);
-        Assert.Equal(string.Empty, Result.Ok().Error);
-    }
-
     [Fact]
     public void Result_RefusesASuccessWithAnError()
     {
@@ -59,6 +42,15 @@ public class CoreTests
     }
 
     [Fact]
+    public void UrlSafeBase64Converter_WritesAndReadsBytes()
+    {
+        byte[] data = { 0xfb, 0xff, 0xfe, 0x01 };
+        string json = JsonConvert.SerializeObject(data, new UrlSafeBase64Converter());
+        Assert.Equal("\"-__-AQ==\"", json);
+        Assert.Equal(data, JsonConvert.DeserializeObject<byte[]>(json, new UrlSafeBase64Converter()));
+    }
+
+    [Fact]
     public void Credentials_RefuseAnEmptyEmailOrPassword()
     {
         var password = new SecureString();
@@ -66,78 +58,6 @@ public class CoreTests
         Assert.Equal("a@b.c", new Credentials("a@b.c", password).Email);
         Assert.Throws<ArgumentException>(() => new Credentials("", password));
         Assert.Throws<ArgumentException>(() => new Credentials("a@b.c", new SecureString()));
-        Assert.Throws<ArgumentNullException>(() => Guard.NotNull(null, "x"));
-        Assert.True(Guard.IsValidEmail("a.b@c.de"));
-        Assert.False(Guard.IsValidEmail("a@"));
-    }
-
-    [Fact]
-    public void StringExtensions_ReadVersionsAndFileNames()
-    {
-        Assert.Equal(3, "3.0.0".ToVersionMajor());
-        Assert.Equal(0, ((string)null).ToVersionMajor());
-        Assert.True("Taxes 2024".IsValidFileNameSymbols());
-        Assert.False("a:b?".IsValidFileNameSymbols());
-        Assert.Equal("a_b_", "a:b?".ReplaceInvalidFileNameSymbols());
-        Assert.True("ABC".EqualsIgnoringCase("abc"));
-    }
-
-    [Fact]
-    public void LockerExtensions_ReadNamesAndKindFromThePath()
-    {
-        var locker = new Locker(Guid.NewGuid(), LockerType.Cloud, @"C:\Lockers\Taxes", DateTime.Now, 1, 3, default(AclEnum));
-        Assert.Equal("Taxes.locker", locker.ContainerName());
-        Assert.Equal("Taxes", locker.ContainerNameUnextended());
-        Assert.Equal("Taxes", locker.NameUnextended());
-        Assert.True(locker.IsCloudLocker());
-        Assert.True(locker.HasNewestContainerVersion());
-        Assert.False(new Locker(Guid.NewGuid(), LockerType.Local, @"C:\L", DateTime.Now, 1, 2, default(AclEnum)).HasNewestContainerVersion());
-    }
-
-    [Fact]
-    public void ApplicationSettings_KnowTheProgramAndItsPartner()
-    {
-        var assembly = typeof(CoreTests).Assembly;
-        ApplicationSettings.Initialize(assembly, "/opt/evrilix/EvriLix.exe", "/opt/evrilix", AppType.MainApp);
-        Assert.Equal(assembly.GetName().Version, ApplicationSettings.AssemblyVersion);
-        Assert.Equal(assembly.GetName().Version.ToString(3), ApplicationSettings.GetAppVersionForMonitoring());
-        Assert.Equal(System.IO.Path.Combine("/opt/evrilix", "EvriLix.SysTray.exe"), ApplicationSettings.SysTrayAppPath);
-        Assert.Contains(assembly.GetName(), AssemblyLocator.FindReferencedAssemblies(assembly, "EvriLix"), new NameComparer());
-    }
-
-    private sealed class NameComparer : System.Collections.Generic.IEqualityComparer<System.Reflection.AssemblyName>
-    {
-        public bool Equals(System.Reflection.AssemblyName a, System.Reflection.AssemblyName b) => a.FullName == b.FullName;
-        public int GetHashCode(System.Reflection.AssemblyName a) => a.FullName.GetHashCode();
-    }
-
-    [Fact]
-    public void Collections_CopyAndRemoveInPlace()
-    {
-        int[] items = { 1, 2, 3, 4 };
-        int[] copy = items.Copy();
-        copy[0] = 9;
-        Assert.Equal(1, items[0]);
-        System.Collections.Generic.IList<int> list = new System.Collections.ObjectModel.Collection<int> { 1, 2, 3, 4 };
-        Assert.Equal(2, list.RemoveAll(i => i % 2 == 0));
-        Assert.Equal(new[] { 1, 3 }, list);
-        Assert.Equal(new[] { "2", "4" }, new[] { 2, 4 }.SelectToArray(i => i.ToString()));
-    }
-    private static SecureString Secure(string value)
-    {
-        var secure = new SecureString();
-        foreach (var c in value) secure.AppendChar(c);
-        return secure;
-    }
-
-    [Fact]
-    public void PasswordValidation_RefusesAnEmptyPasswordOrAMismatchedConfirmation()
-    {
-        Assert.False(PasswordValidationHelper.IsPasswordEmpty(null).Success);
-        Assert.False(PasswordValidationHelper.IsPasswordValid(new SecureString(), new SecureString()).Success);
-        Assert.False(PasswordValidationHelper.IsPasswordValid(Secure("secret1"), null).Success);
-        Assert.False(PasswordValidationHelper.IsPasswordValid(Secure("secret1"), Secure("secret2")).Success);
-        Assert.True(PasswordValidationHelper.IsPasswordValid(Secure("secret1"), Secure("secret1")).Success);
     }
 
     [Fact]

@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Autofac;
+using EvriLix.Analytics.Services.Topics.Sync;
+using EvriLix.Core.Topics.Sync;
 using EvriLix.Core.gRPC;
 using Grpc.Core;
 using Melranex.Communication.Ipc.Annotations;
@@ -187,6 +189,10 @@ public class IpcTests
         using var router = new MelranexGrpcServerRouter(NewChannel());
         Assert.Throws<InvalidOperationException>(() => router.RegisterService<IListService>(new ListService()));
         Assert.Throws<MelranexClientGrpcException>(() => router.RegisterService<IEchoService>(null));
+
+        // A sync result's sharees are a list, which the IPC carries: the tray serves the analytics module's sync events.
+        router.RegisterService<ISyncEventsService>(new SyncEventsService(null, null));
+        Assert.True(router.Implementors.ContainsKey(typeof(ISyncEventsService).FullName));
     }
 
     private class ListService : IListService

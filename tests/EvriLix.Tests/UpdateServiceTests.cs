@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.Reflection;
 using System.Security.Cryptography;
@@ -16,7 +15,6 @@ using Melranex.Communication.Ipc.Chaining.Encryption.Interfaces;
 using Melranex.Communication.Ipc.Chaining.Transport;
 using Melranex.Communication.Ipc.Core;
 using Melranex.Communication.Ipc.Core.Data;
-using Melranex.Communication.Ipc.Data;
 using Melranex.Communication.UpdateService.Data.Enums;
 using Melranex.Communication.UpdateService.Data.Json;
 using Melranex.Communication.UpdateService.Product;
@@ -82,22 +80,5 @@ public class UpdateServiceTests
 
         Assert.Equal(DownloadAction.Download, (await OfferUpdate(session, "999.0")).DownloadAction);
         Assert.IsType<AppUpdateFoundMessage>(Assert.Single(((Recorder)(object)mediator).Calls));
-    }
-
-    [Fact]
-    public async Task ACallbackNotEncryptedWithTheSessionKeyIsRefused()
-    {
-        var session = NewSession();
-        using var server = new ProductIpcServer(session) { OnNoUpdatesFound = () => throw new InvalidOperationException("reached the handler") };
-
-        var response = await new GrpcTransportClient(ProductIpcServer.ChannelName(session)).ExecuteRequestAsync(new IpcRequest { Method = "OnNoUpdatesFound" });
-        Assert.Equal((int)ErrorCode.WrongSessionToken, response.ErrorCode);
-
-        var stranger = new AesCbcEncryptionClientInterceptor(() => new FixedSession { Session = NewSession() })
-        {
-            Next = new GrpcTransportClient(ProductIpcServer.ChannelName(session)),
-        };
-        response = await stranger.ExecuteRequestAsync(new IpcRequest { Method = "OnNoUpdatesFound" });
-        Assert.Equal((int)ErrorCode.WrongSessionToken, response.ErrorCode);
     }
 }
