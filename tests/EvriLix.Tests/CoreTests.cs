@@ -8,7 +8,6 @@ using EvriLix.Core.Communication.Enums;
 using EvriLix.Core.Communication.Models;
 using EvriLix.Core.FileSystem;
 using EvriLix.Core.Functional;
-using EvriLix.Core.Helpers;
 using EvriLix.Core.Json;
 using EvriLix.Core.Settings;
 using EvriLix.Data.Enums;
