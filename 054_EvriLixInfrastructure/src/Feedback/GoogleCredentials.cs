@@ -3,8 +3,8 @@ using Newtonsoft.Json;
 namespace EvriLix.Infrastructure.Feedback
 {
     /// <summary>
-    /// The feedback database's service account, serialized as Google's service account JSON. Its key is not in the first
-    /// commit: without one the client builder refuses the credentials, and a submission fails (logged) as any other error.
+    /// The feedback database's service account, serialized as Google's service account JSON. Its key is not in the
+    /// repository: without one the client builder refuses the credentials, and a submission fails (logged) as any other error.
     /// </summary>
     public class GoogleCredentials
     {
