@@ -13,12 +13,9 @@ namespace DevCycle.SDK.Server.Common.Model
     {
         public Variable(string key, T value, bool isDefaulted)
         {
-            Key = key;
             Value = value;
             IsDefaulted = isDefaulted;
         }
-
-        public string Key { get; }
 
         public T Value { get; }
 
