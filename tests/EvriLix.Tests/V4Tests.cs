@@ -11,7 +11,7 @@ using Xunit;
 namespace EvriLix.Tests;
 
 /// <summary>
-/// 014/019/042: the app's side of the native core: id mapping, error codes to exceptions, the data
+/// 014/019/042: the app's side of the native core: id and quota mapping, error codes to exceptions, the data
 /// reader and writer that the core reads uploads and writes downloads through, the token-refresh retry, and the
 /// bridge's feature list layout.
 /// </summary>
@@ -46,6 +46,15 @@ public class V4Tests
 
         Assert.Equal(guid, uuid.ToGuid());
         Assert.Equal(BitConverter.ToInt64(new byte[] { 0x00, 0x11, 0x22, 0x33, 0x44, 0x55, 0x66, 0x77 }), uuid.Low);
+    }
+
+    [Fact]
+    public void Quota_LimitIsAvailablePlusUsed()
+    {
+        var quota = new ralveria.Quota(available: 30, used: 70).ToUserQuota();
+
+        Assert.Equal(100, quota.Limit);
+        Assert.Equal(0.7, quota.UsedFraction, 3);
     }
 
     [Theory]
