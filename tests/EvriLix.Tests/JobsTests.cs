@@ -91,18 +91,14 @@ public class JobsTests
         Assert.Equal(["AddRange:1"], ((Recorder)(object)uploads).Calls);
     }
 
-    /// <summary>A changed file outside the root, whose read handle opens.</summary>
-    public class ChangedFile : DispatchProxy
-    {
-        protected override object Invoke(MethodInfo method, object[] args) => method.Name == "IsInRoot" ? false : null;
-    }
-
     [Fact]
     public void FileOperationRequestHandlerFactory_SendsAFileChangedOnDisk_ToTheUploadHandler()
     {
+        // A changed file outside the root, whose read handle opens.
+        var calls = new List<object>();
         var upload = new UploadFileOperationHandler(null, null, null, null, null, null, null, null);
-        var factory = new FileOperationRequestHandlerFactory(DispatchProxy.Create<ISyncRootPathProvider, ChangedFile>(), null, null,
-            NullLogger<FileOperationRequestHandlerFactory>.Instance, null, DispatchProxy.Create<IFileOperationWrapper, ChangedFile>(),
+        var factory = new FileOperationRequestHandlerFactory(SysTrayTests.Recorder.For<ISyncRootPathProvider>(calls, new() { ["IsInRoot"] = false }), null, null,
+            NullLogger<FileOperationRequestHandlerFactory>.Instance, null, SysTrayTests.Recorder.For<IFileOperationWrapper>(calls),
             upload, null, null, null, null, new NullOperationHandler(), null);
 
         var path = @"C:\Lockers\Docs\a.txt";
