@@ -132,10 +132,10 @@ internal class LockersRepository : ILockersRepository
 
             VaultItemWithoutValue[] vaultItemMetas = await _itemsRepository.GetLockerItemsMetadata();
 
-            // Fewer metadata entries than cached items means something was deleted; lazy loading
+            // A cached item missing from the metadata means something was deleted; lazy loading
             // only adds or replaces entries and would keep the deleted items, so this case falls
             // through to the full reload, which clears the cache.
-            if (vaultItemMetas.Length < _vaultItemCache.Count)
+            if (_vaultItemCache.Keys.Except(vaultItemMetas.Select(m => m.Id)).Any())
             {
                 _logger.LogInformation("Detected deleted lockers, skipping lazy load");
 
