@@ -69,8 +69,8 @@ namespace EvriLix.FileIndex.Internal
                                                                             RalveRiaFileInfo[] files,
                                                                             LockerStatus lockerStatus)
         {
-            // Two files with the same Id make ToDictionary throw ArgumentException.
-            var filesById = files.ToDictionary(f => f.Id);
+            // Files sharing an Id are grouped so the dictionary keys stay unique; the last one wins.
+            var filesById = files.GroupBy(f => f.Id).ToDictionary(g => g.Key, g => g.Last());
             var treeLeaves = fileTree.FindLeaves(filesById.Keys.ToArray());
             var changedItems = new List<LockerTreeItem>();
             foreach (var treeLeaf in treeLeaves)
