@@ -172,6 +172,11 @@ namespace EvriLix.FileIndex.Internal.FileSystem {
 
             // indicates that the queue task completed
             StopQueue();
+
+            // items or a restart that arrived before the task was cleared need a new task
+            if (_processing && !_disposing && !_queue.IsEmpty) {
+                RunQueue();
+            }
         }
 
         private async Task ProcessQueueItem(ThumbnailQueueItem queueItem) {
