@@ -26,10 +26,9 @@ namespace EvriLix.FileIndex.Internal.Helpers
                 }
 
                 node.SizeInBytes = cumulativeNodeSize;
-                // Every node's sum is added to the total, so nested sizes are counted more than
-                // once. For example, a root holding only folder A, which holds 10 bytes, gives a
-                // total of 20.
-                totalLockerSize += cumulativeNodeSize;
+                // Children are visited before parents, so the last node visited is the root and
+                // its sum already includes all nested sizes.
+                totalLockerSize = cumulativeNodeSize;
             });
 
             return totalLockerSize;
