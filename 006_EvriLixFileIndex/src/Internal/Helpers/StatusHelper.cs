@@ -52,7 +52,7 @@ namespace EvriLix.FileIndex.Internal.Helpers {
 
             // Reached with no Failed, Uploading, Updated, New or Pending counted, so an empty
             // array also ends here as Local.
-            if (syncDictionary[FileStatus.Synced] == ZERO_STATUS_COUNT) {
+            if (syncDictionary[FileStatus.Synced] == ZERO_STATUS_COUNT && syncDictionary[FileStatus.Error] == ZERO_STATUS_COUNT) {
                 return FileStatus.Local;
             }
 
