@@ -66,9 +66,9 @@ namespace EvriLix.FileIndex.Internal
 
         public Task Handle(NonIgnoredFileRenamed notification, CancellationToken cancellationToken)
         {
-            // Renames and moves are routed by the source path only. A move into a locker from
-            // outside reaches no subscriber, and a move out is reported with a relative target
-            // path that leaves the root.
+            // Renames and moves are routed by the source path. A move into a locker from
+            // outside is reported to that locker as a created item, and a move out is reported
+            // with a relative target path that leaves the root.
             return CallSubscriberEventForDualPath(notification.FromPath, notification.ToPath,
                 (aggregator, oldPath, newPath) => aggregator.ItemRenamed(oldPath, newPath));
         }
@@ -84,9 +84,12 @@ namespace EvriLix.FileIndex.Internal
             var subscribers = new List<FileAggregatorAndPath>();
             foreach (var subscriptionPath in _subscribedPaths.Keys)
             {
-                // This is a plain, case-sensitive prefix test. A root such as C:\A also matches
-                // C:\AB\file, and nested roots both receive the event.
-                if (path.StartsWith(subscriptionPath))
+                // This is a case-insensitive prefix test that ends on a separator, so a root such
+                // as C:\A does not match C:\AB\file. Nested roots both receive the event.
+                if (path.StartsWith(subscriptionPath, StringComparison.OrdinalIgnoreCase)
+                    && (path.Length == subscriptionPath.Length
+                        || subscriptionPath.EndsWith("\\") || subscriptionPath.EndsWith("/")
+                        || path[subscriptionPath.Length] == '\\' || path[subscriptionPath.Length] == '/'))
                 {
                     subscribers.Add(new FileAggregatorAndPath
                     {
@@ -134,7 +137,19 @@ namespace EvriLix.FileIndex.Internal
                 tasks[index] = eventFunc.Invoke(subscriber.Aggregator, oldRelativePath, newRelativePath);
             }
 
-            await Task.WhenAll(tasks);
+            var allTasks = new List<Task>(tasks);
+            foreach (var newSubscriber in FindSubscribers(newCleanPath))
+            {
+                if (Array.Exists(subscribers, s => s.PathRoot == newSubscriber.PathRoot))
+                {
+                    continue;
+                }
+
+                var createdRelativePath = IO.GetRelativePath(newSubscriber.PathRoot, newCleanPath);
+                allTasks.Add(newSubscriber.Aggregator.ItemCreated(createdRelativePath));
+            }
+
+            await Task.WhenAll(allTasks);
         }
 
         private struct FileAggregatorAndPath
