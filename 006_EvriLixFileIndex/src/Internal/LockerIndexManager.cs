@@ -299,7 +299,7 @@ namespace EvriLix.FileIndex.Internal
         {
             // This reads the cache manager without a null check. Callers must have set it, as
             // InitializeForMountedPath does.
-            var pathItems = LockerFileCacheManager.ListItemsOnPath(path);
+            var pathItems = LockerFileCacheManager.ListItemsOnPathRecursively(path, RecursionDepth.Infinite);
             var totalSize = await LockerFileCacheManager.GetTotalTreeSize();
             await PathSubscriptionManager.HandleLockerContentsReset(LockerId, pathItems, totalSize);
         }
