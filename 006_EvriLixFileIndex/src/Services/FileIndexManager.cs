@@ -169,8 +169,7 @@ namespace EvriLix.FileIndex.Services
         }
 
         /// <summary>
-        /// Unlike AddOrUpdateLocker, this does not register the manager with the thumbnail manager
-        /// and does not remove a locker the tray has lost.
+        /// Unlike AddOrUpdateLocker, this does not remove a locker the tray has lost.
         /// </summary>
         private void TryAddLocker(Guid lockerId)
         {
@@ -181,7 +180,10 @@ namespace EvriLix.FileIndex.Services
             }
 
             var lockerIndexManager = _lockerIndexManagerFactory.CreateManagerForLocker(locker);
-            _lockerIndexManagers.TryAdd(lockerId, lockerIndexManager);
+            if (_lockerIndexManagers.TryAdd(lockerId, lockerIndexManager))
+            {
+                _fileIndexThumbnailManager.RegisterLockerIndexManager(lockerId, lockerIndexManager);
+            }
         }
 
         private void RemoveLocker(Guid lockerId)
