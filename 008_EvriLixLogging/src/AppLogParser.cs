@@ -18,7 +18,7 @@ internal static partial class AppLogParser
     private static partial Regex TagRegex();
 
     // FileId(0x493e00069f0e716) inside the message
-    [GeneratedRegex(@"0x(?<hex>[0-9A-Fa-f]{16})")]
+    [GeneratedRegex(@"0x(?<hex>[0-9A-Fa-f]{1,16})")]
     private static partial Regex FileIdRegex();
 
     /// <summary>
