@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Threading;
@@ -44,6 +45,7 @@ public sealed class ActivityDatabase : IActivityLog, IDisposable, EvriLix.Shared
 
     private readonly EventPool _pool = new();
     private readonly List<DbEvent> _batch = new(BatchSize);
+    private readonly ConcurrentQueue<(string Path, TaskCompletionSource<bool> Done)> _pendingExports = new();
 
     public ActivityDatabase(IPathHashConverter pathHashConverter, ILogger<ActivityDatabase> logger)
     {
@@ -57,7 +59,7 @@ public sealed class ActivityDatabase : IActivityLog, IDisposable, EvriLix.Shared
             // Diagnostic log: drop oldest when full rather than blocking the caller
             FullMode     = BoundedChannelFullMode.DropOldest,
             SingleReader = true,
-        });
+        }, OnEventDropped);
     }
 
     public void Start()
@@ -147,10 +149,21 @@ public sealed class ActivityDatabase : IActivityLog, IDisposable, EvriLix.Shared
                 return outputPath;
             }
 
-            ActivityExporter.Export(_dbPath, outputPath);
-
-            // Clear the database AFTER export completes, so the next session starts fresh
+            // Export and clear are queued behind the events logged so far and run on the writer's
+            // task, so those events are written, exported and only then cleared.
+            var done = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
+            _pendingExports.Enqueue((outputPath, done));
             _ = _channel.Writer.TryWrite(_pool.RentTruncate().Init(GetTimestamp()));
+            while (_writerTask is { IsCompleted: false } && !done.Task.Wait(ShutdownTimeout))
+            {
+            }
+
+            // Without a running writer, or when the queued clear was dropped, the file is exported
+            // as it stands.
+            if (!done.Task.IsCompleted || !done.Task.Result)
+            {
+                ActivityExporter.Export(_dbPath, outputPath);
+            }
         }
         catch (Exception ex)
         {
@@ -214,8 +227,19 @@ public sealed class ActivityDatabase : IActivityLog, IDisposable, EvriLix.Shared
                 _batch.Clear();
                 // Take at most BatchSize events per transaction. With 1,200 queued, this gives
                 // batches of 500, 500 and 200, each committed separately.
-                while (_batch.Count < BatchSize && _channel.Reader.TryRead(out var evt))
+                // A queued clear always starts its own batch, so every event before it is
+                // committed and visible to the export that runs just before the clear.
+                while (_batch.Count < BatchSize
+                       && !(_batch.Count > 0 && _channel.Reader.TryPeek(out var next) && next is TruncateEvent)
+                       && _channel.Reader.TryRead(out var evt))
                     _batch.Add(evt);
+
+                // Without a successful export the clear is skipped, so nothing is deleted unexported.
+                if (_batch.Count > 0 && _batch[0] is TruncateEvent && !ExportPending())
+                {
+                    _pool.Return(_batch[0]);
+                    _batch.RemoveAt(0);
+                }
 
                 WriteBatch();
                 // Failed batches count too, so trimming still runs on schedule when some writes
@@ -240,6 +264,42 @@ public sealed class ActivityDatabase : IActivityLog, IDisposable, EvriLix.Shared
             // Surface the failure: the channel fills up and starts dropping
             // events silently once the DB stops being writable.
             _logger.LogWarning(ex, "Activity database writer failed — diagnostic log will stop recording");
+        }
+    }
+
+    private bool ExportPending()
+    {
+        var exported = false;
+        var failed = false;
+        while (_pendingExports.TryDequeue(out var pending))
+        {
+            try
+            {
+                ActivityExporter.Export(_dbPath, pending.Path);
+                exported = true;
+                pending.Done.TrySetResult(true);
+            }
+            catch (Exception ex)
+            {
+                failed = true;
+                _logger.LogWarning(ex, "Activity export to `{Path}` failed", _pathHashConverter.GetHashedPath(pending.Path));
+                pending.Done.TrySetResult(false);
+            }
+        }
+
+        return exported && !failed;
+    }
+
+    private void OnEventDropped(DbEvent dropped)
+    {
+        // A clear dropped from a full channel never reaches the writer, so the exports waiting on
+        // it are released to export on their own.
+        if (dropped is TruncateEvent)
+        {
+            while (_pendingExports.TryDequeue(out var pending))
+            {
+                pending.Done.TrySetResult(false);
+            }
         }
     }
 

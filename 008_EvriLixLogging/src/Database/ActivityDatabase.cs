@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Threading;
@@ -27,6 +28,7 @@ namespace EvriLix.Logging.Database
         private readonly List<DbEvent> _batch = new(BatchSize);
         private readonly string _dbPath;
         private readonly CancellationTokenSource _cts;
+        private readonly ConcurrentQueue<(string Path, TaskCompletionSource<bool> Done)> _pendingExports = new();
 
         private Task? _writerTask;
         private SqliteConnection? _connection;
@@ -50,7 +52,7 @@ namespace EvriLix.Logging.Database
             {
                 FullMode = BoundedChannelFullMode.DropOldest,
                 SingleReader = true
-            });
+            }, OnEventDropped);
         }
 
         public void Start()
@@ -128,11 +130,22 @@ namespace EvriLix.Logging.Database
                     return exportPath;
                 }
 
-                ActivityExporter.Export(_dbPath, exportPath);
-                // Clearing is queued as an event instead of run here, so it is ordered after every
-                // event logged before the export and runs on the writer's connection. Events
+                // Export and clearing are queued as an event instead of run here, so they are ordered
+                // after every event logged before the export and run on the writer's task. Events
                 // logged after this call are written after the clear and survive it.
+                var done = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
+                _pendingExports.Enqueue((exportPath, done));
                 _channel.Writer.TryWrite(_pool.RentTruncate().Init(GetTimestamp()));
+                while (_writerTask is { IsCompleted: false } && !done.Task.Wait(ShutdownTimeout))
+                {
+                }
+
+                // Without a running writer, or when the queued clear was dropped, the file is
+                // exported as it stands.
+                if (!done.Task.IsCompleted || !done.Task.Result)
+                {
+                    ActivityExporter.Export(_dbPath, exportPath);
+                }
             }
             catch (Exception ex)
             {
@@ -196,9 +209,19 @@ namespace EvriLix.Logging.Database
                     _batch.Clear();
                     // Reads at most BatchSize events per transaction; a larger backlog is handled
                     // over several passes of the outer loop.
-                    while (_batch.Count < BatchSize && _channel.Reader.TryRead(out var evt))
+                    // A queued clear always starts its own batch, so every event before it is
+                    // committed and visible to the export that runs just before the clear.
+                    while (_batch.Count < BatchSize
+                           && !(_batch.Count > 0 && _channel.Reader.TryPeek(out var next) && next is TruncateEvent)
+                           && _channel.Reader.TryRead(out var evt))
                     {
                         _batch.Add(evt);
+                    }
+
+                    if (_batch.Count > 0 && _batch[0] is TruncateEvent && !ExportPending())
+                    {
+                        _pool.Return(_batch[0]);
+                        _batch.RemoveAt(0);
                     }
 
                     WriteBatch();
@@ -222,6 +245,43 @@ namespace EvriLix.Logging.Database
             catch (Exception ex)
             {
                 _logger.LogWarning(ex, "Activity database writer failed — diagnostic log will stop recording");
+            }
+        }
+
+        private bool ExportPending()
+        {
+            var exported = false;
+            var failed = false;
+            while (_pendingExports.TryDequeue(out var pending))
+            {
+                try
+                {
+                    ActivityExporter.Export(_dbPath, pending.Path);
+                    exported = true;
+                    pending.Done.TrySetResult(true);
+                }
+                catch (Exception ex)
+                {
+                    failed = true;
+                    _logger.LogWarning(ex, "Activity export to `{Path}` failed",
+                        _pathHashConverter.GetHashedPath(pending.Path));
+                    pending.Done.TrySetResult(false);
+                }
+            }
+
+            return exported && !failed;
+        }
+
+        private void OnEventDropped(DbEvent dropped)
+        {
+            // A clear dropped from a full channel never reaches the writer, so the exports waiting
+            // on it are released to export on their own.
+            if (dropped is TruncateEvent)
+            {
+                while (_pendingExports.TryDequeue(out var pending))
+                {
+                    pending.Done.TrySetResult(false);
+                }
             }
         }
 
