@@ -20,7 +20,7 @@ internal static partial class AppLogParser
     [GeneratedRegex(@"\[(?<tag>[A-Z][A-Z_]+)\]")]
     private static partial Regex TagRegex();
 
-    [GeneratedRegex(@"0x(?<hex>[0-9A-Fa-f]{16})")]
+    [GeneratedRegex(@"0x(?<hex>[0-9A-Fa-f]{1,16})")]
     private static partial Regex FileIdRegex();
 
     public static IEnumerable<MergedEntry> Parse(
@@ -117,8 +117,8 @@ internal static partial class AppLogParser
 
         long? correlationId = null;
         var fileIdMatch = FileIdRegex().Match(message);
-        // Exactly 16 hex digits are required; values above long.MaxValue fail TryParse and leave
-        // the id null.
+        // Up to 16 hex digits are taken; values above long.MaxValue fail TryParse and leave the
+        // id null.
         if (fileIdMatch is { Success: true }
             && long.TryParse(fileIdMatch.Groups["hex"].Value,
                    System.Globalization.NumberStyles.HexNumber,
@@ -131,7 +131,7 @@ internal static partial class AppLogParser
         return new MergedEntry(
             local,
             utc,
-            LineSource.App,
+            LineSource.AppLog,
             EntryKind.Application,
             rawLine[match.Groups["lvl"].Index..],
             correlationId,
