@@ -256,7 +256,7 @@ public sealed class LogMerger : ILogMerger
                 return (id, off);
             }
         }
-        catch (IOException) { }
+        catch (Exception ex) when (ex is IOException or UnauthorizedAccessException) { }
         return null;
     }
 
