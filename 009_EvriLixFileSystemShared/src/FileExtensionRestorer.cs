@@ -255,7 +255,7 @@ namespace EvriLix.FileSystem.Shared
             // The buffer is sized to the smaller of file length and cap. A 10,000-byte file gives
             // 4096 bytes; a 300-byte file gives a 300-byte buffer. That same count is passed to
             // FindMimeFromData as cbSize.
-            maxContent = (int)IO.FileInfo(file).Length;
+            maxContent = (int)Math.Min(IO.FileInfo(file).Length, MaxContentLength);
             if (maxContent > MaxContentLength)
             {
                 maxContent = MaxContentLength;
@@ -279,21 +279,29 @@ namespace EvriLix.FileSystem.Shared
         private static string CheckForContainer(string path)
         {
             var extension = "zip";
-            using (var package = Package.Open(path))
+            try
             {
-                foreach (var part in package.GetParts())
+                using (var package = Package.Open(path, FileMode.Open, FileAccess.Read))
                 {
-                    // A part URI such as "/word/document.xml" splits at most 3 ways into "",
-                    // "word" and "document.xml". Index 1 is the top-level folder. For a root part
-                    // like "/a.xml", index 1 is the file name itself.
-                    var folder = part.Uri.ToString().Split(new[] { '/' }, 3)[1];
-                    // The out value is reset to "zip" on every miss, so the last part examined
-                    // decides the result when nothing matches.
-                    if (CheckWithFileTypes(folder, out extension))
+                    foreach (var part in package.GetParts())
                     {
-                        break;
+                        // A part URI such as "/word/document.xml" splits at most 3 ways into "",
+                        // "word" and "document.xml". Index 1 is the top-level folder. For a root part
+                        // like "/a.xml", index 1 is the file name itself.
+                        var folder = part.Uri.ToString().Split(new[] { '/' }, 3)[1];
+                        // The out value is reset to "zip" on every miss, so the last part examined
+                        // decides the result when nothing matches.
+                        if (CheckWithFileTypes(folder, out extension))
+                        {
+                            break;
+                        }
                     }
                 }
+            }
+            catch (FileFormatException)
+            {
+                // A plain zip that is not a package keeps the "zip" extension.
+                extension = "zip";
             }
 
             return extension;
@@ -390,7 +398,7 @@ namespace EvriLix.FileSystem.Shared
             {"application/msword", "doc"},
             {"application/mswrite", "wri"},
             {"application/netmc", "mcp"},
-            {"application/octet-stream", "exe"},
+            {"application/octet-stream", "bin"},
             {"application/oda", "oda"},
             {"application/pdf", "pdf"},
             {"application/pkcs-12", "p12"},
