@@ -70,7 +70,11 @@ namespace EvriLix.FileSystem.Shared.Icons
         public static Bitmap GetThumbnail(string fileName)
         {
             using (var thumbnailProvider = new ShellExtractImage())
-                      return thumbnailProvider.ExtractImage(fileName);
+            {
+                var thumbnail = thumbnailProvider.ExtractImage(fileName);
+                thumbnailProvider._thumbnail = null;
+                return thumbnail;
+            }
         }
 
         /// <summary>
@@ -81,7 +85,9 @@ namespace EvriLix.FileSystem.Shared.Icons
             using (var thumbnailProvider = new ShellExtractImage())
             {
                 thumbnailProvider.DesiredSize = new Size((int)imageSize, (int)imageSize);
-                return thumbnailProvider.ExtractImage(fileName);
+                var thumbnail = thumbnailProvider.ExtractImage(fileName);
+                thumbnailProvider._thumbnail = null;
+                return thumbnail;
             }
         }
 
