@@ -151,10 +151,11 @@ namespace EvriLix.FileSystem.Shared.LockerCreation
 				locker.Path = path;
 				var locker2 = new LockerContainer(path);
 				IO.CreateDirectory(locker2.EncryptedPath);
-				var directoryInfo = new System.IO.DirectoryInfo(locker2.Path).Parent;
+				var directoryInfo = locker.Type == LockerType.Cloud ? new System.IO.DirectoryInfo(locker2.Path).Parent : null;
 				if (directoryInfo != null)
 				{
-					// Hides the parent of the container path.
+					// Hides the parent of a cloud locker, the folder named after its id; a local
+					// locker's parent is the user's own folder and stays as it is.
 					directoryInfo.Attributes |= System.IO.FileAttributes.Hidden;
 				}
 				_lockerConfigurationManager.Restore(locker, item);
