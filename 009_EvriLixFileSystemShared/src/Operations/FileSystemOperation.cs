@@ -723,6 +723,7 @@ namespace EvriLix.FileSystem.Shared.Operations
                 case FileSystemOperationType.SERVERSIDEMOVING:
                     return ProgressOperationType.Move;
                 case FileSystemOperationType.DELETING:
+                case FileSystemOperationType.PERMANENTDELETING:
                     return ProgressOperationType.Delete;
                 default:
                     throw new ArgumentOutOfRangeException(nameof(fileSystemOperationType));
