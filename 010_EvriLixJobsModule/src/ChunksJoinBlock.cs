@@ -45,6 +45,11 @@ internal static class ChunksJoinBlock
             }
         );
 
+        actionBlock.Completion.ContinueWith(t => {
+            if (t.IsFaulted) ((IDataflowBlock)outgoing).Fault(t.Exception!);
+            else outgoing.Complete();
+        }, TaskScheduler.Default);
+
         return DataflowBlock.Encapsulate(actionBlock, outgoing);
     }
 }

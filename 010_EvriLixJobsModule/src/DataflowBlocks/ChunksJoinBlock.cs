@@ -21,7 +21,7 @@ internal static class ChunksJoinBlock
             EnsureOrdered = false
         });
 
-        return DataflowBlock.Encapsulate(new ActionBlock<(UploadJob job, FileChunk chunk)>(async jobChunkTuple =>
+        var actionBlock = new ActionBlock<(UploadJob job, FileChunk chunk)>(async jobChunkTuple =>
         {
             var (job, chunk) = jobChunkTuple;
             if (!grouped.TryGetValue(job.FileId, out var buffer))
@@ -52,6 +52,14 @@ internal static class ChunksJoinBlock
             // when the number of produced jobs to send to AWS exceeds the chunk size per file
             BoundedCapacity = 1,
             MaxDegreeOfParallelism = 1
-        }), outgoing);
+        });
+
+        actionBlock.Completion.ContinueWith(t =>
+        {
+            if (t.IsFaulted) ((IDataflowBlock)outgoing).Fault(t.Exception!);
+            else outgoing.Complete();
+        }, TaskScheduler.Default);
+
+        return DataflowBlock.Encapsulate(actionBlock, outgoing);
     }
 }
