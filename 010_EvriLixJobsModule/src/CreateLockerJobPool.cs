@@ -111,9 +111,8 @@ internal class CreateLockerJobPool : JobPool<CreateLockerJob>
 
     public override Task AddRange(CreateLockerJob[] jobs)
     {
-        // Only the first 10 jobs of a call are kept; the rest are dropped and never reach the
-        // pipeline.
-        return base.AddRange(jobs.Take(MAX_LOCKER_CREATE_JOBS).ToArray());
+        // Every job of a call is passed on to the pipeline.
+        return base.AddRange(jobs);
     }
 
     private async Task<CreateLockerJob> CreateLocker(CreateLockerJob job)
