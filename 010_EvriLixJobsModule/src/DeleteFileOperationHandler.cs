@@ -61,7 +61,10 @@ internal class DeleteFileOperationHandler : IFileOperationRequestHandler
 
             // Case where folder was overriden by copying another folder with placeholders
             if (allRequests.Any(r => r.OperationType == FileOperation.METADATA_UPDATE
-                    && r.OldFilePath.StartsWith(request.FilePath, StringComparison.OrdinalIgnoreCase)))
+                    && (string.Equals(r.OldFilePath, request.FilePath, StringComparison.OrdinalIgnoreCase)
+                        || r.OldFilePath.StartsWith(
+                            request.FilePath.TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar) + Path.DirectorySeparatorChar,
+                            StringComparison.OrdinalIgnoreCase))))
             {
                 _logger.LogWarning("Directory was probably merged, skipping delete job creation.");
                 return Task.FromResult(Array.Empty<Job>());

@@ -128,7 +128,10 @@ internal class LockerOperationHandler : IFileOperationRequestHandler
         // Same merge guard as for file deletes, so a folder replaced by a copy is not deleted
         // remotely.
         if (allRequests.Any(r => r.OperationType == FileOperation.METADATA_UPDATE
-                && r.OldFilePath.StartsWith(request.FilePath, StringComparison.OrdinalIgnoreCase)))
+                && (string.Equals(r.OldFilePath, request.FilePath, StringComparison.OrdinalIgnoreCase)
+                    || r.OldFilePath.StartsWith(
+                        request.FilePath.TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar) + Path.DirectorySeparatorChar,
+                        StringComparison.OrdinalIgnoreCase))))
         {
             _logger.LogWarning("Directory was probably merged, skipping delete job creation.");
             return null;

@@ -73,12 +73,16 @@ internal class DeleteFileOperationHandler : IFileOperationRequestHandler
                 return Task.FromResult(Array.Empty<Job>());
             }
 
-            // A rename whose old path starts with the deleted path means the folder's contents
-            // were moved elsewhere (a merge), so the delete is not a real removal. The prefix test
-            // is case-insensitive and also matches siblings sharing the prefix, e.g. "C:\a"
-            // matches "C:\ab\x".
+            // A rename whose old path is the deleted path or lies under it means the folder's
+            // contents were moved elsewhere (a merge), so the delete is not a real removal. The
+            // test is case-insensitive and needs a separator after the prefix, so "C:\a" does not
+            // match "C:\ab\x".
             var isDirectoryPossiblyMerged = allRequests.Any(
-                r => r.OperationType == FileOperation.Rename && r.OldFilePath.StartsWith(request.FilePath, StringComparison.OrdinalIgnoreCase));
+                r => r.OperationType == FileOperation.Rename
+                     && (string.Equals(r.OldFilePath, request.FilePath, StringComparison.OrdinalIgnoreCase)
+                         || r.OldFilePath.StartsWith(
+                             request.FilePath.TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar) + Path.DirectorySeparatorChar,
+                             StringComparison.OrdinalIgnoreCase)));
 
             if (isDirectoryPossiblyMerged)
             {

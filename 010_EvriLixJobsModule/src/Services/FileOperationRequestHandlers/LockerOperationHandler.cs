@@ -137,7 +137,11 @@ internal class LockerOperationHandler : IFileOperationRequestHandler
 
         // Same merge rule as file deletes: a rename out of this path means the contents moved, not
         // that the locker was removed.
-        var isDirectoryPossiblyMerged = allRequests.Any(r => r.OperationType is FileOperation.Rename && r.OldFilePath.StartsWith(request.FilePath, StringComparison.OrdinalIgnoreCase));
+        var isDirectoryPossiblyMerged = allRequests.Any(r => r.OperationType is FileOperation.Rename
+            && (string.Equals(r.OldFilePath, request.FilePath, StringComparison.OrdinalIgnoreCase)
+                || r.OldFilePath.StartsWith(
+                    request.FilePath.TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar) + Path.DirectorySeparatorChar,
+                    StringComparison.OrdinalIgnoreCase)));
         if (isDirectoryPossiblyMerged)
         {
             _logger.LogWarning("Directory was probably merged, skipping delete job creation.");
