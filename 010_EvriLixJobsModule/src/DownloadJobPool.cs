@@ -63,7 +63,7 @@ internal class DownloadJobPool : JobPool<DownloadJob>
 
         // Finalization runs with parallelism 1, so JobsInProgress and the failure pool are updated
         // by one job at a time.
-        nativeCancellationBlock.LinkTo(finalizeJob);
+        nativeCancellationBlock.LinkTo(finalizeJob, JobConstants.LINK_OPTIONS);
 
         // The pipeline is never completed on purpose, so any completion, faulted or not, is
         // treated as critical.

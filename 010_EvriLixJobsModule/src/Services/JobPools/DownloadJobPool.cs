@@ -130,7 +130,7 @@ internal class DownloadJobPool : JobPool<DownloadJob>
         zoneIdentifierBlock.LinkTo(handleNativeCancellationBlock, LINK_OPTIONS);
 
         // CAREFUL from this point on, no other nodes operations are expected to happen on this node
-        handleNativeCancellationBlock.LinkTo(finalizingBlock);
+        handleNativeCancellationBlock.LinkTo(finalizingBlock, LINK_OPTIONS);
 
         // Report pipeline completion
         finalizingBlock.Completion.ContinueWith(task =>
