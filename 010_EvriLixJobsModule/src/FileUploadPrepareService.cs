@@ -36,9 +36,9 @@ internal class FileUploadPrepareService : IFileUploadPrepareService
 
             // Bit 0x10 is the directory flag, the same test the update path uses.
             var isFile = ((int)request.FileSystemEntry.Attributes & 0x10) == 0;
-            // Size comes from the file system entry as recorded with the request; the file is not
-            // read or measured here.
-            var fileSize = request.FileSystemEntry.Length;
+            // For files the size is measured through the open handle, so it matches the content
+            // that will be read; directories keep the size recorded with the request.
+            var fileSize = isFile ? RandomAccess.GetLength(fileHandle) : request.FileSystemEntry.Length;
 
             return new UploadJobV4(ct)
             {

@@ -41,7 +41,9 @@ internal class FileUploadPrepareService : IFileUploadPrepareService
             // An entry without the Directory attribute counts as a file, so the job carries
             // content only in that case.
             bool isFile = (request.FileSystemEntry.Attributes & System.IO.FileAttributes.Directory) == 0;
-            long length = request.FileSystemEntry.Length;
+            // For files the length is measured through the open handle, so it matches the content
+            // that will be read; directories keep the length recorded with the request.
+            long length = isFile ? RandomAccess.GetLength(fileHandle) : request.FileSystemEntry.Length;
 
             return new UploadJobV4(ct)
             {
