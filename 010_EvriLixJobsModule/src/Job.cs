@@ -13,6 +13,8 @@ public abstract class Job : IJob<Job>
 {
     private readonly CancellationTokenSource _cancellationTokenSource = new();
 
+    private volatile bool _isFinished;
+
     protected readonly BehaviorSubject<Job> Subject;
 
     protected Job()
@@ -45,8 +47,8 @@ public abstract class Job : IJob<Job>
     public void FinishWithStatus(JobStatus status)
     {
         Status = status;
-        // The source is disposed here, so Pause or Cancel after finishing may throw
-        // ObjectDisposedException.
+        _isFinished = true;
+        // The source is disposed here; Pause or Cancel after finishing are ignored.
         _cancellationTokenSource.Dispose();
         NotifyChange();
         // Completion comes after the last notification so observers see the final status.
@@ -57,7 +59,7 @@ public abstract class Job : IJob<Job>
     {
         // Once cancelled by either Pause or Cancel, later calls are ignored, so the first one sets
         // the final status.
-        if (_cancellationTokenSource.IsCancellationRequested)
+        if (_isFinished || _cancellationTokenSource.IsCancellationRequested)
         {
             return;
         }
@@ -69,7 +71,7 @@ public abstract class Job : IJob<Job>
 
     public async Task Cancel()
     {
-        if (_cancellationTokenSource.IsCancellationRequested)
+        if (_isFinished || _cancellationTokenSource.IsCancellationRequested)
         {
             return;
         }

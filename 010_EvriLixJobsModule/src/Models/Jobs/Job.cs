@@ -16,6 +16,8 @@ public abstract class Job : IJob<Job>
 {
     private readonly CancellationTokenSource _cancellationTokenSource = new();
 
+    private volatile bool _isFinished;
+
     protected readonly BehaviorSubject<Job> Subject;
 
     public Guid Id { get; } = Guid.NewGuid();
@@ -41,6 +43,7 @@ public abstract class Job : IJob<Job>
     public void FinishWithStatus(JobStatus status)
     {
         Status = status;
+        _isFinished = true;
 
         // After disposal the token source must not be used again. FinishWithStatus is meant to be
         // the last call on a job.
@@ -53,7 +56,7 @@ public abstract class Job : IJob<Job>
     {
         // The first of Pause or Cancel wins. Once either has fired, the other returns early and
         // leaves Status as it was.
-        if (_cancellationTokenSource.IsCancellationRequested) return;
+        if (_isFinished || _cancellationTokenSource.IsCancellationRequested) return;
 
         Status = JobStatus.Paused;
         await _cancellationTokenSource.CancelAsync();
@@ -63,7 +66,7 @@ public abstract class Job : IJob<Job>
 
     public async Task Cancel()
     {
-        if (_cancellationTokenSource.IsCancellationRequested) return;
+        if (_isFinished || _cancellationTokenSource.IsCancellationRequested) return;
 
         Status = JobStatus.Canceled;
         await _cancellationTokenSource.CancelAsync();
