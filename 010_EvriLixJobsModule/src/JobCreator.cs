@@ -159,9 +159,9 @@ internal sealed class JobCreator : IDisposable
             .Concat(deleteLockerJobs.Select(j => j.AsObservable()))
             .Concat(renameLockerJobs.Select(j => j.AsObservable()));
         
-        // LastAsync is deferred by Select, so the tasks are created only when Task.WhenAll
-        // enumerates them. That happens after AddLockerBatch has returned.
-        IEnumerable<Task<Job>> tasks = nonSerialObservables.Select(o => o.LastAsync());
+        // The LastAsync tasks are created here, before AddLockerBatch is called, so a job that
+        // completes during the call is still observed.
+        IEnumerable<Task<Job>> tasks = nonSerialObservables.Select(o => o.LastAsync()).ToArray();
 
         // Wait for executable jobs to be created before returning to keep logic sequential while awaiting isn't necessary
         await _jobAdder.AddLockerBatch(

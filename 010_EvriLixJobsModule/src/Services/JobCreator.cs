@@ -134,12 +134,13 @@ internal sealed class JobCreator : IDisposable
         _logger.LogInformation("Adding {creates} locker creations, {renames} locker renames, {deletes} locker deletes to batch",
             createLockerJobs.Count, renameLockerJobs.Count, deleteLockerJobs.Count);
 
-        // This pipeline is deferred and only subscribes when awaited after AddLockerBatch, so each
-        // job's terminal status is observed after submission. The order is create, delete, rename.
+        // The wait tasks are created here, before AddLockerBatch, so a job that completes during
+        // the call is still observed. The order is create, delete, rename.
         var waitTasks = createLockerJobs.Select(j => j.AsObservable())
             .Concat(deleteLockerJobs.Select(j => j.AsObservable()))
             .Concat(renameLockerJobs.Select(j => j.AsObservable()))
-            .Select(o => o.LastAsync());
+            .Select(o => o.LastAsync())
+            .ToArray();
 
         await _jobAdder.AddLockerBatch(createLockerJobs.ToArray(), deleteLockerJobs.ToArray(), renameLockerJobs.ToArray());
         
