@@ -40,28 +40,28 @@ internal abstract class JobPool<T> : IJobPool<T>
         // from the failure pool.
         _failureJobPool.RemoveRelatedFailedJobs(jobs);
 
+        var postedJobs = new List<T>(jobs.Length);
         foreach (var job in jobs)
         {
             _logger.LogDebug(
                 "Received `{Type}` Id `{JobId}` for file `{Id}`, `{Path}`, locker `{Locker}`",
                 typeof(T).Name, job.Id, job.FileId, _pathHashConverter.GetHashedPath(job.Path), job.LockerId);
 
-            // Hitting a duplicate returns from the whole method, not just the loop. Jobs later in
-            // the array are not posted, and none of the jobs, including those already posted, are
-            // written to the jobs writer.
+            // A duplicate is skipped; the remaining jobs in the array are still processed.
             if (JobsInProgress.ContainsKey(job.Path))
             {
                 _logger.LogWarning("Duplicate job for file `{Path}` submitted to JobPool. Discarding.", _pathHashConverter.GetHashedPath(job.Path));
-                return Task.CompletedTask;
+                continue;
             }
 
             // Post returns false when the start block declines the job; the result is ignored
             // here, yet the job is still recorded as in progress.
             StartBlock.Post(job);
             JobsInProgress[job.Path] = job;
+            postedJobs.Add(job);
         }
 
-        foreach (var job in jobs)
+        foreach (var job in postedJobs)
         {
             _jobsWriter.AddJob(job);
         }

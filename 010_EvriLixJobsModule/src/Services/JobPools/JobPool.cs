@@ -53,9 +53,10 @@ internal abstract class JobPool<T> : IJobPool<T>
         }
 
         // Done before the duplicate check, so failed jobs related to this batch are removed even
-        // when the batch is later discarded.
+        // for jobs later discarded as duplicates.
         _failureJobPool.RemoveRelatedFailedJobs(jobs);
 
+        var postedJobs = new List<T>(jobs.Length);
         foreach (var job in jobs)
         {
             _logger.LogDebug(
@@ -66,24 +67,23 @@ internal abstract class JobPool<T> : IJobPool<T>
                 _pathHashConverter.GetHashedPath(job.Path),
                 job.LockerId);
 
-            // A duplicate path returns at once: jobs after it in the array are neither posted nor
-            // tracked, and none of the batch reaches the jobs writer, including those already
-            // posted.
+            // A duplicate path is skipped; the remaining jobs in the array are still processed.
             if (JobsInProgress.ContainsKey(job.Path))
             {
                 _logger.LogWarning(
                     "Duplicate job for file `{Path}` submitted to JobPool. Discarding.",
                     _pathHashConverter.GetHashedPath(job.Path));
-                return Task.CompletedTask;
+                continue;
             }
 
             // Posted before tracking, so a very fast pipeline could finalize the job before it is
             // added and leave the entry behind.
             StartBlock.Post(job);
             JobsInProgress[job.Path] = job;
+            postedJobs.Add(job);
         }
 
-        foreach (var job in jobs)
+        foreach (var job in postedJobs)
         {
             _jobsWriter.AddJob(job);
         }
