@@ -88,9 +88,7 @@ internal partial class JobsReadWriter<TJob> : IJobsWriter<TJob>, IJobsReader
 
                         _jobs[index] = jobInfo;
 
-                        _subscriptions.Remove(existingJob.Id, out var previous);
                         (existingJob as IDisposable)?.Dispose();
-                        previous?.Dispose();
                     }
                     else
                     {
