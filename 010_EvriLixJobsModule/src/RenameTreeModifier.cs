@@ -104,11 +104,11 @@ internal class RenameTreeModifier : IRenameTreeModifier
 					pathsCache.Remove(node.Path);
 					pathsCache.Add(newPathForNode);
 
-					// Children are read from the old node; the record copy above carries the same
-					// children.
+					// Children are listed by the old node, but their current records are taken from
+					// the tree, since earlier renames may have updated their paths.
 					foreach (var child in node.Children)
 					{
-						nodesToProcess.Push(child.Value);
+						nodesToProcess.Push(tree.TryGetValue(child.Value.Id, out var currentChild) ? currentChild : child.Value);
 					}
 				}
 			}

@@ -129,11 +129,12 @@ internal class RenameTreeModifier : IRenameTreeModifier
                     pathsCache.Remove(top.Path);
                     pathsCache.Add(newPathForNode);
 
-                    // Children are read from the node as it was before the rename; each gets its
-                    // own new path when popped.
+                    // Children are listed by the node as it was before the rename, but their current
+                    // records are taken from the tree, since earlier renames may have updated their
+                    // paths; each gets its own new path when popped.
                     foreach (KeyValuePair<string, FileTreeNode> para in top.Children)
                     {
-                        processingQueue.Push(para.Value);
+                        processingQueue.Push(tree.TryGetValue(para.Value.Id, out FileTreeNode? currentChild) ? currentChild : para.Value);
                     }
                 }
             }
