@@ -31,7 +31,7 @@ internal class RenameAmendmentHandler : IAmendmentHandler
 
     /// <summary>
     /// Child uploads under the old path are cancelled first, on every branch, including the in-root
-    /// branch, which returns without using their re-targeted requests.
+    /// branch, and their re-targeted requests are postponed until each cancelled job ends.
     /// </summary>
     public async Task<AmendmentResult> Handle(FileOperationRequest request, FileOperationRequest[] allRequests)
     {
@@ -44,7 +44,7 @@ internal class RenameAmendmentHandler : IAmendmentHandler
         {
             return new AmendmentResult
             {
-                PostponedRun = [],
+                PostponedRun = childRequests,
                 ImmediateRun = [request],
             };
         }

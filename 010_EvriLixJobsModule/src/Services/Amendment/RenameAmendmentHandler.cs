@@ -49,7 +49,7 @@ internal class RenameAmendmentHandler : IAmendmentHandler
         {
             return new AmendmentResult
             {
-                PostponedRun = Array.Empty<(Job Job, FileOperationRequest Request)>(),
+                PostponedRun = removedJobs,
                 ImmediateRun = [request],
             };
         }
