@@ -147,10 +147,10 @@ internal class UploadFileOperationHandler : IFileOperationRequestHandler
 		FileTreeDirectory lockerNode
 	)
 	{
-		// True when another added or moved path in the same batch lies under this directory; that
-		// request produces its own jobs, so children are not traversed again here.
+		// True when another added or moved path in the same batch lies above this directory; that
+		// request traverses the children, so they are not traversed again here.
 		bool anyParentDirectoryAdded = allRequests.Where(r => r.OperationType is FileOperation.Added or FileOperation.Moved)
-		                                    .Any(a => !a.FilePath.Equals(request.FilePath) && a.FilePath.IsSubdirectoryOf(request.FilePath));
+		                                    .Any(a => !a.FilePath.Equals(request.FilePath) && request.FilePath.IsSubdirectoryOf(a.FilePath));
 
 		var uploadDirectoryJob = _jobFactory.CreateUploadJob(
 			Guid.NewGuid(),
