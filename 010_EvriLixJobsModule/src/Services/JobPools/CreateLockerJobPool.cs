@@ -104,11 +104,14 @@ internal class CreateLockerJobPool : JobPool<CreateLockerJob>
     
     protected override ITargetBlock<CreateLockerJob> StartBlock => _uploadPipeline;
 
-    public override Task AddRange(CreateLockerJob[] jobs)
+    public override async Task AddRange(CreateLockerJob[] jobs)
     {
-        // Only the first MAX_LOCKER_CREATE_JOBS jobs of a call are queued; with 25 jobs, 10 are
-        // added and the other 15 are dropped without being returned to the caller.
-        return base.AddRange(jobs.Take(MAX_LOCKER_CREATE_JOBS).ToArray());
+        // Jobs are queued in slices of at most MAX_LOCKER_CREATE_JOBS; with 25 jobs, slices of
+        // 10, 10 and 5 are added.
+        for (var i = 0; i < jobs.Length; i += MAX_LOCKER_CREATE_JOBS)
+        {
+            await base.AddRange(jobs.Skip(i).Take(MAX_LOCKER_CREATE_JOBS).ToArray());
+        }
     }
 
     private async Task<CreateLockerJob> CreateLocker(CreateLockerJob job)
