@@ -76,13 +76,10 @@ internal class JobsReadWriter<TJob> : IJobsWriter<TJob>, IJobsReader
                         // Replacing in place keeps the job's position in the list while its status
                         // view changes.
                         _jobs[existingIndex] = newInfo;
-                        _subscriptions.Remove(existing.Id, out IDisposable? oldSubscription);
                         if (existing is IDisposable disposableJob)
                         {
                             disposableJob.Dispose();
                         }
-
-                        oldSubscription?.Dispose();
                     }
                     else
                     {
@@ -104,12 +101,15 @@ internal class JobsReadWriter<TJob> : IJobsWriter<TJob>, IJobsReader
     {
         lock (_guard)
         {
-            // The snapshot is rebuilt from the job, and removal relies on it comparing equal to
-            // the stored entry.
+            // The snapshot is rebuilt from the job, and removal finds the stored entry by its id.
             var info = JobInfoFactory.FromJob(job);
             _subscriptions.Remove(info.Id, out IDisposable? subscription);
             subscription?.Dispose();
-            _jobs.Remove(info);
+            var index = _jobs.IndexOfBy(x => x.Id == info.Id);
+            if (index != -1)
+            {
+                _jobs.RemoveAt(index);
+            }
         }
     }
 
