@@ -69,7 +69,8 @@ internal class JobPlaceholderUpdaterV4(
         }
         catch (MetadataNotWrittenException)
         {
-            // MetadataNotWrittenException is already handled
+            // MetadataNotWrittenException is already handled; the placeholder was not written, so skip the post-update mark
+            return;
         }
 
         // UpdatePlaceholderForJob records unexpected errors in Failure instead of throwing, so
