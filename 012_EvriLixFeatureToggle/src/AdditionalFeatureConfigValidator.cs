@@ -31,10 +31,10 @@ namespace EvriLix.FeatureToggle
             }
 
             // A UserPlan of 0 stands for "any plan"; with no range as well, only the environment
-            // could restrict, yet it is not checked on this path.
+            // could restrict, so only it is checked on this path.
             if (additional is { Availability: null, UserPlan: 0 })
             {
-                return true;
+                return EvaluateEnvironment(additional);
             }
 
             var isEnvironmentSafe = EvaluateEnvironment(additional);
