@@ -49,7 +49,16 @@ namespace EvriLix.FeatureToggle.Resiliency
         {
             _logger?.Info("Getting config from CDN...");
 
-            var response = await _retryPolicy.ExecuteAsync((ct) => CallEndpoint(url, ct), cancellationToken);
+            HttpResponseMessage response;
+            try
+            {
+                response = await _retryPolicy.ExecuteAsync((ct) => CallEndpoint(url, ct), cancellationToken);
+            }
+            catch (Exception e) when (e is HttpRequestException or WebException
+                                      || (e is OperationCanceledException && !cancellationToken.IsCancellationRequested))
+            {
+                return Result.Fail<string>($"Request failed: {e.Message}");
+            }
 
             // After the last retry the final failing response is reported here as a failed Result.
             if (response.IsSuccessStatusCode)
