@@ -114,6 +114,7 @@ namespace EvriLix.FileSystem.Mounter.Arbiter
 
             if (createDispositionFlag == WinNtCreateDisposition.CREATE_ALWAYS
                 || createDispositionFlag == WinNtCreateDisposition.CREATE_NEW
+                || createDispositionFlag == WinNtCreateDisposition.OPEN_ALWAYS
                 || createDispositionFlag == WinNtCreateDisposition.TRUNCATE_EXISTING)
             {
                 // Reported as created only when the path did not exist before and the status is
