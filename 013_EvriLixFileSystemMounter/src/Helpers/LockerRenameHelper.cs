@@ -44,20 +44,28 @@ namespace EvriLix.FileSystem.Mounter.Helpers
                     return LockerRenameResult.NoChange;
                 }
 
-                // The rename is marked as started before the folder move and always completed
-                // afterwards, whether the move succeeds or fails. If an exception is thrown,
-                // CompleteRename is skipped.
+                // The rename is marked as started before the folder move and completed afterwards,
+                // whether the move succeeds or fails. If the move throws, the folder is left as it
+                // was, so the rename is cancelled instead.
                 locker.StartRename(newName);
 
-                var newNameExt = LockerContainerPath.Extended(newName);
+                try
+                {
+                    var newNameExt = LockerContainerPath.Extended(newName);
 
-                // The folder is given the extended form of the new name, so callers may pass the
-                // name with or without the extension.
-                var result = await _fileRenameService.RenameFolder(new Folder(locker.Path, null), newNameExt);
+                    // The folder is given the extended form of the new name, so callers may pass the
+                    // name with or without the extension.
+                    var result = await _fileRenameService.RenameFolder(new Folder(locker.Path, null), newNameExt);
 
-                locker.CompleteRename();
+                    locker.CompleteRename();
 
-                return result.Success ? LockerRenameResult.Success : LockerRenameResult.Failure;
+                    return result.Success ? LockerRenameResult.Success : LockerRenameResult.Failure;
+                }
+                catch
+                {
+                    locker.CancelRename();
+                    throw;
+                }
             }
             catch
             {
