@@ -437,11 +437,6 @@ namespace EvriLix.FileSystem.Mounter
                     await _mediator.Publish(new LockerUnmounting(locker.LockerId, mountedLocker.DecryptedPath));
                 }
 
-                // The locker is marked unmounted before the CryptFS call, so it is dropped from
-                // tracking even if the unmount below throws.
-                mountedLocker.IsMounted = false;
-                _lockerMountInfoManager.MarkLockerUnmounted(mountedLocker);
-
                 try
                 {
                     if (IO.DirectoryExists(mountedLocker.DecryptedPath))
@@ -454,7 +449,13 @@ namespace EvriLix.FileSystem.Mounter
                 catch (Exception ex)
                 {
                     _logger.Warning("Error while unmounting locker", ex);
+                    throw;
                 }
+
+                // The locker is marked unmounted only after the CryptFS call succeeds, so it stays
+                // tracked if the unmount throws.
+                mountedLocker.IsMounted = false;
+                _lockerMountInfoManager.MarkLockerUnmounted(mountedLocker);
 
                 // Detaches from the container passed in, not from the one being looped over; a
                 // null FolderUpdateListener would throw here.
