@@ -103,8 +103,16 @@ namespace EvriLix.FileSystem.Mounter.Services
         public ILockerContainer GetLockerContainerForDestinationPath(string pathInDestination)
         {
             // Plain case-sensitive prefix match; the first mounted container whose decrypted path
-            // is a prefix wins, even if it shares only part of a folder name.
-            return _mountedLockers.FirstOrDefault(m => pathInDestination.StartsWith(m.DecryptedPath));
+            // is a prefix ending at a folder boundary wins.
+            return _mountedLockers.FirstOrDefault(m => IsWithinFolder(pathInDestination, m.DecryptedPath));
+        }
+
+        private static bool IsWithinFolder(string path, string folder)
+        {
+            if (!path.StartsWith(folder)) return false;
+            if (path.Length == folder.Length || folder.EndsWith("\\") || folder.EndsWith("/")) return true;
+            var next = path[folder.Length];
+            return next == '\\' || next == '/';
         }
 
         public ILockerContainer GetInactive()
