@@ -68,7 +68,7 @@ public sealed class RalveRiaDataReader(System.IO.Stream stream) : DataReader, ID
         {
             var buffer = GetBuffer(size);
 
-            if (size < buffer.Length)
+            if (size <= buffer.Length)
             {
                 // The range slice copies into a new array of exactly size bytes; for example,
                 // renting for 1000 bytes may yield 1024, and 1000 are copied. The result is read
