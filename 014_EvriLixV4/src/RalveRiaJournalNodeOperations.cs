@@ -125,17 +125,30 @@ internal class RalveRiaJournalNodeOperations(
     }
 
     /// <summary>
-    /// Content is written directly into the caller's stream; it is not rewound before or after, so
-    /// a retried attempt appends after any data already written.
+    /// Content is written directly into the caller's stream; when the stream is seekable, a retried
+    /// attempt rewinds and truncates it to where the first attempt started writing.
     /// </summary>
     public RalveRiaOperation DownloadContent(NodeReference nodeReference, Stream stream, CancellationToken cancellationToken = default)
     {
         var progressListener = new RalveRiaProgressWrapper();
+        long? startPosition = null;
         return new RalveRiaOperation
         {
             Progress = progressListener.Progress,
             Operation = async () => await WithTokenRefresh(async () =>
             {
+                if (stream.CanSeek)
+                {
+                    if (startPosition is { } start)
+                    {
+                        stream.Seek(start, SeekOrigin.Begin);
+                        stream.SetLength(start);
+                    }
+                    else
+                    {
+                        startPosition = stream.Position;
+                    }
+                }
                 var nlTransaction = ralveria.Journal.DownloadContent(Mapping.ToNlNodeReference(nodeReference), Mapping.ToDataWriter(stream));
                 nlTransaction.AttachProgressListener(progressListener);
                 using var registration = cancellationToken.Register(nlTransaction.Cancel);
