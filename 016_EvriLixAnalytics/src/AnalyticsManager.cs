@@ -71,11 +71,18 @@ namespace EvriLix.Analytics
                 SetAppId();
             }
 
-            // A faulted task is not awaited, because awaiting it would rethrow. The check below
+            // A faulted or cancelled task is not awaited, because awaiting it would rethrow. The check below
             // then makes a new request.
-            if (_countryCode == null && !_countryCodeTask.IsFaulted)
+            if (_countryCode == null && !_countryCodeTask.IsFaulted && !_countryCodeTask.IsCanceled)
             {
-                _countryCode = await _countryCodeTask;
+                try
+                {
+                    _countryCode = await _countryCodeTask;
+                }
+                catch (Exception)
+                {
+                    _logger.Warning("AnalyticsManager - failed getting country code for analytics");
+                }
             }
 
             // This covers both a faulted first lookup and an empty answer. An empty answer is
