@@ -247,9 +247,8 @@ namespace EvriLix.Analytics
                     return AnalyticsAppResult.Unknown;
                 }
 
-                // A null, empty or whitespace byType returns Unknown before any send, so every
-                // caller has to supply a non-blank type.
-                if (string.IsNullOrWhiteSpace(byType))
+                // A null byType returns Unknown before any send; an empty type is sent as is.
+                if (byType == null)
                 {
                     return AnalyticsAppResult.Unknown;
                 }
