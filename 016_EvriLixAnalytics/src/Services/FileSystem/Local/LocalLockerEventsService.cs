@@ -31,12 +31,12 @@ namespace EvriLix.Analytics.Services.FileSystem.Local
         }
 
         /// <summary>
-        /// Fires only for a local locker whose fail reason is NoError; a cloud locker or any other
+        /// Fires only for a local locker whose fail reason is Unknown; a cloud locker or any other
         /// reason sends nothing.
         /// </summary>
         public Task LockerMountFailure(bool isCloudLocker, ContainerAccessFailReason failReason)
         {
-            if (!isCloudLocker && failReason == ContainerAccessFailReason.NoError)
+            if (!isCloudLocker && failReason == ContainerAccessFailReason.Unknown)
             {
                 AnalyticsTriggers.FireEvent(AnalyticsCategory.Local, AnalyticsAction.MountLockerFailure);
             }
