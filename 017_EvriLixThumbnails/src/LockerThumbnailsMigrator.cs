@@ -81,8 +81,13 @@ internal sealed class LockerThumbnailsMigrator : ILockerThumbnailsMigrator
         var uploadedCount = 0;
         foreach (var chunk in thumbnailChunks)
         {
-            cancellationToken.ThrowIfCancellationRequested();
-            await Parallel.ForEachAsync(chunk, parallelOptions, async (tuple, token) =>
+            if (cancellationToken.IsCancellationRequested)
+            {
+                migrationCancellationToken.ThrowIfCancellationRequested();
+                break;
+            }
+
+            var chunkTask = Parallel.ForEachAsync(chunk, parallelOptions, async (tuple, token) =>
             {
                 // Failures are caught per item so one bad preview doesn't stop the chunk. That
                 // preview is then absent from newMetadata and from uploadedCount.
@@ -112,6 +117,16 @@ internal sealed class LockerThumbnailsMigrator : ILockerThumbnailsMigrator
                     _logger.LogError(e, "Encountered an error when migrating a thumbnail.");
                 }
             });
+
+            try
+            {
+                await chunkTask;
+            }
+            catch (OperationCanceledException) when (!migrationCancellationToken.IsCancellationRequested)
+            {
+                // Uploads in this chunk that finished before the quota cancellation are still
+                // written to the tree below.
+            }
 
             if (!newMetadata.IsEmpty)
             {
