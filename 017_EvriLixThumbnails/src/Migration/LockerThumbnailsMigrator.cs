@@ -86,7 +86,7 @@ internal sealed class LockerThumbnailsMigrator : ILockerThumbnailsMigrator
 
             // At most 10 uploads run at once within a batch, and the next batch starts only after
             // the whole batch finishes.
-            await Parallel.ForEachAsync(batch, parallelOptions, async (tuple, token) =>
+            var batchUpload = Parallel.ForEachAsync(batch, parallelOptions, async (tuple, token) =>
             {
                 try
                 {
@@ -110,6 +110,14 @@ internal sealed class LockerThumbnailsMigrator : ILockerThumbnailsMigrator
                     _logger.LogError(ex, "Encountered an error when migrating a thumbnail.");
                 }
             });
+            try
+            {
+                await batchUpload;
+            }
+            catch (OperationCanceledException) when (cancellationToken.IsCancellationRequested)
+            {
+                // The cancellation is raised again after the tree update below.
+            }
 
             // Results already collected are saved even when a batch ended early.
             if (!newMetadata.IsEmpty)
@@ -123,6 +131,8 @@ internal sealed class LockerThumbnailsMigrator : ILockerThumbnailsMigrator
                 // batch.
                 newMetadata.Clear();
             }
+
+            cancellationToken.ThrowIfCancellationRequested();
         }
 
         // The bundle is kept while any preview failed, so the next run can retry the missing ones.
