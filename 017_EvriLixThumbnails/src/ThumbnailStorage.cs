@@ -51,10 +51,13 @@ internal class ThumbnailStorage : IThumbnailStorage
             return false;
         }
 
-        bool alreadyInStorage = _cache.TryGetValue(key, out _);
+        bool alreadyInStorage = _cache.TryGetValue(key, out RalveRiaThumbnail? cachedValue);
         if (alreadyInStorage)
         {
-            _ongoingDownloads.TryRemove(key, out _);
+            if (_ongoingDownloads.TryRemove(key, out TaskCompletionSource<RalveRiaThumbnail>? pending))
+            {
+                pending.TrySetResult(cachedValue!);
+            }
             return false;
         }
 
