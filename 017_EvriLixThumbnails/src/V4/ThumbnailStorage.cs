@@ -33,9 +33,10 @@ internal class ThumbnailStorage : IThumbnailStorage
         }
 
         //We need to make sure that we don't overwrite an already cached thumbnail, because ongoing dict wasn't initialized yet
-        if (_cache.TryGetValue(key, out _))
+        if (_cache.TryGetValue(key, out RalveRiaThumbnail cached))
         {
-            _ongoingDownloads.TryRemove(key, out _);
+            _ongoingDownloads.TryRemove(key, out var pending);
+            pending?.TrySetResult(cached);
             return false;
         }
 
