@@ -19,11 +19,16 @@ internal sealed class AsyncAutoResetEvent
         lock (_lock)
         {
             // One signal releases the oldest waiter in FIFO order.
-            if (_waiters.Count > 0)
+            while (toRelease is null && _waiters.Count > 0)
             {
-                toRelease = _waiters.Dequeue();
+                var candidate = _waiters.Dequeue();
+                if (!candidate.Task.IsCompleted)
+                {
+                    toRelease = candidate;
+                }
             }
-            else
+
+            if (toRelease is null)
             {
                 // With no waiter, the signal is stored as a flag. Any number of signals collapse
                 // into one wake-up.
@@ -33,7 +38,10 @@ internal sealed class AsyncAutoResetEvent
 
         // Completed outside the lock. The waiter was created with RunContinuationsAsynchronously,
         // so its continuations do not run here.
-        toRelease?.TrySetResult();
+        if (toRelease is not null && !toRelease.TrySetResult())
+        {
+            Signal();
+        }
     }
 
     public Task WaitAsync(CancellationToken ct)
@@ -48,8 +56,8 @@ internal sealed class AsyncAutoResetEvent
             }
 
             tcs = new TaskCompletionSource(TaskCreationOptions.RunContinuationsAsynchronously);
-            // A cancelled waiter stays in _waiters. A later Signal may dequeue it, TrySetResult
-            // fails, and that signal is lost.
+            // A cancelled waiter stays in _waiters. A later Signal skips it and passes the
+            // signal on.
             var registration = ct.Register(() => tcs.TrySetCanceled(ct));
             // Disposing the registration once the task completes keeps a long-lived token from
             // holding on to finished waiters.
