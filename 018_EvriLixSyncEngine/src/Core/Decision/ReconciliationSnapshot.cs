@@ -45,14 +45,14 @@ internal sealed record ReconciliationSnapshot
     /// records this same file id locally.
     /// </summary>
     public bool IsTracked =>
-        Local?.Identity != null || Local != null && Remote.CurrentNode?.LocalNodeInfo?.FileId == Local.FileId;
+        Local?.Identity != null || Local != null && Remote?.CurrentNode?.LocalNodeInfo?.FileId == Local.FileId;
 
     /// <summary>
     /// False when there is no marked node or it has no local info, so an unlinked path never
     /// reports a mismatch.
     /// </summary>
     public bool FileIdMismatch =>
-        Local != null && Remote.MarkedNode?.LocalNodeInfo is { } markedNodeInfo && Local.FileId != markedNodeInfo.FileId;
+        Local != null && Remote?.MarkedNode?.LocalNodeInfo is { } markedNodeInfo && Local.FileId != markedNodeInfo.FileId;
 
     /// <summary>
     /// Anything directly in the shared-folder journal directory is treated as read-only whatever
@@ -71,7 +71,7 @@ internal sealed record ReconciliationSnapshot
     /// is no collision.
     /// </summary>
     public bool IsReplacementFile =>
-        Local != null && Remote.CurrentNode is { LocalNodeInfo: { } localNodeInfo } && localNodeInfo.FileId != Local.FileId && Collision == null;
+        Local != null && Remote?.CurrentNode is { LocalNodeInfo: { } localNodeInfo } && localNodeInfo.FileId != Local.FileId && Collision == null;
 
     /// <summary>
     /// Uses the local directory when a local path exists, else the remote path, which then must be
@@ -90,9 +90,9 @@ internal sealed record ReconciliationSnapshot
         SharedRootJournalIdHint is { } journalIdHint &&
         parentJournalId == journalIdHint &&
         mountedRootJournalId == Guid.Empty &&
-        Remote.MarkedNode?.MountedRoot == null &&
+        Remote?.MarkedNode?.MountedRoot == null &&
         (Local.Identity?.MountedRootJournalId ?? Guid.Empty) == Guid.Empty &&
-        Remote.MarkedNode?.Reference.JournalId != journalIdHint &&
+        Remote?.MarkedNode?.Reference.JournalId != journalIdHint &&
         Local.Identity?.JournalId != journalIdHint;
 
     /// <summary>
