@@ -37,13 +37,19 @@ internal sealed class OperationDeduplicator
 
         // The first caller wins; a later caller only flags the winner's entry so its intent is
         // replayed when the winner unregisters.
-        if (_active.TryAdd((fileId, dedupType), entry))
-            return true;
+        while (true)
+        {
+            if (_active.TryAdd((fileId, dedupType), entry))
+                return true;
 
-        // Lookup can miss if the winner unregistered between the two calls; the request is still
-        // reported as skipped.
-        if (_active.TryGetValue((fileId, dedupType), out var existing))
-            existing.ReconcileOnFinish = true;
+            // Lookup can miss if the winner unregistered between the two calls; the add is then
+            // retried.
+            if (_active.TryGetValue((fileId, dedupType), out var existing))
+            {
+                existing.ReconcileOnFinish = true;
+                break;
+            }
+        }
 
         _logger.LogDebug(
             "[DEDUP] Skipping {OperationType} for `{FileId}`, marked for reconciliation on finish",
@@ -64,11 +70,17 @@ internal sealed class OperationDeduplicator
     {
         var entry = new DeduplicationEntry();
 
-        if (_activeJournals.TryAdd(journalId, entry))
-            return true;
+        while (true)
+        {
+            if (_activeJournals.TryAdd(journalId, entry))
+                return true;
 
-        if (_activeJournals.TryGetValue(journalId, out var existing))
-            existing.ReconcileOnFinish = true;
+            if (_activeJournals.TryGetValue(journalId, out var existing))
+            {
+                existing.ReconcileOnFinish = true;
+                break;
+            }
+        }
 
         _logger.LogDebug("[JOURNAL-DEDUP] Coalescing journal change for `{JournalId}`", journalId);
         return false;
@@ -94,11 +106,14 @@ internal sealed class OperationDeduplicator
     /// </summary>
     public bool TryRegisterNode(RemoteNodeKey nodeKey)
     {
-        if (_activeNodes.TryAdd(nodeKey, new DeduplicationEntry()))
-            return true;
+        while (true)
+        {
+            if (_activeNodes.TryAdd(nodeKey, new DeduplicationEntry()))
+                return true;
 
-        TryDeferToNodeHolder(nodeKey);
-        return false;
+            if (TryDeferToNodeHolder(nodeKey))
+                return false;
+        }
     }
 
     /// <summary>
