@@ -322,6 +322,8 @@ internal class OperationDispatcher : IOperationDispatcher
             // A pause that begins after this await does not stop the current pass; the drains
             // below check permits but not _isPaused.
             await _pauseGate.Task.ConfigureAwait(false);
+            if (cancellationToken.IsCancellationRequested)
+                break;
 
             // Downloads drain first, so they take free capacity before remote work and
             // reconciliation. Each lane has its own semaphore, so one lane cannot block another.
