@@ -167,9 +167,10 @@ internal sealed class PlaceholderService : IPlaceholderService
 		var shareMode = dehydrate
 			? FileShare.None
 			: FileShare.ReadWrite | FileShare.Delete;
-		// Clearing READONLY itself changes the USN, so this flag later stands in for the USN
-		// comparison that would otherwise always fail.
+		// Clearing READONLY itself changes the USN, so this flag later selects the USN comparison
+		// made before clearing instead of one that would always fail.
 		var clearedReadOnly = false;
+		var usnMatchedBeforeClear = false;
 		if (dehydrate)
 		{
 			// This probe open asks for no data access and shares everything, so it succeeds even
@@ -183,6 +184,8 @@ internal sealed class PlaceholderService : IPlaceholderService
 				throwOnError: true);
 			if (_fileOps.GetAttributes(probeHandle).HasFlag(FileAttributesEx.ReadOnly))
 			{
+				usnMatchedBeforeClear = expectedUsn == Usn.Zero
+					|| _fileOps.GetUsn(probeHandle).Usn == expectedUsn.Value;
 				_fileOps.ClearReadOnlyAttribute(_fileOps.GetFilePathByHandle(probeHandle));
 				clearedReadOnly = true;
 			}
@@ -200,8 +203,9 @@ internal sealed class PlaceholderService : IPlaceholderService
 
 		// Skip marking in sync when the on-disk content changed since the expected USN was read.
 		var usnMatches = clearedReadOnly
-			|| expectedUsn == Usn.Zero
-			|| _fileOps.GetUsn(handle).Usn == expectedUsn.Value;
+			? usnMatchedBeforeClear
+			: expectedUsn == Usn.Zero
+				|| _fileOps.GetUsn(handle).Usn == expectedUsn.Value;
 		// A USN of zero means the caller had no expectation, so the update proceeds unchecked.
 		var shouldUpdate = markInSync && usnMatches;
 
