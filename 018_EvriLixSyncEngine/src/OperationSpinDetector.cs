@@ -14,8 +14,8 @@ namespace EvriLix.SyncEngine;
 internal sealed class OperationSpinDetector : IOperationSpinDetector
 {
     /// <summary>
-    /// Window and Threshold together fix the trip rate: 100 dispatches of one item less than 5
-    /// seconds apart trip it, roughly 20 a second sustained.
+    /// Window and Threshold together fix the trip rate: 100 dispatches of one item within 5
+    /// seconds trip it, roughly 20 a second sustained.
     /// </summary>
     internal static readonly TimeSpan Window = TimeSpan.FromSeconds(5);
     internal const int Threshold = 100;
@@ -40,18 +40,18 @@ internal sealed class OperationSpinDetector : IOperationSpinDetector
 
         Entry updated = _entries.AddOrUpdate(
             fileId,
-            _ => new Entry(Count: 1, LastSeen: now, Tripped: false, TrippedAt: default),
+            _ => new Entry(Count: 1, LastSeen: now, Tripped: false, TrippedAt: default, WindowStart: now),
             (_, existing) =>
             {
-                // A gap > Window starts a fresh bucket.
-                if (now - existing.LastSeen > Window)
-                    return new Entry(Count: 1, LastSeen: now, Tripped: false, TrippedAt: default);
+                // A gap > Window, or an untripped bucket older than Window, starts a fresh bucket.
+                if (now - existing.LastSeen > Window || (!existing.Tripped && now - existing.WindowStart > Window))
+                    return new Entry(Count: 1, LastSeen: now, Tripped: false, TrippedAt: default, WindowStart: now);
 
                 if (existing.Tripped && now - existing.TrippedAt >= Window)
                 {
                     // Tripped at least a whole window ago: clear the flag. The count is kept,
                     // so a spin that is still going re-trips on its next dispatch.
-                    return existing with { LastSeen = now, Tripped = false, TrippedAt = default };
+                    return existing with { LastSeen = now, Tripped = false, TrippedAt = default, WindowStart = now };
                 }
 
                 int newCount = existing.Count + 1;
@@ -129,5 +129,5 @@ internal sealed class OperationSpinDetector : IOperationSpinDetector
         }
     }
 
-    private readonly record struct Entry(int Count, DateTime LastSeen, bool Tripped, DateTime TrippedAt);
+    private readonly record struct Entry(int Count, DateTime LastSeen, bool Tripped, DateTime TrippedAt, DateTime WindowStart);
 }
