@@ -111,8 +111,8 @@ internal sealed class ValidateDataOperation : Operation<ValidateDataInput>
     }
 
     /// <summary>
-    /// Hashes RequiredLength bytes starting at offset 0 of the callback data; RequiredFileOffset is
-    /// not added to the offsets.
+    /// Hashes RequiredLength bytes starting at RequiredFileOffset of the callback data; RequiredFileOffset is
+    /// added to the offsets.
     /// </summary>
     private static unsafe byte[] RetrieveAndHash(
         CallbackData<ValidateDataCallbackParameters> callback,
@@ -129,7 +129,7 @@ internal sealed class ValidateDataOperation : Operation<ValidateDataInput>
             fixed (byte* pBuffer = buffer)
             {
                 var bytesRead = CallbackResponder.RetrieveData(
-                    callback, pBuffer, offset, currentChunkLength);
+                    callback, pBuffer, callback.Parameters.RequiredFileOffset + offset, currentChunkLength);
                 // Only the bytes actually returned are hashed, so a short read lowers the hashed
                 // total rather than adding buffer garbage.
                 hasher.AppendData(buffer, 0, bytesRead);
