@@ -118,8 +118,8 @@ internal sealed class RenameCallbackOperation : AckCallbackOperation<RenameCallb
             : destinationInfo.FileIdentity.JournalId;
 
         var permissions = await _permissionCache.GetPermissionsAsync(destinationJournalId).ConfigureAwait(false);
-        // Both Read and Admin are refused here.
-        if (permissions is Permissions.Read or Permissions.Admin)
+        // Only Read is refused here.
+        if (permissions is Permissions.Read)
         {
             _logger.LogWarning("Preventing move into read only share directory");
             RespondError("read-only share", new ItemMovedIntoReadOnlyShareLocationException(), null);

@@ -112,9 +112,9 @@ internal sealed class RenameCallbackOperation : Operation<RenameCallbackInput> {
                 : destinationIdentity.FileIdentity.JournalId;
             var permissions = await _permissionCache.GetPermissionsAsync(journalId).ConfigureAwait(false);
 
-            // This is stricter than the delete check: any value other than Full or Write is
+            // This is stricter than the delete check: any value other than Full, Write or Admin is
             // refused.
-            if (permissions is not Permissions.Full and not Permissions.Write) {
+            if (permissions is not Permissions.Full and not Permissions.Write and not Permissions.Admin) {
                 _logger.LogWarning("Preventing move into read only share directory");
                 RespondError("read-only share", new ItemMovedIntoReadOnlyShareLocationException());
                 return;
