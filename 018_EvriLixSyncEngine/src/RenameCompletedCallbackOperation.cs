@@ -85,7 +85,7 @@ internal sealed class RenameCompletedCallbackOperation : Operation<RenameComplet
                                 inputParameters.FileId}");
 
                 var destinationFolderHandle = _fileOperationWrapper.OpenHandle(destinationFolder, DesiredAccess.None,
-                    FileShare.ReadWrite | FileShare.Delete, isDirectory: false);
+                    FileShare.ReadWrite | FileShare.Delete, isDirectory: true);
 
                 using (destinationFolderHandle)
                 {
