@@ -26,7 +26,7 @@ internal sealed class RenameLocalOperation : Operation<RenameLocalInput>
     }
 
     /// <summary>
-    /// Runs the rename only when the target path already holds a valid item; otherwise it only logs
+    /// Runs the rename only when the target path does not yet hold a valid item; otherwise it only logs
     /// completion. An IO or access failure during the move hands the item to a ReconcileFromLocal
     /// operation instead of failing.
     /// </summary>
@@ -36,9 +36,9 @@ internal sealed class RenameLocalOperation : Operation<RenameLocalInput>
 
         var targetPath = _pathProvider.ConvertToPluginPath(Input.TargetPath);
 
-        // The move is attempted only if the converted target path already holds a valid item, so a
-        // missing target skips straight to the completion log.
-        if (_fileOperationWrapper.ValidItemExists(targetPath))
+        // The move is attempted only if the converted target path does not yet hold a valid item, so an
+        // existing target skips straight to the completion log.
+        if (!_fileOperationWrapper.ValidItemExists(targetPath))
         {
             var sourcePath = Input.FullPath;
 
