@@ -1190,7 +1190,7 @@ internal sealed class SnapshotBuilder : ISnapshotBuilder
 				}
 			}
 		}
-		catch (Exception ex)
+		catch (Exception ex) when (ex is FileNotFoundException or DirectoryNotFoundException or System.IO.IOException or UnauthorizedAccessException or InvalidPlaceholderMetadataException)
 		{
 			_logger.LogDebug(ex, "Failed to resolve untracked remote state for `{Path}`", localState.Path);
 		}

@@ -1045,7 +1045,8 @@ internal sealed partial class SnapshotBuilder : ISnapshotBuilder
     /// <summary>
     /// Resolves ralveria state for an untracked local item (no placeholder identity).
     /// Opens the parent handle to get its identity, queries ralveria for the named child.
-    /// Returns (null, null) when the parent is not a placeholder or resolution fails.
+    /// Returns (null, null) when the parent is not a placeholder or cannot be read; a remote
+    /// lookup failure propagates.
     /// </summary>
     private async Task<(Node? currentNode, Node? parentNode)> ResolveUntrackedRemoteStateAsync(
         LocalFile localState,
@@ -1094,7 +1095,7 @@ internal sealed partial class SnapshotBuilder : ISnapshotBuilder
                 parentNode = parentNodeResult.Node;
             }
         }
-        catch (Exception ex)
+        catch (Exception ex) when (ex is FileNotFoundException or DirectoryNotFoundException or IOException or UnauthorizedAccessException or InvalidPlaceholderMetadataException)
         {
             _logger.LogDebug(ex, "Failed to resolve untracked remote state for `{Path}`", localState.Path);
         }
