@@ -24,6 +24,7 @@ public partial class PromiseHandle : global::System.IDisposable
             // The slot must be destroyed before the 32-byte block is deleted.
             Module1.vbh((Djinni.detail.DetailSlot32Part33*)ptr);
             Module1.delete((void*)ptr, 32UL);
+            this.promise = null;
         }
         GC.KeepAlive(this);
     }
