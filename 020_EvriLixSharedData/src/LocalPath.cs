@@ -369,7 +369,7 @@ public readonly struct LocalPath : IEquatable<LocalPath>
     {
         // Every '/' or "X:" form is sent to Normalize, so a value taken as-is only ever uses
         // backslash separators.
-        if (!HasDriveRoot(path) || path[2] != '\\' || path.IndexOf('/') >= 0)
+        if (!HasDriveRoot(path) || path[2] != '\\' || path.IndexOf('/') >= 0 || path.IndexOf('\0') >= 0)
             return false;
 
         // "X:\" exactly — the only form with a separator at the end.
