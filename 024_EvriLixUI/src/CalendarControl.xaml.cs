@@ -53,7 +53,10 @@ public partial class CalendarControl : UserControl
     /// </summary>
     private void OnApplyClick(object sender, RoutedEventArgs e)
     {
-        SelectedDate = _viewModel.SelectedDate;
+        if (_viewModel.SelectedDate != default)
+        {
+            SelectedDate = _viewModel.SelectedDate;
+        }
         CloseCommand?.Execute(null);
     }
 
