@@ -19,7 +19,7 @@ namespace EvriLix.UI
 
         // Dropdown lists
         public List<CalendarDropdownItemViewModel> Months { get; }
-        public List<CalendarDropdownItemViewModel> Years { get; }
+        public List<CalendarDropdownItemViewModel> Years { get; private set; }
 
         // Dropdown selections
         [ObservableProperty]
@@ -94,8 +94,9 @@ namespace EvriLix.UI
                 // Sorting keeps the years in ascending order whichever end a new year was added
                 // at.
                 Years.Sort((a, b) => a.Value.CompareTo(b.Value));
-                // Years is a plain List, so the binding only sees the added entry after this
-                // notification.
+                // Years is a plain List, so a new instance is published and the binding only sees
+                // the added entry after this notification.
+                Years = new List<CalendarDropdownItemViewModel>(Years);
                 OnPropertyChanged(nameof(Years));
             }
             // This must come after the year is in the list, or the dropdown could not show it as
