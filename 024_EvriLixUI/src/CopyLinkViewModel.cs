@@ -65,7 +65,7 @@ public partial class CopyLinkViewModel : ObservableObject
     }
 
     /// <summary>
-    /// When existing link data is given, its code, link secret and expiry fill the fields;
+    /// When existing link data is given, its code, share link and expiry fill the fields;
     /// otherwise expiry defaults to midnight fourteen days from today.
     /// </summary>
     public CopyLinkViewModel(string path, ShareLinkData? data, ShareModalGoBackAction? navigateBack, ISharingDataAccess sharingDataAccess)
@@ -76,7 +76,7 @@ public partial class CopyLinkViewModel : ObservableObject
         if (_shareLinkData is not null)
         {
             SecurityCode = _shareLinkData.SecureCode;
-            ShareableLink = _shareLinkData.LinkSecret;
+            ShareableLink = ApiHostHelper.GetShareLinkUrl(_shareLinkData.ShareLinkId.ToString("D"), _shareLinkData.LinkSecret);
             SelectedExpirationDate = _shareLinkData.ExpirationDate.LocalDateTime;
         }
         else
