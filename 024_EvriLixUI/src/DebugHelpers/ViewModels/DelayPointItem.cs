@@ -54,9 +54,10 @@ public partial class DelayPointItem : ObservableObject
             if (ms < 0) return;
 
             _service.SetDelay(Point, TimeSpan.FromMilliseconds(ms));
-            // Setting SliderValue reruns OnSliderValueChanged, which writes the delay again after
-            // the slider round trip, so typed values may come back slightly rounded.
-            SliderValue = MsToSlider(ms);
+            // The backing field is set directly so OnSliderValueChanged does not write the slider's
+            // rounded or clamped delay back over the typed value.
+            _sliderValue = MsToSlider(ms);
+            OnPropertyChanged(nameof(SliderValue));
             OnPropertyChanged(nameof(FormattedDelay));
             OnPropertyChanged(nameof(EditableDelay));
         }
