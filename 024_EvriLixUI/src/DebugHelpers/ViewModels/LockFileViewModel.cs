@@ -89,7 +89,7 @@ public partial class LockFileViewModel(ISyncRootPathProvider pathProvider) : Bas
                 {
                     FileName = "powershell.exe",
                     Arguments =
-                        $"-Command \"[System.IO.File]::Open('{path.Replace("'", "''")}', 'Open', 'ReadWrite', '{FileShare}'); Read-Host\"",
+                        $"-Command \"if ([System.IO.File]::Open('{path.Replace("'", "''")}', 'Open', 'ReadWrite', '{FileShare}')) {{ 'locked'; Read-Host }}\"",
                     CreateNoWindow = true,
                     UseShellExecute = false,
                     RedirectStandardOutput = true,
@@ -97,12 +97,17 @@ public partial class LockFileViewModel(ISyncRootPathProvider pathProvider) : Bas
 
                 ArgumentNullException.ThrowIfNull(ps, nameof(ps));
 
-                // HasExited is checked right after start, so a child that fails a moment later
-                // still gets listed as locked.
-                if (ps.HasExited) // crashed
+                // The child prints "locked" once the file is open; if its output ends first, the
+                // open failed.
+                string? line;
+                while ((line = await ps.StandardOutput.ReadLineAsync()) is not null && line != "locked")
                 {
-                    // Output is redirected only so that a child that has already ended can show
-                    // why it failed.
+                }
+
+                if (line is null) // crashed
+                {
+                    // Output is redirected so the parent can tell when the file is open, and so
+                    // that a child that has already ended can show why it failed.
                     System.Windows.MessageBox.Show(ps.StandardOutput.ReadToEnd(), "Failed to lock", MessageBoxButton.OK,
                         MessageBoxImage.Error);
                 }
