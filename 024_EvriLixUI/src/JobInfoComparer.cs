@@ -45,12 +45,12 @@ public class JobInfoComparer : IComparer, IComparer<JobInfo>
             return -xProgress.CurrentProgress.CompareTo(yProgress.CurrentProgress);
         }
 
-        if (x is not IJobInfoWithCurrentProgress)
+        if (x is not IJobInfoWithCurrentProgress && y is IJobInfoWithCurrentProgress)
         {
             return 1;
         }
 
-        if (y is not IJobInfoWithCurrentProgress)
+        if (x is IJobInfoWithCurrentProgress && y is not IJobInfoWithCurrentProgress)
         {
             return -1;
         }

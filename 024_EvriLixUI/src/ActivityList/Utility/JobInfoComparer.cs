@@ -47,12 +47,12 @@ public class JobInfoComparer : IComparer, IComparer<JobInfo>
         }
 
         // A job without progress tracking sorts after one that has it.
-        if (x is not IJobInfoWithCurrentProgress)
+        if (x is not IJobInfoWithCurrentProgress && y is IJobInfoWithCurrentProgress)
         {
             return 1;
         }
 
-        if (y is not IJobInfoWithCurrentProgress)
+        if (x is IJobInfoWithCurrentProgress && y is not IJobInfoWithCurrentProgress)
         {
             return -1;
         }
