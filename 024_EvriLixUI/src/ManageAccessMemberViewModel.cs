@@ -96,6 +96,8 @@ public partial class ManageAccessMemberViewModel : ObservableObject
         }
         catch (Exception)
         {
+            _role = oldValue!;
+            OnPropertyChanged(nameof(Role));
         }
         finally
         {
