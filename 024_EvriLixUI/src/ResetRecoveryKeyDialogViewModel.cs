@@ -174,6 +174,7 @@ public partial class ResetRecoveryKeyDialogViewModel : BaseViewModel
         // ran first.
         this._recoveryKeyHandle.Free();
         this.MasterKey.Dispose();
+        this.MasterKey = new SecureString();
         this.SelectedTab = 0;
         this.FriendlyRecoveryKey = string.Empty;
         this.MasterKeyError = string.Empty;

@@ -155,9 +155,9 @@ public partial class ResetRecoveryKeyDialogViewModel : BaseViewModel
         _recoveryKey?.Dispose();
         _recoveryKeyHandle.Free();
 
-        // MasterKey is disposed but not replaced, so any later use of this instance needs a new
-        // SecureString assigned first.
+        // MasterKey is disposed and replaced, so a reopened dialog starts with an empty key.
         MasterKey.Dispose();
+        MasterKey = new SecureString();
 
         SelectedTab = 0;
 
