@@ -23,10 +23,6 @@ public class SharingModalsManager(
 
     public void ShowShareViaLink(string path)
     {
-        // Trailing separators are trimmed so a folder path like "C:\\A\\B\\" yields "B" instead of
-        // an empty name.
-        string trimmedPath = path.TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar);
-        string name = string.IsNullOrWhiteSpace(trimmedPath) ? string.Empty : Path.GetFileName(trimmedPath);
-        windowShowingService.ShowWindow<CopyLinkView, CopyLinkViewModel>(() => copyLinkVmFactory(name));
+        windowShowingService.ShowWindow<CopyLinkView, CopyLinkViewModel>(() => copyLinkVmFactory(path));
     }
 }

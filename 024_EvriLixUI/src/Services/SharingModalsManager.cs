@@ -41,13 +41,9 @@ public class SharingModalsManager : ISharingModalsManager
 
     public void ShowShareViaLink(string path)
     {
-        // CopyLink shows the item name; strip a trailing separator so folders
-        // get their name too. Files pass through unchanged.
-        string trimmed = path.TrimEnd(System.IO.Path.DirectorySeparatorChar, System.IO.Path.AltDirectorySeparatorChar);
-        // Only the item name reaches the CopyLink factory, not the full path.
-        string name = string.IsNullOrWhiteSpace(trimmed) ? string.Empty : System.IO.Path.GetFileName(trimmed);
+        // The full path reaches the CopyLink factory so it can identify the item.
         _windowShowingService.ShowWindow<CopyLinkView, CopyLinkViewModel>(
-            () => _copyLinkVmFactory(name));
+            () => _copyLinkVmFactory(path));
     }
 }
 
