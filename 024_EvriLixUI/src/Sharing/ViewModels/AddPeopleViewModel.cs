@@ -170,7 +170,7 @@ public partial class AddPeopleViewModel : ObservableObject
 
             // Navigation happens only after InviteUsers completes; on failure the dialog stays
             // open with the error shown.
-            _navigateBack(invitationSent: true);
+            _navigateBack(true);
         }
         catch
         {
