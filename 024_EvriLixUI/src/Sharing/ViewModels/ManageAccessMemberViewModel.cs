@@ -96,6 +96,9 @@ public partial class ManageAccessMemberViewModel : ObservableObject
         }
         catch (Exception)
         {
+            // The server kept the previous role, so the selection is put back without sending it again.
+            _role = oldValue!;
+            OnPropertyChanged(nameof(Role));
         }
         finally
         {
