@@ -33,15 +33,20 @@ public partial class SharingInvitationsListViewModel : BaseViewModel
             IExceptionHandler<SharingInvitationsListViewModel> exceptionHandler)
     {
         // Each emission rebuilds every invitation view model on the dispatcher. The old items are
-        // replaced, but nothing here disposes them.
+        // replaced and then disposed.
         sharingInvitationsService.InvitationsObservable.ObserveOn(timeProvidersSource.Dispatcher)
             .Select(invs =>
                 invs.Select(invitationViewModelFactory)
                     .ToList())
                 .SubscribeHandled(invitations =>
                 {
+                    var previous = Invitations.ToList();
                     Invitations.ReplaceRange(invitations);
                     UpdateVisibleInvitations();
+                    foreach (var old in previous)
+                    {
+                        old.Dispose();
+                    }
 
                     // HasToggle and ToggleText depend on Invitations.Count, which is not
                     // observable on its own, so both are raised by hand.

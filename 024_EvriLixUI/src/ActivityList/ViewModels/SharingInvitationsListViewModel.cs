@@ -28,11 +28,16 @@ public partial class SharingInvitationsListViewModel : BaseViewModel
         IExceptionHandler<SharingInvitationsListViewModel> exceptionHandler)
     {
         // Invitation view models are built on the dispatcher, then swapped in as one range, so the
-        // bound list changes in a single step.
+        // bound list changes in a single step; the replaced ones are disposed.
         Shared.Extensions.ReactiveExtensions.SubscribeHandled(sharingInvitationsService.InvitationsObservable.ObserveOn(timeProvidersSource.Dispatcher).Select(invs => invs.Select(invitationViewModelFactory).ToList()), invitations =>
         {
+            var previous = Invitations.ToList();
             Invitations.ReplaceRange(invitations);
             UpdateVisibleInvitations();
+            foreach (var old in previous)
+            {
+                old.Dispose();
+            }
             // HasToggle is computed from Invitations and is not an observable property, so it has
             // to be raised by hand after each replace.
             OnPropertyChanged(nameof(HasToggle));
