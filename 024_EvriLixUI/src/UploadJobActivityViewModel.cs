@@ -91,7 +91,7 @@ public partial class UploadJobActivityViewModel : JobActivityViewModel
                     Math.Floor(Progress)),
                 JobStatus.Failed => GetFailureText(),
                 JobStatus.Started =>
-                    _uploadStatus == UploadJobStatus.Uploading
+                    _uploadStatus != UploadJobStatus.Uploading
                         ? string.Format(
                             Translations.FinalizingEncryption,
                             FormattedFileSize,
