@@ -58,7 +58,8 @@ public partial class CalendarControl : UserControl
     /// </summary>
     private void OnApplyClick(object sender, RoutedEventArgs e)
     {
-        this.SelectedDate = new DateTime?(this._viewModel.SelectedDate);
+        if (this._viewModel.SelectedDate != default (DateTime))
+            this.SelectedDate = new DateTime?(this._viewModel.SelectedDate);
         this.CloseCommand?.Execute((object) null);
     }
 
