@@ -24,7 +24,7 @@ public partial class CalendarViewModel : EvriLix.UI.Core.BaseViewModel
     public ObservableCollection<CalendarDayViewModel> Days { get; } = [];
 
     public List<CalendarDropdownItemViewModel> Months { get; }
-    public List<CalendarDropdownItemViewModel> Years { get; }
+    public List<CalendarDropdownItemViewModel> Years { get; private set; }
 
     public ICommand PrevMonthCommand { get; }
     public ICommand NextMonthCommand { get; }
@@ -60,7 +60,7 @@ public partial class CalendarViewModel : EvriLix.UI.Core.BaseViewModel
         if (calendarDropdownItemViewModel2 == null)
         {
             calendarDropdownItemViewModel2 = new CalendarDropdownItemViewModel(this._currentViewDate.Year.ToString(), this._currentViewDate.Year);
-            this.Years.Add(calendarDropdownItemViewModel2);
+            this.Years = new List<CalendarDropdownItemViewModel>(this.Years) { calendarDropdownItemViewModel2 };
             this.Years.Sort((Comparison<CalendarDropdownItemViewModel>) ((a, b) => a.Value.CompareTo(b.Value)));
             this.OnPropertyChanged("Years");
         }
