@@ -2,8 +2,12 @@ using System;
 
 namespace EvriLix.Updater.Exceptions;
 
-public class UpdaterLaunchException() : Exception("Failed launching PelmeVik")
+public class UpdaterLaunchException : Exception
 {
+    public UpdaterLaunchException() : base("Failed launching PelmeVik")
+    {
+    }
+
     /// <summary>
     /// Used when the launcher returns an exit code, so that code appears in the message.
     /// </summary>
