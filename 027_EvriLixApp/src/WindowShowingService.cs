@@ -101,11 +101,11 @@ namespace EvriLix.App
 				wpfWindow!.DataContext = viewModelFactory.Invoke();
 				System.Windows.Forms.Integration.ElementHost.EnableModelessKeyboardInterop(wpfWindow);
 
-				// Disposing the registration here stops a later cancellation from closing an
+				// Unregistering here stops a later cancellation from closing an
 				// already closed window; TrySetResult tolerates a prior cancel.
 				wpfWindow.Closed += (_, _) =>
 				{
-					reg.Dispose();
+					reg.Unregister();
 					tcs.TrySetResult();
 				};
 
