@@ -161,12 +161,27 @@ public static partial class AclHelper
     }
 
     /// <summary>
-    /// The child-item-creation rights the DACL denies the world principal. Zero
-    /// means none of them is denied.
+    /// The child-item-creation rights the DACL denies the world principal through explicit
+    /// non-inheritable ACEs. Zero means none of them is denied.
     /// </summary>
     private static FileSystemRights GetDeniedChildItemCreationRights(FileSystemSecurity security)
     {
-        var denied = ExplicitWorldDenyRights(security);
+        var world = new SecurityIdentifier(WellKnownSidType.WorldSid, null);
+        var denied = (FileSystemRights)0;
+        var rules = security.GetAccessRules(includeExplicit: true,
+                                            includeInherited: false,
+                                            typeof(SecurityIdentifier));
+        foreach (FileSystemAccessRule rule in rules)
+        {
+            // Only ACEs shaped like _childItemCreationRule count, so an inheritable deny does
+            // not stand in for it.
+            if (rule.AccessControlType == AccessControlType.Deny &&
+                rule.InheritanceFlags == InheritanceFlags.None &&
+                world.Equals(rule.IdentityReference))
+            {
+                denied |= rule.FileSystemRights;
+            }
+        }
         return denied & CHILD_ITEM_CREATION_RIGHTS;
     }
 
