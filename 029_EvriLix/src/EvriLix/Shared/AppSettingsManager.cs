@@ -66,12 +66,14 @@ internal class AppSettingsManager : IAppSettingsManager, IAppSettingsLoader
         }
         catch (Exception ex)
         {
-            // On failure the loaded event is never raised, so subscribers to AppSettingsLoaded
-            // wait forever, while the settings fall back to fresh defaults.
+            // On failure the settings fall back to fresh defaults and the loaded event is still
+            // raised, so subscribers to AppSettingsLoaded can proceed.
             _exceptionManager.HandleAsWarning(ex);
 
             // Assign default values in case of exception.
             _appSettings = new();
+
+            NotifySettingsLoaded();
         }
     }
 

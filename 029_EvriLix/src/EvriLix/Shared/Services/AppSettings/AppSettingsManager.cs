@@ -56,10 +56,12 @@ internal class AppSettingsManager : IAppSettingsManager, IAppSettingsLoader
         }
         catch (Exception e)
         {
-            // On failure the defaults are used but no load notification is sent, so subscribers
-            // keep waiting.
+            // On failure the defaults are used and the load notification is still sent, so
+            // subscribers can proceed.
             _exceptionManager.HandleAsWarning(e);
             _appSettings = new ApplicationSettings();
+
+            NotifySettingsLoaded();
         }
     }
 
