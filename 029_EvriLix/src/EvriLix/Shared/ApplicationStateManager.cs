@@ -144,6 +144,7 @@ namespace EvriLix.Shared {
 		/// Logout waits for all handlers, so teardown completes before the caller continues.
 		/// </summary>
 		public Task Handle(LogoutChainStartedMessage notification, System.Threading.CancellationToken cancellationToken) {
+			_isUnlocked = false;
 			return ChangeStateWhenAll(AppState.LoggedOut);
 		}
 	}
