@@ -29,10 +29,11 @@ public static class CallbackResponder
         }
 
         CloudFilterHelper.SyncStatusBuffer? syncStatusBuffer = null;
+        CF_OPERATION_INFO operationInfo = default;
         try
         {
             NTSTATUS status = GetStatus(exception);
-            CF_OPERATION_INFO operationInfo = GetOperationInfo(callbackData, exception);
+            operationInfo = GetOperationInfo(callbackData, exception);
             if (syncStatus.HasValue)
             {
                 // The sync status buffer must stay alive until CfExecute returns, which is why it
@@ -59,6 +60,7 @@ public static class CallbackResponder
         finally
         {
             syncStatusBuffer?.Dispose();
+            Marshal.FreeHGlobal((nint)operationInfo.CorrelationVector);
         }
     }
 
@@ -190,10 +192,11 @@ public static class CallbackResponder
     )
     {
         CloudFilterHelper.SyncStatusBuffer? syncStatusBuffer = null;
+        CF_OPERATION_INFO operationInfo = default;
         try
         {
             NTSTATUS status = GetStatus(exception);
-            CF_OPERATION_INFO operationInfo = GetOperationInfo(callbackData, exception);
+            operationInfo = GetOperationInfo(callbackData, exception);
             CF_OPERATION_PARAMETERS operationParams = GetParameters(callbackData.CallbackType, status);
             // The buffer, offset and length are only valid for fetch callbacks, since
             // GetParameters fills the transfer-data member of the union for those.
@@ -229,6 +232,7 @@ public static class CallbackResponder
         finally
         {
             syncStatusBuffer?.Dispose();
+            Marshal.FreeHGlobal((nint)operationInfo.CorrelationVector);
         }
     }
 
@@ -510,15 +514,16 @@ public static class CallbackResponder
         // An empty correlation vector leaves the pointer null, so none is sent to the system.
         if (callbackData.CorrelationVector.Length > 0)
         {
-            // The struct is a local, so the pointer taken from it is used after the block ends; no
-            // copy is made into the returned value.
+            // The struct is copied into unmanaged memory, which the caller frees after CfExecute
+            // returns.
             CORRELATION_VECTOR correlationVectorStruct = new()
             {
                 Version = new CHAR(callbackData.CorrelationVectorVersion),
                 Vector = ToChar129(callbackData.CorrelationVector)
             };
 
-            correlationVector = &correlationVectorStruct;
+            correlationVector = (CORRELATION_VECTOR*)Marshal.AllocHGlobal(sizeof(CORRELATION_VECTOR));
+            *correlationVector = correlationVectorStruct;
         }
 
         return new CF_OPERATION_INFO
