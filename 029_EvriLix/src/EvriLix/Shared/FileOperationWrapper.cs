@@ -176,7 +176,9 @@ public partial class FileOperationWrapper : IFileOperationWrapper, Contracts.Wra
         if (handle is not SafeFileHandle fileHandle)
             throw new ArgumentException("Provided handle is not file handle");
 
-        var fs = new FileStream(fileHandle, FileAccess.Read);
+        var fs = new FileStream(
+            keepOpen ? new SafeFileHandle(fileHandle.DangerousGetHandle(), false) : fileHandle,
+            FileAccess.Read);
 
         return new CompositeDisposable(
             LockExclusive(fs, keepOpen),
