@@ -88,8 +88,7 @@ public static class FileTreeNodeExtensions
     /// </summary>
     public static bool IsDescendantOf(this FileTreeNode node, FileTreeNode? checkedNode)
     {
-        // Reverses the roles, so a null checkedNode reaches IsAncestorOf as the receiver and its
-        // Id is read there.
-        return checkedNode.IsAncestorOf(node);
+        // Reverses the roles; a null checkedNode returns false.
+        return checkedNode is not null && checkedNode.IsAncestorOf(node);
     }
 }
