@@ -43,6 +43,7 @@ public static class CallbackResponder
         // This is declared outside the try so the finally block can release the native sync status
         // memory even when CfExecute or ThrowOnFailure throws.
         CloudFilterHelper.SyncStatusBuffer? syncStatusBuffer = null;
+        nint correlationVectorPtr = nint.Zero;
         try
         {
             // A null exception maps to status 0, meaning success. Otherwise the status comes from
@@ -50,6 +51,7 @@ public static class CallbackResponder
             NTSTATUS status = GetStatus(exception);
 
             CF_OPERATION_INFO info = GetOperationInfo(callbackData, exception);
+            correlationVectorPtr = (nint)info.CorrelationVector;
             // The sync status buffer must outlive the CfExecute call, because info only stores its
             // pointer. It is disposed only in the finally block.
             if (syncStatus is not null)
@@ -78,6 +80,7 @@ public static class CallbackResponder
         finally
         {
             syncStatusBuffer?.Dispose();
+            Marshal.FreeHGlobal(correlationVectorPtr);
         }
     }
 
@@ -219,11 +222,13 @@ public static class CallbackResponder
         SyncStatus? syncStatus = null)
     {
         CloudFilterHelper.SyncStatusBuffer? syncStatusBuffer = null;
+        nint correlationVectorPtr = nint.Zero;
         try
         {
             NTSTATUS status = GetStatus(exception);
 
             CF_OPERATION_INFO info = GetOperationInfo(callbackData, exception);
+            correlationVectorPtr = (nint)info.CorrelationVector;
             CF_OPERATION_PARAMETERS parameters = GetParameters(callbackData.CallbackType, status);
 
             ref CF_OPERATION_PARAMETERS._Anonymous_e__Union._TransferData_e__Struct transferData =
@@ -257,6 +262,7 @@ public static class CallbackResponder
         finally
         {
             syncStatusBuffer?.Dispose();
+            Marshal.FreeHGlobal(correlationVectorPtr);
         }
     }
 
@@ -535,6 +541,7 @@ public static class CallbackResponder
         };
 
         // An empty correlation vector leaves this pointer null, so no correlation data is sent.
+        // Otherwise it points to native memory that the caller frees with Marshal.FreeHGlobal.
         CORRELATION_VECTOR* correlationVector = null;
         if (callbackData.CorrelationVector.Length > 0)
         {
@@ -543,7 +550,8 @@ public static class CallbackResponder
                 Version = new Windows.Win32.Foundation.CHAR(callbackData.CorrelationVectorVersion),
                 Vector = ToChar129(callbackData.CorrelationVector),
             };
-            correlationVector = &vector;
+            correlationVector = (CORRELATION_VECTOR*)Marshal.AllocHGlobal(sizeof(CORRELATION_VECTOR));
+            *correlationVector = vector;
         }
 
         var info = new CF_OPERATION_INFO
