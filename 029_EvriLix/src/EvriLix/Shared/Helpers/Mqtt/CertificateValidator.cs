@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Net.Security;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using MQTTnet;
@@ -25,6 +26,13 @@ internal static class CertificateValidator
         if (THUMBPRINTS.Any(t => t.SequenceEqual(leafCertHash)))
         {
             return true;
+        }
+
+        // Only an untrusted root is tolerated, as the pinned CA stands in for system trust.
+        if ((context.SslPolicyErrors & ~SslPolicyErrors.RemoteCertificateChainErrors) != SslPolicyErrors.None
+            || chain.ChainStatus.Any(s => s.Status != X509ChainStatusFlags.NoError && s.Status != X509ChainStatusFlags.UntrustedRoot))
+        {
+            return false;
         }
 
         foreach (X509ChainElement element in chain.ChainElements)
