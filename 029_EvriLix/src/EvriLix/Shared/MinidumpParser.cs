@@ -194,7 +194,7 @@ internal static partial class MinidumpParser
 
         uint ctxRva = exStream.ThreadContext.Rva;
         uint ctxSize = exStream.ThreadContext.DataSize;
-        if (ctxSize < MinContextSize || ctxRva + ctxSize > (ulong)_fileSize)
+        if (ctxSize < MinContextSize || (ulong)ctxRva + ctxSize > (ulong)_fileSize)
             return frames;
 
         byte* pCtx = _pBase + ctxRva;
@@ -651,7 +651,7 @@ internal static partial class MinidumpParser
     private static unsafe string ReadMinidumpString(uint rva)
     {
         const uint maxStringBytes = 4096;
-        if ((ulong)(rva + 4) > (ulong)_fileSize)
+        if ((ulong)rva + 4 > (ulong)_fileSize)
             return "unknown";
 
         byte* p = _pBase + rva;
@@ -659,7 +659,7 @@ internal static partial class MinidumpParser
         if (byteLength > maxStringBytes)
             byteLength = maxStringBytes;
 
-        if (rva + 4 + byteLength > (ulong)_fileSize)
+        if ((ulong)rva + 4 + byteLength > (ulong)_fileSize)
             return "unknown";
 
         return Marshal.PtrToStringUni((nint)(p + 4), (int)(byteLength / 2)) ?? "unknown";
