@@ -49,7 +49,7 @@ internal sealed class VariableTimer<TState>(
 
         // The first wait comes from the initial state, and updateState first runs after a tick.
         // With state 1, doubling, and seconds as the period, ticks land at 1s, 3s and 7s.
-        thisState.Timer.InvokeOnce(periodSelector(state));
+        thisState.Timer?.InvokeOnce(periodSelector(state));
 
         // Disposing this stops ticking without completing the observer. Only cancellation
         // completes it.
