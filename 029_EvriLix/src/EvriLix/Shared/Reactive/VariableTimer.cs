@@ -46,7 +46,7 @@ internal sealed class VariableTimer<TState> : Observable<Unit>
         }
 
         // The first delay uses the initial state; the state is advanced only after the first tick.
-        state.Timer.InvokeOnce(_periodSelector.Invoke(_state));
+        state.Timer?.InvokeOnce(_periodSelector.Invoke(_state));
 
         return state;
     }
