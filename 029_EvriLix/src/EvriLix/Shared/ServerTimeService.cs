@@ -58,9 +58,9 @@ internal class ServerTimeService : IServerTimeService
 
     public DateTimeOffset GetServerTime()
     {
-        // Within tolerance the local clock is used as is; outside it, including before any
-        // measurement, the last delta is added.
-        if (IsTimeInSync)
+        // Within tolerance, or before any measurement, the local clock is used as is; outside
+        // it the last delta is added.
+        if (IsTimeInSync || _delta == TimeSpan.MaxValue)
         {
             return _timeProvider.GetUtcNow();
         }
