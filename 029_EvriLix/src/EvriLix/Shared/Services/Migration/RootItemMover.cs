@@ -45,8 +45,7 @@ public class RootItemMover
 		CancellationToken cancellationToken
 	)
 	{
-		// The drive handle lives for the whole loop; directory entries reuse it instead of opening
-		// their own.
+		// The drive handle lives for the whole loop; entries are opened relative to it.
 		using var driveHandle = driveHandleReference.AcquireHandle();
 
 		var files = _fileOperationWrapper.GetFileSystemEntriesInfo(driveHandle, rootPath);
@@ -58,9 +57,14 @@ public class RootItemMover
 			{
 				if (entry.IsDirectory)
 				{
-					// Directories borrow the drive handle, so ownsHandle stays false and the
-					// finally block never disposes it.
-					handle = driveHandle;
+					// Directories get their own handle, which the finally block disposes.
+					handle = _fileOperationWrapper.OpenHandle(
+						driveHandle,
+						entry.Path,
+						Data.Enums.FileSystem.DesiredAccess.GENERIC_READ,
+						FileShare.Read | FileShare.Write | FileShare.Delete
+					);
+					ownsHandle = true;
 				}
 				else
 				{
