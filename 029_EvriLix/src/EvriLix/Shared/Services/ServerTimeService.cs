@@ -56,7 +56,7 @@ internal class ServerTimeService : IServerTimeService
     public DateTimeOffset GetServerTime()
     {
         // Inside the tolerance, the local clock is used as is, so small deltas are never applied.
-        if (IsTimeInSync)
+        if (IsTimeInSync || _delta == TimeSpan.MaxValue)
         {
             return _timeProvider.GetUtcNow();
         }
