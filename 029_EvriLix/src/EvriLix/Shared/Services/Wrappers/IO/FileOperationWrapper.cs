@@ -138,7 +138,9 @@ public partial class FileOperationWrapper : IFileOperationWrapper
         if (handle is not SafeFileHandle fileHandle)
             throw new ArgumentException("Provided handle is not file handle");
 
-        var newStream = new FileStream(fileHandle, FileAccess.Read);
+        var newStream = new FileStream(
+            keepOpen ? new SafeFileHandle(fileHandle.DangerousGetHandle(), false) : fileHandle,
+            FileAccess.Read);
 
         return new CompositeDisposable(
             LockExclusive(newStream, keepOpen),
