@@ -196,7 +196,7 @@ namespace Windows.Win32.Storage.CloudFilters
         //     are changes in the directory last-write time and CfConvertToPlaceholder, CfCreatePlaceholders,
         //     or CfUpdatePlaceholder functions will not reset the last-write time.
         CF_INSYNC_POLICY_TRACK_DIRECTORY_LAST_WRITE_TIME = 0x00000200,
-        CF_INSYNC_POLICY_TRACK_FILE_ALL = 0x0055555F,
+        CF_INSYNC_POLICY_TRACK_FILE_ALL = 0x0055550F,
         CF_INSYNC_POLICY_TRACK_DIRECTORY_ALL = 0x00AAAAF0,
         //
         // Summary:
