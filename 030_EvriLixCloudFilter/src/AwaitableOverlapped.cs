@@ -114,15 +114,15 @@ internal class AwaitableOverlapped : IDisposable
         // becomes a fault.
         if (errorCode == CODE_OPERATION_ABORTED && _cancellationToken.IsCancellationRequested)
         {
-            _tcs.SetCanceled();
+            _tcs.TrySetCanceled();
         }
         else if (errorCode == 0)
         {
-            _tcs.SetResult();
+            _tcs.TrySetResult();
         }
         else
         {
-            _tcs.SetException(GetException((int)errorCode));
+            _tcs.TrySetException(GetException((int)errorCode));
         }
     }
 
