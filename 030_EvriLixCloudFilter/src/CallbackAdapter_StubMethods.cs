@@ -362,14 +362,14 @@ namespace EvriLix.CloudFilter
 
                 // Get path from callback, resolve against volume DOS name if relative
                 string normalizedPath = callbackInfo->NormalizedPath.ToString();
-                // A null path is fatal in the generic overload: the throw reaches the catch below,
-                // which reports it as fatal and rethrows.
+                // A null path is only a warning here; the path is left null and the callers
+                // reject the callback.
                 if (normalizedPath is null)
                 {
-                    throw new ArgumentNullException(
+                    _exceptionHandler.HandleAsWarning(new ArgumentNullException(
                         "path",
                         $"Callback {callbackType} has null NormalizedPath. " +
-                        $"FileId: 0x{callbackInfo->FileId:X16}");
+                        $"FileId: 0x{callbackInfo->FileId:X16}"), $"Error during parsing callback {callbackType}");
                 }
 
                 FileIdentityV4 fileIdentity = default;
@@ -380,10 +380,10 @@ namespace EvriLix.CloudFilter
                     _logger.LogWarning("Callback {CallbackType} for FileId 0x{FileId:X16} has no placeholder identity; responding as metadata-corrupt",
                         callbackType, callbackInfo->FileId);
                 }
-                else
+                else if ((nint)callbackInfo->FileIdentityLength >= sizeof(FileIdentityV4))
                 {
                     // Reads the identity as a FileIdentityV4. This is only sound when the blob is
-                    // at least that size, which callers check after mapping.
+                    // at least that size, which is checked above.
                     fileIdentity = *(FileIdentityV4*)callbackInfo->FileIdentity;
                 }
 
@@ -398,7 +398,9 @@ namespace EvriLix.CloudFilter
                     CorrelationVectorVersion = correlationVector?.Version.Value ?? 0,
                     CorrelationVector = correlationVector is { } cv ? Mapper.ToByteArray(cv.Vector) ?? [] : [],
                     Identity = fileIdentity,
-                    Path = CloudFilterHelper.ResolveVolumePath(callbackInfo->VolumeDosName.ToString(), normalizedPath),
+                    Path = normalizedPath is not null
+                        ? CloudFilterHelper.ResolveVolumePath(callbackInfo->VolumeDosName.ToString(), normalizedPath)
+                        : default!,
                     ProcessInfo = processInfo,
                     PriorityHint = callbackInfo->PriorityHint,
                     Parameters = parameters,
@@ -414,7 +416,7 @@ namespace EvriLix.CloudFilter
         }
 
         /// <summary>
-        /// Overload for callbacks with no parameters; unlike the generic one, a null path is only a
+        /// Overload for callbacks with no parameters; as in the generic one, a null path is only a
         /// warning and mapping continues.
         /// </summary>
         private unsafe CallbackData MapCallbackData(
@@ -456,7 +458,7 @@ namespace EvriLix.CloudFilter
                     _logger.LogWarning("Callback {CallbackType} for FileId 0x{FileId:X16} has no placeholder identity; responding as metadata-corrupt",
                         callbackType, callbackInfo->FileId);
                 }
-                else
+                else if ((nint)callbackInfo->FileIdentityLength >= sizeof(FileIdentityV4))
                 {
                     fileIdentity = *(FileIdentityV4*)callbackInfo->FileIdentity;
                 }
