@@ -303,9 +303,9 @@ internal class CallbackAdapter : ICallbacksSource
     }
 
     /// <summary>
-    /// Builds the typed payload for callbacks that carry parameters. A null NormalizedPath is
-    /// logged as an error and rethrown, so the callback method stops before its own checks or
-    /// OnNext run.
+    /// Builds the typed payload for callbacks that carry parameters. A null NormalizedPath is only
+    /// reported as a warning, and Path becomes an empty string, so the callback method's own
+    /// checks reject it.
     /// </summary>
     private unsafe CallbackData<TParameters> MapCallbackData<TParameters>(
         CF_CALLBACK_INFO* callbackInfo,
@@ -335,7 +335,9 @@ internal class CallbackAdapter : ICallbacksSource
             var path = callbackInfo->NormalizedPath.ToString();
             if (path is null)
             {
-                throw new ArgumentNullException("path", $"Callback {callbackType} has null NormalizedPath. FileId: 0x{callbackInfo->FileId:X16}");
+                _exceptionHandler.HandleAsWarning(
+                    new ArgumentNullException("path", $"Callback {callbackType} has null NormalizedPath. FileId: 0x{callbackInfo->FileId:X16}"),
+                    $"Error during parsing callback {callbackType}");
             }
 
             // Default-initialised so a missing identity yields an all-default V4 identity rather
@@ -347,11 +349,11 @@ internal class CallbackAdapter : ICallbacksSource
                 // has only metadata-corrupt visibility into. Treat it like a corrupt placeholder.
                 _logger.LogWarning("Callback {CallbackType} for FileId 0x{FileId:X16} has no placeholder identity; responding as metadata-corrupt", callbackType, callbackInfo->FileId);
             }
-            else
+            else if (callbackInfo->FileIdentityLength >= (uint)sizeof(FileIdentityV4))
             {
-                // Reinterprets the native blob in place as FileIdentityV4. This is only sound
-                // after the caller has confirmed the length, which FetchData, ValidateData,
-                // Dehydrate, Delete and Rename do after mapping.
+                // Reinterprets the native blob in place as FileIdentityV4, only when the blob is
+                // long enough. FetchData, ValidateData, Dehydrate, Delete and Rename still check
+                // the exact length after mapping.
                 identity = Unsafe.AsRef<FileIdentityV4>(callbackInfo->FileIdentity);
             }
 
@@ -366,7 +368,7 @@ internal class CallbackAdapter : ICallbacksSource
                 CorrelationVectorVersion = correlationVector?.Version.Value ?? 0,
                 CorrelationVector = correlationVector?.Vector.ToByteArray() ?? [],
                 Identity = identity,
-                Path = CloudFilterHelper.ResolveVolumePath(
+                Path = path is null ? "" : CloudFilterHelper.ResolveVolumePath(
                     callbackInfo->VolumeDosName.ToString(),
                     path),
                 ProcessInfo = processInfo,
@@ -425,7 +427,7 @@ internal class CallbackAdapter : ICallbacksSource
                 // has only metadata-corrupt visibility into. Treat it like a corrupt placeholder.
                 _logger.LogWarning("Callback {CallbackType} for FileId 0x{FileId:X16} has no placeholder identity; responding as metadata-corrupt", callbackType, callbackInfo->FileId);
             }
-            else
+            else if (callbackInfo->FileIdentityLength >= (uint)sizeof(FileIdentityV4))
             {
                 identity = Unsafe.AsRef<FileIdentityV4>(callbackInfo->FileIdentity);
             }
