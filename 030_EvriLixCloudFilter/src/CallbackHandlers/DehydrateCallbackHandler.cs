@@ -11,6 +11,7 @@ using EvriLix.Shared;
 using System.Runtime.InteropServices;
 using Windows.Win32;
 using Windows.Win32.Storage.CloudFilters;
+using Windows.Win32.System.CorrelationVector;
 using ICloudFilterApi = EvriLix.Shared.Contracts.ICloudFilterApi;
 using IDehydrationGuard = EvriLix.Shared.Contracts.IDehydrationGuard;
 using IFileOperationWrapper = EvriLix.Shared.Contracts.IFileOperationWrapper;
@@ -28,8 +29,13 @@ internal class DehydrateCallbackHandler(
 {
     public async void Handle(CF_CALLBACK_INFO cfCallbackInfo, CF_CALLBACK_PARAMETERS cfCallbackParameters)
     {
+        nint fileIdentityBuffer = 0;
+        nint correlationVectorBuffer = 0;
         try
         {
+            cfCallbackInfo = CopyFileIdentity(cfCallbackInfo, out fileIdentityBuffer);
+            cfCallbackInfo = CopyCorrelationVector(cfCallbackInfo, out correlationVectorBuffer);
+
             var path = CloudFilterHelper.ResolveVolumePath(
                 cfCallbackInfo.VolumeDosName.ToString(),
                 cfCallbackInfo.NormalizedPath.ToString()).ToString();
@@ -65,6 +71,35 @@ internal class DehydrateCallbackHandler(
                 e);
             exceptionHandler.HandleAsError(exception);
         }
+        finally
+        {
+            Marshal.FreeHGlobal(fileIdentityBuffer);
+            Marshal.FreeHGlobal(correlationVectorBuffer);
+        }
+    }
+
+    private static unsafe CF_CALLBACK_INFO CopyFileIdentity(CF_CALLBACK_INFO cfCallbackInfo, out nint buffer)
+    {
+        buffer = Marshal.AllocHGlobal((int)cfCallbackInfo.FileIdentityLength);
+        Buffer.MemoryCopy(
+            cfCallbackInfo.FileIdentity,
+            (void*)buffer,
+            cfCallbackInfo.FileIdentityLength,
+            cfCallbackInfo.FileIdentityLength);
+        cfCallbackInfo.FileIdentity = (void*)buffer;
+        return cfCallbackInfo;
+    }
+
+    private static unsafe CF_CALLBACK_INFO CopyCorrelationVector(CF_CALLBACK_INFO cfCallbackInfo, out nint buffer)
+    {
+        buffer = 0;
+        if (cfCallbackInfo.CorrelationVector is not null)
+        {
+            buffer = Marshal.AllocHGlobal(sizeof(CORRELATION_VECTOR));
+            *(CORRELATION_VECTOR*)buffer = *cfCallbackInfo.CorrelationVector;
+            cfCallbackInfo.CorrelationVector = (CORRELATION_VECTOR*)buffer;
+        }
+        return cfCallbackInfo;
     }
 
     private async Task<bool> CanDehydrate(CF_CALLBACK_INFO cfCallbackInfo, string path)
