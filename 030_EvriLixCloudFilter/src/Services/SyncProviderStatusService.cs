@@ -1,5 +1,7 @@
 using Windows.Win32.Storage.CloudFilters;
 
+using System.Runtime.InteropServices;
+
 using Microsoft.Extensions.Logging;
 
 using MediatR;
@@ -51,7 +53,7 @@ internal class SyncProviderStatusService(
         {
             var s = new CF_SYNC_STATUS
             {
-                StructSize = 0,
+                StructSize = (uint)Marshal.SizeOf<CF_SYNC_STATUS>(),
                 Code = (uint)code,
                 DescriptionOffset = 0,
                 DescriptionLength = 0,
