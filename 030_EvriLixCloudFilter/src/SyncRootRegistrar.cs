@@ -194,6 +194,31 @@ internal class SyncRootRegistrar : ISyncRootRegistrar
         catch (Exception ex)
         {
             _logger.LogWarning(ex, "Failed to refresh the sync root identity");
+
+            if (!IsConnected)
+            {
+                // The update left the root disconnected; connect it again with the registered version.
+                try
+                {
+                    _syncRootManager.EnsurePackageAumid();
+                    await _syncRootManager.Connect();
+                }
+                catch (Exception connectEx)
+                {
+                    var handlerOptions = new ExceptionHandlerOptions
+                    {
+                        DisplayMessage = "Unable to connect to the sync root",
+                        Severity = ExceptionSeverity.High,
+                        SendBugReport = true,
+                        ShowCrashHandler = false,
+                        ShowNotification = false,
+                    };
+                    _exceptionHandler.Handle(connectEx, handlerOptions);
+                    _messageBoxWrapper.ShowSyncRootConnectingFailure();
+
+                    await _mediator.Publish(new CloseApplicationMessage(), CancellationToken.None);
+                }
+            }
         }
     }
 
