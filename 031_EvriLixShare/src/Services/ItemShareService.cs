@@ -583,7 +583,7 @@ namespace EvriLix.Share.Services
             {
                 // An identical item id and status is stored only once, so a repeated event does
                 // not create a duplicate notification.
-                if (!_currentUser.Settings.ShareNotifications.Any(sn => sn.ItemId == id.Key && sn.Status == status))
+                if (_currentUser.Settings?.ShareNotifications?.Any(sn => sn.ItemId == id.Key && sn.Status == status) != true)
                 {
                     StoreNotificationInSettings(id, status);
                 }
@@ -599,6 +599,7 @@ namespace EvriLix.Share.Services
             var item = _currentUser.Settings?.GetRecent(id.Key);
             if (item != null)
             {
+                _currentUser.Settings.ShareNotifications ??= new List<ItemShareUser>();
                 _currentUser.Settings.ShareNotifications.Add(new ItemShareUser
                 {
                     ItemId = id.Key,
