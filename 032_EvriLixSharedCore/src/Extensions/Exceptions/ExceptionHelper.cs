@@ -15,7 +15,7 @@ public static class ExceptionHelper
     private const int ERROR_SHARING_VIOLATION = 32;
     private const int ERROR_LOCK_VIOLATION = 33;
     /// <summary>
-    /// Win32 ERROR_CANCELLED wrapped as an HRESULT.
+    /// Win32 ERROR_CLOUD_FILE_REQUEST_CANCELED (398) wrapped as an HRESULT.
     /// </summary>
     private const int HRESULT_OPERATION_CANCELLED_BY_THE_USER = unchecked((int)0x8007018E); // -2147024498
 
