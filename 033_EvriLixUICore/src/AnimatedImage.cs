@@ -526,8 +526,10 @@ public class AnimatedImage : Image
         base.OnVisualParentChanged(oldParent);
 
         // Leaving the visual tree stops the timer and drops the frames, so a detached control
-        // holds no timer; setting SourceUri again is what reloads it.
+        // holds no timer; rejoining the visual tree reloads it from SourceUri.
         if (VisualParent is null)
             StopAnimation();
+        else if (_frames is null && SourceUri is not null)
+            LoadApng(SourceUri);
     }
 }
