@@ -190,14 +190,14 @@ public partial class PasswordInput
     private void PasswordBox_OnPasswordChanged(object sender, RoutedEventArgs e) => OnPasswordChanged();
 
     /// <summary>
-    /// Both boxes share this handler, so Enter submits in either mode. PasswordSubmitted must be
-    /// set, since Execute is called on it directly.
+    /// Both boxes share this handler, so Enter submits in either mode. Nothing runs when
+    /// PasswordSubmitted is not set.
     /// </summary>
     private void PasswordBox_OnKeyDown(object sender, KeyEventArgs e)
     {
         if (e.Key == Key.Enter)
         {
-            PasswordSubmitted.Execute(null);
+            PasswordSubmitted?.Execute(null);
         }
     }
 
