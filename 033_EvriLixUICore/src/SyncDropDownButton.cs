@@ -22,13 +22,13 @@ public partial class SyncDropDownButton : ContextMenuButton
 
     /// <summary>
     /// Registered as attached, although it is read and written only through the instance wrapper
-    /// here. The UIPropertyMetadata is given a null default for an enum type.
+    /// here. The UIPropertyMetadata is given the enum type's default value.
     /// </summary>
     public static readonly DependencyProperty StatusProperty = DependencyProperty.RegisterAttached(
         nameof(Status),
         typeof(DropDownStatus),
         typeof(SyncDropDownButton),
-        new UIPropertyMetadata(null)
+        new UIPropertyMetadata(default(DropDownStatus))
     );
 
     public ICommand SyncChangeCommand
