@@ -70,7 +70,7 @@ public class FileTreeManager : IFileTreeManager
 
         var components = path.Split(new[] { '/', '\\' }, StringSplitOptions.RemoveEmptyEntries);
 
-        if (string.IsNullOrEmpty(path) || (components != null && components.Length == 1 && components[0] == "."))
+        if (string.IsNullOrEmpty(path) || components.Length == 0 || (components != null && components.Length == 1 && components[0] == "."))
         {
             return false;
         }
@@ -91,7 +91,7 @@ public class FileTreeManager : IFileTreeManager
             
         // Only an exact "." maps to root; "./" has one "." component that is stripped, leaving an
         // empty walk that also returns the root.
-        if (string.IsNullOrEmpty(path) || path == ".")
+        if (string.IsNullOrEmpty(path) || path == "." || components.Length == 0)
         {
             return FileTree;
         }
@@ -110,7 +110,7 @@ public class FileTreeManager : IFileTreeManager
         {
             var components = path.Split(new[] { '/', '\\' }, StringSplitOptions.RemoveEmptyEntries);
 
-            if (string.IsNullOrEmpty(path) || path == ".")
+            if (string.IsNullOrEmpty(path) || path == "." || components.Length == 0)
             {
                 node = FileTree;
                 return true;
