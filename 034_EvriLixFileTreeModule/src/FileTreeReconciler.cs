@@ -75,11 +75,11 @@ internal class FileTreeReconciler : IFileTreeReconciler
                 // this item and sets retry.
                 actions.Add(item.Path, handler.Action);
 
-                // Only the most recent ignored directory is held. Its descendants, when enumerated
-                // after it, are skipped below.
-                if (handler is IgnoreHandler && item.IsDirectory)
+                // Only the most recent ignored directory that is not inside the held one is held. Its
+                // descendants, when enumerated after it, are skipped below.
+                if (handler is IgnoreHandler && item.IsDirectory && !item.Path.IsSubdirectoryOf(ignoredDir))
                 {
-                    ignoredDir = item;
+                    ignoredDir = item.Path;
                 }
 
                 if (item.Path.IsSubdirectoryOf(ignoredDir))
