@@ -143,5 +143,6 @@ internal class FileTreeVersionManager(
         public void Cleanup()
         {
             _filePath = null;
+            _lastSyncedFileTreeVersions = [];
         }
     }
