@@ -65,6 +65,12 @@ internal class ChangedAndRenamedHandler : BaseReconcilerHandler
             };
         }
 
+        // The rename runs before the content handler, so when the file is moved on disk here the
+        // content handler works on it at its new path. Its requests come first in the merged
+        // array, before the content requests.
+        var fromRenameReconcile = await ReconcileRename(path, reconciliationState.CreatedDirectories);
+        var contentPath = FileTreeLastModifiedOnThisMachine ? path : _pathProvider.FromTreePath(Node!.Path).ToString();
+
         // If hidden/online-only and out of sync, reconcile as changed locally first
         // If hidden/online-only and IS modified on remote, reconcile the changes onto the local file first
         var isOutOfSync = !IsInSync && !IsModifiedOnRemote;
@@ -74,13 +80,10 @@ internal class ChangedAndRenamedHandler : BaseReconcilerHandler
         {
             var actionToPerform = isOutOfSync ? ReconcilerAction.ChangedLocally : ReconcilerAction.ChangedRemotely;
             fromChangedReconcile = await _handlerFactory.GetFor(
-                new FileSystemItem { Path = path, IsDirectory = IsDirectory },
-                actionToPerform).Reconcile(path, reconciliationState);
+                new FileSystemItem { Path = contentPath, IsDirectory = IsDirectory },
+                actionToPerform).Reconcile(contentPath, reconciliationState);
         }
 
-        // The rename runs after the content handler, and its requests come first in the merged
-        // array, before the content requests.
-        var fromRenameReconcile = await ReconcileRename(path, reconciliationState.CreatedDirectories);
         return new ReconcilerHandlerResult
         {
             OperationRequests = fromRenameReconcile.OperationRequests.Concat(
@@ -120,8 +123,10 @@ internal class ChangedAndRenamedHandler : BaseReconcilerHandler
             _fileOperationWrapper.Move(path, destinationPath);
         }
 
-        // Moved placeholder is still pending, we need to call set in-sync state on it
-        _cloudFilterApi.SetInSyncState(destinationPath, true);
+        // Moved placeholder is still pending, we need to call set in-sync state on it; a file
+        // changed locally stays pending so its upload is not skipped
+        if (IsInSync || IsDirectory)
+            _cloudFilterApi.SetInSyncState(destinationPath, true);
         return Task.FromResult(new ReconcilerHandlerResult
         {
             OperationRequests = Array.Empty<FileOperationRequest>(),

@@ -72,6 +72,11 @@ internal class ChangedAndRenamedHandler : BaseReconcilerHandler
             };
         }
 
+        // The rename runs before the content handler, so when the file is moved on disk here the
+        // content handler works on it at its new path.
+        var result = await ReconcileRename(path, reconciliationState.CreatedDirectories);
+        var contentPath = FileTreeLastModifiedOnThisMachine ? path : _pathProvider.FromTreePath(Node.Path);
+
         ReconcilerHandlerResult? fileChangeResult = null;
         // Exactly one side changed, so the matching ChangedLocally or ChangedRemotely handler
         // supplies the content requests, which are then combined with the rename result below.
@@ -81,14 +86,10 @@ internal class ChangedAndRenamedHandler : BaseReconcilerHandler
             var action = !IsInSync && !IsModifiedOnRemote ? ReconcilerAction.ChangedLocally : ReconcilerAction.ChangedRemotely;
             fileChangeResult = await _handlerFactory.GetFor(new FileSystemItem
             {
-                Path = path,
+                Path = contentPath,
                 IsDirectory = IsDirectory,
-            }, action).Reconcile(path, reconciliationState);
+            }, action).Reconcile(contentPath, reconciliationState);
         }
-
-        // The rename runs after the content handler, so any disk move here happens after that
-        // handler has finished with the file at the old path.
-        var result = await ReconcileRename(path, reconciliationState.CreatedDirectories);
 
         // Rename requests come first, followed by the content requests; ShouldDelete stays false
         // so the tree entry is kept.
@@ -135,8 +136,9 @@ internal class ChangedAndRenamedHandler : BaseReconcilerHandler
         }
 
         // The disk move is not treated as a change to upload, so the destination is marked in
-        // sync.
-        _cloudFilterApi.SetInSyncState(destinationPath, true);
+        // sync; a file changed locally stays pending so its upload is not skipped.
+        if (IsInSync || IsDirectory)
+            _cloudFilterApi.SetInSyncState(destinationPath, true);
 
         return Task.FromResult(new ReconcilerHandlerResult()
         {
