@@ -53,7 +53,7 @@ internal class FileTreeReconciler : IFileTreeReconciler
         ReconciliationState reconciliationState = new ReconciliationState() { LocallyExistingFileIds = locallyExistingFileIds ?? new HashSet<Guid>() };
         List<FileOperationRequest> fileOperationRequests = new();
         Stack<FileSystemItem> fileDeleteQueue = new Stack<FileSystemItem>();
-        // Starts empty and holds only the most recently seen ignored directory.
+        // Starts empty and holds the most recently seen ignored directory that is not inside another one.
         var excludedDirectory = "";
 
         Dictionary<string, ReconcilerAction> _reconcilerActions = new();
@@ -69,7 +69,7 @@ internal class FileTreeReconciler : IFileTreeReconciler
                 _reconcilerActions.Add(item.Path, handler.Action);
 
                 // Once a directory is ignored, later items under its path are skipped below.
-                if (handler is IgnoreHandler && item.IsDirectory)
+                if (handler is IgnoreHandler && item.IsDirectory && !item.Path.IsSubdirectoryOf(excludedDirectory))
                 {
                     excludedDirectory = (string)item;
                 }
