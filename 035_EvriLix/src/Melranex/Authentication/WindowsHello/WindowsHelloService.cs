@@ -55,53 +55,51 @@ namespace Melranex.Authentication.WindowsHello
 
         public async Task<WindowsHelloKey> CreateKey(string userId, byte[] challenge)
         {
-            var credentialUser = await RetrieveKeyCredential(userId);
-
-            return await SignChallenge(challenge, credentialUser.Credential);
-        }
-
-        private async Task<KeyCredentialRetrievalResult> RetrieveKeyCredential(string userId)
-        {
             using (var cts = new CancellationTokenSource())
             {
                 try
                 {
-                    // The Windows Hello prompt can open behind other windows, so it is pushed to
-                    // the front repeatedly in the background until the token is cancelled.
-                    TaskRunner.Run(
-                        () => _windowsHelperService.BringWindowOnTopRepeated(
-                            WINDOWS_HELLO_CLASS_NAME,
-                            windowName: null,
-                            processFullPath: PathCombine(Environment.SystemDirectory, WINDOWS_HELLO_PROCESS_NAME),
-                            cancellationToken: cts.Token));
+                    var credentialUser = await RetrieveKeyCredential(userId, cts.Token);
 
-                    // FailIfExists lets an existing credential be reported as
-                    // CredentialAlreadyExists, and it is then opened instead, so the same user key
-                    // is reused.
-                    var credentialUser = await KeyCredentialManager.RequestCreateAsync(
-                        userId,
-                        KeyCredentialCreationOption.FailIfExists);
-
-                    if (credentialUser.Status == KeyCredentialStatus.CredentialAlreadyExists)
-                    {
-                        credentialUser = await KeyCredentialManager.OpenAsync(userId);
-                    }
-                    else if (credentialUser.Status != KeyCredentialStatus.Success)
-                    {
-                        throw new WindowsHelloException("Unable to acquire user key for signing.");
-                    }
-
-                    return credentialUser;
+                    return await SignChallenge(challenge, credentialUser.Credential);
                 }
-                catch
+                finally
                 {
-                    // On failure the bring-to-front loop is stopped; on success cts is disposed
-                    // without being cancelled.
+                    // The bring-to-front loop also raises the signing prompt, and is stopped once
+                    // signing succeeds or fails.
                     cts.Cancel();
-
-                    throw;
                 }
             }
+        }
+
+        private async Task<KeyCredentialRetrievalResult> RetrieveKeyCredential(string userId, CancellationToken cancellationToken)
+        {
+            // The Windows Hello prompt can open behind other windows, so it is pushed to
+            // the front repeatedly in the background until the token is cancelled.
+            TaskRunner.Run(
+                () => _windowsHelperService.BringWindowOnTopRepeated(
+                    WINDOWS_HELLO_CLASS_NAME,
+                    windowName: null,
+                    processFullPath: PathCombine(Environment.SystemDirectory, WINDOWS_HELLO_PROCESS_NAME),
+                    cancellationToken: cancellationToken));
+
+            // FailIfExists lets an existing credential be reported as
+            // CredentialAlreadyExists, and it is then opened instead, so the same user key
+            // is reused.
+            var credentialUser = await KeyCredentialManager.RequestCreateAsync(
+                userId,
+                KeyCredentialCreationOption.FailIfExists);
+
+            if (credentialUser.Status == KeyCredentialStatus.CredentialAlreadyExists)
+            {
+                credentialUser = await KeyCredentialManager.OpenAsync(userId);
+            }
+            else if (credentialUser.Status != KeyCredentialStatus.Success)
+            {
+                throw new WindowsHelloException("Unable to acquire user key for signing.");
+            }
+
+            return credentialUser;
         }
 
         private static async Task<WindowsHelloKey> SignChallenge(byte[] challenge, KeyCredential credential)
