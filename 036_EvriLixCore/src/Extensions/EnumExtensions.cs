@@ -43,7 +43,7 @@ namespace EvriLix.Core.Extensions
 
         public static string GetEnumMemberValue(this Enum value)
         {
-            return value.GetAttribute<EnumMemberAttribute>()?.Value.ToString() ?? string.Empty;
+            return value.GetAttribute<EnumMemberAttribute>()?.Value?.ToString() ?? string.Empty;
         }
 
         public static IEnumerable<Attribute> GetEnumMemberAttributes(this Enum value)
