@@ -26,7 +26,7 @@ namespace EvriLix.Core.Extensions
             var directory = Path.GetDirectoryName(file);
             
             // File.Create throws when the parent folder is missing, so it is created first.
-            if (!Directory.Exists(directory))
+            if (!string.IsNullOrEmpty(directory) && !Directory.Exists(directory))
             {
                 Directory.CreateDirectory(directory);
             }
