@@ -17,7 +17,7 @@ namespace EvriLix.Core.Extensions
 
             // Divides while at least 1024 remain, e.g. 1536 gives result 1.5 at index 1, printed
             // "1.5 KB".
-            for (index = 0; index < allExtensions.Length && bytes >= KiB; index++, bytes /= KiB)
+            for (index = 0; index < allExtensions.Length - 1 && bytes >= KiB; index++, bytes /= KiB)
             {
                 result = bytes / (double)KiB;
             }
