@@ -27,15 +27,16 @@ namespace EvriLix.Core.Extensions
         {
             Guard.NotNull(collection, nameof(collection));
 
-            // Count is read outside the lock; if the collection changes before CopyTo, the copy
-            // can throw.
-            TSrc[] src = new TSrc[collection.Count];
-            TDest[] dest = new TDest[collection.Count];
+            // Count is read inside the lock, so the copy matches one consistent state.
+            TSrc[] src;
 
             lock (collection.SyncRoot)
             {
+                src = new TSrc[collection.Count];
                 collection.CopyTo(src, 0);
             }
+
+            TDest[] dest = new TDest[src.Length];
 
             // Works because TSrc derives from TDest, so each element copies across by reference
             // conversion.
