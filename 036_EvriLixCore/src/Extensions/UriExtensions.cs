@@ -15,6 +15,7 @@ namespace EvriLix.Core.Extensions
             // comma-joined string.
             foreach (object param in parsedQuery)
             {
+                if (param == null) continue;
                 queryParameters.Add(param.ToString(), parsedQuery.Get(param.ToString()));
             }
 
