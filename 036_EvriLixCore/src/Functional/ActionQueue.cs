@@ -55,9 +55,16 @@ namespace EvriLix.Core.Functional
 				while (_actionQueue.TryDequeue(out ActionQueueItem actionQueueItem))
 				{
 					using var cts = new CancellationTokenSource(_taskTimeout);
-					// The timeout token only stops an item that has not started yet. It is not
-					// passed to the item, so a running item is not stopped.
-					await Task.Run(actionQueueItem.Execute, cts.Token);
+					try
+					{
+						// The timeout token only stops an item that has not started yet. It is not
+						// passed to the item, so a running item is not stopped.
+						await Task.Run(actionQueueItem.Execute, cts.Token);
+					}
+					catch (System.Exception)
+					{
+						// Ignore a failed item and continue with the next one.
+					}
 				}
 			}
 			catch (System.Exception)
