@@ -8,6 +8,7 @@ namespace EvriLix.Core.Functional
 	public readonly struct Option<T>
 	{
 		private readonly T _value;
+		private readonly bool _hasValue;
 
 		public static Option<T> None => default;
 
@@ -16,13 +17,14 @@ namespace EvriLix.Core.Functional
 		private Option(T value)
 		{
 			_value = value;
+			_hasValue = value != null;
 		}
 
 		/// <summary>
 		/// Indicates if a value is contained by the option.
 		/// Liked by C# convention, <c>null</c> value are considered empty as opposed to other option implementations.
 		/// </summary>
-		public bool HasValue => _value != null;
+		public bool HasValue => _hasValue;
 
 		/// <summary>
 		/// It the option contains a value, it can be retrieved here.
