@@ -15,6 +15,7 @@ namespace EvriLix.Core.SynchronizedValue
 			// listening.
 			var confirmation = value.Changes
 				.Where(x => Equals(x, valueToSet))
+				.FirstAsync()
 				.Timeout(timeout)
 				.ToTask();
 
