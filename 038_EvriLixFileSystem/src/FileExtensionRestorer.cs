@@ -79,7 +79,7 @@ namespace EvriLix.FileSystem
             {"application/msword", "doc"},
             {"application/mswrite", "wri"},
             {"application/netmc", "mcp"},
-            {"application/octet-stream", "exe"},
+            {"application/octet-stream", "bin"},
             {"application/oda", "oda"},
             {"application/pdf", "pdf"},
             {"application/pkcs-12", "p12"},
@@ -571,7 +571,7 @@ namespace EvriLix.FileSystem
             // The length is clamped to MaxContentLength, so the cast to int applies to at most
             // 4096 once clamped. The same count is later passed to the Windows lookup as the
             // buffer size.
-            maxContent = (int)IO.FileInfo(file).Length;
+            maxContent = (int)Math.Min(IO.FileInfo(file).Length, MaxContentLength);
 
             if (maxContent > MaxContentLength)
                 maxContent = MaxContentLength;
@@ -596,20 +596,27 @@ namespace EvriLix.FileSystem
             var extension = "zip";
 
             // Opened as an Open Packaging Conventions package. A plain zip without package
-            // metadata makes this throw, and the whole file is then logged as failed.
-            using (var package = Package.Open(path))
+            // metadata cannot be opened this way and keeps the "zip" result.
+            try
             {
-                var parts = package.GetParts();
-                foreach (var part in parts)
+                using (var package = Package.Open(path, FileMode.Open, FileAccess.Read))
                 {
-                    // Part URIs start with "/", so index 1 is the top-level folder. For
-                    // "/word/document.xml" that gives "word".
-                    var folder = part.Uri.ToString().Split('/')[1];
-                    // Stops at the first part whose top folder names a known container type.
-                    // Otherwise the result stays "zip".
-                    if (CheckWithFileTypes(folder, out extension))
-                        break;
+                    var parts = package.GetParts();
+                    foreach (var part in parts)
+                    {
+                        // Part URIs start with "/", so index 1 is the top-level folder. For
+                        // "/word/document.xml" that gives "word".
+                        var folder = part.Uri.ToString().Split('/')[1];
+                        // Stops at the first part whose top folder names a known container type.
+                        // Otherwise the result stays "zip".
+                        if (CheckWithFileTypes(folder, out extension))
+                            break;
+                    }
                 }
+            }
+            catch (FileFormatException)
+            {
+                extension = "zip";
             }
 
             return extension;
