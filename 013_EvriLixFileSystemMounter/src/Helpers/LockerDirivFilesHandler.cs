@@ -278,7 +278,7 @@ namespace EvriLix.FileSystem.Mounter.Helpers
 
                 for (int i = 1; i < MAX_RENAME_ATTEMPTS; i++)
                 {
-                    var newDecryptedName = $"{nameWithoutExtension} ({i}).{extension}";
+                    var newDecryptedName = $"{nameWithoutExtension} ({i}){extension}";
                     encryptedName = cipher.EncryptFileName(new PaddedString(newDecryptedName), iv);
                     newPath = IO.PathCombine(file.DirectoryName, encryptedName);
                     if (!File.Exists(newPath))
@@ -304,7 +304,7 @@ namespace EvriLix.FileSystem.Mounter.Helpers
             // keeping an extension.
             if (Directory.Exists(newPath))
             {
-                var nameWithoutExtension = IO.GetFileNameWithoutExtension(decryptedName.Name);
+                var nameWithoutExtension = decryptedName.Name;
 
                 for (int i = 1; i < MAX_RENAME_ATTEMPTS; i++)
                 {
@@ -348,7 +348,7 @@ namespace EvriLix.FileSystem.Mounter.Helpers
             // legacy-encrypted content.
             for (int i = 1; i < MAX_RENAME_ATTEMPTS; i++)
             {
-                var newDecryptedName = $"{nameWithoutExtension} {i}.{extension}";
+                var newDecryptedName = $"{nameWithoutExtension} {i}{extension}";
                 var encryptedNewName = cipher.EncryptFileName(new PaddedString(newDecryptedName), iv);
                 if (!nameFileNames.ContainsKey(encryptedNewName))
                 {

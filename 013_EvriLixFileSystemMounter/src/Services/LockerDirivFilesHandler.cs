@@ -253,7 +253,7 @@ namespace EvriLix.FileSystem.Mounter.Services
             var newPath = IO.PathCombine(file.DirectoryName, encryptedName);
 
             // On a name collision, " (1)" through " (255)" are tried; if all are taken the file is
-            // left unrenamed without an error. Example: "a.txt" becomes "a (1)..txt", because the
+            // left unrenamed without an error. Example: "a.txt" becomes "a (1).txt", because the
             // extension keeps its dot.
             if (!File.Exists(newPath))
             {
@@ -267,7 +267,7 @@ namespace EvriLix.FileSystem.Mounter.Services
             
             for (var i = 1; i < MAX_RENAME_ATTEMPTS; i++)
             {
-                var potentialNewName = $"{nameWithoutExtension} ({i}).{extension}";
+                var potentialNewName = $"{nameWithoutExtension} ({i}){extension}";
                 encryptedName = cipher.EncryptFileName(new PaddedString(potentialNewName),iv);
                 newPath = IO.PathCombine(file.DirectoryName, encryptedName);
 
@@ -294,8 +294,8 @@ namespace EvriLix.FileSystem.Mounter.Services
                 return;
             }
 
-            // Folders are suffixed without an extension, so "docs.v2" collides into "docs (1)".
-            var nameWithoutExtension = IO.GetFileNameWithoutExtension(decryptedName.Name);
+            // Folders are suffixed on the whole name, so "docs.v2" collides into "docs.v2 (1)".
+            var nameWithoutExtension = decryptedName.Name;
             
             for (var i = 1; i < MAX_RENAME_ATTEMPTS; i++)
             {
@@ -316,7 +316,7 @@ namespace EvriLix.FileSystem.Mounter.Services
 
         /// <summary>
         /// Collisions are checked against the contents of the ".name" files in the same directory.
-        /// The index has no parentheses here, e.g. "a 1..txt".
+        /// The index has no parentheses here, e.g. "a 1.txt".
         /// </summary>
         private void TryRenameLongFileName(FileNameCipher cipher, string nameFile, PaddedString decryptedName, byte[] iv)
         {
@@ -334,7 +334,7 @@ namespace EvriLix.FileSystem.Mounter.Services
 
             for (var i = 1; i < MAX_RENAME_ATTEMPTS; i++)
             {
-                var newNameWithIndex = $"{nameWithoutExtension} {i}.{extension}";
+                var newNameWithIndex = $"{nameWithoutExtension} {i}{extension}";
                 var encryptedNewName = cipher.EncryptFileName(new PaddedString(newNameWithIndex), iv);
                 if (names.ContainsKey(encryptedNewName))
                 {

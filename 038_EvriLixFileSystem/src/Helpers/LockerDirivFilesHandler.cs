@@ -278,11 +278,11 @@ namespace EvriLix.FileSystem.Helpers
             string extension = IO.GetExtension(decryptedName.Name);
 
             // On a clash, suffixes " (1)" up to " (255)" are tried; if all 255 clash, the entry
-            // keeps its old name. For "a.txt" the first try is "a (1)..txt", because GetExtension
+            // keeps its old name. For "a.txt" the first try is "a (1).txt", because GetExtension
             // keeps its leading dot.
             for (int i = baseNameCheck; i < MAX_RENAME_ATTEMPTS; i++)
             {
-                string name = $"{fileNameWithoutExtension} ({i}).{extension}";
+                string name = $"{fileNameWithoutExtension} ({i}){extension}";
                 encryptedFileName = cipher.EncryptFileName(new PaddedString(name), iv);
                 newPath = IO.PathCombine(file.DirectoryName, encryptedFileName);
 
@@ -309,7 +309,7 @@ namespace EvriLix.FileSystem.Helpers
                 return;
             }
 
-            string fileNameWithoutExtension = IO.GetFileNameWithoutExtension(decryptedName.Name);
+            string fileNameWithoutExtension = decryptedName.Name;
 
             for (int i = baseNameCheck; i < MAX_RENAME_ATTEMPTS; i++)
             {
@@ -347,9 +347,9 @@ namespace EvriLix.FileSystem.Helpers
 
             for (int i = baseNameCheck; i < MAX_RENAME_ATTEMPTS; i++)
             {
-                // This suffix has no parentheses, so "a.txt" becomes "a 1..txt", unlike short
+                // This suffix has no parentheses, so "a.txt" becomes "a 1.txt", unlike short
                 // names.
-                string name = $"{fileNameWithoutExtension} {i}.{extension}";
+                string name = $"{fileNameWithoutExtension} {i}{extension}";
                 string encryptedName = cipher.EncryptFileName(new PaddedString(name), iv);
                 if (!dictionary.ContainsKey(encryptedName))
                 {
