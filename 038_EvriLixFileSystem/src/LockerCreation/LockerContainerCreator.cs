@@ -113,8 +113,9 @@ namespace EvriLix.FileSystem.LockerCreation
                 var locker = new LockerContainer(lockerPath);
 
                 IO.CreateDirectory(locker.EncryptedPath);
-                // The parent of the locker path is marked hidden, keeping its other attributes.
-                var dir = new DirectoryInfo(locker.Path).Parent;
+                // The parent of a cloud locker, the folder named after its id, is marked hidden,
+                // keeping its other attributes; a local locker's parent is the user's own folder.
+                var dir = recent.IsCloudLocker ? new DirectoryInfo(locker.Path).Parent : null;
                 if (dir != null)
                     dir.Attributes |= FileAttributes.Hidden;
 
