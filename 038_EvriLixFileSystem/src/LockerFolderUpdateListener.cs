@@ -344,6 +344,7 @@ namespace EvriLix.FileSystem {
                 WatcherEventFired?.Invoke(this, new WatcherEventArgs(new Dictionary<WatcherChangeTypes, ulong>(_watcherChangeCounts)));
                 _lastFiredEventTimestamp = DateTime.Now;
                 ResetWatcherChanges();
+                _cachedAllIgnoredFiles = true;
             } finally {
                 _eventSemaphore.Release();
             }
