@@ -76,7 +76,7 @@ internal class FileIdCache : IFileIdCache
 
             // Exact equality: only a record whose reason is purely the new-name half of a rename
             // counts as a move. Moving under a tracked parent adds or reparents the item. Moving
-            // out removes it, but its descendants stay in the cache.
+            // out removes it along with its descendants.
             if (entry.Reason == ChangeReason.RenameNewName)
             {
                 if (_itemsUnderSyncRoot.ContainsKey(entry.ReferenceNumber))
@@ -87,7 +87,7 @@ internal class FileIdCache : IFileIdCache
                     }
                     else
                     {
-                        _itemsUnderSyncRoot.Remove(entry.ReferenceNumber);
+                        RemoveWithDescendants(entry.ReferenceNumber);
                     }
                 }
                 else if (_itemsUnderSyncRoot.ContainsKey(entry.ParentReferenceNumber))
@@ -101,6 +101,21 @@ internal class FileIdCache : IFileIdCache
             if (entry.Reason == ChangeReason.FileDelete)
             {
                 _itemsUnderSyncRoot.Remove(entry.ReferenceNumber);
+            }
+        }
+    }
+
+    private void RemoveWithDescendants(FileId fileId)
+    {
+        var pending = new Stack<FileId>();
+        pending.Push(fileId);
+        while (pending.Count > 0)
+        {
+            var current = pending.Pop();
+            _itemsUnderSyncRoot.Remove(current);
+            foreach (var child in _itemsUnderSyncRoot.Where(pair => pair.Value.Equals(current)).Select(pair => pair.Key).ToList())
+            {
+                pending.Push(child);
             }
         }
     }
