@@ -108,6 +108,7 @@ public class FileJournalWatcher : IFileJournalWatcher, IDisposable
         _journalAccess = new ChangeJournalAccess(_driveHandleReference, null);
         // Starts at the journal's next USN, so history from before Start is never reported.
         _currentUsn = _journalAccess.Data.NextUSN;
+        _skipSeen = false;
         // Reset so that the first empty poll after a restart does not count as idle on its own.
         _wasLastBatchEmpty = false;
         _connection = _changes.Connect();
