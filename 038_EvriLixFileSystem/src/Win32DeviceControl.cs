@@ -9,7 +9,7 @@ internal static class Win32DeviceControl
 {
     /// <summary>
     /// Sends `structure` as input and returns the output bytes. If the call fails with
-    /// ERROR_MORE_DATA it retries once with a buffer of the size reported by that call. Any other
+    /// ERROR_MORE_DATA it retries with a larger buffer, doubling its size until the call succeeds. Any other
     /// failure throws Win32Exception. With an initial length of 0 the first call gets an empty
     /// buffer, and `fixed` gives a null pointer for it.
     /// </summary>
@@ -35,22 +35,29 @@ internal static class Win32DeviceControl
                 int lastError = Marshal.GetLastWin32Error();
                 if (NativeExceptions.IsWin32Error(lastError, WIN32_ERROR.ERROR_MORE_DATA))
                 {
-                    // The new size comes from `bytesReturned` of the failed call. There is only
-                    // one retry, and a second failure throws.
-                    outputBuffer = new byte[bytesReturned];
-                    fixed (void* pOutputBufferRetried = outputBuffer)
+                    // `bytesReturned` of the failed call does not give the needed size, so the
+                    // buffer doubles until the call succeeds; any other failure throws.
+                    while (!success)
                     {
-                        success = PInvoke.DeviceIoControl(handle,
-                                                          (uint)code,
-                                                          pStructure,
-                                                          (uint)Marshal.SizeOf(structure),
-                                                          pOutputBufferRetried,
-                                                          (uint)outputBuffer.Length,
-                                                          &bytesReturned,
-                                                          null);
-                        if (!success)
+                        outputBuffer = new byte[Math.Max(checked(outputBuffer.Length * 2), Environment.SystemPageSize)];
+                        fixed (void* pOutputBufferRetried = outputBuffer)
                         {
-                            throw new Win32Exception(Marshal.GetLastWin32Error());
+                            success = PInvoke.DeviceIoControl(handle,
+                                                              (uint)code,
+                                                              pStructure,
+                                                              (uint)Marshal.SizeOf(structure),
+                                                              pOutputBufferRetried,
+                                                              (uint)outputBuffer.Length,
+                                                              &bytesReturned,
+                                                              null);
+                            if (!success)
+                            {
+                                int retryError = Marshal.GetLastWin32Error();
+                                if (!NativeExceptions.IsWin32Error(retryError, WIN32_ERROR.ERROR_MORE_DATA))
+                                {
+                                    throw new Win32Exception(retryError);
+                                }
+                            }
                         }
                     }
                 }
