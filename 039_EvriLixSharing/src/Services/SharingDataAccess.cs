@@ -113,10 +113,10 @@ public class SharingDataAccess : ISharingDataAccess
 					.Select(u => u.IdentityId)
 					.ToArray(), ct);
 
-			var owner = users.FirstOrDefault(u => u.Permissions == Permissions.Admin);
+			var owner = users.FirstOrDefault(u => u.Permissions == Permissions.Owner);
 			var ownerData = owner == null ? null : new ShareUser
 			{
-				Identity = currentUser.Uuid,
+				Identity = owner.IdentityId,
 				DisplayName = emailsMap.GetValueOrDefault(owner.IdentityId, "Unknown"),
 				Access = MapAccess(owner.Permissions),
 				AccessType = owner.AccessType,
