@@ -190,6 +190,11 @@ namespace Melranex.Communication.Ipc.Cache
 
         public void SetValue(TKey key, TValue value)
         {
+            if (!_keyMap.ContainsKey(key))
+            {
+                Add(key, value);
+                return;
+            }
             _valueMap[key] = value;
             _memCache.Remove(_keyMap[key], CacheEntryRemovedReason.Removed);
             _memCache.Add(_keyMap[key], key, CacheItemPolicy);
