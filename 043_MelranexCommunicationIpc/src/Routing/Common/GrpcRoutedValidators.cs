@@ -121,7 +121,7 @@ namespace Melranex.Communication.Ipc.Routing.Common
         {
             if (targetType.IsGenericType && targetType.GetGenericTypeDefinition() == genericTargetType)
             {
-                GetFirstGenericType(genericTargetType).IsValidSerializableType();
+                GetFirstGenericType(targetType).IsValidSerializableType();
             }
         }
 
@@ -132,9 +132,11 @@ namespace Melranex.Communication.Ipc.Routing.Common
 
         /// <summary>
         /// Types whose type code is not Object, such as primitives, string, DateTime, decimal and
-        /// enums, pass at once.
+        /// enums, pass at once. A List's item type is checked where the list is a method's own
+        /// parameter or result, not where it is a property: a class may build such a list from
+        /// its JSON constructor, as NLCloudSyncResult does.
         /// </summary>
-        private static void IsValidSerializableType(this Type typeToSerialize)
+        private static void IsValidSerializableType(this Type typeToSerialize, bool checkListItems = true)
         {
             if (!typeToSerialize.IsObjectType())
             {
@@ -150,7 +152,7 @@ namespace Melranex.Communication.Ipc.Routing.Common
             {
                 // The element type is checked recursively. The array type itself then goes through
                 // the property check like any other non-generic type.
-                typeToSerialize.GetElementType().IsValidSerializableType();
+                typeToSerialize.GetElementType().IsValidSerializableType(checkListItems);
             }
 
             if (NotSerializableTypes.Contains(typeToSerialize))
@@ -170,7 +172,10 @@ namespace Melranex.Communication.Ipc.Routing.Common
                 throw new InvalidOperationException("IPC cannot serialize Task themselves.");
             }
             
-            ValidateGenericTypeOfT(typeToSerialize, typeof(System.Collections.Generic.List<>));
+            if (checkListItems)
+            {
+                ValidateGenericTypeOfT(typeToSerialize, typeof(System.Collections.Generic.List<>));
+            }
         }
 
         /// <summary>
@@ -187,7 +192,7 @@ namespace Melranex.Communication.Ipc.Routing.Common
                 {
                     try
                     {
-                        propertyInfo.PropertyType.IsValidSerializableType();
+                        propertyInfo.PropertyType.IsValidSerializableType(checkListItems: false);
                     }
                     catch (Exception exception)
                     {
