@@ -248,6 +248,11 @@ namespace EvriLix.CloudShareWizard.Handlers
                 return;
             }
 
+            if (state != receivedState)
+            {
+                return;
+            }
+
             string accessToken = string.Empty;
             try
             {
@@ -258,11 +263,6 @@ namespace EvriLix.CloudShareWizard.Handlers
             catch (Exception e)
             {
                 _messageDialogService.ShowErrorMessage("Authentication error: " + e.Message);
-                return;
-            }
-
-            if (state != receivedState)
-            {
                 return;
             }
 
@@ -298,6 +298,11 @@ namespace EvriLix.CloudShareWizard.Handlers
                 return;
             }
 
+            if (state != receivedState)
+            {
+                return;
+            }
+
             string accessToken = string.Empty;
             try
             {
@@ -307,12 +312,6 @@ namespace EvriLix.CloudShareWizard.Handlers
             catch (Exception e)
             {
                 _messageDialogService.ShowErrorMessage("Authentication error: " + e.Message);
-                return;
-            }
-
-
-            if (state != receivedState)
-            {
                 return;
             }
 
