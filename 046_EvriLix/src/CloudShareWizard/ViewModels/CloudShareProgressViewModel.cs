@@ -114,10 +114,13 @@ namespace EvriLix.CloudShareWizard.ViewModels
                     await _cloudShareHandler.UploadCurrentLocker(_token, _lockerContainer);
                 }
             }
+            catch (OperationCanceledException)
+            {
+            }
             catch (Exception e)
             {
                 _logger.Error("Cloud share failed: ", e, MelranexLoggerScope.Appwide);
-                throw e;
+                _messageDialogService.ShowErrorMessage(e.Message);
             }
         }
 
