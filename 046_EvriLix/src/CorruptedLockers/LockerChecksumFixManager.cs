@@ -22,7 +22,7 @@ namespace EvriLix.CorruptedLockers
 
         /// <summary>
         /// A locker stays here until HandleLockerFixCompletion is called for it; a failure in
-        /// queueing leaves it marked as running.
+        /// queueing removes it again.
         /// </summary>
         private HashSet<Guid> _lockersBeingFixed = new HashSet<Guid>();
         private HashSet<Guid> _lockersWithBrokenChecksum = new HashSet<Guid>();
@@ -61,7 +61,15 @@ namespace EvriLix.CorruptedLockers
             // in flight.
             _lockersBeingFixed.Add(lockerId);
 
-            await _trayCloudGrpcService.QueueFixLockerChecksum(lockerId);
+            try
+            {
+                await _trayCloudGrpcService.QueueFixLockerChecksum(lockerId);
+            }
+            catch
+            {
+                _lockersBeingFixed.Remove(lockerId);
+                throw;
+            }
             await _eventAggregator.PublishOnUIThreadAsync(
                 new ToastNotificationWithLockerIdMessage(
                     Strings.FixingLockersLabel,
