@@ -404,6 +404,7 @@ namespace EvriLix.FileExplorer.ViewModels
         private bool IsValidDropTarget(BreadCrumbItemViewModel dropTarget, DragEventArgs e)
         {
             return !dropTarget.IsTailItem &&
+                   !string.IsNullOrWhiteSpace(dropTarget.BreadCrumbPath) &&
                    _dragDropService.AreDropItemsValid(e.Data);
         }
 
