@@ -318,8 +318,8 @@ namespace EvriLix.FileExplorer.ViewModels
 
             if (_userSettingsManager.GetViewMode() != ViewEnum.Tiles)
                 _visibleName = visualLength.TruncateMiddleIfNeeded(TRUNCATED_NAME_START_LENGTH, TRUNCATED_NAME_END_LENGTH);
-
-            _visibleName = visualLength;
+            else
+                _visibleName = visualLength;
             return _visibleName;
         }
 
