@@ -222,11 +222,16 @@ namespace EvriLix.FileExplorer.ViewModels
 
         public void ExplorerMouseButtonUp(MouseButtonEventArgs e)
         {
+            if (_lockerContainer == null)
+            {
+                return;
+            }
+
             switch (e.ChangedButton)
             {
                 case MouseButton.XButton1:
-                    // Unlike NavigateBack, the mouse side buttons read DecryptedPath without a
-                    // null check, so they expect a mounted vault.
+                    // Like NavigateBack, the mouse side buttons do nothing unless a vault is
+                    // mounted.
                     _navigator.Back(_lockerContainer.DecryptedPath);
                     break;
                 case MouseButton.XButton2:
@@ -253,8 +258,8 @@ namespace EvriLix.FileExplorer.ViewModels
         public async Task HandleAsync(InitiatePasteMessage message, CancellationToken cancellationToken)
         {
             // _activeContainer is set only after contents have changed at least once, so paste
-            // relies on that having happened first.
-            if (!_activeContainer.IsPasteEnabled)
+            // does nothing before that has happened.
+            if (_activeContainer == null || !_activeContainer.IsPasteEnabled)
             {
                 return;
             }
