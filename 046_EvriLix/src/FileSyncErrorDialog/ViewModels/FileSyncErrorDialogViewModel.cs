@@ -143,6 +143,11 @@ namespace EvriLix.FileSyncErrorDialog.ViewModels
             // nothing is reverted unless both opening and export succeed.
             var recentChangeResult = await _lockerInitializer.OpenLockerWithResult(_lockerToSync);
 
+            if (!recentChangeResult)
+            {
+                return;
+            }
+
             // Exports only the visible rows, so entries with a blank path are never exported.
             var result = await _fileImporterService.Decrypt(
                 FileSyncErrorList.Select(f => new File(f.Path, null)).ToList<FileStructureItem>(),
