@@ -165,6 +165,7 @@ namespace EvriLix.Lockers
                 return;
             }
 
+            ManagedLockers.Remove(locker);
             NotifyLockersUpdated();
             InvokeLockerRemoved(locker);
         }
