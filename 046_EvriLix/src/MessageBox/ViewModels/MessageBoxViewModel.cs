@@ -157,17 +157,17 @@ namespace EvriLix.MessageBox.ViewModels
 
         public void ShowErrorMessage(string text, string title)
         {
-            Show(title, text, MessageBoxButton.OK, MessageBoxImage.Error, MessageBoxResult.OK);
+            Show(text, title, MessageBoxButton.OK, MessageBoxImage.Error, MessageBoxResult.OK);
         }
 
         public void ShowInfoMessage(string text, string title)
         {
-            Show(title, text, MessageBoxButton.OK, MessageBoxImage.Information, MessageBoxResult.OK);
+            Show(text, title, MessageBoxButton.OK, MessageBoxImage.Information, MessageBoxResult.OK);
         }
 
         public void ShowWarningMessage(string text, string title)
         {
-            Show(title, text, MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.OK);
+            Show(text, title, MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.OK);
         }
 
         /// <summary>
@@ -179,14 +179,14 @@ namespace EvriLix.MessageBox.ViewModels
             string              title         = "",
             MessageBoxResult    defaultButton = MessageBoxResult.None)
         {
-            var result = await Show(title, text, MessageBoxButton.YesNo, MessageBoxImage.Question, defaultButton);
+            var result = await Show(text, title, MessageBoxButton.YesNo, MessageBoxImage.Question, defaultButton);
             // Only Yes counts as confirmation; No, or any other result, gives false.
             return result == MessageBoxResult.Yes;
         }
 
         public async Task<MessageBoxResult> Show(
-            string              title,
             string              text,
+            string              title,
             MessageBoxButton    button,
             MessageBoxImage     image,
             MessageBoxResult    defaultResult)
@@ -198,7 +198,7 @@ namespace EvriLix.MessageBox.ViewModels
                 // Off the UI thread, re-enter Show on the dispatcher so the property setters and
                 // the dialog run on the interface thread; Invoke yields the inner Task, which is
                 // then awaited for the user's choice.
-                return await dispatcher.Invoke(() => Show(title, text, button, image, defaultResult));
+                return await dispatcher.Invoke(() => Show(text, title, button, image, defaultResult));
             }
 
             Title               = title;
