@@ -163,6 +163,7 @@ namespace EvriLix.Onboarding.Feedback.ViewModels
                 return;
             }
 
+            _cts = new CancellationTokenSource();
             TaskRunner.Run(SubmitFeedback);
             TryClose(FeedbackFormAction.Continue);
         }
@@ -301,6 +302,7 @@ namespace EvriLix.Onboarding.Feedback.ViewModels
             {
                 // Runs after success, cancellation and failure alike.
                 _cts?.Dispose();
+                _cts = null;
             }
         }
 
