@@ -88,7 +88,9 @@ namespace EvriLix.Organization.ViewModels
             set
             {
                 _invitations = value;
+                NotifyOfPropertyChange(() => Invitations);
                 NotifyOfPropertyChange(() => IsSingleInvitation);
+                NotifyOfPropertyChange(() => SingleInvitation);
             }
         }
 
