@@ -97,7 +97,9 @@ namespace EvriLix.Popup.Views
 
         private static void OnTopmostChanged(DependencyObject obj, DependencyPropertyChangedEventArgs e)
         {
-            (obj as PopupView).UpdateWindow();
+            var view = obj as PopupView;
+            if (view?.Child != null && PresentationSource.FromVisual((UIElement)view.Child) is HwndSource)
+                view.UpdateWindow();
         }
 
         protected override void OnOpened(EventArgs e)
