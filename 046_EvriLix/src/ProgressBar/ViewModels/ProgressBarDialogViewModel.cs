@@ -130,7 +130,7 @@ namespace EvriLix.ProgressBar.ViewModels
         /// </summary>
         public ProgressUpdateResult OperationProgressUpdated(ulong progress, ulong progressTotal)
         {
-            if (Token.IsCancellationRequested)
+            if (_cts.IsCancellationRequested)
             {
                 OnProgressCancelled(progress);
                 return ProgressUpdateResult.Aborted;
