@@ -104,7 +104,7 @@ namespace EvriLix.ProgressBar.ViewModels
 
         public ProgressUpdateResult OperationProgressUpdated(ulong progress, ulong progressTotal)
         {
-            if (Token.IsCancellationRequested)
+            if (_cts.IsCancellationRequested)
             {
                 OnProgressCancelled(progress);
                 return ProgressUpdateResult.Aborted;
