@@ -108,4 +108,25 @@ public class SyncEngineTests
         await dispatcher.StopAsync();
         Assert.Equal(new FileId?[] { new FileId(3), new FileId(2), new FileId(1) }, started);
     }
+
+    [Fact]
+    public async Task OperationDispatcher_StoppedWhilePaused_LaunchesNoQueuedOperation()
+    {
+        var launched = new TaskCompletionSource();
+        var dispatcher = new OperationDispatcher(NullLogger<OperationDispatcher>.Instance,
+            SyncEngineDecisionTests.Recorder.For<IExceptionHandler<OperationDispatcher>>(new()));
+        dispatcher.Start(_ =>
+        {
+            launched.TrySetResult();
+            return Task.CompletedTask;
+        });
+        dispatcher.Pause();
+        Assert.True(dispatcher.TryEnqueue(Add(10), Request(1)));
+        // The enqueue wakes the loop, which then waits at the pause gate.
+        await Task.Delay(200);
+
+        await dispatcher.StopAsync();
+
+        Assert.NotSame(launched.Task, await Task.WhenAny(launched.Task, Task.Delay(500)));
+    }
 }
