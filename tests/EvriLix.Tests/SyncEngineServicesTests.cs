@@ -132,4 +132,40 @@ public class SyncEngineServicesTests
         ((Journal)(object)journal).Traced = null;
         Assert.False(await guard.CanDehydrate(Guid.NewGuid(), JournalId));
     }
+
+    /// <summary>A read-only file whose USN moved on since the caller read it: the content was edited meanwhile.</summary>
+    public class ReadOnlyEditedFile : DispatchProxy
+    {
+        public static CfUpdateFlags? Flags;
+
+        protected override object Invoke(MethodInfo method, object[] args)
+        {
+            if (method.Name == "UpdatePlaceholder")
+                Flags = ((PlaceholderUpdateData<FileIdentityV4>)args[1]).UpdateFlags;
+
+            return method.Name switch
+            {
+                "OpenHandle" => new Microsoft.Win32.SafeHandles.SafeFileHandle(IntPtr.Zero, false),
+                "GetAttributes" => FileAttributesEx.ReadOnly,
+                "GetUsn" => new UsnRecord { Usn = 20, Reason = 0, FileId = default, ParentFileId = default },
+                "GetFilePathByHandle" => LocalPath.Parse(@"C:\locker\a.txt"),
+                _ => null,
+            };
+        }
+    }
+
+    [Fact]
+    public async Task PlaceholderService_DehydratingUpdate_KeepsAReadOnlyFileEditedSinceItsUsnWasRead()
+    {
+        T Fake<T>() => DispatchProxy.Create<T, ReadOnlyEditedFile>();
+        var service = new PlaceholderService(Fake<ICloudFilterApiV4>(), Fake<ISyncRootPathProvider>(), Fake<IFileOperationWrapper>(),
+            Fake<IPathHashConverter>(), NullLogger<PlaceholderService>.Instance);
+        var identity = new FileIdentityV4 { JournalId = JournalId, NodeId = Guid.NewGuid(), Sequence = 4 };
+
+        var markedInSync = await service.UpdateAsync(new FileId(9), Node("a.txt", 4, 10), identity, CancellationToken.None,
+            expectedUsn: new Usn(10), dehydrate: true);
+
+        Assert.False(markedInSync);
+        Assert.Equal(CfUpdateFlags.None, ReadOnlyEditedFile.Flags);
+    }
 }
