@@ -119,4 +119,64 @@ public class FileTreeModuleTests
         Assert.Equal("Docs (2)/", tree[new Guid(2, 0, 0, new byte[8])].Path);
         Assert.Equal("Docs (old)/", tree[new Guid(3, 0, 0, new byte[8])].Path);
     }
+
+    /// <summary>The sync root where "Docs/old.txt", edited here, stands for the node that another machine renamed to "Docs/new.txt".</summary>
+    public class EditedAndRenamedRemotely : DispatchProxy
+    {
+        public static FileTreeFile Node;
+        public static List<string> Calls = new();
+
+        protected override object Invoke(MethodInfo method, object[] args)
+        {
+            if (method.Name is "Move" or "SetInSyncState")
+                Calls.Add($"{method.Name} {string.Join(" ", args)}");
+            if (method.Name == "TryGetNodeWithPath" || method.Name == "TryGetCachedLocker")
+                args[1] = null;
+
+            return method.Name switch
+            {
+                "GetBasicPlaceholderInfo" => new BasicPlaceholderInfo
+                {
+                    PinState = default, InSyncState = FileInSyncState.NotInSync, FileId = default, SyncRootFileId = default,
+                    FileIdentity = new FileIdentity { Id = Node.Id, LockerId = Node.LockerId, ModTime = Node.ModTime },
+                },
+                "get_FileTreeNodes" => new Dictionary<Guid, FileTreeNode> { [Node.Id] = Node },
+                "get_LockersWithoutContent" => new Dictionary<Guid, HashSet<Guid>>(),
+                "ToTreePath" => "Docs/old.txt",
+                "FromTreePath" => Root.Join((string)args[0]),
+                "GetFor" => DispatchProxy.Create<IReconcilerHandler, EditedAndRenamedRemotely>(),
+                // The content handler of a file edited here: an upload at the path that it is given.
+                "Reconcile" => Task.FromResult(new ReconcilerHandlerResult
+                {
+                    OperationRequests = [new FileOperationRequest(FileOperation.UploadFile, (string)args[0])],
+                }),
+                "Move" or "SetInSyncState" => null,
+                _ => method.ReturnType == typeof(bool) ? false : throw new NotSupportedException(method.Name),
+            };
+        }
+    }
+
+    [Fact]
+    public async Task ChangedAndRenamedHandler_UploadsAFileEditedHereAtTheNameItWasMovedTo_AndLeavesItPending()
+    {
+        var lockerId = Guid.NewGuid();
+        EditedAndRenamedRemotely.Node = new FileTreeFile
+        {
+            Path = "Docs/new.txt", Id = Guid.NewGuid(), LockerId = lockerId, ModTime = 1, Checksum = "c", IV = [], Key = [], Size = 1, Tag = [],
+            Url = Guid.NewGuid(),
+        };
+        T Fake<T>() => DispatchProxy.Create<T, EditedAndRenamedRemotely>();
+        var oldPath = Root.Join("Docs", "old.txt").ToString();
+        var newPath = Root.Join("Docs/new.txt").ToString();
+        var info = new ReconciledFileInfo(Fake<ICloudFilterApi>(), Fake<IFileTreeManager>(), Fake<ISyncRootPathProvider>(),
+            Fake<ILockersRepository>(), Fake<IFileTreeVersionManager>(), Fake<IFileOperationWrapper>(), Fake<ICorruptedLockersManager>(),
+            Fake<ICloudStorageCleaner>());
+        info.Init(new FileSystemItem { Path = oldPath, IsDirectory = false });
+
+        var result = await new ChangedAndRenamedHandler(info, Fake<ISyncRootPathProvider>(), Fake<ICloudFilterApi>(), Fake<IFileOperationWrapper>(),
+            Fake<IReconcilerHandlerFactory>(), NullLogger<ChangedAndRenamedHandler>.Instance).Reconcile(oldPath, new ReconciliationState { LocallyExistingFileIds = [] });
+
+        Assert.Equal([new FileOperationRequest(FileOperation.UploadFile, newPath)], result.OperationRequests);
+        Assert.Equal([$"Move {oldPath} {newPath}"], EditedAndRenamedRemotely.Calls);
+    }
 }
