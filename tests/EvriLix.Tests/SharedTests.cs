@@ -98,6 +98,31 @@ public class SharedTests
         Assert.Equal(new[] { "first:before" }, container.Resolve<Seen>().Items);
     }
 
+    private sealed class SystemTime : EvriLix.Shared.Contracts.ITimeProvidersSource
+    {
+        public TimeProvider Default => TimeProvider.System;
+        public TimeProvider Dispatcher => TimeProvider.System;
+    }
+
+    [Fact]
+    public void ServerTime_BeforeAnyMeasurement_IsTheLocalClock()
+    {
+        var builder = new ContainerBuilder();
+        builder.RegisterModule<SharedModule.V4>();
+        builder.RegisterInstance(NullLoggerFactory.Instance).As<ILoggerFactory>();
+        builder.RegisterGeneric(typeof(Logger<>)).As(typeof(ILogger<>));
+        // The app module registers the clocks beside SharedModule.
+        builder.RegisterInstance(new SystemTime()).As<EvriLix.Shared.Contracts.ITimeProvidersSource>();
+        builder.RegisterInstance(System.Reflection.DispatchProxy.Create<EvriLix.Shared.Contracts.ApiServices.IMiscellaneousApiService, CloudFilterTests.NoHandler>());
+        using var container = builder.Build();
+        var before = DateTimeOffset.UtcNow;
+
+        // Nothing measured yet (or every attempt failed): the item services still need a time.
+        var time = container.Resolve<EvriLix.Shared.Contracts.IServerTimeService>().GetServerTime();
+
+        Assert.InRange(time, before, DateTimeOffset.UtcNow);
+    }
+
     [Fact]
     public void PdfGenerator_WritesTheRecoveryKeyPdf()
     {
