@@ -124,6 +124,21 @@ public class SharedTests
     }
 
     [Fact]
+    public async Task ApplicationState_ASyncChangeAfterLogoutStarted_KeepsLoggedOut()
+    {
+        using var container = Build();
+        var mediator = container.Resolve<IMediator>();
+        var states = container.Resolve<EvriLix.Shared.Contracts.IApplicationStateManager>();
+        await mediator.Publish(new UserKeyPairUnlockedMessage());
+
+        await mediator.Publish(new LogoutChainStartedMessage());
+        // A job stopping during the teardown reports its change.
+        await states.ChangeSyncState(SyncState.JobsInProgress, false);
+
+        Assert.Equal(AppState.LoggedOut, states.CurrentState);
+    }
+
+    [Fact]
     public void PdfGenerator_WritesTheRecoveryKeyPdf()
     {
         var path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid() + ".pdf");
