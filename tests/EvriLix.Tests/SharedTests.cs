@@ -7,6 +7,7 @@ using Autofac;
 using EvriLix.Shared;
 using EvriLix.Shared.Data;
 using MediatR;
+using R3;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Logging.Abstractions;
 using Xunit;
@@ -136,6 +137,34 @@ public class SharedTests
         await states.ChangeSyncState(SyncState.JobsInProgress, false);
 
         Assert.Equal(AppState.LoggedOut, states.CurrentState);
+    }
+
+    private sealed class FailingSettingsStore : EvriLix.Shared.Contracts.AppSettings.IAppSettingsStore
+    {
+        public Task<ApplicationSettings> GetSettings() => Task.FromResult(new ApplicationSettings());
+        public Task SaveAppSettings(ApplicationSettings applicationSettings) => throw new System.IO.IOException("disk full");
+        public event Action<ApplicationSettings> SettingsFileChanged { add { } remove { } }
+    }
+
+    [Fact]
+    public async Task AppSettings_WhenTheFirstSaveFails_StillReportsLoaded()
+    {
+        var builder = new ContainerBuilder();
+        builder.RegisterModule<SharedModule.V4>();
+        builder.RegisterInstance(NullLoggerFactory.Instance).As<ILoggerFactory>();
+        builder.RegisterGeneric(typeof(Logger<>)).As(typeof(ILogger<>));
+        builder.RegisterGeneric((_, types) => System.Reflection.DispatchProxy.Create(
+                typeof(EvriLix.Shared.Contracts.IExceptionHandler<>).MakeGenericType(types), typeof(CloudFilterTests.NoHandler)))
+            .As(typeof(EvriLix.Shared.Contracts.IExceptionHandler<>));
+        builder.RegisterType<FailingSettingsStore>().As<EvriLix.Shared.Contracts.AppSettings.IAppSettingsStore>().SingleInstance();
+        using var container = builder.Build();
+        var manager = container.Resolve<EvriLix.Shared.Contracts.AppSettings.IAppSettingsManager>();
+        var loaded = false;
+        using var subscription = manager.AppSettingsLoaded.Subscribe(_ => loaded = true);
+
+        await container.Resolve<EvriLix.Shared.Contracts.IAppSettingsLoader>().InitializeSettings();
+
+        Assert.True(loaded);
     }
 
     [Fact]
