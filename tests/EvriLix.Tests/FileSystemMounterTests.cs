@@ -2,8 +2,20 @@ using System;
 using System.IO;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
+using EvriLix.Core.Lockers;
+using EvriLix.Data.Contracts;
+using EvriLix.Data.Enums;
+using EvriLix.Data.Lockers;
 using EvriLix.FileSystem.Mounter.Arbiter;
+using EvriLix.FileSystem.Mounter.Enums;
+using EvriLix.FileSystem.Mounter.Helpers;
 using EvriLix.FileSystem.Mounter.Helpers.Crypto;
+using EvriLix.FileSystem.Mounter.Services;
+using EvriLix.FileSystem.Shared.Services.FileRenameService;
+using EvriLix.FileSystem.Shared.Structure;
+using EvriLix.Logging.Interfaces;
+using MediatR;
 using Xunit;
 
 namespace EvriLix.Tests;
@@ -58,5 +70,21 @@ public class FileSystemMounterTests
         arbiter.PreCloseFile(written, "/a.txt");
 
         Assert.Equal(new[] { "create " + Path.Combine("M:", "a.txt"), "close " + Path.Combine("M:", "a.txt") }, events);
+    }
+
+    [Fact]
+    public void MountInfo_APathFindsItsOwnLocker_WhenAnotherLockersFolderNameIsItsPrefix()
+    {
+        ILockerContainer Mounted(string decryptedPath) => SysTrayTests.Recorder.For<ILockerContainer>(new List<object>(),
+            new() { ["get_DecryptedPath"] = decryptedPath, ["get_Path"] = decryptedPath + ".locker" });
+        var manager = new LockerMountInfoManager(SysTrayTests.Recorder.For<ITrayLockerManager>(new List<object>()),
+            SysTrayTests.Recorder.For<IMediator>(new List<object>()), SysTrayTests.Recorder.For<IMelranexLogger>(new List<object>()));
+        var docs = Mounted(@"C:\Volumes\Docs");
+        var docs2 = Mounted(@"C:\Volumes\Docs 2");
+        manager.MarkLockerMounted(docs);
+        manager.MarkLockerMounted(docs2);
+
+        Assert.Same(docs2, manager.GetLockerContainerForDestinationPath(@"C:\Volumes\Docs 2\report.txt"));
+        Assert.Same(docs, manager.GetLockerContainerForDestinationPath(@"C:\Volumes\Docs\report.txt"));
     }
 }
