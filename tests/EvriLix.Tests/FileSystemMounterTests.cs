@@ -87,4 +87,17 @@ public class FileSystemMounterTests
         Assert.Same(docs2, manager.GetLockerContainerForDestinationPath(@"C:\Volumes\Docs 2\report.txt"));
         Assert.Same(docs, manager.GetLockerContainerForDestinationPath(@"C:\Volumes\Docs\report.txt"));
     }
+
+    [Fact]
+    public async Task RenameHelper_AFolderMoveThatThrows_LeavesTheLockerUnderItsOldPathAndNotRenaming()
+    {
+        var locker = new ManagedLocker(Guid.NewGuid(), Guid.NewGuid(), LockerType.Local, @"C:\Lockers\Docs.locker", DateTime.Now, 1, 3, null, AclEnum.Owner);
+        var renameService = SysTrayTests.Recorder.For<IFileRenameService>(new List<object>(),
+            new() { ["RenameFolder"] = Task.FromException<FileStructureResult>(new IOException("The folder is in use.")) });
+
+        var result = await new LockerRenameHelper(renameService).TryRenameLocker(locker, "Papers");
+
+        Assert.Equal(LockerRenameResult.Error, result);
+        Assert.Equal((false, @"C:\Lockers\Docs.locker"), (locker.IsRenaming, locker.Path));
+    }
 }
