@@ -92,6 +92,20 @@ public class V4Tests
     }
 
     [Fact]
+    public async Task DataReader_AnEarlierReadKeepsItsBytes_WhenTheSizeFillsTheRentedBuffer()
+    {
+        var data = new byte[32];
+        new Random(7).NextBytes(data);
+        using var reader = new RalveRiaDataReader(new MemoryStream(data));
+
+        var first = (await reader.Read(16)).GetValue();
+        var second = (await reader.Read(16)).GetValue();
+
+        Assert.Equal(data[..16], first);
+        Assert.Equal(data[16..], second);
+    }
+
+    [Fact]
     public async Task DataReader_PastTheEnd_GivesAnErrorResult()
     {
         using var reader = new RalveRiaDataReader(new MemoryStream(new byte[] { 1 }));
