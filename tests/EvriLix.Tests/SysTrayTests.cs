@@ -243,6 +243,17 @@ public class SysTrayTests
         Assert.Equal(EvriLix.Core.Extensions.EnumExtensions.ToDescription(LoginErrorEnum.FailedAttempt), failed.Error);
     }
 
+    /// <summary>A query parameter without a value (no '=') is passed over: the link signs in with its token.</summary>
+    [Fact]
+    public void DeepLink_WithAValuelessParameter_StillSignsIn()
+    {
+        var signIn = new EvriLix.SysTray.Services.DeepLink.DeepLinkService()
+            .ParseAndValidateDeepLinkArgs(new[] { "evrilix://auth?status=done&exchange_token=t1&remember" });
+
+        Assert.True(signIn.Success);
+        Assert.Equal("t1", signIn.Value.ExchangeToken);
+    }
+
     private sealed class DeepLinkSignIn : Melranex.Authentication.Interfaces.IAuthenticatorService
     {
         public List<object> Calls;
