@@ -129,6 +129,22 @@ public class JobsTests
     }
 
     [Fact]
+    public async Task JobsReadWriter_FollowsAJobPastItsFirstChange_UntilItFinishes()
+    {
+        var writer = new JobsReadWriter();
+        var job = new UploadJob { FileId = Guid.NewGuid(), LockerId = Guid.NewGuid(), Path = @"C:\Lockers\a.txt", Size = 1, ModTime = 0, IsFile = true };
+        writer.AddJob(job);
+
+        await job.Pause();
+        Assert.Single(writer.PausedJobs);
+
+        job.Failure = new OperationCanceledException();
+        job.FinishWithStatus(JobStatus.Failed);
+        Assert.Empty(writer.PausedJobs);
+        Assert.Equal(job.Id, Assert.Single(writer.FailedJobs).Id);
+    }
+
+    [Fact]
     public async Task ThumbnailEncryptor_EncryptsTheFilesThumbnail_UnderTheKeyIvAndTagItStoresOnTheJob()
     {
         var builder = new ContainerBuilder();
