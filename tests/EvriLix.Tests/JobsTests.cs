@@ -145,6 +145,17 @@ public class JobsTests
     }
 
     [Fact]
+    public async Task Job_KeepsItsFinalStatus_WhenPausedOrCancelledAfterItFinished()
+    {
+        var job = new UploadJob { FileId = Guid.NewGuid(), LockerId = Guid.NewGuid(), Path = @"C:\Lockers\a.txt", Size = 1, ModTime = 0, IsFile = true };
+        job.FinishWithStatus(JobStatus.Success);
+
+        await job.Pause();
+        await job.Cancel();
+        Assert.Equal(JobStatus.Success, job.Status);
+    }
+
+    [Fact]
     public async Task ThumbnailEncryptor_EncryptsTheFilesThumbnail_UnderTheKeyIvAndTagItStoresOnTheJob()
     {
         var builder = new ContainerBuilder();
