@@ -155,6 +155,30 @@ public class JobsTests
         Assert.Equal(JobStatus.Success, job.Status);
     }
 
+    private static (CreateLockerJobPool Pool, Recorder Writer) NewCreateLockerJobPool()
+    {
+        T Fake<T>() => DispatchProxy.Create<T, Recorder>();
+        var writer = Fake<IJobsWriter>();
+        var pool = new CreateLockerJobPool(Fake<IFailureJobPool>(), Fake<ILockerCreator>(), Fake<IExceptionHandler<CreateLockerJobPool>>(),
+            Fake<IFileOperationWrapper>(), Fake<IFileTreeManager>(), Fake<ICloudFilterApi>(), NullLogger<CreateLockerJobPool>.Instance,
+            writer, Fake<IPathHashConverter>());
+        return (pool, (Recorder)(object)writer);
+    }
+
+    private static CreateLockerJob NewLocker(string name) => new()
+    {
+        FileId = Guid.NewGuid(), LockerId = Guid.NewGuid(), Path = @"C:\Lockers\" + name, LockerName = name, ModTime = 0,
+    };
+
+    [Fact]
+    public async Task CreateLockerJobPool_TakesEveryNewLockerOfACall_AlsoPastTheTenth()
+    {
+        var (pool, writer) = NewCreateLockerJobPool();
+
+        await pool.AddRange(Enumerable.Range(1, 12).Select(i => NewLocker("L" + i)).ToArray());
+        Assert.Equal(12, writer.Calls.Count(c => c.StartsWith("AddJob:")));
+    }
+
     [Fact]
     public async Task ThumbnailEncryptor_EncryptsTheFilesThumbnail_UnderTheKeyIvAndTagItStoresOnTheJob()
     {
