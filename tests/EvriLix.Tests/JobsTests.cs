@@ -180,6 +180,15 @@ public class JobsTests
     }
 
     [Fact]
+    public async Task JobPool_DiscardsOnlyTheDuplicateOfABatch_AndRecordsTheJobsAroundIt()
+    {
+        var (pool, writer) = NewCreateLockerJobPool();
+
+        await pool.AddRange([NewLocker("A"), NewLocker("B"), NewLocker("A"), NewLocker("C")]);
+        Assert.Equal(3, writer.Calls.Count(c => c.StartsWith("AddJob:")));
+    }
+
+    [Fact]
     public async Task ThumbnailEncryptor_EncryptsTheFilesThumbnail_UnderTheKeyIvAndTagItStoresOnTheJob()
     {
         var builder = new ContainerBuilder();
