@@ -7,6 +7,7 @@ using System.IO;
 using System.Security.Cryptography;
 using System.Threading;
 using System.Threading.Tasks;
+using System.Threading.Tasks.Dataflow;
 using EvriLix.Encryption;
 using EvriLix.JobsModule;
 using EvriLix.JobsModule.Services;
@@ -186,6 +187,20 @@ public class JobsTests
 
         await pool.AddRange([NewLocker("A"), NewLocker("B"), NewLocker("A"), NewLocker("C")]);
         Assert.Equal(3, writer.Calls.Count(c => c.StartsWith("AddJob:")));
+    }
+
+    [Fact]
+    public async Task ChunksJoinBlock_PassesAJobOnOnceItsChunksArrived_AndCompletesWhenCompleted()
+    {
+        var block = ChunksJoinBlock.CreateJoinChunksBlock(maxCapacity: 5);
+        var job = new UploadJob { FileId = Guid.NewGuid(), LockerId = Guid.NewGuid(), Path = @"C:\Lockers\a.txt", Size = 1, ModTime = 0, IsFile = true };
+        job.ChunksToUpload = [new FileChunk { Url = "u1", PartNumber = 1 }];
+
+        await block.SendAsync((job, job.ChunksToUpload[0]));
+        Assert.Same(job, await block.ReceiveAsync(TimeSpan.FromSeconds(5)));
+
+        block.Complete();
+        Assert.Same(block.Completion, await Task.WhenAny(block.Completion, Task.Delay(TimeSpan.FromSeconds(5))));
     }
 
     [Fact]
