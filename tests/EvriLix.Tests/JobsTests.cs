@@ -203,6 +203,35 @@ public class JobsTests
         Assert.Same(block.Completion, await Task.WhenAny(block.Completion, Task.Delay(TimeSpan.FromSeconds(5))));
     }
 
+    /// <summary>Answers ToTreePath with the local path itself, and every other call with null.</summary>
+    public class LocalPathAsTreePath : DispatchProxy
+    {
+        protected override object Invoke(MethodInfo method, object[] args) => method.Name == "ToTreePath" ? args[0].ToString() : null;
+    }
+
+    [Fact]
+    public void RenameTreeModifier_RenamesAFolderTwiceInABatch_AndMovesWhatItHoldsToTheLastName()
+    {
+        T Fake<T>() => DispatchProxy.Create<T, Recorder>();
+        var lockerId = Guid.NewGuid();
+        var folder = new FileTreeDirectory { Path = @"C:\Lockers\L\A", Id = Guid.NewGuid(), LockerId = lockerId, ModTime = 1 };
+        var sub = new FileTreeDirectory { Path = @"C:\Lockers\L\A\Sub", Parent = folder, Id = Guid.NewGuid(), LockerId = lockerId, ModTime = 1 };
+        folder.Children["Sub"] = sub;
+        var tree = new Dictionary<Guid, FileTreeNode> { [folder.Id] = folder, [sub.Id] = sub };
+        RenameJob Rename(string from, string to) => new()
+        {
+            FileId = folder.Id, LockerId = lockerId, OldPath = from, Path = to, ModTime = 1, IsMove = false, IsFile = false,
+        };
+        var jobs = new[] { Rename(@"C:\Lockers\L\A", @"C:\Lockers\L\B"), Rename(@"C:\Lockers\L\B", @"C:\Lockers\L\C") };
+
+        new RenameTreeModifier(NullLogger<RenameTreeModifier>.Instance, DispatchProxy.Create<ISyncRootPathProvider, LocalPathAsTreePath>(),
+            Fake<IExceptionHandler<RenameTreeModifier>>(), Fake<IFileTreeIntegrityService>(), Fake<IPathHashConverter>()).ApplyRenameToTree(tree, jobs);
+
+        Assert.All(jobs, job => Assert.Null(job.Failure));
+        Assert.Equal(@"C:\Lockers\L\C", tree[folder.Id].Path);
+        Assert.Equal(@"C:\Lockers\L\C\Sub", tree[sub.Id].Path);
+    }
+
     [Fact]
     public async Task ThumbnailEncryptor_EncryptsTheFilesThumbnail_UnderTheKeyIvAndTagItStoresOnTheJob()
     {
