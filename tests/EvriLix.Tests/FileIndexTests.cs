@@ -87,6 +87,22 @@ public sealed class FileIndexTests : IDisposable
         Assert.Equal(Path.Combine("sub", "d.txt"), changes.Moved.Single().To);
     }
 
+    [Fact]
+    public async Task TrashBin_TotalSizeCountsANestedFileOnce()
+    {
+        var trash = new TrashBinCacheManager();
+        var lockerId = Guid.NewGuid();
+
+        await trash.PopulateIndexFromTrashBinContents(lockerId, new[]
+        {
+            new RalveRiaTreeMetadataNodeInfo { Id = Guid.NewGuid(), Path = "old", ItemType = CloudItemType.Folder, ParentLockerId = lockerId },
+            new RalveRiaTreeMetadataNodeInfo { Id = Guid.NewGuid(), Path = Path.Combine("old", "a.txt"), Size = 7, ItemType = CloudItemType.File, ParentLockerId = lockerId },
+            new RalveRiaTreeMetadataNodeInfo { Id = Guid.NewGuid(), Path = "b.txt", Size = 3, ItemType = CloudItemType.File, ParentLockerId = lockerId },
+        });
+
+        Assert.Equal(10, await trash.GetTotalTreeSize());
+    }
+
     /// <summary>The index manager that the aggregator forwards to: records what reaches it.</summary>
     public class RecordingIndexManager : DispatchProxy
     {
