@@ -7,7 +7,10 @@ using System.Threading.Tasks;
 using EvriLix.Data.Enums;
 using EvriLix.Data.FileIndex;
 using EvriLix.Data.Models.Cloud;
+using EvriLix.Data.Tray.Events.Files;
 using EvriLix.FileIndex.Abstract;
+using EvriLix.FileIndex.Factories;
+using EvriLix.FileIndex.Internal;
 using EvriLix.FileIndex.Internal.Cache;
 using EvriLix.FileIndex.Internal.Data;
 using EvriLix.FileIndex.Models;
@@ -101,6 +104,21 @@ public sealed class FileIndexTests : IDisposable
         });
 
         Assert.Equal(10, await trash.GetTotalTreeSize());
+    }
+
+    [Fact]
+    public async Task LockerFileSystemUpdateManager_AFileMovedInFromOutsideReachesTheIndexAsAdded()
+    {
+        var index = DispatchProxy.Create<ILockerIndexManager, RecordingIndexManager>();
+        var recorder = (RecordingIndexManager)(object)index;
+        var manager = new LockerFileSystemUpdateManager(new FileSystemEventAggregatorFactory(m => new FileSystemEventAggregator(m)));
+        var lockerRoot = Path.Combine(_root, "box");
+        manager.Subscribe(index, lockerRoot);
+
+        await manager.Handle(new NonIgnoredFileMoved(Path.Combine(_root, "outside", "a.txt"), Path.Combine(lockerRoot, "a.txt")), default);
+        var changes = (AggregatedFileChanges)await recorder.Received.Task.WaitAsync(TimeSpan.FromSeconds(5));
+
+        Assert.Equal(new[] { "a.txt" }, changes.Added);
     }
 
     /// <summary>The index manager that the aggregator forwards to: records what reaches it.</summary>
