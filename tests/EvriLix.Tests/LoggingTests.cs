@@ -119,6 +119,31 @@ public class ActivityLogTests
     }
 
     [Fact]
+    public void EventsStillQueuedWhenTheExportIsAskedForAreExported()
+    {
+        var first = new ActivityDatabase(new PlainPaths(), LoggerProvider.CreateLogger<ActivityDatabase>());
+        first.Start();
+        first.Dispose();
+        var fileId = Random.Shared.NextInt64(1, long.MaxValue);
+        var name = $"queued-{fileId}";
+        var activity = new ActivityDatabase(new PlainPaths(), LoggerProvider.CreateLogger<ActivityDatabase>());
+        // A backlog of a few thousand events, as a busy sync leaves it, is still being written
+        // when the export is asked for.
+        for (var i = 0; i < 5000; i++)
+        {
+            activity.LogOwnOp(default, (FileId)(i + 1L));
+        }
+        activity.SetKnownFileId(name, (FileId)fileId);
+        activity.LogJournalChange((FileId)fileId, default, FileJournalChangeType.FILE_ADD, FileAttributesEx.INSIDE_LOCKER | FileAttributesEx.DIRECTORY);
+        activity.Start();
+
+        var export = File.ReadAllText(activity.ExportToFile());
+        activity.Dispose();
+
+        Assert.Contains($"JOURNAL   LockerFolderCreated file=<{name}>", export);
+    }
+
+    [Fact]
     public void MergerOrdersAppLogLinesAndMarksGaps()
     {
         var dir = Directory.CreateTempSubdirectory().FullName;
