@@ -8,7 +8,9 @@ using EvriLix.Data.FileIndex;
 using EvriLix.FileIndex.Index.Factories;
 using EvriLix.FileIndex.Index.Services;
 using EvriLix.FileSystem.Shared;
+using EvriLix.FileSystem.Shared.Interfaces;
 using EvriLix.FileSystem.Shared.LockerCreation;
+using EvriLix.FileSystem.Shared.Operations;
 using EvriLix.FileSystem.Shared.Services.FileClipboard;
 using EvriLix.Infrastructure.Configuration.Interfaces;
 using EvriLix.Logging.Interfaces;
@@ -117,6 +119,23 @@ public sealed class FileSystemSharedTests : IDisposable
         Assert.Equal("No internet access", result.Error);
         Assert.Empty(Directory.GetFileSystemEntries(_root));
         Assert.DoesNotContain(calls, call => call.Item1 == nameof(IConfigCreator.Create));
+    }
+
+    [Fact]
+    public async Task FileDeleteOperation_APermanentDeleteRemovesTheFile()
+    {
+        var path = Path.Combine(_root, "secret.txt");
+        File.WriteAllText(path, "secret");
+        var calls = new List<(string, object[])>();
+        var delete = new FileDeleteOperation(new EvriLix.FileSystem.Shared.Structure.File(path), true, SyncEngineDecisionTests.Recorder.For<IMelranexLogger>(calls))
+        {
+            ProgressHandler = SyncEngineDecisionTests.Recorder.For<IFileSystemOperationProgressHandler>(calls),
+        };
+
+        var result = await delete.ExecuteAsync();
+
+        Assert.True(result.Success);
+        Assert.False(File.Exists(path));
     }
 
     private sealed class Offline : EvriLix.Data.Contracts.IConnectivityClient
