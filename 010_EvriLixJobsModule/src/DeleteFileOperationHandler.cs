@@ -6,6 +6,7 @@ using System.Threading.Tasks;
 using Microsoft.Extensions.Logging;
 using EvriLix.Shared;
 using EvriLix.Shared.Contracts;
+using EvriLix.Shared.Core;
 using EvriLix.Shared.Data;
 
 namespace EvriLix.JobsModule;
@@ -61,10 +62,7 @@ internal class DeleteFileOperationHandler : IFileOperationRequestHandler
 
             // Case where folder was overriden by copying another folder with placeholders
             if (allRequests.Any(r => r.OperationType == FileOperation.METADATA_UPDATE
-                    && (string.Equals(r.OldFilePath, request.FilePath, StringComparison.OrdinalIgnoreCase)
-                        || r.OldFilePath.StartsWith(
-                            request.FilePath.TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar) + Path.DirectorySeparatorChar,
-                            StringComparison.OrdinalIgnoreCase))))
+                    && r.OldFilePath.IsSubdirectoryOf(request.FilePath)))
             {
                 _logger.LogWarning("Directory was probably merged, skipping delete job creation.");
                 return Task.FromResult(Array.Empty<Job>());

@@ -128,10 +128,7 @@ internal class LockerOperationHandler : IFileOperationRequestHandler
         // Same merge guard as for file deletes, so a folder replaced by a copy is not deleted
         // remotely.
         if (allRequests.Any(r => r.OperationType == FileOperation.METADATA_UPDATE
-                && (string.Equals(r.OldFilePath, request.FilePath, StringComparison.OrdinalIgnoreCase)
-                    || r.OldFilePath.StartsWith(
-                        request.FilePath.TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar) + Path.DirectorySeparatorChar,
-                        StringComparison.OrdinalIgnoreCase))))
+                && r.OldFilePath.IsSubdirectoryOf(request.FilePath)))
         {
             _logger.LogWarning("Directory was probably merged, skipping delete job creation.");
             return null;

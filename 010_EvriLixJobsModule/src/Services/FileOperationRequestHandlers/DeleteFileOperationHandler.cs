@@ -5,6 +5,7 @@ using EvriLix.Shared.Contracts.CloudFilter;
 using EvriLix.Shared.Contracts.Exceptions;
 using EvriLix.Shared.Contracts.FileTreeManager;
 using EvriLix.Shared.Contracts.Wrappers.IO;
+using EvriLix.Shared.Core.Extensions;
 using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Models;
 using EvriLix.Shared;
@@ -79,10 +80,7 @@ internal class DeleteFileOperationHandler : IFileOperationRequestHandler
             // match "C:\ab\x".
             var isDirectoryPossiblyMerged = allRequests.Any(
                 r => r.OperationType == FileOperation.Rename
-                     && (string.Equals(r.OldFilePath, request.FilePath, StringComparison.OrdinalIgnoreCase)
-                         || r.OldFilePath.StartsWith(
-                             request.FilePath.TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar) + Path.DirectorySeparatorChar,
-                             StringComparison.OrdinalIgnoreCase)));
+                     && r.OldFilePath.IsSubdirectoryOf(request.FilePath));
 
             if (isDirectoryPossiblyMerged)
             {

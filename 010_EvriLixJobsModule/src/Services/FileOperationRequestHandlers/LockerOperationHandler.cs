@@ -6,6 +6,7 @@ using EvriLix.Shared.Contracts.CloudFilter;
 using EvriLix.Shared.Contracts.Exceptions;
 using EvriLix.Shared.Contracts.FileTreeManager;
 using EvriLix.Shared.Contracts.Wrappers.IO;
+using EvriLix.Shared.Core.Extensions;
 using EvriLix.Shared.Core.Extensions.Exceptions;
 using EvriLix.Shared.Data;
 using EvriLix.Shared.Data.Models;
@@ -138,10 +139,7 @@ internal class LockerOperationHandler : IFileOperationRequestHandler
         // Same merge rule as file deletes: a rename out of this path means the contents moved, not
         // that the locker was removed.
         var isDirectoryPossiblyMerged = allRequests.Any(r => r.OperationType is FileOperation.Rename
-            && (string.Equals(r.OldFilePath, request.FilePath, StringComparison.OrdinalIgnoreCase)
-                || r.OldFilePath.StartsWith(
-                    request.FilePath.TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar) + Path.DirectorySeparatorChar,
-                    StringComparison.OrdinalIgnoreCase)));
+            && r.OldFilePath.IsSubdirectoryOf(request.FilePath));
         if (isDirectoryPossiblyMerged)
         {
             _logger.LogWarning("Directory was probably merged, skipping delete job creation.");
