@@ -166,30 +166,17 @@ public static partial class AclHelper
     /// </summary>
     private static FileSystemRights GetDeniedChildItemCreationRights(FileSystemSecurity security)
     {
-        var world = new SecurityIdentifier(WellKnownSidType.WorldSid, null);
-        var denied = (FileSystemRights)0;
-        var rules = security.GetAccessRules(includeExplicit: true,
-                                            includeInherited: false,
-                                            typeof(SecurityIdentifier));
-        foreach (FileSystemAccessRule rule in rules)
-        {
-            // Only ACEs shaped like _childItemCreationRule count, so an inheritable deny does
-            // not stand in for it.
-            if (rule.AccessControlType == AccessControlType.Deny &&
-                rule.InheritanceFlags == InheritanceFlags.None &&
-                world.Equals(rule.IdentityReference))
-            {
-                denied |= rule.FileSystemRights;
-            }
-        }
+        // Only ACEs shaped like _childItemCreationRule count, so an inheritable deny does not
+        // stand in for it.
+        var denied = ExplicitWorldDenyRights(security, nonInheritableOnly: true);
         return denied & CHILD_ITEM_CREATION_RIGHTS;
     }
 
     /// <summary>
     /// The rights denied to the world principal by ACEs this object carries
-    /// itself.
+    /// itself; with nonInheritableOnly, by those of them that no child inherits.
     /// </summary>
-    private static FileSystemRights ExplicitWorldDenyRights(FileSystemSecurity security)
+    private static FileSystemRights ExplicitWorldDenyRights(FileSystemSecurity security, bool nonInheritableOnly = false)
     {
         var world = new SecurityIdentifier(WellKnownSidType.WorldSid, null);
         var denied = (FileSystemRights)0;
@@ -201,9 +188,10 @@ public static partial class AclHelper
         foreach (FileSystemAccessRule rule in rules)
         {
             if (rule.AccessControlType == AccessControlType.Deny &&
+                (!nonInheritableOnly || rule.InheritanceFlags == InheritanceFlags.None) &&
                 world.Equals(rule.IdentityReference))
             {
-                // Rights from every matching ACE are OR-ed, whatever its inheritance flags.
+                // Rights from every matching ACE are OR-ed.
                 denied |= rule.FileSystemRights;
             }
         }
