@@ -67,19 +67,24 @@ internal class SyncRootRegistrar : ISyncRootRegistrar
         }
         catch (Exception ex)
         {
-            var handlerOptions = new ExceptionHandlerOptions
-            {
-                DisplayMessage = "Unable to connect to the sync root",
-                Severity = ExceptionSeverity.High,
-                SendBugReport = true,
-                ShowCrashHandler = false,
-                ShowNotification = false,
-            };
-            _exceptionHandler.Handle(ex, handlerOptions);
-            _messageBoxWrapper.ShowSyncRootConnectingFailure();
-
-            await _mediator.Publish(new CloseApplicationMessage(), cancellationToken);
+            await HandleConnectFailure(ex, cancellationToken);
         }
+    }
+
+    private async Task HandleConnectFailure(Exception ex, CancellationToken cancellationToken)
+    {
+        var handlerOptions = new ExceptionHandlerOptions
+        {
+            DisplayMessage = "Unable to connect to the sync root",
+            Severity = ExceptionSeverity.High,
+            SendBugReport = true,
+            ShowCrashHandler = false,
+            ShowNotification = false,
+        };
+        _exceptionHandler.Handle(ex, handlerOptions);
+        _messageBoxWrapper.ShowSyncRootConnectingFailure();
+
+        await _mediator.Publish(new CloseApplicationMessage(), cancellationToken);
     }
 
     public async Task Disconnect(CancellationToken cancellationToken)
@@ -205,18 +210,7 @@ internal class SyncRootRegistrar : ISyncRootRegistrar
                 }
                 catch (Exception connectEx)
                 {
-                    var handlerOptions = new ExceptionHandlerOptions
-                    {
-                        DisplayMessage = "Unable to connect to the sync root",
-                        Severity = ExceptionSeverity.High,
-                        SendBugReport = true,
-                        ShowCrashHandler = false,
-                        ShowNotification = false,
-                    };
-                    _exceptionHandler.Handle(connectEx, handlerOptions);
-                    _messageBoxWrapper.ShowSyncRootConnectingFailure();
-
-                    await _mediator.Publish(new CloseApplicationMessage(), CancellationToken.None);
+                    await HandleConnectFailure(connectEx, CancellationToken.None);
                 }
             }
         }
