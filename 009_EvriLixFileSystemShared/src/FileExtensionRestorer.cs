@@ -256,10 +256,6 @@ namespace EvriLix.FileSystem.Shared
             // 4096 bytes; a 300-byte file gives a 300-byte buffer. That same count is passed to
             // FindMimeFromData as cbSize.
             maxContent = (int)Math.Min(IO.FileInfo(file).Length, MaxContentLength);
-            if (maxContent > MaxContentLength)
-            {
-                maxContent = MaxContentLength;
-            }
 
             var fs = IO.Open(file, FileMode.Open, FileAccess.Read);
 

@@ -568,13 +568,10 @@ namespace EvriLix.FileSystem
             if (!IO.FileExists(file))
                 throw new FileNotFoundException(file + " not found");
 
-            // The length is clamped to MaxContentLength, so the cast to int applies to at most
-            // 4096 once clamped. The same count is later passed to the Windows lookup as the
+            // The length is clamped to MaxContentLength before the cast to int, so the cast applies
+            // to at most 4096. The same count is later passed to the Windows lookup as the
             // buffer size.
             maxContent = (int)Math.Min(IO.FileInfo(file).Length, MaxContentLength);
-
-            if (maxContent > MaxContentLength)
-                maxContent = MaxContentLength;
 
             var fs = IO.Open(file, FileMode.Open, FileAccess.Read);
 
