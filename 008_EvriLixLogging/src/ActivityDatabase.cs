@@ -154,8 +154,9 @@ public sealed class ActivityDatabase : IActivityLog, IDisposable, EvriLix.Shared
             var done = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
             _pendingExports.Enqueue((outputPath, done));
             _ = _channel.Writer.TryWrite(_pool.RentTruncate().Init(GetTimestamp()));
-            while (_writerTask is { IsCompleted: false } && !done.Task.Wait(ShutdownTimeout))
+            if (_writerTask is { } writerTask)
             {
+                Task.WaitAny(done.Task, writerTask);
             }
 
             // Without a running writer, or when the queued clear was dropped, the file is exported

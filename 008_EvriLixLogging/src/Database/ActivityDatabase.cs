@@ -136,8 +136,9 @@ namespace EvriLix.Logging.Database
                 var done = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
                 _pendingExports.Enqueue((exportPath, done));
                 _channel.Writer.TryWrite(_pool.RentTruncate().Init(GetTimestamp()));
-                while (_writerTask is { IsCompleted: false } && !done.Task.Wait(ShutdownTimeout))
+                if (_writerTask is { } writerTask)
                 {
+                    Task.WaitAny(done.Task, writerTask);
                 }
 
                 // Without a running writer, or when the queued clear was dropped, the file is
