@@ -107,13 +107,14 @@ internal class FileIdCache : IFileIdCache
 
     private void RemoveWithDescendants(FileId fileId)
     {
+        var children = _itemsUnderSyncRoot.ToLookup(pair => pair.Value, pair => pair.Key);
         var pending = new Stack<FileId>();
         pending.Push(fileId);
         while (pending.Count > 0)
         {
             var current = pending.Pop();
             _itemsUnderSyncRoot.Remove(current);
-            foreach (var child in _itemsUnderSyncRoot.Where(pair => pair.Value.Equals(current)).Select(pair => pair.Key).ToList())
+            foreach (var child in children[current])
             {
                 pending.Push(child);
             }
