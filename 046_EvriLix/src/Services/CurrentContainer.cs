@@ -133,7 +133,7 @@ namespace EvriLix.Services
 
         public Task InitializeConvertToLocker(string lockerPath)
         {
-            InitializeWithGivenLocker();
+            _locker = _lockerManager.FindLocker(lockerPath);
             _value = new LockerContainer(lockerPath);
             LaunchPath = lockerPath;
             return _eventAggregator.PublishOnUIThreadAsync(new LockerInitializedFromSourceMessage(LockerSource.Convert));
