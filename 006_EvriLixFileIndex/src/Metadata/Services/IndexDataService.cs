@@ -160,7 +160,7 @@ namespace EvriLix.FileIndex.Metadata.Services
                     // insert these to index
                     dataLiteEngine.InsertBulk(
                         INDEX_COLLECTION_NAME,
-                        files.Skip(i * BATCH_SIZE).Take(BATCH_SIZE).Select((f, index) => GetIndexModel(f, index + (i * BATCH_SIZE))));
+                        files.Skip(i * BATCH_SIZE).Take(BATCH_SIZE).Select((f, index) => GetIndexModel(f, index + (i * BATCH_SIZE))).Where(document => document is not null));
                 }
 
                 // The whole database is sealed and written in one pass; nothing is appended to the

@@ -206,7 +206,8 @@ public class IndexDataService : IIndexDataService
                 db.InsertBulk(INDEX_COLLECTION_NAME, files
                                                 .Skip(i * BATCH_SIZE)
                                                 .Take(BATCH_SIZE)
-                                                .Select((f, index) => GetIndexModel(f, index + i * BATCH_SIZE)));
+                                                .Select((f, index) => GetIndexModel(f, index + i * BATCH_SIZE))
+                                                .Where(document => document is not null));
             }
 
             var secureData = MySodium.SealEncrypt(memoryStream.ToArray(), _indexKeyPair.PublicKey);
