@@ -157,6 +157,10 @@ public class FileSyncStatusService :IFileSyncStatusService, ICloudFileSyncProgre
         {
             item.SyncError = item.Item.IsContainer ? Data.Languages.Strings.CloudErrorFolder : cloudFile.Error?.Message ?? string.Empty;
         }
+        else
+        {
+            item.SyncError = string.Empty;
+        }
     }
 
     /// <summary>
