@@ -110,7 +110,7 @@ namespace EvriLix.Services.LeftSideBar
             }
 
             if (!_dragDropService.TryGetExplorerItemsFromData(e.Data, out var draggedItems)
-                && draggedItems.All(s => !Constants.InProgressStatus.Contains(s.SyncStatus)))
+                || !draggedItems.All(s => !Constants.InProgressStatus.Contains(s.SyncStatus)))
             {
                 return false;
             }
