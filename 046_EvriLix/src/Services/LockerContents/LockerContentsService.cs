@@ -334,7 +334,8 @@ namespace EvriLix.Services.LockerContents
         {
             var key = GetCollectionKey(subscription);
 
-            _contentSubscriptions.TryRemove(key, out _);
+            ((ICollection<KeyValuePair<string, LockerContentsSubscription>>)_contentSubscriptions)
+                .Remove(new KeyValuePair<string, LockerContentsSubscription>(key, subscription));
         }
 
         private static string GetCollectionKey(LockerContentsSubscription subscription)
