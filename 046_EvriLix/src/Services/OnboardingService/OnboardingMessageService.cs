@@ -44,6 +44,7 @@ namespace EvriLix.Services.OnboardingService
         private ConcurrentQueue<OnboardingItem> _onboardingQueue = new ConcurrentQueue<OnboardingItem>();
         private int _groupCount;
         private PopupViewModel _lastPopupViewModel;
+        private int _checkGeneration;
 
         public OnboardingMessageService(IEventAggregator eventAggregator, IWindowManager windowManager, CurrentUser currentUser,
             IFirebaseConfigManager firebaseConfigManager, IUserSettingsManager userSettingsManager, IAnalyticsService analyticsService)
@@ -75,6 +76,7 @@ namespace EvriLix.Services.OnboardingService
             // Tips still pending from an earlier view are dropped and the step count is reset,
             // even when this view turns out to have no tips.
             _onboardingQueue.Clear();
+            var generation = ++_checkGeneration;
             _eventAggregator.PublishOnUIThread(new OnboardingStatusToggled(true));
 
             _groupCount = 0;
@@ -104,6 +106,11 @@ namespace EvriLix.Services.OnboardingService
 
             // Waits DELAY_BETWEEN_TIPS (500 ms) before the first popup.
             await Task.Delay(DELAY_BETWEEN_TIPS);
+            if (generation != _checkGeneration)
+            {
+                return;
+            }
+
             ShowPopup();
         }
 
