@@ -548,7 +548,13 @@ namespace EvriLix.Services.UpdaterService
 
                 await InitializeSession();
 
-                return await RegisterProduct();
+                var registerResult = await RegisterProduct();
+                if (!registerResult.Success)
+                {
+                    Shutdown();
+                }
+
+                return registerResult;
             }
             catch (ArgumentNullException ex)
             {

@@ -654,7 +654,13 @@ public class MelranexUpdateServiceClient
 
             await InitializeSession();
 
-            return await RegisterProduct();
+            var registerResult = await RegisterProduct();
+            if (!registerResult.Success)
+            {
+                Shutdown();
+            }
+
+            return registerResult;
         }
         catch (ArgumentNullException ex)
         {
