@@ -118,8 +118,8 @@ namespace EvriLix.Sidebar.LeftSideBar.ViewModels
             ContextMenuItems.AddRange(componentContext.Resolve<IEnumerable<ILeftSideBarMenuItemViewModel>>());
 
             TrashBinSideBarViewModel = trashBinSideBarViewModel;
-            // Started in the background without being awaited. ShouldShowTrashBin raises no change
-            // notification, so the view only sees the value if it is read after this completes.
+            // Started in the background without being awaited. A change notification for
+            // ShouldShowTrashBin is raised once this completes.
             TaskRunner.Run(SetTrashBinVisibility);
         }
 
@@ -241,6 +241,7 @@ namespace EvriLix.Sidebar.LeftSideBar.ViewModels
         private async Task SetTrashBinVisibility()
         {
             ShouldShowTrashBin = await _featureToggleService.IsTrashBinEnabled();
+            NotifyOfPropertyChange(nameof(ShouldShowTrashBin));
         }
 
         private bool StorageTresholdReached => PercentValue >= 85.0;
