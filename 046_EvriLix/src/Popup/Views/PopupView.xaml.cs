@@ -109,8 +109,8 @@ namespace EvriLix.Popup.Views
 
         /// <summary>
         /// Needs the popup open, since Child must already have an HwndSource. Keeps the current
-        /// left and top, and applies the popup's Width and Height along with the topmost or
-        /// non-topmost z-order.
+        /// left and top, and applies the popup's Width and Height (the current size where they are
+        /// unset) along with the topmost or non-topmost z-order, without activating the popup.
         /// </summary>
         private void UpdateWindow()
         {
@@ -122,9 +122,9 @@ namespace EvriLix.Popup.Views
                     Topmost ? new IntPtr(HWND_TOPMOST) : new IntPtr(HWND_NOTOPMOST),
                     rect.Left,
                     rect.Top,
-                    (int)Width,
-                    (int)Height,
-                    0
+                    double.IsNaN(Width) ? rect.Right - rect.Left : (int)Width,
+                    double.IsNaN(Height) ? rect.Bottom - rect.Top : (int)Height,
+                    0x0010
                 );
             }
         }

@@ -91,9 +91,9 @@ namespace EvriLix.Sidebar.LockerInfo.Views
                     new IntPtr(Topmost ? -1 : -2),
                     rect.Left,
                     rect.Top,
-                    (int)Width,
-                    (int)Height,
-                    0);
+                    double.IsNaN(Width) ? rect.Right - rect.Left : (int)Width,
+                    double.IsNaN(Height) ? rect.Bottom - rect.Top : (int)Height,
+                    0x0010);
             }
         }
     }
