@@ -82,6 +82,7 @@ namespace EvriLix.Sidebar.SelectedItemInfo.ViewModels
 
         private bool _parentCollapsed;
         private bool _isSizeVisible;
+        private long _selectionSize;
         private string _itemName;
         private FileStatus _syncStatus;
         private string _subText;
@@ -217,9 +218,9 @@ namespace EvriLix.Sidebar.SelectedItemInfo.ViewModels
                 item.SyncStatus = FileStatus.LocalSynced;
             }
             SyncStatus = FileStatus.LocalSynced;
-            // The second argument is the selection count, which GetSubText formats as a byte size
-            // when several items are selected.
-            SetupInfoToShow(_isSizeVisible, _selectedItems.Count);
+            // The second argument is the last reported selection size, which GetSubText formats as
+            // a byte size.
+            SetupInfoToShow(_isSizeVisible, _selectionSize);
             await MakeLocal(_currentContainer.GetLocker(), _selectedItems.SelectToArray(MapToCloudFile));
             _cloudFileEventsService.ConvertSyncSettingsToCloudAndLocally();
         }
@@ -235,7 +236,7 @@ namespace EvriLix.Sidebar.SelectedItemInfo.ViewModels
                 item.SyncStatus = FileStatus.CloudOnly;
             }
             SyncStatus = FileStatus.CloudOnly;
-            SetupInfoToShow(_isSizeVisible, _selectedItems.Count);
+            SetupInfoToShow(_isSizeVisible, _selectionSize);
             await Offload(_currentContainer.GetLocker(), _selectedItems.SelectToArray(MapToCloudFile));
             _cloudFileEventsService.ConvertSyncSettingsToCloudOnly();
         }
@@ -315,6 +316,7 @@ namespace EvriLix.Sidebar.SelectedItemInfo.ViewModels
                 // Must be assigned before the notifications below, since those computed properties
                 // read _selectedItems.
                 _selectedItems = items;
+                _selectionSize = selectionSize;
                 NotifyOfPropertyChange(() => IsMultiSelect);
                 NotifyOfPropertyChange(() => AreFileDetailsShown);
                 NotifyOfPropertyChange(() => IsLocalSynced);
@@ -686,6 +688,13 @@ namespace EvriLix.Sidebar.SelectedItemInfo.ViewModels
         {
             SidebarIconRefreshItem? refreshItem;
 
+            // The timer is stopped before the pop, so a request pushed from here on finds it
+            // disabled and RetrieveIcon restarts it for the next selection.
+            if (sender is System.Timers.Timer timer)
+            {
+                timer.Stop();
+            }
+
             try
             {
                 await _iconRefreshSemaphore.WaitAsync();
@@ -707,14 +716,6 @@ namespace EvriLix.Sidebar.SelectedItemInfo.ViewModels
             // refreshItem is non-null here because the early return leaves before this line when
             // the pop fails.
             SetThumbnail(refreshItem.Items);
-
-            // The timer is stopped only after a render, so RetrieveIcon can restart it for the
-            // next selection; if the stack was empty the timer keeps ticking until a request
-            // arrives.
-            if (sender is System.Timers.Timer timer)
-            {
-                timer.Stop();
-            }
         }
 
         /// <summary>
