@@ -162,7 +162,6 @@ namespace EvriLix.Sidebar.SideBarContainer.ViewModels
 
         protected override Task OnDeactivateAsync(bool close, CancellationToken cancellationToken)
         {
-            base.OnDeactivateAsync(close, cancellationToken);
             // Vault shares are cleared whenever the container deactivates, so they are not shown
             // again on the next activation.
             _lockerInfoViewModel.Shares.Clear();
