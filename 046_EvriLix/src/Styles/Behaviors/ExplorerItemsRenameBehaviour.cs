@@ -38,7 +38,7 @@ namespace EvriLix.Styles.Behaviors
             if ((bool)e.NewValue == true)
             {
                 var control = AssociatedObject.FindElementByTypeInParents<GridControl>();
-                if (control != null && control.CurrentItem == null)
+                if (control != null && card != null && control.CurrentItem == null)
                     control.CurrentItem = ((CardData)card.DataContext).Row;
 
                 card?.SetZIndex(9999);
