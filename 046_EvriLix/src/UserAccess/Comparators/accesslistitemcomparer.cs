@@ -30,7 +30,7 @@ namespace EvriLix.UserAccess.Comparators
             
             if (typeFromX == SharePermission.Owner)
             {
-                return -1;
+                return typeFromY == SharePermission.Owner ? base.Compare(x.Email, y.Email) : -1;
             }
 
             if (typeFromY == SharePermission.Owner)
