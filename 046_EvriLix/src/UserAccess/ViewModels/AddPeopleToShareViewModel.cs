@@ -373,14 +373,15 @@ namespace EvriLix.UserAccess.ViewModels
             }
 
             // check if email exists or shareable
-            var retrievedShareStatuses = await _shareProcessService.IsShareValid(new[] { EmailToAdd });
+            var emailToValidate = EmailToAdd;
+            var retrievedShareStatuses = await _shareProcessService.IsShareValid(new[] { emailToValidate });
             if (!retrievedShareStatuses.Success)
             {
                 itemVM.ErrorMessage = ItemAccessErrorConverter.GetItemErrorMessageWithTooltip(retrievedShareStatuses.Error);
                 return;
             }
 
-            var shareStatuses = retrievedShareStatuses.Value[EmailToAdd];
+            var shareStatuses = retrievedShareStatuses.Value[emailToValidate];
 
             // probably we will never reach this code, but this value could be empty or null if the API would work incorrectly,
             // then we shouldn't throw an NRE, but set an error
