@@ -28,11 +28,19 @@ namespace EvriLix.Api.Contracts.User
         {
             UsersKeychainsActive = usersKeychainsActive;
             UsersKeychainsGuid = usersKeychainsGuid;
+            _hasKeychainState = true;
         }
 
         public Filters(string usersEmail)
         {
             UsersEmail = usersEmail;
+        }
+
+        private readonly bool _hasKeychainState;
+
+        public bool ShouldSerializeUsersKeychainsActive()
+        {
+            return _hasKeychainState;
         }
 
         /// <summary>
