@@ -130,20 +130,21 @@ namespace EvriLix.Cloud.Handlers
 
                     if (!hasToOffloadAll)
                     {
-                        // This handler runs once for the next mount of any locker, then clears
-                        // itself. If another locker mounts first, this download is never resumed.
-                        _lockerService.AfterLockerSuccessfulMount += (path) =>
+                        // This handler waits for the mount of this locker, then removes only
+                        // itself. Mounts of other lockers are ignored.
+                        Action<string> onMount = null;
+                        onMount = (path) =>
                         {
                             if (locker.Path.EqualsIgnoringCase(path))
                             {
+                                // Removes only this handler; other subscribers stay.
+                                _lockerService.AfterLockerSuccessfulMount -= onMount;
                                 // Not awaited; the second pass runs on its own and its result is
                                 // discarded.
                                 DownloadLocker(locker: locker, files: files, hasToOffloadAll: true);
                             }
-                            // Assigning null removes every subscriber to this event, not only this
-                            // handler.
-                            _lockerService.AfterLockerSuccessfulMount = null;
                         };
+                        _lockerService.AfterLockerSuccessfulMount += onMount;
 
                         _lockerService.ChangeLocker(new OpenLockerWithSourceRequest(locker, LockerSource.Downloading));
                         // Returns before queuing; the files are queued by the second pass after
