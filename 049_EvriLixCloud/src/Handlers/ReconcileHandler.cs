@@ -147,7 +147,7 @@ public partial class ReconcileHandler : CloudOperationHandler
 
             // Only items whose decrypted config lacks a name or shard URL are taken; those get
             // their details from the old local data instead.
-            if (!string.IsNullOrEmpty(config.Value?.LockerName) || !string.IsNullOrEmpty(config.Value?.ShardUrl))
+            if (!string.IsNullOrEmpty(config.Value?.LockerName) && !string.IsNullOrEmpty(config.Value?.ShardUrl))
                 continue;
 
             var lockerToUpdate = oldLockers.FirstOrDefault(ol => ol.Id == apiLocker.Id);
