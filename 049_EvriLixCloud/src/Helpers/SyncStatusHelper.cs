@@ -35,7 +35,7 @@ namespace EvriLix.Cloud.Helpers
 
             if (statusesDictionary[FileStatus.TenDayEncrypted] > 0)
             {
-                return FileStatus.ErrorLocalSync;
+                return FileStatus.TenDayEncrypted;
             }
 
             //some of the file are in error status
