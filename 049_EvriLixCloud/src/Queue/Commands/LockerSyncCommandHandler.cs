@@ -214,6 +214,10 @@ namespace EvriLix.Cloud.Queue.Commands
                 {
                     return mountResult.Value;
                 }
+                if (mountResult.Success && mountResult.Value != null)
+                {
+                    await TryUnmountLocker(mountResult.Value);
+                }
             }
             catch (Exception e)
             {
