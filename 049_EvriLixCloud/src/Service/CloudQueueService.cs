@@ -228,7 +228,7 @@ namespace EvriLix.Cloud.Service
                         .FirstOrDefault();
 
                     // Removed before running, so a failing action is not retried; the exception
-                    // ends the whole run and the remaining items wait for the next add.
+                    // ends the whole run and the remaining items get a new run.
                     _queue.Remove(nextTask);
                     await nextTask.Action();
                 }
@@ -247,6 +247,10 @@ namespace EvriLix.Cloud.Service
                 _queueCancellationToken?.Dispose();
                 _queueSemaphore.Release();
             }
+
+            // Items added while this run was ending were not started by their add.
+            if (!IsQueueEmpty)
+                _taskManager.RunInBackground(RunQueue);
         }
 
         private Locker GetLocker(string path) =>

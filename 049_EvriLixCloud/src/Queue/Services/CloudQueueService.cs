@@ -203,7 +203,7 @@ namespace EvriLix.Cloud.Queue.Services
                 if (!IsQueueRunning)
                 {
                     // While a cancelled run is still winding down, no new run is started; items
-                    // added then wait until the next push after the token source is reset to null.
+                    // added then get a new run when that run ends.
                     if (_queueCancellationTokenSource == null || !_queueCancellationTokenSource.IsCancellationRequested)
                         _taskManager.RunInBackground(RunQueue);
                 }
@@ -251,6 +251,10 @@ namespace EvriLix.Cloud.Queue.Services
                 {
                     _queueCancellationTokenSource?.Dispose();
                     _queueCancellationTokenSource = null;
+
+                    // Items added while this run was ending were not started by their push.
+                    if (!IsQueueEmpty)
+                        _taskManager.RunInBackground(RunQueue);
                 }
             }
         }
@@ -285,8 +289,8 @@ namespace EvriLix.Cloud.Queue.Services
             }
             catch (Exception ex)
             {
-                // Any failing action ends the whole run; items still queued stay there until a
-                // later push starts a new run.
+                // Any failing action ends the whole run; items still queued get a new run when
+                // this one ends.
                 _logger.Error("Cloud task run failed: ", ex);
             }
             finally
