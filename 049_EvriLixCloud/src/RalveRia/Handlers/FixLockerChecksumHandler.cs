@@ -69,7 +69,7 @@ namespace EvriLix.Cloud.RalveRia.Handlers
                     lockerId.ToString(), progressListener.GetProgressListenerProxy()));
 
             this._logger.Info(
-                $"Fixing checksum completed, restored nodes: {ralveRiaLockerRevertChecksumRequest.RestoredNodes.Count}, failed nodes: {ralveRiaLockerRevertChecksumRequest.FailedNodes.Count}");
+                $"Fixing checksum completed, restored nodes: {ralveRiaLockerRevertChecksumRequest.RestoredNodes.Count}, failed nodes: {ralveRiaLockerRevertChecksumRequest.FailedNodes?.Count ?? 0}");
 
             if (ralveRiaLockerRevertChecksumRequest.Error != null)
             {
