@@ -161,11 +161,11 @@ namespace EvriLix.Cloud.RalveRia.Handlers {
         }
 
         /// <summary>
-        /// Offloaded maps to Downloaded. Otherwise a hidden file is Unknown and a visible one is
-        /// Missing.
+        /// A file that is not offloaded maps to Downloaded. Otherwise a hidden file is Unknown and a
+        /// visible one is Missing.
         /// </summary>
         private FileStatus GetFileStatus(Bridge.LockerFileInfo fileInfo) {
-            if (fileInfo.Offloaded) {
+            if (!fileInfo.Offloaded) {
                 return FileStatus.Downloaded;
             }
 
