@@ -360,7 +360,7 @@ public class RalveRiaInitializer : INLCoreInitializer, IDisposable
             // User account has been changed, either to a different one or none at all.
             // We need to reset all our stored user data and shut down all instances.
 
-            if (_lastUserId != 0 && _lastUserId != _currentUser.User.Id)
+            if (_lastUserId != 0 && _currentUser.User != null && _lastUserId != _currentUser.User.Id)
             {
                 await ResetInterfacesToDefault();
 
