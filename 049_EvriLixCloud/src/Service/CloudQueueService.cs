@@ -172,7 +172,7 @@ namespace EvriLix.Cloud.Service
                 _addEventInProgress.Release();
 
                 // Starts a runner only when none is marked running and no cancellation is pending;
-                // adds made after a connection loss wait until a later run creates a fresh token.
+                // the token is cleared when a run ends, so adds after that run start a new one.
                 if (!IsQueueRunning)
                     if (_queueCancellationToken == null || !_queueCancellationToken.IsCancellationRequested)
                         _taskManager.RunInBackground(RunQueue);
@@ -245,6 +245,7 @@ namespace EvriLix.Cloud.Service
                 await _mediator.Publish(new UpdateAggregatedSyncStatus(IsQueueRunning));
                 await _mediator.Publish(new SyncQueueCompleted());
                 _queueCancellationToken?.Dispose();
+                _queueCancellationToken = null;
                 _queueSemaphore.Release();
             }
 
