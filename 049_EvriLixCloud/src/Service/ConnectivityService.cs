@@ -61,12 +61,13 @@ namespace EvriLix.Cloud.Service {
         }
 
         /// <summary>
-        /// A success never resets _internetConnected, so a later failure publishes no new
+        /// A success resets _internetConnected, so a later failure publishes a new
         /// InternetConnectionLost.
         /// </summary>
         public async System.Threading.Tasks.Task<bool> CheckConnection(bool forceCheck) {
             var isConnected = await _connectivityClient.IsInternetConnectionAvailable(forceCheck);
             if (isConnected) {
+                _internetConnected = true;
                 return true;
             }
 
