@@ -184,7 +184,12 @@ namespace EvriLix.CloudIntegration.Integrations
 
         protected long GetFolderSize(string pathToUpload)
         {
-            // Only works for a directory; a single file path fails here.
+            // A single file counts with its own length; a directory with every file under it.
+            if (IO.FileExists(pathToUpload))
+            {
+                return IO.FileInfo(pathToUpload).Length;
+            }
+
             return IO.DirectoryInfo(pathToUpload).GetFiles("*", SearchOption.AllDirectories).Sum(f => f.Length);
         }
 
