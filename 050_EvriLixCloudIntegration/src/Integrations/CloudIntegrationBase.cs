@@ -90,7 +90,7 @@ namespace EvriLix.CloudIntegration.Integrations
 
                 SetProgress("Upload finished...", 100, false, false, false);
             }
-            catch (OperationCanceledException)
+            catch (OperationCanceledException) when (cancellationToken.IsCancellationRequested)
             {
                 return;
             }
