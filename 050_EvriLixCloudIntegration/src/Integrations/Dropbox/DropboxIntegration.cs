@@ -237,6 +237,8 @@ namespace EvriLix.CloudIntegration.Integrations.Dropbox {
                 System.Threading.Thread.Sleep(1000);
                 result = await client.UploadSessionFinishBatchCheck(result.JobId);
             }
+
+            currentSession = null;
         }
     }
 }
