@@ -52,6 +52,7 @@ namespace EvriLix.CloudIntegration.Integrations.GoogleDrive
 
                     HttpContent content = GetContent(new GoogleAuthTokenRequest(clientId, clientSecret, code, redirectUri));
                     HttpResponseMessage response = await httpClient.PostAsync(string.Empty, content);
+                    response.EnsureSuccessStatusCode();
 
                     var serializedToken = await response.Content.ReadAsStringAsync();
                     var token = JsonConvert.DeserializeObject<GoogleAuthTokenResponse>(serializedToken);
