@@ -184,7 +184,8 @@ namespace EvriLix.CloudIntegration.Integrations.GoogleDrive
                 request.ChunkSize = CHUNK_SIZE;
                 request.Fields = "webViewLink";
                 request.ProgressChanged += (IUploadProgress obj) => Request_ProgressChanged(obj, perFileProgressStep);
-                await request.UploadAsync(CancellationToken);
+                var progress = await request.UploadAsync(CancellationToken);
+                if (progress.Status == UploadStatus.Failed) throw progress.Exception;
 
                 // Only filled when Fields asked for webViewLink and the upload succeeded.
                 var file = request.ResponseBody;
