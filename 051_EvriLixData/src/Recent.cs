@@ -143,7 +143,7 @@ namespace EvriLix.Data
                 return;
             }
 
-            this.Path = this.Path.Replace(this.ContainerName, LockerContainerPath.Extended(this.NewName));
+            this.Path = this.Path.Substring(0, this.Path.Length - this.ContainerName.Length) + LockerContainerPath.Extended(this.NewName);
             // Cleared once applied, so a repeat call returns early.
             this.NewName = string.Empty;
 
@@ -294,6 +294,7 @@ namespace EvriLix.Data
             LastAccessed = newRecent.LastAccessed;
             NewName = newRecent.NewName;
             UserId = newRecent.UserId;
+            CloudCryptoVersion = newRecent.CloudCryptoVersion;
             Permission = newRecent.Permission;
             IsShared = newRecent.IsShared;
             UnitUrl = newRecent.UnitUrl;

@@ -80,9 +80,7 @@ namespace EvriLix.Core.Lockers
         public void CompleteRename()
         {
             // Replace the folder name in the locker path with the new locker name. Ex: from "Locker.locker" to "NewLocker.locker".
-            Path = Path.Replace(this.ContainerName(), LockerContainerPath.Extended(NewName));
-            // Replace swaps every occurrence of the container name in the path, not only the last
-            // segment.
+            Path = Path.Substring(0, Path.Length - this.ContainerName().Length) + LockerContainerPath.Extended(NewName);
             CancelRename();
         }
 
