@@ -277,6 +277,10 @@ namespace EvriLix.Infrastructure.Config
                     // The container keys are boxed between the sender and this user, so the sender
                     // public key comes from the decrypted user config.
                     Result<ContainerKeys> keysResult = Decrypt(config.Value, secret.Buffer, config.Value.SenderPublicKey);
+                    if (!keysResult.Success)
+                    {
+                        return Result.Fail<ItemContainerKeys>(keysResult.Error);
+                    }
 
                     Recent? recent = _currentUser.Settings.GetRecent(guids.Guid);
                     string cloudUri = string.Empty;
@@ -310,6 +314,11 @@ namespace EvriLix.Infrastructure.Config
             Config config = result.Value;
 
             VaultSharableItem itemFromVaultResult = await _itemService.GetVaultItem(config.GUID);
+            if (itemFromVaultResult == null)
+            {
+                return Result.Fail<List<string>>(string.Empty);
+            }
+
             // Both users who already hold a key and users with pending shares are listed, so an
             // email can appear twice.
             foreach (VaultSharableItemKey vaultSharableItemKey in itemFromVaultResult.Keys)
@@ -331,9 +340,9 @@ namespace EvriLix.Infrastructure.Config
         public async Task<Result> UpdateCryptoVersion(Recent recent)
         {
             Result<ItemContainerKeys>? getItemResult = await _itemService.GetItem<ItemContainerKeys>(recent.LockerId);
-            if (getItemResult == null)
+            if (getItemResult?.Success != true)
             {
-                return Result.Fail(string.Empty);
+                return Result.Fail(getItemResult?.Error ?? string.Empty);
             }
 
             // Only the remote vault item version is raised here; the recent entry is then replaced

@@ -50,6 +50,7 @@ namespace EvriLix.Infrastructure.Configuration
                     // configResult is not checked for failure; any exception from here is caught
                     // below and returns an empty failure message.
                     var containerKeyResult = Decrypt(configResult.Value, accountSecretKey.Buffer, configResult.Value.SenderPublicKey);
+                    if (!containerKeyResult.Success) return Result.Fail<ItemContainerKeys>(containerKeyResult.Error);
 
                     // The locker can be unknown to the tray; then the name is empty and no cloud
                     // URI is set.

@@ -89,7 +89,7 @@ namespace EvriLix.Infrastructure.Configuration
         {
             var item = await _itemService.GetItem<ItemContainerKeys>(locker.LockerId);
             // A missing item fails with an empty error message.
-            if (item is null) return Result.Fail("");
+            if (item?.Success != true) return Result.Fail(item?.Error ?? "");
             item.Value.ConfigVersion = "3.0.0";
 
             // The server update must succeed before any tray change, so a failed upload leaves the
