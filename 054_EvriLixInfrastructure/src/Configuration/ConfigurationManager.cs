@@ -64,7 +64,12 @@ namespace EvriLix.Infrastructure.Configuration
             );
             // The config is written under the "encrypted" subfolder of the locker path, which is
             // the folder that LocalConfigurationStorage combines with "_locker.config".
-            _configurationStorage.Write(IO.PathCombine(locker.Path, "encrypted"), config);
+            var writeResult = _configurationStorage.Write(IO.PathCombine(locker.Path, "encrypted"), config);
+            if (!writeResult.Success)
+            {
+                _logger.Error(writeResult.Error);
+                throw new Exception(writeResult.Error);
+            }
             // The rebuilt locker is stamped as accessed now by the current user, so the restoring
             // user becomes its owner here.
             var newLocker = new Locker(
