@@ -90,9 +90,17 @@ namespace EvriLix.Infrastructure
         {
             // KeychainPasswordUpdateResolver decides which keychain fields go into the PATCH body.
             var content = keychainToUpdate.SerializeContent(new KeychainPasswordUpdateResolver());
-            // The response status is not checked here, so a rejected PATCH does not throw.
-            await _client.PatchAsync(string.Format(InfraEndpoints.UPDATE_USER_KEYCHAIN, keychainToUpdate.Guid),
-                content, cancellationToken);
+            // A rejected PATCH is logged and then throws.
+            using (var response = await _client.PatchAsync(string.Format(InfraEndpoints.UPDATE_USER_KEYCHAIN, keychainToUpdate.Guid),
+                content, cancellationToken))
+            {
+                if (!response.IsSuccessStatusCode)
+                {
+                    Logger.Error($"Updating the keychain password failed with status code {response.StatusCode}" +
+                                 $". Error: {await ParseError(response)}");
+                    response.EnsureSuccessStatusCode();
+                }
+            }
         }
 
         public async Task<ApiKeyChain[]> GetUserActiveKeyChains(CancellationToken cancellationToken)
