@@ -156,9 +156,8 @@ namespace EvriLix.Infrastructure.Keys
 
             var itemFolders = await GetItems(new[] { ItemType.Locker });
 
-            // Assumes every locker returned by GetItems has a resolved active key, since it
-            // dereferences ActiveItemKey without a null check.
-            var rootFolder = itemFolders.FirstOrDefault(item => item.ActiveItemKey.FolderId.IsEmpty());
+            // Lockers whose active key could not be resolved are skipped.
+            var rootFolder = itemFolders.FirstOrDefault(item => item.ActiveItemKey != null && item.ActiveItemKey.FolderId.IsEmpty());
             if (rootFolder != null)
             {
                 _rootFolder = rootFolder;
@@ -287,7 +286,7 @@ namespace EvriLix.Infrastructure.Keys
             {
                 _logger.Error($"Failed getting item by id from API: {response.Error}");
                 RemoveItemFromCache(itemId);
-                return null;
+                throw new ApiException(response.Error);
             }
 
             var item = response.Value;
