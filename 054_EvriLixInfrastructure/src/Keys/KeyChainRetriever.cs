@@ -108,8 +108,7 @@ namespace EvriLix.Infrastructure.Keys
             while (true)
             {
                 var checkingItem = itemsStack.Peek();
-                // A folder that can't be fetched ends the walk, so the chain is rebuilt only from
-                // the folders found above it.
+                // A folder that can't be fetched ends the walk, and the chain can't be rebuilt.
                 if (checkingItem == null)
                 {
                     break;
@@ -132,11 +131,11 @@ namespace EvriLix.Infrastructure.Keys
             {
                 var parentItem = itemsStack.Pop();
 
-                // Popping a null is possible only when the first fetched parent was null. The
-                // user's key chain is then returned unchanged.
+                // A null means a folder along the path couldn't be fetched, so the parent's keys
+                // can't be rebuilt.
                 if (parentItem == null)
                 {
-                    break;
+                    return null;
                 }
 
                 using var lastSecretBytes = lastUnlocked.GetSecretBytes();
