@@ -304,6 +304,12 @@ namespace EvriLix.Infrastructure.KeyChainMigration
             _currentKeyChain = _keyChainCreateService.GenerateNewKeyChainForMigration(recoveryKey, _currentUser.User);
 
             Result createResult = await _userKeyService.Create(_currentKeyChain);
+            if (createResult.Success)
+            {
+                _keyMigrationStatusService.SetMigrationParams(true, _keyMigrationStatusService.ContainerKeysMigrated,
+                    _keyMigrationStatusService.OptionsMigrated);
+            }
+
             return createResult;
         }
 
@@ -531,13 +537,13 @@ namespace EvriLix.Infrastructure.KeyChainMigration
                     oldKeyChain.PublicKey);
             }
 
-            // If decryption fails, the copy keeps the ciphertext and the result still reports
-            // success.
-            if (decryptedStorageValue.Success)
+            // If decryption fails, a failure is returned instead of the still-encrypted value.
+            if (!decryptedStorageValue.Success)
             {
-                storageValue.Value = decryptedStorageValue.Value.ToStringValue();
+                return Result.Fail<StorageValue>(string.Empty);
             }
 
+            storageValue.Value = decryptedStorageValue.Value.ToStringValue();
             return Result.Ok(storageValue);
         }
 

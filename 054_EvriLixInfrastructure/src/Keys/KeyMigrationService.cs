@@ -203,6 +203,7 @@ namespace EvriLix.Infrastructure.Keys
             if(!keychainCreation.Success)
                 return Result.Fail(string.Empty);
 
+            KeychainMigrated = true;
             return Result.Ok();
         }
 
@@ -351,9 +352,10 @@ namespace EvriLix.Infrastructure.Keys
                 decryptedTextResult = MySodium.SealDecrypt(Convert.FromBase64String(decryptedOldValue.Value), secret.Buffer!, oldKeyChain.PublicKey);
             }
 
-            // If decryption fails, the still-encrypted value is returned as a success.
-            if (decryptedTextResult.Success)
-                decryptedOldValue.Value = decryptedTextResult.Value!.ToStringValue();
+            // If decryption fails, a failure is returned instead of the still-encrypted value.
+            if (!decryptedTextResult.Success)
+                return Result.Fail<StorageValue>(string.Empty);
+            decryptedOldValue.Value = decryptedTextResult.Value!.ToStringValue();
             return Result.Ok(decryptedOldValue);
         }
 
