@@ -14,14 +14,14 @@ namespace EvriLix.Infrastructure.MediatorConfig
             new Dictionary<PublishStrategy, INotificationPublisher>();
 
         /// <summary>
-        /// The no-wait publisher is also MediatR's default, but notifications that are not
-        /// MediatorNotification go through base.PublishCore instead.
+        /// MediatR's default publisher is kept for notifications that are not
+        /// MediatorNotification, which go through base.PublishCore instead.
         /// </summary>
         private CustomMediator(
             IServiceProvider serviceProvider,
             INotificationPublisher parallelNoWaitPublisher,
             INotificationPublisher parallelWhenAllPublisher)
-            : base(serviceProvider, parallelNoWaitPublisher)
+            : base(serviceProvider)
         {
             _publishers[PublishStrategy.ParallelNoWait] = parallelNoWaitPublisher;
             _publishers[PublishStrategy.ParallelWhenAll] = parallelWhenAllPublisher;
