@@ -69,6 +69,12 @@ namespace EvriLix.Infrastructure.MqttClient
                     return;
                 }
 
+                if (_mqttClient is { IsConnected: true })
+                {
+                    _mqttClientOptions = null;
+                    await _mqttClient.DisconnectAsync();
+                }
+
                 BuildMqttClientOptions(brokerResult, appUserId);
 
                 // Clears any earlier NotAuthorized so a drop after this attempt does not wrongly
@@ -153,6 +159,8 @@ namespace EvriLix.Infrastructure.MqttClient
 
         private async Task OnConnectedToMqtt(MqttClientConnectedEventArgs e)
         {
+            _failedConnectionCount = 0;
+
             try
             {
                 // With a clean session the broker drops subscriptions on every connect, so they
