@@ -86,9 +86,14 @@ namespace EvriLix.Migration.Services
             {
                 // The UI is always told the run ended, with success false after any exception, and
                 // the running flag is cleared even if this notification throws.
-                await _lockerMigrationUiService.HandleMigrationFinished(success);
-
-                _isMigrationRunning = false;
+                try
+                {
+                    await _lockerMigrationUiService.HandleMigrationFinished(success);
+                }
+                finally
+                {
+                    _isMigrationRunning = false;
+                }
             }
         }
 
