@@ -18,6 +18,7 @@ namespace EvriLix.MigrationUI.ViewModels {
     /// </summary>
     public class V1LockerExplorerViewModel :
         Screen,
+        IHandle<SingleLockerDownloadStartedMessage>,
         IHandle<SingleLockerDownloadFinishedMessage>,
         IFileExplorerContainer {
         private readonly ILockerMigrationManager _lockerMigrationManager;
@@ -107,6 +108,11 @@ namespace EvriLix.MigrationUI.ViewModels {
             }
 
             return _lockerMigrationManager.IsMigrationLocker(lockerId) && locker.CloudCryptoVersion == 1;
+        }
+
+        public Task HandleAsync(SingleLockerDownloadStartedMessage message, CancellationToken cancellationToken) {
+            IsV1MigrationInProgress = _lockerMigrationManager.IsLockerDownloadInProgress();
+            return Task.CompletedTask;
         }
 
         /// <summary>
