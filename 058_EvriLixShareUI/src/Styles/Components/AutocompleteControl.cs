@@ -127,6 +127,7 @@ namespace EvriLix.ShareUI.Styles.Components
     public AutocompleteControl()
     {
       InitializeComponent();
+      ItemsToRender = new ObservableCollection<AutocompleteListItem>();
       Loaded += OnComponentLoaded;
     }
 
@@ -139,6 +140,8 @@ namespace EvriLix.ShareUI.Styles.Components
     {
       Initialize();
       HookEvents();
+      ItemsToRender.Clear();
+      ItemsToRender.AddRange(ItemsSource);
       SetupListBoxItemsSource();
     }
 
@@ -331,7 +334,10 @@ namespace EvriLix.ShareUI.Styles.Components
         return;
       }
 
-      ((ListBoxItem)ItemsList.ItemContainerGenerator.ContainerFromItem(oldItem)).IsSelected = false;
+      if (ItemsList.ItemContainerGenerator.ContainerFromItem(oldItem) is ListBoxItem oldContainer)
+      {
+        oldContainer.IsSelected = false;
+      }
 
       // With an empty box the teams-only visibility stays as it is.
       if (IsFiltered)
