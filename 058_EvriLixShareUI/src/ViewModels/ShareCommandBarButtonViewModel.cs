@@ -113,12 +113,14 @@ namespace EvriLix.ShareUI.ViewModels
         }
 
         /// <summary>
-        /// This only checks that a container exists and skips the cloud, format and checksum rules,
-        /// so the button can stay enabled until another message re-evaluates it.
+        /// When a container exists, the cloud, format and checksum rules are applied as well.
         /// </summary>
         public Task HandleAsync(EmptyStateChangedMessage message, CancellationToken cancellationToken)
         {
-            IsEnabled = _currentContainer.HasValue;
+            if (_currentContainer.HasValue && _currentContainer.GetLocker() != null)
+                SetIsEnabled();
+            else
+                IsEnabled = false;
             return Task.CompletedTask;
         }
 
