@@ -147,7 +147,10 @@ namespace EvriLix.SysTray.Lockers
                     // the remaining containers.
                     TaskRunner.Run(PostProcessLocker, createdLocker, localConfig, apiConfig);
                 }
-                catch (Exception) { }
+                catch (Exception e)
+                {
+                    _logger?.Error("Failed to load cloud locker", e);
+                }
             }
 
             // Create cloud lockers that doesn't exist locally but is defined in the account
