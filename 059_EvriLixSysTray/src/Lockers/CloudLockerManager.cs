@@ -220,9 +220,8 @@ namespace EvriLix.SysTray.Lockers
                 var key = item.ActiveItemKey;
                 accessType = key?.ItemAcls.FirstOrDefault() ?? AclEnum.None;
                 needsAccessRequest = false;
-                // Shared means at least one key is not deleted and there are two or more keys in
-                // total, deleted ones included.
-                isShared = item.Keys.Any(x => !x.DeletedAt.HasValue) && item.Keys.Count() > 1;
+                // Shared means more than one key is not deleted, as LockerShareStatusManager counts it.
+                isShared = item.Keys.Count(x => !x.DeletedAt.HasValue) > 1;
             }
 
             return new(lockerId, LockerType.Cloud, lockerPath, DateTime.UtcNow, _currentUser.User.Id, cryptoVersion, accessType,

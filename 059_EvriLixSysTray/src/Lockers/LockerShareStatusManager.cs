@@ -43,9 +43,8 @@ namespace EvriLix.SysTray.Lockers
 
         private void SetLockerShareStatus(ManagedLocker locker, VaultSharableItem item)
         {
-            // Unlike ConstructLocker, this counts any key that is not deleted as shared, even when
-            // there is only one key.
-            locker.IsShared = item.Keys.Any(x => !x.DeletedAt.HasValue);
+            // A locker counts as shared only when more than one key is not deleted.
+            locker.IsShared = item.Keys.Count(x => !x.DeletedAt.HasValue) > 1;
         }
     }
 }
