@@ -341,9 +341,9 @@ namespace EvriLix.SysTray.Lockers
 
         public async Task MoveLocker(Locker locker, string newPath)
         {
-            // GetLocker can return null here, and there is no check before the dereference that
-            // follows.
+            // GetLocker can return null here when the locker is not in the managed list.
             var internalLocker = GetLocker(locker);
+            if (internalLocker == null) return;
             var oldPath = internalLocker.Path;
 
             internalLocker.Path = newPath;
