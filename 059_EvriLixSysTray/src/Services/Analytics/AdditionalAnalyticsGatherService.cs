@@ -30,7 +30,7 @@ namespace EvriLix.SysTray.Services.Analytics
 
         public async Task SendAccessibleLockersAnalytics(VaultSharableItem[]? items)
         {
-            if (_areLockerVersionsSubmitted)
+            if (_areLockerVersionsSubmitted || items == null)
             {
                 return;
             }
