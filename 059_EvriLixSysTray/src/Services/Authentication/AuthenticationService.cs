@@ -301,7 +301,14 @@ namespace EvriLix.SysTray.Services.Authentication
             var user = await _persistedAuthenticator.GetUser();
             if (user is not null)
             {
-                await UpdateUser(user);
+                try
+                {
+                    await UpdateUser(user);
+                }
+                catch (Exception)
+                {
+                    return Result.Fail<UserSession.User>();
+                }
                 return Result.Ok(user);
             }
 
@@ -366,8 +373,11 @@ namespace EvriLix.SysTray.Services.Authentication
                     _authenticationStatus = AuthenticationStatusEnum.NeedsPassword;
                 }
             }
-            catch
+            catch (Exception ex)
             {
+                _logger.Error("User update error", ex);
+                _authenticationStatus = AuthenticationStatusEnum.KeyChainRetrievalError;
+                throw;
             }
             finally
             {
