@@ -271,12 +271,12 @@ namespace EvriLix.SysTray.Services {
 		}
 
 		public async Task<Result> UnlockKeyChainAsync(SecureValue password, bool isMainApp) {
-			// Tries to restore the session first; OnAuthenticatedUser is not awaited, so the
-			// IsAuthenticated check right after it may still see the old state.
+			// Tries to restore the session first and waits for it, so the IsAuthenticated check
+			// right after it sees the restored state.
 			if (!_currentUser.IsAuthenticated || !_currentUser.IsKeyChainSet) {
 				_authenticationStatus = AuthenticationStatusEnum.Unauthenticated;
 
-				OnAuthenticatedUser();
+				await OnAuthenticatedUser();
 
 				//Can't unlock if the user still does not have a loaded keychain
 				if (!_currentUser.IsAuthenticated) {
