@@ -31,8 +31,12 @@ namespace EvriLix.SysTray.Services.DeepLink {
                 return Result.Fail<DeepLinkArguments>(string.Empty);
             }
 
-            // A malformed URI throws UriFormatException here rather than returning a failure.
-            var query = new Uri(args[0]).ParseQuery();
+            // A malformed URI fails with an empty message.
+            if (!Uri.TryCreate(args[0], UriKind.Absolute, out var uri)) {
+                return Result.Fail<DeepLinkArguments>(string.Empty);
+            }
+
+            var query = uri.ParseQuery();
             var validationResult = ValidateDeepLink(query);
             if (!validationResult.Success) {
                 return Result.Fail<DeepLinkArguments>(validationResult.Error);
