@@ -123,10 +123,20 @@ namespace EvriLix.SysTray.Services
 
                 try
                 {
-                    _lockerConversionRepository.ConvertLocker(source,
-                                                              destination,
-                                                              convertToCloud,
-                                                              communicationService.LockerTypeConversionProgress);
+                    try
+                    {
+                        _lockerConversionRepository.ConvertLocker(source,
+                                                                  destination,
+                                                                  convertToCloud,
+                                                                  communicationService.LockerTypeConversionProgress);
+                    }
+                    catch (Exception)
+                    {
+                        // The files are still at the source, so the locker goes back there and is
+                        // mounted again.
+                        await RestoreSourceLocker(lockerToConvert, source);
+                        throw;
+                    }
 
                     // Runs after the files exist at the destination and before mounting there.
                     await _configurationManager.UpdateCryptoVersion(lockerToConvert);
@@ -251,6 +261,19 @@ namespace EvriLix.SysTray.Services
                                      : AnalyticsAction.ConvertToLocalLockerSuccess;
 
             AnalyticsTriggers.FireEvent(analyticsCategory, analyticsAction);
+        }
+
+        private async Task RestoreSourceLocker(Locker lockerToConvert, string source)
+        {
+            lockerToConvert.Path = source;
+            try
+            {
+                await _mounterHelper.MountLocker(new LockerContainer(source), false);
+            }
+            catch (Exception ex)
+            {
+                _logger.Error("Failed to remount: " + source, ex);
+            }
         }
 
         private async Task UnmountLocker(string source, CommunicationService communicationService)
