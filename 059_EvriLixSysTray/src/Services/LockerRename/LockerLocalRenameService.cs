@@ -51,9 +51,9 @@ namespace EvriLix.SysTray.Services.LockerRename {
 
         private async Task Unmount(ILockerContainer locker) {
             if (!await _mounterHelper.Unmount(locker)) {
-                // A failed unmount is retried every two seconds in the background without being
-                // awaited, so the rename may start while still mounted.
-                Task.Delay(TimeSpan.FromSeconds(2)).ContinueWith( t => Unmount(locker) );
+                // A failed unmount is retried once after two seconds, and awaited, before the rename starts.
+                await Task.Delay(TimeSpan.FromSeconds(2));
+                await _mounterHelper.Unmount(locker);
             }
         }
 
