@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Threading.Tasks;
 using MediatR;
 using EvriLix.Api.Contracts;
@@ -41,7 +42,7 @@ namespace EvriLix.SysTray.Services
                 }
 
                 // UTC timestamp with millisecond precision, for example "2020-01-02 03:04:05.678".
-                var dateString = DateTime.UtcNow.ToString("yyyy-MM-dd HH:mm:ss.fff");
+                var dateString = DateTime.UtcNow.ToString("yyyy-MM-dd HH:mm:ss.fff", CultureInfo.InvariantCulture);
 
                 var action = new UserAction()
                 {
