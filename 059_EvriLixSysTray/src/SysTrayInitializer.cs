@@ -103,6 +103,10 @@ namespace EvriLix.SysTray
         /// caller holding an older instance keeps seeing the older menu.
         /// </summary>
         private MainMenuInfo _info;
+        /// <summary>
+        /// The last fully built menu; set only after a rebuild has finished filling _info.
+        /// </summary>
+        private volatile MainMenuInfo _publishedInfo;
 
         public event EventHandler ExitApplication;
         /// <summary>
@@ -244,6 +248,7 @@ namespace EvriLix.SysTray
                 {
                     _info.AddMenuItem(Strings.OpenEvriLix, () => OpenMainApp(this, EventArgs.Empty));
                     _info.AddMenuItem(Strings.MenuQuitEvriLix, () => ExitApplication?.Invoke(this, EventArgs.Empty));
+                    _publishedInfo = _info;
 
                     return;
                 }
@@ -279,6 +284,7 @@ namespace EvriLix.SysTray
                 }
 
                 _info.AddMenuItem(Strings.MenuQuitEvriLix, () => ExitApplication?.Invoke(this, EventArgs.Empty));
+                _publishedInfo = _info;
             }
             catch (Exception ex)
             {
@@ -491,12 +497,12 @@ namespace EvriLix.SysTray
         {
             // The first request builds the menu synchronously on the caller's thread instead of
             // through the runner.
-            if (_info == null)
+            if (_publishedInfo == null)
             {
                 UpdateMainMenu();
             }
 
-            return _info;
+            return _publishedInfo ?? _info;
         }
 
         public Task Handle(UpdateAggregatedSyncStatus notification, CancellationToken cancellationToken)
