@@ -144,12 +144,13 @@ namespace EvriLix.TrashBinUI.ViewModels
         }
 
         /// <summary>
-        /// Only SingleItemSelected is reset; IsMultiSelection, SubHeader and DaysRemaining keep
+        /// Only SingleItemSelected and IsMultiSelection are reset; SubHeader and DaysRemaining keep
         /// their last values.
         /// </summary>
         private void Deselect()
         {
             SingleItemSelected = false;
+            IsMultiSelection = false;
             HeaderText = Strings.TrashBinLabel;
             Icon = SharedResources.Properties.Resources.TrashBinFolderIconBig.ToImageSource();
             SizeText = _totalSize;
