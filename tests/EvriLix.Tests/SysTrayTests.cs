@@ -225,6 +225,23 @@ public class SysTrayTests
         Assert.Contains("SetLocalLockers", calls);
     }
 
+    /// <summary>A cloud locker's own key alone does not make it shared; a second live key does.</summary>
+    [Fact]
+    public void ACloudLockerWithOnlyItsOwnKeyIsNotShared()
+    {
+        var locker = new EvriLix.Core.Lockers.ManagedLocker(Guid.NewGuid(), Guid.Empty, LockerType.Cloud, "/cloud/a.locker", DateTime.UtcNow, 1, 3, null, AclEnum.Owner);
+        var own = new EvriLix.Data.Models.Vault.Keys.VaultSharableItemKey { ItemAcls = new[] { AclEnum.Owner } };
+        var item = new EvriLix.Data.Models.Vault.VaultSharableItem { ActiveItemKey = own, Keys = new[] { own } };
+        var shares = new EvriLix.SysTray.Lockers.LockerShareStatusManager();
+
+        shares.UpdateLockerShareStatus(locker, item);
+        Assert.False(locker.IsShared);
+
+        item.Keys = new[] { own, new EvriLix.Data.Models.Vault.Keys.VaultSharableItemKey { Email = "friend@mail.com" } };
+        shares.UpdateLockerShareStatus(locker, item);
+        Assert.True(locker.IsShared);
+    }
+
     /// <summary>A sign-in link is taken once: a sign-up action gives SignUp, else sign-in; the same exchange token again is
     /// refused, and an error status is refused with its code's description.</summary>
     [Fact]
