@@ -225,6 +225,20 @@ public class SysTrayTests
         Assert.Contains("SetLocalLockers", calls);
     }
 
+    /// <summary>Moving a locker that the tray does not hold (say, removed meanwhile) is passed over.</summary>
+    [Fact]
+    public async Task TrayLockers_MovingALockerThatIsNotHeld_IsPassedOver()
+    {
+        var calls = new List<object>();
+        var lockers = new EvriLix.SysTray.Lockers.TrayLockerManager(Recorder.For<ILockerShareStatusManager>(calls),
+            Recorder.For<IUserSettingsManager>(calls), Recorder.For<IMainAppLockerManagerGrpcService>(calls), Recorder.For<IMediator>(calls),
+            Recorder.For<EvriLix.FileSystem.Mounter.Helpers.ILockerRenameHelper>(calls), Recorder.For<IMelranexLogger>(calls));
+
+        await lockers.MoveLocker(new Locker(Guid.NewGuid(), LockerType.Local, "/lockers/a", DateTime.UtcNow, 1, 2, default), "/lockers/b.locker");
+
+        Assert.Empty(calls);
+    }
+
     /// <summary>A cloud locker's own key alone does not make it shared; a second live key does.</summary>
     [Fact]
     public void ACloudLockerWithOnlyItsOwnKeyIsNotShared()
