@@ -285,6 +285,13 @@ public class SysTrayTests
         Assert.Equal("t1", signIn.Value.ExchangeToken);
     }
 
+    /// <summary>A link that is no URI at all is refused with a failed result rather than an exception.</summary>
+    [Fact]
+    public void DeepLink_ThatIsNoUri_IsRefused()
+    {
+        Assert.False(new EvriLix.SysTray.Services.DeepLink.DeepLinkService().ParseAndValidateDeepLinkArgs(new[] { "evrilix auth" }).Success);
+    }
+
     private sealed class DeepLinkSignIn : Melranex.Authentication.Interfaces.IAuthenticatorService
     {
         public List<object> Calls;
