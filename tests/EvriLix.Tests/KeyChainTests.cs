@@ -182,4 +182,15 @@ public class KeyChainTests
         using var secret = parent.GetSecretBytes();
         Assert.Equal(folderPrivateKey, secret.Buffer);
     }
+
+    [Fact]
+    public async Task ParentKeyChain_OfAnItemWhoseFolderCantBeFetchedIsNull_NotTheUsers()
+    {
+        CreateAndLock("master password", "ABCDEFGHIJKLMNOPQRSTUVWXY");
+        Assert.True(_lock.SetPasswordAndValidate(Secret("master password")));
+        var items = SysTrayTests.Recorder.For<IItemKeyService>(new List<object>(), new Dictionary<string, object> { ["GetVaultItem"] = Task.FromResult<VaultSharableItem>(null) });
+        var retriever = new KeyChainRetriever(null, items, _lock, _manager);
+
+        Assert.Null(await retriever.RetrieveParentItemKeyChain(new VaultSharableItem { ActiveItemKey = new VaultSharableItemKey { FolderId = Guid.NewGuid() } }));
+    }
 }
