@@ -86,6 +86,26 @@ public class InfrastructureTests
         Assert.All(Assert.IsType<AggregateException>(error).InnerExceptions, e => Assert.IsType<InvalidOperationException>(e));
     }
 
+    public class Plain : INotification
+    {
+    }
+
+    public class FailingPlain : INotificationHandler<Plain>
+    {
+        public Task Handle(Plain notification, CancellationToken cancellationToken) => throw new InvalidOperationException("plain");
+    }
+
+    [Fact]
+    public async Task APlainNotificationsHandlerFailureReachesThePublisher()
+    {
+        var builder = new ContainerBuilder();
+        builder.RegisterModule<MediatorModule>();
+        builder.RegisterType<FailingPlain>().As<INotificationHandler<Plain>>();
+        using var container = builder.Build();
+
+        await Assert.ThrowsAsync<InvalidOperationException>(() => container.Resolve<IMediator>().Publish(new Plain()));
+    }
+
     public class Granted : IRequestHandler<LockerAccessGranted>
     {
         public readonly ConcurrentBag<Guid> Lockers = new();
