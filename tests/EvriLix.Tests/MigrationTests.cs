@@ -123,6 +123,17 @@ public class MigrationTests
     }
 
     [Fact]
+    public async Task AMigrationEndsEvenWhenTheWindowCantBeToldItFinished()
+    {
+        var window = SysTrayTests.Recorder.For<ILockerMigrationUiService>(new List<object>(),
+            new Dictionary<string, object> { ["HandleMigrationFinished"] = Task.FromException(new InvalidOperationException()) });
+        var service = new LockerMigrationService(null, null, window);
+
+        await Assert.ThrowsAsync<InvalidOperationException>(() => service.MigrateLockers(Array.Empty<Locker>()));
+        Assert.False(service.IsMigrationRunning());
+    }
+
+    [Fact]
     public async Task NoWindowWhileAMigrationRunsOrWithNoOlderCloudLocker()
     {
         var window = new Window();
