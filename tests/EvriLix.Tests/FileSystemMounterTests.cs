@@ -100,4 +100,15 @@ public class FileSystemMounterTests
         Assert.Equal(LockerRenameResult.Error, result);
         Assert.Equal((false, @"C:\Lockers\Docs.locker"), (locker.IsRenaming, locker.Path));
     }
+
+    [Fact]
+    public async Task RenameHelper_ARenamedLockerKeepsAParentFolderOfTheSameName()
+    {
+        var locker = new ManagedLocker(Guid.NewGuid(), Guid.NewGuid(), LockerType.Local, @"C:\Archive\Docs.locker\Docs.locker", DateTime.Now, 1, 3, null, AclEnum.Owner);
+        var renameService = SysTrayTests.Recorder.For<IFileRenameService>(new List<object>(),
+            new() { ["RenameFolder"] = Task.FromResult(FileStructureResult.Ok(null)) });
+
+        Assert.Equal(LockerRenameResult.Success, await new LockerRenameHelper(renameService).TryRenameLocker(locker, "Papers"));
+        Assert.Equal(@"C:\Archive\Docs.locker\Papers.locker", locker.Path);
+    }
 }
