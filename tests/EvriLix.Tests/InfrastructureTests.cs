@@ -283,6 +283,26 @@ public class InfrastructureTests
         Assert.True(fallback.Value.IsLegacy);
     }
 
+    /// <summary>A rejected keychain password PATCH throws, so the caller learns that the server kept the old keychain.</summary>
+    [Fact]
+    public async Task InfraApi_ARejectedPasswordUpdate_Throws()
+    {
+        var tokens = SysTrayTests.Recorder.For<EvriLix.Api.ITokenHandler>(new List<object>(), new()
+        {
+            ["GetClient"] = new System.Net.Http.HttpClient(new Rejecting()) { BaseAddress = new Uri("https://api.example/") },
+        });
+        var client = new EvriLix.Infrastructure.InfraApiClient(tokens, SysTrayTests.Recorder.For<IMelranexLogger>(new List<object>()));
+
+        await Assert.ThrowsAsync<System.Net.Http.HttpRequestException>(() =>
+            client.UpdateUserPassword(new EvriLix.Data.Tray.Models.UserKeyChain { Guid = Guid.NewGuid() }, default));
+    }
+
+    private sealed class Rejecting : System.Net.Http.HttpMessageHandler
+    {
+        protected override Task<System.Net.Http.HttpResponseMessage> SendAsync(System.Net.Http.HttpRequestMessage request, CancellationToken cancellationToken) =>
+            Task.FromResult(new System.Net.Http.HttpResponseMessage(System.Net.HttpStatusCode.BadRequest) { Content = new System.Net.Http.StringContent("{}") });
+    }
+
     /// <summary>An item's value is sealed with its own volume key (which only the item's key pair opens), and the value and editor
     /// signatures cover the Base64 text that the API is sent.</summary>
     [Fact]
