@@ -303,6 +303,20 @@ public class InfrastructureTests
             Task.FromResult(new System.Net.Http.HttpResponseMessage(System.Net.HttpStatusCode.BadRequest) { Content = new System.Net.Http.StringContent("{}") });
     }
 
+    /// <summary>When the API cannot fetch an item, the throwing lookup throws rather than answering null, which callers read as access removed.</summary>
+    [Fact]
+    public async Task ItemKeys_AFailedFetch_ThrowsFromTheThrowingLookup()
+    {
+        var api = SysTrayTests.Recorder.For<IApiClient>(new List<object>(), new()
+        {
+            ["GetItemById"] = Task.FromResult(EvriLix.Core.Functional.Result.Fail<VaultSharableItem>("offline")),
+        });
+        var items = new EvriLix.Infrastructure.Keys.ItemKeyService(null, api, null, null, null, null, null,
+            SysTrayTests.Recorder.For<IMelranexLogger>(new List<object>()));
+
+        await Assert.ThrowsAsync<EvriLix.Api.ApiException>(() => items.GetApiItemOrThrow(Guid.NewGuid()));
+    }
+
     /// <summary>An item's value is sealed with its own volume key (which only the item's key pair opens), and the value and editor
     /// signatures cover the Base64 text that the API is sent.</summary>
     [Fact]
