@@ -38,6 +38,26 @@ public class CloudIntegrationTests
     }
 
     [Fact]
+    public void CompressPath_ArchivesASingleFileUnderItsOwnName()
+    {
+        var root = Directory.CreateTempSubdirectory("evrilix-zip-").FullName;
+        try
+        {
+            var file = Path.Combine(root, "locker.evx");
+            File.WriteAllText(file, "content");
+
+            using var zip = ZipFile.OpenRead(ZipHelper.CompressPath(file, Path.Combine(root, "locker.zip")));
+
+            using var reader = new StreamReader(Assert.Single(zip.Entries, e => e.FullName == "locker.evx").Open());
+            Assert.Equal("content", reader.ReadToEnd());
+        }
+        finally
+        {
+            Directory.Delete(root, true);
+        }
+    }
+
+    [Fact]
     public async System.Threading.Tasks.Task Dropbox_knows_its_sign_in_redirect_and_takes_no_empty_token()
     {
         var dropbox = IntegrationsEnum.Dropbox.GetIntegration();
