@@ -243,6 +243,28 @@ public class CloudTests
         Assert.Equal(new object[] { "ResetUserData" }, factoryCalls);
     }
 
+    [Fact]
+    public async System.Threading.Tasks.Task A_sign_out_resets_the_core_user_data()
+    {
+        var factoryCalls = new List<object>();
+        T Fake<T>(Dictionary<string, object> returns = null) where T : class => SysTrayTests.Recorder.For<T>(new List<object>(), returns);
+        var user = new CurrentUser(Fake<EvriLix.Core.Contracts.IUserSettingsManager>());
+        await user.SetUser(new User { Id = 7 });
+        var initializer = new EvriLix.Cloud.RalveRia.Services.RalveRiaInitializer(
+            SysTrayTests.Recorder.For<EvriLix.Cloud.RalveRia.Contracts.INLCoreInstanceFactory>(factoryCalls, new Dictionary<string, object>
+                { ["CreateWithAccountSession"] = System.Threading.Tasks.Task.FromResult<EvriLix.Cloud.RalveRia.Contracts.IAuthenticatedRalveRiaInstance>(null) }),
+            Fake<EvriLix.Cloud.RalveRia.Contracts.INLCoreLoggerInitializer>(new Dictionary<string, object> { ["GetLogger"] = Fake<Melranex.Common.Logging.Interfaces.ILogService>() }),
+            Fake<EvriLix.Data.Contracts.Auth.IAuthenticationTokenStorage>(new Dictionary<string, object> { ["GetAuthenticationTokens"] = new EvriLix.Core.Authentication.AuthenticationTokens("t", "r") }),
+            Fake<EvriLix.Data.Tray.Contracts.KeyChain.IKeyChainLockService>(), user, Fake<EvriLix.Core.Keys.IItemKeyService>(),
+            Fake<EvriLix.Api.ITokenHandler>(), Fake<EvriLix.Logging.Interfaces.IMelranexLogger>(),
+            Fake<EvriLix.Cloud.RalveRia.Contracts.INLCoreErrorReporter>());
+        await initializer.InitializeAuthenticated();
+
+        await user.SetUser(null);
+
+        Assert.Equal(new object[] { "ResetUserData" }, factoryCalls);
+    }
+
     /// <summary>Offline, the queue drops the sync unrun and its callback gets the failure.</summary>
     [Theory]
     [InlineData(true)]
