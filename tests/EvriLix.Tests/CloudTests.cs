@@ -265,6 +265,25 @@ public class CloudTests
         Assert.Equal(new object[] { "ResetUserData" }, factoryCalls);
     }
 
+    [Fact]
+    public async System.Threading.Tasks.Task Every_outage_after_a_restored_connection_is_published_again()
+    {
+        var published = new List<object>();
+        var answers = new Dictionary<string, object> { ["IsInternetConnectionAvailable"] = System.Threading.Tasks.Task.FromResult(false) };
+        var service = new ConnectivityService(SysTrayTests.Recorder.For<IMediator>(published),
+            SysTrayTests.Recorder.For<EvriLix.Data.Contracts.IConnectivityClient>(new List<object>(), answers),
+            SysTrayTests.Recorder.For<EvriLix.Logging.Interfaces.IMelranexLogger>(new List<object>()));
+
+        await service.CheckConnection(true);
+        answers["IsInternetConnectionAvailable"] = System.Threading.Tasks.Task.FromResult(true);
+        await service.CheckConnection(true);
+        answers["IsInternetConnectionAvailable"] = System.Threading.Tasks.Task.FromResult(false);
+        await service.CheckConnection(true);
+        service.DisposeTimer();
+
+        Assert.Equal(2, published.OfType<EvriLix.Cloud.Messages.InternetConnectionLost>().Count());
+    }
+
     /// <summary>Offline, the queue drops the sync unrun and its callback gets the failure.</summary>
     [Theory]
     [InlineData(true)]
