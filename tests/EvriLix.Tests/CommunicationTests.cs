@@ -140,6 +140,28 @@ public class CommunicationTests
         }
     }
 
+    private class FailingMove : EvriLix.SysTray.Repositories.ILockerConversionRepository
+    {
+        public void ConvertLocker(string source, string destination, bool convertToCloud, Action<ConversionProgressRequest> progress) =>
+            throw new System.IO.IOException("disk full");
+    }
+
+    /// <summary>A move that fails leaves the files at the source, so the locker keeps its source path.</summary>
+    [Fact]
+    public async Task AFailedMoveLeavesTheLockerAtItsSource()
+    {
+        var calls = new System.Collections.Generic.List<object>();
+        T Fake<T>(System.Collections.Generic.Dictionary<string, object> returns = null) where T : class => SysTrayTests.Recorder.For<T>(calls, returns);
+        var conversion = new LockerConversionService(Fake<EvriLix.Core.Contracts.FileSystem.IMounterHelper>(new()
+            { ["ForceUnmount"] = Task.FromResult(true), ["MountLocker"] = Task.FromResult(EvriLix.Data.Enums.LockerLoadResult.Success) }),
+            new FailingMove(), Fake<EvriLix.Infrastructure.Configuration.Interfaces.IConfigurationManager>(), Fake<EvriLix.Data.Lockers.ITrayLockerManager>(), Fake<MediatR.IMediator>());
+        var locker = new EvriLix.Data.Lockers.Locker(Guid.NewGuid(), EvriLix.Data.Lockers.LockerType.Local, "/lockers/a.locker", DateTime.Now, 1, 3, default);
+
+        await conversion.ConvertLocker(locker, "/cloud/a.locker", new CommunicationService(null, null, null, null, null));
+
+        Assert.Equal("/lockers/a.locker", locker.Path);
+    }
+
     [Fact]
     public async Task AFailingHandlerOrAnAbsentProcessGivesAFailedResult()
     {
