@@ -173,6 +173,27 @@ public class CloudTests
         Assert.Equal((false, "refused"), (result.Success, result.Error));
     }
 
+    [Fact]
+    public async System.Threading.Tasks.Task An_item_queued_while_a_cancelled_run_ends_runs_once_that_run_is_over()
+    {
+        T Fake<T>(Dictionary<string, object> returns = null) where T : class => SysTrayTests.Recorder.For<T>(new List<object>(), returns);
+        var queue = new EvriLix.Cloud.Queue.Services.CloudQueueService(Fake<ITrayLockerManager>(),
+            Fake<EvriLix.Cloud.Contracts.IConnectivityService>(new Dictionary<string, object> { ["CheckConnection"] = System.Threading.Tasks.Task.FromResult(true) }),
+            Fake<EvriLix.Cloud.Contracts.ICloudRunService>(), Fake<IMediator>(), Fake<EvriLix.Core.Contracts.ICloudService>(),
+            new EvriLix.Core.Functional.TaskManager(), null, Fake<EvriLix.Logging.Interfaces.IMelranexLogger>());
+        var started = new System.Threading.Tasks.TaskCompletionSource();
+        var release = new System.Threading.Tasks.TaskCompletionSource();
+        var second = new System.Threading.Tasks.TaskCompletionSource();
+
+        await queue.AddAction(EvriLix.Cloud.Queue.Enums.ItemPriority.Low, Guid.NewGuid(), async _ => { started.SetResult(); await release.Task; }, EvriLix.Cloud.Enums.EventEnum.Sync);
+        await started.Task.WaitAsync(TimeSpan.FromSeconds(10));
+        await queue.Handle(new EvriLix.Cloud.Messages.InternetConnectionLost(), default);
+        await queue.AddAction(EvriLix.Cloud.Queue.Enums.ItemPriority.Low, Guid.NewGuid(), _ => { second.SetResult(); return System.Threading.Tasks.Task.CompletedTask; }, EvriLix.Cloud.Enums.EventEnum.Sync);
+        release.SetResult();
+
+        await second.Task.WaitAsync(TimeSpan.FromSeconds(10));
+    }
+
     /// <summary>The tray's cloud queue as its container joins it: CloudQueueHandler, CloudQueueService and CloudSystrayService
     /// over the tray's locker list, which holds one cloud locker.</summary>
     private static (CloudQueueHandler Handler, EvriLix.SysTray.Lockers.TrayLockerManager Lockers, Locker Locker) TrayCloudQueue(Dictionary<string, object> returns)
