@@ -377,6 +377,32 @@ public class CloudTests
     }
 
     [Fact]
+    public async System.Threading.Tasks.Task A_locker_mounted_for_sync_that_cannot_start_cloud_sync_is_unmounted_again()
+    {
+        T Fake<T>(Dictionary<string, object> returns = null) where T : class => SysTrayTests.Recorder.For<T>(new List<object>(), returns);
+        var locker = new Locker(Guid.NewGuid(), LockerType.Cloud, @"C:\L", DateTime.Now, 1, 3, default(AclEnum));
+        var mounted = new EvriLix.Core.Models.CloudOperationMountResponse(
+            Fake<EvriLix.Data.Contracts.ILockerContainer>(new Dictionary<string, object> { ["CanStartCloudSync"] = false }),
+            Fake<EvriLix.Data.Contracts.IFileCloudOperation>(new Dictionary<string, object> { ["get_Id"] = Guid.NewGuid() }), true);
+        var mounter = new List<object>();
+        var handler = new EvriLix.Cloud.Queue.Commands.LockerSyncCommandHandler(
+            Fake<EvriLix.Cloud.Contracts.IStatusUpdateCloudService>(), Fake<ITrayLockerManager>(new Dictionary<string, object> { ["FindLocker"] = locker }),
+            SysTrayTests.Recorder.For<EvriLix.Core.Contracts.ICloudOperationMounterService>(mounter, new Dictionary<string, object>
+                { ["MountForCloudSync"] = System.Threading.Tasks.Task.FromResult(EvriLix.Core.Functional.Result.Ok(mounted)) }),
+            Fake<EvriLix.Data.Tray.Contracts.KeyChain.IKeyChainManager>(), Fake<EvriLix.Cloud.Contracts.IConnectivityService>(),
+            Fake<EvriLix.Core.Topics.Sync.ISyncEventsService>(), Fake<EvriLix.Data.Contracts.IClientCloudGrpcService>(), Fake<EvriLix.Logging.Interfaces.IMelranexLogger>(),
+            Fake<EvriLix.Cloud.RalveRia.Handlers.Abstract.ISyncLockerHandler>(), Fake<EvriLix.Cloud.RalveRia.Handlers.Abstract.IReadOnlyLockerHandler>(),
+            Fake<EvriLix.Cloud.RalveRia.Handlers.Abstract.ILockerContentsHandler>(), Fake<EvriLix.Cloud.RalveRia.Data.Converters.Interfaces.IRalveRiaDataConverter>(),
+            Fake<IMediator>(), Fake<EvriLix.Core.Contracts.IUserSettingsManager>(), Fake<EvriLix.Cloud.RalveRia.Utils.Interfaces.INLCoreErrorHelper>(),
+            new StatusConvertHelper(), Fake<EvriLix.Cloud.RalveRia.Contracts.INLCoreErrorReporter>());
+
+        var result = await handler.SyncLockerContents(locker.LockerId);
+
+        Assert.False(result.Success);
+        Assert.Equal(new object[] { "UnmountCloud" }, mounter);
+    }
+
+    [Fact]
     public async System.Threading.Tasks.Task The_older_migration_handler_hands_its_locker_to_the_sync_client_and_returns_what_it_answers()
     {
         var locker = new Locker(Guid.NewGuid(), LockerType.Cloud, @"C:\L", DateTime.Now, 1, 2, default(AclEnum));
