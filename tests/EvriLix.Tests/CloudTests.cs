@@ -403,6 +403,22 @@ public class CloudTests
     }
 
     [Fact]
+    public async System.Threading.Tasks.Task A_checksum_fix_that_gives_no_failed_node_list_succeeds()
+    {
+        T Fake<T>(Dictionary<string, object> returns = null) where T : class => SysTrayTests.Recorder.For<T>(new List<object>(), returns);
+        var core = Fake<EvriLix.Cloud.RalveRia.Contracts.IUnlockedRalveRiaInstance>(new Dictionary<string, object>
+            { ["FixChecksumForLocker"] = new ralveria_bridge.RestoreNodesRes(new List<string> { "n1" }, null, null) });
+        var handler = new EvriLix.Cloud.RalveRia.Handlers.FixLockerChecksumHandler(
+            Fake<EvriLix.Cloud.RalveRia.Interfaces.INLCoreInitializer>(new Dictionary<string, object> { ["get_UnlockedInstance"] = core }),
+            Fake<EvriLix.Logging.Interfaces.IMelranexLogger>(), Fake<EvriLix.Cloud.RalveRia.Utils.Interfaces.INLCoreErrorHelper>(),
+            Fake<EvriLix.Cloud.RalveRia.Contracts.INLCoreErrorReporter>());
+
+        var result = await handler.FixLockerChecksum(Guid.NewGuid());
+
+        Assert.True(result.Success);
+    }
+
+    [Fact]
     public async System.Threading.Tasks.Task The_older_migration_handler_hands_its_locker_to_the_sync_client_and_returns_what_it_answers()
     {
         var locker = new Locker(Guid.NewGuid(), LockerType.Cloud, @"C:\L", DateTime.Now, 1, 2, default(AclEnum));
