@@ -55,22 +55,14 @@ public class RootItemMover
 			bool ownsHandle = false;
 			try
 			{
-				if (entry.IsDirectory)
-				{
-					// Directories get their own handle, which the finally block disposes.
-					handle = _fileOperationWrapper.OpenHandle(
-						driveHandle,
-						entry.Path,
-						Data.Enums.FileSystem.DesiredAccess.GENERIC_READ,
-						FileShare.Read | FileShare.Write | FileShare.Delete
-					);
-					ownsHandle = true;
-				}
-				else
+				// Directories get their own handle, which the finally block disposes.
+				bool ownsOpenedHandle = true;
+				if (!entry.IsDirectory)
 				{
 					// Files are made local before opening; the returned flag decides whether this
-					// loop disposes the file handle.
-					bool fileIsOwnedTemporarily = await _fileOperationWrapper.EnsureFileIsLocallyAvailable(
+					// loop disposes the file handle: when the file was not owned temporarily, the
+					// opened handle is not disposed here.
+					ownsOpenedHandle = await _fileOperationWrapper.EnsureFileIsLocallyAvailable(
 						entry.FullPath,
 						cancellationToken
 					);
@@ -80,17 +72,15 @@ public class RootItemMover
 					{
 						break;
 					}
-
-					handle = _fileOperationWrapper.OpenHandle(
-						driveHandle,
-						entry.Path,
-						Data.Enums.FileSystem.DesiredAccess.GENERIC_READ,
-						FileShare.Read | FileShare.Write | FileShare.Delete
-					);
-					// When the file was not owned temporarily, the opened handle is not disposed
-					// here.
-					ownsHandle = fileIsOwnedTemporarily;
 				}
+
+				handle = _fileOperationWrapper.OpenHandle(
+					driveHandle,
+					entry.Path,
+					Data.Enums.FileSystem.DesiredAccess.GENERIC_READ,
+					FileShare.Read | FileShare.Write | FileShare.Delete
+				);
+				ownsHandle = ownsOpenedHandle;
 
 				var cloudFilterInfo = _cloudFilterApi.TryGetBasicPlaceholderInfo(handle);
 				if (cloudFilterInfo is null)
