@@ -342,8 +342,8 @@ namespace EvriLix.Sidebar.LockerInfo.ViewModels
                     var badgeCount = isAddingNew ? total - 1 : i;
                     // Takes up to two characters, so a one-letter receiver gives a one-letter
                     // badge.
-                    var firstTwoDigits = string.Concat(emails[i].ShareReceiver.ToUpper().Take(2));
-                    Shares.Add(new ShareBadgeViewModel(firstTwoDigits, badgeCount));
+                    var initials = string.Concat(emails[i].ShareReceiver.ToUpper().Take(2));
+                    Shares.Add(new ShareBadgeViewModel(initials, badgeCount));
                 }
             }
 
