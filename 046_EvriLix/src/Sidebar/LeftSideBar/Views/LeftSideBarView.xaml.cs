@@ -86,14 +86,14 @@ namespace EvriLix.Sidebar.LeftSideBar.Views
             // Shrinks as the scroll area grows. For example, screen 1000 and height 501 give
             // (1000+1-501)/1000*0.1 = 0.05, and height 1001 gives 0. Screen height must not be
             // zero.
-            var val = (float)((_screenHeight + 1 - size.Height) / _screenHeight * ShadowValueFactor);
+            var shadowOffset = (float)((_screenHeight + 1 - size.Height) / _screenHeight * ShadowValueFactor);
 
             // Top offset is 0 at the top. Bottom offset is 1 at the bottom.
-            ShadowTopOffset = LockersScroll.VerticalOffset != 0 ? val : 0f;
-            ShadowBottomOffset = LockersScroll.VerticalOffset != LockersScroll.ScrollableHeight ? 1 - val : 1;
+            ShadowTopOffset = LockersScroll.VerticalOffset != 0 ? shadowOffset : 0f;
+            ShadowBottomOffset = LockersScroll.VerticalOffset != LockersScroll.ScrollableHeight ? 1 - shadowOffset : 1;
 
-            ShadowTopOffsetMidScroll = val;
-            ShadowBottomOffsetMidScroll = 1 - val;
+            ShadowTopOffsetMidScroll = shadowOffset;
+            ShadowBottomOffsetMidScroll = 1 - shadowOffset;
 
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(ShadowTopOffset)));
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(ShadowBottomOffset)));
