@@ -28,9 +28,9 @@ namespace EvriLix.Sidebar.LeftSideBar.Comparators
         private string GenerateNameForComparing(ILockerListItemViewModel x)
         {
             // Falls back to the item's Name when it has no locker value or no sort name.
-            var array = new[] { x.Value?.SortName() ?? x.Name };
+            var nameParts = new[] { x.Value?.SortName() ?? x.Name };
 
-            return string.Concat(array);
+            return string.Concat(nameParts);
         }
 
     }
