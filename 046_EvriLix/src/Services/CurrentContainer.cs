@@ -171,9 +171,8 @@ namespace EvriLix.Services
         private Locker GetFirstLocker()
         {
             var lockers = _lockerManager.Lockers.OrderBy(r => r.IsCloudLocker()).ThenBy(r => r, new LockersComparer());
-            var locker = lockers.FirstOrDefault();
 
-            return locker;
+            return lockers.FirstOrDefault();
         }
 
         private Folder GetNavigationPath(string currentPath, string navigationRoot = null)
