@@ -274,7 +274,7 @@ namespace EvriLix.FileExplorer.ViewModels
         {
             // Empty state and trash selection both pass zero, letting the factory pick the screen
             // for that case.
-            return OnExplorerContentsChanged(0);
+            return OnExplorerContentsChanged(EMPTY_EXPLORER_ITEMS_COUNT);
         }
 
 
@@ -329,7 +329,7 @@ namespace EvriLix.FileExplorer.ViewModels
 
         public Task HandleAsync(TrashBinSelectedMessage message, CancellationToken cancellationToken)
         {
-            return OnExplorerContentsChanged(0);
+            return OnExplorerContentsChanged(EMPTY_EXPLORER_ITEMS_COUNT);
         }
     }
 }
