@@ -497,7 +497,7 @@ namespace EvriLix.FileExplorer.ViewModels
             // A failed open reloads the current folder, because the item may no longer exist.
             if (result == FileActionStatus.Failure)
             {
-                await UpdateItems((FileStructureItem)_navigator.CurrentFolder);
+                await UpdateItems(_navigator.CurrentFolder);
             }
 
             await _eventAggregator.PublishOnUIThreadAsync(new FilePreviewedMessage());
@@ -513,7 +513,7 @@ namespace EvriLix.FileExplorer.ViewModels
             {
                 if (await _explorerItemOpeningCommandHandler.OpenFile(item) == FileActionStatus.Failure)
                 {
-                    await UpdateItems((FileStructureItem)_navigator.CurrentFolder);
+                    await UpdateItems(_navigator.CurrentFolder);
                 }
             }
 
