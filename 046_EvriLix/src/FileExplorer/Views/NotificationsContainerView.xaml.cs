@@ -24,7 +24,7 @@ namespace EvriLix.FileExplorer.Views
         {
             Loaded -= OnComponentLoaded;
             IsVisibleChanged += OnVisibilityChanged;
-            ((ObservableCollection<INotificationViewModel>)((NotificationsContainerViewModel)DataContext).Notifications).CollectionChanged += UpdateNotificationsList;
+            ((NotificationsContainerViewModel)DataContext).Notifications.CollectionChanged += UpdateNotificationsList;
             ApplyNotificationCustomSort();
         }
 
