@@ -98,7 +98,7 @@ namespace EvriLix.Popup.Views
         private static void OnTopmostChanged(DependencyObject obj, DependencyPropertyChangedEventArgs e)
         {
             var view = obj as PopupView;
-            if (view?.Child != null && PresentationSource.FromVisual((UIElement)view.Child) is HwndSource)
+            if (view?.Child != null && PresentationSource.FromVisual(view.Child) is HwndSource)
                 view.UpdateWindow();
         }
 
@@ -114,7 +114,7 @@ namespace EvriLix.Popup.Views
         /// </summary>
         private void UpdateWindow()
         {
-            var handle = ((HwndSource)PresentationSource.FromVisual((UIElement)Child)).Handle;
+            var handle = ((HwndSource)PresentationSource.FromVisual(Child)).Handle;
             if (NativeMethods.GetWindowRect(handle, out RECT rect))
             {
                 NativeMethods.SetWindowPos(
