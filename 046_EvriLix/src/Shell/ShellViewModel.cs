@@ -802,7 +802,7 @@ namespace EvriLix.Shell
                 // dispatcher thread where it was added.
                 if (!dispatcher.CheckAccess())
                 {
-                    dispatcher.Invoke((Action)(() => InputManager.Current.PreProcessInput -= OnActivity));
+                    dispatcher.Invoke(() => InputManager.Current.PreProcessInput -= OnActivity);
                 }
                 else
                 {
