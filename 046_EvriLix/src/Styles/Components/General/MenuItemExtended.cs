@@ -45,13 +45,13 @@ namespace EvriLix.Styles.Components.General
     
     public object IconLeft
     {
-      get { return (object)GetValue(IconLeftProperty); }
+      get { return GetValue(IconLeftProperty); }
       set { SetValue(IconLeftProperty, value); }
     }
 
     public object IconRight
     {
-      get { return (object)GetValue(IconRightProperty); }
+      get { return GetValue(IconRightProperty); }
       set { SetValue(IconRightProperty, value); }
     }
 
