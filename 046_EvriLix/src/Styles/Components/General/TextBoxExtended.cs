@@ -12,7 +12,7 @@ namespace EvriLix.Styles.Components.General
     /// </summary>
     private bool _justGotFocus;
 
-    public static readonly DependencyProperty WatermarkProperty = DependencyProperty.Register("Watermark", typeof(string), typeof(TextBoxExtended), new PropertyMetadata((object)string.Empty));
+    public static readonly DependencyProperty WatermarkProperty = DependencyProperty.Register("Watermark", typeof(string), typeof(TextBoxExtended), new PropertyMetadata(string.Empty));
 
     public static readonly DependencyProperty AlwaysSelectAllProperty = DependencyProperty.RegisterAttached("AlwaysSelectAll", typeof(bool), typeof(TextBoxExtended), new UIPropertyMetadata(false));
 
