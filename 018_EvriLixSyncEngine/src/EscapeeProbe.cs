@@ -10,8 +10,8 @@ using Windows.Win32.Storage.FileSystem;
 namespace EvriLix.SyncEngine;
 
 /// <summary>
-/// Classifies one registered escapee for <see cref="ReconciliationWalk"/>'s blocker probe
-/// (dehydration-journal §3 step 2). See <see cref="IEscapeeProbe.Probe(SafeHandle, FileId)"/>
+/// Classifies one registered escapee for <see cref="ReconciliationWalk"/>'s blocker probe.
+/// See <see cref="IEscapeeProbe.Probe(SafeHandle, FileId)"/>
 /// for the decision table.
 /// </summary>
 internal sealed class EscapeeProbe : IEscapeeProbe

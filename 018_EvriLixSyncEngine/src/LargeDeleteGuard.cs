@@ -139,8 +139,7 @@ internal sealed class LargeDeleteGuard : ILargeDeleteGuard, IDisposable
             return;
 
         // Pending arrivals extend the settle window. The max span also bounds the extensions:
-        // a steady drain, perpetually busy, must not hold a blocked delete forever
-        // (dehydration-journal §3 step 2).
+        // a steady drain, perpetually busy, must not hold a blocked delete forever.
         if (_arrivals.HasPendingArrivals && _timeProvider.GetElapsedTime(_burst.StartedAt) < MaxBurstSpan)
         {
             _timer.Change(_settleWindow, Timeout.InfiniteTimeSpan);

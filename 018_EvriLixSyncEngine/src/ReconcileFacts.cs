@@ -176,7 +176,7 @@ internal abstract class ReconcileFacts
       ? $"`{hash.HashType}:{Convert.ToHexString(hash.Value)[..Math.Min(8, hash.Value.Length * 2)]}`"
       : "null";
 
-  // Diagnostics must not become a second decision branch (V3C §8): an
+  // Diagnostics must not become a second decision branch: an
   // unread probe says so, a read one renders its value or outcome.
   private static string? UnreadableProbe<T>(Lazy<Task<T>> probe) => !probe.IsValueCreated
     ? "not-probed"
@@ -194,7 +194,7 @@ internal abstract class ReconcileFacts
   {
     // Self-exclusion only (no ancestor walk) — shared by FH and the
     // LocalDrivenReconciler's self exclusion check, which reads points
-    // that can be stale (V3C §8/§12).
+    // that can be stale.
     if (local.IsHidden) return ExclusionReason.Hidden;
     if (local.IsReparseLink) return ExclusionReason.ReparseLink;
     if (local.HasHardLinks) return ExclusionReason.HardLink;
@@ -207,12 +207,12 @@ internal abstract class ReconcileFacts
   }
 
   /// <summary>
-  /// The single occupancy axis (V3C §6). A file whose current <see cref="Node"/>
+  /// The single occupancy axis. A file whose current <see cref="Node"/>
   /// is not matched to the live file is <see cref="Tracked"/> (followed by
   /// identity or by the node's V4 NodeId — applied or not yet), or has no
   /// current node at all (<see cref="Stranger"/>). Occupancy is jointly
-  /// determined by (live, current node, parent node) — V2C B.3
-  /// resolution — not a direct testable property.
+  /// determined by (live, current node, parent node), not a direct
+  /// testable property.
   /// </summary>
   internal sealed class WithLocal : ReconcileFacts
   {
@@ -239,12 +239,12 @@ internal abstract class ReconcileFacts
 
     /// <summary>
     /// The marked viewer's bytes differ from the owner's test-known
-    /// content (§14.5).
+    /// content.
     /// </summary>
     public bool ViewerContentDiverged => S.ViewerContentDiverged;
 
     /// <summary>
-    /// Target local access for the file's live bytes (V3C §9.4/§14.5).
+    /// Target local access for the file's live bytes.
     /// </summary>
     public LocalAccess WantedLocalAccess =>
       this.IsTracked && this.Access is { Permissions: Permissions.Read }
@@ -252,8 +252,8 @@ internal abstract class ReconcileFacts
         : LocalAccess.Open;
 
     /// <summary>
-    /// Rights denied for everyone on this file's own bytes (V3C §9.4;
-    /// <c>NULL</c> DACL behaves as empty). Storing the value beside the
+    /// Rights denied for everyone on this file's own bytes
+    /// (<c>NULL</c> DACL behaves as empty). Storing the value beside the
     /// observed DACL means a shared subtree is chmod'ed once, not per
     /// NodeSync run.
     /// </summary>
@@ -261,7 +261,7 @@ internal abstract class ReconcileFacts
 
     /// <summary>
     /// The <see cref="LocalAccess"/> the file's own bytes warrant but
-    /// lack, if the correction applies (V3C §9.4/§14.5): state is
+    /// lack, if the correction applies: state is
     /// in-sync (a registered locked file's lock IS its content
     /// protection — mode and recorded base stay put through it), locked
     /// file whose denied
@@ -301,8 +301,8 @@ internal abstract class ReconcileFacts
       S.Remote.MarkedNode?.LocalNodeInfo is { } info && this.File.FileId != info.FileId;
 
     /// <summary>
-    /// Liveness probe of the marked node's last-known path (V2C B.3(A) /
-    /// V3C §6) — observed-only, memoised, and called only from rules that
+    /// Liveness probe of the marked node's last-known path
+    /// — observed-only, memoised, and called only from rules that
     /// care about destination collisions. It reports <i>a</i> live file
     /// there, not necessarily the marked one (a different occupant can
     /// sit there between observation and its rename) — read it as "the
@@ -337,7 +337,7 @@ internal abstract class ReconcileFacts
 
     /// <summary>
     /// Live file is a replacement (fresh file id on a published path)
-    /// with no collision or access explanation — the R3 backstop surface.
+    /// with no collision or access explanation.
     /// </summary>
     public bool IsReplacementFile =>
       RemoteCurrentNode?.LocalNodeInfo is { } info && info.FileId != File.FileId &&
@@ -347,7 +347,7 @@ internal abstract class ReconcileFacts
     /// Loud exclusion marker present: not-in-sync unreserved
     /// placeholder. In remote-driven mode this backs the unstamped
     /// self-exclusion check and unconditionally forecloses applying a
-    /// remote change (V3C finding 4). A resolving LNE pin
+    /// remote change. A resolving LNE pin
     /// (<see cref="HasResolvingPinMarker"/>) does not foreclose: it
     /// stamps identity and becomes tracked like any other resolution.
     /// </summary>
@@ -357,8 +357,7 @@ internal abstract class ReconcileFacts
     /// <summary>
     /// The only disagreement is a resolving LNE pin: the file is not
     /// excluded (no loud marker, no self reason), only the local pin
-    /// record contradicts server hydration. The truthful signal per
-    /// V4 §2.1/§4.1.
+    /// record contradicts server hydration.
     /// </summary>
     public bool HasResolvingPinMarker => File.IsPinStateExcluded && !IsExcluded;
 
@@ -378,7 +377,7 @@ internal abstract class ReconcileFacts
       }
     }
 
-    // §32a project representative — a derived classifier, not truth;
+    // Project representative — a derived classifier, not truth;
     // absent stored markers it is inert. A NO_PARENT file whose
     // journal+handle own a shared root directory, where no normal-node
     // context explains the file: not the app root dir (cached or
@@ -428,8 +427,7 @@ internal abstract class ReconcileFacts
     public override ExclusionReason ExclusionReason => ExclusionReason.None;
 
     // The path a download would occupy: tracked path, else the
-    // inward move destination, else the marker-derived project path
-    // (V2C B.4.6 step 2).
+    // inward move destination, else the marker-derived project path.
     public override LocalPath? ItemPath => S.ResolvedRemotePath;
     protected override string DescribeLocal() => "local: none";
   }

@@ -32,13 +32,13 @@ internal sealed class ReconciliationScanScheduler : IReconciliationScanScheduler
     /// pending: small enough not to be working — a full root scan queues around a
     /// thousand operations behind one detection burst, and <see
     /// cref="StalledTickThreshold"/>, not this number, is what catches a backlog
-    /// that never drains. BUG-0160.
+    /// that never drains.
     /// </summary>
     internal const int QuietEnoughToScan = 1000;
 
     /// <summary>
     /// How many scan ticks a draining-but-busy engine may survive without
-    /// finishing a single operation before it is reported as stuck. BUG-0160.
+    /// finishing a single operation before it is reported as stuck.
     /// </summary>
     internal const int StalledTickThreshold = 3;
 
