@@ -44,36 +44,36 @@ internal sealed class DeleteCallbackOperation : AckCallbackOperation<DeleteCallb
     /// <inheritdoc />
     protected override async ValueTask RunCallback(CancellationToken ct)
     {
-        var success = true;
+        var inaccessible = true;
         var excluded = false;
 
-        using (var srh = _pathProvider.GetSyncRootDriveHandle())
+        using (var driveHandle = _pathProvider.GetSyncRootDriveHandle())
         {
-            var driveHandle = _fileOps.TryOpenHandle(srh, Input.CallbackData.FileId, out var winError);
+            var handle = _fileOps.TryOpenHandle(driveHandle, Input.CallbackData.FileId, out var winError);
 
             try
             {
                 // Access denied on opening counts as an unreadable placeholder and takes the
                 // permission path; any other open failure is thrown and rejects the delete through
                 // the base class.
-                success = driveHandle is null && winError.IsWin32Error(WIN32_ERROR.ERROR_ACCESS_DENIED);
+                inaccessible = handle is null && winError.IsWin32Error(WIN32_ERROR.ERROR_ACCESS_DENIED);
 
-                if (driveHandle is not null)
+                if (handle is not null)
                 {
-                    excluded = _fileOps.GetAttributes(driveHandle).IsExcluded();
+                    excluded = _fileOps.GetAttributes(handle).IsExcluded();
                 }
-                else if (!success)
+                else if (!inaccessible)
                 {
                     throw new Win32Exception(winError);
                 }
             }
             finally
             {
-                driveHandle?.Dispose();
+                handle?.Dispose();
             }
         }
 
-        if (success)
+        if (inaccessible)
         {
             // The exclusion state cannot be read; the root folder and permission checks still decide.
             _logger.LogWarning("Could not access placeholder, deciding the delete by its journal permissions");
@@ -129,7 +129,7 @@ internal sealed class DeleteCallbackOperation : AckCallbackOperation<DeleteCallb
 
         // The reason tells apart an approval made without reading the exclusion state from an
         // ordinary one.
-        ApproveDelete(success ? "inaccessible placeholder" : "approved");
+        ApproveDelete(inaccessible ? "inaccessible placeholder" : "approved");
     }
 
     private void ApproveDelete(string reason)
