@@ -657,8 +657,8 @@ internal sealed partial class SnapshotBuilder : ISnapshotBuilder
     /// </summary>
     public async Task<SnapshotResult> BuildFromRemoteAsync(Node node, CancellationToken ct)
     {
-        var mn = await _ralveRia.FindMarkedNode(node).ConfigureAwait(false);
-        var markedFileId = node.LocalNodeInfo?.FileId ?? mn?.LocalNodeInfo?.FileId;
+        var markedNode = await _ralveRia.FindMarkedNode(node).ConfigureAwait(false);
+        var markedFileId = node.LocalNodeInfo?.FileId ?? markedNode?.LocalNodeInfo?.FileId;
 
         LocalFile? localState = null;
         FileIdentityV4? localIdentity = null;
@@ -673,7 +673,7 @@ internal sealed partial class SnapshotBuilder : ISnapshotBuilder
                 case RemoteFileResolution.StaleMark:
                     // A stale mark is discarded, so the later remote change type does not see a
                     // last-synced state that belongs to another file.
-                    mn = null;
+                    markedNode = null;
                     break;
                 case RemoteFileResolution.Found f:
                     localState = f.State;
@@ -741,13 +741,13 @@ internal sealed partial class SnapshotBuilder : ISnapshotBuilder
         // SequenceDiffers gate: null markedAncestors when ralveria sequence is unchanged — cheap when marks are stable but ancestors aren't.
         Node[]? markedAncestors = null;
 
-        // mn is the marked node from FindMarkedNode. Unlike ResolveRemoteStateAsync, which passes
+        // markedNode comes from FindMarkedNode. Unlike ResolveRemoteStateAsync, which passes
         // the current node, this overload walks from the marked node.
-        if (mn is not null && SequenceDiffers(node, mn))
+        if (markedNode is not null && SequenceDiffers(node, markedNode))
         {
             try
             {
-                markedAncestors = await _ralveRia.GetNodeMarkedAncestors(mn).ConfigureAwait(false);
+                markedAncestors = await _ralveRia.GetNodeMarkedAncestors(markedNode).ConfigureAwait(false);
             }
             catch (UnreachableAncestorException ua)
             {
@@ -759,12 +759,12 @@ internal sealed partial class SnapshotBuilder : ISnapshotBuilder
         Node? markedParentNode = markedAncestors is { Length: >= 2 } ? markedAncestors[^2] : null;
 
         var currentContentHash = new Lazy<Task<ContentHash?>>(() => _ralveRia.GetContentHash(node));
-        var markedContentHash = mn is not null
-            ? new Lazy<Task<ContentHash?>>(() => _ralveRia.GetContentHash(mn))
+        var markedContentHash = markedNode is not null
+            ? new Lazy<Task<ContentHash?>>(() => _ralveRia.GetContentHash(markedNode))
             : NullHashProbe;
 
         var remoteChangeType = await ComputeRemoteChangeTypeAsync(
-            node, mn, parentNode, markedParentNode, localIdentity, currentContentHash, markedContentHash).ConfigureAwait(false);
+            node, markedNode, parentNode, markedParentNode, localIdentity, currentContentHash, markedContentHash).ConfigureAwait(false);
 
         var resolvedPath = ancestors is not null ? _pathProvider.FromAncestors(ancestors) : null;
         // Permissions come from the mounted root's journal when the node is mounted, otherwise
@@ -781,7 +781,7 @@ internal sealed partial class SnapshotBuilder : ISnapshotBuilder
             Remote = new RemoteFacts
             {
                 CurrentNode = node,
-                MarkedNode = mn,
+                MarkedNode = markedNode,
                 Ancestors = ancestors,
                 MarkedAncestors = markedAncestors,
                 CurrentContentHash = currentContentHash,
@@ -790,7 +790,7 @@ internal sealed partial class SnapshotBuilder : ISnapshotBuilder
             Permissions = perms,
             RemoteChangeType = remoteChangeType,
             Collision = pathCollision,
-            HasDifferentLiveMarkedFile = CreateHasDifferentLiveMarkedFileProbe(localState, mn),
+            HasDifferentLiveMarkedFile = CreateHasDifferentLiveMarkedFileProbe(localState, markedNode),
             ResolvedRemotePath = resolvedPath,
             DestinationCollision = CreateDestinationCollisionProbe(localState, node),
             SharedRootJournalIdHint = _journalInfo.SharedRootJournalId,
