@@ -111,9 +111,8 @@ internal class OperationDispatcher : IOperationDispatcher
         // Download queue: hydrations, ordered by the callback's priority hint (highest first).
         if (input is HydrateInput bulkHydrate)
         {
-            // A missing callback or hint maps to 0, the lowest download priority. The cast keeps
-            // only the low byte of the hint.
-            byte downloadPriority = (byte)(bulkHydrate.CallbackData?.PriorityHint ?? 0);
+            // A missing callback or hint maps to 0, the lowest download priority.
+            byte downloadPriority = bulkHydrate.CallbackData?.PriorityHint ?? 0;
             EnqueueDownload(request, downloadPriority);
             return true;
         }

@@ -40,7 +40,7 @@ internal abstract class LocalOperation<TInput> : Operation<TInput> where TInput 
             FileShare.Read | FileShare.Write | FileShare.Delete,
             false);
 
-        await StartImpl((SafeHandle)handle, ct).ConfigureAwait(false);
+        await StartImpl(handle, ct).ConfigureAwait(false);
     }
 
     protected abstract ValueTask StartImpl(SafeHandle handle, CancellationToken ct);
