@@ -111,10 +111,9 @@ internal class ThumbnailFetcher : IThumbnailFetcher
     {
         // Up to 50 items around the requested node in each of three orderings; overlaps are
         // removed by the caller's Distinct.
-        var surroundingByDate = nodes.OrderBy(n => n.Size).ToArray().GetSurroundingItems(requestedNode, 50);
+        var surroundingBySize = nodes.OrderBy(n => n.Size).ToArray().GetSurroundingItems(requestedNode, 50);
         var surroundingByName = nodes.OrderBy(n => n.Name).ToArray().GetSurroundingItems(requestedNode, 50);
         var surroundingByTime = nodes.OrderBy(n => n.ModTime).ToArray().GetSurroundingItems(requestedNode, 50);
-        var union = surroundingByDate.Concat(surroundingByName).Concat(surroundingByTime).ToArray();
-        return union;
+        return surroundingBySize.Concat(surroundingByName).Concat(surroundingByTime).ToArray();
     }
 }
