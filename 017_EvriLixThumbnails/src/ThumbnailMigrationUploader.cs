@@ -69,11 +69,11 @@ internal sealed class ThumbnailMigrationUploader : IThumbnailMigrationUploader
         CancellationToken cancellationToken)
     {
         var nonce = _sodium.GenerateNonce();
-        using var sv = _sodium.GenerateKey();
-        using var sba = sv.GetSecureByteArray(true);
+        using var key = _sodium.GenerateKey();
+        using var keyBuffer = key.GetSecureByteArray(true);
         // The secure buffer is disposed when this method returns, so the key handed back in the
         // metadata is a separate copy.
-        var secret = (byte[])sba.Buffer.Clone();
+        var secret = (byte[])keyBuffer.Buffer.Clone();
 
         await using var inputStream = new MemoryStream(data);
         await using var outputStream = new MemoryStream();
