@@ -106,9 +106,9 @@ namespace EvriLix.Organization.Services
         /// </summary>
         private async void CheckForRootFolder()
         {
-            var pkr = await _itemKeyService.GetRootFolderPrivateKey().AnyContext();
+            var privateKeyResult = await _itemKeyService.GetRootFolderPrivateKey().AnyContext();
             // A failed lookup of the root-folder private key is what triggers creating new keys.
-            if (pkr.IsError)
+            if (privateKeyResult.IsError)
             {
                 var result = await _itemKeyService.GenerateAndSaveRootFolderKeys(Guid.NewGuid());
                 if (result.Succeeded)
