@@ -9,11 +9,11 @@ namespace EvriLix.Shared.Data;
 /// </summary>
 public static class ReparseTagFlags
 {
-    public const uint NameSurrogate = unchecked((uint)0x20000000);
+    public const uint NameSurrogate = 0x20000000;
 
-    public const uint Microsoft = unchecked((uint)0x80000000);
+    public const uint Microsoft = 0x80000000;
 
-    public const uint Directory = unchecked((uint)0x10000000);
+    public const uint Directory = 0x10000000;
 
     /// <summary>
     /// The cloud family with a subtype of zero; IsCloud masks bits 12–15 away before comparing.
