@@ -16,20 +16,20 @@ public abstract class DropLinkUnlockTransaction
     public abstract void AttachProgressListener(ProgressListener listener);
     internal static unsafe DropLinkUnlockTransaction FromCppOpt(StdLib.CppDropLinkUnlockTransaction* cpp)
     {
-        uint num;
+        uint hasValue;
         // The first eight bytes of the native holder are its pointer; zero means the native side
         // returned no transaction.
         if (*(long*)cpp != 0L)
         {
-            num = 1U;
+            hasValue = 1U;
         }
         else
         {
-            num = 0U;
+            hasValue = 0U;
         }
         // An empty native holder maps to null instead of a wrapper, so callers must check for
         // null.
-        return (byte)num != 0 ? Module1.uqa(cpp) : null;
+        return (byte)hasValue != 0 ? Module1.uqa(cpp) : null;
     }
     /// <summary>
     /// Takes the same path as FromCppOpt, so an empty holder yields null here too.

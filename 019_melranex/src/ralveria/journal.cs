@@ -57,18 +57,18 @@ public abstract partial class Journal
 {
     internal static unsafe Journal FromCppOpt(StdLib.CppJournal* cpp)
     {
-        uint num;
+        uint hasValue;
         // A zero first word means there is no journal, which gives null.
         if (*(long*)cpp != 0L)
         {
-            num = 1U;
+            hasValue = 1U;
         }
         else
         {
-            num = 0U;
+            hasValue = 0U;
         }
         // An empty holder returns null, not a proxy.
-        return (byte)num != 0 ? Module1.vxo(cpp) : null;
+        return (byte)hasValue != 0 ? Module1.vxo(cpp) : null;
     }
     internal static unsafe Journal FromCpp(StdLib.CppJournal* cpp)
     {

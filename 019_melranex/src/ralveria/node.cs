@@ -190,18 +190,18 @@ public abstract class NodeTransaction
     public abstract void AttachProgressListener(ProgressListener listener);
     internal static unsafe NodeTransaction FromCppOpt(StdLib.CppNodeTransaction* cpp)
     {
-        uint num;
+        uint hasValue;
         // A zero first word means the native side supplied no transaction.
         if (*(long*)cpp != 0L)
         {
-            num = 1U;
+            hasValue = 1U;
         }
         else
         {
-            num = 0U;
+            hasValue = 0U;
         }
         // An empty holder gives null, so callers must handle the missing transaction.
-        return (byte)num != 0 ? Module1.ygt(cpp) : null;
+        return (byte)hasValue != 0 ? Module1.ygt(cpp) : null;
     }
     /// <summary>
     /// Defers to FromCppOpt, so it can also return null.
@@ -296,17 +296,17 @@ public abstract class SearchResultTransaction
     public abstract void AttachProgressListener(ProgressListener listener);
     internal static unsafe SearchResultTransaction FromCppOpt(StdLib.CppSearchResultTransaction* cpp)
     {
-        uint num;
+        uint hasValue;
         if (*(long*)cpp != 0L)
         {
-            num = 1U;
+            hasValue = 1U;
         }
         else
         {
-            num = 0U;
+            hasValue = 0U;
         }
         // Returns null when the native holder is empty.
-        return (byte)num != 0 ? Module1.zdo(cpp) : null;
+        return (byte)hasValue != 0 ? Module1.zdo(cpp) : null;
     }
     internal static unsafe SearchResultTransaction FromCpp(StdLib.CppSearchResultTransaction* cpp)
     {
@@ -602,17 +602,17 @@ public abstract class ThumbnailsTransaction
     public abstract void AttachProgressListener(ProgressListener listener);
     internal static unsafe ThumbnailsTransaction FromCppOpt(StdLib.CppThumbnailsTransaction* cpp)
     {
-        uint num;
+        uint hasValue;
         if (*(long*)cpp != 0L)
         {
-            num = 1U;
+            hasValue = 1U;
         }
         else
         {
-            num = 0U;
+            hasValue = 0U;
         }
         // Returns null when the native holder is empty.
-        return (byte)num != 0 ? Module1.aavy(cpp) : null;
+        return (byte)hasValue != 0 ? Module1.aavy(cpp) : null;
     }
     internal static unsafe ThumbnailsTransaction FromCpp(StdLib.CppThumbnailsTransaction* cpp)
     {
@@ -665,17 +665,17 @@ public abstract class TracedBackMarkedNodeTransaction
     public abstract void AttachProgressListener(ProgressListener listener);
     internal static unsafe TracedBackMarkedNodeTransaction FromCppOpt(StdLib.CppTracedBackMarkedNodeTransaction* cpp)
     {
-        uint num;
+        uint hasValue;
         if (*(long*)cpp != 0L)
         {
-            num = 1U;
+            hasValue = 1U;
         }
         else
         {
-            num = 0U;
+            hasValue = 0U;
         }
         // Returns null when the native holder is empty.
-        return (byte)num != 0 ? Module1.abim(cpp) : null;
+        return (byte)hasValue != 0 ? Module1.abim(cpp) : null;
     }
     internal static unsafe TracedBackMarkedNodeTransaction FromCpp(StdLib.CppTracedBackMarkedNodeTransaction* cpp)
     {
@@ -728,17 +728,17 @@ public abstract class TracedNodeTransaction
     public abstract void AttachProgressListener(ProgressListener listener);
     internal static unsafe TracedNodeTransaction FromCppOpt(StdLib.CppTracedNodeTransaction* cpp)
     {
-        uint num;
+        uint hasValue;
         if (*(long*)cpp != 0L)
         {
-            num = 1U;
+            hasValue = 1U;
         }
         else
         {
-            num = 0U;
+            hasValue = 0U;
         }
         // Returns null when the native holder is empty.
-        return (byte)num != 0 ? Module1.abou(cpp) : null;
+        return (byte)hasValue != 0 ? Module1.abou(cpp) : null;
     }
     internal static unsafe TracedNodeTransaction FromCpp(StdLib.CppTracedNodeTransaction* cpp)
     {
