@@ -75,13 +75,13 @@ internal partial class Module1 {
   internal static unsafe void FreeHandle(Djinni.Layout25.Slot8Part25* c) {
     FreeGcHandle((ThumbnailListTcsHandle*)c);
   }
-  internal static unsafe void* ScalarDeletingDestructor(Djinni.Proxies.NativeThumbnailsTransaction* c, uint A_0) {
+  internal static unsafe void* ScalarDeletingDestructor(Djinni.Proxies.NativeThumbnailsTransaction* c, uint flags) {
     DestroyProxy(c);
     {
       // Bit 0 of the flag asks for the memory to be released after destruction. Without it only
       // the destructor runs, which suits objects whose storage is owned elsewhere. 32 bytes is the
       // size passed to delete for this proxy object.
-      if ((A_0 & 1) != 0) {
+      if ((flags & 1) != 0) {
         delete((void*)c, 32UL);
       }
     }
@@ -154,12 +154,12 @@ internal partial class Module1 {
   internal static unsafe melranex.locker.bindings.ThumbnailsTransaction* LoadTransactionPointer(StdLib.ThumbnailsTransactionOwner* c) {
     return ((melranex.locker.bindings.ThumbnailsTransaction*)*(long*)c);
   }
-  internal static unsafe void* ScalarDeletingDestructor(StdLib.ThumbnailTaskVector* c, uint A_0) {
+  internal static unsafe void* ScalarDeletingDestructor(StdLib.ThumbnailTaskVector* c, uint flags) {
     // The vector's contents are destroyed first. Its 24-byte block is freed only when bit 0 of the
     // flag is set.
     DestroyVector(c);
     {
-      if ((A_0 & 1) != 0) {
+      if ((flags & 1) != 0) {
         delete((void*)c, 24UL);
       }
     }
@@ -250,12 +250,12 @@ internal partial class Module1 {
   /// </summary>
   internal static unsafe void NoOpDispose(Djinni.detail.ThumbnailsCallbackBase* c) {
   }
-  internal static unsafe void* ScalarDeletingDestructor(Tl.ThumbnailListExpected* c, uint A_0) {
+  internal static unsafe void* ScalarDeletingDestructor(Tl.ThumbnailListExpected* c, uint flags) {
     // The expected value's stored member is destroyed before the 56-byte block is released, and
     // only when bit 0 of the flag is set.
     DestroyStorage((Tl.detail.ThumbnailListDestructBase*)c);
     {
-      if ((A_0 & 1) != 0) {
+      if ((flags & 1) != 0) {
         delete((void*)c, 56UL);
       }
     }
@@ -539,12 +539,12 @@ internal partial class Module1 {
   }
   internal static unsafe void NoOpDispose(Djinni.detail.ThumbnailCallbackBase* c) {
   }
-  internal static unsafe void* ScalarDeletingDestructor(Tl.ThumbnailExpected* c, uint A_0) {
+  internal static unsafe void* ScalarDeletingDestructor(Tl.ThumbnailExpected* c, uint flags) {
     // This follows the same rule as the thumbnail list form: destroy the stored member, then free
     // 56 bytes only when bit 0 is set.
     DestroyStorage((Tl.detail.ThumbnailDestructBase*)c);
     {
-      if ((A_0 & 1) != 0) {
+      if ((flags & 1) != 0) {
         delete((void*)c, 56UL);
       }
     }
@@ -714,12 +714,12 @@ internal partial class Module1 {
   internal static unsafe void FreeGcHandle(Djinni.Layout49.Slot8Part49* c) {
     FreeGcHandle((TracedNodeTcsHandle*)c);
   }
-  internal static unsafe void* ScalarDeletingDestructor(Djinni.Proxies.NativeTracedBackMarkedNodeTransaction* c, uint A_0) {
+  internal static unsafe void* ScalarDeletingDestructor(Djinni.Proxies.NativeTracedBackMarkedNodeTransaction* c, uint flags) {
     // The proxy is torn down first. Its 32-byte block is freed only when bit 0 of the flag asks
     // for deletion.
     DestroyProxy(c);
     {
-      if ((A_0 & 1) != 0) {
+      if ((flags & 1) != 0) {
         delete((void*)c, 32UL);
       }
     }

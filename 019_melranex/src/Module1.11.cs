@@ -195,14 +195,14 @@ internal partial class Module1
 	}
 
 	/// <summary>
-	/// Bit 0 of A_0 decides whether the 216-byte block is also released after cleanup. When the bit
+	/// Bit 0 of flags decides whether the 216-byte block is also released after cleanup. When the bit
 	/// is clear, only the contents are torn down and the caller still owns the memory. Either way,
 	/// the same address is returned.
 	/// </summary>
-	internal static unsafe void* DeleteExpected(tl.dwx* c, uint A_0)
+	internal static unsafe void* DeleteExpected(tl.dwx* c, uint flags)
 	{
 		abje((tl.detail.dxr*)c);
-		if ((A_0 & 1) != 0)
+		if ((flags & 1) != 0)
 		{
 			delete(c, 216uL);
 		}
@@ -469,12 +469,12 @@ internal partial class Module1
 	}
 
 	/// <summary>
-	/// Cleanup always runs. The 32-byte block is released only when bit 0 of A_0 is set.
+	/// Cleanup always runs. The 32-byte block is released only when bit 0 of flags is set.
 	/// </summary>
-	internal static unsafe void* DeleteNodeTaskHandle(djinni.pi.NativeTracedNodeTransaction* c, uint A_0)
+	internal static unsafe void* DeleteNodeTaskHandle(djinni.pi.NativeTracedNodeTransaction* c, uint flags)
 	{
 		abpy(c);
-		if ((A_0 & 1) != 0)
+		if ((flags & 1) != 0)
 		{
 			delete(c, 32uL);
 		}
@@ -700,10 +700,10 @@ internal partial class Module1
 	/// <summary>
 	/// Same cleanup-then-optional-release rule as DeleteExpected, again for a 216-byte block.
 	/// </summary>
-	internal static unsafe void* DeleteExpectedNode(tl.dzr* c, uint A_0)
+	internal static unsafe void* DeleteExpectedNode(tl.dzr* c, uint flags)
 	{
 		abpm((tl.detail.eal*)c);
-		if ((A_0 & 1) != 0)
+		if ((flags & 1) != 0)
 		{
 			delete(c, 216uL);
 		}
@@ -862,10 +862,10 @@ internal partial class Module1
 	/// <summary>
 	/// Same rule for a transaction wrapper: a 32-byte block is released only when bit 0 is set.
 	/// </summary>
-	internal static unsafe void* DeleteTransactionHandle(djinni.pi.NativeTransaction* c, uint A_0)
+	internal static unsafe void* DeleteTransactionHandle(djinni.pi.NativeTransaction* c, uint flags)
 	{
 		abue(c);
-		if ((A_0 & 1) != 0)
+		if ((flags & 1) != 0)
 		{
 			delete(c, 32uL);
 		}
@@ -966,10 +966,10 @@ internal partial class Module1
 	/// Same rule for an unlock transaction wrapper: a 32-byte block is released only when bit 0 is
 	/// set.
 	/// </summary>
-	internal static unsafe void* DeleteUnlockTaskHandle(djinni.pi.NativeUnlockTransaction* c, uint A_0)
+	internal static unsafe void* DeleteUnlockTaskHandle(djinni.pi.NativeUnlockTransaction* c, uint flags)
 	{
 		abxd(c);
-		if ((A_0 & 1) != 0)
+		if ((flags & 1) != 0)
 		{
 			delete(c, 32uL);
 		}

@@ -276,14 +276,14 @@ internal partial class Module1
 	}
 
 	/// <summary>
-	/// Runs the destructor first. Bit 0 of A_0 asks for the memory to be freed as well, here a
+	/// Runs the destructor first. Bit 0 of flags asks for the memory to be freed as well, here a
 	/// 32-byte block; with the bit clear, only the object is destroyed, as for in-place or array
 	/// storage.
 	/// </summary>
-	internal static unsafe void* DeleteBam(djinni.pi.bam* c, uint A_0)
+	internal static unsafe void* DeleteBam(djinni.pi.bam* c, uint flags)
 	{
 		ukq(c);
-		if ((A_0 & 1U) != 0U)
+		if ((flags & 1U) != 0U)
 		{
 			delete(c, 32UL);
 		}
@@ -412,10 +412,10 @@ internal partial class Module1
 	/// <summary>
 	/// Bit 0 frees a 64-byte block after the destructor runs.
 	/// </summary>
-	internal static unsafe void* DeleteDropLinkInfo(melranex.locker.bindings.DropLinkInfo* c, uint A_0)
+	internal static unsafe void* DeleteDropLinkInfo(melranex.locker.bindings.DropLinkInfo* c, uint flags)
 	{
 		uhb(c);
-		if ((A_0 & 1U) != 0U)
+		if ((flags & 1U) != 0U)
 		{
 			delete(c, 64UL);
 		}
@@ -559,10 +559,10 @@ internal partial class Module1
 	/// Same destroy-then-maybe-free pattern. The size passed to delete (80 bytes) must match the
 	/// allocation size of this storage type.
 	/// </summary>
-	internal static unsafe void* DeleteInfoOptional(tl.baw* c, uint A_0)
+	internal static unsafe void* DeleteInfoOptional(tl.baw* c, uint flags)
 	{
 		uke((tl.detail.bbp*)c);
-		if ((A_0 & 1U) != 0U)
+		if ((flags & 1U) != 0U)
 		{
 			delete(c, 80UL);
 		}
@@ -817,12 +817,12 @@ internal partial class Module1
 	}
 
 	/// <summary>
-	/// Destroys the object, then frees its 32-byte block only when bit 0 of A_0 is set.
+	/// Destroys the object, then frees its 32-byte block only when bit 0 of flags is set.
 	/// </summary>
-	internal static unsafe void* DeleteNativeObject(djinni.pi.NativeObject* c, uint A_0)
+	internal static unsafe void* DeleteNativeObject(djinni.pi.NativeObject* c, uint flags)
 	{
 		urf(c);
-		if ((A_0 & 1U) != 0U)
+		if ((flags & 1U) != 0U)
 		{
 			delete(c, 32UL);
 		}
@@ -1058,10 +1058,10 @@ internal partial class Module1
 	/// <summary>
 	/// Destroys the storage; bit 0 additionally frees its 64-byte allocation.
 	/// </summary>
-	internal static unsafe void* DeleteUnlockOptional(tl.beu* c, uint A_0)
+	internal static unsafe void* DeleteUnlockOptional(tl.beu* c, uint flags)
 	{
 		uqs((tl.detail.bfn*)c);
-		if ((A_0 & 1U) != 0U)
+		if ((flags & 1U) != 0U)
 		{
 			delete(c, 64UL);
 		}

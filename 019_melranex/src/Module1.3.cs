@@ -589,10 +589,10 @@ internal partial class Module1
     /// Bit 0 of the flags chooses teardown alone or teardown plus release; the same pointer is
     /// returned either way.
     /// </summary>
-    unsafe internal static void* DeletePromiseHolder(global::Djinni.PromiseHolder* c, uint A_0)
+    unsafe internal static void* DeletePromiseHolder(global::Djinni.PromiseHolder* c, uint flags)
     {
         DestroyDetailSlot32((global::Djinni.detail.DetailSlot32Part33*)c);
-        if ((A_0 & 1u) != 0u)
+        if ((flags & 1u) != 0u)
         {
             // A 32-byte promise holder: the slot is destroyed before the memory is released, so
             // nothing reads freed storage.
@@ -726,10 +726,10 @@ internal partial class Module1
     {
     }
 
-    unsafe internal static void* DeleteBizCell(global::StdLib.BizCell* c, uint A_0)
+    unsafe internal static void* DeleteBizCell(global::StdLib.BizCell* c, uint flags)
     {
         ResetOptionalData((global::StdLib.OptionalDataStorage*)c);
-        if ((A_0 & 1u) != 0u)
+        if ((flags & 1u) != 0u)
         {
             // A 24-byte optional cell: the contents are reset first and the memory is freed only
             // when bit 0 of the flags is set.
@@ -795,10 +795,10 @@ internal partial class Module1
     /// Bit 0 of the flags selects whether the memory is also freed after disposal. Without it the
     /// object is only torn down in place, which fits storage owned by someone else.
     /// </summary>
-    unsafe internal static void* DeleteSharedState(global::Djinni.detail.SharedState* c, uint A_0)
+    unsafe internal static void* DeleteSharedState(global::Djinni.detail.SharedState* c, uint flags)
     {
         DisposeSharedState(c);
-        if ((A_0 & 1u) != 0u)
+        if ((flags & 1u) != 0u)
         {
             // The shared state is 208 bytes, and this size must match the one it was allocated
             // with.

@@ -293,9 +293,9 @@ internal partial class Module1 {
     /// also released, so callers that destroy an object in place pass 0 and keep the memory. For
     /// example, flags 1 destroys and frees, while flags 2 only destroys.
     /// </summary>
-    internal static unsafe void* DestroyCqkWithOptionalFree(Djinni.pi.cqk* c, UInt32 A_0) {
+    internal static unsafe void* DestroyCqkWithOptionalFree(Djinni.pi.cqk* c, UInt32 flags) {
         yqc(c);
-        if (((A_0 & 1) != 0)) {
+        if (((flags & 1) != 0)) {
             delete((void*)c, 32);
         }
         return (void*)c;
@@ -632,9 +632,9 @@ internal partial class Module1 {
     /// Quota counterpart with the same flag rule: bit 0 set frees the 32-byte block after ywk has
     /// run.
     /// </summary>
-    internal static unsafe void* DestroyCtgWithOptionalFree(Djinni.pi.ctg* c, UInt32 A_0) {
+    internal static unsafe void* DestroyCtgWithOptionalFree(Djinni.pi.ctg* c, UInt32 flags) {
         ywk(c);
-        if (((A_0 & 1) != 0)) {
+        if (((flags & 1) != 0)) {
             delete((void*)c, 32);
         }
         return (void*)c;

@@ -174,10 +174,10 @@ internal partial class Module1
         return (_Cnd_internal_imp_t*)c;
     }
 
-    internal static unsafe void* DestroyDjinniObject(DjinniObject* c, uint A_0)
+    internal static unsafe void* DestroyDjinniObject(DjinniObject* c, uint flags)
     {
         skl((DjinniCore*)c);
-        if ((A_0 & 1u) != 0)
+        if ((flags & 1u) != 0)
         {
             @delete(c, 32uL);
         }
@@ -417,10 +417,10 @@ internal partial class Module1
     /// <summary>
     /// Same flag convention as DestroyDjinniObject: snh cleans up, and bit 0 frees a 96-byte block.
     /// </summary>
-    internal static unsafe void* DestroyUtm(UtmTagSet* c, uint A_0)
+    internal static unsafe void* DestroyUtm(UtmTagSet* c, uint flags)
     {
         snh(c);
-        if ((A_0 & 1u) != 0)
+        if ((flags & 1u) != 0)
         {
             @delete(c, 96uL);
         }
@@ -429,12 +429,12 @@ internal partial class Module1
     }
 
     /// <summary>
-    /// Bit 0 of A_0 decides whether the 32-byte block is freed after spe runs.
+    /// Bit 0 of flags decides whether the 32-byte block is freed after spe runs.
     /// </summary>
-    internal static unsafe void* DestroyPj(Djinni.pi.pj* c, uint A_0)
+    internal static unsafe void* DestroyPj(Djinni.pi.pj* c, uint flags)
     {
         spe(c);
-        if ((A_0 & 1u) != 0)
+        if ((flags & 1u) != 0)
         {
             @delete(c, 32uL);
         }
@@ -479,15 +479,15 @@ internal partial class Module1
 
     internal static unsafe char* AllocCharBuffer(ZoAllocator* _Al, ulong* _Count)
     {
-        ulong num = *_Count;
+        ulong count = *_Count;
         // A count above 2^63 - 1 would wrap when multiplied by 2, so shr is called before the byte
         // size is formed.
-        if (num > 9223372036854775807L)
+        if (count > 9223372036854775807L)
         {
             shr();
         }
 
-        return (char*)AllocateBytesChecked(num * 2);
+        return (char*)AllocateBytesChecked(count * 2);
     }
 
     internal static unsafe char* IdentityCharPtr(char* _Ptr)
@@ -715,16 +715,16 @@ internal partial class Module1
     internal static unsafe char* AllocCharBufferGrow(ZoAllocator* _Al, ulong* _Capacity)
     {
         *_Capacity += 1;
-        ulong num = *_Capacity;
+        ulong count = *_Capacity;
         // The check runs after the increment, so the capacity plus the terminator slot is what is
         // bounded. Above 2^63 - 1 the doubling below would overflow 64 bits, so shr is called
         // first.
-        if (num > 9223372036854775807L)
+        if (count > 9223372036854775807L)
         {
             shr();
         }
 
-        void* result = AllocateBytesChecked(num * 2);
+        void* result = AllocateBytesChecked(count * 2);
         *_Capacity -= 1;
         return (char*)result;
     }
