@@ -405,8 +405,8 @@ internal partial class Module1
 		// A temporary handle is created for the promise, and a second handle to the same target is
 		// copied into c. Only the copy in c is stored here; the temporary handle's slot is
 		// whatever CreateDzuHandle was given.
-		eao* obj = (eao*)CreateDzuHandle(__promise_cs);
-		CopyGCHandle((eao*)c, obj);
+		eao* handle = (eao*)CreateDzuHandle(__promise_cs);
+		CopyGCHandle((eao*)c, handle);
 		return c;
 	}
 
@@ -931,8 +931,8 @@ internal partial class Module1
 	internal static unsafe djinni.Layout51.Slot8Part51* AssignFromUnlockPromise(djinni.Layout51.Slot8Part51* c, djinni.edv* __promise_cs)
 	{
 		// Same two-handle sequence as AssignFromPromise, but for unlock results.
-		een* obj = (een*)CreateEdvHandle(__promise_cs);
-		CopyGCHandle((een*)c, obj);
+		een* handle = (een*)CreateEdvHandle(__promise_cs);
+		CopyGCHandle((een*)c, handle);
 		return c;
 	}
 

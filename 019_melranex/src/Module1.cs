@@ -796,18 +796,17 @@ internal partial class Module1
     [return: MarshalAs(UnmanagedType.U1)]
     internal static unsafe bool HasVlValue(vl* c)
     {
-        byte b;
+        byte hasValue;
         if (*(long*)(void*)c != 0)
         {
-            b = 1;
+            hasValue = 1;
         }
         else
         {
-            b = 0;
+            hasValue = 0;
         }
 
-        byte b2 = b;
-        return b2 != 0;
+        return hasValue != 0;
     }
 
     internal static unsafe Djinni.detail.aay* GetVlValue(vl* c)
