@@ -159,7 +159,7 @@ public static class ReactiveExtensions
             var gate = new object();
             var currentBuffer = new List<TSource>(count);
 
-            var sub1 = source.Subscribe(
+            var sourceSubscription = source.Subscribe(
                 item =>
                 {
                     lock (gate)
@@ -185,7 +185,7 @@ public static class ReactiveExtensions
                     }
                 });
 
-            var sub2 = bufferBoundaries.Subscribe(
+            var boundarySubscription = bufferBoundaries.Subscribe(
                 _ =>
                 {
                     lock (gate)
@@ -196,7 +196,7 @@ public static class ReactiveExtensions
                 observer.OnErrorResume,
                 observer.OnCompleted);
 
-            return new CompositeDisposable(sub1, sub2);
+            return new CompositeDisposable(sourceSubscription, boundarySubscription);
 
             void EmitBuffer()
             {
@@ -225,7 +225,7 @@ public static class ReactiveExtensions
             var gate = new object();
             var currentBuffer = new HashSet<TSource>(count, comparer);
 
-            var sub1 = source.Subscribe(
+            var sourceSubscription = source.Subscribe(
                 item =>
                 {
                     lock (gate)
@@ -249,7 +249,7 @@ public static class ReactiveExtensions
                     }
                 });
 
-            var sub2 = bufferBoundaries.Subscribe(
+            var boundarySubscription = bufferBoundaries.Subscribe(
                 _ =>
                 {
                     lock (gate)
@@ -260,7 +260,7 @@ public static class ReactiveExtensions
                 observer.OnErrorResume,
                 observer.OnCompleted);
 
-            return new CompositeDisposable(sub1, sub2);
+            return new CompositeDisposable(sourceSubscription, boundarySubscription);
 
             void EmitBuffer()
             {
