@@ -80,7 +80,7 @@ public static class CloudFilterHelper
             => CfOperationStatus.STATUS_CLOUD_FILE_ACCESS_DENIED,
         SyncRootLockedForMigrationException
             => CfOperationStatus.STATUS_CLOUD_FILE_READ_ONLY_VOLUME,
-        ExternalException ex2 => HResultToOperationStatus(ex2.HResult),
+        ExternalException externalException => HResultToOperationStatus(externalException.HResult),
         _ => CfOperationStatus.STATUS_CLOUD_FILE_UNSUCCESSFUL,
     };
 
