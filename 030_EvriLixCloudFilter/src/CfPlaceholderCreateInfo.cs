@@ -70,38 +70,38 @@ internal class CfPlaceholderCreateInfo : IDisposable
 			LockerId = node.LockerId,
 			ModTime = node.ModTime,
 		});
-		var fileName2 = new UnmanagedString(fileName);
+		var unmanagedFileName = new UnmanagedString(fileName);
 		// Buffers are tracked for release on disposal, and the struct keeps raw pointers into
 		// them.
 		_disposables.Add(fileIdentity);
-		_disposables.Add(fileName2);
-		long fileTime2;
+		_disposables.Add(unmanagedFileName);
+		long fileTime;
 		try
 		{
-			fileTime2 = FileSystemHelper.FromUnixTimeSecondsToFileTime(node.ModTime);
+			fileTime = FileSystemHelper.FromUnixTimeSecondsToFileTime(node.ModTime);
 		}
 		catch
 		{
 			// If the timestamp conversion throws, the current time is used so the placeholder can
 			// still be created.
-			fileTime2 = DateTimeOffset.UtcNow.ToFileTime();
+			fileTime = DateTimeOffset.UtcNow.ToFileTime();
 		}
 
 		return new CF_PLACEHOLDER_CREATE_INFO
 		{
 			FileIdentity = (FileIdentity*)fileIdentity,
 			FileIdentityLength = fileIdentity.Size,
-			RelativeFileName = (PCWSTR)fileName2,
+			RelativeFileName = (PCWSTR)unmanagedFileName,
 			FsMetadata = new CF_FS_METADATA
 			{
 				FileSize = fileSize,
 				BasicInfo = new Windows.Win32.Storage.FileSystem.FILE_BASIC_INFO
 				{
 					FileAttributes = (uint)fileAttributes,
-					CreationTime = fileTime2,
-					LastWriteTime = fileTime2,
-					LastAccessTime = fileTime2,
-					ChangeTime = fileTime2
+					CreationTime = fileTime,
+					LastWriteTime = fileTime,
+					LastAccessTime = fileTime,
+					ChangeTime = fileTime
 				}
 			},
 			Flags = ((fileAttributes == FileAttributes.Directory) ? (CF_PLACEHOLDER_CREATE_FLAGS.CF_PLACEHOLDER_CREATE_FLAG_DISABLE_ON_DEMAND_POPULATION | CF_PLACEHOLDER_CREATE_FLAGS.CF_PLACEHOLDER_CREATE_FLAG_MARK_IN_SYNC) : CF_PLACEHOLDER_CREATE_FLAGS.CF_PLACEHOLDER_CREATE_FLAG_MARK_IN_SYNC)
