@@ -25,13 +25,13 @@ internal class RecoveryKeyGenerator : IRecoveryKeyGenerator
         for (int i = 0; i < RECOVERY_KEY_LENGTH; i++)
         {
             // By reference, so a redrawn byte replaces the one in the secure buffer.
-            ref byte num = ref buffer.Buffer[i];
-            while (num > maxCharVal)
+            ref byte randomByte = ref buffer.Buffer[i];
+            while (randomByte > maxCharVal)
             {
-                num = RandomNumberGenerator.GetBytes(1)[0];
+                randomByte = RandomNumberGenerator.GetBytes(1)[0];
             }
 
-            result[i] = (byte)chars[num % chars.Length];
+            result[i] = (byte)chars[randomByte % chars.Length];
         }
         // The plain result array is handed over to the secure value along with the duty to dispose
         // it.
