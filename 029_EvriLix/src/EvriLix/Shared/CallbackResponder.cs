@@ -246,7 +246,7 @@ public static class CallbackResponder
         PInvoke
             .CfReportProviderProgress2(
                 new CF_CONNECTION_KEY(callbackData.ConnectionKey), callbackData.TransferKey, callbackData.RequestKey, totalBytes,
-                currentBytes, (uint)(callbackData.ProcessInfo?.SessionId ?? 1))
+                currentBytes, callbackData.ProcessInfo?.SessionId ?? 1)
             .ThrowOnFailure();
 
     /// <summary>

@@ -226,7 +226,7 @@ public static class CloudFilterHelper
 
             var ptr = (CF_SYNC_STATUS*)_memory;
             ptr->StructSize = totalSize;
-            ptr->Code = (uint)code;
+            ptr->Code = code;
             ptr->DeviceIdOffset = deviceIdOffset;
             ptr->DeviceIdLength = deviceIdSize;
             ptr->DescriptionOffset = descriptionOffset;

@@ -353,7 +353,7 @@ internal static partial class MinidumpParser
 
         return TryBinarySearchRuntimeFunction(
             arrayStart,
-            range.PdataSize / (uint)RuntimeFunctionSize,
+            range.PdataSize / RuntimeFunctionSize,
             (uint)(addr - modBase),
             out entry);
     }
@@ -495,7 +495,7 @@ internal static partial class MinidumpParser
             return false;
 
         var r = _memoryRegions[idx];
-        if (va + (ulong)size > r.StartVa + r.Size)
+        if (va + size > r.StartVa + r.Size)
             return false;
 
         ptr = r.DataPtr + (va - r.StartVa);

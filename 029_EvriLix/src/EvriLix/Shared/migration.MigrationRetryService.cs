@@ -83,7 +83,7 @@ internal class MigrationRetryService : IMigrationRetryService
             // The key pair's secret is copied into a disposable secure buffer that the using
             // statement frees once the method ends, whether Run succeeds or throws.
             using var secret =
-                ((KeyPair)_keyPairManager.KeyPair).Secret.GetSecureByteArray(true);
+                _keyPairManager.KeyPair.Secret.GetSecureByteArray(true);
 
             // Run builds the operation and Invoke starts it; the await ends only when the
             // migration finishes or fails.
