@@ -110,8 +110,7 @@ public static class FileSystemHelper
                 return null;
             }
 
-            var resultPath = pathPWSTR.ToString();
-            return resultPath;
+            return pathPWSTR.ToString();
         }
         finally
         {
