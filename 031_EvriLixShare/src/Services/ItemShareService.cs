@@ -367,14 +367,12 @@ namespace EvriLix.Share.Services
 
         public async Task<Result> AcceptShare(Guid itemId)
         {
-            var result = await UpdateInvitationStatus(itemId, VaultItemShareActionsEnum.Accept);
-            return result;
+            return await UpdateInvitationStatus(itemId, VaultItemShareActionsEnum.Accept);
         }
 
         public async Task<Result> RejectShare(Guid itemId)
         {
-            var result = await UpdateInvitationStatus(itemId, VaultItemShareActionsEnum.Reject);
-            return result;
+            return await UpdateInvitationStatus(itemId, VaultItemShareActionsEnum.Reject);
         }
 
         public async Task<Result> RemoveShare(
