@@ -172,9 +172,9 @@ namespace EvriLix.Share.Services
 				// noon on day 14.
 				DateTime expirationDate = _dateTimeProvider.UtcNow.Add(DEFAULT_EXPIRY_TIME);
 
-				// Thirty-two random bytes, which equals SALT_LENGTH. Both halves go into the URL
+				// SALT_LENGTH (32) random bytes. Both halves go into the URL
 				// fragment through the salt, and both feed the key derivation below.
-				salt = MySodium.GetRandomBytes(32);
+				salt = MySodium.GetRandomBytes(SALT_LENGTH);
 				otp = OneTimePasswordGenerator.GetOTPBytes(OTP_LENGTH);
 				// The salt is split into two 16-byte halves. The first half is mixed into the
 				// Argon input and the second half is the Argon salt, so the code alone is not
