@@ -45,8 +45,7 @@ internal class ChangedAndRenamedHandler : BaseReconcilerHandler
         // Directories only need their path settled, so they skip the content checks.
         if (Node is FileTreeDirectory)
         {
-            var fromRenameReconciliation = await ReconcileRename(path, reconciliationState.CreatedDirectories);
-            return fromRenameReconciliation;
+            return await ReconcileRename(path, reconciliationState.CreatedDirectories);
         }
 
         if (Node is not FileTreeFile)
