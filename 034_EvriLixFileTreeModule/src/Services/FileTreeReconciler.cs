@@ -92,7 +92,7 @@ internal class FileTreeReconciler : IFileTreeReconciler
                 // which lead to finding no change for a file that was still changed by the OS despite the USN being newer than the last saved USN
                 _fileOperationWrapper.TryGetUsn(item.Path, out var currentUsn);
 
-                // NLC-1385: USN can be null in some edge cases
+                // USN can be null in some edge cases
                 if (usnFromFile == null ||
                     currentUsn == null)
                 {
