@@ -68,8 +68,7 @@ internal class DeviceSecretStorage : IDeviceSecretStorage
     {
         using var deviceSecretBytes = deviceSecret.GetSecureByteArray();
 
-        var decryptedBytes = _sodium.SealCurvedDecrypt(deviceSecretBytes.Buffer, keyPair.Secret, keyPair.PublicKey);
-        return decryptedBytes;
+        return _sodium.SealCurvedDecrypt(deviceSecretBytes.Buffer, keyPair.Secret, keyPair.PublicKey);
     }
 
     /// <summary>

@@ -60,8 +60,7 @@ internal class DeviceSecretStorage : IDeviceSecretStorage
     private SecureValue AsymmetricEncryptSecret(UserKeyPair keyPair, SecureValue deviceSecret)
     {
         using SecureByteArray secretArray = deviceSecret.GetSecureByteArray(true);
-        var encryptedSecret = SecureValue.CreateAndDisposeSource(_sodium.SealCurvedEncrypt(secretArray.Buffer, keyPair.PublicKey));
-        return encryptedSecret;
+        return SecureValue.CreateAndDisposeSource(_sodium.SealCurvedEncrypt(secretArray.Buffer, keyPair.PublicKey));
     }
 
     private SecureValue AsymmetricDecryptSecret(UserKeyPair keyPair, SecureValue deviceSecret)
@@ -69,8 +68,7 @@ internal class DeviceSecretStorage : IDeviceSecretStorage
         using SecureByteArray secretArray = deviceSecret.GetSecureByteArray(true);
         // Unsealing needs both halves of the pair; a secret sealed under another public key cannot
         // be opened with this pair.
-        var decryptedSecret = _sodium.SealCurvedDecrypt(secretArray.Buffer, keyPair.Secret, keyPair.PublicKey);
-        return decryptedSecret;
+        return _sodium.SealCurvedDecrypt(secretArray.Buffer, keyPair.Secret, keyPair.PublicKey);
     }
 
     /// <summary>

@@ -104,9 +104,7 @@ internal class UserKeyPairUpdateService(
 
         // The returned pair holds the decrypted private key, so the caller can keep using it
         // without decrypting again.
-        var userKeysResult = new UserKeyPair(request, decryptedPrivateKey);
-
-        return userKeysResult;
+        return new UserKeyPair(request, decryptedPrivateKey);
     }
 
     /// <summary>
