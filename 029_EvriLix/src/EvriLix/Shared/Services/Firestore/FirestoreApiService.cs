@@ -28,7 +28,7 @@ internal class FirestoreApiService : IFirestoreApiService
 
     private readonly JsonSerializerOptions _options;
 
-    private readonly string _singUpUrl = $"https://identitytoolkit.googleapis.com/v1/accounts:signUp?key={API_KEY}";
+    private readonly string _signUpUrl = $"https://identitytoolkit.googleapis.com/v1/accounts:signUp?key={API_KEY}";
 
     /// <summary>
     /// The doubled braces survive interpolation as a literal {0}, which string.Format later fills
@@ -52,7 +52,7 @@ internal class FirestoreApiService : IFirestoreApiService
         SignUpNewUserRequest request = new SignUpNewUserRequest();
         // Sends an empty sign-up request, which creates an anonymous account and returns its ID
         // token.
-        HttpResponseMessage response = await _httpClient.PostAsJsonAsync(_singUpUrl, request, _options, token);
+        HttpResponseMessage response = await _httpClient.PostAsJsonAsync(_signUpUrl, request, _options, token);
 
         // Fails with the response body included, so the caller's handler sees the server's error
         // message.
