@@ -85,31 +85,31 @@ namespace EvriLix.Cloud.RalveRia.Handlers
         /// </summary>
         private SyncResult CallLockerSync(Guid lockerId, string path, RalveRiaSyncProgressListener progressListener)
         {
-            SyncResult tmp;
+            SyncResult batchResult;
             var allFiles = new System.Collections.Generic.List<FileInfo>();
 
             do
             {
                 _logger.Info($"[ralveria] Syncing locker `{lockerId}` contents.", MelranexLoggerScope.FileProtect);
 
-                tmp = _ralveRiaInitializer.UnlockedInstance.LockerSyncNoLoad(lockerId.ToString(),
+                batchResult = _ralveRiaInitializer.UnlockedInstance.LockerSyncNoLoad(lockerId.ToString(),
                     path, progressListener.GetProgressListenerProxy());
                 _logger.Info(
-                    $"[ralveria] Locker `{lockerId}` sync returned code `{tmp.Error?.Code ?? 0}`, `{tmp.Files?.Count ?? 0}` file(s), repeat required: `{tmp.SyncRepeatRequired}`.",
+                    $"[ralveria] Locker `{lockerId}` sync returned code `{batchResult.Error?.Code ?? 0}`, `{batchResult.Files?.Count ?? 0}` file(s), repeat required: `{batchResult.SyncRepeatRequired}`.",
                     MelranexLoggerScope.FileProtect);
 
-                if (tmp.Error.IsErrorState())
+                if (batchResult.Error.IsErrorState())
                 {
-                    _ralveRiaErrorReporter.ReportError(tmp.Error);
+                    _ralveRiaErrorReporter.ReportError(batchResult.Error);
                 }
                 // A batch may return no file list; it is skipped rather than added.
-                if (tmp.Files != null) allFiles.AddRange(tmp.Files);
-                if (tmp.SyncRepeatRequired) FilesBatchSyncCompleted?.Invoke(this, EventArgs.Empty);
-            } while (tmp.SyncRepeatRequired && tmp.Error == null);
+                if (batchResult.Files != null) allFiles.AddRange(batchResult.Files);
+                if (batchResult.SyncRepeatRequired) FilesBatchSyncCompleted?.Invoke(this, EventArgs.Empty);
+            } while (batchResult.SyncRepeatRequired && batchResult.Error == null);
 
             // Files come from all batches, but the tree etag, icon flag and error come only from
             // the last batch.
-            return new SyncResult(allFiles, true, false, 0, tmp.TreeEtag, tmp.IconsUpdated, tmp.Error);
+            return new SyncResult(allFiles, true, false, 0, batchResult.TreeEtag, batchResult.IconsUpdated, batchResult.Error);
         }
 
         private RalveRiaSyncResult ProcessSyncResult(SyncResult syncResult, Locker locker, string sourcePath)
