@@ -15,18 +15,18 @@ namespace EvriLix.Migration.Services
     {
         private readonly IMelranexLogger _logger = MelranexLoggerInitializer.GetInstance();
 
-        private readonly ILockerV1MigrationService _lockerLockerV1MigrationService;
-        private readonly ILockerV2MigrationService _lockerLockerV2MigrationService;
+        private readonly ILockerV1MigrationService _lockerV1MigrationService;
+        private readonly ILockerV2MigrationService _lockerV2MigrationService;
         private readonly ILockerMigrationUiService _lockerMigrationUiService;
 
         private bool _isMigrationRunning = false;
 
-        public LockerMigrationService(ILockerV1MigrationService lockerLockerV1MigrationService, 
-            ILockerV2MigrationService lockerLockerV2MigrationService,
+        public LockerMigrationService(ILockerV1MigrationService lockerV1MigrationService, 
+            ILockerV2MigrationService lockerV2MigrationService,
             ILockerMigrationUiService lockerMigrationUiService)
         {
-            _lockerLockerV1MigrationService = lockerLockerV1MigrationService;
-            _lockerLockerV2MigrationService = lockerLockerV2MigrationService;
+            _lockerV1MigrationService = lockerV1MigrationService;
+            _lockerV2MigrationService = lockerV2MigrationService;
             _lockerMigrationUiService = lockerMigrationUiService;
         }
 
@@ -60,11 +60,11 @@ namespace EvriLix.Migration.Services
                 {
                     if (IsV1Locker(locker))
                     {
-                        await _lockerLockerV1MigrationService.MigrateV1Locker(locker);
+                        await _lockerV1MigrationService.MigrateV1Locker(locker);
                     }
                     else if (IsV2Locker(locker))
                     {
-                        await _lockerLockerV2MigrationService.MigrateV2Locker(locker);
+                        await _lockerV2MigrationService.MigrateV2Locker(locker);
                     }
                     else
                     {
