@@ -394,22 +394,21 @@ namespace EvriLix.Infrastructure.Keys
                 throw new ApiException(response.Error);
             }
 
-            // Despite the variable name, only lockers are kept, even though files are requested as
-            // well.
-            var lockersAndFiles = response.Value.Where(i => i.Type == ItemType.Locker);
+            // Only lockers are kept, even though files are requested as well.
+            var lockers = response.Value.Where(i => i.Type == ItemType.Locker);
 
-            foreach (var item in lockersAndFiles.Where(i => i.Keys != null))
+            foreach (var item in lockers.Where(i => i.Keys != null))
             {
                 _itemKeyResolver.ResolveActiveItemKey(item);
             }
 
             // Only items with a resolved active key are cached, but all lockers, including
             // unresolved ones, are returned to the caller.
-            SetCacheItems(lockersAndFiles.Where(i => i.ActiveItemKey != null).ToArray());
+            SetCacheItems(lockers.Where(i => i.ActiveItemKey != null).ToArray());
 
             // The Where query is lazy and runs again on each enumeration over the same response
             // objects, which are already resolved by then.
-            return lockersAndFiles.ToArray();
+            return lockers.ToArray();
         }
 
         private Guid GetFolderItemId(VaultSharableItem item)
