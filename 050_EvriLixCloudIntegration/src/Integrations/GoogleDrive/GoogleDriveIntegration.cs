@@ -152,7 +152,7 @@ namespace EvriLix.CloudIntegration.Integrations.GoogleDrive
             }
         }
 
-        private void Request_ProgressChanged(IUploadProgress obj, double progress)
+        private void Request_ProgressChanged(IUploadProgress uploadProgress, double progress)
         {
             SetProgress("Uploading locker...", progress);
             // Throwing here on cancel aborts the upload from inside the progress callback.
@@ -183,7 +183,7 @@ namespace EvriLix.CloudIntegration.Integrations.GoogleDrive
                 var request = service.Files.Create(GenerateMetadata(System.IO.Path.GetFileName(fileName), MIME_TYPE_ARCHIVE, new string[] { parentFolderId }), stream, MIME_TYPE_ARCHIVE);
                 request.ChunkSize = CHUNK_SIZE;
                 request.Fields = "webViewLink";
-                request.ProgressChanged += (IUploadProgress obj) => Request_ProgressChanged(obj, perFileProgressStep);
+                request.ProgressChanged += (IUploadProgress uploadProgress) => Request_ProgressChanged(uploadProgress, perFileProgressStep);
                 var progress = await request.UploadAsync(CancellationToken);
                 if (progress.Status == UploadStatus.Failed) throw progress.Exception;
 
