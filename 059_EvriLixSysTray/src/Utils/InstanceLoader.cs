@@ -31,8 +31,8 @@ namespace EvriLix.SysTray.Utils
         /// </summary>
         public T GetInstance<T>(Type classType)
         {
-            object o = AutofacInitializer.GetOptionalInstanceOf(classType);
-            return o != null ? (T) o : (T)Activator.CreateInstance(classType, this.GetTypeConstructorParameters(classType));
+            object instance = AutofacInitializer.GetOptionalInstanceOf(classType);
+            return instance != null ? (T) instance : (T)Activator.CreateInstance(classType, this.GetTypeConstructorParameters(classType));
         }
 
         public T GetInstanceWithRuntimeParameters<T>(object[] parameters)
