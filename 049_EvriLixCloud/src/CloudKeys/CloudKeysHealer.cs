@@ -83,8 +83,7 @@ namespace EvriLix.Cloud.CloudKeys
 		{
 			try
 			{
-				var decryptedLegacyKeyChain = _keyChainLockService.UnlockKeyChain(oldKeyChain);
-				return decryptedLegacyKeyChain;
+				return _keyChainLockService.UnlockKeyChain(oldKeyChain);
 			}
 			catch (CryptographicException ex)
 			{

@@ -60,9 +60,7 @@ namespace EvriLix.Cloud.RalveRia.Utils
                 return String.Empty;
             }
 
-            string detailError = RalveRiaErrorDictionary.GetErrorMessage(ralveRiaErrorCode);
-
-            return detailError;
+            return RalveRiaErrorDictionary.GetErrorMessage(ralveRiaErrorCode);
         }
 
         /// <summary>
