@@ -46,9 +46,7 @@ namespace EvriLix.Infrastructure.Keys
             {
                 var vaultItem = await GenerateItem(content, itemId, itemType);
 
-                var result = await SendCreateRequest(new List<VaultItem>{ vaultItem });
-
-                return result;
+                return await SendCreateRequest(new List<VaultItem>{ vaultItem });
             }
             catch (Exception e)
             {

@@ -59,9 +59,7 @@ namespace EvriLix.Infrastructure.Keys
             try
             {
                 var updateRequest = await CreateApiItemUpdateRequest(item, content);
-                var result = await SendUpdateRequest(updateRequest);
-
-                return result;
+                return await SendUpdateRequest(updateRequest);
             }
             catch (Exception e)
             {
