@@ -30,12 +30,12 @@ namespace EvriLix.Cloud.Handlers
 		/// </summary>
 		protected ICloudRequestService GetHandler(EventEnum value)
 		{
-			return (ICloudRequestService)_instanceLoader.GetInstance<ICloudRequestService>(value);
+			return _instanceLoader.GetInstance<ICloudRequestService>(value);
 		}
 
 		protected ICloudRequestService GetHandler(System.Type classType)
 		{
-			return (ICloudRequestService)_instanceLoader.GetInstance<ICloudRequestService>(classType);
+			return _instanceLoader.GetInstance<ICloudRequestService>(classType);
 		}
 	}
 }

@@ -186,7 +186,7 @@ namespace EvriLix.Cloud.Queue.Services
                 if (!CanAddItem(item))
                     return;
                
-                var locker = item.Item as Locker;
+                var locker = item.Item;
                 if (locker != null)
                     _trayLockerManager.UpdateLockerSyncStatus(locker, LockerStatus.Syncing);
 
