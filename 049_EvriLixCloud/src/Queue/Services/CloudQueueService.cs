@@ -46,7 +46,7 @@ namespace EvriLix.Cloud.Queue.Services
 
         private readonly ICloudQueueItemValidator[] _cloudQueueItemValidators;
 
-        // NLC-23973: Used to wait for pending sync tasks to end, especially while doing the Sign Out operation
+        // Used to wait for pending sync tasks to end, especially while doing the Sign Out operation
         private static readonly SemaphoreSlim _queueSemaphore = new SemaphoreSlim(1, 1);
 
         /// <summary>
@@ -56,7 +56,7 @@ namespace EvriLix.Cloud.Queue.Services
         /// </summary>
         private static readonly SemaphoreSlim _addEventInProgress = new SemaphoreSlim(1, 1);
 
-        // NLC-24160: Used to allow users to cancel syncing during migration. Reset to null when the run queue ends.
+        // Used to allow users to cancel syncing during migration. Reset to null when the run queue ends.
         private CancellationTokenSource _queueCancellationTokenSource;
 
         private bool _isQueueRunning;
@@ -212,7 +212,7 @@ namespace EvriLix.Cloud.Queue.Services
 
         private bool CanAddItem(QueueItem item)
         {
-            // NLC-18680: As we don't have data about what item is being processed at any given time we need to make sure the SYNC Events do not collide with each other. This is a crude workaround but can be fully resolved by formalizing a Queue pattern.
+            // As we don't have data about what item is being processed at any given time we need to make sure the SYNC Events do not collide with each other. This is a crude workaround but can be fully resolved by formalizing a Queue pattern.
             return item.Type != EventEnum.Sync || !_queue.Any(
                        x => x.TargetLockerID == item.TargetLockerID && x.Type == EventEnum.Sync);
         }
