@@ -44,7 +44,7 @@ namespace EvriLix.Data
         /// than UTC.
         /// </summary>
         public UnlockedKeyChain(Guid folderItemId, Guid keyChainUuid, byte[] publicKey, string dekInfo, string version) 
-            : base(folderItemId, keyChainUuid, publicKey, (EncryptedData)null, (EncryptedData)null, (byte[])null, dekInfo, true, DateTime.Now, version)
+            : base(folderItemId, keyChainUuid, publicKey, null, null, null, dekInfo, true, DateTime.Now, version)
         {
         }
 
