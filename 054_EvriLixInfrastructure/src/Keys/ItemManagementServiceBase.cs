@@ -108,7 +108,7 @@ namespace EvriLix.Infrastructure.Keys
         {
             var folder = await ItemKeyService.GetRootFolder();
 
-            return folder == null || itemType == ItemType.IDENTITY ? (Guid?)null : folder.Id;
+            return folder == null || itemType == ItemType.IDENTITY ? null : folder.Id;
         }
     }
 }
