@@ -26,9 +26,7 @@ namespace EvriLix.SysTray.Services.IPC {
         }
 
         public Task<bool> IsSyncInProgress() {
-            // The cast throws InvalidCastException if the registered queue service does not also
-            // implement ICloudQueueRunner.
-            return Task.FromResult(((ICloudQueueRunner)_cloudQueueService).IsQueueRunning);
+            return Task.FromResult(_cloudQueueService.IsQueueRunning);
         }
 
         /// <summary>

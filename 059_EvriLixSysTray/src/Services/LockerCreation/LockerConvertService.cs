@@ -120,7 +120,7 @@ namespace EvriLix.SysTray.Services.LockerCreation
 
                 var operationResult =
                     await _fileOperationService.ImportFiles(
-                        new [] { (FileStructureItem)sourceFolder },
+                        new [] { sourceFolder },
                         creationResult.DecryptedPath,
                         deleteSourceFiles: false,
                         actionType: FileActionType.Convert);
