@@ -4,6 +4,7 @@ using EvriLix.Core.Contracts;
 using EvriLix.Core.Contracts.Feedback;
 using EvriLix.Core.Extensions;
 using EvriLix.Core.Wrappers.Interface;
+using EvriLix.FeedbackUI.Consts;
 using EvriLix.FeedbackUI.Interfaces;
 using EvriLix.FeedbackUI.Interfaces.Nps;
 using EvriLix.FeedbackUI.ViewModels.Feedback;
@@ -105,7 +106,7 @@ namespace EvriLix.FeedbackUI.Services
 
             if (_userSettingsManager.AreSettingsLoaded() is false || automaticFeedbackEnabled is false) return false;
             // Requires at least one added file and at least 3 launches.
-            if (_userSettingsManager.GetIsFileAdded() is false || _userSettingsManager.GetLaunchCount() < 3) return false;
+            if (_userSettingsManager.GetIsFileAdded() is false || _userSettingsManager.GetLaunchCount() < FeedbackConstants.MINIMUM_LAUNCH_COUNT_FOR_BASIC_FEEDBACK) return false;
             // This uses local Now, not UTC. The form shows only strictly after the stored next
             // time.
             if (_dateTimeProvider.Now <= _userSettingsManager.GetNextFeedbackTime()) return false;

@@ -5,6 +5,7 @@ using Caliburn.Micro;
 using EvriLix.Core.Contracts;
 using EvriLix.Core.Functional;
 using EvriLix.Core.Topics.Feedback;
+using EvriLix.FeedbackUI.Consts;
 using EvriLix.FeedbackUI.Enums;
 using EvriLix.FeedbackUI.Interfaces.Feedback;
 using EvriLix.FeedbackUI.Messages;
@@ -121,9 +122,9 @@ namespace EvriLix.FeedbackUI.ViewModels.Feedback
         /// sending. For example, 2800 characters gives yellow with sending enabled, and 3100 gives
         /// red. A missing rating also turns the warning red.
         /// </summary>
-        public bool ShowWarningText => InputLength > 2500;
+        public bool ShowWarningText => InputLength > FeedbackConstants.WARNING_TEXT_LENGTH;
         public bool ShowYellowWarning => RedTextWarning is false && ShowWarningText;
-        public bool RedTextWarning => StarsValid is false || InputLength > 3000;
+        public bool RedTextWarning => StarsValid is false || InputLength > FeedbackConstants.MAX_TEXT_LENGTH;
         public bool SendButtonActive => RedTextWarning is false;
 
         public override Task OnAppShutDown()
@@ -287,7 +288,7 @@ namespace EvriLix.FeedbackUI.ViewModels.Feedback
 
             // Ratings of 3 or lower lead to the support offer, and higher ratings lead to the
             // plain thanks screen.
-            if (Rating <= 3)
+            if (Rating <= FeedbackConstants.HIGHEST_NEGATIVE_RATING)
             {
                 await _basicFeedbackNavigator.ChangeToThanksSupport();
             }

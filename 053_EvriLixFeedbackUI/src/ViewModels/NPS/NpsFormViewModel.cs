@@ -1,6 +1,7 @@
 using System.Threading.Tasks;
 using Caliburn.Micro;
 using JetBrains.Annotations;
+using EvriLix.FeedbackUI.Consts;
 using EvriLix.FeedbackUI.Interfaces.Nps;
 using EvriLix.FeedbackUI.Messages;
 using EvriLix.FeedbackUI.Screens;
@@ -58,10 +59,10 @@ namespace EvriLix.FeedbackUI.ViewModels.NPS
         public int InputLength => InputText?.Length ?? 0;
 
         [UsedImplicitly]
-        public bool ShowYellowWarning => !ShowRedWarning && 2500 < InputLength;
+        public bool ShowYellowWarning => !ShowRedWarning && FeedbackConstants.WARNING_TEXT_LENGTH < InputLength;
 
         [UsedImplicitly]
-        public bool ShowRedWarning => 3000 < InputLength;
+        public bool ShowRedWarning => FeedbackConstants.MAX_TEXT_LENGTH < InputLength;
 
         /// <summary>
         /// Submission needs a chosen score and at most 3000 characters; 3000 still passes, 3001
