@@ -49,7 +49,7 @@ namespace EvriLix.Infrastructure.Authentication
         {
             // A fresh 64-byte verifier per attempt; CheckToken rejects any other length, so both
             // sides must agree on 64.
-            _verifier = Sodium.SodiumCore.GetRandomBytes(64);
+            _verifier = Sodium.SodiumCore.GetRandomBytes(Constants.LoginVerifierLength);
             var loginResponse = await _apiClient.Authenticate(loginType, _verifier, cancellationToken);
             // Attempt id and verifier are kept only in memory, so the browser exchange must
             // complete in this process before CheckToken.
@@ -64,7 +64,7 @@ namespace EvriLix.Infrastructure.Authentication
         public async Task<Result<User>> CheckToken(string exchangeToken, CancellationToken cancellationToken)
         {
             // Guards against CheckToken being called before Authenticate started an attempt.
-            if (_attemptId.Equals(Guid.Empty) || _verifier == null || _verifier.Length != 64)
+            if (_attemptId.Equals(Guid.Empty) || _verifier == null || _verifier.Length != Constants.LoginVerifierLength)
             {
                 return Result.Fail<User>(Strings.LoginSessionNotValid);
             }
