@@ -8,6 +8,7 @@ using EvriLix.Core.Contracts.FileSystem;
 using EvriLix.Core.Extensions;
 using EvriLix.Core.Functional;
 using EvriLix.Core.Messages;
+using EvriLix.Data.Defaults;
 using EvriLix.Data.Enums;
 using EvriLix.Data.Languages;
 using EvriLix.Data.Lockers;
@@ -111,7 +112,7 @@ namespace EvriLix.SysTray.Services
 
                 // Progress goes 0 at start, 25 before unmount, 50 after mounting at the
                 // destination, and 100 when finalizing.
-                communicationService.LockerTypeConversionProgress(new ConversionProgressRequest(25));
+                communicationService.LockerTypeConversionProgress(new ConversionProgressRequest(Constants.LockerConvertQuaterPercent));
 
                 // The container must be unmounted before its files are moved; a failed unmount
                 // throws, so the path is never changed for a locker still mounted at the source.
@@ -151,7 +152,7 @@ namespace EvriLix.SysTray.Services
                     throw;
                 }
 
-                communicationService.LockerTypeConversionProgress(new ConversionProgressRequest(50));
+                communicationService.LockerTypeConversionProgress(new ConversionProgressRequest(Constants.LockerConvertHalfPercent));
 
                 await FinalizeLockerConversion(convertToCloud, lockerToConvert, communicationService);
                 SendAnalytics(convertToCloud);
@@ -173,7 +174,7 @@ namespace EvriLix.SysTray.Services
         {
             communicationService.LockerTypeConversionStart(!lockerToConvert.IsCloudLocker());
             communicationService.LockerTypeConversionInitializeProgress(100);
-            communicationService.LockerTypeConversionProgress(new ConversionProgressRequest(0));
+            communicationService.LockerTypeConversionProgress(new ConversionProgressRequest(Constants.LockerConvertInitialPercent));
 
             // A cloud locker is synced first so its files are present locally, then conversion is
             // queued; the move happens only through the two chained callbacks.
@@ -216,7 +217,7 @@ namespace EvriLix.SysTray.Services
                                                     Locker lockerToConvert,
                                                     CommunicationService communicationService)
         {
-            communicationService.LockerTypeConversionProgress(new ConversionProgressRequest(100));
+            communicationService.LockerTypeConversionProgress(new ConversionProgressRequest(Constants.LockerConvertFinalPercent));
 
             // After converting to cloud, the cloud record is created before the sync is queued, and
             // the conversion is reported from its callback; a locker made local is only marked
