@@ -2,6 +2,7 @@ using System;
 using System.Threading.Tasks;
 using Melranex.Communication.Ipc.Annotations;
 using EvriLix.Core.Migration;
+using EvriLix.Data.Defaults;
 using EvriLix.Logging;
 using EvriLix.Logging.Interfaces;
 
@@ -99,12 +100,12 @@ namespace EvriLix.Migration.Services
 
         private static bool IsV1Locker(Data.Lockers.Locker x)
         {
-            return x.CloudCryptoVersion == 1;
+            return x.CloudCryptoVersion == MigrationConstants.V1_LOCKER_VERSION;
         }
 
         private static bool IsV2Locker(Data.Lockers.Locker x)
         {
-            return x.CloudCryptoVersion == 2;
+            return x.CloudCryptoVersion == MigrationConstants.V2_LOCKER_VERSION;
         }
     }
 }

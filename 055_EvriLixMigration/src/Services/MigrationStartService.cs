@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Threading.Tasks;
+using EvriLix.Data.Defaults;
 using EvriLix.Data.Enums;
 using EvriLix.Data.Lockers;
 using EvriLix.Core.Functional;
@@ -56,7 +57,7 @@ namespace EvriLix.Migration.Services
         /// </summary>
         private bool CanPostponeMigration()
         {
-            return _trayLockerManager.Lockers.Any(x => x.CloudCryptoVersion < 2);
+            return _trayLockerManager.Lockers.Any(x => x.CloudCryptoVersion < MigrationConstants.V2_LOCKER_VERSION);
         }
 
         /// <summary>
@@ -66,7 +67,7 @@ namespace EvriLix.Migration.Services
         private Locker[] GetLegacyCloudLockers()
         {
             return _trayLockerManager.Lockers
-                .Where(x => x.Type == LockerType.Cloud && x.CloudCryptoVersion < 3).ToArray();
+                .Where(x => x.Type == LockerType.Cloud && x.CloudCryptoVersion < MigrationConstants.V3_LOCKER_VERSION).ToArray();
         }
 
         private async Task AskForUserDecisionAndStartMigration(Locker[] lockersToMigrate)
@@ -75,7 +76,7 @@ namespace EvriLix.Migration.Services
             {
                 // The window asks the user; its start button starts the migration through
                 // ILockerMigrationService. A failed prompt call is only logged.
-                var hasV2Lockers = lockersToMigrate.Any(x => x.CloudCryptoVersion == 2);
+                var hasV2Lockers = lockersToMigrate.Any(x => x.CloudCryptoVersion == MigrationConstants.V2_LOCKER_VERSION);
                 await _migrationUiService.ShowMigrationWindow(lockersToMigrate, !CanPostponeMigration() ? LockersMigrationType.V2Locked
                     : hasV2Lockers ? LockersMigrationType.AllLocked : LockersMigrationType.V1Locked);
             }
