@@ -6,6 +6,7 @@ using System.Threading.Tasks;
 using Caliburn.Micro;
 using EvriLix.Data.Client.Contracts;
 using EvriLix.Data.Client.Messages;
+using EvriLix.Data.Defaults;
 using EvriLix.Data.Lockers;
 using EvriLix.MigrationUI.Messages;
 using LockerMigrationStartedMessage = EvriLix.MigrationUI.Messages.LockerMigrationStartedMessage;
@@ -41,7 +42,7 @@ namespace EvriLix.MigrationUI.Services
                 // vault; on a throw the old set stays in place.
                 lockers.Add(locker.LockerId, false);
                 // Example: three vaults with versions 1, 2, 2 give a count of 2.
-                if (locker.CloudCryptoVersion == 2) this.InitialV2MigrationLockersCount++;
+                if (locker.CloudCryptoVersion == MigrationConstants.V2_LOCKER_VERSION) this.InitialV2MigrationLockersCount++;
             }
 
             // Swapped in whole only after the loop, so a failed build never leaves a half-filled

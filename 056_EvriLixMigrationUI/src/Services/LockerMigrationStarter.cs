@@ -1,6 +1,7 @@
 using EvriLix.Core.Functional;
 using EvriLix.Core.Migration;
 using EvriLix.Data.Client.Contracts;
+using EvriLix.Data.Defaults;
 using EvriLix.Data.Lockers;
 using EvriLix.SystemBase.Utils;
 
@@ -31,7 +32,7 @@ namespace EvriLix.MigrationUI.Services
             // A vault counts only if it is on cloud crypto version 2 and is still tracked by the
             // manager; vaults whose migration finished were removed there, so they no longer
             // match.
-            return x.CloudCryptoVersion == 2 &&
+            return x.CloudCryptoVersion == MigrationConstants.V2_LOCKER_VERSION &&
                    this._lockerMigrationManager.IsMigrationLocker(x.LockerId);
         }
     }

@@ -3,6 +3,7 @@ using System.Threading.Tasks;
 using Caliburn.Micro;
 using EvriLix.Core.Topics.LockerMigration;
 using EvriLix.Data.Client.Messages;
+using EvriLix.Data.Defaults;
 using EvriLix.Data.Enums;
 using EvriLix.Data.Languages;
 using EvriLix.Data.Lockers;
@@ -83,7 +84,7 @@ namespace EvriLix.MigrationUI.ViewModels
             // still returns to the explorer.
             var v1Locker = _lockerManager.Lockers.FirstOrDefault(l =>
                 l.Type == LockerType.Cloud &&
-                l.CloudCryptoVersion == 1);
+                l.CloudCryptoVersion == MigrationConstants.V1_LOCKER_VERSION);
             if (v1Locker is not null)
             {
                 await _eventAggregator.PublishOnUIThreadAsync(new OpenLockerMessage(LockerSource.MigrationIntro, v1Locker, false));

@@ -9,6 +9,7 @@ using EvriLix.Data.Client.Contracts.LeftSideBar;
 using EvriLix.Data.Client.Contracts.MenuItems;
 using EvriLix.Data.Client.Enums;
 using EvriLix.Data.Client.Messages;
+using EvriLix.Data.Defaults;
 using EvriLix.Data.Lockers;
 using EvriLix.MigrationUI.Contracts;
 using EvriLix.MigrationUI.Messages;
@@ -143,7 +144,7 @@ namespace EvriLix.MigrationUI.ViewModels
         /// </summary>
         private void V1LockersGuard(System.Action action)
         {
-            if (Value.CloudCryptoVersion == 1)
+            if (Value.CloudCryptoVersion == MigrationConstants.V1_LOCKER_VERSION)
             {
                 return;
             }
@@ -156,7 +157,7 @@ namespace EvriLix.MigrationUI.ViewModels
         /// </summary>
         private async Task V1LockersGuard(System.Func<Task> task)
         {
-            if (Value.CloudCryptoVersion == 1)
+            if (Value.CloudCryptoVersion == MigrationConstants.V1_LOCKER_VERSION)
             {
                 return;
             }

@@ -4,6 +4,7 @@ using Caliburn.Micro;
 using EvriLix.Core.Functional;
 using EvriLix.Data.Client.Contracts;
 using EvriLix.Data.Client.Contracts.Windows;
+using EvriLix.Data.Defaults;
 using EvriLix.Data.Languages;
 using EvriLix.Data.Lockers;
 using EvriLix.MigrationUI.Messages;
@@ -107,7 +108,7 @@ namespace EvriLix.MigrationUI.ViewModels {
                 return false;
             }
 
-            return _lockerMigrationManager.IsMigrationLocker(lockerId) && locker.CloudCryptoVersion == 1;
+            return _lockerMigrationManager.IsMigrationLocker(lockerId) && locker.CloudCryptoVersion == MigrationConstants.V1_LOCKER_VERSION;
         }
 
         public Task HandleAsync(SingleLockerDownloadStartedMessage message, CancellationToken cancellationToken) {

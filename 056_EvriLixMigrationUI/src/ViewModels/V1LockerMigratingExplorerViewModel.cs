@@ -2,6 +2,7 @@ using System;
 using System.Threading.Tasks;
 using Caliburn.Micro;
 using EvriLix.Data.Client.Contracts;
+using EvriLix.Data.Defaults;
 using EvriLix.Data.Lockers;
 using EvriLix.UIControls.Interfaces;
 
@@ -42,7 +43,7 @@ namespace EvriLix.MigrationUI.ViewModels {
                 return false;
             }
 
-            return locker.CloudCryptoVersion == 1 && _lockerMigrationManager.IsLockerMigrating(lockerId);
+            return locker.CloudCryptoVersion == MigrationConstants.V1_LOCKER_VERSION && _lockerMigrationManager.IsLockerMigrating(lockerId);
         }
     }
 }

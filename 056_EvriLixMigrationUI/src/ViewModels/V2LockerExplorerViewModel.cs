@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 using Caliburn.Micro;
 using EvriLix.Core.Topics.LockerMigration;
 using EvriLix.Data.Client.Contracts;
+using EvriLix.Data.Defaults;
 using EvriLix.Data.Lockers;
 using EvriLix.MigrationUI.Messages;
 using EvriLix.MigrationUI.Services;
@@ -87,7 +88,7 @@ namespace EvriLix.MigrationUI.ViewModels
             }
 
             return _lockerMigrationManager.IsMigrationLocker(lockerId)
-                && locker.CloudCryptoVersion == 2;
+                && locker.CloudCryptoVersion == MigrationConstants.V2_LOCKER_VERSION;
         }
 
         /// <summary>
