@@ -121,7 +121,7 @@ namespace EvriLix.Cloud.RalveRia.Handlers
             // touched.
             if (ralveRiaResult.Error == null)
             {
-                var result = new RalveRiaCreateLockerResult
+                return new RalveRiaCreateLockerResult
                 {
                     Success = ralveRiaResult.Error == null,
                     ContainerEncryptionSecretKey = ralveRiaResult.Locker.Properties.ContainerEncryptionSecretKey,
@@ -135,8 +135,6 @@ namespace EvriLix.Cloud.RalveRia.Handlers
                     Permission = this._ralveRiaDataConverter.ConvertRoleToAclEnum(ralveRiaResult.Locker.Role),
                     VolumeKey = ralveRiaResult.Locker.Properties.VolumeKey
                 };
-
-                return result;
             }
 
             // On failure no keys or path are returned, only Success false and the mapped error

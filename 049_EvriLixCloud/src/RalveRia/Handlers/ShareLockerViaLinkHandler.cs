@@ -69,7 +69,7 @@ namespace EvriLix.Cloud.RalveRia.Handlers
         /// </summary>
         private RalveRiaShareLockerViaLinkResult MapResponse(UserQuotas ralveRiaResponse, [CallerMemberName] string methodName = "")
         {
-            var result = new RalveRiaShareLockerViaLinkResult()
+            return new RalveRiaShareLockerViaLinkResult()
             {
                 ShareLockerViaLinkData = new ShareLockerViaLinkData()
                 {
@@ -78,8 +78,6 @@ namespace EvriLix.Cloud.RalveRia.Handlers
                     Url = "https://files.example/transfer/" + Convert.ToBase64String(Guid.NewGuid().ToByteArray()).Substring(0, 22),
                 }
             };
-
-            return result;
         }
 
         #endregion
