@@ -267,14 +267,12 @@ namespace EvriLix.CloudIntegration.Integrations.GoogleDrive
         /// <returns>Returns an instance of the desired file metadata so it can be uploaded to Google Drive.</returns>
         private File GenerateMetadata(string name, string mimeType, IList<string> parents = null)
         {
-            var metadata = new File()
+            return new File()
             {
                 MimeType = mimeType,
                 Name = name ?? string.Empty,
                 Parents = parents,
             };
-
-            return metadata;
         }
 
         private string GetFilter()
