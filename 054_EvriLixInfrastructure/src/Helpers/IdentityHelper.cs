@@ -60,7 +60,7 @@ namespace EvriLix.Infrastructure.Helpers
             // computed inside it.
             using (var publicKey = keyChain.GetSecretBytes())
             {
-                var identity = new VaultIdentity
+                return new VaultIdentity
                 {
                     Id = keyChain.IdentityId,
                     Keys = new List<IdentityKey>
@@ -79,8 +79,6 @@ namespace EvriLix.Infrastructure.Helpers
                         }
                     }
                 };
-
-                return identity;
             }
         }
 
@@ -91,7 +89,7 @@ namespace EvriLix.Infrastructure.Helpers
         {
             using (var publicKey = keyChain.GetSecretBytes())
             {
-                var iut = new IdentityUpdateRequest
+                return new IdentityUpdateRequest
                 {
                     Id = keyChain.IdentityId,
                     Keys = new List<IdentityUpdateKey>
@@ -106,8 +104,6 @@ namespace EvriLix.Infrastructure.Helpers
                         }
                     }
                 };
-
-                return iut;
             }
         }
     }

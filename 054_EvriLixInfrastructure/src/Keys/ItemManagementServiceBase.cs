@@ -61,7 +61,7 @@ namespace EvriLix.Infrastructure.Keys
             var valueSecretSignature =
                 MySodium.SignData(encryptedSecretModel.EncryptedValue, encryptedValueModel.KeyPair.PrivateKey);
 
-            var item = new VaultItem
+            return new VaultItem
             {
                 Id = itemId == Guid.Empty ? Guid.NewGuid() : itemId,
                 Value = encryptedValueModel.EncryptedValue.ToStringValue(),
@@ -96,8 +96,6 @@ namespace EvriLix.Infrastructure.Keys
                 ValueVersion = DateTime.Now.ToString("o"),
                 SecretVersion = DateTime.Now.ToString("o")
             };
-
-            return item;
         }
         
         /// <summary>

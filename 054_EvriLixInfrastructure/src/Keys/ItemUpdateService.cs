@@ -162,7 +162,7 @@ namespace EvriLix.Infrastructure.Keys
 
         private VaultItemUpdateRequest GetUpdateItemRequest(VaultSharableItem item, EncryptedItemValueModel valueModel)
         {
-            var request = new VaultItemUpdateRequest
+            return new VaultItemUpdateRequest
             {
                 IdentityId = GetUserIdentityKeyChain().Guid,
                 Id = item.Id,
@@ -177,8 +177,6 @@ namespace EvriLix.Infrastructure.Keys
                 OrganizationItemSignature = item.OrganizationItemSignature,
                 OrganizationSecretSignature =  item.OrganizationSecretSignature
             };
-
-            return request;
         }
 
         private async Task<Result> SendUpdateRequest(VaultItemUpdateRequest request)
