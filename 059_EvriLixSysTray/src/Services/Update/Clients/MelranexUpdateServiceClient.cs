@@ -168,14 +168,12 @@ public class MelranexUpdateServiceClient
                 return null;
             }
 
-            var result = new ReleaseInfo()
+            return new ReleaseInfo()
             {
                 Title = rpcResult.Message.Title,
                 Description = rpcResult.Message.Description,
                 Version = rpcResult.Message.Version.ToString(),
             };
-
-            return result;
         }
         catch (UpdateServiceSessionExpiredException)
         {
