@@ -13,8 +13,7 @@ namespace EvriLix.Core.Extensions
             var firstDateOfStartMonth = startDate.Date;
             firstDateOfStartMonth = firstDateOfStartMonth.Subtract(TimeSpan.FromDays(startDate.Day - 1));
 
-            var result = firstDateOfStartMonth.AddMonths(3 - startDate.Month % 3);
-            return result;
+            return firstDateOfStartMonth.AddMonths(3 - startDate.Month % 3);
         }
 
         /// <summary>
@@ -25,8 +24,7 @@ namespace EvriLix.Core.Extensions
             var firstDateOfStartMonth = startDate.Date;
             firstDateOfStartMonth = firstDateOfStartMonth.Subtract(TimeSpan.FromDays(startDate.Day - 1));
 
-            var result = firstDateOfStartMonth.AddMonths(6 - startDate.Month % 3);
-            return result;
+            return firstDateOfStartMonth.AddMonths(6 - startDate.Month % 3);
         }
 
         /// <summary>
@@ -37,8 +35,7 @@ namespace EvriLix.Core.Extensions
             var firstDateOfStartMonth = startDate.Date;
             firstDateOfStartMonth = firstDateOfStartMonth.Subtract(TimeSpan.FromDays(startDate.Day - 1));
 
-            var result = firstDateOfStartMonth.AddMonths(-startDate.Month % 3);
-            return result;
+            return firstDateOfStartMonth.AddMonths(-startDate.Month % 3);
         }
     }
 }
