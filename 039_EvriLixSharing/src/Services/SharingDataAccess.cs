@@ -64,8 +64,7 @@ public class SharingDataAccess : ISharingDataAccess
 				if (itemData == null)
 					return null;
 
-				var foundNode = await _nodeOperations.FindNode(itemData.FileIdentity);
-				return foundNode;
+				return await _nodeOperations.FindNode(itemData.FileIdentity);
 			}
 			finally
 			{
