@@ -90,7 +90,7 @@ namespace EvriLix.Core.Json
             string tailNode = string.Empty;
 
             var headToTailIndex = propName.IndexOf('.');
-            if (headToTailIndex == 0) //remove the lead dot, NLWEB-1826
+            if (headToTailIndex == 0) //remove the lead dot
             {
                 // A leading dot is skipped, so ".A.B" resolves like "A.B".
                 return GetPropValue(src, propName.Substring(1));
