@@ -248,10 +248,10 @@ internal class FileSystemChangesAggregator : IFileAggregationResultSource
     /// Creates on the same path with no Delete between still count, through the first-event case.
     /// </summary>
     private static bool IsAddition(int additionIndex, List<FileChangeModel> fileChanges) =>
-        additionIndex == 0 || // NLC-33863 occasionally MAC does not send Delete event for atomic saves, but only two Create events with identical file path
+        additionIndex == 0 || // occasionally MAC does not send Delete event for atomic saves, but only two Create events with identical file path
         (fileChanges[additionIndex - 1].ChangeType == FileChangeType.Delete && fileChanges[additionIndex].FilePath == fileChanges[additionIndex - 1].FilePath);
 
-    // NLC-33647 when Remove event is sent by FS Watcher it means that it is final operation (no further Modify events are sent)
+    // when Remove event is sent by FS Watcher it means that it is final operation (no further Modify events are sent)
     private static bool TryGetDeleteOperation(
         List<FileChangeModel> fileChanges,
         string originalFilePath,
