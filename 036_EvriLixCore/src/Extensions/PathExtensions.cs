@@ -175,15 +175,15 @@ namespace EvriLix.Core.Extensions
         {
             // Estimated cloud path length: the cloud root, 7 more characters, the name, a
             // 36-character GUID and three separators.
-            int c = PathConstants.DefaultCloudLockerPath.Length + 7 + lockerName.Length +
+            int cloudPathLength = PathConstants.DefaultCloudLockerPath.Length + 7 + lockerName.Length +
                   GUID_LENGTH + THREE_SEPARATOR_LENGTH;
 
             string lockerPath = IO.PathCombine(PathConstants.LockerVolumesPath, lockerName);
-            int l = lockerPath.Length;
+            int lockerPathLength = lockerPath.Length;
 
-            // A positive result is how many characters to cut to meet both limits; e.g. c = 270
-            // and l = 230 gives 10.
-            return Math.Max(c - 260, l - 240);
+            // A positive result is how many characters to cut to meet both limits; e.g. cloudPathLength = 270
+            // and lockerPathLength = 230 gives 10.
+            return Math.Max(cloudPathLength - 260, lockerPathLength - 240);
         }
 
         public static string GetRandomString(int length)
