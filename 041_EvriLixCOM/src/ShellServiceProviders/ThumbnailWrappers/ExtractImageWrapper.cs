@@ -28,12 +28,12 @@ internal class ExtractImageWrapper : IWindowsThumbnailHandler
         try
         {
             var location = new Windows.Win32.Foundation.PWSTR((char*) unmanagedMemory.ToPointer());
-            var s = new SIZE((int) size, (int) size);
-            uint imageCacheFlags = 32; // Recommended colour depth in bits per pixel
-            uint pens2 = 0;
+            var requestedSize = new SIZE((int) size, (int) size);
+            uint requestedColourDepth = 32; // Recommended colour depth in bits per pixel
+            uint flags = 0;
             // GetLocation must run before Extract because it passes the requested size and colour
             // depth; 2048 characters of two bytes each fill the 4096-byte buffer.
-            _extractImage.GetLocation(location, 2048, ref somePriority, &s, imageCacheFlags, ref pens2);
+            _extractImage.GetLocation(location, 2048, ref somePriority, &requestedSize, requestedColourDepth, ref flags);
 
             // The output is a bitmap only, so the alpha type is always reported as WTSAT_ARGB and
             // is never read from the extractor.
