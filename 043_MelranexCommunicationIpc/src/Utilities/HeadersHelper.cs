@@ -63,7 +63,7 @@ namespace Melranex.Communication.Ipc.Utilities
 
             // Splitting into at most two parts keeps any further '=' inside the value, so "a=b=c"
             // yields key "a" and value "b=c".
-            var splitHeader = header.Split(new[] { HEADER_FIELD_SEPARATOR_CHAR }, 2);
+            var splitHeader = header.Split(new[] { HEADER_FIELD_SEPARATOR_CHAR }, HEADER_FIELD_PART_COUNT);
 
             // Split never returns an empty array for a non-empty string, so a key is always set
             // here, even on failure.
