@@ -157,20 +157,20 @@ namespace EvriLix.FileSystem.LockerCreation
                             FileActionType.Lock, isCloudLocker, true, "");
                     };
 
-                    var result2 = await copyFileOperation.ExecuteAsync();
+                    var copyResult = await copyFileOperation.ExecuteAsync();
 
-                    AnalyticsHelper.FileImportEvent(FileSystemManager.GetFileStatsForGA(result2.CompletedItems),
+                    AnalyticsHelper.FileImportEvent(FileSystemManager.GetFileStatsForGA(copyResult.CompletedItems),
                         FileActionType.Lock, isCloudLocker, false, "");
 
                     WindowsHelper.RefreshWindowsExplorer();
 
                     // Rethrowing sends this to the general catch, which sets error and deletes the
                     // destination.
-                    if (!result2.Success && result2.Exception != null) throw result2.Exception; //partial failed
+                    if (!copyResult.Success && copyResult.Exception != null) throw copyResult.Exception; //partial failed
 
                     // A failure with no exception leaves error false, so the locker folder is
                     // kept.
-                    if (!result2.Success) result = Result.Fail<LockerCreateResult>("");
+                    if (!copyResult.Success) result = Result.Fail<LockerCreateResult>("");
                     else
                     {
                         // The original is deleted only after a fully successful copy, and only
