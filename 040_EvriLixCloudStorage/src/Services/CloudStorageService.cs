@@ -68,9 +68,9 @@ internal partial class CloudStorageService(
         GetObjectsRequest request = new() { LockerId = lockerId, Limit = 1000 };
         var objects = await _cloudStorageApiService.GetObjects(request, cancellationToken);
 
-        foreach (Guid obj in objects.Items.Select(x => x.UploadedObjectId))
+        foreach (Guid objectId in objects.Items.Select(x => x.UploadedObjectId))
         {
-            yield return obj;
+            yield return objectId;
         }
 
         while (objects.Next is not null)
@@ -83,9 +83,9 @@ internal partial class CloudStorageService(
             await response.EnsureSuccessStatusCodeWithErrorBody();
             objects = await response.Content.FromJsonToObject<GetObjectsResponse>(cancellationToken: cancellationToken);
 
-            foreach (Guid obj in objects.Items.Select(x => x.UploadedObjectId))
+            foreach (Guid objectId in objects.Items.Select(x => x.UploadedObjectId))
             {
-                yield return obj;
+                yield return objectId;
             }
         }
     }
@@ -109,9 +109,9 @@ internal partial class CloudStorageService(
         };
         var objectsResponse = await _cloudStorageApiService.GetObjects(request, cancellationToken);
 
-        foreach (Guid obj in objectsResponse.Items.Select(x => x.UploadedObjectId))
+        foreach (Guid objectId in objectsResponse.Items.Select(x => x.UploadedObjectId))
         {
-            yield return obj;
+            yield return objectId;
         }
 
         while (objectsResponse.Next is not null)
@@ -122,9 +122,9 @@ internal partial class CloudStorageService(
                 cancellationToken: cancellationToken
             );
 
-            foreach (Guid obj in objectsResponse.Items.Select(x => x.UploadedObjectId))
+            foreach (Guid objectId in objectsResponse.Items.Select(x => x.UploadedObjectId))
             {
-                yield return obj;
+                yield return objectId;
             }
         }
     }
