@@ -135,8 +135,8 @@ namespace EvriLix.FileSystem {
             var changes = new ConcurrentDictionary<WatcherChangeTypes, ulong>();
             // Every enum value, All included, is seeded with zero so the indexer increments never
             // hit a missing key.
-            foreach (var val in EnumExtensions.GetValues<WatcherChangeTypes>()) {
-                changes.GetOrAdd(val, 0);
+            foreach (var changeType in EnumExtensions.GetValues<WatcherChangeTypes>()) {
+                changes.GetOrAdd(changeType, 0);
             }
 
             Interlocked.Exchange(ref _watcherChangeCounts, changes);
