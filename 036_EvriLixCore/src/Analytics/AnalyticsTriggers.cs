@@ -52,7 +52,7 @@ namespace EvriLix.Core.Analytics
         /// </summary>
         public static void FireEvent(AnalyticsCategory category, AnalyticsAction action, IEnumerable<AnalyticsFileData> data)
         {
-            FireEvent(category, action, (AnalyticsCustomDim?)null, data);
+            FireEvent(category, action, null, data);
         }
 
         public static void FireEvent(AnalyticsCategory category, AnalyticsAction action, AnalyticsCustomDim? customDim, IEnumerable<AnalyticsFileData> data)
