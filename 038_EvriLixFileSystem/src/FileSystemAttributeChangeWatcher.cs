@@ -32,7 +32,7 @@ namespace EvriLix.FileSystem {
       _fileSystemWatcher.Error += OnError;
       // Events are moved onto the default time provider's scheduler, off the watcher's callback
       // thread; RefCount keeps one shared subscription while any subscriber exists.
-      AttributeChangesObservable = ((Observable<string>)_fileAttributeChangesSubject)
+      AttributeChangesObservable = _fileAttributeChangesSubject
         .ObserveOn(timeProviderSource.Default)
         .Publish()
         .RefCount();
