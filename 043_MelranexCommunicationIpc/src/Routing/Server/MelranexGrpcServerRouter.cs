@@ -173,7 +173,7 @@ namespace Melranex.Communication.Ipc.Routing.Server
                     implementor = GetImplementor(fullPath.iface);
                 });
 
-                var resultData = implementor.Invoke(grpcRequestMessage, fullPath.methodName) as object;
+                var resultData = implementor.Invoke(grpcRequestMessage, fullPath.methodName);
                 var resultValue = await GetResultValue(resultData);
                 
                 grpcRequestMessage!.Arguments.LogCallOnMethodWithResult(fullPath.iface, fullPath.methodName, resultValue, false);
