@@ -400,9 +400,9 @@ namespace EvriLix.Core.Settings
 
             var versionSettings = new Version(_globalSettings.CurrentAppVersion);
 
-            var downGraded = versionSettings.CompareToRelease(currentVersion) < 0;
+            var releaseUpgraded = versionSettings.CompareToRelease(currentVersion) < 0;
 
-            if (downGraded)
+            if (releaseUpgraded)
                 _globalSettings.UpdateChannel = RollUpdateChannel();
 
             var upGraded = versionSettings < currentVersion;
