@@ -380,10 +380,10 @@ namespace EvriLix.FileSystem {
         }
 
         private void SetCustomCache() {
-            string version = "System.Runtime.Caching, Version=4.0.0.0, Culture=neutral, PublicKeyToken=b03f5f7f11d50a3a";
+            string assemblyName = "System.Runtime.Caching, Version=4.0.0.0, Culture=neutral, PublicKeyToken=b03f5f7f11d50a3a";
 
-            Type binaryObjectStateType = Type.GetType("System.Runtime.Caching.CacheExpires, " + version, true, true);
-            FieldInfo fi = binaryObjectStateType.GetField("_tsPerBucket", BindingFlags.Static | BindingFlags.NonPublic);
+            Type cacheExpiresType = Type.GetType("System.Runtime.Caching.CacheExpires, " + assemblyName, true, true);
+            FieldInfo fi = cacheExpiresType.GetField("_tsPerBucket", BindingFlags.Static | BindingFlags.NonPublic);
             try {
                 fi.SetValue(null, TimeSpan.FromMilliseconds(100));
             } catch (FieldAccessException) {
