@@ -101,8 +101,8 @@ namespace EvriLix.Core.Extensions
         /// </summary>
         public static T GetClassInstance<T>(this Enum value) where T : class
         {
-            var type = value.GetAttribute<ClassTypeAttribute>();
-            return type != null ? (T)Activator.CreateInstance(type.ClassType) : null;
+            var classTypeAttribute = value.GetAttribute<ClassTypeAttribute>();
+            return classTypeAttribute != null ? (T)Activator.CreateInstance(classTypeAttribute.ClassType) : null;
         }
     }
 }
