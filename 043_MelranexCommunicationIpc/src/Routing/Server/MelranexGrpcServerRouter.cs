@@ -104,10 +104,10 @@ namespace Melranex.Communication.Ipc.Routing.Server
         private void RegisterServiceFromBuilder(IGrpcServiceBuilder grpcServiceBuilder)
         {
             var implementorType = grpcServiceBuilder.GetType();
-            var dynTargetables = implementorType.GetInterfaces();
+            var interfaceTypes = implementorType.GetInterfaces();
             var genericType = typeof(IGrpcService<>);
 
-            foreach (var interfaceType in dynTargetables)
+            foreach (var interfaceType in interfaceTypes)
             {
                 if (interfaceType.IsGenericType && interfaceType.GetGenericTypeDefinition() == genericType)
                 {
