@@ -343,9 +343,7 @@ namespace Melranex.Communication.Ipc.Routing.Server
             {
                 return bytesPayload;
             }
-            bytesPayload = bytesPayload.Decompress();
-
-            return bytesPayload;
+            return bytesPayload.Decompress();
         }
 
         private static Dictionary<string, string> RemoveEncryptionHeaders(Dictionary<string, string> decodedHeaders)
