@@ -60,8 +60,7 @@ namespace Melranex.Communication.Ipc.Routing.Server {
             for (var index = 0; index < method.ArgsType.Length; index++) {
                 // Each argument is JSON text deserialized to the declared parameter type, in
                 // declaration order.
-                var deserializeObject = JsonConvert.DeserializeObject(message.Arguments[index], method.ArgsType[index]);
-                argsForMethodInf[index] = deserializeObject;
+                argsForMethodInf[index] = JsonConvert.DeserializeObject(message.Arguments[index], method.ArgsType[index]);
             }
 
             return argsForMethodInf;
