@@ -114,7 +114,7 @@ internal class WindowsThumbnailHandlerFactory : IWindowsThumbnailHandlerFactory
     )
     {
         var bhidThumbnailHandler = BHID_THUMBNAIL_HANDLER;
-        nint windowsThumbnailProviderPtr = 0;
+        nint extractImagePtr = 0;
 
         try
         {
@@ -122,18 +122,18 @@ internal class WindowsThumbnailHandlerFactory : IWindowsThumbnailHandlerFactory
                 null, // this should be a nullptr IBindCtx
                 &bhidThumbnailHandler,
                 &riid,
-                out windowsThumbnailProviderPtr
+                out extractImagePtr
             );
 
             return new ExtractImageWrapper(
-                (Windows.Win32.UI.Shell.IExtractImage) Marshal.GetObjectForIUnknown(windowsThumbnailProviderPtr)
+                (Windows.Win32.UI.Shell.IExtractImage) Marshal.GetObjectForIUnknown(extractImagePtr)
             );
         }
         finally
         {
-            if (windowsThumbnailProviderPtr != 0)
+            if (extractImagePtr != 0)
             {
-                Marshal.Release(windowsThumbnailProviderPtr);
+                Marshal.Release(extractImagePtr);
             }
         }
     }
