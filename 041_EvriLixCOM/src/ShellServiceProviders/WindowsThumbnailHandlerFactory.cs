@@ -20,11 +20,9 @@ internal class WindowsThumbnailHandlerFactory : IWindowsThumbnailHandlerFactory
         Windows.Win32.UI.Shell.IShellItem shellItem
     )
     {
-        var resolverFactories = _thumbnailResolverFactories;
-
         // Factories are tried in array order; the first one that binds wins, and only a
         // NotImplementedException moves on to the next.
-        foreach (var (referenceIdentifier, bindToHandler) in resolverFactories)
+        foreach (var (referenceIdentifier, bindToHandler) in _thumbnailResolverFactories)
         {
             try
             {
