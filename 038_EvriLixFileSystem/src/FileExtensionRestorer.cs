@@ -430,18 +430,18 @@ namespace EvriLix.FileSystem
             await Task.Run(async () =>
             {
                 var info = new ZlpDirectoryInfo(path);
-                var departments = info.GetDirectories("*", SearchOption.TopDirectoryOnly);
+                var subfolders = info.GetDirectories("*", SearchOption.TopDirectoryOnly);
 
-                foreach (var department in departments)
+                foreach (var subfolder in subfolders)
                 {
                     // Recurses before moving. The child's path is still its current name while its
                     // own subfolders are renamed, so this order must stay.
-                    await RenameFolders(department.Parent.FullName + "\\" + department.Name);
+                    await RenameFolders(subfolder.Parent.FullName + "\\" + subfolder.Name);
                     // The target is resolved per folder, so siblings get distinct names rather
                     // than colliding.
                     var resultPath = FileSystemManager.ResolveFolderUniquePath(
-                        department.Parent.FullName + "\\" + "RestoredFolder");
-                    department.MoveTo(resultPath);
+                        subfolder.Parent.FullName + "\\" + "RestoredFolder");
+                    subfolder.MoveTo(resultPath);
                 }
             });
         }
