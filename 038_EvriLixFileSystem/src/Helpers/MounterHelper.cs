@@ -496,7 +496,7 @@ namespace EvriLix.FileSystem.Helpers
         /// </summary>
         private Data.Recent LockerToLoad(Data.Recent locker)
         {
-            var tempList = _currentUser.Settings.Recents.Where(r => r.IsCloudLocker != locker.IsCloudLocker)
+            var otherKindRecents = _currentUser.Settings.Recents.Where(r => r.IsCloudLocker != locker.IsCloudLocker)
                                                         .OrderBy(r => r, new RecentsComparer())
                                                         .ToList();
 
@@ -507,8 +507,8 @@ namespace EvriLix.FileSystem.Helpers
 
             if (lockers.Count() == 1)
             {
-                if (tempList.Count > 0)
-                    return tempList[0];
+                if (otherKindRecents.Count > 0)
+                    return otherKindRecents[0];
 
                 return null;
             }
