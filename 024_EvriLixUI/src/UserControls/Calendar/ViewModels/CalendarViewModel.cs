@@ -52,40 +52,40 @@ public partial class CalendarViewModel : EvriLix.UI.Core.BaseViewModel
     private void UpdateViewDate(DateTime newDate)
     {
         this._currentViewDate = newDate;
-        var calendarDropdownItemViewModel1 = this.Months.FirstOrDefault<CalendarDropdownItemViewModel>((Func<CalendarDropdownItemViewModel, bool>) (m => m.Value == this._currentViewDate.Month));
-        this.SelectedMonth = calendarDropdownItemViewModel1;
-        var calendarDropdownItemViewModel2 = this.Years.FirstOrDefault<CalendarDropdownItemViewModel>((Func<CalendarDropdownItemViewModel, bool>) (y => y.Value == this._currentViewDate.Year));
+        var targetMonth = this.Months.FirstOrDefault<CalendarDropdownItemViewModel>((Func<CalendarDropdownItemViewModel, bool>) (m => m.Value == this._currentViewDate.Month));
+        this.SelectedMonth = targetMonth;
+        var targetYear = this.Years.FirstOrDefault<CalendarDropdownItemViewModel>((Func<CalendarDropdownItemViewModel, bool>) (y => y.Value == this._currentViewDate.Year));
         // Navigating beyond the listed years adds the year and keeps the list sorted so the
         // dropdown can still show it.
-        if (calendarDropdownItemViewModel2 == null)
+        if (targetYear == null)
         {
-            calendarDropdownItemViewModel2 = new CalendarDropdownItemViewModel(this._currentViewDate.Year.ToString(), this._currentViewDate.Year);
-            this.Years = new List<CalendarDropdownItemViewModel>(this.Years) { calendarDropdownItemViewModel2 };
+            targetYear = new CalendarDropdownItemViewModel(this._currentViewDate.Year.ToString(), this._currentViewDate.Year);
+            this.Years = new List<CalendarDropdownItemViewModel>(this.Years) { targetYear };
             this.Years.Sort((Comparison<CalendarDropdownItemViewModel>) ((a, b) => a.Value.CompareTo(b.Value)));
             this.OnPropertyChanged("Years");
         }
-        this.SelectedYear = calendarDropdownItemViewModel2;
+        this.SelectedYear = targetYear;
         this.GenerateDays();
     }
 
     private void GenerateDays()
     {
         this.Days.Clear();
-        var dateTime1 = new DateTime(this._currentViewDate.Year, this._currentViewDate.Month, 1);
-        var num1 = DateTime.DaysInMonth(this._currentViewDate.Year, this._currentViewDate.Month);
+        var firstDayOfMonth = new DateTime(this._currentViewDate.Year, this._currentViewDate.Month, 1);
+        var daysInMonth = DateTime.DaysInMonth(this._currentViewDate.Year, this._currentViewDate.Month);
         // Shifts DayOfWeek so Monday is 0 and Sunday 6, making weeks start on Monday.
-        var num2 = ((int) dateTime1.DayOfWeek + 6) % 7;
-        var dateTime2 = dateTime1.AddDays((double) -num2);
+        var dayOffset = ((int) firstDayOfMonth.DayOfWeek + 6) % 7;
+        var startDate = firstDayOfMonth.AddDays((double) -dayOffset);
         // Six rows only when the lead days plus the month exceed 35 cells; e.g. 31 days starting
         // on Saturday (offset 5) gives 36, so 42 cells.
-        var num3 = (num2 + num1 > 35 ? 6 : 5) * 7;
-        for (var index = 0; index < num3; ++index)
+        var totalCells = (dayOffset + daysInMonth > 35 ? 6 : 5) * 7;
+        for (var index = 0; index < totalCells; ++index)
         {
-            var dateTime3 = dateTime2.AddDays((double) index);
-            var isCurrentMonth = dateTime3.Month == this._currentViewDate.Month;
-            var day = new CalendarDayViewModel(dateTime3, isCurrentMonth, this.SelectDayCommand)
+            var cellDate = startDate.AddDays((double) index);
+            var isCurrentMonth = cellDate.Month == this._currentViewDate.Month;
+            var day = new CalendarDayViewModel(cellDate, isCurrentMonth, this.SelectDayCommand)
             {
-                IsSelected = dateTime3.Date == this.SelectedDate.Date
+                IsSelected = cellDate.Date == this.SelectedDate.Date
             };
             this.Days.Add(day);
         }
