@@ -106,10 +106,7 @@ public partial class CalendarViewModel : EvriLix.UI.Core.BaseViewModel
     {
         foreach (var day in this.Days)
         {
-            var date1 = day.Date;
-            var dateTime = this.SelectedDate;
-            var date2 = dateTime.Date;
-            day.IsSelected = date1 == date2;
+            day.IsSelected = day.Date == this.SelectedDate.Date;
         }
     }
 
