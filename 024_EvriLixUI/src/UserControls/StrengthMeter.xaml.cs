@@ -48,8 +48,8 @@ public partial class StrengthMeter : UserControl
         };
         // One section per strength level above the lowest, so the count is the number of enum
         // values minus one; this assumes the lowest value means no strength at all.
-        var num = ((IEnumerable<PasswordStrength>) Enum.GetValues<PasswordStrength>()).Count() - 1;
-        this.SectionsCollection = new ObservableCollection<Section>(Enumerable.Range(1, num)
+        var strengthLevels = ((IEnumerable<PasswordStrength>) Enum.GetValues<PasswordStrength>()).Count() - 1;
+        this.SectionsCollection = new ObservableCollection<Section>(Enumerable.Range(1, strengthLevels)
             .Select<int, Section>((Func<int, Section>) (_ => new Section())));
         // Runs once at construction so the sections and label match the default strength before
         // any change arrives.
@@ -94,30 +94,30 @@ public partial class StrengthMeter : UserControl
         // drops to zero.
         if (this._colorMap.TryGetValue(level, out var brush))
             this.SectionColor = brush;
-        string str;
+        string label;
         switch (level)
         {
             case PasswordStrength.None:
-                str = EvriLix.Resources.LanguageTranslations.Translations.PasswordStrengthLabel;
+                label = EvriLix.Resources.LanguageTranslations.Translations.PasswordStrengthLabel;
                 break;
             case PasswordStrength.VeryWeak:
-                str = EvriLix.Resources.LanguageTranslations.Translations.VeryWeakPassword;
+                label = EvriLix.Resources.LanguageTranslations.Translations.VeryWeakPassword;
                 break;
             case PasswordStrength.Weak:
-                str = EvriLix.Resources.LanguageTranslations.Translations.WeakPassword;
+                label = EvriLix.Resources.LanguageTranslations.Translations.WeakPassword;
                 break;
             case PasswordStrength.Medium:
-                str = EvriLix.Resources.LanguageTranslations.Translations.MediumPassword;
+                label = EvriLix.Resources.LanguageTranslations.Translations.MediumPassword;
                 break;
             case PasswordStrength.Strong:
-                str = EvriLix.Resources.LanguageTranslations.Translations.StrongPassword;
+                label = EvriLix.Resources.LanguageTranslations.Translations.StrongPassword;
                 break;
             // Any level above Strong, including the clamped maximum, reads as very strong.
             default:
-                str = EvriLix.Resources.LanguageTranslations.Translations.VeryStrongPassword;
+                label = EvriLix.Resources.LanguageTranslations.Translations.VeryStrongPassword;
                 break;
         }
-        this.StrengthLabel = str;
+        this.StrengthLabel = label;
         // Tells screen readers the label changed so the new strength is spoken.
         this.StrengthLabelText.RaiseLiveRegionChanged();
     }
