@@ -875,9 +875,9 @@ public partial class StorageExplorerViewModel : BaseViewModel
 			{
 				children = BuildLocalChildren(entry.FileId, path, driveHandle, token);
 			}
-			catch (Exception exception1)
+			catch (Exception ex)
 			{
-				exception = exception1;
+				exception = ex;
 			}
 
 			return new LocalTreeItemModel(entry, path, children, exception);
