@@ -191,11 +191,11 @@ namespace EvriLix.App
 
 		private void SendCommand<TCommand>(string pipeName, TCommand command)
 		{
-			var pipeName1 = new PipePublicName(pipeName);
+			var publicPipeName = new PipePublicName(pipeName);
 			IClientStreamPool pool = PipeFactory.GetPipeClientStreamPool(_loggerFactory);
-			var source = new CommandSource(new PipeLookup([pipeName1]), pool,
+			var source = new CommandSource(new PipeLookup([publicPipeName]), pool,
 										   new ServerInfoDataCache(
-											   new PipeClientSettings { PipeNamesObserved = [pipeName1] }, pool,
+											   new PipeClientSettings { PipeNamesObserved = [publicPipeName] }, pool,
 											   _loggerFactory.CreateLogger<ServerInfoDataCache>()),
 										   _loggerFactory.CreateLogger<CommandSource>());
 			using var sendTimeout = new CancellationTokenSource(SendTimeout);
