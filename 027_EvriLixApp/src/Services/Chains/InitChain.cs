@@ -124,8 +124,7 @@ internal class InitChain :
     {
       // Any failing step aborts the rest; the wrapped exception has no stack trace, with the cause
       // kept as inner exception.
-      var x = ExceptionHelper.CreateWithEmptyStackTrace<InitChainFailureException>("Init chain failed", e);
-      _exceptionHandler.HandleAsError(x);
+      _exceptionHandler.HandleAsError(ExceptionHelper.CreateWithEmptyStackTrace<InitChainFailureException>("Init chain failed", e));
       // A failure message is still published so listeners are never left waiting.
       await _mediator.Publish(new InitChainFinishedMessage { IsSuccessful = false });
     }
