@@ -101,8 +101,6 @@ public partial class WelcomeScreenViewModel : BaseViewModel,
             DataContext = _setUpWindowViewModel
         };
 
-        var result = _modal.ShowDialog();
-        
-        return result;
+        return _modal.ShowDialog();
     }
 }
