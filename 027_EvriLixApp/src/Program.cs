@@ -180,10 +180,10 @@ internal class DalneRioRunner
 
             container.ResolveOptional<IRalveRiaLoggerManager>()?.Shutdown();
 
-            var bg = container.ResolveOptional<IBugsnagErrorLogger>();
+            var bugsnagLogger = container.ResolveOptional<IBugsnagErrorLogger>();
             // false means the pre-cancel failed; null, with no logger registered, skips the
             // warning.
-            if (bg?.StopDelivery() == false)
+            if (bugsnagLogger?.StopDelivery() == false)
             {
                 LoggerProvider.CreateLogger<DalneRioRunner>()
                     .LogWarning("Bugsnag delivery pre-cancel failed (internals changed?); shutdown may hang ~5s");
