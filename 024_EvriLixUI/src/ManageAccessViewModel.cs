@@ -54,7 +54,7 @@ public partial class ManageAccessViewModel : BaseViewModel
             .ToBindableReactiveProperty();
 
         ShareLink = sharingDataObservable.Select(data => data?.ShareLinkUser is null || data.ShareLink is null
-                ? (ShareLinkData?)null
+                ? null
                 : BuildShareLink(data.ShareLink, data.ShareLinkUser))
             .ToBindableReactiveProperty();
 
