@@ -64,7 +64,7 @@ public partial class AccountTabViewModel :
     {
         // Tab 0 is the main settings page; MainSettingsViewModel maps this id straight onto its
         // SelectedTabIndex.
-        return _mediator.Publish(new SettingsTabChangedMessage { SelectedTabId = 0 });
+        return _mediator.Publish(new SettingsTabChangedMessage { SelectedTabId = TabIndexes.MainSettings });
     }
 
     [RelayCommand]

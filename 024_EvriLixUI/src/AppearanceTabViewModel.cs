@@ -56,6 +56,6 @@ public partial class AppearanceTabViewModel : BaseViewModel
     {
         // Tab 2 is the settings tab; the id is applied as SelectedTabIndex by
         // MainSettingsViewModel.
-        await _mediator.Publish(new SettingsTabChangedMessage { SelectedTabId = 2 });
+        await _mediator.Publish(new SettingsTabChangedMessage { SelectedTabId = TabIndexes.Settings });
     }
 }

@@ -72,28 +72,28 @@ public partial class MainSettingsViewModel :
     [RelayCommand]
     private Task GoToPasswordAndHelpTab()
     {
-        SelectedTabIndex = 3;
+        SelectedTabIndex = TabIndexes.Security;
         return Task.CompletedTask;
     }
 
     [RelayCommand]
     private Task GoToAccount()
     {
-        SelectedTabIndex = 1;
+        SelectedTabIndex = TabIndexes.Account;
         return Task.CompletedTask;
     }
 
     [RelayCommand]
     private Task GoToSettingsTab()
     {
-        SelectedTabIndex = 2;
+        SelectedTabIndex = TabIndexes.Settings;
         return Task.CompletedTask;
     }
 
     [RelayCommand]
     private Task BackToMainSettings()
     {
-        SelectedTabIndex = 0;
+        SelectedTabIndex = TabIndexes.MainSettings;
         return Task.CompletedTask;
     }
 

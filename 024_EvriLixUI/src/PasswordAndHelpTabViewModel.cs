@@ -31,7 +31,7 @@ public PasswordAndHelpTabViewModel(IMediator mediator, ResetMasterKeyDialogViewM
 private async Task BackToMainSettings()
 {
     // Tab id 0 is the main settings page; the id must match the one the tab host expects.
-    await _mediator.Publish(new SettingsTabChangedMessage { SelectedTabId = 0 });
+    await _mediator.Publish(new SettingsTabChangedMessage { SelectedTabId = TabIndexes.MainSettings });
 }
 
 [RelayCommand]

@@ -36,7 +36,7 @@ public partial class ProfileTabViewModel : TabButtonViewModel, INotificationHand
     public override Task ClickedAction() =>
         Task.WhenAll(
             _mediator.Publish(new ActivateUnlockedScreenMessage(_mainSettingsViewModel)),
-            _mediator.Publish(new SettingsTabChangedMessage { SelectedTabId = 0 })
+            _mediator.Publish(new SettingsTabChangedMessage { SelectedTabId = TabIndexes.MainSettings })
         );
 
     /// <summary>

@@ -65,14 +65,14 @@ private Task MfaLink()
 [RelayCommand]
 private async Task BackToMainSettings()
 {
-    await _mediator.Publish(new SettingsTabChangedMessage { SelectedTabId = 0 });
+    await _mediator.Publish(new SettingsTabChangedMessage { SelectedTabId = TabIndexes.MainSettings });
 }
 
 [RelayCommand]
 private async Task GoToAppearance()
 {
     // Tab id 4 must match the appearance page in the tab host.
-    await _mediator.Publish(new SettingsTabChangedMessage { SelectedTabId = 4 });
+    await _mediator.Publish(new SettingsTabChangedMessage { SelectedTabId = TabIndexes.Appearance });
 }
 
 [RelayCommand]
