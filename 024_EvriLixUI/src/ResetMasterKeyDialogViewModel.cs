@@ -69,7 +69,7 @@ public partial class ResetMasterKeyDialogViewModel : BaseViewModel
         var isValid = await Task.Run(() => this._keyPairManager.VerifyRecoveryKey(secureRecoveryKey));
         if (isValid)
         {
-            this.VisibleTabIndex = 1;
+            this.VisibleTabIndex = ResetMasterKeyDialogTabIndexes.NewMasterKey;
         }
         else
         {
@@ -104,7 +104,7 @@ public partial class ResetMasterKeyDialogViewModel : BaseViewModel
                       return this._updateKeyPairChain.UpdateKeyPair(secureRecoveryKey, secureMasterKey, cancellationToken);
                   },
                   cancellationToken);
-            this.VisibleTabIndex = 2;
+            this.VisibleTabIndex = ResetMasterKeyDialogTabIndexes.Success;
         }
         catch
         {
@@ -137,7 +137,7 @@ public partial class ResetMasterKeyDialogViewModel : BaseViewModel
         // see a disposed instance after reset.
         this.RecoveryKey.Dispose();
         this.NewMasterKey.Dispose();
-        this.VisibleTabIndex = 0;
+        this.VisibleTabIndex = ResetMasterKeyDialogTabIndexes.RecoveryKeyInput;
         this.NewMasterKeyError = string.Empty;
         this.RecoveryKeyError = string.Empty;
         this.RecoveryKey = new SecureString();
