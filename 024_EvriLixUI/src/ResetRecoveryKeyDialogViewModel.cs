@@ -105,7 +105,7 @@ public partial class ResetRecoveryKeyDialogViewModel : BaseViewModel
             this.IsLoading = false;
         }
 
-        this.SelectedTab = 2;
+        this.SelectedTab = ResetRecoveryKeyDialogTabIndexes.Success;
     }
 
     [RelayCommand]
@@ -127,7 +127,7 @@ public partial class ResetRecoveryKeyDialogViewModel : BaseViewModel
             return;
         }
 
-        this.SelectedTab = 1;
+        this.SelectedTab = ResetRecoveryKeyDialogTabIndexes.NewRecoveryKey;
     }
 
     [RelayCommand]
@@ -175,7 +175,7 @@ public partial class ResetRecoveryKeyDialogViewModel : BaseViewModel
         this._recoveryKeyHandle.Free();
         this.MasterKey.Dispose();
         this.MasterKey = new SecureString();
-        this.SelectedTab = 0;
+        this.SelectedTab = ResetRecoveryKeyDialogTabIndexes.MasterKeyInput;
         this.FriendlyRecoveryKey = string.Empty;
         this.MasterKeyError = string.Empty;
         this.ProcessingError = string.Empty;
