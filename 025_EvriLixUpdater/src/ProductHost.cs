@@ -64,8 +64,7 @@ internal class ProductHost : IDisposable
             return RpcResult.Success();
         }
 
-        UpdateFailedException exception = new(updateInstallResult.Version, updateInstallResult.ExitCode);
-        _exceptionHandler.HandleAsError(exception);
+        _exceptionHandler.HandleAsError(new UpdateFailedException(updateInstallResult.Version, updateInstallResult.ExitCode));
 
         await _mediator.Publish(new AppUpdateFailedMessage());
 
