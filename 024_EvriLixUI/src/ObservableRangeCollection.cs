@@ -27,8 +27,8 @@ public class ObservableRangeCollection<T> : ObservableCollection<T>
 
         // Throws if called from inside a CollectionChanged handler that is still running.
         CheckReentrancy();
-        // Count is compared before clearing; despite the name, any change in count raises Count.
-        var transitioningFromMoreThanOneItemToOnlyOneItem = collection.Count != Items.Count;
+        // Count is compared before clearing; any change in count raises Count.
+        var countChanged = collection.Count != Items.Count;
 
         Items.Clear();
 
@@ -37,7 +37,7 @@ public class ObservableRangeCollection<T> : ObservableCollection<T>
             Items.Add(i);
         }
 
-        if (transitioningFromMoreThanOneItemToOnlyOneItem)
+        if (countChanged)
         {
             OnPropertyChanged(new PropertyChangedEventArgs("Count"));
         }
