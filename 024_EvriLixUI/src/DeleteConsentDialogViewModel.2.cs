@@ -146,7 +146,7 @@ public partial class LargeDeleteDialogViewModel(
 
         // Example: 73 held roots show 50 rows, HiddenCount becomes 23, and the headline sums nodes
         // over all 73.
-        var visible = largeScale.Take(50).ToList();
+        var visible = largeScale.Take(DeleteConsentDialogViewModel.DisplayCap).ToList();
         var nodes = largeScale.Sum(held => held.NodesDestroyed);
 
         return new LargeDeleteSnapshot(visible, largeScale.Count, nodes);
@@ -158,7 +158,7 @@ public partial class LargeDeleteDialogViewModel(
         _rows.AddRange(snapshot.Visible.Select(held => new LargeDeleteRowViewModel(held)));
 
         HeadlineText = string.Format(Resources.Translations.LargeDeleteDialogTitleFormat, snapshot.NodesDestroyed);
-        HiddenCount = Math.Max(0, snapshot.TotalHeld - 50);
+        HiddenCount = Math.Max(0, snapshot.TotalHeld - DeleteConsentDialogViewModel.DisplayCap);
         FooterText = HiddenCount > 0
             ? string.Format(Resources.Translations.DeleteHiddenCountText, HiddenCount)
             : string.Empty;
