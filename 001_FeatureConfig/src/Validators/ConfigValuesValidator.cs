@@ -25,9 +25,9 @@ namespace FeatureConfig.Validators
         public void FeatureNamesAreUnique(ConfigDto[] configs)
         {
             // Names are trimmed before grouping, so "a" and " a" count as duplicates.
-            var feautureNames = configs.Select(l => l.Feature.Trim());
+            var featureNames = configs.Select(l => l.Feature.Trim());
 
-            var featureConfigNamesNotUnique = feautureNames
+            var featureConfigNamesNotUnique = featureNames
                 .GroupBy(l => l)
                 .Where(l => l.Count() > 1)
                 .Select(l => l.Key).ToArray();
