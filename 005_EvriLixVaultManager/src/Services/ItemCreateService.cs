@@ -88,8 +88,8 @@ internal class ItemCreateService : IItemCreateService
         var valueEditorSignature = _sodium.SignData(valueSerialized.ToBase64(), keyPair.Secret);
         // The secret part starts as an empty JSON object under its own freshly generated key, kept
         // apart from the value key.
-        using var secretItemKeyEecryptionKey = _sodium.GenerateKey();
-        var secretValue = _requestHelper.EncryptObject("{}", secretItemKeyEecryptionKey);
+        using var secretItemKeyEncryptionKey = _sodium.GenerateKey();
+        var secretValue = _requestHelper.EncryptObject("{}", secretItemKeyEncryptionKey);
         using var secretKeyBytes = secretKeyPair.PrivateKey.GetSecureByteArray();
 
         var secretPrivateKeyEncrypted = _sodium.SealCurvedEncrypt(
