@@ -204,17 +204,17 @@ internal class LockersRepository : ILockersRepository
     {
         // Only items carrying an encrypted private key take part; the rest are never decrypted, so
         // they can neither produce a locker nor be marked corrupted.
-        var items2 = items.Where(i => i.EncryptedPrivateKey is not null);
+        var itemsWithContent = items.Where(i => i.EncryptedPrivateKey is not null);
 
         var requestFilesLookup = new HashSet<Guid>(
-            from i in items2
+            from i in itemsWithContent
             where i.Type == VaultItemType.InboxData
             select i.Id);
 
         // Root items always pass. A child is dropped when it is inbox data itself or sits under
         // inbox data, so inbox content never reaches the decryptor and is only looked up later by
         // parent id.
-        return (from i in items2
+        return (from i in itemsWithContent
                 where i.ParentId.HasValue is false || (requestFilesLookup.Contains(i.Id) is false &&
                                                        requestFilesLookup.Contains(i.ParentId.Value) is false)
                 select i)
