@@ -76,8 +76,7 @@ internal class ItemsApiService : IItemsApiService
 
         try
         {
-            var maxItem = await response.Content.FromJsonToObject<BackendItemWithSecrets>();
-            return maxItem;
+            return await response.Content.FromJsonToObject<BackendItemWithSecrets>();
         }
         catch (JsonException ex)
         {
@@ -100,8 +99,7 @@ internal class ItemsApiService : IItemsApiService
 
         try
         {
-            var maxItem = await response.Content.FromJsonToObject<BackendItem>();
-            return maxItem;
+            return await response.Content.FromJsonToObject<BackendItem>();
         }
         catch (JsonException ex)
         {
