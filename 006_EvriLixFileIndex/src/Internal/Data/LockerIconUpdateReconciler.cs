@@ -107,8 +107,7 @@ namespace EvriLix.FileIndex.Internal.Data
             var filteredWithIds = ExcludeCacheFilesFromUpdate(existingFiles.FilesWithIds, newFiles.FilesWithIds, f => f.CloudId, f => f.CloudId);
             var filteredWithoutIds = ExcludeCacheFilesFromUpdate(existingFiles.FilesWithoutIds, newFiles.FilesWithoutIds, f => f.RelativePath, f => f.RelativePath);
 
-            var result = ArrayHelper.ConcatArrays(filteredWithIds, filteredWithoutIds);
-            return result;
+            return ArrayHelper.ConcatArrays(filteredWithIds, filteredWithoutIds);
         }
 
         private static RalveRiaFileInfo[] ExcludeCacheFilesFromUpdate(SeparatedIndexFiles existingFiles, SeparatedRalveRiaFileInfos newFiles)
@@ -118,8 +117,7 @@ namespace EvriLix.FileIndex.Internal.Data
             // with no case folding.
             var filteredWithoutIds = ExcludeCacheFilesFromUpdate(existingFiles.FilesWithoutIds, newFiles.FilesWithoutIds, f => f.RelativePath, f => f.Path);
 
-            var result = ArrayHelper.ConcatArrays(filteredWithIds, filteredWithoutIds);
-            return result;
+            return ArrayHelper.ConcatArrays(filteredWithIds, filteredWithoutIds);
         }
 
         /// <summary>
