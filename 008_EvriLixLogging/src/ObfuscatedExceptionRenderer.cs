@@ -24,11 +24,11 @@ internal class ObfuscatedExceptionRenderer : ExceptionLayoutRenderer
 
             sb.Append(FilePathsObfuscator.ObfuscateFilePaths(ex.ToString()));
         }
-        catch (Exception ex2)
+        catch (Exception exception)
         {
             // Failures are only reported to NLog's internal logger, so whatever was appended
             // before the throw stays in the output.
-            InternalLogger.Warn(ex2, $"Exception in {typeof(ExceptionLayoutRenderer).FullName}.AppendToString(): {ex2.GetType().FullName}.");
+            InternalLogger.Warn(exception, $"Exception in {typeof(ExceptionLayoutRenderer).FullName}.AppendToString(): {exception.GetType().FullName}.");
         }
     }
 }
