@@ -522,7 +522,7 @@ CREATE TABLE IF NOT EXISTS ralveria (
 
         _insertCallbackCmd.Parameters["$timestamp"].Value = cb.Timestamp;
         _insertCallbackCmd.Parameters["$type"].Value = (int)cb.Type;
-        _insertCallbackCmd.Parameters["$fileId"].Value = (long)cb.FileId;
+        _insertCallbackCmd.Parameters["$fileId"].Value = cb.FileId;
         _insertCallbackCmd.Parameters["$processId"].Value = processId.HasValue ? processId.Value : DBNull.Value;
         // A flags value of zero is stored as NULL. Readers must treat NULL and 0 as the same
         // thing.
@@ -542,7 +542,7 @@ CREATE TABLE IF NOT EXISTS ralveria (
 
         _insertRenameCmd.Parameters["$timestamp"].Value = rn.Timestamp;
         _insertRenameCmd.Parameters["$type"].Value = (int)rn.Type;
-        _insertRenameCmd.Parameters["$fileId"].Value = (long)rn.FileId;
+        _insertRenameCmd.Parameters["$fileId"].Value = rn.FileId;
         _insertRenameCmd.Parameters["$sourcePath"].Value = hashedSource;
         _insertRenameCmd.Parameters["$targetPath"].Value = (object)hashedTarget ?? DBNull.Value;
         _insertRenameCmd.Parameters["$flags"].Value = rn.Flags;
@@ -553,10 +553,10 @@ CREATE TABLE IF NOT EXISTS ralveria (
     private void InsertJournal(JournalEvent j)
     {
         _insertJournalCmd.Parameters["$timestamp"].Value = j.Timestamp;
-        _insertJournalCmd.Parameters["$fileId"].Value = (long)j.FileId;
-        _insertJournalCmd.Parameters["$parentId"].Value = (long)j.ParentId;
-        _insertJournalCmd.Parameters["$changes"].Value = (int)j.Changes;
-        _insertJournalCmd.Parameters["$attributes"].Value = (int)j.Attrs;
+        _insertJournalCmd.Parameters["$fileId"].Value = j.FileId;
+        _insertJournalCmd.Parameters["$parentId"].Value = j.ParentId;
+        _insertJournalCmd.Parameters["$changes"].Value = j.Changes;
+        _insertJournalCmd.Parameters["$attributes"].Value = j.Attrs;
         _insertJournalCmd.Parameters["$tag"].Value = (int)j.Tag;
         _insertJournalCmd.ExecuteNonQuery();
     }
@@ -593,7 +593,7 @@ CREATE TABLE IF NOT EXISTS ralveria (
         // These are per-call commands rather than prepared ones, since upserts are rare. INSERT OR
         // REPLACE keeps one row per name, holding the latest id.
         cmd.Parameters.AddWithValue("$name", kid.Name);
-        cmd.Parameters.AddWithValue("$fileId", (long)kid.FileId);
+        cmd.Parameters.AddWithValue("$fileId", kid.FileId);
         cmd.Parameters.AddWithValue("$timestamp", kid.Timestamp);
         cmd.ExecuteNonQuery();
     }
