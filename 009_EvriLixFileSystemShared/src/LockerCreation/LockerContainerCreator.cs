@@ -149,9 +149,9 @@ namespace EvriLix.FileSystem.Shared.LockerCreation
 				// The resolved path is stored on the locker before the configuration restore,
 				// which receives this locker object.
 				locker.Path = path;
-				var locker2 = new LockerContainer(path);
-				IO.CreateDirectory(locker2.EncryptedPath);
-				var directoryInfo = locker.Type == LockerType.Cloud ? new System.IO.DirectoryInfo(locker2.Path).Parent : null;
+				var restoredContainer = new LockerContainer(path);
+				IO.CreateDirectory(restoredContainer.EncryptedPath);
+				var directoryInfo = locker.Type == LockerType.Cloud ? new System.IO.DirectoryInfo(restoredContainer.Path).Parent : null;
 				if (directoryInfo != null)
 				{
 					// Hides the parent of a cloud locker, the folder named after its id; a local
@@ -164,7 +164,7 @@ namespace EvriLix.FileSystem.Shared.LockerCreation
 
 				await ReCreateLockerSystemFiles(path);
 				
-				return Result.Ok(new LockerCreateResult(locker2.Path));
+				return Result.Ok(new LockerCreateResult(restoredContainer.Path));
 			}
 			catch (Exception ex)
 			{
