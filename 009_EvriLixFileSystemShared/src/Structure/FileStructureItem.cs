@@ -171,7 +171,7 @@ namespace EvriLix.FileSystem.Shared.Structure
                 var date = SystemBase.IO.GetFileModifiedDate(Path);
                 // Dates at or before the Unix epoch are treated as missing and give null. Any read
                 // error also gives null.
-                return date > Constants.UNIX_EPOCH ? date : (DateTime?) null;
+                return date > Constants.UNIX_EPOCH ? date : null;
             }
             catch
             {
@@ -184,7 +184,7 @@ namespace EvriLix.FileSystem.Shared.Structure
             try
             {
                 var date = SystemBase.IO.GetFileCreationDate(Path);
-                return date > Constants.UNIX_EPOCH ? date : (DateTime?) null;
+                return date > Constants.UNIX_EPOCH ? date : null;
             }
             catch
             {
