@@ -465,7 +465,7 @@ namespace EvriLix.FileSystem.Mounter.Helpers
 
         private static Dictionary<string, string> GetLongFileNamesInDirectory(string path)
         {
-            var yuck = new Dictionary<string, string>();
+            var nameFileNames = new Dictionary<string, string>();
 
             ZlpFileInfo[] longNameFiles = IO.GetFiles(path, $"*{LONG_NAME_EXTENSION}", SearchOption.TopDirectoryOnly);
             foreach (var longNameFile in longNameFiles)
@@ -473,10 +473,10 @@ namespace EvriLix.FileSystem.Mounter.Helpers
                 var longName = File.ReadAllText(longNameFile.FullName);
                 // Dictionary.Add throws ArgumentException if two .name files in one folder hold
                 // identical content, which aborts the whole fix.
-                yuck.Add(longName, longNameFile.Name);
+                nameFileNames.Add(longName, longNameFile.Name);
             }
 
-            return yuck;
+            return nameFileNames;
         }
 
         public static bool IsLongFileName(string fileName)
