@@ -220,8 +220,7 @@ namespace EvriLix.FileSystem.Mounter.Helpers
                 // Result, so callers must catch MountException.
                 throw new MountException(GetContainerAccessFailMessage(accessResult.FailReason));
             }
-            var result = await _mounter.Mount(lockerContainer, accessResult.Value);
-            return result;
+            return await _mounter.Mount(lockerContainer, accessResult.Value);
         }
 
         public async Task<string> MountLocker(string path)
