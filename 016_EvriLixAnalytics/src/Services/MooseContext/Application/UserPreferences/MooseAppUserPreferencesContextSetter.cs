@@ -220,7 +220,7 @@ namespace EvriLix.Analytics.Services.MooseContext.Application.UserPreferences
         private AnalyticsAppResult UnSetUiLanguageMeta()
             => SetContext(moosedalneriocsharp.dalnerio_unset_context_application_config_userPreferences_uiLanguage_meta, LogSettingContextFailure);
 
-        private AnalyticsAppResult UnSetConvetedLockerLocationMeta()
+        private AnalyticsAppResult UnSetConvertedLockerLocationMeta()
             => SetContext(moosedalneriocsharp.dalnerio_unset_context_application_config_userPreferences_convertedLockerLocation_meta, LogSettingContextFailure);
 
         private AnalyticsAppResult UnSetDoubleClickDownloadEnabledMeta()
