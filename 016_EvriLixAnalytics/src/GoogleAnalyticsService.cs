@@ -248,7 +248,7 @@ namespace EvriLix.Analytics
 
             foreach (var errorCode in errorCodes)
             {
-                AnalyticsTriggers.FireEvent(AnalyticsCategory.Sync, AnalyticsAction.SyncFileFail, ((int)errorCode.Key).ToString(), null, errorCode.Value);
+                AnalyticsTriggers.FireEvent(AnalyticsCategory.Sync, AnalyticsAction.SyncFileFail, errorCode.Key.ToString(), null, errorCode.Value);
                 _logger.Warning($"File Sync Failed. File count: {errorCode.Value} with error code: {errorCode.Key}");
             }
         }
