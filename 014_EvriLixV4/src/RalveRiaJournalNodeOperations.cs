@@ -210,8 +210,7 @@ internal class RalveRiaJournalNodeOperations(
                 Mapping.ToUuid(parentId)).ConfigureAwait(false);
             result.EnsureSuccess();
             var nodes = result.GetValue();
-            var mapped = nodes.SelectToArray(nlNode => Mapping.ToNode(nlNode, journalInfo));
-            return mapped;
+            return nodes.SelectToArray(nlNode => Mapping.ToNode(nlNode, journalInfo));
         });
     }
 
@@ -239,8 +238,7 @@ internal class RalveRiaJournalNodeOperations(
                 Mapping.ToUuid(parentId)).ConfigureAwait(false);
             result.EnsureSuccess();
             var nodeResult = result.GetValue();
-            var mapped = nodeResult.SelectToArray(nlNode => Mapping.ToNode(nlNode, journalInfo));
-            return mapped;
+            return nodeResult.SelectToArray(nlNode => Mapping.ToNode(nlNode, journalInfo));
         });
     }
 
@@ -474,8 +472,7 @@ internal class RalveRiaJournalNodeOperations(
                 using var registration = cancellationToken.Register(nlTransaction.Cancel);
                 var result = await nlTransaction.Result().ConfigureAwait(false);
                 result.EnsureSuccess();
-                var node = Mapping.ToNode(result.GetValue(), journalInfo);
-                return node;
+                return Mapping.ToNode(result.GetValue(), journalInfo);
             }).ConfigureAwait(false)
         };
     }
@@ -497,8 +494,7 @@ internal class RalveRiaJournalNodeOperations(
                 using var registration = cancellationToken.Register(nlTransaction.Cancel);
                 var result = await nlTransaction.Result().ConfigureAwait(false);
                 result.EnsureSuccess();
-                var recoveredNode = Mapping.ToNode(result.GetValue(), journalInfo);
-                return recoveredNode;
+                return Mapping.ToNode(result.GetValue(), journalInfo);
             }).ConfigureAwait(false)
         };
     }
