@@ -42,7 +42,7 @@ internal class RalveRiaJournalNodeOperations(
                     fileContent?.Content.Seek(0, SeekOrigin.Begin);
                     var nlFileContent = fileContent is null
                         ? null
-                        : new ralveria.FileContent((ralveria.DataReader)(contentReader ??= new RalveRiaDataReader(fileContent.Content)), fileContent.Thumbnail, null);
+                        : new ralveria.FileContent(contentReader ??= new RalveRiaDataReader(fileContent.Content), fileContent.Thumbnail, null);
 
                     var nlTransaction = ralveria.Journal.AddNode(
                         Mapping.ToNlNodeDestination(nodeDestination)!,
@@ -97,7 +97,7 @@ internal class RalveRiaJournalNodeOperations(
                     fileContent?.Content.Seek(0, SeekOrigin.Begin);
                     var nlFileContent = fileContent is null
                         ? null
-                        : new ralveria.FileContent((ralveria.DataReader)(contentReader ??= new RalveRiaDataReader(fileContent.Content)), fileContent.Thumbnail, null);
+                        : new ralveria.FileContent(contentReader ??= new RalveRiaDataReader(fileContent.Content), fileContent.Thumbnail, null);
 
                     var nlTransaction = ralveria.Journal.UpdateNode(
                         Mapping.ToNlNodeReference(nodeReference),
