@@ -66,9 +66,7 @@ namespace EvriLix.FileIndex.Internal.Extensions {
             var statuses = ArrayHelper.ConcatArrays(childNodeStati, childLeafStati);
             // Child folders pass in their own stored status, so the result is only as current as
             // each child's status.
-            var aggregatedStatus = StatusHelper.GetAggregatedStatus(statuses);
-
-            return aggregatedStatus;
+            return StatusHelper.GetAggregatedStatus(statuses);
         }
 
         public static FileStatusChange ExtractFileStatusChange(this LockerTreeNode treeNode) => new FileStatusChange {
