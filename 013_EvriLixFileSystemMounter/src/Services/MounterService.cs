@@ -50,9 +50,7 @@ namespace EvriLix.FileSystem.Mounter.Services
 
             var container = new LockerContainer(path);
 
-            var result = await _mounterHelper.CheckMountability(container);
-
-            return result;
+            return await _mounterHelper.CheckMountability(container);
         }
 
         public async Task<MountResult> GetLocker(string path)
@@ -82,9 +80,7 @@ namespace EvriLix.FileSystem.Mounter.Services
             // Unlike the other lookups, this runs even while the key store is locked.
             var locker = await _mounterHelper.GetLockerFromLockerPath(path);
 
-            var lockerRequest = new LockerRequest(locker, false);
-
-            return lockerRequest;
+            return new LockerRequest(locker, false);
         }
 
         public Task<MountResult> IsMounted(string path)
@@ -138,9 +134,7 @@ namespace EvriLix.FileSystem.Mounter.Services
             // without calling the mounter.
             if (_lockerMountInfoManager.IsMounted(path, out ILockerContainer locker))
             {
-                var result = await _mounter.Unmount(locker!);
-
-                return result;
+                return await _mounter.Unmount(locker!);
             }
             return false;
         }
