@@ -29,7 +29,7 @@ internal class CreateLockerJobPool : JobPool<CreateLockerJob>
     private readonly IFileTreeManager _fileTreeManager;
 
     private readonly IPropagatorBlock<CreateLockerJob, CreateLockerJob[]> _uploadPipeline =
-        BatchBlockEx.Create<CreateLockerJob>(100, JobConstants.JOB_AGGREGATE_THRESHOLD);
+        BatchBlockEx.Create<CreateLockerJob>(JobConstants.JOB_BATCH_MAX_SIZE, JobConstants.JOB_AGGREGATE_THRESHOLD);
 
     public CreateLockerJobPool(
         IFailureJobPool failureJobPool,

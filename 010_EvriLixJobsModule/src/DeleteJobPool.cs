@@ -15,7 +15,7 @@ internal class DeleteJobPool : JobPool<DeleteJob>
     private readonly ICloudStorageFileDeleteService _fileDeleteService;
     private readonly ILogger<DeleteJobPool> _logger;
 
-    private readonly IPropagatorBlock<DeleteJob, DeleteJob[]> _deletePipeline = BatchBlockEx.Create<DeleteJob>(100, JobConstants.JOB_AGGREGATE_THRESHOLD);
+    private readonly IPropagatorBlock<DeleteJob, DeleteJob[]> _deletePipeline = BatchBlockEx.Create<DeleteJob>(JobConstants.JOB_BATCH_MAX_SIZE, JobConstants.JOB_AGGREGATE_THRESHOLD);
 
     public DeleteJobPool(
         IJobsWriter jobsWriter,

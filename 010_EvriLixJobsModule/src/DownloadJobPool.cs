@@ -12,7 +12,7 @@ internal class DownloadJobPool : JobPool<DownloadJob>
     /// Jobs are grouped into arrays before preparation; the arguments to BatchBlockEx.Create set
     /// how batches are formed.
     /// </summary>
-    private readonly IPropagatorBlock<DownloadJob, DownloadJob[]> _downloadPipeline = BatchBlockEx.Create<DownloadJob>(100, JobConstants.JOB_AGGREGATE_THRESHOLD);
+    private readonly IPropagatorBlock<DownloadJob, DownloadJob[]> _downloadPipeline = BatchBlockEx.Create<DownloadJob>(JobConstants.JOB_BATCH_MAX_SIZE, JobConstants.JOB_AGGREGATE_THRESHOLD);
 
     private readonly IFileDownloader _fileDownloader;
     private readonly IZoneIdentifierWriter _zoneIdentifierWriter;

@@ -22,7 +22,7 @@ internal class RenameJobPool : JobPool<RenameJob> {
     /// persistence runs per batch rather than per job.
     /// </summary>
     private readonly IPropagatorBlock<RenameJob, RenameJob[]> _renamePipeline = BatchBlockEx
-       .Create<RenameJob>(100, JobConstants.JOB_AGGREGATE_THRESHOLD);
+       .Create<RenameJob>(JobConstants.JOB_BATCH_MAX_SIZE, JobConstants.JOB_AGGREGATE_THRESHOLD);
 
     public RenameJobPool(
         IJobsWriter jobsWriter,
