@@ -31,7 +31,7 @@ internal class UploadJobPool : JobPool<UploadJob>
     /// block's second setting.
     /// </summary>
     private readonly IPropagatorBlock<UploadJob, UploadJob[]> _uploadPipeline = BatchBlockEx.Create<UploadJob>(
-        100, JobConstants.JOB_AGGREGATE_THRESHOLD);
+        JobConstants.JOB_BATCH_MAX_SIZE, JobConstants.JOB_AGGREGATE_THRESHOLD);
     private readonly TransformBlock<(UploadJob job, FileChunk chunk), (UploadJob job, FileChunk chunk)> _uploadChunkBlock;
 
     protected override ITargetBlock<UploadJob> StartBlock => _uploadPipeline;
@@ -442,7 +442,7 @@ internal class UploadJobPool : JobPool<UploadJob>
             _logger.LogInformation("Deleting object ids: ({FormattedObjectIds})", formattedObjectIds);
 
             // Batch 200 delete requests together to avoid HTTP overheads
-            var deleteTasks = objectIdsToDelete.Chunk(200).Select(b => _cloudStorageService.DeleteFiles(b));
+            var deleteTasks = objectIdsToDelete.Chunk(JobConstants.MAX_DELETE_BATCH_SIZE).Select(b => _cloudStorageService.DeleteFiles(b));
 
             await Task.WhenAll(deleteTasks);
         }
