@@ -28,7 +28,7 @@ internal class CreateLockerJobPool : JobPool<CreateLockerJob>
 
     private readonly IFileTreeManager _fileTreeManager;
 
-    private readonly IPropagatorBlock<CreateLockerJob, CreateLockerJob[]> _uploadPipeline =
+    private readonly IPropagatorBlock<CreateLockerJob, CreateLockerJob[]> _createLockerPipeline =
         BatchBlockEx.Create<CreateLockerJob>(JobConstants.JOB_BATCH_MAX_SIZE, JobConstants.JOB_AGGREGATE_THRESHOLD);
 
     public CreateLockerJobPool(
@@ -84,7 +84,7 @@ internal class CreateLockerJobPool : JobPool<CreateLockerJob>
             this.UpdatePlaceholder,
             new DataflowBlockOptionsBuilder().WithCapacity(DataflowBlockOptions.Unbounded).WithParallelism(DataflowBlockOptions.Unbounded).Create());
 
-        this._uploadPipeline.LinkTo(splitJobs, JobConstants.LINK_OPTIONS);
+        this._createLockerPipeline.LinkTo(splitJobs, JobConstants.LINK_OPTIONS);
         splitJobs.LinkTo(createPlaceholder, JobConstants.LINK_OPTIONS);
         // These paired filters route every job by its Failure; the first stage to set it sends the
         // job straight to finalization and skips the later steps.
@@ -107,7 +107,7 @@ internal class CreateLockerJobPool : JobPool<CreateLockerJob>
                     "Data Flow pipeline completed"));
     }
 
-    protected override ITargetBlock<CreateLockerJob> StartBlock => this._uploadPipeline;
+    protected override ITargetBlock<CreateLockerJob> StartBlock => this._createLockerPipeline;
 
     public override Task AddRange(CreateLockerJob[] jobs)
     {

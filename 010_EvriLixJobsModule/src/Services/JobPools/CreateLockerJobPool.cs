@@ -31,7 +31,7 @@ internal class CreateLockerJobPool : JobPool<CreateLockerJob>
     
     private const int MAX_LOCKER_CREATE_JOBS = 10;
 
-    private readonly IPropagatorBlock<CreateLockerJob, CreateLockerJob[]> _uploadPipeline =
+    private readonly IPropagatorBlock<CreateLockerJob, CreateLockerJob[]> _createLockerPipeline =
         BatchBlockEx.Create<CreateLockerJob>(
             100, 
             JobConstants.JOB_AGGREGATE_THRESHOLD);    
@@ -80,7 +80,7 @@ internal class CreateLockerJobPool : JobPool<CreateLockerJob>
         var createPlaceholderBlock = new TransformBlock<CreateLockerJob, CreateLockerJob>(CreatePlaceholder, options.WithCapacity(DataflowBlockOptions.Unbounded).WithParallelism(DataflowBlockOptions.Unbounded).Create());
         var updatePlaceholderBlock = new TransformBlock<CreateLockerJob, CreateLockerJob>(UpdatePlaceholder, options.WithCapacity(DataflowBlockOptions.Unbounded).WithParallelism(DataflowBlockOptions.Unbounded).Create());
         
-        _uploadPipeline.LinkTo(extractor, JobConstants.LINK_OPTIONS);
+        _createLockerPipeline.LinkTo(extractor, JobConstants.LINK_OPTIONS);
         extractor.LinkTo(createPlaceholderBlock, JobConstants.LINK_OPTIONS);
         // Only jobs whose placeholder step set no Failure go on to server creation; the others go
         // straight to the finalizer, so the pair of predicates covers every job.
@@ -102,7 +102,7 @@ internal class CreateLockerJobPool : JobPool<CreateLockerJob>
         });
     }
     
-    protected override ITargetBlock<CreateLockerJob> StartBlock => _uploadPipeline;
+    protected override ITargetBlock<CreateLockerJob> StartBlock => _createLockerPipeline;
 
     public override async Task AddRange(CreateLockerJob[] jobs)
     {
