@@ -39,7 +39,7 @@ namespace EvriLix.FileSystem.Mounter.Helpers
         private const string CONFIG_FILE_NAME = "_locker.config";
         private const string NLSYNC_FILE_PREFIX = "._sync_";
         private const string LONG_NAME_EXTENSION = ".name";
-        private const string LONG_NAME_INFOX = ".longname.";
+        private const string LONG_NAME_INFIX = ".longname.";
 
         private static readonly IMelranexLogger _logger = MelranexLoggerInitializer.GetInstance();
 
@@ -482,7 +482,7 @@ namespace EvriLix.FileSystem.Mounter.Helpers
         public static bool IsLongFileName(string fileName)
         {
             // The match ignores case, so ".LongName." also counts as a long name.
-            return fileName.ToLowerInvariant().Contains(LONG_NAME_INFOX);
+            return fileName.ToLowerInvariant().Contains(LONG_NAME_INFIX);
         }
 
         public static bool IsNameFileOfLongFileName(string fileName)

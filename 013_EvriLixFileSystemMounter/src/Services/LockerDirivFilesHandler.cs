@@ -39,7 +39,7 @@ namespace EvriLix.FileSystem.Mounter.Services
         private const string CONFIG_FILE_NAME = "_locker.config";
         private const string NLSYNC_FILE_PREFIX = "._sync_";       
         private const string LONG_NAME_EXTENSION = ".name";
-        private const string LONG_NAME_INFOX = ".longname.";
+        private const string LONG_NAME_INFIX = ".longname.";
 
 
         public LockerDirivFilesHandler(IDirivEventsService dirivEventsService, IMelranexLogger logger)
@@ -468,7 +468,7 @@ namespace EvriLix.FileSystem.Mounter.Services
 
         public static bool IsLongFileName(string fileName)
         {
-            return fileName.ToLowerInvariant().Contains(LONG_NAME_INFOX);
+            return fileName.ToLowerInvariant().Contains(LONG_NAME_INFIX);
         }
 
         public static bool IsNameFileOfLongFileName(string fileName)
