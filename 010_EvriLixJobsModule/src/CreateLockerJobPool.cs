@@ -155,39 +155,39 @@ internal class CreateLockerJobPool : JobPool<CreateLockerJob>
         }
     }
 
-    private async Task<CreateLockerJob> CreatePlaceholder(CreateLockerJob uploadJob)
+    private async Task<CreateLockerJob> CreatePlaceholder(CreateLockerJob job)
     {
         try
         {
             this._logger.LogDebug(
                 "{method} processing {file}, `{path}`",
                 nameof(this.CreatePlaceholder),
-                uploadJob.FileId,
-                uploadJob.Path);
+                job.FileId,
+                job.Path);
 
             // If the folder is missing, the job is cancelled and the token check below throws, so
             // the failure is recorded through the catch.
-            if (!this._fileOperationWrapper.DirectoryExists(uploadJob.Path))
+            if (!this._fileOperationWrapper.DirectoryExists(job.Path))
             {
                 this._logger.LogWarning("Directory renamed before upload started, cancelling.");
-                await uploadJob.Cancel();
+                await job.Cancel();
             }
 
-            uploadJob.CancellationToken.ThrowIfCancellationRequested();
+            job.CancellationToken.ThrowIfCancellationRequested();
 
             // The locker id fills both Id and LockerId, because the folder itself is the locker.
             FileIdentity fileIdentity = new()
             {
-                ModTime = uploadJob.ModTime,
-                Id = uploadJob.LockerId,
-                LockerId = uploadJob.LockerId,
+                ModTime = job.ModTime,
+                Id = job.LockerId,
+                LockerId = job.LockerId,
             };
 
-            if (!this._cloudFilterApi.HasCloudTag(uploadJob.Path))
+            if (!this._cloudFilterApi.HasCloudTag(job.Path))
             {
                 // Converted with in-sync false; the folder is marked in sync only after the cloud
                 // locker exists.
-                this._cloudFilterApi.ConvertToPlaceholder(uploadJob.Path, fileIdentity, false);
+                this._cloudFilterApi.ConvertToPlaceholder(job.Path, fileIdentity, false);
             }
             else
             {
@@ -196,39 +196,39 @@ internal class CreateLockerJobPool : JobPool<CreateLockerJob>
         }
         catch (Exception ex)
         {
-            uploadJob.Failure = ex;
+            job.Failure = ex;
             this._exceptionHandler.HandleAsError(ex, "Failed to update placeholder on locker creation.", showMessage: true);
         }
 
-        return uploadJob;
+        return job;
     }
 
-    private CreateLockerJob UpdatePlaceholder(CreateLockerJob uploadJob)
+    private CreateLockerJob UpdatePlaceholder(CreateLockerJob job)
     {
         try
         {
             this._logger.LogDebug(
                 "{method} processing {file}, `{path}`",
                 nameof(this.UpdatePlaceholder),
-                uploadJob.FileId,
-                uploadJob.Path);
+                job.FileId,
+                job.Path);
 
             // A missing folder is not a failure; the job continues to the tree reload and
             // finalization unchanged.
-            if (!this._fileOperationWrapper.DirectoryExists(uploadJob.Path))
+            if (!this._fileOperationWrapper.DirectoryExists(job.Path))
             {
                 this._logger.LogWarning("Could not find directory to set in sync after locker creation, it was most likely renamed.");
-                return uploadJob;
+                return job;
             }
 
-            this._cloudFilterApi.SetInSyncState(uploadJob.Path, true);
+            this._cloudFilterApi.SetInSyncState(job.Path, true);
         }
         catch (Exception ex)
         {
             this._exceptionHandler.HandleAsWarning(ex, "Failed to update placeholder after locker creation.");
         }
 
-        return uploadJob;
+        return job;
     }
 
     protected override void FinalizeUnsuccessfulJob(CreateLockerJob job)

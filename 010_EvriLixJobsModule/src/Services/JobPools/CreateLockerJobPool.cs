@@ -157,36 +157,36 @@ internal class CreateLockerJobPool : JobPool<CreateLockerJob>
         }        
     }
 
-    private async Task<CreateLockerJob> CreatePlaceholder(CreateLockerJob uploadJob)
+    private async Task<CreateLockerJob> CreatePlaceholder(CreateLockerJob job)
     {
         try
         {
-            _logger.LogDebug("{method} processing {file}, `{path}`", nameof(CreatePlaceholder), uploadJob.FileId, uploadJob.Path);
+            _logger.LogDebug("{method} processing {file}, `{path}`", nameof(CreatePlaceholder), job.FileId, job.Path);
 
-            if (!_fileOperationWrapper.DirectoryExists(uploadJob.Path))
+            if (!_fileOperationWrapper.DirectoryExists(job.Path))
             {
                 _logger.LogWarning("Directory renamed before upload started, cancelling.");
-                await uploadJob.Cancel();
+                await job.Cancel();
             }
 
             // Throws here when Cancel above, or an earlier cancellation, has fired, so a renamed
             // directory never becomes a placeholder; the catch records it as the job's Failure.
-            uploadJob.CancellationToken.ThrowIfCancellationRequested();
+            job.CancellationToken.ThrowIfCancellationRequested();
 
             // Id and LockerId both carry the locker id, so the placeholder folder is identified by
             // the locker itself.
             var directoryIdentity = new FileIdentity
             {
-                ModTime = uploadJob.ModTime,
-                Id = uploadJob.LockerId,
-                LockerId = uploadJob.LockerId,
+                ModTime = job.ModTime,
+                Id = job.LockerId,
+                LockerId = job.LockerId,
             };
 
             // A directory that already carries a cloud tag is left as it is, so a repeated job
             // does not convert it a second time.
-            if (!_cloudFilterApi.HasCloudTag(uploadJob.Path))
+            if (!_cloudFilterApi.HasCloudTag(job.Path))
             {
-                _cloudFilterApi.ConvertToPlaceholder(uploadJob.Path, directoryIdentity, false);
+                _cloudFilterApi.ConvertToPlaceholder(job.Path, directoryIdentity, false);
             }
             else
             {
@@ -195,35 +195,35 @@ internal class CreateLockerJobPool : JobPool<CreateLockerJob>
         }
         catch (Exception e)
         {
-            uploadJob.Failure = e;
+            job.Failure = e;
             _exceptionHandler.HandleAsError(e, "Failed to update placeholder on locker creation.");
         }
 
-        return uploadJob;
+        return job;
     }
 
-    private CreateLockerJob UpdatePlaceholder(CreateLockerJob uploadJob)
+    private CreateLockerJob UpdatePlaceholder(CreateLockerJob job)
     {
         try
         {
-            _logger.LogDebug("{method} processing {file}, `{path}`", nameof(UpdatePlaceholder), uploadJob.FileId, uploadJob.Path);
+            _logger.LogDebug("{method} processing {file}, `{path}`", nameof(UpdatePlaceholder), job.FileId, job.Path);
 
             // A missing directory is not treated as a failure, because the locker already exists
             // on the server by this point.
-            if (!_fileOperationWrapper.DirectoryExists(uploadJob.Path))
+            if (!_fileOperationWrapper.DirectoryExists(job.Path))
             {
                 _logger.LogWarning("Could not find directory to set in sync after locker creation, it was most likely renamed.");
-                return uploadJob;
+                return job;
             }
 
-            _cloudFilterApi.SetInSyncState(uploadJob.Path, true);
+            _cloudFilterApi.SetInSyncState(job.Path, true);
         }
         catch (Exception e)
         {
             _exceptionHandler.HandleAsWarning(e, "Failed to update placeholder after locker creation.");
         }
 
-        return uploadJob;
+        return job;
     }
 
     protected override void FinalizeUnsuccessfulJob(CreateLockerJob job)
