@@ -122,16 +122,16 @@ namespace EvriLix.Analytics.Services.Topics.Sync
         private void DoSyncFileFail(Dictionary<int, int> errorDictionary, int batchSize, int upFailedFilesCount, 
             int downFailedFilesCount, Locker locker)
         {
-            foreach (KeyValuePair<int, int> failkey in errorDictionary)
+            foreach (KeyValuePair<int, int> errorCode in errorDictionary)
             {
                 AnalyticsTriggers.FireEvent(
                     AnalyticsCategory.Sync,
                     AnalyticsAction.SyncFileFail,
-                    failkey.Key.ToString(),
+                    errorCode.Key.ToString(),
                     null,
-                    failkey.Value);
+                    errorCode.Value);
 
-                _logger.Warning($"File Sync Failed. File count: {failkey.Value} with error code: {failkey.Key}");
+                _logger.Warning($"File Sync Failed. File count: {errorCode.Value} with error code: {errorCode.Key}");
             }
 
             // Without a locker only the tracker events above are sent. The quality service needs
