@@ -35,7 +35,7 @@ namespace EvriLix.FileSystem.Helpers
         private const string CONFIG_FILE_NAME = "_locker.config";
         private const string NLSYNC_FILE_PREFIX = "._sync_";
         private const string LONG_NAME_EXTENSION = ".name";
-        private const string LONG_NAME_INFOX = ".longname.";
+        private const string LONG_NAME_INFIX = ".longname.";
 
         private static readonly string CorrectDirivFileName = CORRECT_DIRIV_NAME + DIRIV_EXTENSION;
         private static readonly string IncorrectDirivFileName = INCORRECT_DIRIV_NAME + DIRIV_EXTENSION;
@@ -489,7 +489,7 @@ namespace EvriLix.FileSystem.Helpers
         public static bool IsLongFileName(string fileName)
         {
             // Case-insensitive; any name containing ".longname." counts as long.
-            return fileName.ToLowerInvariant().Contains(LONG_NAME_INFOX);
+            return fileName.ToLowerInvariant().Contains(LONG_NAME_INFIX);
         }
 
         public static bool IsNameFileOfLongFileName(string fileName)
