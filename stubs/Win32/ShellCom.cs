@@ -127,7 +127,7 @@ namespace Windows.Win32
 {
     public class DeleteObjectSafeHandle : SafeHandle
     {
-        private static readonly nint INVALID_HANDLE_VALUE = (IntPtr)0;
+        private static readonly nint INVALID_HANDLE_VALUE = 0;
 
         public DeleteObjectSafeHandle()
             : base(INVALID_HANDLE_VALUE, ownsHandle: true)
