@@ -68,7 +68,7 @@ public class CommunicationTests
         using (app)
         {
             Assert.True(tray.CheckAppRunning());
-            var version = await app.Send<VersionResponse>(new ProxyMessage(SystrayMessageTypeEnum.GetSystrayVersion, (string)null));
+            var version = await app.Send<VersionResponse>(new ProxyMessage(SystrayMessageTypeEnum.GetSystrayVersion, null));
             Assert.True(version.Success);
             Assert.Equal(ApplicationSettings.AssemblyVersion, version.Value.ResponseValue);
 
