@@ -27,8 +27,8 @@ namespace EvriLix.FileExplorer.ViewModels
             switch (notificationType)
             {
                 case ToastNotificationType.Info:
-                    return EvriLix.SharedResources.Properties.Resources.synced_2x.ToImageSource();
                 case ToastNotificationType.Success:
+                    return EvriLix.SharedResources.Properties.Resources.synced_2x.ToImageSource();
                 case ToastNotificationType.Error:
                     return EvriLix.Properties.Resources.RoundError.ToImageSource();
             }
