@@ -310,9 +310,9 @@ namespace EvriLix.Sidebar.LockerInfo.ViewModels
 
         private void PopulateBadges(SharableItemData[] emails, int total, bool isAddingNew)
         {
-            // This only compares counts, so a change that keeps the same total, such as one person
-            // swapped for another, keeps the old badges.
-            if (Shares.Count == total)
+            // Keeps the old badges only when the count and every receiver's initials are unchanged.
+            if (Shares.Count == total
+                && Shares.Select(s => s.BadgeText).SequenceEqual(emails.Where(e => e != null).Select(e => string.Concat(e.ShareReceiver.ToUpper().Take(2)))))
             {
                 // no need to repopulate stuff if there hasn't been a change
                 return;
