@@ -108,8 +108,8 @@ namespace EvriLix.UserAccess.ViewModels
         public AccessListItemViewModel(NotificationItem itemShareUser, CurrentUserData currentUserData)
         {
             Email = itemShareUser.Email;
-            // Only the first ACL entry decides the permission.
-            UserPermission = ResolveAcl(itemShareUser.Acls.FirstOrDefault());
+            // Only the first ACL entry decides the permission; a null list gives NotSet.
+            UserPermission = ResolveAcl(itemShareUser.Acls?.FirstOrDefault() ?? AclEnum.NotSet);
             IsLockerOwner = UserPermission == SharePermission.Owner;
             IsExistingUser = itemShareUser.IsUser;
             ItemType = ResolveItemType(itemShareUser);
