@@ -204,8 +204,8 @@ internal sealed partial class FileOperationService : IFileOperationService {
     // call can hang.
     FileSystemHelper.ThrowIfRemoteDrive(path);
 
-    // Applies the file's view-only deny with protectDacl false before the attribute read below.
-    _viewOnlyAcl.ApplyDeny(path, isDirectory, protectDacl: false);
+    // Lifts the file's view-only deny before the attribute read below.
+    _viewOnlyAcl.ApplyDeny(path, isDirectory, denied: false);
 
     string win32 = path.ForWin32();
     FileAttributes attributes = File.GetAttributes(win32);
