@@ -148,4 +148,35 @@ public class SharedMigrationTests
         Assert.Equal(new[] { "IsMigrationDisabled", "CheckForModeSwitch", "Disable", "Pause", "Disable", "get_JobsCount", "ResolveModeAndRestartIfNeeded" },
             calls.Select(c => c.Name));
     }
+
+    [Fact]
+    public async Task V3_BackgroundChecker_WhenTheSwitchIsNoLongerNeededOnceDrained_ResumesTheWork()
+    {
+        var calls = new List<(string Name, object[] Args)>();
+        T Fake<T>(Func<string, object[], object> reply = null) where T : class => Answering.For<T>(calls, reply ?? ((_, _) => null));
+        var time = new ManualTimers();
+        var builder = new ContainerBuilder();
+        builder.RegisterModule<SharedModule.V3>();
+        builder.RegisterInstance(NullLoggerFactory.Instance).As<ILoggerFactory>();
+        builder.RegisterGeneric(typeof(Logger<>)).As(typeof(ILogger<>));
+        builder.RegisterInstance(time).As<ITimeProvidersSource>();
+        builder.RegisterInstance(Fake<IMigrationModeResolver>((name, _) => name switch
+        {
+            "CheckForModeSwitch" => Task.FromResult<AppRuntimeMode?>(AppRuntimeMode.Migration),
+            "ResolveModeAndRestartIfNeeded" => Task.FromResult(false),
+            _ => null,
+        }));
+        builder.RegisterInstance(Fake<IJobManager>());
+        builder.RegisterInstance(Fake<IReconcileInitiator>());
+        builder.RegisterInstance(Fake<IAppSettingsRepository>());
+        builder.RegisterInstance(Fake<IExceptionHandler<MigrationModeBackgroundChecker>>());
+        using var container = builder.Build();
+
+        container.Resolve<IMigrationModeBackgroundChecker>().Start();
+        var (tick, state) = Assert.Single(time.Timers);
+        tick(state);
+        for (var i = 0; i < 100 && !calls.Any(c => c.Name == "Resume"); i++) await Task.Delay(20);
+
+        Assert.Equal(new[] { "ResolveModeAndRestartIfNeeded", "Enable", "Resume" }, calls.Select(c => c.Name).SkipWhile(n => n != "ResolveModeAndRestartIfNeeded"));
+    }
 }

@@ -27,8 +27,8 @@ internal class MigrationModeBackgroundChecker : IMigrationModeBackgroundChecker
     private readonly IAppSettingsRepository _appSettingsRepository;
     private IDisposable? _subscription;
     /// <summary>
-    /// Once set it is never cleared here, so every later tick skips the remote check and only tests
-    /// whether jobs have drained.
+    /// While set, every later tick skips the remote check and only tests whether jobs have drained;
+    /// it is cleared when the drained check finds that no switch is needed any more.
     /// </summary>
     private volatile bool _migrationPending;
 
@@ -159,6 +159,12 @@ internal class MigrationModeBackgroundChecker : IMigrationModeBackgroundChecker
         }
 
         _logger.LogInformation("No jobs in progress, proceeding with migration mode switch");
-        await _migrationModeResolver.ResolveModeAndRestartIfNeeded(ct);
+        if (!await _migrationModeResolver.ResolveModeAndRestartIfNeeded(ct))
+        {
+            // The remote state no longer asks for the switch, so the work stopped for it resumes.
+            _migrationPending = false;
+            _reconcileInitiator.Enable();
+            await _jobManager.Resume();
+        }
     }
 }

@@ -140,6 +140,12 @@ internal class MigrationModeBackgroundChecker : IMigrationModeBackgroundChecker
         }
 
         _logger.LogInformation("No jobs in progress, proceeding with migration mode switch");
-        await _migrationModeResolver.ResolveModeAndRestartIfNeeded(ct);
+        if (!await _migrationModeResolver.ResolveModeAndRestartIfNeeded(ct))
+        {
+            // The remote state no longer asks for the switch, so the work stopped for it resumes.
+            _migrationPending = false;
+            _reconcileInitiator.Enable();
+            await _jobManager.Resume();
+        }
     }
 }
