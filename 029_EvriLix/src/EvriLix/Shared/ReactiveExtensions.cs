@@ -79,6 +79,9 @@ public static class ReactiveExtensions
                                 observer.OnCompleted();
                             }
 
+                            // Marked finished under the gate, so an item or completion that comes
+                            // before this task ends starts a new worker.
+                            processingTask = Task.CompletedTask;
                             break;
                         }
 

@@ -50,6 +50,9 @@ public static class ReactiveExtensions
                                     observer.OnCompleted();
                                 }
 
+                                // Marked finished under the gate, so an item or completion that
+                                // comes before this task ends starts a new loop.
+                                processingTask = Task.CompletedTask;
                                 break;
                             }
 
