@@ -130,7 +130,7 @@ public partial class VersionSettingBarViewModel :
         UpdateButtonLabel = Resources.Translations.UpdateNowLabel;
 
         // A failure to launch the installer is reported as a warning and not rethrown, so
-        // FinishUpdate still finishes normally.
+        // FinishUpdate still finishes normally; the app keeps running, so its jobs are resumed.
         _updateAction = () =>
         {
             try
@@ -140,6 +140,7 @@ public partial class VersionSettingBarViewModel :
             catch (Exception ex)
             {
                 _exceptionHandler.HandleAsWarning(ex, "Failed launching interactive update.");
+                return _jobManager.Resume();
             }
 
             return Task.CompletedTask;
@@ -155,12 +156,12 @@ public partial class VersionSettingBarViewModel :
         UpdateButtonLabel = Resources.Translations.UpdateAndRestartDeviceLabel;
 
         // This only opens the confirmation dialog; whether the device reboots is decided inside
-        // that dialog.
+        // that dialog. Once it is closed without a reboot, the jobs are resumed.
         _updateAction = () =>
         {
             var view = new SystemRebootConfirmationDialogView { DataContext = _confirmationDialogViewModel };
             view.ShowDialog();
-            return Task.CompletedTask;
+            return _jobManager.Resume();
         };
 
         UpdateNeeded = true;

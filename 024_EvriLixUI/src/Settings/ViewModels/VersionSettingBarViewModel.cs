@@ -147,12 +147,13 @@ public partial class VersionSettingBarViewModel :
             try
             {
                 // Launch failures are reported as a warning instead of propagating, and the app
-                // keeps running.
+                // keeps running, so its jobs are resumed.
                 _updateLauncher.LaunchInstaller();
             }
             catch (Exception ex)
             {
                 _exceptionHandler.HandleAsWarning(ex, "Failed launching interactive update.");
+                return _jobManager.Resume();
             }
             return Task.CompletedTask;
         };
@@ -171,9 +172,10 @@ public partial class VersionSettingBarViewModel :
             {
                 DataContext = _confirmationDialogViewModel
             };
-            // Modal; the dialog's own view model decides whether to reboot.
+            // Modal; the dialog's own view model decides whether to reboot. Once it is closed
+            // without a reboot, the jobs are resumed.
             confirmationView.ShowDialog();
-            return Task.CompletedTask;
+            return _jobManager.Resume();
         };
         UpdateNeeded = true;
 
