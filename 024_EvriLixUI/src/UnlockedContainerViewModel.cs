@@ -142,13 +142,13 @@ public partial class UnlockedContainerViewModel :
 
     private async Task RunRefresh(CancellationToken cancellationToken)
     {
+        // A refresh requested while one is running is ignored.
+        if (_isRefreshing)
+            return;
+        _isRefreshing = true;
+
         try
         {
-            // A refresh requested while one is running is ignored.
-            if (_isRefreshing)
-                return;
-            _isRefreshing = true;
-
             _logger.LogInformation("Manual refresh requested in state {State}", _applicationStateManager.CurrentState);
 
             // States not listed here, such as Paused, Locked, Processing, or Online outside
