@@ -1,6 +1,7 @@
 using System.Collections.ObjectModel;
 using System.Diagnostics;
 using System.IO;
+using System.Security.AccessControl;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using EvriLix.Shared.Contracts.CloudFilter;
@@ -77,6 +78,17 @@ public partial class LockFileViewModel(ISyncRootPathProvider pathProvider) : Bas
     {
         try
         {
+            // The child's FileStream takes file rights, and at least one: generic read and write
+            // become the file rights they stand for, and no access becomes reading the attributes;
+            // the other values are file rights already.
+            var rights = DesiredAccess switch
+            {
+                DesiredAccess.Read => FileSystemRights.Read,
+                DesiredAccess.Write => FileSystemRights.Write,
+                DesiredAccess.None => FileSystemRights.ReadAttributes,
+                _ => (FileSystemRights)DesiredAccess,
+            };
+
             // Each entry of FilePath, split on the platform path separator (';' on Windows), gets
             // its own PowerShell process, so picking three files starts three lock holders.
             foreach (string path in FilePath.Split(Path.PathSeparator))
@@ -89,7 +101,7 @@ public partial class LockFileViewModel(ISyncRootPathProvider pathProvider) : Bas
                 {
                     FileName = "powershell.exe",
                     Arguments =
-                        $"-Command \"if ([System.IO.File]::Open('{path.Replace("'", "''")}', 'Open', 'ReadWrite', '{FileShare}')) {{ 'locked'; Read-Host }}\"",
+                        $"-Command \"if ([System.IO.FileStream]::new('{path.Replace("'", "''")}', 'Open', [System.Security.AccessControl.FileSystemRights]{(int)rights}, '{FileShare}', 4096, 'None')) {{ 'locked'; Read-Host }}\"",
                     CreateNoWindow = true,
                     UseShellExecute = false,
                     RedirectStandardOutput = true,
