@@ -87,6 +87,25 @@ public class KeyChainTests
     }
 
     [Fact]
+    public async Task KeyChainCreation_ThatTheServerRefused_SucceedsWhenTheRecoveryKeyIsSavedAgain()
+    {
+        var answers = new Dictionary<string, object> { ["Create"] = Task.FromResult(Result.Fail("offline")) };
+        var service = new KeyChainCreateService(_crypto, SysTrayTests.Recorder.For<EvriLix.Core.Topics.AccountManagement.IAccountManagementEventsService>(new List<object>()),
+            SysTrayTests.Recorder.For<EvriLix.Analytics.Interfaces.MooseContext.Application.CurrentState.IMooseAppCurrentStateContextSetter>(new List<object>(),
+                new Dictionary<string, object> { ["SetAccountMigrationDoneValue"] = default(EvriLix.Analytics.Enums.AnalyticsAppResult) }),
+            _manager, _lock, SysTrayTests.Recorder.For<ICurrentUser>(new List<object>(), new Dictionary<string, object> { ["get_User"] = _user }),
+            SysTrayTests.Recorder.For<IUserKeyService>(new List<object>(), answers), SysTrayTests.Recorder.For<IMediator>(_published),
+            SysTrayTests.Recorder.For<EvriLix.Data.Contracts.RecoveryKey.IRecoveryKeyGeneratorGrpcService>(new List<object>()));
+        Assert.True(await service.CreateMasterPassword(Secret("master password")));
+
+        Assert.False(await service.CreateKeyChain(Secret("ABCDEFGHIJKLMNOPQRSTUVWXY")));
+        answers["Create"] = Task.FromResult(Result.Ok());
+
+        Assert.True(await service.CreateKeyChain(Secret("ABCDEFGHIJKLMNOPQRSTUVWXY")));
+        Assert.True(_manager.IsKeyChainSecretSet());
+    }
+
+    [Fact]
     public void RecoveryKey_IsValidOnlyWhenItOpensTheStoredRecoveryBlob_AndValidatingAPasswordLeavesTheKeyChainLocked()
     {
         CreateAndLock("master password", "ABCDEFGHIJKLMNOPQRSTUVWXY");

@@ -87,16 +87,19 @@ namespace Melranex.Authentication.Services.KeyChain
                 return false;
             }
 
-            // Publishes the new key chain. On failure the key chain stays set locally, so a later
-            // retry of BuildKeyChain will be refused.
+            // Publishes the new key chain. On failure the key chain is dropped again and the password
+            // kept, so a later retry of BuildKeyChain builds it anew.
             var result = await _userKeyService.Create(_keyChainLockService.GetUnlockedKeyChain());
 
             if (!result.Success)
             {
+                _keyChainManager.ClearKeyChain();
                 _accountManagementEventsService.MasterPasswordCreationFailureApp();
                 return false;
             }
             
+            _keyChainLockService.ActivateCurrentKeyChain();
+
             // Analytics and the UserKeyChainCreated event fire only after the key chain has been
             // stored successfully.
             SendAnalyticsPostKeyChainCreation();
@@ -131,7 +134,7 @@ namespace Melranex.Authentication.Services.KeyChain
             }
 
             // Ensure that we've created and encrypted all the key stuff
-            _keyChainLockService.SetUnlockedKeyChain(MakeNewUserKeyChain(recoveryKey, user));
+            _keyChainManager.SetKeyChain(MakeNewUserKeyChain(recoveryKey, user));
             return true;
         }
 
