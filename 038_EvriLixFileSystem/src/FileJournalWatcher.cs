@@ -76,13 +76,13 @@ namespace EvriLix.FileSystem {
       }
 
       _driveHandleReference = _pathProvider.GetSyncRootDriveHandle();
-      // The cache is built before the cursor is taken from NextUSN, so changes made during the
+      // The cursor is taken from NextUSN before the cache is built, so changes made during the
       // build may appear again in the first batch instead of being lost.
-      _fileIdCache.Build();
-      DeleteStaleHistoryCursor();
       _journalAccess = new ChangeJournalAccess(_driveHandleReference);
       _journalId = _journalAccess.Data.ID;
       _currentUsn = _journalAccess.Data.NextUSN;
+      _fileIdCache.Build();
+      DeleteStaleHistoryCursor();
       _skipSeen = false;
       _wasLastBatchEmpty = false;
       _connection = _changes.Connect();

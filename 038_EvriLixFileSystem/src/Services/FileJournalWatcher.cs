@@ -102,12 +102,13 @@ public class FileJournalWatcher : IFileJournalWatcher, IDisposable
         // Only the call matters; its result is discarded.
         _ = _cloudFilterApi.GetStandardSyncRootInfo(syncRootHandle);
 
+        _journalAccess = new ChangeJournalAccess(_driveHandleReference, null);
+        // Starts at the journal's next USN, so history from before Start is never reported. It is
+        // taken before the cache is built, so changes made during the build are not lost.
+        _currentUsn = _journalAccess.Data.NextUSN;
         // The cache must be built before reading starts, so that the next Refresh can extend it
         // from the current state.
         _fileIdCache.Build();
-        _journalAccess = new ChangeJournalAccess(_driveHandleReference, null);
-        // Starts at the journal's next USN, so history from before Start is never reported.
-        _currentUsn = _journalAccess.Data.NextUSN;
         _skipSeen = false;
         // Reset so that the first empty poll after a restart does not count as idle on its own.
         _wasLastBatchEmpty = false;
