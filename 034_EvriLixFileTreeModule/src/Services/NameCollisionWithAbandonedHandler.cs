@@ -95,7 +95,7 @@ internal class NameCollisionWithAbandonedHandler : BaseReconcilerHandler
             _fileOperationWrapper.Move(path, deconflictingPath);
             return new ReconcilerHandlerResult
             {
-                OperationRequests = [new FileOperationRequest(FileOperation.CreateFolder, deconflictingPath, "")]
+                OperationRequests = [new FileOperationRequest(FileOperation.CreateFile, deconflictingPath, "")]
             };
         }
 
@@ -145,7 +145,7 @@ internal class NameCollisionWithAbandonedHandler : BaseReconcilerHandler
         _fileOperationWrapper.Move(path, deconflictingPath);
         return new ReconcilerHandlerResult
         {
-            OperationRequests = [new FileOperationRequest(FileOperation.CreateFolder, deconflictingPath, "")]
+            OperationRequests = [new FileOperationRequest(FileOperation.CreateFile, deconflictingPath, "")]
         };
     }
 }
