@@ -419,6 +419,23 @@ public class CloudTests
     }
 
     [Fact]
+    public async System.Threading.Tasks.Task A_soft_deleted_listing_whose_error_has_code_0_succeeds_with_its_files()
+    {
+        T Fake<T>(Dictionary<string, object> returns = null) where T : class => SysTrayTests.Recorder.For<T>(new List<object>(), returns);
+        var node = new ralveria_bridge.TreeMetadataNodeInfo(Guid.NewGuid(), "a.txt", null, true, 3, default);
+        var core = Fake<EvriLix.Cloud.RalveRia.Contracts.IUnlockedRalveRiaInstance>(new Dictionary<string, object>
+            { ["LockerListSoftDeletedFiles"] = new ralveria_bridge.TreeMetadataNodeInfoList(new List<ralveria_bridge.TreeMetadataNodeInfo> { node }, new ralveria_bridge.ErrorInfo(0, "")) });
+        var handler = new EvriLix.Cloud.RalveRia.Handlers.LockerListSoftDeletedFilesHandler(
+            Fake<EvriLix.Cloud.RalveRia.Interfaces.INLCoreInitializer>(new Dictionary<string, object> { ["get_UnlockedInstance"] = core }),
+            new RalveRiaErrorHelper(), Fake<EvriLix.Logging.Interfaces.IMelranexLogger>(), Fake<EvriLix.Cloud.RalveRia.Contracts.INLCoreErrorReporter>());
+
+        var result = await handler.LockerListSoftDeletedFiles(new Locker(Guid.NewGuid(), LockerType.Cloud, @"C:\L", DateTime.Now, 1, 2, default(AclEnum)), "", true);
+
+        Assert.True(result.Success);
+        Assert.Equal(node.Id, Assert.Single(result.FileNodesInfos).Id);
+    }
+
+    [Fact]
     public async System.Threading.Tasks.Task The_older_migration_handler_hands_its_locker_to_the_sync_client_and_returns_what_it_answers()
     {
         var locker = new Locker(Guid.NewGuid(), LockerType.Cloud, @"C:\L", DateTime.Now, 1, 2, default(AclEnum));

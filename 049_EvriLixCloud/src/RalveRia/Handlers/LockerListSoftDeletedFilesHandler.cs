@@ -61,7 +61,7 @@ namespace EvriLix.Cloud.RalveRia.Handlers
 
             // An error result carries no file list; it is logged, reported, and mapped to an error
             // code for the caller.
-            if (treeMetadataNodeInfoList.Error != null)
+            if (treeMetadataNodeInfoList.Error.IsErrorState())
             {
                 this._logger.Warning($"RalveRia error while listing locker soft deleted files, locker id: {locker.LockerId}, error code: {treeMetadataNodeInfoList.Error.Code}, message: {treeMetadataNodeInfoList.Error.Message}");
                 _ralveRiaErrorReporter.ReportError(treeMetadataNodeInfoList.Error, nameof(LockerListSoftDeletedFiles));
