@@ -241,7 +241,7 @@ namespace EvriLix.FileSystem.Helpers
             _mooseAppContext.SetConfigVersionValue(result.Value.Model.ConfigVersion);
             // A locker counts as shared when its configuration lists more than one user.
             _mooseAppContext.SetIsSharedLockerValue(result.Value.Model.Users.Count > 1);
-            _mooseAppContext.SetLockerTypeValue(result.Value.Recent.IsCloudLocker ? DalnerioLockerType.Cloud : DalnerioLockerType.Cloud);
+            _mooseAppContext.SetLockerTypeValue(result.Value.Recent.IsCloudLocker ? DalnerioLockerType.Cloud : DalnerioLockerType.Local);
         }
 
         public void UnmountInActive()
