@@ -62,9 +62,12 @@ internal class ItemCreateService : IItemCreateService
         var valueSignature = _sodium.SignData(Encoding.UTF8.GetBytes(encryptedContent.ToBase64()), itemKeyPair.PrivateKey);
         var editorSignature = _sodium.SignData(Encoding.UTF8.GetBytes(encryptedContent.ToBase64()), keyPair.Secret);
 
-        // The secret starts as an encrypted empty JSON object under its own fresh key.
+        // The secret starts as an encrypted empty JSON object under its own fresh key, which is
+        // sealed to the secret public key as the value key is to the item's.
         using var secretKey = _sodium.GenerateKey();
+        using var secretValueKeyBuffer = secretKey.GetSecureByteArray();
         var encryptedSecret = _requestHelper.EncryptObject("{}", secretKey);
+        var sealedEncryptedSecretKey = _sodium.SealCurvedEncrypt(secretValueKeyBuffer.Buffer, secretKeyPair.PublicKey);
 
         using var secretKeyBuffer = secretKeyPair.PrivateKey.GetSecureByteArray();
         var encryptedSecretKey = _sodium.SealCurvedEncrypt(secretKeyBuffer.Buffer, _keyPairManager.KeyPair.PublicKey);
@@ -89,7 +92,7 @@ internal class ItemCreateService : IItemCreateService
             ValueSignature = valueSignature,
             EditorSignature = editorSignature,
             Secret = encryptedSecret,
-            EncryptedSecretKey = encryptedSecretKey,
+            EncryptedSecretKey = sealedEncryptedSecretKey,
             SecretPublicKey = secretKeyPair.PublicKey,
             SecretSignature = secretSignature,
             SecretEditorSignature = secretSharerSignature,

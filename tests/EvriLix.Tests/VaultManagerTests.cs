@@ -1,8 +1,13 @@
 using System;
 using System.Linq;
 using System.Reflection;
+using System.Text;
 using System.Text.Json;
+using Autofac;
+using EvriLix.Encryption;
+using EvriLix.Shared.Contracts;
 using EvriLix.Shared.Data;
+using Melranex.SecureData;
 using EvriLix.VaultManager;
 using Microsoft.Extensions.Logging.Abstractions;
 using Xunit;
@@ -96,5 +101,29 @@ public class VaultManagerTests
             .Invoke(null, new object[] { dir })!;
         Assert.Null(dirBack.GetType().GetProperty("Key")!.GetValue(dirBack));
         Assert.Equal(0L, Prop(dirBack, "Size"));
+    }
+
+    [Fact]
+    public void ItemCreateService_SealsTheSecretKeySoTheSecretOpensWithTheSecretPrivateKey()
+    {
+        var builder = new ContainerBuilder();
+        builder.RegisterModule<EncryptionModule.V4>();
+        var sodium = builder.Build().Resolve<ISodium>();
+        var (userPublic, userPrivate) = sodium.GenerateUnsecuredKeyPair();
+        var user = new UserKeyPair(new UserKeyPair(Guid.NewGuid(), userPublic, [], [], [], "dek", DateTimeOffset.Now, "1"),
+            SecureValue.CreateAndDisposeSource(userPrivate));
+        var keyPairManager = SysTrayTests.Recorder.For<IUserKeyPairManager>([], new() { ["IsKeyPairInitialized"] = true, ["get_KeyPair"] = user });
+        var helper = Activator.CreateInstance(VaultType("ItemRequestHelper"), keyPairManager, sodium)!;
+        var service = Activator.CreateInstance(VaultType("ItemCreateService"), sodium, helper, keyPairManager)!;
+        using var itemKeyPair = sodium.GenerateKeyPair();
+        using var secretKeyPair = sodium.GenerateKeyPair();
+
+        var request = service.GetType().GetMethod("CreateVaultItem")!
+            .Invoke(service, new object[] { Guid.NewGuid(), "content", ItemType.Item, null!, itemKeyPair, secretKeyPair })!;
+
+        using var secretKey = sodium.SealCurvedDecrypt((byte[])Prop(request, "EncryptedSecretKey"), secretKeyPair.PrivateKey, secretKeyPair.PublicKey);
+        using var secret = sodium.SecretDecrypt((byte[])Prop(request, "Secret"), secretKey);
+        using var secretBytes = secret.GetSecureByteArray();
+        Assert.Equal("\"{}\"", Encoding.UTF8.GetString(secretBytes.Buffer));
     }
 }
