@@ -87,9 +87,11 @@ internal class ItemCreateService : IItemCreateService
         var valueSignature = _sodium.SignData(valueSerialized.ToBase64(), itemKeyPair.PrivateKey);
         var valueEditorSignature = _sodium.SignData(valueSerialized.ToBase64(), keyPair.Secret);
         // The secret part starts as an empty JSON object under its own freshly generated key, kept
-        // apart from the value key.
+        // apart from the value key and sealed to the secret public key.
         using var secretItemKeyEncryptionKey = _sodium.GenerateKey();
+        using var secretValueKeyBytes = secretItemKeyEncryptionKey.GetSecureByteArray();
         var secretValue = _requestHelper.EncryptObject("{}", secretItemKeyEncryptionKey);
+        var secretValueKeyEncrypted = _sodium.SealCurvedEncrypt(secretValueKeyBytes.Buffer, secretKeyPair.PublicKey);
         using var secretKeyBytes = secretKeyPair.PrivateKey.GetSecureByteArray();
 
         var secretPrivateKeyEncrypted = _sodium.SealCurvedEncrypt(
@@ -125,7 +127,7 @@ internal class ItemCreateService : IItemCreateService
             ValueSignature = valueSignature,
             EditorSignature = valueEditorSignature,
             Secret = secretValue,
-            EncryptedSecretKey = secretPrivateKeyEncrypted,
+            EncryptedSecretKey = secretValueKeyEncrypted,
             SecretPublicKey = secretKeyPair.PublicKey,
             SecretSignature = secretValueSignature,
             SecretEditorSignature = secretValueEditorSignature,
