@@ -29,10 +29,10 @@ internal class LockersVersionValidator : ILockersVersionValidator
 
     public async Task<bool> AreLockerVersionsValid()
     {
-        // Only Option items are decrypted, in parallel; items that fail or turn out to be shadow
-        // lockers come back as None and are dropped, so they never block the check.
+        // Only locker definition items are decrypted, in parallel; items that fail or turn out to be
+        // shadow lockers come back as None and are dropped, so they never block the check.
         var corruptedLockers = (await Task.WhenAll((await _itemsRepository.GetLockerItems()).AsParallel()
-            .Where(i => i.Type is VaultItemType.Options)
+            .Where(i => i.Type is VaultItemType.LockerProperties)
             .Select(DecryptSingle)))
             .Where(v => v.IsT0)
             .Select(v => v.AsT0)

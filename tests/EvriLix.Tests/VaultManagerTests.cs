@@ -1,8 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Text;
 using System.Text.Json;
+using System.Threading.Tasks;
 using Autofac;
 using EvriLix.Encryption;
 using EvriLix.Shared.Contracts;
@@ -125,5 +127,26 @@ public class VaultManagerTests
         using var secret = sodium.SecretDecrypt((byte[])Prop(request, "Secret"), secretKey);
         using var secretBytes = secret.GetSecureByteArray();
         Assert.Equal("\"{}\"", Encoding.UTF8.GetString(secretBytes.Buffer));
+    }
+
+    [Fact]
+    public async Task LockersVersionValidator_RejectsACloudLockerDefinitionBelowVersion3()
+    {
+        object Fake(Type type, Dictionary<string, object> returns) =>
+            typeof(SysTrayTests.Recorder).GetMethod("For")!.MakeGenericMethod(type).Invoke(null, new object[] { new List<object>(), returns })!;
+        var definitionType = VaultType("DecryptedLockerDefinition");
+        var definition = JsonSerializer.Deserialize($$"""{"name":"L","item_id":"{{Guid.NewGuid()}}","keys":{"container_encryption_secret_key":"AQ==","container_signing_secret_key":"AQ==","volume_key":"AQ=="},"config_version":"2.9.1","crypto_version":1,"shard_url":"https://shard","marked_for_deletion":false}""", definitionType)!;
+        var item = new VaultItem
+        {
+            Id = Guid.NewGuid(), ParentId = null, ValueVersion = DateTimeOffset.Now, Version = "1", EditorSignature = [], Value = [], ValueSignature = [],
+            Type = VaultItemType.LockerProperties, EncryptedPrivateKey = [], PublicKey = [], EncryptedValueKey = []
+        };
+        var validator = Activator.CreateInstance(VaultType("LockersVersionValidator"),
+            Fake(typeof(IExceptionHandler<>).MakeGenericType(VaultType("LockersVersionValidator")), new()),
+            Fake(typeof(IItemsRepository), new() { ["GetLockerItems"] = Task.FromResult(new[] { item }) }),
+            Fake(VaultType("IValueDecryptor"), new() { ["GetFolderValue"] = typeof(Task).GetMethod("FromResult")!.MakeGenericMethod(definitionType).Invoke(null, new[] { definition })! }),
+            Fake(typeof(IApplicationStateManager), new()))!;
+
+        Assert.False(await (Task<bool>)validator.GetType().GetMethod("AreLockerVersionsValid")!.Invoke(validator, null)!);
     }
 }
