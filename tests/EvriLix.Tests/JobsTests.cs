@@ -314,4 +314,17 @@ public class JobsTests
         {
         }
     }
+
+    [Fact]
+    public async Task JobRetryManager_PutsTheDequeuedJobsBackWhenTheScanFails()
+    {
+        var failures = new FailureJobPool(NullLogger<FailureJobPool>.Instance, DispatchProxy.Create<IJobsWriter, Recorder>());
+        var job = new UploadJob { FileId = Guid.NewGuid(), LockerId = Guid.NewGuid(), Path = @"C:\Lockers\a.txt", Size = 1, ModTime = 0, IsFile = true, Failure = new IOException("disk") };
+        failures.Enqueue(job);
+        var scan = SysTrayTests.Recorder.For<IReconciliationService>([], new() { ["TriggerScan"] = Task.FromException(new System.Net.Http.HttpRequestException("offline")) });
+        var manager = new JobRetryManager(failures, DispatchProxy.Create<IExceptionHandler<JobRetryManager>, Recorder>(), scan);
+
+        await manager.Handle(new RetryFailedJobsMessage(), CancellationToken.None);
+        Assert.Same(job, Assert.Single(failures.DequeueJobs()));
+    }
 }

@@ -31,11 +31,12 @@ internal class JobRetryManager : INotificationHandler<RetryFailedJobsMessage>, I
 
     private async Task RestartJobs()
     {
+        Job[] jobsToRestart = [];
         try
         {
-            // Jobs are dequeued before the scan, so if the scan throws they are not restarted and
-            // remain out of the failure pool.
-            var jobsToRestart = _failureJobPool.DequeueJobs();
+            // Jobs are dequeued before the scan; if the scan throws they are not restarted and go
+            // back to the failure pool for a later retry.
+            jobsToRestart = _failureJobPool.DequeueJobs();
 
             // Making sure the tree reflects the state of the cloud.
             await _reconciliationService.TriggerScan();
@@ -46,6 +47,10 @@ internal class JobRetryManager : INotificationHandler<RetryFailedJobsMessage>, I
         catch (Exception e)
         {
             _exceptionHandler.HandleAsError(e, "Failed to restart jobs.");
+            foreach (var job in jobsToRestart)
+            {
+                _failureJobPool.Enqueue(job);
+            }
         }
     }
 
