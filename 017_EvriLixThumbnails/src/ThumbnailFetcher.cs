@@ -78,9 +78,21 @@ internal class ThumbnailFetcher : IThumbnailFetcher
         {
             // Zip pairs results with nodes by position, so the download must return one task per
             // reference in the same order; surplus entries on either side are dropped.
-            IEnumerable<Task<RalveRiaThumbnail>> fetchedThumbnailsTasks = await _ralveRiaJournalNodeOperations
-                .DownloadThumbnails(nodesForDownload.Select(r => r.Reference).ToList(), cancellationToken)
-                .Operation();
+            IEnumerable<Task<RalveRiaThumbnail>> fetchedThumbnailsTasks;
+            try
+            {
+                fetchedThumbnailsTasks = await _ralveRiaJournalNodeOperations
+                    .DownloadThumbnails(nodesForDownload.Select(r => r.Reference).ToList(), cancellationToken)
+                    .Operation();
+            }
+            catch (Exception e)
+            {
+                // The reserved keys are released with the batch's error, so their waiters get it
+                // and a later request can reserve them again.
+                await Task.WhenAll(nodesForDownload.Select(n => _thumbnailStorage.UpdateStorage(
+                    new ThumbnailCacheKey(n.Reference.JournalId, n.Reference.Sequence), Task.FromException<RalveRiaThumbnail>(e))));
+                throw;
+            }
 
             var updateTasks = nodesForDownload
                 .Select(n => new ThumbnailCacheKey(n.Reference.JournalId, n.Reference.Sequence))

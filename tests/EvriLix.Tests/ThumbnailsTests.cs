@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Threading.Tasks;
+using EvriLix.Shared.Contracts;
 using EvriLix.Shared.Data;
 using EvriLix.Thumbnails;
 using ImageMagick;
@@ -88,5 +89,31 @@ public class ThumbnailsTests
 
         await Assert.ThrowsAsync<IOException>(() => waiter);
         Assert.True(storage.ReserveDownload(key));
+    }
+
+    [Fact]
+    public async Task ThumbnailFetcher_ReleasesTheReservedKeysWhenTheBatchDownloadFails()
+    {
+        T Fake<T>(Dictionary<string, object> returns) where T : class => SysTrayTests.Recorder.For<T>([], returns);
+        var root = LocalPath.Parse(@"C:\Sync");
+        var journal = Guid.NewGuid();
+        var node = new Node
+        {
+            Reference = new NodeReference(journal, 5), NodeId = Guid.NewGuid(), Name = "a.jpg", Size = 1, HasThumbnail = true,
+            NodeType = NodeType.File, ModTime = DateTimeOffset.Now, LocalNodeInfo = null,
+        };
+        var download = new RalveRiaOperation<IEnumerable<Task<RalveRiaThumbnail>>>
+        {
+            Operation = () => Task.FromException<IEnumerable<Task<RalveRiaThumbnail>>>(new IOException("offline")),
+            Progress = R3.Observable.Empty<double>(),
+        };
+        var storage = new ThumbnailStorage();
+        var fetcher = new ThumbnailFetcher(
+            Fake<IRalveRiaJournalNodeOperations>(new() { ["ListNodesRaw"] = Task.FromResult(new[] { node }), ["DownloadThumbnails"] = download }),
+            storage, Fake<ICloudFilterApiV4>(new()), Fake<ISyncRootPathProvider>(new() { ["GetRootPath"] = root }),
+            Fake<IFileOperationWrapper>(new()), Fake<IRalveRiaJournalInfo>(new() { ["get_RootJournalId"] = journal }));
+
+        await Assert.ThrowsAsync<IOException>(() => fetcher.FetchThumbnails(node, Path.Combine(root.ToString(), "a.jpg")));
+        Assert.True(storage.ReserveDownload(new ThumbnailCacheKey(journal, 5)));
     }
 }

@@ -64,7 +64,18 @@ internal class ThumbnailFetcher : IThumbnailFetcher
         {
             // The downloaded tasks are zipped with the nodes by position, so the result list is
             // expected to keep the order of the references passed in.
-            var thumbnailTasks = await _ralveRiaJournalNodeOperations.DownloadThumbnails(nodesForDownload.Select(r => r.Reference).ToList(), cancellationToken).Operation();
+            IEnumerable<Task<RalveRiaThumbnail>> thumbnailTasks;
+            try
+            {
+                thumbnailTasks = await _ralveRiaJournalNodeOperations.DownloadThumbnails(nodesForDownload.Select(r => r.Reference).ToList(), cancellationToken).Operation();
+            }
+            catch (Exception e)
+            {
+                // The reserved keys are released with the batch's error, so their waiters get it
+                // and a later request can reserve them again.
+                await Task.WhenAll(nodesForDownload.Select(n => _thumbnailStorage.UpdateStorage(new ThumbnailCacheKey(n.Reference.JournalId, n.Reference.Sequence), Task.FromException<RalveRiaThumbnail>(e))));
+                throw;
+            }
             var thumbnailTaskTasks = nodesForDownload.Select(static n => new ThumbnailCacheKey(n.Reference.JournalId, n.Reference.Sequence))
                 .Zip(thumbnailTasks)
                 .Select(x => _thumbnailStorage.UpdateStorage(x.First, x.Second))
