@@ -24,8 +24,16 @@ internal class BackgroundUpdateAppShutdownToastHandler : IWindowsToastHandler
         // Running jobs are paused and drained before the installer starts and closes the app.
         await _jobManager.PauseAndWaitForJobsToFinish();
         // Requires InteractiveUpdateLauncher to have received an installer path from
-        // AppUpdateShutdownRequestedMessage; otherwise it throws.
-        _interactiveUpdateLauncher.LaunchInstaller();
+        // AppUpdateShutdownRequestedMessage; otherwise it throws. Once it throws, or returns because
+        // the installer was declined or cancelled, the app keeps running, so its jobs are resumed.
+        try
+        {
+            _interactiveUpdateLauncher.LaunchInstaller();
+        }
+        finally
+        {
+            await _jobManager.Resume();
+        }
     }
 }
 
@@ -66,8 +74,16 @@ internal class BackgroundUpdateSystemRebootToastHandler : IWindowsToastHandler
 
     public async Task Handle(IReadOnlyDictionary<string, string> args)
     {
-        // Jobs are drained before the system restart is requested.
+        // Jobs are drained before the system restart is requested. The confirmation dialog is
+        // modal, so once Publish returns or throws no reboot is under way and the jobs are resumed.
         await _jobManager.PauseAndWaitForJobsToFinish();
-        await _mediator.Publish(new RestartTriggeredMessage(), default);
+        try
+        {
+            await _mediator.Publish(new RestartTriggeredMessage(), default);
+        }
+        finally
+        {
+            await _jobManager.Resume();
+        }
     }
 }

@@ -1,9 +1,11 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
+using System.Threading.Tasks;
 using EvriLix.Shared;
 using EvriLix.Shared.Contracts;
 using EvriLix.Shared.Data;
@@ -76,6 +78,27 @@ public class UpdaterTests
         Assert.Contains("Last elevation: not attempted, launcher signature invalid", state.GetStateSummary());
 
         Assert.Throws<UpdaterStartSkippedException>(communicator.StartPelmeVik);
+    }
+
+    [Fact]
+    public async Task AppShutdownToastWithNoInstallerPathResumesTheJobs()
+    {
+        var jobs = new RecordingJobs();
+        var launcher = new InteractiveUpdateLauncher(new FileSigningValidator(), FileOpener.Create(), NullLogger<InteractiveUpdateLauncher>.Instance, new RecordingProcessStart(), new RecordingRunOnce(), new UpdaterState());
+        var handler = new BackgroundUpdateAppShutdownToastHandler(launcher, jobs);
+
+        await Assert.ThrowsAsync<ArgumentNullException>(() => handler.Handle(new Dictionary<string, string>()));
+        Assert.Equal("paused, resumed", jobs.Calls);
+    }
+
+    private class RecordingJobs : IJobManager
+    {
+        public string Calls = "";
+        public int JobsCount => 0;
+        public Task Start() => Task.CompletedTask;
+        public Task Pause() => Task.CompletedTask;
+        public Task PauseAndWaitForJobsToFinish() { Calls += "paused"; return Task.CompletedTask; }
+        public Task Resume() { Calls += ", resumed"; return Task.CompletedTask; }
     }
 
     private class RecordingRunOnce : IRunOnceManager

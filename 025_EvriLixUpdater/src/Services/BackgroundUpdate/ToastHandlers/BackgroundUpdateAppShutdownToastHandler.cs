@@ -27,8 +27,16 @@ internal class BackgroundUpdateAppShutdownToastHandler : IWindowsToastHandler
     public async Task Handle()
     {
         // Running jobs must finish before the installer starts, since the installer shuts the app
-        // down.
+        // down. If the launch throws, or the installer is declined or cancelled, the app keeps
+        // running, so its jobs are resumed.
         await _jobManager.PauseAndWaitForJobsToFinish();
-        _interactiveUpdateLauncher.LaunchInstaller();
+        try
+        {
+            _interactiveUpdateLauncher.LaunchInstaller();
+        }
+        finally
+        {
+            await _jobManager.Resume();
+        }
     }
 }

@@ -23,8 +23,16 @@ internal class BackgroundUpdateSystemRebootToastHandler(IJobManager jobManager, 
     public async Task Handle()
     {
         // Jobs must be paused and finished before the reboot message goes out, so no job is
-        // interrupted.
+        // interrupted. The confirmation dialog is modal, so once Publish returns or throws no
+        // reboot is under way and the jobs are resumed.
         await _jobManager.PauseAndWaitForJobsToFinish();
-        await _mediator.Publish(new RestartTriggeredMessage());
+        try
+        {
+            await _mediator.Publish(new RestartTriggeredMessage());
+        }
+        finally
+        {
+            await _jobManager.Resume();
+        }
     }
 }
