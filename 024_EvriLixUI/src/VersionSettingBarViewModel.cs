@@ -130,7 +130,8 @@ public partial class VersionSettingBarViewModel :
         UpdateButtonLabel = Resources.Translations.UpdateNowLabel;
 
         // A failure to launch the installer is reported as a warning and not rethrown, so
-        // FinishUpdate still finishes normally; the app keeps running, so its jobs are resumed.
+        // FinishUpdate still finishes normally; then, as when the installer is declined or
+        // cancelled, the app keeps running, so its jobs are resumed.
         _updateAction = () =>
         {
             try
@@ -140,10 +141,9 @@ public partial class VersionSettingBarViewModel :
             catch (Exception ex)
             {
                 _exceptionHandler.HandleAsWarning(ex, "Failed launching interactive update.");
-                return _jobManager.Resume();
             }
 
-            return Task.CompletedTask;
+            return _jobManager.Resume();
         };
 
         UpdateNeeded = true;

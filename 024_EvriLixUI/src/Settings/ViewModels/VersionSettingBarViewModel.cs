@@ -146,16 +146,16 @@ public partial class VersionSettingBarViewModel :
         {
             try
             {
-                // Launch failures are reported as a warning instead of propagating, and the app
-                // keeps running, so its jobs are resumed.
+                // Launch failures are reported as a warning instead of propagating; then, as when
+                // the installer is declined or cancelled, the app keeps running, so its jobs are
+                // resumed.
                 _updateLauncher.LaunchInstaller();
             }
             catch (Exception ex)
             {
                 _exceptionHandler.HandleAsWarning(ex, "Failed launching interactive update.");
-                return _jobManager.Resume();
             }
-            return Task.CompletedTask;
+            return _jobManager.Resume();
         };
         UpdateNeeded = true;
 
