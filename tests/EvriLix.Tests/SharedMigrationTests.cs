@@ -120,37 +120,18 @@ public class SharedMigrationTests
     [Fact]
     public async Task V3_BackgroundChecker_OnASwitchToMigration_StopsTheWork_AndRestartsOnceNoJobIsLeft()
     {
-        var calls = new List<(string Name, object[] Args)>();
-        T Fake<T>(Func<string, object[], object> reply = null) where T : class => Answering.For<T>(calls, reply ?? ((_, _) => null));
-        var time = new ManualTimers();
-        var builder = new ContainerBuilder();
-        builder.RegisterModule<SharedModule.V3>();
-        builder.RegisterInstance(NullLoggerFactory.Instance).As<ILoggerFactory>();
-        builder.RegisterGeneric(typeof(Logger<>)).As(typeof(ILogger<>));
-        builder.RegisterInstance(time).As<ITimeProvidersSource>();
-        builder.RegisterInstance(Fake<IMigrationModeResolver>((name, _) => name switch
-        {
-            "CheckForModeSwitch" => Task.FromResult<AppRuntimeMode?>(AppRuntimeMode.Migration),
-            "ResolveModeAndRestartIfNeeded" => Task.FromResult(true),
-            _ => null,
-        }));
-        builder.RegisterInstance(Fake<IJobManager>());
-        builder.RegisterInstance(Fake<IReconcileInitiator>());
-        builder.RegisterInstance(Fake<IAppSettingsRepository>());
-        builder.RegisterInstance(Fake<IExceptionHandler<MigrationModeBackgroundChecker>>());
-        using var container = builder.Build();
-
-        container.Resolve<IMigrationModeBackgroundChecker>().Start();
-        var (tick, state) = Assert.Single(time.Timers);
-        tick(state);
-        for (var i = 0; i < 100 && !calls.Any(c => c.Name == "ResolveModeAndRestartIfNeeded"); i++) await Task.Delay(20);
-
         Assert.Equal(new[] { "IsMigrationDisabled", "CheckForModeSwitch", "Disable", "Pause", "Disable", "get_JobsCount", "ResolveModeAndRestartIfNeeded" },
-            calls.Select(c => c.Name));
+            await RunDrainedSwitch(restarts: true, lastCall: "ResolveModeAndRestartIfNeeded"));
     }
 
     [Fact]
     public async Task V3_BackgroundChecker_WhenTheSwitchIsNoLongerNeededOnceDrained_ResumesTheWork()
+    {
+        Assert.Equal(new[] { "ResolveModeAndRestartIfNeeded", "Enable", "Resume" },
+            (await RunDrainedSwitch(restarts: false, lastCall: "Resume")).SkipWhile(n => n != "ResolveModeAndRestartIfNeeded"));
+    }
+
+    private static async Task<string[]> RunDrainedSwitch(bool restarts, string lastCall)
     {
         var calls = new List<(string Name, object[] Args)>();
         T Fake<T>(Func<string, object[], object> reply = null) where T : class => Answering.For<T>(calls, reply ?? ((_, _) => null));
@@ -163,7 +144,7 @@ public class SharedMigrationTests
         builder.RegisterInstance(Fake<IMigrationModeResolver>((name, _) => name switch
         {
             "CheckForModeSwitch" => Task.FromResult<AppRuntimeMode?>(AppRuntimeMode.Migration),
-            "ResolveModeAndRestartIfNeeded" => Task.FromResult(false),
+            "ResolveModeAndRestartIfNeeded" => Task.FromResult(restarts),
             _ => null,
         }));
         builder.RegisterInstance(Fake<IJobManager>());
@@ -175,8 +156,8 @@ public class SharedMigrationTests
         container.Resolve<IMigrationModeBackgroundChecker>().Start();
         var (tick, state) = Assert.Single(time.Timers);
         tick(state);
-        for (var i = 0; i < 100 && !calls.Any(c => c.Name == "Resume"); i++) await Task.Delay(20);
+        for (var i = 0; i < 100 && !calls.Any(c => c.Name == lastCall); i++) await Task.Delay(20);
 
-        Assert.Equal(new[] { "ResolveModeAndRestartIfNeeded", "Enable", "Resume" }, calls.Select(c => c.Name).SkipWhile(n => n != "ResolveModeAndRestartIfNeeded"));
+        return calls.Select(c => c.Name).ToArray();
     }
 }
