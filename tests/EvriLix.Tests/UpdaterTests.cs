@@ -83,22 +83,13 @@ public class UpdaterTests
     [Fact]
     public async Task AppShutdownToastWithNoInstallerPathResumesTheJobs()
     {
-        var jobs = new RecordingJobs();
+        var calls = new List<object>();
+        var jobs = SysTrayTests.Recorder.For<IJobManager>(calls);
         var launcher = new InteractiveUpdateLauncher(new FileSigningValidator(), FileOpener.Create(), NullLogger<InteractiveUpdateLauncher>.Instance, new RecordingProcessStart(), new RecordingRunOnce(), new UpdaterState());
         var handler = new BackgroundUpdateAppShutdownToastHandler(launcher, jobs);
 
         await Assert.ThrowsAsync<ArgumentNullException>(() => handler.Handle(new Dictionary<string, string>()));
-        Assert.Equal("paused, resumed", jobs.Calls);
-    }
-
-    private class RecordingJobs : IJobManager
-    {
-        public string Calls = "";
-        public int JobsCount => 0;
-        public Task Start() => Task.CompletedTask;
-        public Task Pause() => Task.CompletedTask;
-        public Task PauseAndWaitForJobsToFinish() { Calls += "paused"; return Task.CompletedTask; }
-        public Task Resume() { Calls += ", resumed"; return Task.CompletedTask; }
+        Assert.Equal(new object[] { "PauseAndWaitForJobsToFinish", "Resume" }, calls);
     }
 
     private class RecordingRunOnce : IRunOnceManager
