@@ -168,6 +168,21 @@ public class SharedTests
     }
 
     [Fact]
+    public void BufferByBoundaryOrCount_WhenTheBoundaryCompletes_EmitsTheHeldItems()
+    {
+        var source = new Subject<int>();
+        var boundary = new Subject<bool>();
+        var batches = new System.Collections.Generic.List<int[]>();
+        using var subscription = source.BufferByBoundaryOrCount(boundary, 10).Subscribe(batches.Add);
+
+        source.OnNext(1);
+        source.OnNext(2);
+        boundary.OnCompleted();
+
+        Assert.Equal(new[] { 1, 2 }, Assert.Single(batches));
+    }
+
+    [Fact]
     public void PdfGenerator_WritesTheRecoveryKeyPdf()
     {
         var path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid() + ".pdf");

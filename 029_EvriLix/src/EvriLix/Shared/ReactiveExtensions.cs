@@ -197,7 +197,15 @@ public static class ReactiveExtensions
                     }
                 },
                 observer.OnErrorResume,
-                observer.OnCompleted);
+                result =>
+                {
+                    lock (gate)
+                    {
+                        // Flushes leftovers before completing so no items are dropped.
+                        EmitBuffer();
+                        observer.OnCompleted(result);
+                    }
+                });
 
             return new CompositeDisposable(sourceSubscription, boundarySubscription);
 

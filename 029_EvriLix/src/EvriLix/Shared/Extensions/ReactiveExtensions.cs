@@ -235,7 +235,15 @@ public static class ReactiveExtensions
                     }
                 },
                 observer.OnErrorResume,
-                observer.OnCompleted
+                result =>
+                {
+                    lock (gate)
+                    {
+                        // Leftover items are flushed before completion so none are lost.
+                        InvokeBufferAndReset();
+                        observer.OnCompleted(result);
+                    }
+                }
             );
 
             return new CompositeDisposable(disposable, boundaryDisposable);
