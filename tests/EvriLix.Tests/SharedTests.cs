@@ -183,6 +183,21 @@ public class SharedTests
     }
 
     [Fact]
+    public void BufferUniqueByBoundaryOrCount_WhenTheBoundaryCompletes_EmitsTheHeldItems()
+    {
+        var source = new Subject<int>();
+        var boundary = new Subject<bool>();
+        var batches = new System.Collections.Generic.List<int[]>();
+        using var subscription = source.BufferUniqueByBoundaryOrCount(boundary, 10, System.Collections.Generic.EqualityComparer<int>.Default).Subscribe(batches.Add);
+
+        source.OnNext(1);
+        source.OnNext(1);
+        boundary.OnCompleted();
+
+        Assert.Equal(new[] { 1 }, Assert.Single(batches));
+    }
+
+    [Fact]
     public void PdfGenerator_WritesTheRecoveryKeyPdf()
     {
         var path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid() + ".pdf");

@@ -269,7 +269,14 @@ public static class ReactiveExtensions
                     }
                 },
                 observer.OnErrorResume,
-                observer.OnCompleted);
+                result =>
+                {
+                    lock (gate)
+                    {
+                        EmitBuffer();
+                        observer.OnCompleted(result);
+                    }
+                });
 
             return new CompositeDisposable(sourceSubscription, boundarySubscription);
 

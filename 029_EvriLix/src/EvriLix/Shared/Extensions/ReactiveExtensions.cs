@@ -311,7 +311,14 @@ public static class ReactiveExtensions
                     }
                 },
                 observer.OnErrorResume,
-                observer.OnCompleted
+                result =>
+                {
+                    lock (gate)
+                    {
+                        InvokeBufferAndReset();
+                        observer.OnCompleted(result);
+                    }
+                }
             );
 
             return new CompositeDisposable(disposable, boundaryDisposable);
