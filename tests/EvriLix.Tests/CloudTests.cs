@@ -230,6 +230,20 @@ public class CloudTests
     }
 
     [Fact]
+    public async System.Threading.Tasks.Task Offline_a_queued_lockers_job_is_dropped_and_the_locker_leaves_syncing()
+    {
+        var returns = new Dictionary<string, object>();
+        var (handler, lockers, locker) = TrayCloudQueue(returns);
+        returns["CheckConnection"] = System.Threading.Tasks.Task.FromResult(false);
+        var callback = new System.Threading.Tasks.TaskCompletionSource<EvriLix.Core.Functional.Result<Locker>>();
+
+        await handler.Handle(new EvriLix.Core.Messages.QueueConvertLocker(locker, r => callback.TrySetResult(r)), default);
+
+        Assert.False((await callback.Task.WaitAsync(TimeSpan.FromSeconds(10))).Success);
+        Assert.Equal(LockerStatus.NotSynced, lockers.FindLocker(locker.LockerId).SyncStatus);
+    }
+
+    [Fact]
     public async System.Threading.Tasks.Task The_cloud_copy_of_a_locker_made_cloud_is_created_from_its_keys_and_a_refusal_reaches_the_callback()
     {
         var (handler, lockers, locker) = TrayCloudQueue(new()

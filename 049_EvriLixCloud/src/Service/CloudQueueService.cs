@@ -205,9 +205,13 @@ namespace EvriLix.Cloud.Service
 
                 _queueCancellationToken = new CancellationTokenSource();
 
-                // Offline at start drops every queued job instead of keeping them for later.
+                // Offline at start drops every queued job instead of keeping them for later; their
+                // lockers leave Pending for NotSynced, as an outage marks the cloud lockers.
                 if (!await _connectivityService.CheckConnection(true))
                 {
+                    foreach (var item in _queue.ToArray())
+                        if (item.Item != null)
+                            _trayLockerManager.UpdateLockerSyncStatus(item.Item.LockerId, LockerStatus.NotSynced);
                     _queue.Clear();
                     return;
                 }

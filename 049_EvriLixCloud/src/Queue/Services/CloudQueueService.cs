@@ -228,7 +228,7 @@ namespace EvriLix.Cloud.Queue.Services
                 if (IsQueueEmpty) return;
 
                 // With no connection, every pending item is dropped without invoking its action;
-                // the callbacks passed with those items get the failure.
+                // their lockers leave Syncing and the callbacks passed with those items get the failure.
                 if (!await _connectivityService.CheckConnection(true))
                 {
                     _logger.Info("Internet connection problems detected while executing queue operations, clearing the cloud queue.");
@@ -341,7 +341,8 @@ namespace EvriLix.Cloud.Queue.Services
         }
 
         /// <summary>
-        /// Empties the queue in one step; the callback of each dropped item gets the failure.
+        /// Empties the queue in one step; the locker of each dropped item is marked NotSynced, as an
+        /// outage marks the cloud lockers, and its callback gets the failure.
         /// </summary>
         private void DropQueuedItems()
         {
@@ -354,6 +355,8 @@ namespace EvriLix.Cloud.Queue.Services
 
             foreach (var item in dropped)
             {
+                if (item.Item != null)
+                    _trayLockerManager.UpdateLockerSyncStatus(item.Item.LockerId, LockerStatus.NotSynced);
                 item.Callback?.Invoke(Result.Fail<Locker>(Strings.NoInternetConnection));
             }
         }
