@@ -428,6 +428,13 @@ namespace EvriLix.Infrastructure.Config
                 return Result.Fail<ContainerAccess>(shareResult.Error);
             }
 
+            // Create, Open and Restore give a config without public keys or users (the keys and
+            // shares live in the vault item), so it has no user list to add the receiver to.
+            if (config.Users == null)
+            {
+                return Result.Ok(containerAccess);
+            }
+
             // Share info is sealed to the container public key, readable by any holder of the
             // container keys, while the user config is sealed only to the receiver.
             byte[] encryptedShareInfo = Encrypt(info, config.EncryptionPublicKey);
