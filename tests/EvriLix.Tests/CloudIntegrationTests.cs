@@ -69,4 +69,13 @@ public class CloudIntegrationTests
         Assert.False(await dropbox.IsTokenValid(""));
         Assert.False(await IntegrationsEnum.GoogleDrive.GetIntegration().IsTokenValid(""));
     }
+
+    [Fact]
+    public void Google_Drive_knows_its_sign_in_redirect_from_other_links()
+    {
+        var drive = IntegrationsEnum.GoogleDrive.GetIntegration();
+
+        Assert.True(drive.IsRedirectUri(new Uri("evrilixauth://gdrive/?state=s1&code=c1")));
+        Assert.False(drive.IsRedirectUri(new Uri("evrilixauth://dropbox/?state=s1&code=c1")));
+    }
 }

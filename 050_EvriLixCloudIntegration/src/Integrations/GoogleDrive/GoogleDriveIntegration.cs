@@ -55,7 +55,7 @@ namespace EvriLix.CloudIntegration.Integrations.GoogleDrive
             _clientId = SettingsManager.GlobalSettings?.GoogleDriveClientId.Value ?? string.Empty;
             _redirectUri = SettingsManager.GlobalSettings?.GoogleDriveRedirectUrl.Value ?? string.Empty;
 
-            // Redirect URIs are matched against this prefix's path by IsRedirectUri.
+            // Redirect URIs are matched against this prefix by IsRedirectUri.
             _redirectUriPrefix = new Uri("evrilixauth://gdrive/");
             _client = new GoogleDriveClient();
         }
@@ -253,9 +253,9 @@ namespace EvriLix.CloudIntegration.Integrations.GoogleDrive
 
         public override bool IsRedirectUri(Uri uri)
         {
-            // Matches on path only, ignoring scheme and host, case-insensitively; a null URI gives
-            // false.
-            return uri?.AbsolutePath.StartsWith(_redirectUriPrefix.AbsolutePath, StringComparison.InvariantCultureIgnoreCase) == true;
+            // Matches the whole URI (scheme, host and path) by prefix, case-insensitively; a null URI
+            // gives false.
+            return uri?.AbsoluteUri.StartsWith(_redirectUriPrefix.AbsoluteUri, StringComparison.InvariantCultureIgnoreCase) == true;
         }
 
         /// <summary>
