@@ -165,13 +165,13 @@ namespace EvriLix.Services
 
                 // A failed result with a message is rethrown so that the catch below shows it in
                 // the dialog and logs it. A failed result without a message falls through and
-                // returns true.
+                // returns false.
                 if (!result.Success && result.ExceptionMessage != null)
                 {
                     throw new Exception(result.ExceptionMessage);
                 }
 
-                return true;
+                return result.Success;
 
             }
             catch (Exception ex)
