@@ -232,10 +232,9 @@ namespace EvriLix.Services.LockerContents
                 }
 
                 var key = GetCollectionKey(subscription);
-                // TryAdd keeps the first entry when a key is already present, so a second
-                // subscription for the same locker and path is returned to its caller but never
-                // receives live changes.
-                _contentSubscriptions.TryAdd(key, subscription);
+                // A second subscription for the same locker and path replaces the first, so the
+                // collection just returned is the one that receives live changes.
+                _contentSubscriptions[key] = subscription;
                 _filesIndex.Track(lockerId, mountPath, subscription.Collection);
             }
 
@@ -351,7 +350,8 @@ namespace EvriLix.Services.LockerContents
         /// <summary>
         /// Runs when the collection is disposed: the key is removed at once so no further changes
         /// are applied, and the service unsubscribe runs in the background so disposal does not
-        /// wait on the call.
+        /// wait on the call. A newer subscription for the same path keeps the key and the service
+        /// subscription.
         /// </summary>
         private void ReleaseCollection(LockerContentsSubscription subscription)
         {
@@ -359,7 +359,8 @@ namespace EvriLix.Services.LockerContents
 
             RemoveCollection(subscription);
             _filesIndex.Untrack(subscription.Collection);
-            _taskManager.RunInBackground(UnsubscribeFromPathUpdates, subscription.LockerId, subscription.SubscribedPath);
+            if (!TryGetActiveCollectionForRelativePath(subscription.LockerId, subscription.SubscribedPath, out _))
+                _taskManager.RunInBackground(UnsubscribeFromPathUpdates, subscription.LockerId, subscription.SubscribedPath);
         }
 
         /// <summary>
