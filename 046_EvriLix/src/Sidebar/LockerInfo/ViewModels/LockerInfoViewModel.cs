@@ -281,9 +281,8 @@ namespace EvriLix.Sidebar.LockerInfo.ViewModels
                 return;
             }
 
-            // Assumes the current locker was found; this throws if the container path matches no
-            // locker.
-            if (_currentLocker.LockerId != lockerId)
+            // A container path that matches no locker counts as a different locker.
+            if (_currentLocker?.LockerId != lockerId)
             {
                 // The event we received is for a different locker than the one we're currently looking at
                 return;
@@ -443,7 +442,8 @@ namespace EvriLix.Sidebar.LockerInfo.ViewModels
 
         public Task HandleAsync(MountedLockerPathMessage message, CancellationToken cancellationToken)
         {
-            return RefreshShares(message.Locker.LockerId);
+            // The message carries no locker when the mounted container's path matches none.
+            return message.Locker == null ? Task.CompletedTask : RefreshShares(message.Locker.LockerId);
         }
 
         public Task HandleAsync(LockerItemUpdatedMessage message, CancellationToken cancellationToken)
