@@ -114,7 +114,7 @@ namespace EvriLix.UserAccess.ViewModels
             IsExistingUser = itemShareUser.IsUser;
             ItemType = ResolveItemType(itemShareUser);
             // The owner counts as within the ACL even if the invitation was never accepted.
-            UserWithinACL = (itemShareUser.Status == ItemShareStatusEnum.Accepted) || (itemShareUser.Acls != null && itemShareUser.Acls.First() == AclEnum.OWNER);
+            UserWithinACL = (itemShareUser.Status == ItemShareStatusEnum.Accepted) || (itemShareUser.Acls != null && itemShareUser.Acls.FirstOrDefault() == AclEnum.OWNER);
             // String == compares ordinally, so emails that differ only in letter case are not
             // matched.
             IsSelf = itemShareUser.Email == currentUserData.Email;
@@ -145,7 +145,7 @@ namespace EvriLix.UserAccess.ViewModels
         {
             // Order matters: owner or accepted wins over pending. A null Acls list gives null
             // here, not OWNER.
-            if ((itemShareUser.Acls?.First() == AclEnum.OWNER) || itemShareUser.Status == ItemShareStatusEnum.Accepted)
+            if ((itemShareUser.Acls?.FirstOrDefault() == AclEnum.OWNER) || itemShareUser.Status == ItemShareStatusEnum.Accepted)
             {
                 return UIShareItemType.AcceptedUser;
             }
