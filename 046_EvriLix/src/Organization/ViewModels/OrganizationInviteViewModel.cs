@@ -26,6 +26,7 @@ namespace EvriLix.Organization.ViewModels
         private readonly IOrganizationInvitationAcceptService _invitationAcceptService;
         private readonly IOrganizationInviteDeclineDialogViewModel _inviteDeclineDialogViewModel;
         private readonly ILinkOpener _linkOpener;
+        private readonly IMessageDialogService _messageDialogService;
         
         private OrganizationInfoViewModel[] _invitations;
         private string _invitationText;
@@ -98,18 +99,20 @@ namespace EvriLix.Organization.ViewModels
             IEventAggregator eventAggregator,
             IOrganizationInvitationAcceptService invitationAcceptService,
             IOrganizationInviteDeclineDialogViewModel inviteDeclineDialogViewModel,
-            ILinkOpener linkOpener
+            ILinkOpener linkOpener,
+            IMessageDialogService messageDialogService
         )
         {
             _eventAggregator = eventAggregator;
             _invitationAcceptService = invitationAcceptService;
             _inviteDeclineDialogViewModel = inviteDeclineDialogViewModel;
             _linkOpener = linkOpener;
+            _messageDialogService = messageDialogService;
         }
 
         /// <summary>
         /// The spinner covers the whole request, and finally clears it whether approval succeeds or
-        /// throws.
+        /// throws. A failed or thrown approval shows an error.
         /// </summary>
         public async void Accept(OrganizationInfoViewModel organizationModel)
         {
@@ -117,10 +120,15 @@ namespace EvriLix.Organization.ViewModels
 
             try
             {
-                await _invitationAcceptService.AcceptInvitation(organizationModel.OrganizationInfo.Uuid);
+                var result = await _invitationAcceptService.AcceptInvitation(organizationModel.OrganizationInfo.Uuid);
+                if (!result.Success)
+                {
+                    _messageDialogService.ShowErrorMessage(Strings.SomethingWentWrongPleaseTryAgainLaterOrContactSupport);
+                }
             }
             catch
             {
+                _messageDialogService.ShowErrorMessage(Strings.SomethingWentWrongPleaseTryAgainLaterOrContactSupport);
             }
             finally
             {
