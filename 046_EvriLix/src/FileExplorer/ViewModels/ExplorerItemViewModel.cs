@@ -354,7 +354,7 @@ namespace EvriLix.FileExplorer.ViewModels
                 return FileStatus.Queued;
             if (syncStatuses[FileStatus.Offline] > 0)
                 return FileStatus.Offline;
-            if (syncStatuses[FileStatus.Updating] == 0)
+            if (syncStatuses[FileStatus.Updating] == 0 && syncStatuses[FileStatus.Synced] == 0)
                 return FileStatus.None;
             if (syncStatuses[FileStatus.Updating] == statuses.Count)
                 return FileStatus.Updating;
