@@ -83,13 +83,11 @@ internal class AnalyticsUserPropertiesProvider : IAnalyticsUserPropertiesProvide
 
         await _semaphoreSlim.WaitAsync();
 
-        // Returning here still goes through no finally, so the lock would stay held; keep this
-        // check inside the try if it changes.
-        if (!string.IsNullOrEmpty(_geoId))
-            return _geoId;
-
         try
         {
+            if (!string.IsNullOrEmpty(_geoId))
+                return _geoId;
+
             // Stored only on success, so a failed lookup is retried on the next call.
             _geoId = (await _analyticsApiService.GetCountryCode()).CountryCode;
 

@@ -209,6 +209,24 @@ public class AnalyticsTests
         Assert.Empty(client.Posted);
     }
 
+    [Fact]
+    public async Task UserProperties_ThreeCallersBeforeTheCountryIsKnown_AllGetIt()
+    {
+        var country = new TaskCompletionSource<IpInsightsResponse>();
+        var provider = new AnalyticsUserPropertiesProvider(
+            SysTrayTests.Recorder.For<EvriLix.Shared.Contracts.ICurrentUserProvider>(new List<object>()),
+            SysTrayTests.Recorder.For<EvriLix.Shared.Contracts.IExceptionHandler<AnalyticsUserPropertiesProvider>>(new List<object>()),
+            SysTrayTests.Recorder.For<IAnalyticsApiService>(new List<object>(), new() { ["GetCountryCode"] = country.Task }),
+            SysTrayTests.Recorder.For<EvriLix.Shared.Contracts.IRuntimeInformation>(new List<object>(), new() { ["IsRC"] = false }),
+            Microsoft.Extensions.Logging.Abstractions.NullLogger<AnalyticsUserPropertiesProvider>.Instance);
+
+        var calls = new[] { provider.GetUserProperties(), provider.GetUserProperties(), provider.GetUserProperties() };
+        country.SetResult(new IpInsightsResponse { CountryCode = "DE" });
+
+        var all = await Task.WhenAll(calls).WaitAsync(TimeSpan.FromSeconds(5));
+        Assert.All(all, p => Assert.Equal("DE", p.GeoId.Value));
+    }
+
     private static async Task<List<EvriLix.Core.Analytics.AnalyticsEvent>> Fired(string category, Func<Task> act)
     {
         var fired = new List<EvriLix.Core.Analytics.AnalyticsEvent>();

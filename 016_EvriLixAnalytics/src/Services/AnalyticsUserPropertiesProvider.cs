@@ -73,15 +73,15 @@ internal class AnalyticsUserPropertiesProvider : IAnalyticsUserPropertiesProvide
         }
 
         await _semaphoreSlim.WaitAsync();
-        // Checking again after taking the lock stops concurrent callers from each making a lookup
-        // call.
-        if (!string.IsNullOrEmpty(_geoId))
-        {
-            return _geoId;
-        }
-
         try
         {
+            // Checking again after taking the lock stops concurrent callers from each making a
+            // lookup call.
+            if (!string.IsNullOrEmpty(_geoId))
+            {
+                return _geoId;
+            }
+
             var ipInsights = await _analyticsApiService.GetCountryCode();
 
             // An empty country code from the backend is not cached, so the lookup repeats on the
