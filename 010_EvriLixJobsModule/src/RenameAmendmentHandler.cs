@@ -40,7 +40,7 @@ internal class RenameAmendmentHandler : IAmendmentHandler
         var childRequests = await CancelRunningSubdirectoriesJobs(request).ToArrayAsync();
 
         // DO NOT repalce this with something like `MountedRoot is not null`
-        if (_syncRootPathProvider.IsInRoot(request.FilePath))
+        if (_syncRootPathProvider.IsInRoot(request.FilePath) && !_createLockerJobPool.JobsInProgress.ContainsKey(request.OldFilePath))
         {
             return new AmendmentResult
             {

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
@@ -187,6 +188,23 @@ public class JobsTests
 
         await pool.AddRange([NewLocker("A"), NewLocker("B"), NewLocker("A"), NewLocker("C")]);
         Assert.Equal(3, writer.Calls.Count(c => c.StartsWith("AddJob:")));
+    }
+
+    [Fact]
+    public async Task RenameAmendmentHandler_PostponesALockerRenameBehindTheLockersCreation()
+    {
+        var locker = NewLocker("Docs");
+        var handler = new RenameAmendmentHandler(
+            SysTrayTests.Recorder.For<IJobPool<UploadJob>>(new List<object>(), new() { ["get_JobsInProgress"] = new ConcurrentDictionary<string, UploadJob>() }),
+            SysTrayTests.Recorder.For<IJobPool<CreateLockerJob>>(new List<object>(), new() { ["get_JobsInProgress"] = new ConcurrentDictionary<string, CreateLockerJob> { [locker.Path] = locker } }),
+            NullLogger<RenameAmendmentHandler>.Instance,
+            SysTrayTests.Recorder.For<ISyncRootPathProvider>(new List<object>(), new() { ["IsInRoot"] = true }));
+        var rename = new FileOperationRequest(FileOperation.Rename, @"C:\Lockers\Papers", locker.Path);
+
+        var result = await handler.Handle(rename, [rename]);
+
+        Assert.Empty(result.ImmediateRun);
+        Assert.Equal((locker, rename), Assert.Single(result.PostponedRun));
     }
 
     [Fact]

@@ -43,9 +43,9 @@ internal class RenameAmendmentHandler : IAmendmentHandler
     public async Task<AmendmentResult> Handle(FileOperationRequest request, FileOperationRequest[] allRequests)
     {
         // This runs before the root check, so child uploads are cancelled and re-queued even for
-        // locker renames, which themselves run immediately.
+        // locker renames, which themselves run immediately unless the locker is still being created.
         var removedJobs = await CancelRunningSubdirectoriesJobs(request).ToArrayAsync();
-        if (_syncRootPathProvider.IsInRoot(request.FilePath))
+        if (_syncRootPathProvider.IsInRoot(request.FilePath) && !_createLockerJobPool.JobsInProgress.ContainsKey(request.OldFilePath))
         {
             return new AmendmentResult
             {
