@@ -13,6 +13,7 @@ using EvriLix.FileIndex.Factories;
 using EvriLix.FileIndex.Internal;
 using EvriLix.FileIndex.Internal.Cache;
 using EvriLix.FileIndex.Internal.Data;
+using EvriLix.FileIndex.Internal.Extensions;
 using EvriLix.FileIndex.Models;
 using Xunit;
 
@@ -45,6 +46,15 @@ public sealed class FileIndexTests : IDisposable
         await tree.RemoveItemsByPaths(new[] { Path.Combine("docs", "a.txt") });
         Assert.Null(tree.FindLeaf(fileId));
         Assert.Empty(tree.ListItemsOnPath("docs"));
+    }
+
+    [Fact]
+    public async Task LockerFileTree_APlaceholderFolderIsFoundAsAPlaceholder()
+    {
+        var tree = new LockerFileTree();
+        await tree.AddOrUpdateItems(new[] { new LockerCacheItem { Type = IndexItemType.Folder, RelativePath = "docs", IsPlaceholder = true } });
+
+        Assert.True(tree.FindItemByPath("docs").ConvertToIndexFile().IsPlaceholder);
     }
 
     [Fact]

@@ -31,7 +31,7 @@ namespace EvriLix.FileIndex.Internal.Extensions {
             };
 
         /// <summary>
-        /// Folders always get Guid.Empty as cloud id, and IsPlaceholder is not copied.
+        /// Folders always get Guid.Empty as cloud id.
         /// </summary>
         public static IndexFile ConvertToIndexFile(this LockerTreeNode treeNode) =>
             new IndexFile {
@@ -42,6 +42,7 @@ namespace EvriLix.FileIndex.Internal.Extensions {
                 SizeInBytes = treeNode.SizeInBytes,
                 ParentLockerId = treeNode.ParentLockerId,
                 ParentLockerName = treeNode.ParentLockerName,
+                IsPlaceholder = treeNode.IsPlaceholder,
                 Status = treeNode.Status,
                 SyncError = treeNode.SyncError
             };
