@@ -69,7 +69,7 @@ namespace EvriLix.Share.Services
             {
                 // Returns the public keys of the recipients who are already registered. Every
                 // email without a match here is treated as not registered.
-                var getSharedKeysResult = await _apiClient.GetSharedKeysByItemId(shareLocker.Id);
+                var getSharedKeysResult = await _apiClient.GetKeysByUserEmail(new UserKeysByEmailsRequest { Emails = emails.ToArray() });
 
                 if (getSharedKeysResult.Success == false)
                 {
