@@ -50,16 +50,18 @@ namespace Melranex.Authentication.WindowsHello
                 randomProvider.GetNonZeroBytes(challenge);
             }
 
-            return CreateKey(userId, challenge);
+            return CreateKey(userId, challenge, mustExist: false);
         }
 
-        public async Task<WindowsHelloKey> CreateKey(string userId, byte[] challenge)
+        public Task<WindowsHelloKey> CreateKey(string userId, byte[] challenge) => CreateKey(userId, challenge, mustExist: true);
+
+        private async Task<WindowsHelloKey> CreateKey(string userId, byte[] challenge, bool mustExist)
         {
             using (var cts = new CancellationTokenSource())
             {
                 try
                 {
-                    var credentialUser = await RetrieveKeyCredential(userId, cts.Token);
+                    var credentialUser = await RetrieveKeyCredential(userId, mustExist, cts.Token);
 
                     return await SignChallenge(challenge, credentialUser.Credential);
                 }
@@ -72,7 +74,7 @@ namespace Melranex.Authentication.WindowsHello
             }
         }
 
-        private async Task<KeyCredentialRetrievalResult> RetrieveKeyCredential(string userId, CancellationToken cancellationToken)
+        private async Task<KeyCredentialRetrievalResult> RetrieveKeyCredential(string userId, bool mustExist, CancellationToken cancellationToken)
         {
             // The Windows Hello prompt can open behind other windows, so it is pushed to
             // the front repeatedly in the background until the token is cancelled.
@@ -83,12 +85,15 @@ namespace Melranex.Authentication.WindowsHello
                     processFullPath: PathCombine(Environment.SystemDirectory, WINDOWS_HELLO_PROCESS_NAME),
                     cancellationToken: cancellationToken));
 
-            // FailIfExists lets an existing credential be reported as
-            // CredentialAlreadyExists, and it is then opened instead, so the same user key
-            // is reused.
-            var credentialUser = await KeyCredentialManager.RequestCreateAsync(
-                userId,
-                KeyCredentialCreationOption.FailIfExists);
+            // A key rebuilt from a stored challenge only opens the credential, since a new one
+            // would sign to a different key. For a new key, FailIfExists lets an existing
+            // credential be reported as CredentialAlreadyExists, and it is then opened instead,
+            // so the same user key is reused.
+            var credentialUser = mustExist
+                ? await KeyCredentialManager.OpenAsync(userId)
+                : await KeyCredentialManager.RequestCreateAsync(
+                    userId,
+                    KeyCredentialCreationOption.FailIfExists);
 
             if (credentialUser.Status == KeyCredentialStatus.CredentialAlreadyExists)
             {
