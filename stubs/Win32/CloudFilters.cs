@@ -218,7 +218,7 @@ namespace Windows.Win32
         public static extern HRESULT CfReportProviderProgress(CF_CONNECTION_KEY ConnectionKey, long TransferKey, long ProviderProgressTotal, long ProviderProgressCompleted);
 
         [DllImport("cldapi.dll", ExactSpelling = true, CharSet = CharSet.Unicode)]
-        private static extern unsafe HRESULT CfReportSyncStatus(string SyncRootPath, [Optional] CF_SYNC_STATUS* SyncStatus);
+        public static extern unsafe HRESULT CfReportSyncStatus(string SyncRootPath, [Optional] CF_SYNC_STATUS* SyncStatus);
 
         public static unsafe HRESULT CfReportSyncStatus(string SyncRootPath, CF_SYNC_STATUS? SyncStatus)
         {

@@ -47,7 +47,7 @@ internal class SyncProviderStatusService(
     /// Errors from the root path lookup or the native call are handled and not rethrown, so callers
     /// get no signal of failure.
     /// </summary>
-    private void ReportSyncStatus(SyncStatus code, string? description)
+    private unsafe void ReportSyncStatus(SyncStatus code, string? description)
     {
         try
         {
@@ -61,7 +61,10 @@ internal class SyncProviderStatusService(
                 DeviceIdLength = 0,
             };
 
-            var hr = Windows.Win32.PInvoke.CfReportSyncStatus(pathProvider.GetRootPath(), new Nullable<CF_SYNC_STATUS>(s));
+            // A description travels after the fixed fields in one block, which SyncStatusBuffer lays
+            // out; without one the fixed fields above are reported alone.
+            using var withDescription = new Shared.CloudFilterHelper.SyncStatusBuffer((uint)code, description);
+            var hr = Windows.Win32.PInvoke.CfReportSyncStatus(pathProvider.GetRootPath(), withDescription.Pointer != null ? withDescription.Pointer : &s);
             // This turns a failing HRESULT into an exception, which the catch below hands to the
             // handler.
             hr.ThrowOnFailure();
