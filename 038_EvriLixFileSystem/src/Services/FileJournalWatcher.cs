@@ -140,19 +140,20 @@ public class FileJournalWatcher : IFileJournalWatcher, IDisposable
         }
 
         // Refreshed after reading but before filtering, so that items created in this same window
-        // count as under the root. The items known before it still count, so that an item deleted
-        // or moved out in this window is reported.
-        var itemsBeforeRefresh = new System.Collections.Generic.Dictionary<FileId, FileId>(_fileIdCache.ItemsUnderSyncRoot);
+        // count as under the root. The records' items known before it still count, so that an item
+        // deleted or moved out in this window is reported.
+        var read = entries.ToArray();
+        var knownBeforeRefresh = read.OfType<ChangeJournalEntryVersion2or3>().Select(entry => entry.ReferenceNumber).Where(_fileIdCache.ItemsUnderSyncRoot.ContainsKey).ToHashSet();
         _fileIdCache.Refresh();
 
-        var filteredChanges = AggregateEntries(entries, _fileIdCache, itemsBeforeRefresh, _pathProvider, ref _currentUsn, ref _skipSeen);
+        var filteredChanges = AggregateEntries(read, _fileIdCache, knownBeforeRefresh, _pathProvider, ref _currentUsn, ref _skipSeen);
         var isEmpty = filteredChanges.Length == 0;
         _isIdleSubject.OnNext(isEmpty && _wasLastBatchEmpty);
         _wasLastBatchEmpty = isEmpty;
         return filteredChanges;
     }
 
-    internal static JournalChange[] AggregateEntries(System.Collections.Generic.IEnumerable<ChangeJournalEntry> entries, IFileIdCache fileIdCache, System.Collections.Generic.Dictionary<FileId, FileId> itemsBeforeRefresh, ISyncRootPathProvider pathProvider, ref Usn currentUsn, ref bool skipSeen)
+    internal static JournalChange[] AggregateEntries(System.Collections.Generic.IEnumerable<ChangeJournalEntry> entries, IFileIdCache fileIdCache, System.Collections.Generic.HashSet<FileId> knownBeforeRefresh, ISyncRootPathProvider pathProvider, ref Usn currentUsn, ref bool skipSeen)
     {
         // Keyed per file. First keeps the parent as it was at the start of the poll, and Latest
         // keeps the final state. The flags of all the file's records are OR-ed together.
@@ -166,7 +167,7 @@ public class FileJournalWatcher : IFileJournalWatcher, IDisposable
             skipSeen = true;
 
             // The sync root itself is tracked but is never reported as a change.
-            if ((fileIdCache.ItemsUnderSyncRoot.ContainsKey(entry.ReferenceNumber) || itemsBeforeRefresh.ContainsKey(entry.ReferenceNumber)) && entry.ReferenceNumber != pathProvider.GetSyncRootFileId())
+            if ((fileIdCache.ItemsUnderSyncRoot.ContainsKey(entry.ReferenceNumber) || knownBeforeRefresh.Contains(entry.ReferenceNumber)) && entry.ReferenceNumber != pathProvider.GetSyncRootFileId())
             {
                 var journalChange = new JournalChange
                 {
