@@ -19,10 +19,10 @@ namespace Melranex.Authentication.Services.AuthChainHandlers {
     /// </summary>
     public int OrderNo => 200;
 
-    public async Task<bool> Handle() {
-      // Attempts automatic sign-in; its outcome is ignored and true is always returned, so the
-      // chain continues whether or not sign-in succeeded.
-      await _authenticationService.AutomaticUserAuthentication();
+    public bool Handle() {
+      // Starts automatic sign-in without awaiting it, as the other handlers start theirs; true is
+      // always returned, so the chain continues whether or not sign-in succeeds.
+      _authenticationService.AutomaticUserAuthentication();
 
       return true;
     }
