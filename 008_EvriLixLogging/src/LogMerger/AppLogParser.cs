@@ -132,12 +132,12 @@ internal static partial class AppLogParser
             local,
             utc,
             LineSource.AppLog,
-            EntryKind.Application,
+            EntryKind.AppLog,
             rawLine[match.Groups["lvl"].Index..],
             correlationId,
             Level: levelText,
             Tag: tag,
-            Text: message);
+            Message: message);
     }
 
     private static MergedEntry FlushPending(MergedEntry pending, List<string> continuation)
@@ -147,7 +147,7 @@ internal static partial class AppLogParser
             return pending;
         }
 
-        // Continuation lines are joined with "\n" after the header message, with a record copy
+        // Continuation lines are joined with "\n" after the header line's text, with a record copy
         // made via with.
         var text = pending.Text + "\n" + string.Join("\n", continuation);
         return pending with { Text = text };
