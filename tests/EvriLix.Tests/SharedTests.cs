@@ -198,6 +198,26 @@ public class SharedTests
     }
 
     [Fact]
+    public async Task AccumulateUniqueWhileProcessing_WhenABatchFailsAfterTheSourceCompleted_ProcessesTheRestAndCompletes()
+    {
+        var source = new Subject<int>();
+        var failing = new TaskCompletionSource<int>();
+        var results = new System.Collections.Generic.List<int>();
+        var completed = new TaskCompletionSource();
+        using var subscription = source
+            .AccumulateUniqueWhileProcessing(batch => batch[0] == 1 ? failing.Task : Task.FromResult(batch[0]))
+            .Subscribe(results.Add, _ => { }, _ => completed.TrySetResult());
+
+        source.OnNext(1);
+        source.OnNext(2);
+        source.OnCompleted();
+        failing.SetException(new InvalidOperationException("batch failed"));
+
+        await completed.Task.WaitAsync(TimeSpan.FromSeconds(5));
+        Assert.Equal(new[] { 2 }, results);
+    }
+
+    [Fact]
     public void PdfGenerator_WritesTheRecoveryKeyPdf()
     {
         var path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid() + ".pdf");

@@ -98,9 +98,10 @@ public static class ReactiveExtensions
                     catch (Exception ex)
                     {
                         observer.OnErrorResume(ex);
-                        // After a processor failure the worker stops; the items stay lost and the
-                        // next source item starts a new worker.
-                        break;
+                        // After a processor failure the failed batch stays lost; the worker goes on
+                        // with the items buffered meanwhile, so they and completion are not
+                        // stranded.
+                        continue;
                     }
                 }
             }

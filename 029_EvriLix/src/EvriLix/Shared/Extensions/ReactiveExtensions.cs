@@ -69,10 +69,11 @@ public static class ReactiveExtensions
                         }
                         catch (Exception ex)
                         {
-                            // After a processor failure the loop stops; items left in the buffer
-                            // wait until the next source item or completion starts a new loop.
+                            // After a processor failure the failed batch stays lost; the loop goes
+                            // on with the items buffered meanwhile, so they and completion are not
+                            // stranded.
                             observer.OnErrorResume(ex);
-                            break;
+                            continue;
                         }
                     }
                 }
