@@ -214,4 +214,13 @@ public class IpcTests
         Assert.False(cache.ContainsKey("a"));
         Assert.Throws<KeyNotFoundException>(() => cache.Refresh("missing"));
     }
+
+    [Fact]
+    public void CacheDictionaryRemoveOfAnAbsentKeyReturnsFalse()
+    {
+        using var cache = new CacheDictionary<string, int>(TimeSpan.FromMinutes(1));
+        cache.Add("a", 1);
+        Assert.True(cache.Remove("a"));
+        Assert.False(cache.Remove("a"));
+    }
 }

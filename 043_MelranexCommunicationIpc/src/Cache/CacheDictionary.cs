@@ -81,8 +81,10 @@ namespace Melranex.Communication.Ipc.Cache
             string _;
             TValue __;
             // If the cache entry is already gone, the maps are left alone and false is returned. A
-            // key that was never added throws from the indexer.
-            return _memCache.Remove(_keyMap[key], CacheEntryRemovedReason.Removed) != null
+            // key that was never added, or was removed or expired, is not in _keyMap and returns
+            // false too.
+            return _keyMap.TryGetValue(key, out var cacheKey)
+                && _memCache.Remove(cacheKey, CacheEntryRemovedReason.Removed) != null
                 && _keyMap.TryRemove(key, out _)
                 && _valueMap.TryRemove(key, out __);
         }
