@@ -148,9 +148,16 @@ public partial class CopyLinkViewModel : ObservableObject
     }
 
     [RelayCommand]
-    private void DeleteLink()
+    private async Task DeleteLink(CancellationToken ct)
     {
-        // Only the local fields are cleared; the security code and stored link data are kept.
+        // The link is revoked on the server before the local fields are cleared, so a failed
+        // revoke leaves it shown; the security code is kept.
+        if (_shareLinkData is not null)
+        {
+            await _sharingDataAccess.RevokeShareLink(_shareLinkData.ShareLinkId, ct);
+            _shareLinkData = null;
+        }
+
         ShareableLink = string.Empty;
         HasShareableLink = false;
     }

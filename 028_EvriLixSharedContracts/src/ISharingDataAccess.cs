@@ -18,4 +18,9 @@ public interface ISharingDataAccess
     /// The created link expires at the time given.
     /// </summary>
     Task<ShareLinkData> CreateShareLink(string path, DateTimeOffset expiration, CancellationToken ct);
+
+    /// <summary>
+    /// The revoked link can no longer be opened.
+    /// </summary>
+    Task RevokeShareLink(Guid shareLinkId, CancellationToken ct);
 }

@@ -19,4 +19,9 @@ public interface ISharingDataAccess
     /// Expiration is an absolute point in time, not a duration.
     /// </summary>
     Task<LinkshareData> CreateLinkshare(string path, DateTimeOffset expiration, CancellationToken ct);
+
+    /// <summary>
+    /// The revoked link share can no longer be opened.
+    /// </summary>
+    Task RevokeLinkshare(Guid linkshareId, CancellationToken ct);
 }

@@ -285,4 +285,9 @@ public class SharingDataAccess : ISharingDataAccess
 			SecureCode = Convert.ToBase64String(secureCode)
 		};
 	}
+
+	public async Task RevokeShareLink(Guid shareLinkId, CancellationToken ct)
+	{
+		await _linkshareOperations.Revoke(shareLinkId, ct).Operation();
+	}
 }

@@ -141,10 +141,16 @@ public partial class CopyLinkViewModel : ObservableObject
     }
 
     [RelayCommand]
-    private void DeleteLink()
+    private async Task DeleteLink(CancellationToken ct)
     {
-        // Only the displayed link and flag are cleared here; the stored share data and security
-        // code stay as they were.
+        // The share is revoked on the server before the displayed link and flag are cleared, so
+        // a failed revoke leaves it shown; the security code stays as it was.
+        if (_linkshareData is not null)
+        {
+            await _sharingDataAccess.RevokeLinkshare(_linkshareData.LinkshareId, ct);
+            _linkshareData = null;
+        }
+
         ShareableLink = string.Empty;
         HasShareableLink = false;
     }
