@@ -77,6 +77,7 @@ public partial class CopyLinkViewModel : ObservableObject
         {
             SecurityCode = _shareLinkData.SecureCode;
             ShareableLink = ApiHostHelper.GetShareLinkUrl(_shareLinkData.ShareLinkId.ToString("D"), _shareLinkData.LinkSecret);
+            HasShareableLink = true;
             SelectedExpirationDate = _shareLinkData.ExpirationDate.LocalDateTime;
         }
         else
