@@ -1,4 +1,5 @@
 using Caliburn.Micro;
+using EvriLix.Data.Client.Contracts;
 using EvriLix.Data.Client.Contracts.Windows;
 using EvriLix.Data.Models.CollisionResolver;
 using EvriLix.FileCollisions.Models;
@@ -20,6 +21,7 @@ namespace EvriLix.FileCollisions.ViewModels
     public class FileSystemOperationCollisionService : IFileSystemOperationCollisionResolver
     {
         private readonly ILockerDialogService _lockerDialogService;
+        private readonly IDialogService _dialogService;
 
         /// <summary>
         /// Undefined means "not yet decided"; any other value skips the dialog.
@@ -28,9 +30,10 @@ namespace EvriLix.FileCollisions.ViewModels
         private FileSystemOperationCollisionDecision _folderChoice;
         private FileSystemOperationCollisionDecision _fileChoice;
 
-        public FileSystemOperationCollisionService(ILockerDialogService lockerDialogService)
+        public FileSystemOperationCollisionService(ILockerDialogService lockerDialogService, IDialogService dialogService)
         {
             _lockerDialogService = lockerDialogService;
+            _dialogService = dialogService;
         }
 
         /// <summary>
@@ -57,7 +60,7 @@ namespace EvriLix.FileCollisions.ViewModels
                 });
             }
 
-            var viewModel = new FileCollisionGeneralChoiceViewModel();
+            var viewModel = new FileCollisionGeneralChoiceViewModel(_dialogService);
             viewModel.Setup(fileConflictData);
             _lockerDialogService.ShowDialog(viewModel);
             // Stored even when the user did not opt to remember. If the dialog leaves Undefined,
@@ -85,7 +88,7 @@ namespace EvriLix.FileCollisions.ViewModels
                 });
             }
 
-            var viewModel = new FileCollisionViewModel();
+            var viewModel = new FileCollisionViewModel(_dialogService);
             viewModel.Setup(fileOperationItem);
 
             _lockerDialogService.ShowDialog(viewModel);
@@ -116,7 +119,7 @@ namespace EvriLix.FileCollisions.ViewModels
                 });
             }
 
-            var viewModel = new FolderCollisionViewModel();
+            var viewModel = new FolderCollisionViewModel(_dialogService);
             viewModel.Setup(fileOperationItem);
 
             _lockerDialogService.ShowDialog(viewModel);
