@@ -203,6 +203,27 @@ public class KeyChainTests
     }
 
     [Fact]
+    public async Task ANewItemInTheRootFolder_HasItsKeySealedToTheRootFolder_NotToTheUser()
+    {
+        CreateAndLock("master password", "ABCDEFGHIJKLMNOPQRSTUVWXY");
+        Assert.True(_lock.SetPasswordAndValidate(Secret("master password")));
+        var folderKeys = MySodium.GenerateSigningKeyPair();
+        var sealedToUser = MySodium.SealCurvedEncrypt(folderKeys.PrivateKey, _manager.KeyChain.PublicKey).Value;
+        var root = new VaultSharableItem
+        {
+            Id = Guid.NewGuid(), PublicKey = folderKeys.PublicKey, SecretPublicKey = folderKeys.PublicKey,
+            ActiveItemKey = new VaultSharableItemKey { EncryptedItemPrivateKey = sealedToUser, EncryptedSecretPrivateKey = sealedToUser }
+        };
+        var items = SysTrayTests.Recorder.For<IItemKeyService>(new List<object>(), new Dictionary<string, object> { ["GetRootFolder"] = Task.FromResult(root), ["GetVaultItem"] = Task.FromResult(root) });
+        var service = new ItemCreateService(new KeyChainRetriever(null, items, _lock, _manager), items, null, _lock, [], new EncryptedItemValueManager(), null);
+
+        var item = await service.GenerateItem("value", Guid.Empty, EvriLix.Data.Enums.ItemType.SECRET);
+
+        Assert.Equal(root.Id, item.NewItemKey.FolderId);
+        Assert.True(MySodium.SealCurvedDecrypt(item.NewItemKey.EncryptedItemPrivateKey, folderKeys.PrivateKey, folderKeys.PublicKey).Success);
+    }
+
+    [Fact]
     public async Task ParentKeyChain_OfAnItemWhoseFolderCantBeFetchedIsNull_NotTheUsers()
     {
         CreateAndLock("master password", "ABCDEFGHIJKLMNOPQRSTUVWXY");

@@ -8,6 +8,7 @@ using EvriLix.Core.Functional;
 using EvriLix.Core.Keys;
 using EvriLix.Data.Enums;
 using EvriLix.Data.Models.Vault;
+using EvriLix.Data.Models.Vault.Keys;
 using EvriLix.Data.Tray.Contracts.KeyChain;
 using EvriLix.Data;
 using EvriLix.Data.Tray.Models;
@@ -103,7 +104,9 @@ namespace EvriLix.Infrastructure.Keys
             
             var item = await _itemKeyService.GetRootFolder();
 
-            return item == null ? GetUserIdentityKeyChain() : await _keyChainRetriever.RetrieveParentItemKeyChain(item);
+            // The new item goes into the root folder (its key's FolderId), so its key is sealed to the root
+            // folder's own key chain: the parent key chain of an item in that folder.
+            return item == null ? GetUserIdentityKeyChain() : await _keyChainRetriever.RetrieveParentItemKeyChain(new VaultSharableItem { ActiveItemKey = new VaultSharableItemKey { FolderId = item.Id } });
         }
         
         private async Task<UnlockedKeyChain> GetCorrectSecretKeyChain(ItemType itemType)
@@ -113,7 +116,7 @@ namespace EvriLix.Infrastructure.Keys
             
             var item = await _itemKeyService.GetRootFolder();
 
-            return item == null ? GetUserIdentityKeyChain() : await _keyChainRetriever.RetrieveParentItemSecretKeyChain(item);
+            return item == null ? GetUserIdentityKeyChain() : await _keyChainRetriever.RetrieveParentItemSecretKeyChain(new VaultSharableItem { ActiveItemKey = new VaultSharableItemKey { FolderId = item.Id } });
         }
         
         protected async Task<Result> SendCreateRequest(IEnumerable<VaultItem> items)
