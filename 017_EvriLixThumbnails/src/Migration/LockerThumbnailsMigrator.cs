@@ -90,8 +90,9 @@ internal sealed class LockerThumbnailsMigrator : ILockerThumbnailsMigrator
             {
                 try
                 {
-                    var thumbnailMetadata = await _thumbnailMigrationUploader.UploadThumbnail(tuple.thumbnail, tuple.uploadUrl, locker.Id, token);
-                    newMetadata.TryAdd(tuple.thumbnail.FileId, thumbnailMetadata);
+                    var (thumbnail, uploadUrl) = tuple;
+                    var thumbnailMetadata = await _thumbnailMigrationUploader.UploadThumbnail(thumbnail, uploadUrl, locker.Id, token);
+                    newMetadata.TryAdd(thumbnail.FileId, thumbnailMetadata);
                 }
                 catch (HttpRequestException ex) when (ex.StatusCode == HttpStatusCode.PaymentRequired)
                 {
