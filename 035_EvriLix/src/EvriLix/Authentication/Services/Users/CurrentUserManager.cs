@@ -12,7 +12,7 @@ namespace EvriLix.Authentication.Services.Users;
 /// Holds the signed-in user in memory, and every subscription change replaces the whole record with
 /// a copy.
 /// </summary>
-internal class CurrentUserManager : ICurrentUserManager, ICurrentUserProvider {
+internal class CurrentUserManager : EvriLix.Authentication.Contracts.Users.ICurrentUserManager, ICurrentUserProvider {
     private readonly ILogger<CurrentUserManager> _logger;
     private readonly IUserApiService _userApiService;
     private readonly IUserSubscriptionService _userSubscriptionService;
@@ -45,10 +45,10 @@ internal class CurrentUserManager : ICurrentUserManager, ICurrentUserProvider {
 
         var subscription = await _userSubscriptionService.GetUserSubscription(skipQuota, cancellationToken);
 
-        UpdateSubscription(subscription);
+        await UpdateSubscription(subscription);
     }
 
-    public void UpdateSubscription(UserSubscription subscription) {
+    public Task UpdateSubscription(UserSubscription subscription) {
         // A subscription cannot exist without a user, so SetCurrentUser must be called before any
         // refresh.
         if (User is null)
@@ -56,11 +56,13 @@ internal class CurrentUserManager : ICurrentUserManager, ICurrentUserProvider {
         // A with-expression builds a new record, so anyone holding the old User reference still
         // sees the old subscription.
         User = User with { Subscription = subscription };
+        return Task.CompletedTask;
     }
 
-    public void SetCurrentUser(User user) {
+    public Task SetCurrentUser(User user) {
         _logger.LogInformation("Setting the user. User ID: `{UserId}`, User UUID: `{UserUUID}`", user.Id,
             user.Uuid);
         User = user;
+        return Task.CompletedTask;
     }
 }
