@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Dynamic;
+using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Media;
@@ -147,13 +148,15 @@ namespace EvriLix.Sidebar.SideBarContainer.ViewModels
             _cloudApp.Offload(item, files);
         }
 
-        public void Handle(CloseActivePopupMessage message)
+        public Task HandleAsync(CloseActivePopupMessage message, CancellationToken cancellationToken)
         {
-            // This closes the popup outright, unlike ClosePopup(), which only clears IsOpen.
+            // Closes the popup only while it is open; ClosePopup() closes it whenever the window closes.
             if (_popupStatusInfoViewModel?.IsOpen == true)
             {
-                _popupStatusInfoViewModel.Close();
+                return _popupStatusInfoViewModel.Close();
             }
+
+            return Task.CompletedTask;
         }
     }
 }
